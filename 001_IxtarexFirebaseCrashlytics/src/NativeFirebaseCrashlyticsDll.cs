@@ -1,0 +1,6 @@
+namespace Ixtarex.Firebase.Crashlytics
+{
+	public partial class NativeFirebaseCrashlyticsDll
+	{
+	}
+}

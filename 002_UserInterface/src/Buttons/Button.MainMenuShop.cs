@@ -1,0 +1,16 @@
+using Game;
+using Game.Components;
+using Ixtarex.Aspects;
+using Ixtarex.Engine.UI.Flash.Display;
+using UserInterface.Components;
+
+namespace UserInterface.Buttons
+{
+	/// <summary>
+	/// Main menu shop button with no behaviour beyond UIButton.
+	/// </summary>
+	[FastAccess]
+	public class ButtonMainMenuShop : UIButton
+	{
+	}
+}

@@ -1,0 +1,15 @@
+using Game.Scripts.RowClearer;
+using Ixtarex.Aspects;
+using Ixtarex.Engine.UI.Flash.Display;
+using Ixtarex.Engine.UI.Flash.Display.Events;
+using UserInterface.Components;
+
+namespace UserInterface.Buttons
+{
+    /// <summary>
+    /// Power-up button type with no members; all behaviour comes from UIButton.
+    /// </summary>
+    public class ButtonRowClearerActivated : UIButton
+    {
+    }
+}

@@ -1,0 +1,20 @@
+using Game;
+using Ixtarex.Aspects;
+using Ixtarex.Engine;
+using UserInterface.Components;
+using Ixtarex.Engine.UI.Flash;
+using Ixtarex.Engine.UI.Flash.Display;
+using Title;
+using UserInterface;
+using UserInterface.MovieClips;
+using Ixtarex.Engine.UI.Flash.Filters;
+
+namespace UserInterface.MovieClips
+{
+    /// <summary>
+    /// Control type with no members of its own.
+    /// </summary>
+    public class BgMoves : Ixtarex.Engine.UI.Controls.Control , IFastAccess
+    {
+    }
+}

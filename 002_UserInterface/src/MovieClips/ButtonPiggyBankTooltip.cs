@@ -1,0 +1,16 @@
+using Game.Aspects;
+using UserInterface.Components;
+
+namespace UserInterface.MovieClips
+{
+    /// <summary>
+    /// Text field for the piggy bank "full" badge.
+    /// </summary>
+    [Aspect]
+    public class ButtonPiggyBankTooltip : UITextField
+    {
+        public ButtonPiggyBankTooltip()
+        {
+        }
+    }
+}

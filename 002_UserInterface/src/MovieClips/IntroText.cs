@@ -1,0 +1,130 @@
+#pragma warning disable 108, 109, 114
+using System.Collections.Generic;
+using Ixtarex.Aspects;
+using Ixtarex.Engine;
+using Ixtarex.Engine.Attachments;
+using Ixtarex.Engine.Collections;
+using Ixtarex.Engine.Log;
+using Ixtarex.Engine.Math;
+using Ixtarex.Engine.Manhattan;
+using Ixtarex.Engine.Templates;
+using Ixtarex.Engine.UI;
+using Ixtarex.Engine.UI.Components;
+using Ixtarex.Engine.UI.Controls;
+using Ixtarex.Engine.UI.Data;
+using Ixtarex.Engine.UI.Effects;
+using Ixtarex.Engine.UI.Elements;
+using Ixtarex.Engine.UI.Flash.Display;
+using Ixtarex.Engine.UI.Flash.Events;
+using Ixtarex.Engine.UI.Flash.Text;
+using Ixtarex.Engine.UI.FrontEnd;
+using Ixtarex.Engine.UI.Layouts;
+using Ixtarex.Engine.UI.Managers;
+using Ixtarex.Engine.Util;
+using Game;
+using Game.Ads.AdPlacements;
+using Game.Ads;
+using Game.BoosterDisplayManagement;
+using Game.EndGameEvents;
+using Game.Managers;
+using Game.MapGeneration;
+using Game.MapGeneration.Objective;
+using Game.MineTypes;
+using Game.Missions;
+using Game.OutOfCoins;
+using Game.Rewards;
+using Game.SavedData;
+using Game.Specials;
+using Game.UserNeedsEvents;
+using Game.Utils;
+using Manhattan.Configuration;
+using Manhattan.Economics.Purchases;
+using Microedition.Lcdui;
+using UserInterface.Components;
+using UserInterface.Controllers;
+using UserInterface.Events;
+using UserInterface.MiniGames;
+using UserInterface.Pedestal;
+using UserInterface.Utils;
+using UserInterface.Utils.Leaderboards;
+
+namespace UserInterface.MovieClips
+{
+	/// <summary>
+	/// Intro text field with no named children; tokens are resolved by the text-field base.
+	/// </summary>
+	public class IntroText : UserInterface.Components.UITextField, Ixtarex.Aspects.IFastAccess
+	{
+		private static System.Collections.Generic.Dictionary<Ixtarex.Aspects.FastTokenKey, int> __FastAccessMap;
+		
+		/// <summary>
+		/// Nonzero levels are passed to the base with level - 1.
+		/// </summary>
+		void Ixtarex.Aspects.IFastAccess.SetFastValue(int token, int level, object value)
+		{
+			if (level != 0)
+			{
+				base.__n93c51a8a61f0a7dde6eca4fe(token, level - 1, value);
+				return ;
+			}
+			switch (token)
+			{
+				// No own tokens; a level-zero write is ignored.
+				default: 
+				{
+					
+					int n = token;
+					return ;
+					
+				}
+				
+			}
+		}
+		
+		/// <summary>
+		/// Reads forward to the base while the level is nonzero.
+		/// </summary>
+		object Ixtarex.Aspects.IFastAccess.GetFastValue(int token, int level)
+		{
+			if (level != 0)
+			{
+				return base.__n7e112281d370f3d69a0cd4d1(token, level - 1);
+			}
+			switch (token)
+			{
+				// No own members, so a level-zero read returns null.
+				default: 
+				{
+					
+					int n = token;
+					return default;
+					
+				}
+				
+			}
+		}
+		
+		/// <summary>
+		/// Synchronized so the lazy map is created and read under a single lock.
+		/// </summary>
+		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
+		protected static int gac(Ixtarex.Aspects.FastTokenKey fastTokenKey, int level)
+		{
+			if ((__FastAccessMap == null))
+			{
+				__FastAccessMap = new System.Collections.Generic.Dictionary<Ixtarex.Aspects.FastTokenKey, int>(0);
+			}
+			int fastAccessValue;
+			if ((!__FastAccessMap.TryGetValue(fastTokenKey, out fastAccessValue)))
+			{
+				// Misses defer to the text-field base with level + 1.
+				fastAccessValue = UserInterface.Components.UITextField.gff(fastTokenKey, (level + 1));
+				return fastAccessValue;
+			}
+			// The low 24 bits keep the index and the top byte holds the level; index 5 at level 1
+			// gives 16777221.
+			fastAccessValue |= (level << 24);
+			return fastAccessValue;
+		}
+	}
+}

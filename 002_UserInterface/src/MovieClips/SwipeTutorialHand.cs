@@ -1,0 +1,18 @@
+using Ixtarex.Aspects;
+using Ixtarex.Engine;
+using Ixtarex.Engine.UI;
+using Ixtarex.Engine.UI.Flash.Display;
+using Ixtarex.Engine.UI.Flash.Events;
+
+namespace UserInterface.MovieClips
+{
+	public class SwipeTutorialHand: MovieClip
+	{
+		/// <summary>
+		/// Empty constructor; this clip shows only what its timeline defines.
+		/// </summary>
+		public SwipeTutorialHand()
+		{
+		}
+	}
+}

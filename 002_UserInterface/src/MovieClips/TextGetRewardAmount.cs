@@ -1,0 +1,9 @@
+namespace UserInterface.MovieClips
+{
+    /// <summary>
+    /// Only binds the text symbol to UITextField behaviour.
+    /// </summary>
+    public class TextGetRewardAmount : UserInterface.Components.UITextField
+    {
+    }
+}

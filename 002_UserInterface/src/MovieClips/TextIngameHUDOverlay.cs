@@ -1,0 +1,21 @@
+using Game;
+using Ixtarex.Aspects;
+using Ixtarex.Engine;
+using UserInterface.Components;
+using Ixtarex.Engine.UI.Flash;
+using Ixtarex.Engine.UI.Flash.Display;
+using Title;
+using UserInterface;
+using UserInterface.MovieClips;
+using Ixtarex.Engine.UI.Flash.Filters;
+
+namespace UserInterface.MovieClips
+{
+    /// <summary>
+    /// Text field type with no members of its own; all behaviour comes from UITextField and the
+    /// IFastAccess marker.
+    /// </summary>
+    public class TextIngameHUDOverlay : UITextField , IFastAccess
+    {
+    }
+}

@@ -1,0 +1,12 @@
+namespace UserInterface
+{
+	/// <summary>
+	/// Empty type with only a constructor.
+	/// </summary>
+	public class UserInterfaceDll
+	{
+		public UserInterfaceDll()
+		{
+		}
+	}
+}

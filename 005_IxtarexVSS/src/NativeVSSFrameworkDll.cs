@@ -1,0 +1,9 @@
+namespace Ixtarex.VSS
+{
+    /// <summary>
+    /// Holds no members.
+    /// </summary>
+    public class NativeVSSFrameworkDll
+    {
+    }
+}

@@ -1,0 +1,10 @@
+using Ixtarex.Engine;
+
+namespace Game.Components
+{
+    [Component("Scripts/ConveyorBeltLine")]
+    class ConveyorBeltLine : Component
+    {
+        public int Priority { get; set; } = 0;
+    }
+}

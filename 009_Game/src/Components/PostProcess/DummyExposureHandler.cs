@@ -1,0 +1,15 @@
+using Ixtarex.Aspects;
+using Ixtarex.Engine;
+using Ixtarex.Engine.Math;
+
+namespace Game.Components.PostProcess
+{
+    /// <summary>
+    /// Implements IExposureHandler with no members of its own.
+    /// </summary>
+    [Component("Components/Post process/Dummy exposure handler")]
+    [FastAccess]
+    public class DummyExposureHandler : Component, IExposureHandler
+    {
+    }
+}

@@ -1,0 +1,13 @@
+namespace Game.DataTables
+{
+    /// <summary>
+    /// Disabled is the default value for generation order.
+    /// </summary>
+    public enum ItemGenerationOrder
+    {
+        Disabled,
+        SequentialFinite,
+        SequentialEndless,
+        Concurrent,
+    }
+}

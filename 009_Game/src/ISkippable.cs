@@ -1,0 +1,10 @@
+namespace Game
+{
+    /// <summary>
+    /// Lets an ongoing sequence be skipped.
+    /// </summary>
+    public interface ISkippable
+    {
+        void Skip();
+    }
+}

@@ -1,0 +1,7 @@
+namespace Game.SaveData
+{
+    public class PlayTimeSaveData: BaseSaveData
+    {
+        public long PlayTimeSeconds { get; set; }
+    }
+}

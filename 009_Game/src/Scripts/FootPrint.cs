@@ -1,0 +1,14 @@
+using Ixtarex.Engine;
+using Ixtarex.Engine.Animation;
+using Game.Scripts.Characters;
+using Ixtarex.Aspects;
+
+namespace Game.Scripts
+{
+	/// <summary>
+	/// Has no members, so attaching it adds no behaviour.
+	/// </summary>
+	class FootPrint : Component, IFastAccess
+	{
+	}
+}

@@ -1,0 +1,14 @@
+namespace Ixtarex.Sequences
+{
+    /// <summary>
+    /// Category of a block.
+    /// </summary>
+    public enum BlockType
+    {
+        None,
+        Event,
+        Action,
+        Value,
+        State
+    }
+}

@@ -1,0 +1,8 @@
+using Ixtarex.Util;
+
+namespace Ixtarex.Engine
+{
+	public class NativeSvgImporterDll
+	{
+	}
+}
