@@ -4,7 +4,7 @@ using Ixtarex.Firebase.App;
 using System.Collections.Concurrent;
 using System.Threading.Tasks;
 using Ixtarex.Templates;
-using Ixtarex.Log;
+using static Ixtarex.Log;
 using System.Runtime.InteropServices;
 
 

@@ -12,7 +12,7 @@ namespace Ixtarex.Firebase.DynamicLinks
         public static void OnInitialize()
         {
             {
-                var value = JNIWrapper.Instance;
+                var value = Ixtarex.Firebase.App.JNIWrapper.Instance;
             }
 
             {

@@ -1,6 +1,5 @@
 using System.Linq;
 using Ixtarex.Engine;
-using Ixtarex.Engine.Game;
 using Ixtarex.VSS;
 
 namespace Ixtarex.VSS

@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 
-using Ixtarex.Engine.Game;
 using Ixtarex.Util;
 using Ixtarex.VSS;
 using Ixtarex.Engine;

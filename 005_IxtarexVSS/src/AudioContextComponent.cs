@@ -1,5 +1,4 @@
 using Ixtarex.Engine;
-using Ixtarex.Engine.Game;
 
 namespace Ixtarex.VSS
 {

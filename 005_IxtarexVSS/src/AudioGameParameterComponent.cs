@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.ComponentModel;
 using Ixtarex.Engine;
-using Ixtarex.Engine.Game;
 using Ixtarex.Templates;
 using Ixtarex.Util;
 using Ixtarex.VSS;

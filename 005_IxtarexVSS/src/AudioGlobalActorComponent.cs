@@ -1,5 +1,4 @@
 using Ixtarex.Engine;
-using Ixtarex.Engine.Game;
 using Ixtarex.Templates;
 using Ixtarex.Util;
 using Ixtarex.VSS;

@@ -1,5 +1,4 @@
 using Ixtarex.Engine;
-using Ixtarex.Engine.Game;
 using System.ComponentModel;
 using System.Linq;
 namespace Ixtarex.VSS

@@ -345,7 +345,7 @@ namespace Ixtarex.VSS
 		        return;
 	        }
 	        
-	        if (!TalrolinStream.Exists(setupBankFileName))
+	        if (!GlfStream.Exists(setupBankFileName))
             {
                 return;
             }
@@ -391,7 +391,7 @@ namespace Ixtarex.VSS
 		        return;
 	        }
 	        
-	        if (!TalrolinStream.Exists(bankFileName))
+	        if (!GlfStream.Exists(bankFileName))
             {
                 return;
             }
@@ -1541,6 +1541,20 @@ namespace Ixtarex.VSS
         internal static bool AudioSyncReferenceGetCursorPosition(ulong audioSyncReferenceId, IntPtr outCursorPosition, IntPtr outStatus)
         {
             return VoxSoundSystemFramework_AudioSyncReferenceGetCursorPosition(audioSyncReferenceId, outCursorPosition, outStatus);
+        }
+
+        internal static bool AudioSyncReferenceGetCursorPosition(ulong audioSyncReferenceId, out double outCursorPosition, out int outStatus)
+        {
+            unsafe
+            {
+                fixed (double* pCursorPosition = &outCursorPosition)
+                fixed (int* pStatus = &outStatus)
+                {
+                    *pCursorPosition = -1000000;
+                    *pStatus = (int)AudioTrackGetCurrentPositionResult.AudioTrackGetCurrentPositionResult_ErrorUnknown;
+                    return AudioSyncReferenceGetCursorPosition(audioSyncReferenceId, (IntPtr)pCursorPosition, (IntPtr)pStatus);
+                }
+            }
         }
 
         internal static void AudioSyncReferenceDestroy(ulong audioSyncReferenceId)

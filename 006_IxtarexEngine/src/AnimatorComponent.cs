@@ -7,7 +7,7 @@ using Ixtarex.Collections;
 using Ixtarex.ComponentModel;
 using Ixtarex.Templates;
 using Ixtarex.Util;
-using static Ixtarex.Util.GameApplication;
+using static Ixtarex.Engine.GameApplication;
 using System.ComponentModel;
 using Ixtarex.Aspects;
 
@@ -84,7 +84,7 @@ namespace Ixtarex.Engine
                     // An empty or null path is let through without a file check. It still reaches
                     // LoadDatabase_private and then clears the context, because UpdateRootContext
                     // finds no database.
-                    if (!string.IsNullOrEmpty(databasePath) && !Ixtarex.FileIO.GlfStream.Exists(databasePath))
+                    if (!string.IsNullOrEmpty(databasePath) && !GlfStream.Exists(databasePath))
                     {
                         throw new System.IO.FileNotFoundException(databasePath);
                     }
@@ -211,8 +211,8 @@ namespace Ixtarex.Engine
         /// </summary>
         private string ConvertToString(IntPtr ptr)
         {
-            var ret = Ixtarex.Logic.MoreMarshal.NativeStringToString(ptr);
-            Ixtarex.Logic.MoreMarshal.DestroyNativeString(ptr);
+            var ret = MoreMarshal.NativeStringToString(ptr);
+            MoreMarshal.DestroyNativeString(ptr);
             return ret;
         }
 
@@ -294,8 +294,8 @@ namespace Ixtarex.Engine
                 // The native string is freed right after copying, the same pattern as
                 // ConvertToString.
                 var nativeString = CurrentStates_private;
-                var currStates = Ixtarex.Logic.MoreMarshal.NativeStringToString(nativeString);
-                Ixtarex.Logic.MoreMarshal.DestroyNativeString(nativeString);
+                var currStates = MoreMarshal.NativeStringToString(nativeString);
+                MoreMarshal.DestroyNativeString(nativeString);
                 return currStates;
             }
         }

@@ -6,6 +6,7 @@ using Ixtarex.Collections;
 using Ixtarex.ComponentModel;
 using Ixtarex.Util;
 using Ixtarex.Aspects;
+using Ixtarex.Templates;
 
 namespace Ixtarex.Engine
 {

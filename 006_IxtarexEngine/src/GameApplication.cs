@@ -18,7 +18,6 @@ using Ixtarex.Engine.Glitch;
 using Ixtarex.Engine.Library;
 using Ixtarex.GAP.Utility;
 using Ixtarex.Logs;
-using Ixtarex.Math;
 using Ixtarex.Plugin;
 using Ixtarex.Sequences;
 using Ixtarex.Templates;

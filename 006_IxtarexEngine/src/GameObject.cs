@@ -17,7 +17,7 @@ using Ixtarex.Util;
 namespace Ixtarex.Engine
 {
     [Scriptable, FastAccess]
-    public unsafe partial class GameObject : IDisposable, INativeReference, IGameNode, ITemplatable, IVolatileObject, IEngineFriendObject,
+    public partial class GameObject : IDisposable, INativeReference, IGameNode, ITemplatable, IVolatileObject, IEngineFriendObject,
         IGameObjectCollectionObserver,
         IComponentCollectionObserver,
         ITraversable<GameObject>,
@@ -280,7 +280,7 @@ namespace Ixtarex.Engine
             return GameObject_IsEnabled_private(((INativeReference)this).Self);
         }
 
-        public Vector3 ObjectToWorld(Vector3 vector3)
+        public unsafe Vector3 ObjectToWorld(Vector3 vector3)
         {
             Vector3 ret = new Vector3();
 
@@ -298,7 +298,7 @@ namespace Ixtarex.Engine
             GameObject_RotateObjectToWorld_private(((INativeReference)this).Self, vectors, count);
         }
 
-        public Vector3 WorldToObject(Vector3 vector3)
+        public unsafe Vector3 WorldToObject(Vector3 vector3)
         {
             Vector3 ret = new Vector3();
 
@@ -306,7 +306,7 @@ namespace Ixtarex.Engine
             return ret;
         }
 
-        public Vector3 RotateObjectToWorld(Vector3 vector3)
+        public unsafe Vector3 RotateObjectToWorld(Vector3 vector3)
         {
             Vector3 ret = new Vector3();
 
@@ -314,7 +314,7 @@ namespace Ixtarex.Engine
             return ret;
         }
 
-        public Vector3 RotateWorldToObject(Vector3 vector3)
+        public unsafe Vector3 RotateWorldToObject(Vector3 vector3)
         {
             Vector3 ret = new Vector3();
 
@@ -358,7 +358,7 @@ namespace Ixtarex.Engine
             }
         }
 
-		protected Vector3 LocalPosition_private
+		protected unsafe Vector3 LocalPosition_private
 		{
 			get
             {
@@ -373,7 +373,7 @@ namespace Ixtarex.Engine
 			}
 		}
 
-		protected Quaternion LocalRotation_private
+		protected unsafe Quaternion LocalRotation_private
 		{
 			get
             {
@@ -388,7 +388,7 @@ namespace Ixtarex.Engine
 			}
 		}
 
-		protected Vector3 LocalScale_private
+		protected unsafe Vector3 LocalScale_private
 		{
 			get
             {
@@ -403,7 +403,7 @@ namespace Ixtarex.Engine
 			}
 		}
 
-		protected Vector3 WorldPosition_private
+		protected unsafe Vector3 WorldPosition_private
 		{
 			get
             {
@@ -418,7 +418,7 @@ namespace Ixtarex.Engine
 			}
 		}
 
-		protected Vector3 WorldScale_private
+		protected unsafe Vector3 WorldScale_private
 		{
 			get
             {
@@ -433,7 +433,7 @@ namespace Ixtarex.Engine
 			}
 		}
 
-		protected Quaternion WorldRotation_private
+		protected unsafe Quaternion WorldRotation_private
 		{
 			get
             {
@@ -1011,7 +1011,7 @@ namespace Ixtarex.Engine
 		/// <param name="args">Any number of parameters to help constructing the component.</param>
 		public Component AddComponent(Type type, params object[] args)
 		{
-			var headless = (World != null && World.Headless) || GameApplication.Instance.Args.Headless;
+			var headless = (World != null && World.Headless) || GameApplication.Instance?.Args?.Headless == true;
 			return AddComponent(type, headless, args);
 		}
 
@@ -1057,7 +1057,7 @@ namespace Ixtarex.Engine
 		{
 			if (context == null)
 				context = world.CreateTemplateContext();
-			var headless = (World != null && World.Headless) || GameApplication.Instance.Args.Headless;
+			var headless = (World != null && World.Headless) || GameApplication.Instance?.Args?.Headless == true;
 			context.PushInstance(this);
 			return (Component)template.ToObject(null, context);
 		}
@@ -2041,7 +2041,7 @@ namespace Ixtarex.Engine
 		/// The array is pinned once and transformed in place: object to world here, then world to
 		/// the target's object space.
 		/// </summary>
-		public void ObjectToObject(GameObject targetSpace, Vector3[] vectors)
+		public unsafe void ObjectToObject(GameObject targetSpace, Vector3[] vectors)
 		{
 			fixed (Vector3* pointer = vectors)
 			{
@@ -2050,7 +2050,7 @@ namespace Ixtarex.Engine
 			}
 		}
 
-		public void ObjectToWorld(Vector3[] vectors)
+		public unsafe void ObjectToWorld(Vector3[] vectors)
 		{
 			fixed (Vector3* pointer = vectors)
 			{
@@ -2058,7 +2058,7 @@ namespace Ixtarex.Engine
 			}
 		}
 
-		public void RotateObjectToWorld(Vector3[] vectors)
+		public unsafe void RotateObjectToWorld(Vector3[] vectors)
 		{
 			fixed (Vector3* pointer = vectors)
 			{
@@ -2066,7 +2066,7 @@ namespace Ixtarex.Engine
 			}
 		}
 
-		public void WorldToObject(Vector3[] vectors)
+		public unsafe void WorldToObject(Vector3[] vectors)
 		{
 			fixed (Vector3* pointer = vectors)
 			{

@@ -1,7 +1,6 @@
 using System;
 using System.Runtime.InteropServices;
 using Ixtarex.Templates;
-using Ixtarex.Math;
 using glitch.ps3;
 
 namespace Ixtarex.Engine

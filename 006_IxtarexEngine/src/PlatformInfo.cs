@@ -638,6 +638,16 @@ namespace Ixtarex.Engine
 			return PlatformInfo.PlatformInfo_GetSafeAreaInsets_private(result);
 		}
 
+		public static unsafe SafeAreaInsets GetSafeAreaInsets()
+		{
+			int* values = stackalloc int[4];
+			if (!GetSafeAreaInsets_private(new IntPtr(values)))
+				return new SafeAreaInsets(0, 0, 0, 0);
+			return new SafeAreaInsets(values[0], values[1], values[2], values[3]);
+		}
+
+		public static string AllGlfInfo => "";
+
 		public static string GetHDIDFV()
 		{
 			return (string)UTF8StringMarshaler.GetInstance("empty").MarshalNativeToManaged(PlatformInfo.PlatformInfo_GetHDIDFV());

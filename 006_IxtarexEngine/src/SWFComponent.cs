@@ -563,7 +563,7 @@ namespace Ixtarex.Engine
 				if (touchEvent.type == InputManager.InputEventType.Touchpad_Moved && topMost != oldTopMost)
 				{
 
-					if(PlatformInfo.CurrentPlatform == Ixtarex.PlatformInfo.PlatformType.UWP)
+					if(PlatformInfo.CurrentPlatform == PlatformInfo.PlatformType.UWP)
 					{
 						return;
 					}

@@ -222,7 +222,7 @@ namespace Ixtarex.Engine
         /// never valid.
         /// </summary>
         public bool IsPathValid =>
-            ((!string.IsNullOrEmpty(this.SequencePath) && File.Exists(Path.GetFullPath(Path.Combine(GameApplication.Instance.DataPath, this.SequencePath)))) ? true : false);
+            ((!string.IsNullOrEmpty(this.SequencePath) && File.Exists(System.IO.Path.GetFullPath(System.IO.Path.Combine(GameApplication.Instance.DataPath, this.SequencePath)))) ? true : false);
 
         [RequireFastAccess(FastAccessType.PresentationLayer), FileName("Sequence", "*.seq", UpdateOnTextChange=true)]
         public virtual string SequencePath
@@ -312,7 +312,7 @@ namespace Ixtarex.Engine
                 XDocument xml = sequenceCache.GetXml(this.SequencePath, replaceSequenceCache);
                 if (xml != null)
                 {
-                    string fullPath = Path.GetFullPath(Path.Combine(GameApplication.Instance.DataPath, this.SequencePath));
+                    string fullPath = System.IO.Path.GetFullPath(System.IO.Path.Combine(GameApplication.Instance.DataPath, this.SequencePath));
                     this.sequence = SequenceLoader.FromXml(xml, null, true, false, false, true, fullPath, this);
                 }
             }

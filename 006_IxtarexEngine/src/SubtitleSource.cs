@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using Ixtarex.Util;
 using SubtitlesParser.Classes;
 using SubtitlesParser.Classes.Parsers;
 

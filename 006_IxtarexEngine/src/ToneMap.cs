@@ -335,7 +335,7 @@ namespace Ixtarex.Engine
 
         private Time GetTime()
         {
-            if (World.PlayMode == WorldPlayMode.NotPlaying)
+            if (World.PlayMode == PlayMode.NotPlaying)
                 return World.DeltaTime;
             else
                 return GameApplication.Instance.ApplicationDeltaTime;

@@ -1,4 +1,3 @@
-using Ixtarex.Engine.Templates;
 using Ixtarex.Util;
 using Newtonsoft.Json;
 

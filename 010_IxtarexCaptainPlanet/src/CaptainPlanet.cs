@@ -884,7 +884,7 @@ namespace Ixtarex.CaptainPlanet
             {
                 gameOptionsPath = "Config/GameOptions_android.json";
             }
-            else if (PlatformInfo.CurrentPlatform == PlatformInfo.PlatformType.Windows)
+            else if (PlatformInfo.CurrentPlatform == PlatformInfo.PlatformType.Win32)
             {
                 gameOptionsPath = "Config/GameOptions_windows.json";
             }

@@ -10,7 +10,7 @@ namespace Ixtarex.CaptainPlanet
 	/// Editor settings for login, CRM, analytics, game options and ad network IDs.
 	/// </summary>
 	[Component("CaptainPlanet/CaptainPlanetSettingsComponent", true)]
-	public class CaptainPlanetSettingsComponent : Component
+	public class CaptainPlanetSettingsComponent : Ixtarex.Engine.Component
 	{
 		// Gaia
 		[Category("Gaia"), AllowNull(false)]

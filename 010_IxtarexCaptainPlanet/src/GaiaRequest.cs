@@ -10,6 +10,8 @@ namespace Ixtarex.CaptainPlanet
 	/// </summary>
 	public class GaiaRequest
 	{
+		public static class GaiaResponse { public const int NONE = 0; }
+
 		public int ResponseCode { get; private set; }
 		public string Response { get; private set; }
 

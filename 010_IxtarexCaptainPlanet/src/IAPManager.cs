@@ -341,7 +341,7 @@ namespace Ixtarex.CaptainPlanet
                     if (t.Result.ResponseCode == GaiaRequest.GaiaResponse.NONE)
                     {
                         //now set the background as the splashscreen
-                        var contentFile = GaiaAsync.GetIrisAssetsPath(item.Background);
+                        var contentFile = GaiaAsync.GetIrisAssetsPath(item.Background, false);
                         // Example: "bg.data" becomes "bg", so the extracted PNG sits next to the
                         // archive under the name without the extension.
                         var outputFile = contentFile.Replace(".data", "");

@@ -33,7 +33,7 @@ namespace Ixtarex.Firebase.App
 			}
 		}
 		
-		public bool IsInitialized(string name)
+		public bool IsInitialized(string name = null)
 		{
 			// Also reports true for an app that exists only on the native side and has not been
 			// wrapped yet.

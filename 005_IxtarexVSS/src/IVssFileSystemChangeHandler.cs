@@ -1,0 +1,11 @@
+using System.IO;
+
+namespace Ixtarex.VSS
+{
+    public interface IVssFileSystemChangeHandler
+    {
+        void OnChanged(FileSystemEventArgs e);
+        void OnRenamed(RenamedEventArgs e);
+        void OnError(ErrorEventArgs e);
+    }
+}

@@ -1,0 +1,62 @@
+// Console host: plays the native host's part (creates the application, drives its frames through the nativeengine stand-in, destroys it).
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using System.Runtime.InteropServices;
+using Ixtarex.Engine;
+
+namespace Host
+{
+	static class Program
+	{
+		const double kDeltaTime = 1.0 / 60.0;
+
+		[DllImport("nativeengine", CallingConvention = CallingConvention.Cdecl)]
+		[return: MarshalAs(UnmanagedType.U1)]
+		static extern bool NativeHost_Tick(double frameTime, double dt);
+
+		[DllImport("nativeengine", CallingConvention = CallingConvention.Cdecl)]
+		[return: MarshalAs(UnmanagedType.U1)]
+		static extern bool NativeHost_QuitRequested();
+
+		static int Main(string[] args)
+		{
+			// --frames N is the host's own option; everything else goes to the application. Without it the host runs
+			// until the game asks to quit (PlatformInfo.Exit) or Ctrl+C.
+			int frames = -1;
+			var appArgs = new List<string>();
+			for (int i = 0; i < args.Length; i++) {
+				if (args[i] == "--frames" && i + 1 < args.Length)
+					frames = int.Parse(args[++i]);
+				else
+					appArgs.Add(args[i]);
+			}
+			bool stop = false;
+			Console.CancelKeyPress += (s, e) => { e.Cancel = true; stop = true; };
+
+			var app = GameApplication.Create(GameApplication.Arguments.FromString(string.Join(" ", appArgs)));
+
+			var systems = (IEnumerable<ISystem>)typeof(GameApplication).GetField("systems", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(app);
+			Console.WriteLine("Systems:");
+			foreach (var system in systems)
+				Console.WriteLine("  " + system.GetType().FullName);
+
+			int run = 0, failed = 0;
+			for (; (frames < 0 || run < frames) && !stop && !NativeHost_QuitRequested(); run++) {
+				if (!NativeHost_Tick(run * kDeltaTime, kDeltaTime))
+					failed++;
+			}
+
+			Console.WriteLine("Worlds:");
+			for (int i = 0; i < app.Worlds.Count; i++)
+				Console.WriteLine($"  #{i} {app.Worlds[i].PlayMode}{(app.Worlds[i] == app.World ? " (active)" : "")}");
+			Console.WriteLine($"Frames: {run} (native frame counter {app.FrameCounter}, {failed} ended by an exception), world time {run * kDeltaTime:0.###} s, application time {app.ApplicationTime}");
+			if (NativeHost_QuitRequested())
+				Console.WriteLine("The game asked to quit.");
+
+			GameApplication.Destroy();
+			return 0;
+		}
+	}
+}

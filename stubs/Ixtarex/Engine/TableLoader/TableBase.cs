@@ -1,0 +1,101 @@
+// Stand-in for the Ixtarex engine's table loader types (native engine library absent).
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Reflection;
+
+namespace Ixtarex.Engine.TableLoader
+{
+	public interface GenericElement<T>
+	{
+		T Id { get; }
+	}
+
+	public class TableBase
+	{
+		public TableBase() : this(false) { }
+
+		public TableBase(bool typed) { }
+
+		public virtual int GetElementTypeColumnIndex(Database.Table table) => -1;
+
+		public virtual Type GetElementType(string typeName) => null;
+
+		public virtual void AddElement(object element) { }
+
+		public virtual void Clear() { }
+
+		internal void Load(Database.Table table)
+		{
+			Clear();
+			var typeColumn = GetElementTypeColumnIndex(table);
+			foreach (var row in table.Rows)
+			{
+				var typeName = typeColumn >= 0 && typeColumn < row.Length ? row[typeColumn]?.ToString() : null;
+				var type = GetElementType(string.IsNullOrEmpty(typeName) ? null : typeName);
+				if (type == null)
+					continue;
+				var element = Activator.CreateInstance(type, true);
+				for (int i = 0; i < table.Columns.Count && i < row.Length; i++)
+					SetMember(element, table.Columns[i], row[i]);
+				AddElement(element);
+			}
+		}
+
+		private static void SetMember(object element, string name, object value)
+		{
+			const BindingFlags flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.IgnoreCase;
+			var type = element.GetType();
+			var property = type.GetProperty(name, flags);
+			if (property != null && property.CanWrite)
+			{
+				property.SetValue(element, ConvertValue(value, property.PropertyType));
+				return;
+			}
+			var field = type.GetField(name, flags);
+			field?.SetValue(element, ConvertValue(value, field.FieldType));
+		}
+
+		private static object ConvertValue(object value, Type type)
+		{
+			var target = Nullable.GetUnderlyingType(type) ?? type;
+			if (value == null || value is string s && s.Length == 0 && target != typeof(string))
+				return type.IsValueType && Nullable.GetUnderlyingType(type) == null ? Activator.CreateInstance(type) : null;
+			if (target.IsInstanceOfType(value))
+				return value;
+			if (target.IsEnum)
+				return Enum.Parse(target, value.ToString(), true);
+			if (target == typeof(bool) && value is string b)
+				return b == "1" || b.Equals("true", StringComparison.OrdinalIgnoreCase);
+			return Convert.ChangeType(value, target, CultureInfo.InvariantCulture);
+		}
+	}
+
+	public class GenericListTable<T> : TableBase
+	{
+		public List<T> Table { get; } = new List<T>();
+
+		public override Type GetElementType(string typeName) => typeof(T);
+
+		public override void AddElement(object element) => Table.Add((T)element);
+
+		public override void Clear() => Table.Clear();
+	}
+
+	public class GenericTable<K, V> : TableBase
+	{
+		public Dictionary<K, V> Table { get; } = new Dictionary<K, V>();
+
+		public override Type GetElementType(string typeName) => typeof(V);
+
+		public override void AddElement(object element)
+		{
+			var value = (V)element;
+			var id = value is GenericElement<K> keyed ? keyed.Id : (K)element.GetType().GetProperty("Id")?.GetValue(element);
+			if (id != null)
+				Table[id] = value;
+		}
+
+		public override void Clear() => Table.Clear();
+	}
+}

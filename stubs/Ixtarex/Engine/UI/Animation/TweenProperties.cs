@@ -1,0 +1,37 @@
+// Stand-in for the Ixtarex engine's tween settings bag.
+using System;
+
+namespace Ixtarex.Engine.UI.Animation
+{
+	public class TweenProperties
+	{
+		public TweenProperties() { }
+
+		public TweenProperties(object toValues, float delay = 0f, Tween.EaseDelegate ease = null)
+		{
+			ToValues = toValues;
+			Delay = delay;
+			Ease = ease;
+		}
+
+		public TweenProperties(Tween.EaseDelegate ease)
+		{
+			Ease = ease;
+		}
+
+		public object ToValues { get; set; }
+		public object To { get { return ToValues; } set { ToValues = value; } }
+		public object FromValues { get; set; }
+		public object From { get { return FromValues; } set { FromValues = value; } }
+		public float Delay { get; set; }
+		public Tween.EaseDelegate Ease { get; set; }
+		public Action<object> OnStart { get; set; }
+		public object OnStartParam { get; set; }
+		public Action<object> OnUpdate { get; set; }
+		public object OnUpdateParam { get; set; }
+		public Action<object> OnComplete { get; set; }
+		public object OnCompleteParam { get; set; }
+		public bool Yoyo { get; set; }
+		public int Repeat { get; set; }
+	}
+}

@@ -1,0 +1,70 @@
+// Stand-in for the Ixtarex engine's Menu (a screen or popup managed by a MenuStack).
+using System;
+using System.Threading.Tasks;
+using Ixtarex.Aspects;
+using Ixtarex.Engine.UI.Layout;
+
+namespace Ixtarex.Engine.UI.Controls
+{
+	public class Menu : Control
+	{
+		private bool initialized;
+
+		public Menu()
+		{
+			AddedToStage += OnAddedToStage;
+			RemovedFromStage += OnRemovedFromStage;
+		}
+
+		public bool IsKeepingBelowVisible { get; set; }
+		public bool SingleInstance { get; set; } = true;
+		public bool SingleInstanceOnTop { get; set; }
+		public HorizontalAnchor HAnchor { get; set; }
+		public VerticalAnchor VAnchor { get; set; }
+		public float VSpacing { get; set; }
+		public float HSpacing { get; set; }
+		public MenuStack MenuStack { get; internal set; }
+
+		internal void EnsureInit()
+		{
+			if (initialized) return;
+			initialized = true;
+			ChildrenInit();
+			Init();
+		}
+
+		public virtual void ChildrenInit() { }
+		public virtual void Init() { }
+		public virtual void AddFocusedListeners() { }
+		public virtual void RemoveFocusedListeners() { }
+
+		public virtual void OnAddedToStack(ViewsStackActionArgs<Menu> actionArgs) { }
+		public virtual void OnRemovedFromStack(ViewsStackActionArgs<Menu> actionArgs) { }
+		public virtual void OnFocusIn(ViewsStackActionArgs<Menu> actionArgs) { AddFocusedListeners(); }
+		public virtual void OnFocusOut(ViewsStackActionArgs<Menu> actionArgs) { RemoveFocusedListeners(); }
+
+		protected virtual void OnAddedToStage(object sender, EventArgs e)
+		{
+			Stage.StageResized += OnResize;
+			OnResize(this, EventArgs.Empty);
+		}
+
+		protected virtual void OnRemovedFromStage(object sender, EventArgs e)
+		{
+			if (Stage != null) Stage.StageResized -= OnResize;
+		}
+
+		protected virtual void OnResize(object sender, EventArgs e) { UpdateLayout(); }
+
+		public Task PushScreenWithBlurAsync(Menu menu)
+		{
+			MenuStack?.Push(menu);
+			return Task.CompletedTask;
+		}
+
+		protected static int geh(FastTokenKey fastTokenKey, int level) { return -1; }
+		protected static int GetTokenIndex(FastTokenKey fastTokenKey, int level) { return -1; }
+		protected static int GetFastAccessToken(FastTokenKey fastTokenKey, int level) { return -1; }
+		protected static new int GetFastToken(FastTokenKey fastTokenKey, int level) { return -1; }
+	}
+}

@@ -1,0 +1,145 @@
+// Stand-in for the Ixtarex engine's stack of menus: the top menu has focus, menus below are hidden unless kept visible.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Ixtarex.Engine.UI.Flash.Display;
+
+namespace Ixtarex.Engine.UI.Controls
+{
+	public enum StackAction { Push, Pop, Remove, Switch }
+
+	public class ViewsStackActionArgs<T> : EventArgs
+	{
+		public ViewsStackActionArgs(T target, StackAction action) { Target = target; Action = action; }
+
+		public T Target { get; }
+		public StackAction Action { get; }
+	}
+
+	public class MenuEventArgs : EventArgs
+	{
+		public MenuEventArgs(Menu menu, StackAction action) { Menu = menu; Action = action; }
+
+		public Menu Menu { get; }
+		public StackAction Action { get; }
+	}
+
+	public class MenuStack
+	{
+		private readonly List<Menu> stack = new List<Menu>();
+		private readonly Dictionary<Type, DisplayObjectContainer> layers = new Dictionary<Type, DisplayObjectContainer>();
+
+		public event EventHandler<MenuEventArgs> StackChanged;
+
+		public Menu Top { get { return stack.Count > 0 ? stack[stack.Count - 1] : null; } }
+		public int Count { get { return stack.Count; } }
+		public IReadOnlyList<Menu> Menus { get { return stack; } }
+
+		public void RegisterMenuType(Type menuType, DisplayObjectContainer layer) { layers[menuType] = layer; }
+
+		public bool Contains(Menu menu) { return stack.Contains(menu); }
+		public bool Contains(Type menuType) { return stack.Any(menuType.IsInstanceOfType); }
+
+		public Menu GetMenuByType(Type menuType) { return stack.LastOrDefault(menuType.IsInstanceOfType); }
+		public T GetMenuByType<T>() where T : Menu { return (T)GetMenuByType(typeof(T)); }
+
+		public Menu Push(Type menuType)
+		{
+			var existing = GetMenuByType(menuType);
+			if (existing != null && existing.SingleInstance)
+			{
+				if (existing != Top) { Remove(existing); Push(existing); }
+				return existing;
+			}
+			var menu = (Menu)Activator.CreateInstance(menuType);
+			Push(menu);
+			return menu;
+		}
+
+		public Menu Push(Menu menu)
+		{
+			if (menu == null) return null;
+			if (stack.Contains(menu)) Remove(menu);
+			var previous = Top;
+			var args = new ViewsStackActionArgs<Menu>(menu, StackAction.Push);
+			if (previous != null)
+			{
+				previous.OnFocusOut(args);
+				if (!menu.IsKeepingBelowVisible) previous.Visible = false;
+			}
+			stack.Add(menu);
+			menu.MenuStack = this;
+			menu.EnsureInit();
+			menu.Visible = true;
+			LayerFor(menu)?.AddChild(menu);
+			menu.OnAddedToStack(args);
+			menu.OnFocusIn(args);
+			StackChanged?.Invoke(this, new MenuEventArgs(menu, StackAction.Push));
+			return menu;
+		}
+
+		public Menu Pop()
+		{
+			var top = Top;
+			if (top != null) Remove(top, StackAction.Pop);
+			return top;
+		}
+
+		public void Remove(Menu menu) { Remove(menu, StackAction.Remove); }
+
+		private void Remove(Menu menu, StackAction action)
+		{
+			int index = stack.IndexOf(menu);
+			if (index < 0) return;
+			bool wasTop = menu == Top;
+			var args = new ViewsStackActionArgs<Menu>(menu, action);
+			if (wasTop) menu.OnFocusOut(args);
+			stack.RemoveAt(index);
+			menu.OnRemovedFromStack(args);
+			menu.Parent?.RemoveChild(menu);
+			menu.MenuStack = null;
+			if (wasTop && Top != null)
+			{
+				for (int i = stack.Count - 1; i >= 0; i--)
+				{
+					stack[i].Visible = true;
+					if (!stack[i].IsKeepingBelowVisible) break;
+				}
+				Top.OnFocusIn(args);
+			}
+			StackChanged?.Invoke(this, new MenuEventArgs(menu, action));
+		}
+
+		public Menu Switch(Menu menu)
+		{
+			var top = Top;
+			if (top != null) Remove(top, StackAction.Switch);
+			return Push(menu);
+		}
+
+		public Menu Switch(Type menuType)
+		{
+			var top = Top;
+			if (top != null) Remove(top, StackAction.Switch);
+			return Push(menuType);
+		}
+
+		public void PopAllAbove(Menu menu)
+		{
+			while (Top != null && Top != menu && stack.Contains(menu)) Pop();
+		}
+
+		public void PopAllAbove(Type menuType)
+		{
+			var menu = GetMenuByType(menuType);
+			if (menu != null) PopAllAbove(menu);
+		}
+
+		private DisplayObjectContainer LayerFor(Menu menu)
+		{
+			for (var t = menu.GetType(); t != null; t = t.BaseType)
+				if (layers.TryGetValue(t, out var layer)) return layer;
+			return layers.Values.FirstOrDefault();
+		}
+	}
+}

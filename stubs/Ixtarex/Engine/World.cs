@@ -1,0 +1,462 @@
+// Stand-in for the Ixtarex engine's World (native engine library absent).
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Runtime.InteropServices;
+using System.Threading;
+using System.Threading.Tasks;
+using Ixtarex.Templates;
+
+namespace Ixtarex.Engine
+{
+	public class World : INativeReference, IDisposable, IRoutedEventNode
+	{
+		public enum RenderLayer
+		{
+			Background,
+			MainView,
+			Deferred,
+			PostProcessSetup,
+			PostProcess,
+			Custom,
+			Increment,
+			Decrement,
+			CutoutIncrement,
+			CutoutDecrement,
+			GreyoutIncrement,
+			GreyoutDecrement,
+			GreyoutCutoutIncrement,
+			GreyoutCutoutDecrement,
+			RevealingIncrement,
+			RevealingDecrement,
+			TordenixSuperUI,
+		}
+
+		public class LoadingEventArgs : EventArgs
+		{
+			public LoadingEventArgs(string path)
+			{
+				Path = path;
+			}
+
+			public string Path { get; }
+		}
+
+		public delegate void ResumeDelegate();
+
+		private IntPtr self;
+		private PlayMode playMode = PlayMode.Playing;
+		private double totalSeconds;
+		private readonly List<Component> activeComponents = new List<Component>();
+		private readonly HashSet<Component> activeSet = new HashSet<Component>();
+		private readonly Dictionary<Type, ComponentGroup> groups = new Dictionary<Type, ComponentGroup>();
+		private readonly Dictionary<Type, Component> globalComponents = new Dictionary<Type, Component>();
+		private readonly Dictionary<TObject, GameObjectPool> pools = new Dictionary<TObject, GameObjectPool>();
+		private readonly List<TaskCompletionSource<bool>> nextFrameWaiters = new List<TaskCompletionSource<bool>>();
+		private CancellationTokenSource levelCancellation = new CancellationTokenSource();
+		private ResumeDelegate resumeDelegate;
+		private RoutedEventNodeHandlers routedHandlers;
+
+		static World()
+		{
+			TemplateActivator.RegisterConverter(new GameObjectConverter());
+			TemplateActivator.RegisterConverter(new ComponentConverter());
+		}
+
+		public World(bool headless) : this(headless, false, false)
+		{
+		}
+
+		public World(bool headless, bool isMainWorld, bool server)
+		{
+			Headless = headless;
+			Server = server;
+			self = Marshal.AllocHGlobal(16);
+			Root = GameObject.Create(this, null, default(IntPtr), null, "Root", null, null, CreateOptions.SuspendCreate);
+			Root.IsSceneRoot = true;
+			Started = true;
+			Root.FinishCreate();
+			WorldComponents = Root.AddGameObject(null, "WorldComponents");
+			LevelComponents = Root.AddGameObject(null, "LevelComponents");
+		}
+
+		IntPtr INativeReference.Self
+		{
+			get
+			{
+				if (self == IntPtr.Zero)
+					throw new ObjectDisposedException("Object World is disposed.");
+				return self;
+			}
+		}
+
+		public bool Headless { get; }
+		public bool Server { get; }
+		public bool Started { get; private set; }
+		public bool Disposed { get; private set; }
+		public bool IsRunning => Started && !Disposed && playMode != PlayMode.Loading && playMode != PlayMode.PlayingPaused;
+
+		public GameObject Root { get; }
+		public GameObject WorldComponents { get; }
+		public GameObject LevelComponents { get; private set; }
+		public CameraComponent MainCamera { get; set; }
+		public string CurrentLevelPath { get; private set; }
+
+		public GameSynchronizationContext Context { get; } = new GameSynchronizationContext();
+		public GameSynchronizationContext RenderContext { get; } = new GameSynchronizationContext();
+
+		public Time TotalTime { get; private set; } = Time.Zero;
+		public Time DeltaTime { get; private set; } = Time.Zero;
+		public int TotalFrames { get; private set; }
+		public RenderInfo RenderInfo { get; set; }
+		public CancellationToken LevelCancellationToken => levelCancellation.Token;
+
+		public PlayMode PlayMode
+		{
+			get => playMode;
+			set
+			{
+				if (playMode == value)
+					return;
+				playMode = value;
+				PlayModeChanged?.Invoke(this, new PlayModeChangedEventArgs(value));
+			}
+		}
+
+		public event EventHandler<PlayModeChangedEventArgs> PlayModeChanged;
+		public event EventHandler<LoadingEventArgs> LoadingScene;
+		public event EventHandler<LoadingEventArgs> LoadedScene;
+		public event Action AppFocusGained;
+		public event Action AppResumed;
+		public static event Action<int> BeginRenderLayer;
+		public static event Action<int> EndRenderLayer;
+		public event ComponentItemDelegate AnyComponentAdded;
+		public event ComponentItemDelegate AnyComponentRemoved;
+		public event ComponentItemDelegate BeforeAnyComponentRemoved;
+		public event ChildItemDelegate AnyObjectAdded;
+		public event ChildItemDelegate AnyObjectRemoved;
+
+		internal void RaiseAppFocusGained() => AppFocusGained?.Invoke();
+		internal void RaiseAppResumed() => AppResumed?.Invoke();
+
+		#region Components
+		internal void ComponentActivated(Component component)
+		{
+			if (!activeSet.Add(component))
+				return;
+			activeComponents.Add(component);
+			foreach (var group in groups.Values.ToArray())
+				if (group.Type.IsInstanceOfType(component))
+					group.Add(component);
+		}
+
+		internal void ComponentDeactivated(Component component)
+		{
+			if (!activeSet.Remove(component))
+				return;
+			activeComponents.Remove(component);
+			foreach (var group in groups.Values.ToArray())
+				if (group.Type.IsInstanceOfType(component))
+					group.Remove(component);
+		}
+
+		public IEnumerable<T> EnumerateActiveComponents<T>(ComponentGroupOptions options = ComponentGroupOptions.Default) where T : class
+		{
+			foreach (var component in activeComponents.ToArray())
+			{
+				if (!component.Active)
+					continue;
+				if ((options & ComponentGroupOptions.OnlyRunning) != 0 && !component.Started)
+					continue;
+				if (component is T t)
+					yield return t;
+			}
+		}
+
+		public ComponentGroup<T> GetGroup<T>() where T : class => (ComponentGroup<T>)GetGroup(typeof(T));
+
+		public ComponentGroup GetGroup(Type type)
+		{
+			if (!groups.TryGetValue(type, out var group))
+			{
+				group = (ComponentGroup)Activator.CreateInstance(typeof(ComponentGroup<>).MakeGenericType(type), true);
+				foreach (var component in activeComponents)
+					if (type.IsInstanceOfType(component))
+						group.Add(component);
+				groups[type] = group;
+			}
+			return group;
+		}
+
+		public T GetGlobalComponent<T>() where T : class => (T)(object)GetGlobalComponent(typeof(T));
+
+		public Component GetGlobalComponent(Type type)
+		{
+			if (globalComponents.TryGetValue(type, out var existing) && !existing.Destroyed)
+				return existing;
+			globalComponents.Remove(type);
+			var found = Root.AllComponents.FirstOrDefault(c => type.IsInstanceOfType(c) && !c.Destroyed);
+			if (found == null && typeof(Component).IsAssignableFrom(type) && !type.IsAbstract && !type.ContainsGenericParameters && !Disposed)
+				found = WorldComponents.AddComponent(type);
+			if (found != null)
+				globalComponents[type] = found;
+			return found;
+		}
+
+		public T GetApplicationSystem<T>() where T : ISystem => GameApplication.Instance != null ? GameApplication.Instance.GetSystem<T>() : default(T);
+
+		public LocalStorageComponent GetLocalStorage() => GetGlobalComponent<LocalStorageComponent>();
+		public LocalizationFormatterComponent GetLocalizationFormatter() => GetGlobalComponent<LocalizationFormatterComponent>();
+		public BasePhysics GetPhysics() => EnumerateActiveComponents<BasePhysics>().FirstOrDefault() ?? Root.AllComponents.OfType<BasePhysics>().FirstOrDefault();
+		public IVisibilityManager GetVisibilityManager() => Root.AllComponents.OfType<IVisibilityManager>().FirstOrDefault();
+		public IDataProvider GetDataProvider() => Root.AllComponents.OfType<IDataProvider>().FirstOrDefault();
+
+		internal void OnAnyComponentAdded(ComponentListItemArgs args)
+		{
+			args.Component.UpdateActive();
+			AnyComponentAdded?.Invoke(args);
+		}
+
+		internal void OnAnyComponentRemoved(ComponentListItemArgs args)
+		{
+			if (args.Component != null)
+				ComponentDeactivated(args.Component);
+			AnyComponentRemoved?.Invoke(args);
+		}
+
+		internal void OnBeforeAnyComponentRemoved(ComponentListItemArgs args) => BeforeAnyComponentRemoved?.Invoke(args);
+		internal void OnAnyObjectAdded(GameObjectListItemArgs args) => AnyObjectAdded?.Invoke(args);
+		internal void OnAnyObjectRemoved(GameObjectListItemArgs args) => AnyObjectRemoved?.Invoke(args);
+		#endregion
+
+		#region Objects
+		public object GetValue(string section, string key)
+		{
+			switch (key)
+			{
+				case "UseCapi": return false;
+				case "LoadFromFile": return true;
+				case "GeneratedFilesPath": return "";
+				case "LoadFromPackageDatabase": return false;
+			}
+			return null;
+		}
+
+		public TemplateContext CreateTemplateContext()
+		{
+			var context = new TemplateContext();
+			context["World"] = this;
+			return context;
+		}
+
+		public GameObject CreateObject(TObject template = null, string name = null, Vector3? position = null, Quaternion? rotation = null, CreateOptions options = CreateOptions.None)
+		{
+			return GameObject.Create(this, template, default(IntPtr), Root, name, position, rotation, options);
+		}
+
+		public GameObject CreateObjectFromFile(string path, string name = null, Vector3? position = null, Quaternion? rotation = null, CreateOptions options = CreateOptions.None)
+		{
+			try
+			{
+				return GameObject.CreateFromFile(this, path, Root, name, position, rotation, options);
+			}
+			catch (Exception e) when (!(e is OutOfMemoryException))
+			{
+				Ixtarex.Log.AddEntry(Ixtarex.Logs.LogLevel.Error, $"Could not create object from \"{path}\": {e.Message}", "Engine");
+				return null;
+			}
+		}
+
+		public Task<GameObject> CreateObjectFromFileAsync(string path, string name = null, Vector3? position = null, Quaternion? rotation = null, CreateOptions options = CreateOptions.None,
+			CancellationToken cancellationToken = default(CancellationToken))
+		{
+			return Task.FromResult(CreateObjectFromFile(path, name, position, rotation, options));
+		}
+
+		public GameObject CreateObjectFromStream(Stream stream, string sourceName, string name = null, Vector3? position = null, Quaternion? rotation = null, CreateOptions options = CreateOptions.None)
+		{
+			return GameObject.CreateFromStream(this, stream, sourceName, Root, name, position, rotation, options);
+		}
+
+		public GameObjectPool TryGetGameObjectPool(TObject template)
+		{
+			if (template == null)
+				return null;
+			pools.TryGetValue(template, out var pool);
+			return pool;
+		}
+
+		public GameObjectPool GetGameObjectPool(TObject template)
+		{
+			var pool = TryGetGameObjectPool(template);
+			if (pool == null && template != null)
+				pools[template] = pool = new GameObjectPool(this, template);
+			return pool;
+		}
+		#endregion
+
+		#region Levels
+		public void LoadLevel(LevelArguments arguments)
+		{
+			LoadLevelFromFile(arguments?.Path);
+		}
+
+		public Task LoadLevelFromFile(string path)
+		{
+			var previousMode = playMode == PlayMode.Loading ? PlayMode.Playing : playMode;
+			PlayMode = PlayMode.Loading;
+			LoadingScene?.Invoke(this, new LoadingEventArgs(path));
+			var oldCancellation = levelCancellation;
+			levelCancellation = new CancellationTokenSource();
+			oldCancellation.Cancel();
+			LevelComponents?.Destroy();
+			GameObject level = null;
+			if (!string.IsNullOrEmpty(path))
+			{
+				level = CreateObjectFromFile(path, "LevelComponents");
+				if (level == null)
+					Ixtarex.Log.AddEntry(Ixtarex.Logs.LogLevel.Error, $"Scene \"{path}\" could not be loaded.", "Engine");
+			}
+			LevelComponents = level ?? Root.AddGameObject(null, "LevelComponents");
+			CurrentLevelPath = path;
+			PlayMode = previousMode;
+			LoadedScene?.Invoke(this, new LoadingEventArgs(path));
+			return Task.CompletedTask;
+		}
+		#endregion
+
+		#region Frames
+		public void Update(double dt)
+		{
+			if (Disposed)
+				return;
+			totalSeconds += dt;
+			DeltaTime = Time.FromSeconds((float)dt);
+			TotalTime = Time.FromSeconds((float)totalSeconds);
+			TotalFrames++;
+
+			Context.ExecuteItems();
+
+			var waiters = nextFrameWaiters.ToArray();
+			nextFrameWaiters.Clear();
+			foreach (var waiter in waiters)
+				waiter.TrySetResult(true);
+
+			var paused = playMode == PlayMode.PlayingPaused;
+			var loading = playMode == PlayMode.Loading;
+			var editor = MainLoop.IsEditor && playMode == PlayMode.NotPlaying;
+			var snapshot = activeComponents.ToArray();
+			foreach (var component in snapshot)
+				if (ShouldUpdate(component, paused, loading))
+					RunSafely(editor ? (Action)component.OnEditorUpdate : component.OnUpdate);
+			foreach (var component in snapshot)
+				if (ShouldUpdate(component, paused, loading) && !editor)
+					RunSafely(component.OnPostUpdate);
+			if (!paused && !loading)
+				foreach (var physics in snapshot.OfType<BasePhysics>())
+					if (physics.Active)
+						RunSafely(() => physics.UpdatePhysics((float)dt));
+		}
+
+		private static bool ShouldUpdate(Component component, bool paused, bool loading)
+		{
+			if (!component.Active || !component.Started)
+				return false;
+			if (paused && !component.UpdateOnPause)
+				return false;
+			if (loading && !component.UpdateOnLoad)
+				return false;
+			return true;
+		}
+
+		private static void RunSafely(Action action)
+		{
+			try
+			{
+				action();
+			}
+			catch (Exception e) when (Ixtarex.Util.ExceptionUtil.CanHandleException(e))
+			{
+			}
+		}
+
+		public void SynchronizeTransformations() { }
+
+		public Task WaitNextFrame()
+		{
+			var source = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
+			nextFrameWaiters.Add(source);
+			return source.Task;
+		}
+
+		public async Task WaitUntil(Func<bool> condition)
+		{
+			while (!condition())
+				await WaitNextFrame();
+		}
+
+		public Task<T> RunTask<T>(Func<T> function) => Task.FromResult(function());
+
+		public Task RunTask(Action action)
+		{
+			action();
+			return Task.CompletedTask;
+		}
+
+		public Task<GameObject> RegisterObjectCreationTask(Task<GameObject> task) => task;
+
+		public void Pause() => PlayMode = PlayMode.PlayingPaused;
+
+		public void Unpause()
+		{
+			if (playMode == PlayMode.PlayingPaused)
+				PlayMode = PlayMode.Playing;
+			var resume = resumeDelegate;
+			resumeDelegate = null;
+			resume?.Invoke();
+		}
+
+		public void PauseNow(ResumeDelegate resume) => resumeDelegate = resume;
+		#endregion
+
+		#region Rendering
+		public void Render(RenderFilter filter) { }
+		public void Render(RenderTarget target, CameraComponent camera, RenderFilter filter, GameObject root = null) { }
+		public Task RenderAsync(RenderFilter filter) => Task.CompletedTask;
+		public Task RenderAsync(RenderTarget target, CameraComponent camera, RenderFilter filter, GameObject root = null) => Task.CompletedTask;
+		public void FlushRender() { }
+		public ShadowMap GetShadowMap() => null;
+		public void BeginScene() { }
+		public void EndScene() { }
+		public IntPtr GetAnimSystemHandle() => IntPtr.Zero;
+		#endregion
+
+		IRoutedEventNode IRoutedEventNode.Parent => null;
+
+		IRoutedEventNodeHandlers IRoutedEventNode.GetRoutedEventNodeHandlers(bool create)
+		{
+			if (routedHandlers == null && create)
+				routedHandlers = new RoutedEventNodeHandlers();
+			return routedHandlers;
+		}
+
+		public void Dispose()
+		{
+			if (Disposed)
+				return;
+			levelCancellation.Cancel();
+			Root.Destroy();
+			Disposed = true;
+			Context.Dispose();
+			RenderContext.Dispose();
+			Marshal.FreeHGlobal(self);
+			self = IntPtr.Zero;
+		}
+	}
+
+	public interface IVisibilityManager
+	{
+		VisibilityMode Mode { get; set; }
+	}
+}
