@@ -1,7 +1,5 @@
 using System.Threading.Tasks;
-using Game.Asserts;
 using Game.Components;
-using Game.Globals;
 using Game.Utils;
 using Ixtarex.Engine;
 using Ixtarex.Engine.UI.Flash.Display;

@@ -7,7 +7,6 @@ using System.Collections.Generic;
 using System.Threading;
 using System.Threading.Tasks;
 using UserInterface.MainMenuCommands;
-using UserInterface.Model;
 using UserInterface.Screens;
 
 namespace UserInterface

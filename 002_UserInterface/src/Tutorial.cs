@@ -7,7 +7,6 @@ using Game.BoardEffects;
 using Game.Characters;
 using Game.DataTables;
 using Game.Scripts;
-using Game.Services;
 using Game.Utils;
 using Ixtarex.Engine;
 using Ixtarex.Engine.UI.Animation;

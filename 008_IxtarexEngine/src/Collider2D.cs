@@ -8,7 +8,7 @@ using Ixtarex.Engine;
 using Ixtarex.Util;
 using System.Runtime.InteropServices;
 using Ixtarex.Templates;
-using PhysicsBox2D;
+using static Ixtarex.Engine.PhysicsBox2D;
 
 namespace Ixtarex.Engine
 {

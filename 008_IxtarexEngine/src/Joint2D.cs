@@ -9,7 +9,7 @@ namespace Ixtarex.Engine
     /// with a null pointer.
     /// </summary>
     [Component("Physics/Joint2D", true)]
-    public class Joint2D : Component , INativeReference
+    public class Joint2D : Component , INativeReference, IDisposable
     {
         #region native methods
 

@@ -8,7 +8,7 @@ namespace Ixtarex.Engine
     /// joint's private fields.
     /// </summary>
     [Component("Physics/SliderJoint2D")]
-    public class SliderJoint2D : AnchoredJoint2D , INativeReference
+    public class SliderJoint2D : AnchoredJoint2D , INativeReference, IDisposable
     {
         #region native methods
 

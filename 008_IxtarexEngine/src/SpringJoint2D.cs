@@ -8,7 +8,7 @@ namespace Ixtarex.Engine
     /// its base classes.
     /// </summary>
     [Component("Physics/SpringJoint2D")]
-    public class SpringJoint2D : AnchoredJoint2D , INativeReference
+    public class SpringJoint2D : AnchoredJoint2D , INativeReference, IDisposable
     {
         #region native methods
 

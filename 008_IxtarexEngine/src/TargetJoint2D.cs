@@ -7,7 +7,7 @@ namespace Ixtarex.Engine
     /// Target joint wrapper; it needs a RigidBody2D on the same entity, which is bound in OnStart.
     /// </summary>
     [Component("Physics/TargetJoint2D")]
-    public class TargetJoint2D : Joint2D , INativeReference
+    public class TargetJoint2D : Joint2D , INativeReference, IDisposable
     {
         #region native methods
 

@@ -1,9 +1,10 @@
 // Console host: plays the native host's part (creates the application, drives its frames through the nativeengine stand-in, destroys it).
 using System;
 using System.Collections.Generic;
-using System.Linq;
+using System.Diagnostics;
 using System.Reflection;
 using System.Runtime.InteropServices;
+using System.Threading;
 using Ixtarex.Engine;
 
 namespace Host
@@ -22,8 +23,8 @@ namespace Host
 
 		static int Main(string[] args)
 		{
-			// --frames N is the host's own option; everything else goes to the application. Without it the host runs
-			// until the game asks to quit (PlatformInfo.Exit) or Ctrl+C.
+			// --frames N is the host's own option (N frames as fast as they run); everything else goes to the application.
+			// Without it the host runs in real time until the game asks to quit (PlatformInfo.Exit) or Ctrl+C.
 			int frames = -1;
 			var appArgs = new List<string>();
 			for (int i = 0; i < args.Length; i++) {
@@ -43,7 +44,10 @@ namespace Host
 				Console.WriteLine("  " + system.GetType().FullName);
 
 			int run = 0, failed = 0;
+			var clock = Stopwatch.StartNew();
 			for (; (frames < 0 || run < frames) && !stop && !NativeHost_QuitRequested(); run++) {
+				if (frames < 0 && run * kDeltaTime > clock.Elapsed.TotalSeconds)
+					Thread.Sleep(TimeSpan.FromSeconds(run * kDeltaTime - clock.Elapsed.TotalSeconds));
 				if (!NativeHost_Tick(run * kDeltaTime, kDeltaTime))
 					failed++;
 			}

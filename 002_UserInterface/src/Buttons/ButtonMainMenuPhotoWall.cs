@@ -1,6 +1,5 @@
 using Ixtarex.Aspects;
 using Ixtarex.Engine.UI.Flash.Display;
-using Ixtarex.Engine.UI.Flash.Display.Events;
 using UserInterface.Components;
 
 namespace UserInterface.Buttons

@@ -1,5 +1,4 @@
 using Ixtarex.Aspects;
-using Ixtarex.Engine.UI.Flash.Display.Events;
 using UserInterface.Components;
 
 namespace UserInterface.Buttons

@@ -1,7 +1,5 @@
-using Game.Scripts.RowClearer;
 using Ixtarex.Aspects;
 using Ixtarex.Engine.UI.Flash.Display;
-using Ixtarex.Engine.UI.Flash.Display.Events;
 using UserInterface.Components;
 
 namespace UserInterface.Buttons

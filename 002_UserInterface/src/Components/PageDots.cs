@@ -2,17 +2,9 @@ using System;
 using Ixtarex.Aspects;
 using Ixtarex.Engine;
 using Ixtarex.Engine.UI.Animation;
-using Ixtarex.Engine.UI.Assets;
-using Ixtarex.Engine.UI.Components;
-using Ixtarex.Engine.UI.Components.BaseComponents;
-using Ixtarex.Engine.UI.Components.ButtonComponents;
-using Ixtarex.Engine.UI.Components.ScrollComponents;
 using Ixtarex.Engine.UI.Controls;
-using Ixtarex.Engine.UI.Data;
-using Ixtarex.Engine.UI.Events;
 using Ixtarex.Engine.UI.Flash.Display;
 using Ixtarex.Engine.UI.Flash.Geom;
-using Ixtarex.Engine.UI.MathCore;
 namespace UserInterface.Components
 {
     public class PageDots : Control

@@ -13,7 +13,6 @@ using Ixtarex.Engine.UI.Flash.Text;
 using Ixtarex.Firebase.Crashlytics;
 using Ixtarex.VSS;
 using Manhattan;
-using UserInterface.Physics;
 using UserInterface.Screens;
 
 namespace UserInterface.Components

@@ -7,7 +7,6 @@ using Ixtarex.Engine;
 using Ixtarex.Engine.UI.Animation;
 using Ixtarex.Engine.UI.Flash.Display;
 using Ixtarex.Engine.UI.Flash.Media;
-using Ixtarex.Engine.UI.VFX;
 using UserInterface.Utils;
 
 namespace UserInterface.Flyers

@@ -4,7 +4,6 @@ using Ixtarex.Engine;
 using Game.Flyer;
 using Game.Utils;
 using Ixtarex.Engine.UI.Flash.Media;
-using Ixtarex.Engine.UI.VFX;
 using Game.Components;
 
 namespace UserInterface.Flyers

@@ -2,9 +2,7 @@ using System;
 using Game.Scripts.Events;
 using Ixtarex.Engine;
 using Game.Flyer;
-using Ixtarex.CaptainPlanet.Spine;
 using Ixtarex.Engine.UI.Flash.Media;
-using Ixtarex.Engine.UI.VFX;
 using Ixtarex.Util;
 using Game.Animation;
 

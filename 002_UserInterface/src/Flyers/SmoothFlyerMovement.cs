@@ -2,7 +2,6 @@ using Game.Scripts.Events;
 using Ixtarex.Engine;
 using Game.Flyer;
 using Ixtarex.Engine.UI.Flash.Media;
-using Ixtarex.Engine.UI.VFX;
 
 namespace UserInterface.Flyers
 {

@@ -8,7 +8,6 @@ using Game.Firebase;
 using Game.Scripts;
 using Game.Tracking;
 using UserInterface.Commands;
-using UserInterface.Commands.SideProgress.Events;
 using UserInterface.Components;
 using UserInterface.Redirections;
 using UserInterface.Screens.EventMain;

@@ -6,7 +6,6 @@ using System.Threading.Tasks;
 using Game.Online;
 using Ixtarex.Engine.UI.Controls;
 using Game.Scripts.Events;
-using Ixtarex.Engine.Crashlytics;
 using Ixtarex.Engine.UI.Diagnostics;
 using Ixtarex.Util;
 using UserInterface.Commands;

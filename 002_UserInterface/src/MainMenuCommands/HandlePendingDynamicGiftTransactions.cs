@@ -2,7 +2,6 @@ using System;
 using System.Threading.Tasks;
 using Game.Components;
 using Game.Firebase;
-using Game.Gifts;
 using Game.Online;
 using JetBrains.Annotations;
 using System.Linq;

@@ -2,7 +2,6 @@ using System.Threading.Tasks;
 using Game.Items;
 using Game.Rewards;
 using Game.SideProgress.BattlePass;
-using Game.SideProgress.BattlePass.Infra;
 using UserInterface.Commands;
 using UserInterface.Screens;
 

@@ -3,7 +3,6 @@ using System.Threading.Tasks;
 using Game.Scripts;
 using Ixtarex;
 using Ixtarex.Engine;
-using Ixtarex.Engine.GameAssets;
 using Ixtarex.Engine.UI.Animation;
 using Ixtarex.Engine.UI.Animation.Easing;
 using Ixtarex.Engine.UI.Flash.Display;

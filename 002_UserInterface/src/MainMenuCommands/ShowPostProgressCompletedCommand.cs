@@ -1,13 +1,10 @@
 using System.Threading.Tasks;
-using Game.Components.AB;
-using Game.Components.Onboarding;
 using Game.Levels;
 using Game.Online;
 using Game.PostProgress;
 using Game.Scripts;
 using Ixtarex.Engine.UI.Flash.Events;
 using UserInterface.Commands;
-using UserInterface.DialogMessages;
 
 namespace UserInterface.MainMenuCommands
 {

@@ -9,7 +9,6 @@ using Ixtarex.Engine.UI.Layout;
 
 using UserInterface.MovieClips;
 
-using UserInterface.Extensions;
 
 using Ixtarex.Aspects;
 

@@ -11,7 +11,6 @@ using Ixtarex.Engine.UI.Layout;
 
 using UserInterface.MovieClips;
 
-using UserInterface.Extensions;
 
 using Ixtarex.Aspects;
 

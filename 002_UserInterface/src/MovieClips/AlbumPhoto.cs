@@ -1,7 +1,6 @@
 using Ixtarex.Engine.UI.Flash.Display;
 using Task = System.Threading.Tasks.Task;
 using UserInterface.Utils;
-using Ixtarex.Engine.Core;
 using Ixtarex.Aspects;
 
 namespace UserInterface.MovieClips

@@ -7,7 +7,6 @@ using Ixtarex.Engine.UI.Flash.Display;
 using Ixtarex.Engine.UI.Flash.Text;
 
 using UserInterface.Components;
-using UserInterface.Extensions;
 using UserInterface.MovieClips;
 
 using Game;

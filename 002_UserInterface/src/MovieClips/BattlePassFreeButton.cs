@@ -4,10 +4,7 @@ using Ixtarex.Engine.UI.Flash.Text;
 using UserInterface.Components;
 using UserInterface.Utils;
 using Ixtarex.Engine.UI.Flash.Events;
-using Ixtarex.Engine.Core;
-using Game.Assets;
 using Game.Rewards;
-using Ixtarex.Engine.UI.Flash.Util;
 using Game.SideProgress.BattlePass;
 using Ixtarex.Aspects;
 

@@ -3,12 +3,8 @@ using Ixtarex.Engine.UI.Flash.Text;
 using UserInterface.Components;
 using UserInterface.Utils;
 using Manhattan;
-using UserInterface.Utils.Template;
 using Game.Boosters;
 using Game.Tutorials;
-using Game.Platform;
-using UserInterface.MovieClips.ChestWindow;
-using Game.Character;
 using Ixtarex.Util;
 using Ixtarex.Aspects;
 

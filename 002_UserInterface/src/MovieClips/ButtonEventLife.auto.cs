@@ -6,10 +6,8 @@ using Ixtarex.Engine;
 using Ixtarex.Engine.UI;
 using Ixtarex.Engine.UI.Flash.Display;
 using UserInterface.Components;
-using Ixtarex.Engine.UI.ResourceManagement;
 using Game.SocialEvents;
 using UserInterface;
-using Ixtarex.Engine.UI.Text;
 
 namespace UserInterface.MovieClips
 {

@@ -1,11 +1,9 @@
 using Game;
-using Game.ContentManager;
 using Game.Leaderboard;
 using Game.Online;
 using Game.SocialEvents;
 using Game.SocialEvents.ConcreteEvents;
 using Ixtarex.Aspects;
-using Ixtarex.CaptainPlanet.Events;
 using Ixtarex.Engine.UI.Controls;
 using Ixtarex.Engine.UI.Diagnostics;
 using Ixtarex.Engine.UI.Flash.Display;

@@ -1,5 +1,4 @@
 using Ixtarex.Engine;
-using Ixtarex.Engine.Components;
 using Ixtarex.Engine.UI.Flash.Display;
 using UserInterface.Utils;
 

@@ -4,17 +4,12 @@ using System.Runtime.CompilerServices;
 using Game;
 using Game.SocialEvents.ConcreteEvents;
 
-using Ixtarex.Engine.Flash;
 using Ixtarex.Engine.UI.Animation;
 using Ixtarex.Collections;
 using Ixtarex.Aspects;
 using Ixtarex.Engine.UI.Flash;
 using Ixtarex.Engine.UI.Flash.Display;
-using Ixtarex.Engine.UI.ResourceManagement;
-using Ixtarex.Engine.UI.Text;
 
-using Art;
-using Common.Iris.Proxy;
 using Ixtarex.Engine;
 using UserInterface.Components;
 

@@ -9,13 +9,10 @@ using Ixtarex.Engine;
 using UserInterface;
 using UserInterface.Components;
 
-using Ixtarex.Engine.Flash;
 using Ixtarex.Engine.UI.Animation;
 using Ixtarex.Collections;
 using Ixtarex.Engine.UI.Flash;
 using Ixtarex.Engine.UI.Flash.Display;
-using Ixtarex.Engine.UI.ResourceManagement;
-using Ixtarex.Engine.UI.Text;
 using System.Runtime.CompilerServices;
 using UserInterface.Utils;
 using UserInterface.MovieClips;

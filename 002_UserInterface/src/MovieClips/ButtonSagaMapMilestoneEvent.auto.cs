@@ -2,17 +2,13 @@ using System.Collections.Generic;
 using System.Reactive.Linq;
 using System.Runtime.CompilerServices;
 
-using Ixtarex.Engine.Flash;
 using Ixtarex.Engine.UI.Animation;
 using Ixtarex.Collections;
 using Ixtarex.Aspects;
 using Ixtarex.Engine.UI.Flash;
 using Ixtarex.Engine.UI.Flash.Display;
-using Ixtarex.Engine.UI.ResourceManagement;
-using Ixtarex.Engine.UI.Text;
 
 using Ixtarex.Engine;
-using Common.Iris.Proxy;
 
 using Game;
 using Game.SocialEvents;

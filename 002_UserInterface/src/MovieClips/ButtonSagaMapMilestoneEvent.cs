@@ -6,7 +6,6 @@ using Ixtarex.Engine.UI.Flash.Display;
 using System.Linq;
 using Ixtarex.Engine.UI.Flash;
 using System.Threading;
-using Ixtarex.Engine.UI.Text;
 using Ixtarex.Engine.UI.Animation;
 using Game;
 using Game.SocialEvents;

@@ -1,17 +1,12 @@
 using System.Collections.Generic;
-using Ixtarex.Engine.Flash;
 using Ixtarex.Engine.UI.Animation;
 using Ixtarex.Collections;
 using Ixtarex.Aspects;
 using Ixtarex.Engine.UI.Flash;
 using Ixtarex.Engine.UI.Flash.Display;
-using Ixtarex.Engine.UI.ResourceManagement;
-using Ixtarex.Engine.UI.Text;
-using Art;
 using System.Reactive.Linq;
 using Ixtarex.Engine;
 using System.Runtime.CompilerServices;
-using Common.Iris.Proxy;
 using Game;
 using Game.SocialEvents;
 using Game.SocialEvents.ConcreteEvents.TenLevelChallengeEvent;

@@ -1,4 +1,3 @@
-using Game.Scripts.UI.Towns;
 using Ixtarex.Aspects;
 using UserInterface.Components;
 

@@ -3,20 +3,13 @@ using System.Threading.Tasks;
 using System.Linq;
 
 using Ixtarex.Engine;
-using Ixtarex.CaptainPlanet.Platforms.Unity;
 using Ixtarex.Engine.UI.Flash.Display;
 using Ixtarex.Engine.UI.Flash.Text;
 using Ixtarex.Engine.UI.Flash.Events;
-using Ixtarex.Engine.UI.Flash.Scenes;
 using Ixtarex.Engine.UI.Animation;
-using Network;
 using Ixtarex.Engine.UI.Layout;
-using UnityEngine;
-using Ixtarex.CaptainPlanet.Platforms.StandAlone;
-using Ixtarex.Engine.Platforms;
 using Ixtarex.Engine.UI.Flash.Filters;
 
-using Game.Meta;
 using Game.Utils;
 using UserInterface.Components;
 using Game.DataTables;

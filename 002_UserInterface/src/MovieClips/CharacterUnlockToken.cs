@@ -1,9 +1,7 @@
 using System.Reactive.Subjects;
 using Game.Characters.Animators;
 using Game.DataTables;
-using Game.Util;
 using Ixtarex.Logs;
-using Ixtarex.VSSFramework;
 using Ixtarex.Engine.UI.Controls;
 using Ixtarex.Engine.UI.Flash.Display;
 using Manhattan.Popups;
@@ -11,7 +9,6 @@ using Manhattan.Controls;
 using Manhattan.Util;
 using Ixtarex.Engine.UI;
 using UserInterface.Components;
-using UserInterface.Controls.CharacterSelection;
 
 namespace UserInterface.MovieClips
 {

@@ -1,17 +1,10 @@
 using Ixtarex.Engine;
-using Ixtarex.CaptainPlanet.Platforms.Unity;
 using Ixtarex.Engine.UI.Flash.Display;
 using Ixtarex.Engine.UI.Flash.Text;
 using Ixtarex.Engine.UI.Flash.Events;
-using Ixtarex.Engine.UI.Flash.Scenes;
 using Ixtarex.Engine.UI.Animation;
-using Network;
 using Ixtarex.Engine.UI.Layout;
-using UnityEngine;
-using Ixtarex.CaptainPlanet.Platforms.StandAlone;
-using Ixtarex.Engine.Platforms;
 using UserInterface.Components;
-using Ixtarex.Engine.UI.Flash.Controls;
 using Ixtarex.Engine.UI.Controls;
 
 namespace UserInterface.MovieClips

@@ -1,4 +1,3 @@
-using Game.Audio;
 using Ixtarex.Engine;
 using Ixtarex.Engine.UI.Flash;
 using Ixtarex.Engine.UI.Flash.Display;

@@ -6,7 +6,6 @@ using Game.Tracking;
 using Ixtarex.Engine.UI.Controls;
 using Ixtarex.Engine.UI.Flash;
 using Ixtarex.Engine.UI.Flash.Display;
-using Ixtarex.Engine.UI.Graphics;
 using Ixtarex.Engine.UI.Layout;
 using Game.DataTables;
 using Manhattan.Flash;

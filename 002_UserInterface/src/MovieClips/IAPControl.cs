@@ -14,8 +14,6 @@ using UserInterface.Screens.RewardSummaries;
 using UserInterface.Components;
 using Game.Online;
 using Game.Scripts.Events;
-using Game.Util;
-using Game.Components.TimeEvents;
 using Game.Rewards;
 using Game.Components.PiggyBank;
 using Game.Items;

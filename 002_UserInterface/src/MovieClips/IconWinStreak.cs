@@ -1,16 +1,11 @@
 using System.Collections.Generic;
 using System.Linq;
-using Scripts.UI.AbstractUI;
-using Game.Scripts.UI.Rewards.Animation;
 using Ixtarex.Engine.UI.Animation;
 using Ixtarex.Engine.UI.Controls;
 using Ixtarex.Engine.UI.Flash.Display;
 using Ixtarex.Engine.UI.Layout;
-using Game.DataSession;
-using Game.Drop;
 using Game.Rewards;
 using Game.SocialEvents.ConcreteEvents;
-using Sandbox;
 using Ixtarex.Aspects;
 using Game.SocialEvents;
 

@@ -1,7 +1,6 @@
 using System;
 using UserInterface.Components;
 using Ixtarex.Engine.UI.Flash.Display;
-using Game.Conditions;
 using Ixtarex.Logs;
 using Game.Scripts.Conditions;
 using Game.DataTables;

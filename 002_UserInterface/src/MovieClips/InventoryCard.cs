@@ -1,8 +1,6 @@
 using Game;
-using Game.Events;
 using Game.Inventories;
 using Game.Items;
-using Game.Missions;
 using Ixtarex.Engine;
 using Ixtarex.Engine.UI.Flash.Display;
 using Ixtarex.Engine.UI.Flash.Text;

@@ -9,7 +9,6 @@ using Game.Rewards;
 using Game.Components;
 using Game.Levels;
 using Ixtarex.Engine.UI.Flash.Display;
-using Ixtarex.Engine.UI.Flash.Categories;
 using Ixtarex.Engine.UI.Flash.Text;
 using Ixtarex.Engine.UI.Animation;
 

@@ -1,9 +1,7 @@
 using Ixtarex.Engine;
-using Ixtarex.Engine.Events;
 using Ixtarex.Engine.UI;
 using Ixtarex.Engine.UI.Flash.Display;
 using Ixtarex.Engine.UI.Flash.Text;
-using Ixtarex.Engine.UI.Flash.Categories;
 using UserInterface.Utils;
 
 namespace UserInterface.MovieClips

@@ -1,11 +1,9 @@
 using Ixtarex.Engine;
-using Ixtarex.Engine.Events;
 using Ixtarex.Engine.UI;
 using Ixtarex.Engine.UI.Animation;
 using Ixtarex.Engine.UI.Controls;
 using Ixtarex.Engine.UI.Flash.Display;
 using Ixtarex.Engine.UI.Flash.Text;
-using Ixtarex.Engine.UI.Flash.Categories;
 
 namespace UserInterface.MovieClips
 {

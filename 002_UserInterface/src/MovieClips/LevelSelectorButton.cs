@@ -1,5 +1,4 @@
 using Game;
-using Game.Scripts.GameplayCamera.PixiCameraControllers;
 using Ixtarex.Aspects;
 using Ixtarex.Engine.UI.Flash.Text;
 using UserInterface.Components;

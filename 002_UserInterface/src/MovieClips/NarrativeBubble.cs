@@ -1,5 +1,4 @@
 using Game.Characters.Animators;
-using Game.Characters.Animators.Narrative;
 using Game.DataTables;
 using Game.Utils;
 using Ixtarex.Engine;
@@ -10,9 +9,6 @@ using Ixtarex.Engine.UI.Flash.Text;
 using Ixtarex.Engine.UI.Layout;
 using System;
 using Game;
-using Game.Messages.MainMenuScenes;
-using Game.Messages.Upgrades;
-using Game.Structures;
 
 namespace UserInterface.MovieClips
 {

@@ -1,5 +1,4 @@
 using Game.Leaderboard;
-using Game.Photo;
 using Game.Utils;
 using Ixtarex.Engine;
 using Ixtarex.Engine.UI.Controls;

@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using Ixtarex.Aspects;
 using System.Collections.Generic;
-using Ixtarex.Engine.UI.Flash.Keys;
 using Ixtarex.Engine.UI.Flash.Text;
 using Ixtarex.CaptainPlanet;
 using Ixtarex.Engine;

@@ -2,7 +2,6 @@ using Ixtarex.Engine.UI.Controls;
 using Ixtarex.Engine.UI.Flash.Display;
 using Ixtarex.Engine.UI.Flash.Text;
 using System.Threading;
-using UserInterface.Helpers;
 
 namespace UserInterface.MovieClips
 {

@@ -1,6 +1,5 @@
 using System;
 using Game.DataTables;
-using Game.PlayerProgress;
 using Game.Rewards;
 using Game.SideProgress.BattlePass;
 using Game.SocialEvents.ConcreteEvents;

@@ -1,7 +1,6 @@
 using UserInterface.Components;
 using UserInterface.Utils;
 using Ixtarex.Engine.UI.Flash.Events;
-using Ixtarex.Engine.Core;
 using Game.Rewards;
 using Ixtarex.Engine.UI.Flash.Display;
 using Ixtarex.Engine.UI.Flash.Text;

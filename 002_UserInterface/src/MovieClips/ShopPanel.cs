@@ -5,7 +5,6 @@ using Ixtarex.Engine.UI.Controls;
 using Ixtarex.Engine.UI.Flash.Geom;
 using UserInterface.Components;
 using Ixtarex.Engine;
-using Table;
 using Ixtarex.Aspects;
 
 namespace UserInterface.MovieClips

@@ -6,17 +6,13 @@ using System.Threading.Tasks;
 using Game;
 using Game.Components;
 using Game.DataTables;
-using Game.Notifications;
 using Game.Scripts;
 using Game.Scripts.Events;
 using Game.SocialEvents;
 using Ixtarex.Aspects;
-using Ixtarex.Engine.Tweener;
 using Ixtarex.Engine.UI.Animation;
 using Ixtarex.Engine.UI.Flash.Display;
 using Ixtarex.Engine.UI.Layout;
-using IrisManager;
-using IrisManager.AssetManagement;
 using Newtonsoft.Json;
 using UserInterface.Components;
 

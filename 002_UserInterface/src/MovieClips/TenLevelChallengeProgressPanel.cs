@@ -2,18 +2,13 @@ using System.Threading;
 using System.Threading.Tasks;
 using Game.Characters.Animators;
 using Game.DataTables;
-using Game.Levels.Management;
-using Game.Levels.Statistics;
-using Game.SocialEvents.Progress;
 using Ixtarex.Aspects;
 using Ixtarex.Engine;
-using Ixtarex.Engine.Localization;
 using Ixtarex.Engine.UI.Animation;
 using Ixtarex.Engine.UI.Flash.Display;
 using Ixtarex.Engine.UI.Flash.Text;
 using Ixtarex.Util;
 using Manhattan;
-using Sound;
 using static Ixtarex.Engine.UI.Animation.TweenPresets;
 
 

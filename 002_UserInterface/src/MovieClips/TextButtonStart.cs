@@ -1,6 +1,5 @@
 using Game;
 using Game.DataTables;
-using Game.Scripts.Gameplay.GameContext;
 using Ixtarex.Aspects;
 using Ixtarex.Engine;
 using Ixtarex.Engine.UI.Flash.Display;

@@ -5,7 +5,6 @@ using UserInterface.Components;
 using Ixtarex.Engine.UI.Flash;
 using Ixtarex.Engine.UI.Flash.Display;
 using System;
-using Title;
 using UserInterface;
 using UserInterface.MovieClips;
 using Ixtarex.Engine.UI.Flash.Filters;

@@ -4,7 +4,6 @@ using Ixtarex.Engine;
 using UserInterface.Components;
 using Ixtarex.Engine.UI.Flash;
 using Ixtarex.Engine.UI.Flash.Display;
-using Title;
 using UserInterface;
 using UserInterface.MovieClips;
 using Ixtarex.Engine.UI.Flash.Filters;

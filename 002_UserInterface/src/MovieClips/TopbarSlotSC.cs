@@ -7,7 +7,6 @@ using Ixtarex.Engine.UI.Controls;
 using Ixtarex.Engine.UI.Flash.Display;
 using Game.DataTables;
 using Game.Tracking;
-using Game.Templates;
 using UserInterface.Components;
 using UserInterface.Screens;
 using Game.Components;

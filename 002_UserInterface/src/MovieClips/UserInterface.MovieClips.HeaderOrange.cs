@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Ixtarex.Aspects;
-using Ixtarex.Engine.HUD;
 using Ixtarex.Engine.UI.Flash.Display;
 using Ixtarex.Engine.UI.Flash.Events;
 using Ixtarex.Engine.UI.Flash.Text;

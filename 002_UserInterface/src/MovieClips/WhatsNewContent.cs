@@ -2,8 +2,6 @@ using Game;
 using Ixtarex;
 using Ixtarex.Aspects;
 using Ixtarex.Engine;
-using Ixtarex.Engine.GameStates;
-using Ixtarex.Engine.Resource;
 using Ixtarex.Engine.UI;
 using Ixtarex.Engine.UI.Controls;
 using Ixtarex.Engine.UI.Flash.Display;

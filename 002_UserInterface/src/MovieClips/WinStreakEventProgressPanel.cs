@@ -1,7 +1,6 @@
 using System.Linq;
 using Game.Characters.Animators;
 using Game.DataTables;
-using Game.Levels.Management;
 using Game.SocialEvents.ConcreteEvents;
 using Ixtarex.Aspects;
 using Ixtarex.Engine;

@@ -9,7 +9,6 @@ using Game.Components;
 using Game.Album;
 using Game.Characters;
 using Game.Characters.Animators;
-using Game.Components.DataTable;
 using Game.DataTables;
 using Game.Inventories;
 using Game.Online;

@@ -3,8 +3,6 @@ using Game.Rewards;
 using Game.SocialEvents;
 using Game.SocialEvents.ConcreteEvents;
 using Game.SocialEvents.Scoring;
-using UserInterface.Framework;
-using UserInterface.Services.Cache;
 
 namespace UserInterface.Screens
 {

@@ -2,7 +2,6 @@ using Game.Characters.Animators;
 using Game.Components;
 using Game.DataTables;
 using Game.SideProgress.BattlePass;
-using Ixtarex.CaptainPlanet.Game.Utility;
 using Ixtarex.Engine;
 using Ixtarex.Engine.UI.Flash.Display;
 using Ixtarex.Engine.UI.Flash.Text;

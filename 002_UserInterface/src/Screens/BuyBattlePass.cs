@@ -7,8 +7,6 @@ using UserInterface.MovieClips;
 using Game;
 using Game.Components;
 using Game.DataTables;
-using Game.Scripts.MainMenu;
-using Game.SideProgress.Powerups;
 using Ixtarex.CaptainPlanet;
 using Ixtarex.Engine;
 using Ixtarex.Engine.UI;
@@ -24,9 +22,6 @@ using Game.SocialEvents.ConcreteEvents;
 using Game.SocialEvents.Rewarding;
 using Game.SocialEvents.Scoring;
 using Game.Tracking;
-using Ixtarex.Collections.Collections;
-using Ixtarex.Engine.UI.Flash.Core;
-using UserInterface.Screens.MainMenuWallet;
 
 namespace UserInterface.Screens
 {

@@ -19,7 +19,6 @@ using Ixtarex.Engine.UI.Flash;
 using Ixtarex.Engine.UI.Flash.Display;
 using Ixtarex.Engine.UI.Flash.Text;
 using Ixtarex.Engine.UI.Layout;
-using Ixtarex.Engine.Math;
 using Ixtarex.Engine.UI.Animation;
 using Game.LevelEnd;
 

@@ -16,8 +16,6 @@ using Ixtarex.Engine.UI.Animation.Easing;
 using Ixtarex.Engine.UI.Controls;
 using Ixtarex.Engine.UI.Flash.Display;
 using Ixtarex.Engine.UI.Flash.Text;
-using Ixtarex.Engine.UI.Flash.Text.pInfo;
-using Ixtarex.Engine.UI.Flash.Utils;
 using Ixtarex.Engine.UI.Layout;
 using UserInterface.Components;
 

@@ -8,7 +8,6 @@ using System;
 using UserInterface.MovieClips;
 using Game.SideProgress.BattlePass;
 using Ixtarex.Engine.UI.Flash.Events;
-using Ixtarex.VSSFramework;
 using Ixtarex.Engine.UI.Layout;
 
 namespace UserInterface.Screens

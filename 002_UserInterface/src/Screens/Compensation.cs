@@ -10,11 +10,9 @@ using Ixtarex.Engine.UI.Flash.Display;
 using Ixtarex.Engine.UI.Flash.Text;
 using Ixtarex.Engine.UI.Layout;
 using Game.Online;
-using Game.Util;
 using Game.Rewards;
 using Game.Components;
 using UserInterface.Components;
-using Game.Components.LifeManager;
 using Game.SaveData;
 
 namespace UserInterface.Screens

@@ -1,13 +1,7 @@
-using CaptainPlanet.Utils;
-using Game.Audio;
 using Game.Characters.Animators;
-using Game.Characters.Vfx;
 using Game.Components;
 using Game.DataTables;
-using Game.Logic;
-using Game.Logic.Level.SelfieLevel;
 using Ixtarex.Engine;
-using Ixtarex.Engine.Math;
 using Ixtarex.Engine.UI.Animation;
 using Ixtarex.Engine.UI.Flash.Display;
 using Ixtarex.Engine.UI.Flash.Text;

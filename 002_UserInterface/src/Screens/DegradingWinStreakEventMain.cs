@@ -19,21 +19,17 @@ using Ixtarex.Engine.UI.Flash.Geom;
 using Ixtarex.Engine.UI.Flash.Text;
 
 using Game;
-using Game.Quests;
 using Game.Components;
 using Game.SocialEvents;
-using Game.Rewards.UI;
 using Game.SocialEvents.Scoring;
 using Game.SocialEvents.Rewarding;
 using Game.SocialEvents.ConcreteEvents;
 
 using UserInterface.Components;
-using UserInterface.MyListView;
 using UserInterface.MovieClips;
 
 using Manhattan.Quests.Composing;
 using Ixtarex.Engine.UI.Layout;
-using UserInterface.MovieClips.Marker;
 
 using System.Threading;
 using UserInterface.Screens.DegradingWinStreakEventScreen;

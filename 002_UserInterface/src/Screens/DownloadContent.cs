@@ -8,7 +8,6 @@ using Game;
 using Game.Scripts;
 using Game.Scripts.Events;
 using Game.Tracking;
-using Game.Tracking.Events;
 using Ixtarex.Aspects;
 using Ixtarex.Engine;
 using Ixtarex.Engine.UI.Layout;

@@ -11,7 +11,6 @@ using Game.Scripts;
 using Game.SideProgress;
 using Game.SideProgress.BattlePass;
 using Game.Tutorials;
-using Ixtarex.CaptainPlanet.Logic.Game.SideProgress;
 using Ixtarex.Engine.UI.Controls;
 using Ixtarex.Engine.UI.Flash.Display;
 using Ixtarex.Engine.UI.Layout;
@@ -20,7 +19,6 @@ using Manhattan;
 using UserInterface.Components;
 using UserInterface.MainMenuCommands;
 using UserInterface.MovieClips;
-using UserInterface.RedirectionHandlers;
 using UserInterface.Redirections;
 
 using EasyOnlineComponent = Game.Online.EasyOnlineComponent;
@@ -28,8 +26,6 @@ using EConnectionStatus = Game.Online.EasyOnlineComponent.EConnectionStatus;
 using EventManager = Game.Scripts.Events.EventManager;
 using MapSwitchingEventArgs = Game.Scripts.Events.MapSwitchingEventArgs;
 using System.Collections.Generic;
-using Ixtarex.CaptainPlanet.Logic;
-using Ixtarex.Util.Localization;
 
 namespace UserInterface.Screens
 {

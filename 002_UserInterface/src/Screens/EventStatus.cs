@@ -4,8 +4,6 @@ using Game.SocialEvents;
 using Game.SocialEvents.ConcreteEvents.TenLevelChallengeEvent;
 using Game.Leaderboard;
 using Game.Scripts.Events;
-using Game.Services;
-using Game.System.Scripting;
 using Game.SideProgress.BattlePass;
 using Ixtarex.CaptainPlanet;
 using Ixtarex.Engine;

@@ -5,7 +5,6 @@ using Game.Components;
 using Game.DataTables;
 using Game.SaveData;
 using Ixtarex.Engine;
-using Ixtarex.Engine.Animation;
 using Ixtarex.Engine.UI.Animation;
 using Ixtarex.Engine.UI.Controls;
 using Ixtarex.Engine.UI.Flash.Display;

@@ -1,10 +1,8 @@
 using System;
 using System.Collections.Generic;
 using Ixtarex.Engine;
-using Ixtarex.Engine.Math;
 using Ixtarex.Engine.UI;
 using Ixtarex.Engine.UI.Animation;
-using Ixtarex.Engine.UI.Bounds;
 using Ixtarex.Engine.UI.Controls;
 using Ixtarex.Engine.UI.Flash.Display;
 using Ixtarex.Engine.UI.Flash.Text;

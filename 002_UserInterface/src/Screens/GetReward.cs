@@ -1,7 +1,6 @@
 using System;
 using System.Threading.Tasks;
 using Ixtarex.Aspects;
-using Ixtarex.Engine.Math;
 using Ixtarex.Engine.UI.Controls;
 
 namespace UserInterface.Screens
@@ -9,19 +8,15 @@ namespace UserInterface.Screens
     using Game;
     using Game.Components;
     using Game.Items;
-    using Game.Components.MetaGame;
     using Game.DataTables;
     using Game.Rewards;
     using UserInterface.Components;
-    using Game.Components.LifeManager;
     using Game.Boosters;
-    using Game.Components.Story;
     using UserInterface.MovieClips;
     using UserInterface.Utils;
     using Ixtarex.Engine;
     using Ixtarex.Engine.UI.Flash.Display;
     using Ixtarex.Engine.UI.Flash.Text;
-    using Ixtarex.Engine.UI.Flash.Images;
     using Ixtarex.Engine.UI.Animation;
     using Ixtarex.Engine.UI.Layout;
 

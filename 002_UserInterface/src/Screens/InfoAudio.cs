@@ -1,20 +1,12 @@
 using Ixtarex.Engine;
-using Ixtarex.Engine.DataAccess;
-using Ixtarex.Engine.Graphics;
 
 using Game.Components;
 
-using Ixtarex.Engine.UserInterface;
-using Ixtarex.Engine.UserInterface.Views;
-using Ixtarex.Engine.UserInterface.Views.Variables;
-using Ixtarex.Engine.UserInterface.Views.Components;
-using Ixtarex.Engine.UserInterface.Views.Components.Variables;
 
 using Game;
 using Game.SaveData;
 
 using Ixtarex.VSS;
-using Ixtarex.Util.NET;
 
 namespace UserInterface.Screens
 {

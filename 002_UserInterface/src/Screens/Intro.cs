@@ -1,13 +1,11 @@
 using System;
 using Ixtarex.Engine.UI;
-using Ixtarex.Engine.UI.Handlers;
 using Ixtarex.Engine.UI.Flash.Display;
 using Ixtarex.Aspects;
 using UserInterface.MovieClips;
 using Ixtarex.Engine.UI.Flash.Geom;
 using Game.Components.CampaignMap;
 using Ixtarex.Engine;
-using Game.Scripts.Services.Services;
 using Ixtarex.VSS;
 using Game.Scripts.Events;
 using Ixtarex.CaptainPlanet;

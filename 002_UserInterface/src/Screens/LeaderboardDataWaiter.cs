@@ -6,13 +6,11 @@ using Game;
 using Game.Leaderboard;
 using Game.SocialEvents.ConcreteEvents;
 using Game.SocialEvents.Rewarding;
-using Game.UI;
 using Ixtarex.Engine;
 using Ixtarex.Engine.UI.Flash.Display;
 using Ixtarex.Engine.UI.Flash.Text;
 using Ixtarex.Engine.UI.Layout;
 using Ixtarex.Util;
-using Ixtarex.VSSFramework;
 using UserInterface.Components;
 
 namespace UserInterface.Screens {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Game;
 using Game.SocialEvents;
 using Game.SocialEvents.Scoring;
-using Game.UI;
 using Ixtarex.Engine.UI.Flash.Display;
 using Ixtarex.Engine.UI.Flash.Text;
 using Ixtarex.Engine.UI.Layout;

@@ -2,16 +2,12 @@ using System;
 using System.Collections.Generic;
 using Ixtarex.Aspects;
 using Ixtarex.Engine;
-using Ixtarex.Engine.Math;
 using Ixtarex.Engine.UI.Animation;
 using Ixtarex.Engine.UI.Flash.Display;
-using Ixtarex.Engine.UI.Flash.Registry;
 using Ixtarex.Engine.UI.Flash.Text;
-using Ixtarex.Engine.UI.Flash.Utils;
 using UserInterface.Buttons;
 using UserInterface.Components;
 using UserInterface.MovieClips;
-using Game.AsyncTasks;
 using Game.Characters;
 using Game.Characters.Animators;
 using Game.DataTables;
@@ -19,7 +15,6 @@ using Game.Utilities;
 using Game.Rewards;
 using Game.Scripts;
 using Game.Scripts.Events;
-using Game.Scripts.UI;
 
 namespace UserInterface.Screens
 {

@@ -1,18 +1,10 @@
 using System;
 using Game;
 using Ixtarex.Aspects;
-using Ixtarex.Engine.Mini;
-using Ixtarex.Engine.Mini.Animation;
-using Ixtarex.Engine.Mini.Display;
-using Ixtarex.Engine.Mini.Media;
 using Ixtarex.Engine.UI;
 using Ixtarex.Engine.UI.Animation;
-using Ixtarex.Engine.UI.Assets;
-using Ixtarex.Engine.UI.Components;
 using Ixtarex.Engine.UI.Flash;
 using Ixtarex.Engine.UI.Flash.Display;
-using Ixtarex.Engine.UI.Scripts;
-using Game.Services;
 
 namespace UserInterface.Screens
 {

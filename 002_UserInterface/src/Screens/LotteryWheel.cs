@@ -7,7 +7,6 @@ using Game;
 using Game.Ads;
 using Game.Boosters;
 using Game.Components;
-using Game.Components.LifeManager;
 using Game.Inventories;
 using Game.Items.AdTokens;
 using Game.Lottery;

@@ -3,7 +3,6 @@ using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using Game;
-using Game.Audio;
 using Game.Components;
 using Game.Components.CampaignMap;
 using Game.Components.CampaignMap.Locations;

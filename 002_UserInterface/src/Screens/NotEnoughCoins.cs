@@ -4,21 +4,10 @@ using System.Threading.Tasks;
 using Game.Characters;
 using Game.Components;
 using Game.DataTables;
-using Game.Events;
-using Game.GameData;
-using Game.GameData.Abilities;
-using Game.GameData.IO;
-using Game.Modules;
-using Game.Net;
-using Game.Sim;
-using Game.Waypoints;
 using Ixtarex;
 using Ixtarex.Collections;
-using Ixtarex.Configuration;
 using Ixtarex.Engine;
-using Ixtarex.Engine.Behavior;
 using Ixtarex.Engine.Collections;
-using Ixtarex.Engine.Math;
 using Ixtarex.Engine.UI.Animation;
 using Ixtarex.Engine.UI.Controls;
 using Ixtarex.Engine.UI.Flash;
@@ -26,7 +15,6 @@ using Ixtarex.Engine.UI.Flash.Display;
 using Ixtarex.Engine.UI.Flash.Events;
 using Ixtarex.Engine.UI.Flash.Text;
 using Ixtarex.Engine.UI.Layout;
-using Ixtarex.Engine.UI.Services;
 using Ixtarex.Util;
 using Manhattan.Analytics;
 using Manhattan.Analytics.API;
@@ -37,8 +25,6 @@ using Manhattan.Network.Base;
 using Newtonsoft.Json;
 using UserInterface.Components;
 using UserInterface.MovieClips;
-using UserInterface.Util;
-using UserInterface.Data;
 
 #pragma warning disable CS0108
 

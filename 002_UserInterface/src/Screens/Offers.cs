@@ -12,19 +12,12 @@ using UserInterface.MovieClips;
 using UserInterface.Utils;
 using UserInterface.MainMenuCommands;
 using UserInterface.Redirections;
-using IM;
-using Game.UI.Flash.Display;
-using Game.Controllers;
 using Game.Characters.Utils;
 using System;
 using Ixtarex.Engine.UI.Animation;
-using UserInterface.Events.UI;
 using Ixtarex.Engine.UI.Flash.Events;
-using UserInterface.Managers;
 using Ixtarex.CaptainPlanet;
 using Ixtarex.Engine;
-using UserInterface.Events.MainMenu;
-using UserInterface.Events.Tutorial;
 
 namespace UserInterface.Screens
 {

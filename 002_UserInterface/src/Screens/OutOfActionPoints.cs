@@ -1,5 +1,4 @@
 using Game;
-using Game.Config;
 using Game.Levels;
 using UserInterface.Components;
 using Ixtarex.Engine;

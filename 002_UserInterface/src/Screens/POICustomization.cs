@@ -11,7 +11,6 @@ using Game.Tracking;
 using Game.Tracking.DataClasses;
 using Game.Tutorials;
 using Game.Utils;
-using Ixtarex.Collections.Generic;
 using Ixtarex.Engine;
 using Ixtarex.Engine.UI.Animation;
 using Ixtarex.Engine.UI.Controls;

@@ -1,12 +1,10 @@
 using Ixtarex.Aspects;
 using Ixtarex.Engine;
 using Ixtarex.Engine.UI.Controls;
-using Ixtarex.Engine.UI.Filters;
 using Ixtarex.Engine.UI.Flash.Text;
 using Ixtarex.Engine.UI.Layout;
 using UserInterface.Buttons;
 using UserInterface.MovieClips;
-using UserInterface.Views;
 using static Ixtarex.Engine.UI.Flash.Display;
 using static Ixtarex.Engine.UI.Flash.Filters;
 

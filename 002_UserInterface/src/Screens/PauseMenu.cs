@@ -11,13 +11,11 @@ using System;
 using UserInterface.Buttons;
 using UserInterface.Components;
 using UserInterface.MovieClips;
-using Views;
 using Ixtarex.Engine;
 using Ixtarex.Engine.UI.Animation;
 using Ixtarex.Engine.UI.Controls;
 using Ixtarex.Engine.UI.Flash.Text;
 using Game.DataTables;
-using UserInterface.Views;
 using static Ixtarex.Engine.UI.Flash.Display;
 
 namespace UserInterface.Screens {

@@ -11,7 +11,6 @@ using Ixtarex.Engine.UI.Flash.Geom;
 using Ixtarex.Engine.UI.Flash.Text;
 using Ixtarex.Engine.UI.Layout;
 using Game;
-using Ixtarex.Engine.UI.Flash.Utils;
 using Ixtarex.CaptainPlanet;
 using System.IO;
 using Game.DataTables;

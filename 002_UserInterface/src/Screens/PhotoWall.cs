@@ -33,16 +33,12 @@ using Game.Characters.Animators;
 
 using Game.DataTables;
 using Game.DailyLogin;
-using Game.Characters.ObservableProperties;
-using Game.Characters.DataClasses;
-using Game.Animators;
 using Game.Tracking.DataClasses;
 using Game.Narrative;
 using Ixtarex.Engine.World;
 
 using CampaignDataTable = Game.DataTables.CampaignDataTable;
 using UserInterface.Redirections;
-using Ixtarex.VSSFramework;
 
 namespace UserInterface.Screens
 {

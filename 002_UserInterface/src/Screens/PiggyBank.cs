@@ -11,7 +11,6 @@ namespace UserInterface.Screens
 	using Ixtarex.Aspects;
 	using Ixtarex.Engine;
 	using Ixtarex.Engine.UI;
-	using Ixtarex.Engine.UI.Advanced;
 	using Ixtarex.Engine.UI.Animation;
 	using Ixtarex.Engine.UI.Controls;
 	using Ixtarex.Engine.UI.Diagnostics;
@@ -28,7 +27,6 @@ namespace UserInterface.Screens
 	using System.Threading;
 	using UserInterface.Components;
 	using UserInterface.MovieClips;
-	using UserInterface.Properties;
 	using UserInterface.Redirections;
 	using UserInterface.Screens.RewardSummaries;
 

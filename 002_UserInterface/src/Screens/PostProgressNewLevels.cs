@@ -8,7 +8,6 @@ using FlashText = Ixtarex.Engine.UI.Flash.Text;
 using UserInterface.Components;
 using Ixtarex.Engine.UI.Animation;
 using Ixtarex.Util;
-using Assets.Scripts.System;
 using Ixtarex.Aspects;
 
 namespace UserInterface.Screens

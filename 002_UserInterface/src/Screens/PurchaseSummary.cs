@@ -1,7 +1,4 @@
 using System;
-using Game.Metagame.Bundle;
-using Ixtarex.CaptainPlanet.Economy;
-using Ixtarex.CaptainPlanet.Insufflation;
 using Ixtarex.Engine.UI.Controls;
 using Ixtarex.Engine.UI.Flash.Display;
 using Ixtarex.Engine.UI.Flash.Text;

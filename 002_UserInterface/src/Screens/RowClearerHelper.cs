@@ -1,7 +1,5 @@
 using Game.Boosters;
 using Game.LevelEnd;
-using Game.Metagame;
-using Game.Missions;
 using Ixtarex.Engine;
 using Ixtarex.Engine.UI.Controls;
 using Ixtarex.Engine.UI.Flash.Display;
@@ -12,7 +10,6 @@ using Game.Components;
 using UserInterface.Buttons;
 using UserInterface.Components;
 using UserInterface.Redirections;
-using UserInterface.Screens.Layouts;
 
 namespace UserInterface.Screens
 {

@@ -1,9 +1,6 @@
 using Game.Characters;
 using Game.DataTables;
-using Game.Economy;
-using Game.Economy.Commands;
 using Ixtarex.Aspects;
-using GameOptions;
 using JetBrains.Annotations;
 using UserInterface.MainMenuCommands;
 using UserInterface.Screens;

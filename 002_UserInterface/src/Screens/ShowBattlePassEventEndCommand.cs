@@ -1,10 +1,7 @@
 using Game.Characters;
 using Game.Components;
 using Game.DataTables;
-using Game.Economy;
-using Game.Economy.Commands;
 using Ixtarex.Aspects;
-using GameOptions;
 using JetBrains.Annotations;
 using UserInterface.MainMenuCommands;
 using UserInterface.Screens;

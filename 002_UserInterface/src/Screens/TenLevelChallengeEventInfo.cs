@@ -7,7 +7,6 @@ using Ixtarex.Engine.UI.Controls;
 using Ixtarex.Engine.UI.Flash.Display;
 using Ixtarex.Engine.UI.Flash.Text;
 using Ixtarex.Engine.UI.Layout;
-using Ixtarex.Engine.Utils;
 using UserInterface.Components;
 
 namespace UserInterface.Screens

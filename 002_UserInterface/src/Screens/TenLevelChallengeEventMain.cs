@@ -21,7 +21,6 @@ using Ixtarex.Util;
 using UserInterface.Components;
 using UserInterface.MovieClips;
 using UserInterface.Redirections;
-using UserInterface.Templates;
 using UserInterface.Utils;
 
 namespace UserInterface.Screens

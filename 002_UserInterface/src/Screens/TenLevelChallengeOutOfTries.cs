@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Game.Characters.Animators;
 using Game.DataTables;
-using Game.Feature.TenLevelChallenge;
 using Game.SocialEvents.ConcreteEvents.TenLevelChallengeEvent;
 using Game.SocialEvents.Rewarding;
 using Game.SocialEvents.Scoring;

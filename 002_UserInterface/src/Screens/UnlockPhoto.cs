@@ -10,7 +10,6 @@ using Ixtarex.Aspects;
 using Ixtarex.Engine;
 using Ixtarex.Engine.UI.Flash.Display;
 using Ixtarex.Util;
-using MainMenu;
 using UserInterface.Components;
 
 namespace UserInterface.Screens

@@ -5,7 +5,6 @@ using Game.SideProgress.BattlePass;
 using Game.SocialEvents.ConcreteEvents;
 using Game.SocialEvents.Rewarding;
 using Ixtarex.Aspects;
-using Ixtarex.Engine.Ecs.DataProviders;
 using Ixtarex.Engine.UI.Flash.Display;
 using Ixtarex.Engine.UI.Flash.Text;
 using UserInterface.Components;

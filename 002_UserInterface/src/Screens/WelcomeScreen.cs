@@ -2,11 +2,9 @@ using System;
 using Game.Characters.Animators;
 using Game.Components;
 using Game.DataTables;
-using Game.Settings;
 using Ixtarex.Aspects;
 using Ixtarex.CaptainPlanet;
 using Ixtarex.Engine;
-using Ixtarex.Engine.LayoutProviders;
 using Ixtarex.Engine.UI.Flash.Display;
 using UserInterface.Components;
 

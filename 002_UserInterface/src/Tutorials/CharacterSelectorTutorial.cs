@@ -1,4 +1,3 @@
-using Ixtarex.Engine.Languages;
 using Ixtarex.Engine.UI.Animation;
 using Ixtarex.Engine.UI.Flash;
 using Ixtarex.Engine.UI.Flash.Display;

@@ -1,7 +1,6 @@
 using Game.Boosters;
 using Game.LevelEnd;
 using Game.Scripts;
-using Game.Scripts.Components;
 using Game.Scripts.Events;
 using Game.Scripts.Stages;
 using Game.Scripts.TapLogic;

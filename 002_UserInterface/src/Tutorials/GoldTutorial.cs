@@ -13,8 +13,6 @@ using Ixtarex.Engine.UI.Animation;
 using Ixtarex.Engine.UI.Flash.Display;
 using Ixtarex.Engine.UI.Flash.Events;
 using Ixtarex.Engine.UI.Flash.Geom;
-using Ixtarex.Engine.Math;
-using Ixtarex.Engine.Math.Geom;
 
 using UserInterface.Screens;
 using UserInterface.Screens.Narrative;

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Game.LevelEnd;
 using Game.Scripts;
-using Game.Scripts.Booster;
 using Game.Scripts.Events;
 using Game.Scripts.Stages;
 using Game.Scripts.TapLogic;

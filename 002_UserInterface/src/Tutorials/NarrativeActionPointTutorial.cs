@@ -8,7 +8,6 @@ using Game.Components;
 using UserInterface.MovieClips;
 using Game.Scripts.Stages;
 using Ixtarex.Engine;
-using UserInterface.Dialogs;
 using Ixtarex.Logs;
 using Game.Tutorials;
 using Game.Items;

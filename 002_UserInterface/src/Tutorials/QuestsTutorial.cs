@@ -2,7 +2,6 @@ using Game;
 using Game.Components;
 using Game.DataTables;
 using Game.Scripts.Events;
-using Ixtarex.Engine.Core.Aspect;
 using Ixtarex.Engine.UI.Animation;
 using Ixtarex.Engine.UI.Flash.Display;
 using Ixtarex.Engine.UI.Layout;

@@ -5,8 +5,6 @@ using Game.Scripts.Events;
 using Ixtarex.Engine.UI.Flash.Display;
 using UserInterface.Screens;
 using UserInterface.Screens.Narrative;
-using Ixtarex.Engine.Core.Global;
-using Game.Core;
 
 namespace UserInterface.Tutorials
 {

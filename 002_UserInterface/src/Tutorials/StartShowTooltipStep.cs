@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using Game;
-using Game.Gundam;
 using Game.Scripts;
 using Game.Scripts.TapLogic;
 using Game.Tracking;

@@ -1,6 +1,5 @@
 using Ixtarex.Engine;
 using Ixtarex.Engine.UI.Flash.Display;
-using Ixtarex.Engine.UI.VFX;
 
 namespace UserInterface.Utils
 {

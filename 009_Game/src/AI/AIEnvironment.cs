@@ -8,7 +8,6 @@ using Game.Scripts.Powerups;
 using Game.Scripts.TapLogic;
 using Game.Utils;
 using Ixtarex.Engine;
-using Ixtarex.Log;
 using Ixtarex.Templates;
 using System.Collections.Generic;
 using System.Globalization;

@@ -1,8 +1,5 @@
 using Ixtarex.Engine;
 using Game.Scripts;
-using Game.TapLogic;
-using Game.Requests;
-using Game.Events;
 using Game.Tutorials;
 using Game.Inventories;
 using Game.Items;

@@ -1,6 +1,5 @@
 using System;
 using Game.BoardEffects;
-using Game.Utils.Audio;
 using Ixtarex.Engine.UI;
 using Game.Localization;
 using Game.Inventories;

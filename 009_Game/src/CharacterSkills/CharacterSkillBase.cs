@@ -1,5 +1,4 @@
 using Game.Scripts;
-using Game.Scripts.Modifiers;
 using Game.Scripts.TapLogic;
 using Ixtarex.Engine;
 using Ixtarex.Util;

@@ -9,7 +9,6 @@ using Ixtarex.Engine;
 using Ixtarex.Engine.UI.Diagnostics;
 using Ixtarex.Logs;
 using Ixtarex.Sequences;
-using Tutorial;
 
 namespace Game.CharacterSkills
 {

@@ -3,7 +3,7 @@ using System.Runtime.CompilerServices;
 using Game.Utils;
 using Ixtarex.Engine;
 using Ixtarex.Aspects;
-using Ixtarex.Engine.World;
+using static Ixtarex.Engine.World;
 using Ixtarex.Util;
 
 namespace Game.Characters

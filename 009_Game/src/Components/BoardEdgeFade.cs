@@ -7,7 +7,6 @@ using Game.Utils.Transitioning;
 using Ixtarex.Aspects;
 using Ixtarex.Engine;
 using Ixtarex.Util;
-using Component = Ixtarex.Engine.Component;
 
 namespace Game.Components
 {

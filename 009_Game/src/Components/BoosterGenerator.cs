@@ -1,4 +1,3 @@
-using PlayerSavedFields;
 
 using System;
 using System.Collections.Generic;
@@ -7,7 +6,6 @@ using System.Threading.Tasks;
 
 using Game.BoardEffects;
 using Game.Boosters;
-using Game.CustomizationItems;
 using Game.DataTables;
 using Game.Scripts;
 using Game.Scripts.Events;
@@ -15,7 +13,6 @@ using Game.Scripts.Powerups;
 using Game.Scripts.Spawning;
 using Game.SocialEvents;
 using Game.SocialEvents.ConcreteEvents;
-using Game.SocialEvents.EventModels;
 using Game.SocialEvents.Rewarding;
 using Game.Tracking;
 using Game.Transitions;

@@ -1,7 +1,6 @@
 using Game.LevelEnd;
 using Game.Scripts;
 using Game.Scripts.Events;
-using Ixtarex.Core;
 using Ixtarex.Engine;
 
 namespace Game.Components

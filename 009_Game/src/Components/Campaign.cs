@@ -5,8 +5,6 @@ using Game.Online;
 using Game.SaveData;
 using Game.Scripts.Events;
 using Game.Utils;
-using Ixtarex.VSS.Content;
-using Ixtarex.VSS.Game;
 using Newtonsoft.Json.Linq;
 using Ixtarex.Aspects;
 using System;

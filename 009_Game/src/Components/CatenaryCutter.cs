@@ -1,4 +1,3 @@
-using Ixtarex.Box2DFramework;
 using Ixtarex.Engine;
 using Ixtarex.Util;
 using System;

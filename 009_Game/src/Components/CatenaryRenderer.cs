@@ -1,5 +1,4 @@
 using Game.Utils;
-using Ixtarex.Box2DFramework;
 using Ixtarex.Engine;
 using Ixtarex.Util;
 using System;

@@ -118,7 +118,7 @@ namespace Game.Components
                 {
                     // The native buffer from DecryptData must be freed whatever happens, hence the
                     // finally below.
-                    IntPtr decryptedString = GameApplication.Instance.GetSystem<CaptainPlanet.CaptainPlanet>().DecryptData(fileContents);
+                    IntPtr decryptedString = GameApplication.Instance.GetSystem<Ixtarex.CaptainPlanet.CaptainPlanet>().DecryptData(fileContents);
                     try
                     {
                         fileContents = MoreMarshal.NativeStringToString(decryptedString);
@@ -158,7 +158,7 @@ namespace Game.Components
             {
                 // The native string from EncryptData is freed in the finally even if the write
                 // throws.
-                IntPtr encryptedData = GameApplication.Instance.GetSystem<CaptainPlanet.CaptainPlanet>().EncryptData(mData.ToString());
+                IntPtr encryptedData = GameApplication.Instance.GetSystem<Ixtarex.CaptainPlanet.CaptainPlanet>().EncryptData(mData.ToString());
                 try
                 {
                     string writeStr = MoreMarshal.NativeStringToString(encryptedData);

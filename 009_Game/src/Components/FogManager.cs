@@ -4,7 +4,6 @@ using Game.Scripts;
 using Ixtarex.Util;
 using Ixtarex.Aspects;
 using Ixtarex.Engine;
-using Ixtarex.Engine.Math;
 using Game.Collections;
 using System.ComponentModel;
 using System;

@@ -1,15 +1,11 @@
 using System;
 using Ixtarex.Aspects;
 using Ixtarex.Engine;
-using Ixtarex.Engine.Math;
-using Ixtarex.Aspects.Metadata;
-using Ixtarex.Aspects.Sharing;
 using System.Collections.Generic;
 using System.ComponentModel;
 using Ixtarex.Util;
 using Game.Scripts.TileActions.TileSwoop.Settings;
 using Ixtarex.CaptainPlanet;
-using Game.Models;
 
 namespace Game.Components
 {

@@ -1,10 +1,6 @@
 using Ixtarex.Engine;
 using Ixtarex.Aspects;
-using Ixtarex.Engine.Math;
-using Ixtarex.Aspects.Metadata;
-using Ixtarex.Aspects.Sharing;
 using System.ComponentModel;
-using Ixtarex.SvgImporterFramework;
 
 namespace Game.Components
 {

@@ -5,7 +5,6 @@ using Game.Scripts;
 using Game.Scripts.Events;
 using Game.Scripts.Stages;
 using Ixtarex.Aspects;
-using Ixtarex.Aspects.Sharing;
 using Ixtarex.Engine;
 using Ixtarex.Util;
 

@@ -1,7 +1,7 @@
 using Game.Utils;
 using Game.Utils.Collider;
 using Ixtarex.Engine;
-using Ixtarex.Engine.InputManager;
+using static Ixtarex.Engine.InputManager;
 using Ixtarex.Engine.UI.Diagnostics;
 using System;
 using System.Collections.Generic;

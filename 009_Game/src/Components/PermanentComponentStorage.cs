@@ -1,6 +1,4 @@
-using Game.Components.RemoteConfig;
 using Ixtarex.Engine;
-using Ixtarex.Firebase.Analytics;
 using Ixtarex.Logs;
 using Ixtarex.Sequences;
 using Ixtarex.Util;

@@ -1,7 +1,5 @@
 using System;
-using Game.Components.Common;
 using Game.Online;
-using Game.Online.World;
 using Game.SaveData;
 using Ixtarex.Engine;
 using static Game.Scripts.MainMenuLogic;

@@ -4,7 +4,6 @@ namespace Game.Components
     using System.Linq;
     using DataTables;
     using Ixtarex.Aspects;
-    using Ixtarex.CaptainPlanet.Templates;
     using Ixtarex.Engine;
     using Ixtarex.Util;
     using Inventories;

@@ -8,7 +8,6 @@ using Game.Inventories;
 using Game.Items.AdTokens;
 using Game.Levels;
 using Game.Online;
-using Game.Purchasing;
 using Game.Rewards;
 using Game.Tracking.DataClasses;
 using Game.Utils;

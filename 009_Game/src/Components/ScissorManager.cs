@@ -3,8 +3,6 @@ using Game.Scripts.Events;
 using Game.Utils;
 using Game.Tutorials;
 using Ixtarex.Engine;
-using Ixtarex.Engine.GraphicsSystem;
-using Ixtarex.Engine.Math;
 namespace Game.Components
 {
     public class ScissorManager : RenderLayerSubpassComponent

@@ -1,4 +1,3 @@
-using Game.Managers;
 using Game.Online;
 using Game.Scripts.Events;
 using Game.SaveData;

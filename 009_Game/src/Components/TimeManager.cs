@@ -2,7 +2,6 @@ using System;
 using Ixtarex.Engine;
 using Game.Scripts.Events;
 using Game.Online;
-using Ixtarex.Engine.Math;
 using Game.Tutorials;
 using System.Runtime.CompilerServices;
 

@@ -9,9 +9,7 @@ namespace Game.DLC
     using Ixtarex.Util;
     using SideProgress;
     using Scripts;
-    using Scripts.ErrorHandlers;
     using Components;
-    using UI.Navigation;
     using SocialEvents;
     using DataTables;
 

@@ -11,7 +11,6 @@ using Game.Scripts.Events;
 using Game.Levels;
 using Game.Tracking.DataClasses;
 using Game.Tracking;
-using Game.Economy;
 using Game.Tutorials;
 
 using Newtonsoft.Json.Linq;

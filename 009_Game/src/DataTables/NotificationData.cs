@@ -4,7 +4,6 @@ using System;
 using Ixtarex.Engine;
 using Game.Components.Notifications;
 using Game.Utils;
-using Game.Tutorial;
 using Game.SideProgress.BattlePass;
 
 namespace Game.DataTables

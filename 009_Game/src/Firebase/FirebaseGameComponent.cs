@@ -3,14 +3,12 @@ namespace Game.Firebase
     using Ixtarex.Aspects;
     using Ixtarex.CaptainPlanet;
     using Ixtarex.Engine;
-    using Ixtarex.Firebase.Analytics;
     using Ixtarex.Firebase.Crashlytics;
     using Ixtarex.Firebase.DynamicLinks;
     using Ixtarex.Logs;
     using Ixtarex.Templates;
     using Ixtarex.Util;
     using Game.Online;
-    using Game.Scripts.DebugTools;
     using Game.Scripts.Events;
     using System;
     using System.Collections.Concurrent;

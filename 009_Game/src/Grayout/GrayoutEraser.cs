@@ -2,7 +2,7 @@ using Game.Components.CampaignMap;
 using Game.Grayout.ErasingStrategies;
 using Ixtarex.Aspects;
 using Ixtarex.Engine;
-using Ixtarex.Engine.World;
+using static Ixtarex.Engine.World;
 using Ixtarex.Util;
 using System.Collections.Generic;
 

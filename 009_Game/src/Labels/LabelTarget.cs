@@ -1,6 +1,5 @@
 using Game.Scripts;
 using Ixtarex.Engine;
-using Ixtarex.Engine.Components;
 using Ixtarex.Util;
 using System;
 

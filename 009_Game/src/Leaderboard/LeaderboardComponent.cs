@@ -4,7 +4,6 @@ using Game.Online;
 using Game.Scripts;
 using Game.SocialEvents;
 using Ixtarex.Aspects;
-using Ixtarex.Engine.Components;
 using Ixtarex.Util;
 using Ixtarex.VSS;
 using Newtonsoft.Json.Linq;

@@ -21,7 +21,7 @@ using Game.Tutorials;
 using Game.Utils;
 using Ixtarex.Aspects;
 using Ixtarex.Engine;
-using Ixtarex.Engine.World;
+using static Ixtarex.Engine.World;
 using Ixtarex.Util;
 using Ixtarex.VSS;
 using Currency = Game.Components.Currency;

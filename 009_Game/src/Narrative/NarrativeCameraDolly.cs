@@ -1,9 +1,6 @@
 using Ixtarex.Aspects;
 using Ixtarex.Engine;
-using Ixtarex.Engine.GFX;
-using Ixtarex.Engine.InputManager;
-using Ixtarex.Engine.Physics;
-using Ixtarex.Engine.Serialization;
+using static Ixtarex.Engine.InputManager;
 using Ixtarex.Engine.UI;
 using Ixtarex.Engine.UI.Diagnostics;
 using Ixtarex.Templates;

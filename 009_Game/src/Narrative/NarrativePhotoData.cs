@@ -3,7 +3,6 @@ using Game.Components.CampaignMap;
 using Game.Components.CampaignMap.Locations;
 using Ixtarex.CaptainPlanet;
 using Ixtarex.Engine;
-using Ixtarex.Engine.Math;
 using Ixtarex.Engine.UI.Flash.Geom;
 using Game.Rewards;
 using Newtonsoft.Json;

@@ -8,7 +8,6 @@ using Game.Components;
 using Game.Components.CampaignMap;
 using Game.Components.CampaignMap.Locations;
 using Game.DataTables;
-using Game.Narrative.TLE;
 using Game.SaveData;
 using Game.Scripts;
 using Game.SideProgress;

@@ -11,7 +11,6 @@ using Ixtarex.Util;
 using Game.Components;
 using Ixtarex.Engine;
 using Game.Leaderboard;
-using Game.Online.Messages;
 using Newtonsoft.Json.Linq;
 using Ixtarex.CaptainPlanet;
 
@@ -104,7 +103,7 @@ namespace Game.Online
 
             // Going offline cancels every pending request, so awaiting SendRPCMessage throws
             // TaskCanceledException instead of hanging.
-            if (World.GetGlobalComponent<EasyOnlineComponent>().ConnectionStatus == Game.EasyOnlineComponent.EConnectionStatus.OFFLINE)
+            if (World.GetGlobalComponent<EasyOnlineComponent>().ConnectionStatus == Game.Online.EasyOnlineComponent.EConnectionStatus.OFFLINE)
             {
                 foreach (var kvp in rpcHooks)
                 {
@@ -221,7 +220,7 @@ namespace Game.Online
 
             // Messages flagged for caching are never sent unless the status is ONLINE. Here they
             // return false, not re-cached.
-            if (msg.CacheDuringLogin && World.GetGlobalComponent<EasyOnlineComponent>().ConnectionStatus != Game.EasyOnlineComponent.EConnectionStatus.ONLINE)
+            if (msg.CacheDuringLogin && World.GetGlobalComponent<EasyOnlineComponent>().ConnectionStatus != Game.Online.EasyOnlineComponent.EConnectionStatus.ONLINE)
             {
                 return false;
             }

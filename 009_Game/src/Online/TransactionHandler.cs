@@ -2,7 +2,6 @@ using Game.Characters;
 using Game.Components;
 using Game.DataTables;
 using Game.Firebase;
-using Game.LiveOps;
 using Game.Scripts;
 using Game.Scripts.Events;
 using Game.Rewards;

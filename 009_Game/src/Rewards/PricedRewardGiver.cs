@@ -1,7 +1,5 @@
 using Game.Inventories;
 using Game.Online;
-using Game.Online.Reactive.Helpers;
-using Game.XChange;
 using Ixtarex.Aspects;
 using Ixtarex.Engine;
 using System;

@@ -1,11 +1,7 @@
 using Game.Components;
 using Game.DataTables;
-using Game.Extensions;
 using Game.Items;
 using Game.Online;
-using Game.Quests;
-using Game.Quests.TemplateProviders;
-using Game.RunTime.Pools;
 using Game.SocialEvents;
 using Game.SocialEvents.TemplateReaders;
 using Game.Utils;

@@ -1,22 +1,17 @@
-using Game.Save;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using Game.Utils;
-using Game.Online.Analytics;
 using Game.Online;
 using Ixtarex.CaptainPlanet;
 using Game.SocialEvents;
 using Ixtarex.Engine;
-using Game.Analytics;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
 using Game.Utils.JsonConverters;
 using Game.Localization;
 using Game.Components;
-using Game.Components.IAPProducts;
 using Game.DataTables;
-using Game.Extensions;
 
 namespace Game.SaveData
 {

@@ -1,12 +1,10 @@
 using Game.Levels;
-using Game.Save;
 using System;
 using System.Collections.Generic;
 using Ixtarex.Engine;
 using Newtonsoft.Json;
 using Ixtarex.CaptainPlanet;
 using Newtonsoft.Json.Converters;
-using Game.Context;
 
 namespace Game.SaveData
 {

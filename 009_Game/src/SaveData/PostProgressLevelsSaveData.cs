@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Game.Context;
 using Game.PostProgress;
 using Game.Scripts.Quests;
 using Game.Utils.JsonConverters;

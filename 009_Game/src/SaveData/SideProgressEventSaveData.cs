@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Reactive.Linq;
-using Game.Logs;
 using Game.SideProgress;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;

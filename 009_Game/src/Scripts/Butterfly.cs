@@ -3,8 +3,6 @@ using Game.DataTables;
 using Game.DataTables.Skills;
 using Game.Scripts.Events;
 using Ixtarex.Engine;
-using Ixtarex.Engine.Extensions;
-using Ixtarex.Utils.Extensions;
 
 namespace Game.Scripts
 {

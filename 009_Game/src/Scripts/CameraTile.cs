@@ -1,12 +1,10 @@
 using Game.BoardElements;
-using Game.Scripts.Components;
 using Game.Scripts.Conditions;
 using Game.Scripts.Destructible;
 using Ixtarex.Engine;
 using System;
 using System.Linq;
 using Tag = Game.Components.Tag;
-using Ixtarex.VSDS;
 using Ixtarex.VSS;
 using static Game.Scripts.Events.EventManager;
 using Game.DataTables;

@@ -11,13 +11,11 @@ using Game.CharacterSkills;
 using Game.Characters;
 using Game.LevelEnd;
 using Game.Scripts;
-using Game.Scripts.BaseAreas;
 using Game.Scripts.CharacterSkills;
 using Game.Scripts.Events;
 using Game.Scripts.Stages;
 using Ixtarex.Engine;
 using Ixtarex.Util;
-using Game.Scripts.Game;
 
 
 namespace Game.Scripts

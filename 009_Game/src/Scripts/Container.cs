@@ -5,7 +5,6 @@ using Game.Scripts.TapLogic;
 using System.Collections.Generic;
 using Game.Scripts.TileGenerators;
 using Game.Tracking;
-using Ixtarex.Engine.Utils;
 using Game.Utils;
 using Ixtarex.Engine;
 using Ixtarex.Templates;

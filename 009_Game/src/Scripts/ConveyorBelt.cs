@@ -1,10 +1,7 @@
 using Ixtarex.Engine;
-using Ixtarex.Engine.Utils;
 using System.ComponentModel.Design;
 using Ixtarex.Templates;
-using Ixtarex.Engine.Animations;
 using Ixtarex.Util;
-using Ixtarex.Engine.Math;
 using Game.Scripts;
 
 namespace Game.Scripts

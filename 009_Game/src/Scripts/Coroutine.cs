@@ -5,16 +5,9 @@ using System.Threading.Tasks;
 using System.Runtime.CompilerServices;
 using Ixtarex.Engine;
 using Ixtarex.Util;
-using Game.Scripts.Board;
-using Game.Scripts.View;
 using Ixtarex.Templates;
-using Game.Scripts.Rewardeds;
-using Game.Screens;
 using Game.DataTables;
-using Game.ApplicationParameters;
-using Game.Inits;
 using Ixtarex.Sequences;
-using Game.Scripts.Pathways;
 using Game.Scripts.Events;
 using Ixtarex.Aspects;
 

@@ -1,8 +1,6 @@
 using System.Linq;
 using Ixtarex.Engine;
 using Ixtarex.Util;
-using Game.ApplicationParameters;
-using Game.Board;
 using Game.DataTables;
 using Game.Scripts.Conditions;
 using Game.Scripts.Events;

@@ -1,14 +1,10 @@
 using System;
 using Game.Scripts.Conditions;
 using Game.Scripts.Events;
-using Game.Scripts.Hud;
 using Ixtarex.Engine;
-using Ixtarex.VSDS;
 using Ixtarex.VSS;
 using Game.Scripts.Destructible;
-using Game.Scripts.Boosts;
 using System.Linq;
-using Game.Scripts.Interfaces;
 using Game.Scripts.TapLogic;
 using Game.Utils;
 

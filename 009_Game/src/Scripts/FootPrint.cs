@@ -1,6 +1,4 @@
 using Ixtarex.Engine;
-using Ixtarex.Engine.Animation;
-using Game.Scripts.Characters;
 using Ixtarex.Aspects;
 
 namespace Game.Scripts

@@ -6,7 +6,6 @@ using Game.Utils;
 using Game.Utils.Collider;
 using Ixtarex.Engine;
 using Ixtarex.Util;
-using Component = Ixtarex.Engine.Component;
 
 namespace Game.Scripts {
     [Component ("Scripts/Force Field", false)]

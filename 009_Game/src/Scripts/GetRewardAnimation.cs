@@ -1,4 +1,3 @@
-using Game.Scripts.Board;
 using Ixtarex.Engine;
 using Ixtarex.Engine.UI.Flash.Display;
 using Ixtarex.Engine.UI.Flash.Geom;

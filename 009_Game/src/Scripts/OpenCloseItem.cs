@@ -9,7 +9,6 @@ using Game.Scripts.Stages;
 using Game.Utils;
 using Ixtarex.Engine;
 using Ixtarex.Logs;
-using Ixtarex.VSSFramework;
 using Game.Scripts.LightningMechanic;
 
 namespace Game.Scripts

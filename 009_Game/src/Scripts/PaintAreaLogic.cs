@@ -1,7 +1,5 @@
-using Game.Scripts.ActorScripts;
 using Game.Scripts.Events;
 using Game.Scripts.PaintArea;
-using Game.Scripts.PaintCollectionEffects;
 using Game.Scripts.Powerups;
 using Game.Scripts.TapLogic;
 using Ixtarex.Engine;

@@ -7,7 +7,6 @@ using Game.Scripts.Destructible;
 using Game.Components;
 using Game.Scripts.Events;
 using Game.Animation.FlyerAnimator;
-using Game.Template;
 using Game.DataTables;
 
 namespace Game.Scripts

@@ -8,7 +8,7 @@ using Ixtarex.Util;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Random = Game.Utils.Random;
+using Random = Game.Random;
 
 namespace Game.Scripts
 {

@@ -7,7 +7,6 @@ using Game.Scripts.BoardElements;
 using Game.Scripts.Events;
 using System.Linq;
 using Game.Scripts.Powerups;
-using Game.Scripts.SkillSystem;
 using Game.Components;
 using Game.BoardEffects;
 using Game.Scripts.TapLogic;

@@ -1,7 +1,6 @@
 using Game.Scripts.Events;
 using Game.Scripts.Spawning;
 using Game.Scripts.Stages;
-using Game.Scripts.Variables;
 using Ixtarex.Aspects;
 using Ixtarex.Engine;
 

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Game.Scripts.TimeBonus;
 using Ixtarex.Aspects;
 using Ixtarex.Engine;
 

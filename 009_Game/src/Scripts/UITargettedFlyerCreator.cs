@@ -1,10 +1,8 @@
 using Game.Flyer;
 using Game.Scripts.Events;
 using Game.Scripts.Stages;
-using Game.Scripts.Variables;
 using Ixtarex.Aspects;
 using Ixtarex.Engine;
-using Ixtarex.Util.Math;
 
 namespace Game.Scripts
 {

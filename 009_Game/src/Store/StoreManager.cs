@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using Ixtarex.Engine;
 using Ixtarex.Aspects;
-using Ixtarex.Util.Ext;
 using Ixtarex.CaptainPlanet;
 
 namespace Game.Store

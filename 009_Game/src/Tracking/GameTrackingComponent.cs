@@ -3,20 +3,15 @@ using Ixtarex.Templates;
 using Ixtarex.Engine;
 using Ixtarex.CaptainPlanet;
 using Game.Components;
-using Game.Dex;
 using Game.DataTables;
 using Game.Online;
 using Game.Scripts;
 using System.Collections.Generic;
 using Game.Utils;
 using System;
-using UnityObject = UnityEngine.Object;
-using Game.Common;
 using Game.Scripts.Events;
 using Game.Tracking.DataClasses;
 using Game.Narrative;
-using Game.Online.DataClasses;
-using Game.Promotion;
 using Running.Ixtarex;using Ixtarex.Engine.Utils;
 using System.Linq;using Ixtarex.Engine.Math;
 using Newtonsoft.Json;
@@ -379,6 +374,7 @@ namespace Game.Tracking
 
 		public enum Narrative
 		{
+			NARRATIVE_INVALID = 0,
 			LOC4_BUILDING2_NARRATIVE = 392664,
 			LOC4_INTERPOI2_NARRATIVE = 392665,
 			LOC4_BUILDING3_NARRATIVE = 392666,
@@ -575,6 +571,7 @@ namespace Game.Tracking
 
 		public enum PoiId
 		{
+			POI_INVALID = 0,
 			LOC2_BUILDING9 = 375621,
 			LOC2_INTERPOI9 = 375620,
 			INCREDIBLES_SCENE5_INTRO = 392660,

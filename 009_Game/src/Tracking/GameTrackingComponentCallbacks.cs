@@ -1,14 +1,9 @@
 using Ixtarex.Engine;
-using Ixtarex.Engine.Utils;
-using Running.Ixtarex;
 using Game.Components;
-using Game.Dex;
 using Game.Online;
 using Game.Scripts;
-using UnityEngine;
 using Game.Scripts.Events;
 using Game.Tracking.DataClasses;
-using Game.Online.DataClasses;
 using Newtonsoft.Json;
 using Game.Items;
 

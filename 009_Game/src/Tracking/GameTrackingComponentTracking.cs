@@ -1,18 +1,12 @@
 using Ixtarex.Engine;
 using Ixtarex.CaptainPlanet;
 using Game.Components;
-using Game.Common.DataClasses;
-using Game.Dex;
 using Game.DataTables;
 using Game.Scripts;
 using Game.Utils;
-using Game.Online.DataClasses;
-using Game.Promotion;
 using Game.Tracking.DataClasses;
-using Running.Ixtarex;
 using Game.Online;
 using Game.Narrative;
-using Game.Tutorial;
 
 namespace Game.Tracking
 {

@@ -1,11 +1,7 @@
 using Game.Components;
-using Game.Dex;
 using Game.DataTables;
 using Game.Narrative;
-using Game.General;
-using Game.Scripts.Checklist;
 using Game.Scripts;
-using Game.Tutorial;
 using Ixtarex.Engine;
 using Ixtarex.CaptainPlanet;
 using Game.Tracking.DataClasses;

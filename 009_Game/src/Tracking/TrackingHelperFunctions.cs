@@ -4,10 +4,8 @@ using Game.Characters;
 using Game.Components;
 using Game.DataTables;
 using Game.Levels;
-using Game.Nodes.UI.PopUps;
 using Game.Scripts;
 using Game.Scripts.Conditions;
-using Game.Scripts.LevelGoals;
 using Ixtarex.CaptainPlanet;
 using Ixtarex.Engine;
 using static Game.Tracking.GameTrackingComponent;
@@ -65,14 +63,14 @@ namespace Game.Tracking
             return QuestType.USE_SKILL;
         }
 
-        public static Narrative GetNarrative(string narrativeId)
+        public static GameTrackingComponent.Narrative GetNarrative(string narrativeId)
         {
             // The null check comes first because Enum.TryParse would throw on null; null and
             // unknown ids both give NARRATIVE_INVALID.
-            var isParsed = narrativeId != null && System.Enum.TryParse<Narrative>(narrativeId, true, out var narrative);
+            var isParsed = narrativeId != null && System.Enum.TryParse<GameTrackingComponent.Narrative>(narrativeId, true, out var narrative);
             return isParsed
                 ? narrative
-                : Narrative.NARRATIVE_INVALID;
+                : GameTrackingComponent.Narrative.NARRATIVE_INVALID;
         }
 
         public static PoiId GetPoiId(string poiId)

@@ -1,9 +1,6 @@
 using System;
-using Game.Analytics;
 using Game.Boosters;
 using Game.Components;
-using Game.Core;
-using Game.ScriptableObjects;
 using Game.Scripts;
 using Game.Scripts.Conditions;
 using Ixtarex.Engine;

@@ -4,7 +4,6 @@ using Ixtarex.CaptainPlanet;
 using Ixtarex.Engine;
 using Ixtarex.Util;
 using Game.Utils;
-using Game.Components.FTE;
 using Game.DataTables;
 using Newtonsoft.Json.Linq;
 using CaptainPlanetInstance = Ixtarex.CaptainPlanet.CaptainPlanet;

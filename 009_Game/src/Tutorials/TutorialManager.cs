@@ -6,9 +6,6 @@ using Ixtarex.Engine;
 using Ixtarex.Engine.UI.Diagnostics;
 using Game.Utils;
 using Game.Components;
-using Game.Components.FTE;
-using Game.Components.Services;
-using Game.Components.SN;
 using Game.DataTables;
 using Game.Inventories;
 using Game.Levels;
@@ -19,8 +16,6 @@ using Game.Tracking;
 using Game.Tracking.DataClasses;
 using System.Collections;
 using Game.Narrative;
-using Game.PointsOfInterest;
-using Game.Quests;
 using Ixtarex.Firebase.Crashlytics;
 using Newtonsoft.Json;
 

@@ -1,5 +1,4 @@
 using Ixtarex.Engine;
-using Ixtarex.Engine.Math;
 using Ixtarex.Engine.UI.Animation.Easing;
 using Game.Components;
 using Game.Scripts;

@@ -1,4 +1,4 @@
-using Ixtarex.Engine.Database;
+using static Ixtarex.Engine.Database;
 using Ixtarex.Engine.TableLoader;
 using System;
 using System.Collections;
@@ -6,7 +6,7 @@ using System.Collections.Generic;
 
 namespace Game.Utils
 {
-    public class GenericTypedDictTable<K, V> : TableLoader.TableBase, IEnumerable<V> where V : class, GenericElement<K>
+    public class GenericTypedDictTable<K, V> : TableBase, IEnumerable<V> where V : class, GenericElement<K>
     {
         public Dictionary<K, V> Dict { get; } = new Dictionary<K, V>();
 

@@ -1,4 +1,4 @@
-using Ixtarex.Engine.Database;
+using static Ixtarex.Engine.Database;
 using Ixtarex.Engine.TableLoader;
 using System;
 using System.Collections;
@@ -6,7 +6,7 @@ using System.Collections.Generic;
 
 namespace Game.Utils
 {
-    public class GenericTypedListTable<T> : TableLoader.TableBase, IEnumerable<T> where T : class 
+    public class GenericTypedListTable<T> : TableBase, IEnumerable<T> where T : class 
     {
         public List<T> List { get; } = new List<T>();
 

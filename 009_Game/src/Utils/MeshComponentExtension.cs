@@ -1,7 +1,4 @@
-using Game.Extensions;
 using Ixtarex.Engine;
-using Ixtarex.Engine.Serialization;
-using Ixtarex.Engine.VisualEffects;
 
 namespace Game.Utils {
     public static class MeshComponentExtension

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using Game.Extensions;
 using Ixtarex.Engine;
 
 namespace Game.Utils

@@ -1,6 +1,5 @@
 using Game.Scripts;
 using Ixtarex.Engine;
-using Ixtarex.Engine.Physics2D;
 using System.Collections.Generic;
 using System.Linq;
 

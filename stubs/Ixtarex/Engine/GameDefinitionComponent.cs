@@ -13,8 +13,9 @@ namespace Ixtarex.Engine
 		public string DlcSlot { get; set; } = "";
 		public string GameProfileSelector { get; set; } = "";
 		public string ClientID { get; set; } = "";
-		public string ClientID_GGI { get; set; } = "";
+		public string ClientID_GGI { get; set; } = "0";
 		public string ClientID_PID { get; set; } = "";
+		public string ClientID_Version { get; set; } = "";
 		public bool UseObfuscatedFileSystem { get; set; }
 		public string SplashScreenFilename { get; set; } = "";
 		public float FramerateLimit { get; set; } = 60;

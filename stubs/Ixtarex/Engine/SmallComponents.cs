@@ -1,5 +1,6 @@
 // Stand-in for small Ixtarex engine component bases: tags, cinematics, settings, physics, animation culling (native engine library absent).
 using System;
+using System.Collections.Generic;
 
 namespace Ixtarex.Engine
 {
@@ -33,6 +34,12 @@ namespace Ixtarex.Engine
 		public CollisionMatrix CollisionMatrix { get; } = new CollisionMatrix();
 
 		public abstract void UpdatePhysics(float dt);
+
+		public IEnumerable<string> Layers => Enum.GetNames(typeof(CollisionLayer));
+
+		public CollisionLayer NameToCollisionLayer(string name) => Enum.TryParse(name, out CollisionLayer layer) ? layer : CollisionLayer.Default;
+
+		public IEnumerable<ICollider> CollideWithCollider(ICollider collider) => ((ICollisionHandler)this).CollideWithCollider(collider);
 	}
 
 	public class CollisionMatrix
@@ -47,7 +54,7 @@ namespace Ixtarex.Engine
 		{
 			var data = new int[LayerCount];
 			for (int i = 0; i < LayerCount; i++)
-				data[i] = -1;
+				data[i] = i == (int)CollisionLayer.None ? 0 : ~(1 << (int)CollisionLayer.None);
 			return data;
 		}
 

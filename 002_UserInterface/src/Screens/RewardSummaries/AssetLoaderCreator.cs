@@ -2,7 +2,6 @@ namespace UserInterface.Screens.RewardSummaries
 {
     using MovieClips;
     using Game.SocialEvents.ConcreteEvents;
-    using UserInterface.MovieClips.Utils;
 
     /// <summary>
     /// Chooses the asset loader; the order matters because a piggy bank item would also be checked

@@ -3,7 +3,6 @@ using Game.Rewards;
 
 namespace UserInterface.Screens.RewardSummaries
 {
-    using UserInterface.Screens.SpecialScreens.GetSomething;
 
     /// <summary>
     /// Builds the screen shown after the current one, holding the rewards left once the character

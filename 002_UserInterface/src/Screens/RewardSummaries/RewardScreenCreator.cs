@@ -7,7 +7,6 @@ namespace UserInterface.Screens.RewardSummaries
 {
     using Game.Boosters;
     using Game.Collections;
-    using UserInterface.Screens.SpecialScreens.GetSomething;
 
     /// <summary>
     /// Picks the first matching screen kind: character, avatar, entry id, image data, and finally

@@ -10,8 +10,6 @@ using Game.Tracking.DataClasses;
 using Ixtarex.Engine;
 using Ixtarex.Engine.UI.Flash.Display;
 using Ixtarex.Engine.UI.Layout;
-using Game.Data;
-using UDB;
 using Game.Scripts.BoardElements;
 using UserInterface.Utils;
 

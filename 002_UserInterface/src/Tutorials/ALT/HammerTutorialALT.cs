@@ -8,7 +8,6 @@ using Game.Scripts;
 using Game.Scripts.Events;
 using UserInterface.Screens.Narrative;
 using UserInterface.Utils;
-using UI.Tutorials;
 using Game.Tracking;
 using Game.Tracking.DataClasses;
 using Tutorial = UserInterface.Tutorials.Tutorial;
@@ -16,7 +15,6 @@ using Game.Scripts.TapLogic;
 using UserInterface.MovieClips;
 using Game.LevelEnd;
 using Ixtarex.Engine.UI.Flash.Text;
-using Game.Scripts.Missions;
 
 namespace UserInterface.Tutorials.ALT
 {

@@ -1,7 +1,6 @@
 using Game.LevelEnd;
 using Game.Scripts;
 using Game.Scripts.Events;
-using Game.Scripts.PowerUps;
 using Game.Scripts.Stages;
 using Game.Scripts.TapLogic;
 using Game.Tracking;

@@ -10,7 +10,6 @@ using Game.Scripts;
 using Game.Scripts.Events;
 using Cluster = Game.Scripts.TapLogic.Cluster;
 using UserInterface.Utils;
-using Ixtarex.Util.Extensions;
 using Game.Scripts.TapLogic;
 using Game.Characters;
 using Game.DataTables;

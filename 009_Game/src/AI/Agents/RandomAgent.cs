@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using Game.Scripts;
 using Game.Scripts.Powerups;
 using Game.Scripts.TapLogic;
-using Game.Scripts.UI;
 using Ixtarex.Util;
 
 namespace Game.AI.Agents

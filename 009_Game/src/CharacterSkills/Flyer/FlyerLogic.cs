@@ -2,7 +2,6 @@ using System;
 using Game.Scripts.Events;
 using Ixtarex.Aspects;
 using Ixtarex.Engine;
-using Ixtarex.Engine.Util;
 
 namespace Game.CharacterSkills.Flyer
 {

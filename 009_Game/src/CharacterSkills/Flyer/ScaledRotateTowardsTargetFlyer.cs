@@ -2,7 +2,6 @@ using Game.Scripts.Events;
 using Game.Scripts.Shuffling;
 using Ixtarex.Aspects;
 using Ixtarex.Engine;
-using Ixtarex.Engine.Util;
 
 namespace Game.CharacterSkills.Flyer
 {

@@ -1,6 +1,4 @@
 using Game.Characters.Animators.Decoration;
-using Game.Characters.Model;
-using Game.Characters.Skills;
 using Game.Characters.Utils;
 using Game.Scripts;
 using Game.Scripts.CharacterSkills;

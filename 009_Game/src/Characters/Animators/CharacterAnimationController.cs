@@ -4,7 +4,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Game.Animation.FlyerAnimator;
-using Game.Attributes;
 using Game.BoardEffects;
 using Game.BoardElements;
 using Game.Scripts;
@@ -18,10 +17,8 @@ using Ixtarex.Engine;
 using Ixtarex.Templates;
 using Ixtarex.Util;
 using Ixtarex.VSS;
-using Ixtarex.VSS.AssetsReferences;
 using Game.Characters.Animators;
 using Game.Characters.Utils;
-using Game.Characters.CharacterSkillPath;
 using Game.Flyer;
 
 namespace Game.Characters.Animators

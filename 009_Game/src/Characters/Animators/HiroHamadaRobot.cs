@@ -2,7 +2,6 @@ using Game.Scripts;
 using Game.Scripts.Events;
 using Game.Transitions;
 using Ixtarex.Engine;
-using Ixtarex.Engine.Math;
 using System.Linq;
 
 namespace Game.Characters.Animators

@@ -1,7 +1,6 @@
 using Game.Characters.Animators.Decoration;
 using Game.Scripts;
 using Game.Scripts.TapLogic;
-using Game.Scripts.FX;
 using Ixtarex.Engine;
 using Ixtarex.Templates;
 

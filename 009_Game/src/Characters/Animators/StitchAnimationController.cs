@@ -1,6 +1,5 @@
 using System;
 using Game.Scripts;
-using Game.Scripts.FX;
 using Game.Scripts.TapLogic;
 using Ixtarex.Engine;
 using Ixtarex.Templates;

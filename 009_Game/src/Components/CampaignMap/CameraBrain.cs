@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using Ixtarex.Aspects;
 using Ixtarex.Engine;
 using Game.Scripts;
-using Game.Templates.Templates;
 using Game.Utils;
 
 namespace Game.Components.CampaignMap

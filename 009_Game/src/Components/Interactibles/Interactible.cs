@@ -69,6 +69,6 @@ namespace Game.Components.Interactibles
         /// <summary>
         /// A single shared Random is used, so instances created close together do not share a seed.
         /// </summary>
-        public static Random random = new Random();
+        public static System.Random random = new System.Random();
     }
 }

@@ -6,8 +6,6 @@ using Ixtarex.Engine;
 using Ixtarex.Util;
 using Game.Components.CampaignMap;
 using Game.Components.CampaignMap.Locations;
-using Game.Data;
-using Game.Debug;
 using Game.Scripts;
 using Game.Utils;
 

@@ -16,7 +16,6 @@ using PiggyStatus = Game.Tracking.GameTrackingComponent.PiggyStatus;
 using Game.Levels;
 using Game.SaveData;
 using Ixtarex.Engine;
-using Ixtarex.Engine.Sequences.Managed;
 
 namespace Game.Components.PiggyBank
 {

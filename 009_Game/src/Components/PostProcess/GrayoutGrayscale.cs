@@ -1,6 +1,4 @@
-using Game.Utility;
 using Ixtarex.Engine;
-using Ixtarex.Util.Logs;
 
 namespace Game.Components.PostProcess
 {

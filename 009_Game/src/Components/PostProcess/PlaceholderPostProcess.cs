@@ -1,5 +1,4 @@
 using Ixtarex.Engine;
-using Ixtarex.Util.Logs;
 
 namespace Game.Components.PostProcess
 {

@@ -4,7 +4,6 @@ using Ixtarex.Engine;
 using Ixtarex.Util;
 using Game.Utils;
 using Game.Components;
-using Game.Components.Scene;
 using Game.DataTables;
 
 namespace Game.PhotoWall.EntrySetter

@@ -6,14 +6,8 @@ using System.Threading.Tasks;
 using Ixtarex.Engine;
 using Game.Components;
 using Game.Scripts.BoardElements;
-using Game.Scripts.BoardEnvironments;
-using Game.Scripts.BoardEffects;
-using Game.Scripts.SceneSwitch;
 using Game.Scripts.TapLogic;
-using Game.Scripts.BoardEnvironments.Level;
 using Game.BoardElements;
-using Game.Fsm;
-using Game.Util;
 using Game.Utils;
 
 namespace Game.Scripts.Beaver

@@ -1,14 +1,9 @@
 using Ixtarex.Engine;
 using Game.Scripts.Events;
-using Game.Scripts.BoardEnvironments.Level;
-using Game.Scripts.Options;
 using Game.Scripts.Stages;
 using Game.Scripts.TapLogic;
-using Game.Scripts.Utility;
 using Game.Utils;
-using Game.Scripts.BoardEnvironments;
 using System.Linq;
-using Game.Scripts.Extensions;
 
 namespace Game.Scripts.Beaver
 {

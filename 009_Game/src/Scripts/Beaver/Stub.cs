@@ -1,8 +1,6 @@
 using Ixtarex.Engine;
 using Game.Scripts.BoardElements;
-using Game.Scripts.BoardEnvironments.Level;
 using Game.Scripts.TapLogic;
-using Game.Scripts.Extensions;
 
 namespace Game.Scripts.Beaver
 {

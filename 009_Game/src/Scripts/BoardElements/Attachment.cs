@@ -6,14 +6,12 @@ namespace Game.Scripts.BoardElements
     using System.Threading.Tasks;
     using Game.Collections;
     using Game.Components;
-    using Game.Content;
     using Game.DataTables;
     using Game.Flyer;
     using Game.Scripts.Conditions;
     using Game.Scripts.Events;
     using Game.Utils;
     using Ixtarex.Engine;
-    using Ixtarex.Engine.Math;
 
     /// <summary>
     /// Define an item that can be attached to Tile

@@ -3,7 +3,6 @@ namespace Game.Scripts.BoardElements
     using System.Collections.Generic;
     using Game.Components;
     using Ixtarex.Engine;
-    using Ixtarex.Engine.Math;
 
     /// <summary>
     /// Base for board items; holds the visual mesh and resolves the item's tag.

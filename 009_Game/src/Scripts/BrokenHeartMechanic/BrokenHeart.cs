@@ -3,17 +3,12 @@ namespace Game.Scripts.BrokenHeartMechanic
     using System;
     using System.Collections.Generic;
     using Game.DataTables;
-    using Game.Events;
     using Game.Flyer;
-    using Game.Tile;
     using Game.Transitions;
     using Game.Utils;
     using Game.Scripts.BoardElements;
-    using Game.Scripts.Components;
     using Game.Scripts.Events;
-    using Game.Scripts.Infos;
     using Ixtarex.Engine;
-    using Ixtarex.Engine.Math;
 
     /// <summary>
     /// Component on each half of a broken heart; when a Left and a Right half touch, both rise to

@@ -3,7 +3,6 @@ namespace Game.Scripts.BrokenHeartMechanic
     using System.Collections.Generic;
     using Game.Components;
     using Ixtarex.Engine;
-    using Ixtarex.Engine.Math;
 
     /// <summary>
     /// Marker component without state; its fast access only forwards nonzero levels to the base

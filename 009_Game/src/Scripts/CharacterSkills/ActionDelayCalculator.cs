@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Core.Scripts;
 using Ixtarex.Engine;
 using Ixtarex.Util;
 using Game.CharacterSkills;

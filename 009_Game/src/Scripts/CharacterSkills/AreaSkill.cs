@@ -4,7 +4,6 @@ using Game.Utils;
 using Ixtarex.Aspects;
 using Ixtarex.CaptainPlanet;
 using Ixtarex.Engine;
-using Ixtarex.Utils.Maybe;
 
 namespace Game.Scripts.CharacterSkills
 {

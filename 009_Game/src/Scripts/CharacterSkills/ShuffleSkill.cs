@@ -3,7 +3,6 @@ using System.ComponentModel;
 using System.Linq;
 using Game.DataTables.Skills;
 using Game.Scripts.Conditions;
-using Game.Scripts.Logger;
 using Game.Scripts.Shuffling;
 using Game.Scripts.Shuffling.ShuffleMethods;
 using Game.Scripts.TapLogic;

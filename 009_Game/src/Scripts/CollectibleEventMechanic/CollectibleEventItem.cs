@@ -1,4 +1,3 @@
-using Game.TileEffects;
 using Ixtarex.Aspects;
 using Ixtarex.Engine;
 using static Game.Scripts.Utils.LevelEditor;

@@ -1,4 +1,3 @@
-using Game.Scripts.BallCollector;
 using Game.Utils;
 using Ixtarex.Aspects;
 using Ixtarex.Engine;

@@ -2,7 +2,6 @@ using System.Reactive.Linq;
 using Game.Utils;
 using Ixtarex.Aspects;
 using Ixtarex.Engine;
-using Ixtarex.Engine.Reactive;
 using Ixtarex.Util;
 using static Game.Utils.BallColorUtils;
 

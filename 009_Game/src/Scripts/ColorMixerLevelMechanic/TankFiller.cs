@@ -1,5 +1,4 @@
 using System.ComponentModel;
-using Core.Scripts.Generic;
 using Game.Utils;
 using Ixtarex.Aspects;
 using Ixtarex.Engine;

@@ -9,9 +9,7 @@ namespace Game.Scripts.Conditions
     using System.Linq;
     using Ixtarex.VSS;
     using Ixtarex.Templates;
-    using Ixtarex.SvgImporter;
     using Ixtarex.Engine;
-    using Ixtarex.Engine.Math;
 
     public abstract class Condition : Ixtarex.Engine.Component
     {
@@ -108,9 +106,7 @@ namespace Game.Scripts.Conditions
     using System.Linq;
     using Ixtarex.VSS;
     using Ixtarex.Templates;
-    using Ixtarex.SvgImporter;
     using Ixtarex.Engine;
-    using Ixtarex.Engine.Math;
 
     public class ConditionHandler : Ixtarex.Engine.Component
     {
@@ -265,9 +261,7 @@ namespace Game.Scripts.Conditions
     using System.Linq;
     using Ixtarex.VSS;
     using Ixtarex.Templates;
-    using Ixtarex.SvgImporter;
     using Ixtarex.Engine;
-    using Ixtarex.Engine.Math;
 
     [Ixtarex.Engine.Component("Scripts/Conditions/MoveCounterCondition")]
     public class MoveCounterCondition : Condition
@@ -338,9 +332,7 @@ namespace Game.Scripts.Conditions
     using System.Linq;
     using Ixtarex.VSS;
     using Ixtarex.Templates;
-    using Ixtarex.SvgImporter;
     using Ixtarex.Engine;
-    using Ixtarex.Engine.Math;
     using Scripts.Events;
     using Game.DataTables;
 

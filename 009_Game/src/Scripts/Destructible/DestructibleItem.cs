@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Game.Scripts;
-using Game.Scripts.Helpers;
 using Game.Scripts.TapLogic;
 using Ixtarex.Aspects;
 using Ixtarex.Engine;

@@ -1,7 +1,6 @@
 using Game.Scripts.TapLogic;
 using Ixtarex.Engine;
 using Ixtarex.Util;
-using Ixtarex.Engine.Components.Particles;
 
 namespace Game.Scripts.FlowerBed
 {

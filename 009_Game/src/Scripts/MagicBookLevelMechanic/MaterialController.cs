@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Game.Scripts.ColorMixerLevelMechanic;
-using Game.Utils.BallColorUtils;
+using static Game.Utils.BallColorUtils;
 using Ixtarex.Aspects;
 using Ixtarex.Engine;
 using Ixtarex.Util;

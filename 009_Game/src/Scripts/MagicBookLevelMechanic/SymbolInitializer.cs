@@ -6,7 +6,6 @@ using Ixtarex.Engine;
 using Ixtarex.Sequences;
 using Ixtarex.Templates;
 using Ixtarex.Util;
-using Ixtarex.Util.Xml;
 using System;
 using System.Collections.Generic;
 using System.Linq;

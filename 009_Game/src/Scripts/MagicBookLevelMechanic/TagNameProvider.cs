@@ -1,4 +1,3 @@
-using Game.DataTables.Globals;
 using Game.Scripts.ColorMixerLevelMechanic;
 using Game.Utils;
 using Ixtarex.Aspects;

@@ -3,10 +3,8 @@ using Ixtarex.Engine;
 using Ixtarex.Util;
 
 using Game.Components;
-using Game.Components.Gameplay;
 using Game.DataTables;
 using Game.Scripts.Events;
-using Game.Scripts.Gameplay;
 
 namespace Game.Scripts.PaintArea
 {

@@ -6,10 +6,8 @@ using Ixtarex.Engine;
 using Ixtarex.Util;
 
 using Game.Components;
-using Game.Components.Gameplay;
 using Game.DataTables;
 using Game.Scripts.Events;
-using Game.Scripts.Gameplay;
 using Game.Scripts.Conditions;
 using Game.Scripts.BoardElements;
 using Game.Scripts.Stages;

@@ -1,16 +1,12 @@
 using Ixtarex.Util;
-using Ixtarex.Aspect.Attributes;
 using Ixtarex.Engine;
 using Ixtarex.Templates;
 using Ixtarex.VSS;
 using Ixtarex.Logs;
-using Game.Data;
 using Game.Scripts.Events;
 using Game.Scripts.TapLogic;
 using Game.Components;
 using InputHandler = Game.Components.InputHandler;
-using Ixtarex.Engine.Audio;
-using Ixtarex.Engine.Animation;
 
 namespace Game.Scripts.Powerups
 {

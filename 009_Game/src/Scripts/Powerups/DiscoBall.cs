@@ -3,12 +3,11 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
 using Game.DataTables;
-using Game.Scripts.Events.Data;
 using Game.Scripts.Powerups.VFX;
 using Game.Scripts.TapLogic;
 using Ixtarex.Engine;
 using Ixtarex.Util;
-using Random = Ixtarex.Engine.Random;
+using Random = Game.Random;
 using Ixtarex.VSS;
 
 namespace Game.Scripts.Powerups

@@ -1,6 +1,5 @@
 using Game.Components;
 using Game.DataTables;
-using Game.Scripts.Events.Data;
 using Game.Utils.Collider;
 using Ixtarex.Engine;
 using Ixtarex.Util;
@@ -8,7 +7,7 @@ using Ixtarex.VSS;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Random = Ixtarex.Engine.Random;
+using Random = Game.Random;
 
 namespace Game.Scripts.Powerups
 {

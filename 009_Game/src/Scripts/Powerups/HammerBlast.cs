@@ -2,12 +2,9 @@ using System.Linq;
 using Ixtarex.Engine;
 using Ixtarex.Util;
 using Ixtarex.VSS;
-using Input;
-using ManhattanStateMachinePackage;
 using Game.Components;
 using Game.Scripts.Stages;
 using Game.Scripts.TapLogic;
-using UserExtensions;
 using Game.Scripts.Events;
 
 namespace Game.Scripts.Powerups

@@ -1,10 +1,7 @@
 using Ixtarex.Engine;
-using Input;
-using ManhattanStateMachinePackage;
 using Game.Components;
 using Game.Scripts.Stages;
 using Game.Scripts.TapLogic;
-using UserExtensions;
 using System.Linq;
 using Ixtarex.VSS;
 

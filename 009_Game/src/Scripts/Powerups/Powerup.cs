@@ -1,9 +1,6 @@
-using Input;
-using ManhattanStateMachinePackage;
 using Game.Components;
 using Game.Scripts.Stages;
 using Game.Scripts.TapLogic;
-using UserExtensions;
 using System.Linq;
 using System.Collections.Generic;
 using Ixtarex.Engine;
@@ -12,11 +9,7 @@ using Game.Scripts.Events;
 using Ixtarex.VSS;
 using System.ComponentModel;
 using Game.Tracking;
-using Game.Context;
 using Game.Utils;
-using Game.Scripts.StateMachines.Input;
-using Game.Scripts.StateMachines.Gameplay;
-using Game.Scripts.Sagas;
 
 namespace Game.Scripts.Powerups
 {

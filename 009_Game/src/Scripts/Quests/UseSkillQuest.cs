@@ -3,9 +3,6 @@ using System.Collections.Generic;
 using Game.Scripts;
 using Game.Components;
 using Game.DataTables.Quests;
-using Game.DataTables.WorldMap;
-using Game.Util.Extensions;
-using Ixtarex.Aspect.Attributes;
 using Ixtarex.Aspects;
 using Ixtarex.Engine;
 using Ixtarex.Templates;
@@ -14,9 +11,6 @@ using Ixtarex.Util;
 using Game.Scripts.TapLogic;
 using Game.Scripts.Events;
 using Newtonsoft.Json;
-using SharedViewsManager.CMS.Infrastructure;
-using Game.Scripts.Util;
-using Ixtarex.Firebase.Analytics;
 using Ixtarex.VSS;
 
 namespace Game.Scripts.Quests

@@ -3,20 +3,12 @@ using System.Collections.Generic;
 using Game.Scripts;
 using Game.Components;
 using Game.DataTables.Quests;
-using Game.DataTables.WorldMap;
-using Game.Util.Extensions;
-using Ixtarex.Aspect.Attributes;
 using Ixtarex.Aspects;
 using Ixtarex.Engine;
 using Ixtarex.Templates;
 using Ixtarex.Util;
 using Game.Scripts.Events;
-using Ixtarex.Firebase.Analytics;
 using Newtonsoft.Json;
-using SharedViewsManager.CMS.Infrastructure;
-using Game.Scripts.Util;
-using Game.Scripts.Constants;
-using Game.Scripts.Constants.Firebase;
 
 namespace Game.Scripts.Quests
 {

@@ -2,7 +2,6 @@ using System.Linq;
 using Game.Scripts.Events;
 using Game.Scripts.TapLogic;
 using Ixtarex.Engine;
-using Ixtarex.Engine.Common;
 using Ixtarex.Engine.UI.Diagnostics;
 using Game.Scripts.Shuffling.ShuffleMethods;
 

@@ -1,15 +1,10 @@
-using Game.Builders.Runtime;
 using Game.Components;
 using Game.DataTables;
-using Game.DataTables.ActiveEvent;
 using Game.SideProgress.BattlePass;
-using Game.SmartWalls;
 using Game.Scripts.Events;
 using Game.SocialEvents;
 using Game.SocialEvents.ConcreteEvents;
-using Game.Stages;
 using Game.Tracking;
-using Game.Tracking.EndLevel;
 using Ixtarex.Engine;
 using System;
 using System.Collections.Generic;

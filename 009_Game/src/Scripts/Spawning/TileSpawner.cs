@@ -1,7 +1,5 @@
-using Game.Board;
 using Game.Characters;
 using Game.Components;
-using Game.Events;
 using Game.LevelEnd;
 using Game.Scripts.CharacterSkills;
 using Game.Scripts.Events;
@@ -9,7 +7,6 @@ using Game.Scripts.Shuffling;
 using Game.Scripts.Stages;
 using Game.Scripts.TapLogic;
 using Game.Scripts.TileGenerators;
-using Game.Scripts.Tutorial;
 using Game.Tracking;
 using Game.Utils;
 using Ixtarex.Aspects;

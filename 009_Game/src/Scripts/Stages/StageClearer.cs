@@ -1,4 +1,3 @@
-using Game.Scripts.Board;
 using Game.Scripts.BoardElements;
 using Game.Scripts.BrokenHeartMechanic;
 using Game.Scripts.Garland;

@@ -2,7 +2,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using Game.Components;
-using Game.Scripts.Board;
 using Game.Utils;
 using Ixtarex.Aspects;
 using Ixtarex.Engine;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Game.Components;
 using Game.DataTables;
-using Game.Extensions;
 using Game.Scripts.Destructible;
 using Game.Scripts.Spawning;
 using Game.Scripts.Stages;

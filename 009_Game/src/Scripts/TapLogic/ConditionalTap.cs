@@ -1,8 +1,6 @@
 using Game.Labels;
 using Game.Scripts.Conditions;
 using Ixtarex.Engine;
-using Ixtarex.Engine.EditorHelper;
-using Ixtarex.Engine.Interfaces;
 
 namespace Game.Scripts.TapLogic
 {

@@ -9,7 +9,7 @@ using Game.Scripts.Events;
 using Game.Scripts.Powerups;
 using Ixtarex.Aspects;
 using Ixtarex.Engine;
-using Ixtarex.Engine.InputManager;
+using static Ixtarex.Engine.InputManager;
 using Ixtarex.Engine.UI.Diagnostics;
 using Game.Scripts.Stages;
 using Game.Utils;

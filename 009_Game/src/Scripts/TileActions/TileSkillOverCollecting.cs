@@ -2,7 +2,6 @@ using Game.Scripts.Events;
 using Game.Scripts.Powerups;
 using Game.Scripts.TapLogic;
 using Ixtarex.Engine;
-using PrimetimeCore;
 
 namespace Game.Scripts.TileActions
 {

@@ -7,7 +7,6 @@ using Game.Scripts.Events;
 using Game.Scripts.Stages;
 using Game.Scripts.TapLogic;
 using Game.Utils;
-using Game.Scripts.VisualFeedback;
 using System.Linq;
 
 namespace Game.Scripts.Turtle

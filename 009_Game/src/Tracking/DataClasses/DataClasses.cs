@@ -2,21 +2,14 @@ using System;
 using System.Linq;
 using Game.Characters;
 using Game.DataTables;
-using Game.Define;
-using Game.Effects;
 using Game.Items;
 using Game.Levels;
 using Game.Online;
-using Game.Powerups;
 using Game.Scripts;
 using Game.Scripts.Conditions;
-using Game.Scripts.LevelGoals;
-using Game.Time;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Ixtarex.Engine;
-using Ixtarex.Engine.NavMesh;
-using Ixtarex.Textures;
 using Ixtarex.Util;
 using static Game.Tracking.GameTrackingComponent;
 
@@ -684,7 +677,7 @@ namespace Game.Tracking.DataClasses
         /// <summary>
         /// The narrative id, all ids defined in Section 10                                                   
         /// </summary>
-        public Narrative narrative = Narrative.NARRATIVE_INVALID;
+        public GameTrackingComponent.Narrative narrative = GameTrackingComponent.Narrative.NARRATIVE_INVALID;
 
         /// <summary>
         /// Indicates if the photo associated with the narrative has been unlocked for the first time or already part of the photo album

@@ -3,9 +3,7 @@ using System.Linq;
 using Game.Boosters;
 using Game.Components;
 using Game.Firebase;
-using Game.PostProgress.Tasks;
 using Game.Scripts;
-using Game.Scripts.Animations.Easings;
 using Game.Scripts.Conditions;
 using Game.Scripts.Quests;
 using Game.SocialEvents;
@@ -17,7 +15,6 @@ using Game.SaveData;
 using Enum = System.Enum;
 using Game.Items;
 using Game.Inventories;
-using Game.Scripts.Movement.Actions;
 using Game.PostProgress;
 
 namespace Game.Utils.JsonConverters

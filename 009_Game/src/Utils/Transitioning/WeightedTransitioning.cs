@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Ixtarex.Engine;
-using Ixtarex.Imaging;
 
 namespace Game.Utils.Transitioning
 {

@@ -86,6 +86,8 @@ namespace Ixtarex.Engine.TableLoader
 	{
 		public Dictionary<K, V> Table { get; } = new Dictionary<K, V>();
 
+		public V this[K key] => Table[key];
+
 		public override Type GetElementType(string typeName) => typeof(V);
 
 		public override void AddElement(object element)

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Game.Scripts;
 using Ixtarex.Engine;
-using Ixtarex.Engine.Serialization;
 
 namespace Game.Characters.Animators.Decoration
 {

@@ -1,7 +1,6 @@
 using Game.Components;
 using Game.Scripts;
 using Ixtarex.Engine;
-using Ixtarex.Engine.Serialization;
 
 namespace Game.Characters.Animators.Decoration
 {

@@ -2,7 +2,6 @@ using Game.Scripts.TapLogic;
 using Game.Transitions;
 using Game.Utils;
 using Ixtarex.Engine;
-using Ixtarex.Engine.Serialization;
 
 namespace Game.Characters.Animators.Decoration
 {

@@ -1,6 +1,5 @@
 using Game.Scripts.TapLogic;
 using Ixtarex.Engine;
-using Ixtarex.Engine.Serialization;
 
 namespace Game.Characters.Animators.Decoration
 {

@@ -7,7 +7,7 @@ namespace Game.Characters.Animators.Decoration
 	[Component("Animations/CharacterAnimationControllerDecorators/FlyerParamatersOffsetModifier")]
 	public class FlyerParamatersOffsetModifier : Decorator
 	{
-		public FlyerAnimator.FlyerParameters FlyerParamatersOffset { get; set; }
+		public Game.Animation.FlyerAnimator.FlyerParameters FlyerParamatersOffset { get; set; }
 
 		public override void OnStart()
 		{
@@ -15,7 +15,7 @@ namespace Game.Characters.Animators.Decoration
 			CharacterAnimationController.FlyerParametersModifier = FlyerParametersModifier;
 		}
 
-		private void FlyerParametersModifier(FlyerAnimator.FlyerParameters flyerParamaters)
+		private void FlyerParametersModifier(Game.Animation.FlyerAnimator.FlyerParameters flyerParamaters)
 		{
 			// An empty or null template name keeps the flyer's own template.
 			if (!string.IsNullOrEmpty(FlyerParamatersOffset.FlyerTemplateName))

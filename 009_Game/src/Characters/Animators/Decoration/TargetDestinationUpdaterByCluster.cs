@@ -1,6 +1,5 @@
 using System.Linq;
 using Game.Scripts.TapLogic;
-using Game.Scripts.TapLogic.LevelBackgroundLogic;
 using Ixtarex.Aspects;
 using Ixtarex.Engine;
 using Ixtarex.Util;

@@ -1,5 +1,4 @@
 using Game.Scripts.TapLogic;
-using Game.Scripts.TapLogic.LevelBackgroundLogic;
 using Ixtarex.Engine;
 
 namespace Game.Characters.Animators.Decoration

@@ -1,7 +1,7 @@
 using System;
 using System.Collections;
 using Ixtarex.Engine;
-using Ixtarex.Engine.World;
+using static Ixtarex.Engine.World;
 
 namespace Game.Components.CampaignMap.Locations
 {

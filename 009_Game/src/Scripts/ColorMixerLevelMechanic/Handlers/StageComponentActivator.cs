@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Game.Contexts.CoreState;
 using Ixtarex.CaptainPlanet;
 using Ixtarex.Engine;
 using Game.Scripts.Events;

@@ -3,7 +3,6 @@ using Ixtarex.Engine;
 using Ixtarex.Util;
 
 using Game.Scripts.Events;
-using Game.Scripts.Gameplay;
 
 namespace Game.Scripts.Powerups.VFX
 {

@@ -155,6 +155,6 @@ namespace Game.Scripts.Shuffling.ShuffleMethods
 			}
 		}
 
-		public CharacterSkills.SkillDirection Direction { get; set; }
+		public Game.CharacterSkills.SkillDirection Direction { get; set; }
 	}
 }

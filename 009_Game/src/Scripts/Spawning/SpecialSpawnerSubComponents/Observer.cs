@@ -1,4 +1,3 @@
-using Game.Events;
 using Ixtarex.Engine;
 using System;
 

@@ -1,4 +1,3 @@
-using Game.Scripts.SpecialSpawnerSubComponents;
 using System.Collections.Generic;
 
 namespace Game.Scripts.Spawning.SpecialSpawnerSubComponents

@@ -1,4 +1,3 @@
-using Game.Events;
 using Game.Scripts.Events;
 using Ixtarex.Engine;
 

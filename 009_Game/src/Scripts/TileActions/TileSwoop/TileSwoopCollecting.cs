@@ -158,7 +158,7 @@ namespace Game.Scripts.TileActions.TileSwoop
         private void StartScaleTransitioning(GameObject target)
         {
             ScaleSettings scaleSettings = this.mainSettings.TransitioningSettings.ScaleSettings;
-            Builder.IScaleTransitioningBuilder builder = Transitioning.Builder.Scale(target);
+            Game.Transitions.Builder.IScaleTransitioningBuilder builder = Transitioning.Builder.Scale(target);
             this.scaleTransitioning = builder.Build(scaleSettings);
         }
 

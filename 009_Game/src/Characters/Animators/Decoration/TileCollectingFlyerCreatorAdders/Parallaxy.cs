@@ -3,8 +3,6 @@ using Game.Scripts;
 using Game.Scripts.Events;
 using Game.Scripts.TileActions;
 using Ixtarex.Engine;
-using Ixtarex.Engine.Math;
-using Ixtarex.Math;
 
 namespace Game.Characters.Animators.Decoration.TileCollectingFlyerCreatorAdders
 {

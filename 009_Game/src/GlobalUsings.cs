@@ -1,0 +1,1 @@
+global using Component = Ixtarex.Engine.Component;
