@@ -7,7 +7,6 @@ using Ixtarex.Engine.UI.Flash.Media;
 using Game.Components;
 using Game.Utils;
 using Ixtarex.Engine;
-using Ixtarex.Engine.UI.Flash.Events;
 using Ixtarex.Util;
 
 namespace UserInterface

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using Game.Scripts;
 using Game.Scripts.Events;
 using Ixtarex.Engine.UI.Flash.Display;
-using Ixtarex.Engine.UI.Flash.Events;
 using System.Linq;
 using UserInterface.MovieClips;
 using Game.Scripts.TapLogic;

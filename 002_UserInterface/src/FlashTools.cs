@@ -30,9 +30,14 @@ using Ixtarex.Util;
 
 namespace UserInterface
 {
-    class FlashTools
+    static class FlashTools
     {
         #region Properties
+        /// <summary>
+        /// Scale for templates authored in the layer's own units.
+        /// </summary>
+        public const float TEMPLATE_SIZE_LAYER = 1f;
+
         /// <summary>
         /// Inventory item to be displayed when ItemScreen is opened
         /// </summary>
@@ -170,7 +175,7 @@ namespace UserInterface
         /// </summary>
         /// <param name="parent"></param>
         /// <param name="offsetY"></param>
-        public static void VerticalCenterScreen(DisplayObjectContainer parent, float offsetY)
+        public static void VerticalCenterScreen(this DisplayObjectContainer parent, float offsetY)
         {
             foreach (var child in parent.Children)
             {
@@ -197,7 +202,7 @@ namespace UserInterface
             return tween;
         }
 
-        public static Tween AnimatePulse(DisplayObject Icon, float TimeMs = 400, int repeat = 1)
+        public static Tween AnimatePulse(this DisplayObject Icon, float TimeMs = 400, int repeat = 1)
         {
             // The target scale is 1.25 times the current scale when the tween is created. Yoyo
             // brings it back, so calling this while a pulse is running grows the icon further.
@@ -490,7 +495,7 @@ namespace UserInterface
             tweenSeq.Play();
         }
 
-        public static async Task PushScreenWithBlurAsync(UIMenu menu, IEnumerable<DisplayObject> spritesToBlur)
+        public static async Task PushScreenWithBlurAsync(this UIMenu menu, IEnumerable<DisplayObject> spritesToBlur)
         {
             PopupBlur popupBlur = Root.GetGlobalComponent<PopupBlur>();
 
@@ -514,7 +519,7 @@ namespace UserInterface
             await Task.Yield();
         }
 
-        public static async Task PushScreenWithBlurAsync(UIMenu menu)
+        public static async Task PushScreenWithBlurAsync(this UIMenu menu)
         {
             await PushScreenWithBlurAsync(menu, null);
         }
@@ -888,7 +893,7 @@ namespace UserInterface
         /// <param name="cameraY">The movement in the z axis of the camera</param>
         /// <param name="displayObjY">The position of this object relative to the middle of its container</param>
         /// <returns>The gameobject that was added</returns>
-        public static GameObject LoadTemplate(DisplayObjectContainer render, string templateName, float? scale = null, bool ortho = false, float cameraY = 150f, float displayObjY = 0, DisplayAlign displayAlign = DisplayAlign.FIT, bool useRendersStartPosition = true, bool enableFade = false, bool showBehindRender = false)
+        public static GameObject LoadTemplate(this DisplayObjectContainer render, string templateName, float? scale = null, bool ortho = false, float cameraY = 150f, float displayObjY = 0, DisplayAlign displayAlign = DisplayAlign.FIT, bool useRendersStartPosition = true, bool enableFade = false, bool showBehindRender = false)
         {
             // A missing template, such as an unknown item id passed on through LoadItem, yields
             // null and leaves the render as it was.
@@ -1267,7 +1272,7 @@ namespace UserInterface
         /// The name argument is ignored. The cover simply shows or hides, with no counting, so one
         /// re-enable cancels every earlier disable.
         /// </summary>
-        public static void DisableUiInput(bool disabled, string name = null)
+        public static void DisableUiInput(bool disabled = true, string name = null)
         {
             DisableUiInputInternal(disabled, $"{disabled}");
         }
@@ -1277,7 +1282,7 @@ namespace UserInterface
             Layers.UICover.Visible = disabled;
         }
 
-        public static void SetupIAPBadgeText(Textfield textPercent, IapStoreItem storeItem)
+        public static void SetupIAPBadgeText(this Textfield textPercent, IapStoreItem storeItem)
         {
             // A bonus amount together with a price cut shows the combined discount. Otherwise the
             // badge shows whichever single promotion applies, or stays empty when there is none.
@@ -1419,14 +1424,14 @@ namespace UserInterface
             return newText;
         }
 
-        public static void SetQuantifiedRewardAmount(Textfield textAmount, QuantifiedReward item)
+        public static void SetQuantifiedRewardAmount(this Textfield textAmount, QuantifiedReward item)
         {
             if (item.Reward is Game.Components.LifeManager.InfiniteLivesItemTimeData infItem)
             {
                 var duration = Time.FromMinutes(infItem.Minutes);
                 textAmount.HtmlText = Root.Instance.Localization.FormatDuration(duration, 2);
             }
-            else if (item.Reward is Currency c && c.Type == CurrencyType.HARD)
+            else if (item.Reward is Currency c && c.Type == CurrencyType.Gold)
             {
                 textAmount.HtmlText = Root.Instance.Localization.FormatNumber(item.Amount);
             }
@@ -1443,7 +1448,7 @@ namespace UserInterface
                 var duration = Time.FromMinutes(infItem.Minutes);
                 textAmount.HtmlText = Root.Instance.Localization.FormatDuration(duration, 2);
             }
-            else if (reward is Currency c && c.Type == CurrencyType.HARD)  //Fix for NTJ-56
+            else if (reward is Currency c && c.Type == CurrencyType.Gold)  //Fix for NTJ-56
             {
                 textAmount.HtmlText = Root.Instance.Localization.FormatNumber(amount);
             }

@@ -23,7 +23,7 @@ namespace UserInterface
             var online = GameApplication.Instance.World.GetGlobalComponent<EasyOnlineComponent>();
             // When not connected successfully this reports IAP as available, so the catalogue
             // refresh is only required while online.
-            if (online.ConnectionStatus != EasyOnlineComponent.EConnectionStatus.Success)
+            if (online.ConnectionStatus != EasyOnlineComponent.EConnectionStatus.ONLINE)
                 return true;
 
             var iapManager = GameApplication.Instance.GetSystem<IAPManager>();

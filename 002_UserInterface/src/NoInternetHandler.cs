@@ -1,7 +1,6 @@
 using Ixtarex.CaptainPlanet;
 using Ixtarex.Collections;
 using Ixtarex.Engine;
-using Manhattan.NET;
 using System;
 using System.Collections.Generic;
 using System.Threading;

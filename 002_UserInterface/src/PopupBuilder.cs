@@ -30,12 +30,12 @@ namespace UserInterface
 
         public static Task ShowMandatoryUpdatePopup(string msg)
         {
-            Root.GetGlobalComponent<GameTrackingComponent>().UiEvent(GameTrackingComponent.UiAction.MandatoryUpdatePopup);
+            Root.GetGlobalComponent<GameTrackingComponent>().UiEvent(GameTrackingComponent.UiAction.MANDATORY_UPDATE_POP_UP_DISPLAYED);
 
             // On Android a mandatory update popup is built without the second constructor argument
             // used for other priorities.
             var popup = ShowPriorityPopup(msg, PopupBuilder.EPopupPriority.MandatoryUpdate.ToInt());
-            Action okAction = () => GameApplication.Instance.GetSystem<CaptainPlanet>().InGameBrowser_OpenPage(CaptainPlanet.IGB_Page.UpdatePage);
+            Action okAction = () => GameApplication.Instance.GetSystem<CaptainPlanet>().InGameBrowser_OpenPage(CaptainPlanet.IGB_Page.GameUpdate);
             // Continuations run asynchronously so awaiters do not resume inside the button
             // callback.
             var completion = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
@@ -43,7 +43,7 @@ namespace UserInterface
                     new UIButtonDescriptor(
                         "btnOK",
                         "UI.OK",
-                        (object sender, TouchEventArgs touchEvent) => { Root.GetGlobalComponent<GameTrackingComponent>().UiEvent(GameTrackingComponent.UiAction.MandatoryUpdateOKButton); okAction(); completion.TrySetResult(true); }
+                        (object sender, TouchEventArgs touchEvent) => { Root.GetGlobalComponent<GameTrackingComponent>().UiEvent(GameTrackingComponent.UiAction.MANDATORY_UPDATE_POP_UP_UPDATE_TAPPED); okAction(); completion.TrySetResult(true); }
                     )
                 };
             popup.AddButtons(buttons);
@@ -133,7 +133,7 @@ namespace UserInterface
 
         public static void ShowUpdatePopup(string message)
         {
-            Root.GetGlobalComponent<GameTrackingComponent>().UiEvent(GameTrackingComponent.UiAction.OpenUpdatePopup);
+            Root.GetGlobalComponent<GameTrackingComponent>().UiEvent(GameTrackingComponent.UiAction.OPTIONAL_UPDATE_POP_UP_DISPLAYED);
 
             var completion = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
             bool? completionResult = null;
@@ -145,9 +145,9 @@ namespace UserInterface
             void RemovePopupAndComplete(bool result)
             {
                 if (result)
-                    Root.GetGlobalComponent<GameTrackingComponent>().UiEvent(GameTrackingComponent.UiAction.ClickUpdateButton);
+                    Root.GetGlobalComponent<GameTrackingComponent>().UiEvent(GameTrackingComponent.UiAction.OPTIONAL_UPDATE_UPDATE);
                 else
-                    Root.GetGlobalComponent<GameTrackingComponent>().UiEvent(GameTrackingComponent.UiAction.ClickLaterUpdateButton);
+                    Root.GetGlobalComponent<GameTrackingComponent>().UiEvent(GameTrackingComponent.UiAction.OPTIONAL_UPDATE_CANCEL);
                 completionResult = result;
                 GameApplication.Instance.Context.Post(_ => {
                     Root.Instance.RemovePopup(popup);
@@ -171,7 +171,7 @@ namespace UserInterface
                             // we need to jump over to engine thread because this callback is executing on UI thread
                             Root.Instance.Stage.World.Context.Post(x => {
                                 RemovePopupAndComplete(true);
-                                GameApplication.Instance.GetSystem<CaptainPlanet>().InGameBrowser_OpenPage(CaptainPlanet.IGB_Page.UpdatePage);
+                                GameApplication.Instance.GetSystem<CaptainPlanet>().InGameBrowser_OpenPage(CaptainPlanet.IGB_Page.GameUpdate);
                             }, null);
                         }
                     )

@@ -343,7 +343,7 @@ namespace UserInterface
 
                 Layers.TopLayer.AddChildAt(flyerIcon, endSlot);
 
-                FlashTools.LoadTemplate(flyerIcon, "Templates/UIParticles/ItemTrail.tx", attach: false);
+                FlashTools.LoadTemplate(flyerIcon, "Templates/UIParticles/ItemTrail.tx");
 
                 // The first tween scatters each flyer around the start point. With a width of
                 // 1080, X moves by between (0.1*0.3 - 0.15)*1080 = -129.6 and (1.1*0.3 -
@@ -1023,7 +1023,7 @@ namespace UserInterface
 
             // Only Reset and ResetAndReload tear down the stack and running work. Any other cause
             // just reloads the main menu.
-            bool reloadOrReset = args.RestartCause == EventManager.GameRestartCause.ResetAndReload || args.RestartCause == EventManager.GameRestartCause.Reset;
+            bool reloadOrReset = args.RestartCause == EventManager.GameRestartCause.ProfileReload || args.RestartCause == EventManager.GameRestartCause.ProfileReset;
 
             if (reloadOrReset)
             {
@@ -1093,7 +1093,7 @@ namespace UserInterface
                 var easyOnlineComponent = GetGlobalComponent<EasyOnlineComponent>();
                 if (easyOnlineComponent != null)
                 {
-                    if (easyOnlineComponent.ConnectionStatus == EasyOnlineComponent.EConnectionStatus.Online ||
+                    if (easyOnlineComponent.ConnectionStatus == EasyOnlineComponent.EConnectionStatus.ONLINE ||
                         easyOnlineComponent.ConnectionStatus == EasyOnlineComponent.EConnectionStatus.FailedPurchaseSyncPossible ||
                         easyOnlineComponent.ConnectionStatus == EasyOnlineComponent.EConnectionStatus.FailedPurchaseManualResolve ||
                         easyOnlineComponent.ConnectionStatus == EasyOnlineComponent.EConnectionStatus.NoBackend) //Only do the check while we are online
@@ -1135,10 +1135,9 @@ namespace UserInterface
             {
                 FlashTools.DisableUiInput(true);
 
-                noInternetPopup = new PostProgressNoInternet(message: message,
+                noInternetPopup = new PostProgressNoInternet(message,
                     "UI.PostProgressNoInternetTitle",
-                    enableCloseButton,
-                    updateBlocksBackground: true);
+                    enableCloseButton);
 
                 PushPopup(noInternetPopup);
             }
@@ -1535,7 +1534,7 @@ namespace UserInterface
         /// </summary>
         void Instance_AudioDeviceChanged()
         {
-            if (PlatformInfo.CurrentPlatform == PlatformInfo.PlatformType.Windows)
+            if (PlatformInfo.CurrentPlatform == PlatformInfo.PlatformType.Win32)
             {
                 VoxSoundSystemFramework.ResetDriver();
             }
@@ -1592,7 +1591,7 @@ namespace UserInterface
             MenuStack.RegisterMenuType(typeof(StoriesQuests), Layers.PopupLayer);
             MenuStack.RegisterMenuType(typeof(POICustomization), Layers.PopupLayer);
             MenuStack.RegisterMenuType(typeof(Options), Layers.PopupLayer);
-            MenuStack.RegisterMenuType(typeof(AccountConflict), Layers.PopupLayer);
+            MenuStack.RegisterMenuType(typeof(Screens.AccountConflict), Layers.PopupLayer);
             MenuStack.RegisterMenuType(typeof(PostFinalLevel), Layers.PopupLayer);
             MenuStack.RegisterMenuType(typeof(QuitLevel), Layers.PopupLayer);
             MenuStack.RegisterMenuType(typeof(WhatsNew), Layers.PopupLayer);

@@ -13,14 +13,13 @@ using Ixtarex.Engine.UI.Animation;
 using Ixtarex.Engine.UI.Animation.Easing;
 using Ixtarex.Engine.UI.Controls;
 using Ixtarex.Engine.UI.Flash.Display;
-using Ixtarex.Engine.UI.Flash.Events;
 using Ixtarex.Engine.UI.Flash.Geom;
 using Ixtarex.Engine.UI.Layout;
 using Ixtarex.Util;
 using Screens = UserInterface.Screens;
 using UserInterface.Buttons;
 using UserInterface.MovieClips;
-using UserInterface.Screens.Narrative;
+using static UserInterface.Screens.Narrative;
 
 using UserInterface.Components;
 

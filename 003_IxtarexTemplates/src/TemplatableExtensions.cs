@@ -65,7 +65,7 @@ namespace Ixtarex.Templates
             return instance.GetTemplateOverride(TName.PropertyName(name));
         }
 
-        public static void SetPropertyOverriden(this ITemplatable instance, string name, bool value)
+        public static void SetPropertyOverriden(this ITemplatable instance, string name, bool value = true)
         {
             instance.SetTemplateOverride(TName.PropertyName(name), value);
         }

@@ -1154,7 +1154,13 @@ namespace Ixtarex.Engine
 			Linux,
 			Steam = 9,
 			Nx,
-			Unknown
+			Unknown,
+			NetMarble,
+			DOWNLOADABLE,
+			PS4,
+			WindowsPhone,
+			Console,
+			Desktop
 		}
 	}
 }

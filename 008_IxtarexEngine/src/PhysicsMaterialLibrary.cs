@@ -73,6 +73,7 @@ namespace Ixtarex.Engine
 
                     materialDatabase.Add(lowerKey, mat);
                 }
+                materialDatabase.TryAdd(defaultMaterialName, defaultMaterial);
 
                 // Listeners are notified only after a refresh that had a loaded database.
                 if (OnMaterialsLoaded != null)

@@ -817,8 +817,8 @@ namespace Game
                     message,
                     name,
                     isBackgroundDownload
-                        ? GameTrackingComponent.DlcTrigger.Automatic
-                        : GameTrackingComponent.DlcTrigger.Manual);
+                        ? GameTrackingComponent.DlcTrigger.AUTOMATIC
+                        : GameTrackingComponent.DlcTrigger.MANUAL);
         }
 
         private GameTrackingComponent.DlcAssetName GetTrackingName(string assetName)

@@ -53,7 +53,7 @@ namespace Game
         /// <summary>
         /// A null validator counts every item as valid.
         /// </summary>
-        public static T WeightedPick<T>(IEnumerable<T> itemContainer, Func<T, int> weightSelector, Func<T, bool> itemValidator = null, RandomType type = RandomType.Default)
+        public static T WeightedPick<T>(this IEnumerable<T> itemContainer, Func<T, int> weightSelector, Func<T, bool> itemValidator = null, RandomType type = RandomType.Default)
         {
             return WeightedPick(itemContainer, weightSelector, itemValidator ?? AllValid, dict[type]);
         }
@@ -101,7 +101,7 @@ namespace Game
             return dictionary;
         }
 
-        public static T Pick<T>(IEnumerable<T> itemContainer, RandomType type = RandomType.Default)
+        public static T Pick<T>(this IEnumerable<T> itemContainer, RandomType type = RandomType.Default)
         {
             return Pick(itemContainer, dict[type]);
         }
@@ -155,7 +155,7 @@ namespace Game
         /// Fisher-Yates on indices; the element lookups are deferred until enumeration, which walks
         /// the container again for each item.
         /// </summary>
-        public static IEnumerable<T> Shuffle<T>(IEnumerable<T> itemContainer, RandomType type = RandomType.Default)
+        public static IEnumerable<T> Shuffle<T>(this IEnumerable<T> itemContainer, RandomType type = RandomType.Default)
         {
             var numOfElements = itemContainer.Count();
 

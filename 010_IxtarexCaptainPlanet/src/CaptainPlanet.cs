@@ -955,17 +955,17 @@ namespace Ixtarex.CaptainPlanet
         /// </summary>
         private bool ProcessInput(InputEvent inputEvent)
         {
-            if (inputEvent is KeyboardEvent keyboardEvent && keyboardEvent.key == InputManager.Key.BACK && keyboardEvent.type == InputEventType.KEYBOARD_KEYUP)
+            if (inputEvent is KeyboardEvent keyboardEvent && keyboardEvent.key == InputManager.Key.BACK && keyboardEvent.type == InputManager.InputEventType.KEYBOARD_KEYUP)
             {
                 return OnBackPressed_private();
             }
 
-            if (inputEvent is MouseEvent mouseEvent && mouseEvent.button == InputManager.MouseButton.MOUSE_BUTTON_LEFT && mouseEvent.type == InputEventType.MOUSE_BUTTONUP)
+            if (inputEvent is MouseEvent mouseEvent && mouseEvent.button == InputManager.MouseButton.MOUSE_BUTTON_LEFT && mouseEvent.type == InputManager.InputEventType.MOUSE_BUTTONUP)
             {
                 return OnBackPressed_private();
             }
 
-            if (inputEvent is TouchPadEvent && inputEvent.type == InputEventType.TOUCHPAD_FINGERUP)
+            if (inputEvent is TouchPadEvent && inputEvent.type == InputManager.InputEventType.TOUCHPAD_FINGERUP)
                 return IsPopUpShowing_private();
 
             return false;            
@@ -1849,6 +1849,7 @@ namespace Ixtarex.CaptainPlanet
             Social = 1,
             JailbrokenDevice = 2,
             BannedFromEvent = 3,
+            Undefined = 4,
         }
 
         /// <summary>
@@ -1926,6 +1927,23 @@ namespace Ixtarex.CaptainPlanet
             HAS_DAILY_TIME_LIMIT_53_1 = 66,
             FORBID_DIDOMI = 67,
             UNKNOWN_RESTRICTION = 68,
+            NAME_CHANGE = 69,
+            EXIT = 70,
+            NO_IN_APP_PURCHASE = 71,
+            OutOfTheGameturePaym = 72,
+            BLOCK_THIRD_PARTY_PLATFORM_MENUS = 73,
+            ThirdPartyPurchase = 74,
+            NoOldPriceDisplay = 75,
+            Violence = 76,
+            BattlePass_Notifications = 77,
+            Zero = 78,
+            InterventionRequired = 79,
+            RegionUnderage = 80,
+            LimitCurrencyPurchase = 81,
+            Analytics = 82,
+            InAppPurchase = 83,
+            OfficialRep = 84,
+            NEEDS_IAP_DISCLAIMERS = 85,
         }
 
         /// <summary>

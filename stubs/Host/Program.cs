@@ -1,6 +1,7 @@
 // Console host: plays the native host's part (creates the application, drives its frames through the nativeengine stand-in, destroys it).
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Diagnostics;
 using System.Reflection;
 using System.Runtime.InteropServices;
@@ -53,9 +54,11 @@ namespace Host
 			}
 
 			Console.WriteLine("Worlds:");
-			for (int i = 0; i < app.Worlds.Count; i++)
-				Console.WriteLine($"  #{i} {app.Worlds[i].PlayMode}{(app.Worlds[i] == app.World ? " (active)" : "")}");
-			Console.WriteLine($"Frames: {run} (native frame counter {app.FrameCounter}, {failed} ended by an exception), world time {run * kDeltaTime:0.###} s, application time {app.ApplicationTime}");
+			for (int i = 0; i < app.Worlds.Count; i++) {
+				var world = app.Worlds[i];
+				Console.WriteLine($"  #{i} {world.PlayMode}{(world == app.World ? " (active)" : "")}, time {world.TotalTime.Seconds:0.###} s, global components: {string.Join(", ", world.WorldComponents.Components.Select(c => c.GetType().Name))}");
+			}
+			Console.WriteLine($"Frames: {run} (native frame counter {app.FrameCounter}, {failed} ended by an exception), application time {app.ApplicationTime}");
 			if (NativeHost_QuitRequested())
 				Console.WriteLine("The game asked to quit.");
 

@@ -13,21 +13,7 @@ namespace Tests.CaptainPlanet
 	/// </summary>
 	public class CaptainPlanetTests
 	{
-		static readonly object s_lock = new object();
-
-		static GameApplication Start()
-		{
-			lock (s_lock)
-			{
-				if (GameApplication.Instance == null)
-				{
-					string data = Path.Combine(Path.GetTempPath(), "cp-tests-" + Environment.ProcessId);
-					Directory.CreateDirectory(data);
-					GameApplication.Create(new GameApplication.Arguments { Args = new[] { data }, DataPaths = data });
-				}
-				return GameApplication.Instance;
-			}
-		}
+		static GameApplication Start() => TestApp.Start();
 
 		[Fact]
 		public void TheStartCreatesTheSixSystems()
@@ -96,6 +82,29 @@ namespace Tests.CaptainPlanet
 			GaiaRequest request = await GaiaAsync.GetCredentialList().WaitAsync(TimeSpan.FromSeconds(5));
 			Assert.NotEqual(GaiaRequest.GaiaResponse.NONE, request.ResponseCode);
 			Assert.Equal(string.Empty, request.Response);
+		}
+
+		[Fact]
+		public void GaiaInitialisationWithoutServerEndsInError()
+		{
+			var app = Start();
+			var cp = app.GetSystem<Ixtarex.CaptainPlanet.CaptainPlanet>();
+			if (app.Settings.GetComponent<CaptainPlanetSettingsComponent>() == null)
+				app.Settings.AddComponent<CaptainPlanetSettingsComponent>();
+			Ixtarex.CaptainPlanet.CaptainPlanet.ConnectionStatus? status = null;
+			Action<Ixtarex.CaptainPlanet.CaptainPlanet.ConnectionStatus, string> onInitialized = (s, banMessage) => status = s;
+			cp.OnGaiaInitialized += onInitialized;
+			try
+			{
+				cp.Init();
+				((ISystem)cp).OnUpdate(1.0 / 60.0);
+			}
+			finally
+			{
+				cp.OnGaiaInitialized -= onInitialized;
+			}
+			Assert.Equal(Ixtarex.CaptainPlanet.CaptainPlanet.ConnectionStatus.Error, status);
+			Assert.False(cp.Gaia_IsInitializing());
 		}
 
 		[Fact]

@@ -12,11 +12,11 @@ namespace Tests.Firebase
 	/// <summary>
 	/// The Firebase parts as the start joins them: the default app of FirebaseAppManager, the FirebaseCrashlytics
 	/// singleton the game code logs through, and dynamic links built on the default app, over the three native stand-ins.
-	/// The crash-report stand-in appends to crashlytics.log in the current directory.
+	/// The crash-report stand-in appends to crashlytics.log in the data folder.
 	/// </summary>
 	public class FirebaseTests
 	{
-		static string CrashLog => File.Exists("crashlytics.log") ? File.ReadAllText("crashlytics.log") : "";
+		static string CrashLog => File.Exists(Path.Combine(TestApp.DataPath, "crashlytics.log")) ? File.ReadAllText(Path.Combine(TestApp.DataPath, "crashlytics.log")) : "";
 
 		static DynamicLinkBuilder NewBuilder()
 		{

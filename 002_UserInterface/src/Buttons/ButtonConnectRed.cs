@@ -26,7 +26,7 @@ namespace UserInterface.Buttons
 				return;
 			}
 			// On other platforms both icons stay hidden and the label is left unchanged.
-			if (currentPlatform != PlatformInfo.PlatformType.Windows)
+			if (currentPlatform != PlatformInfo.PlatformType.Win32)
 			{
 				return;
 			}

@@ -8,6 +8,7 @@ using Ixtarex.Engine.UI.Flash.Display;
 using Ixtarex.Engine.UI.Flash.Filters;
 using Ixtarex.Engine.UI.Flash.Text;
 using UserInterface.MovieClips;
+using UserInterface.Components;
 
 namespace UserInterface.Buttons
 {

@@ -1,7 +1,6 @@
 using System;
 using Ixtarex.Engine;
 using Ixtarex.Engine.UI.Flash.Display;
-using Debug = Ixtarex.Engine.UI.Debug;
 
 namespace UserInterface.CollectionControllerStates
 {

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Ixtarex.Engine.UI.Controls;
 using System.Windows.Input;
-using Root = Ixtarex.Engine.UI.Controls.Root;
+using Root = UserInterface.Root;
 using Game.Scripts;
 
 namespace UserInterface.Commands

@@ -6,7 +6,6 @@ using Ixtarex.Engine;
 using Ixtarex.Engine.UI.Controls;
 using Ixtarex.Engine.UI.Diagnostics;
 using Ixtarex.Engine.UI.Flash.Display;
-using Ixtarex.Engine.UI.Flash.Events;
 using Ixtarex.Engine.UI.Flash.Filters;
 using Ixtarex.Engine.UI.Flash.Geom;
 using Ixtarex.Engine.UI.Flash.Text;
@@ -131,7 +130,7 @@ namespace UserInterface.Components
         protected override void OnOver(object sender, TouchEventArgs touchEvent)
         {
             //Hover 效果
-            if(Ixtarex.Engine.PlatformInfo.CurrentPlatform != Ixtarex.Engine.PlatformInfo.PlatformType.Mac)
+            if(Ixtarex.Engine.PlatformInfo.CurrentPlatform != Ixtarex.Engine.PlatformInfo.PlatformType.macOS)
                 return;
 
             // Another button already holds the shared pressed or hover slot, so this one does not
@@ -167,7 +166,7 @@ namespace UserInterface.Components
         protected override void OnOut(object sender, TouchEventArgs touchEvent)
         {
             //Hover 效果
-            if (Ixtarex.Engine.PlatformInfo.CurrentPlatform != Ixtarex.Engine.PlatformInfo.PlatformType.Mac)
+            if (Ixtarex.Engine.PlatformInfo.CurrentPlatform != Ixtarex.Engine.PlatformInfo.PlatformType.macOS)
                 return;
 
             // Nothing to undo when no button holds the slot and this one is not enlarged.
@@ -227,7 +226,7 @@ namespace UserInterface.Components
             }
 
             //Hover 效果
-            if (Ixtarex.Engine.PlatformInfo.CurrentPlatform == Ixtarex.Engine.PlatformInfo.PlatformType.Mac)
+            if (Ixtarex.Engine.PlatformInfo.CurrentPlatform == Ixtarex.Engine.PlatformInfo.PlatformType.macOS)
                 OnOut(sender, touchEvent);
 
             // Plays the release animation on whichever button holds the slot, then frees it for

@@ -86,7 +86,7 @@ namespace UserInterface.Components
                     Label = Root.Instance.Localization.FormatMoney(price.Amount.Get());
                 }
 
-                if (price.Currency == DataTables.CurrencyType.None)
+                if (price.Currency == Game.DataTables.CurrencyType.Invalid)
                 {
                     icon.Visible = false;
                 }

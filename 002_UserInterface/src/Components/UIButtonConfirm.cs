@@ -1,6 +1,5 @@
 using Ixtarex.Engine;
 using Ixtarex.Engine.UI.Flash.Display;
-using Ixtarex.Engine.UI.Flash.Events;
 using Ixtarex.Engine.UI.Flash.Filters;
 using System;
 using System.Linq;

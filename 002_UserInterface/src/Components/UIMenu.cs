@@ -14,6 +14,7 @@ using Ixtarex.Engine.UI.Flash.Geom;
 using Ixtarex.Engine.UI.Layout;
 using Ixtarex.Util;
 using Ixtarex.Firebase.Crashlytics;
+using Game.SaveData;
 
 namespace UserInterface.Components
 {

@@ -5,7 +5,6 @@ using Ixtarex.Engine.UI.Flash.Display;
 using Ixtarex.Engine.UI.Layout;
 using Ixtarex.Engine.UI.Input;
 using UserInterface.Buttons;
-using static Ixtarex.Engine.UI.Debug;
 
 namespace UserInterface.Components
 {

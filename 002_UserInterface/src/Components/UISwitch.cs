@@ -1,6 +1,5 @@
 using Ixtarex.Util;
 using Ixtarex.Engine.UI.Flash.Display;
-using Ixtarex.Engine.UI.Flash.Events;
 
 namespace UserInterface.Components {
 	//This class acts as a switch, meaning, there will be two states in the Library -> on and off and the class controls the transition between states, on touch tap

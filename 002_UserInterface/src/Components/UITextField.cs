@@ -1,6 +1,5 @@
 using Ixtarex.Engine;
 using Ixtarex.Engine.UI.Controls;
-using Ixtarex.Engine.UI.Flash.Events;
 using Ixtarex.Engine.UI.Flash.Text;
 
 namespace UserInterface.Components {

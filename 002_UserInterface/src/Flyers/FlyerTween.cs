@@ -7,6 +7,7 @@ using Ixtarex.Engine;
 using Ixtarex.Engine.UI.Animation;
 using Ixtarex.Engine.UI.Flash.Display;
 using Ixtarex.Engine.UI.Flash.Media;
+using VFX = Ixtarex.Engine.UI.VFX.VFX;
 using UserInterface.Utils;
 
 namespace UserInterface.Flyers

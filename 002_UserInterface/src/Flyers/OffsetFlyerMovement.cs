@@ -32,7 +32,7 @@ namespace UserInterface.Flyers
                 // moves of the endpoints.
                 float flyDistance           = Vector3.Distance(flyerParams.StartPosition, flyerParams.TargetPosition);
                 offsetCurve                 = gameSettings.FlyerPathCurves.RandomElement();
-                offsetDir                   = flyerParams.StartPosition.GetNormal2D(flyerParams.TargetPosition);
+                offsetDir                   = GameMathExtension.GetNormal2D(flyerParams.StartPosition, flyerParams.TargetPosition);
                 // Bend height is a quarter of the fly distance times the curve value, e.g. 400
                 // units and curve 0.5 offset by 50.
                 offsetCurveScale            = flyDistance / 4f;

@@ -3,8 +3,10 @@ using Game.Scripts.Events;
 using Ixtarex.Engine;
 using Game.Flyer;
 using Ixtarex.Engine.UI.Flash.Media;
+using VFX = Ixtarex.Engine.UI.VFX.VFX;
 using Ixtarex.Util;
 using Game.Animation;
+using FlyerAnimator = Game.Animation.FlyerAnimator;
 
 namespace UserInterface.Flyers
 {
@@ -105,7 +107,7 @@ namespace UserInterface.Flyers
             if (animator.Time != progress)
             {
                 animator.Time               = progress;
-                animator.FakeUpdate();
+                animator.FakeUpdate(0f);
             }
         }
     }

@@ -30,7 +30,7 @@ namespace UserInterface.MainMenuCommands
         {
             // Remote config is applied before the after-applied callback fires, so listeners see
             // the new values.
-            easyOnline.ApplyHestiaConfig(forceNoTelemetryFetch: false);
+            easyOnline.ApplyHestiaConfig(forced: false);
 
             var eventManager = Root.GetGlobalComponent<EventManager>();
             eventManager.OnAfterHestiaApplied?.Invoke();

@@ -5,7 +5,6 @@ using Game.Scripts;
 using Game.Scripts.Events;
 using Game.SocialEvents;
 using Ixtarex.Engine.UI.Controls;
-using Manhattan.Application;
 using UserInterface.Commands;
 
 namespace UserInterface.MainMenuCommands

@@ -9,7 +9,7 @@ namespace UserInterface.MainMenuCommands
 
         public override bool CanExecute(DataConflictParameters parameters)
         {
-            return EasyOnline.ConnectionStatus == EasyOnlineComponent.EConnectionStatus.DataConflict;
+            return EasyOnline.ConnectionStatus == EasyOnlineComponent.EConnectionStatus.CONFLICT;
         }
 
         public override void Execute(DataConflictParameters parameters)
@@ -23,7 +23,7 @@ namespace UserInterface.MainMenuCommands
 
             // Loading the cloud save asks the caller to restart, signalled through the mutable
             // parameters object.
-            if (answer == EasyOnlineComponent.EDataConflictAnswer.ANSWER_LOAD_CLOUD)
+            if (answer == EasyOnlineComponent.EDataConflictAnswer.REMOTE)
             {
                 parameters.RequiresRestart = true;
             }

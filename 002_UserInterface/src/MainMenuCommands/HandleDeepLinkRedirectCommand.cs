@@ -10,7 +10,7 @@ using Game.Tracking;
 using UserInterface.Commands;
 using UserInterface.Components;
 using UserInterface.Redirections;
-using UserInterface.Screens.EventMain;
+using static UserInterface.Screens.EventMain;
 
 namespace UserInterface.MainMenuCommands
 {
@@ -66,11 +66,11 @@ namespace UserInterface.MainMenuCommands
                 {
                     if (redirection is TLERedirection)
                     {
-                        Root.GetGlobalComponent<GameTrackingComponent>().UiEvent(GameTrackingComponent.UiAction.ACTION_1100112);
+                        Root.GetGlobalComponent<GameTrackingComponent>().UiEvent(GameTrackingComponent.UiAction.EVENT_REDIRECT);
                     }
                     else if (redirection is Screens.Offers.Redirection)
                     {
-                        Root.GetGlobalComponent<GameTrackingComponent>().UiEvent(GameTrackingComponent.UiAction.ACTION_1100111);
+                        Root.GetGlobalComponent<GameTrackingComponent>().UiEvent(GameTrackingComponent.UiAction.OFFER_REDIRECT);
                     }
 
                     await topMenu.RedirectionTask(redirection);

@@ -16,6 +16,7 @@ using JetBrains.Annotations;
 using System.Reactive;
 using Ixtarex.Engine.UI.Diagnostics;
 using Ixtarex.Util;
+using Ixtarex.Engine;
 using UserInterface.Commands;
 using UserInterface.Utils;
 

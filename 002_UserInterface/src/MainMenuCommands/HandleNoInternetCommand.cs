@@ -36,7 +36,7 @@ namespace UserInterface.MainMenuCommands
             IsRetrySelected = true;
         }
 
-        public override bool CanExecute() => easyOnline.ConnectionStatus != EasyOnlineComponent.EConnectionStatus.Connected;
+        public override bool CanExecute() => easyOnline.ConnectionStatus != EasyOnlineComponent.EConnectionStatus.ONLINE;
 
         /// <summary>
         /// Async form that actually checks internet reachability, unlike the status-only
@@ -73,7 +73,7 @@ namespace UserInterface.MainMenuCommands
                 // player could answer.
                 FlashTools.DisableUiInput(true);
             }
-            else if (easyOnline.ConnectionStatus != EasyOnlineComponent.EConnectionStatus.Connected)
+            else if (easyOnline.ConnectionStatus != EasyOnlineComponent.EConnectionStatus.ONLINE)
             {
                 var handleOnlineConnectCommand = new HandleOnlineConnectCommand();
                 await handleOnlineConnectCommand.TryExecuteAsync();
@@ -85,7 +85,7 @@ namespace UserInterface.MainMenuCommands
 
                 // Either end state stops the wait; the 5-second timeout covers a status that never
                 // settles.
-                var waiting = MoreAsync.RunUntil(() => easyOnline.ConnectionStatus == EasyOnlineComponent.EConnectionStatus.Connected || easyOnline.ConnectionStatus == EasyOnlineComponent.EConnectionStatus.Failed);
+                var waiting = MoreAsync.RunUntil(() => easyOnline.ConnectionStatus == EasyOnlineComponent.EConnectionStatus.ONLINE || easyOnline.ConnectionStatus == EasyOnlineComponent.EConnectionStatus.Failed);
                 var timeOut = Task.Delay(TimeSpan.FromSeconds(5));
 
                 await Task.WhenAny(waiting, timeOut);

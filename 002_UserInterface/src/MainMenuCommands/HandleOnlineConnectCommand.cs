@@ -39,13 +39,13 @@ namespace UserInterface.MainMenuCommands
             // Waits for Expired or Disconnected, capped at 10 seconds; reaching Connected does not
             // end the wait early.
             var waiting = MoreAsync.RunUntil(() => easyOnline.ConnectionStatus == EasyOnlineComponent.EConnectionStatus.Expired ||
-                                                    easyOnline.ConnectionStatus == EasyOnlineComponent.EConnectionStatus.Disconnected);
+                                                    easyOnline.ConnectionStatus == EasyOnlineComponent.EConnectionStatus.OFFLINE);
             var timeOut = Task.Delay(TimeSpan.FromSeconds(10));
 
             await Task.WhenAny(waiting, timeOut);
         }
 
-        private bool CanExecuteInternal() => easyOnline.ConnectionStatus != EasyOnlineComponent.EConnectionStatus.Connected &&
+        private bool CanExecuteInternal() => easyOnline.ConnectionStatus != EasyOnlineComponent.EConnectionStatus.ONLINE &&
                                              easyOnline.ConnectionStatus != EasyOnlineComponent.EConnectionStatus.Expired;
 
         private void ConnectionStatusChanged(EasyOnlineComponent.EConnectionStatus connectionStatus)

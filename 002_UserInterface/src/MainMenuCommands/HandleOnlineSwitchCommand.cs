@@ -50,7 +50,7 @@ namespace UserInterface.MainMenuCommands
             easyOnline.AckingOnlineSwitch();
 
             var waiting = MoreAsync.RunUntil(() => easyOnline.ConnectionStatus == EasyOnlineComponent.EConnectionStatus.Expired || 
-                                                    easyOnline.ConnectionStatus == EasyOnlineComponent.EConnectionStatus.Disconnected);
+                                                    easyOnline.ConnectionStatus == EasyOnlineComponent.EConnectionStatus.OFFLINE);
             var timeOut = Task.Delay(TimeSpan.FromSeconds(5));
 
             // Capped at 5 seconds so the loading screen is never left up.

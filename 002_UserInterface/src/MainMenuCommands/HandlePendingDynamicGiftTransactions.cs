@@ -38,7 +38,7 @@ namespace UserInterface.MainMenuCommands
 
         public override bool CanExecute()
         {
-            if (easyOnline.ConnectionStatus == EasyOnlineComponent.EConnectionStatus.Connected)
+            if (easyOnline.ConnectionStatus == EasyOnlineComponent.EConnectionStatus.ONLINE)
             {
                 foreach (var transaction in Root.GetGlobalComponent<PlayerSave>().PendingTransactions)
                 {
@@ -85,7 +85,7 @@ namespace UserInterface.MainMenuCommands
         private void ConnectionStatusChanged(EasyOnlineComponent.EConnectionStatus connectionStatus)
         {
             // Only connecting can enable the command, so other status changes are ignored.
-            if (connectionStatus == EasyOnlineComponent.EConnectionStatus.Connected)
+            if (connectionStatus == EasyOnlineComponent.EConnectionStatus.ONLINE)
             {
                 UpdateStatus();
             }

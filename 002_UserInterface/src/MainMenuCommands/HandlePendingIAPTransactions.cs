@@ -5,7 +5,7 @@ using Ixtarex.CaptainPlanet;
 using JetBrains.Annotations;
 using UserInterface.Commands;
 using UserInterface.MovieClips;
-using Root = Game.Root;
+using Root = UserInterface.Root;
 
 namespace UserInterface.MainMenuCommands
 {
@@ -34,7 +34,7 @@ namespace UserInterface.MainMenuCommands
         
         public override bool CanExecute()
         {
-            if (easyOnline.ConnectionStatus == EasyOnlineComponent.EConnectionStatus.Connected)
+            if (easyOnline.ConnectionStatus == EasyOnlineComponent.EConnectionStatus.ONLINE)
             {
                 foreach (var transaction in Root.GetGlobalComponent<PlayerSave>().PendingTransactions)
                 {
@@ -80,7 +80,7 @@ namespace UserInterface.MainMenuCommands
 
         private void ConnectionStatusChanged(EasyOnlineComponent.EConnectionStatus connectionStatus)
         {
-            if (connectionStatus == EasyOnlineComponent.EConnectionStatus.Connected)
+            if (connectionStatus == EasyOnlineComponent.EConnectionStatus.ONLINE)
             {
                 UpdateStatus();
             }

@@ -60,7 +60,7 @@ namespace UserInterface.MainMenuCommands
 			            }
 		            }
 		            
-		            compensationPopup = new Compensation(rewards, message);
+		            compensationPopup = new Compensation(rewards, message, false);
 		            // The message is claimed only when the player taps Accept, so a closed or
 		            // ignored popup leaves it in the inbox to be found again.
 		            compensationPopup.btnAccept.TouchTap += (_, __) => inbox.ClaimMessage(message.id);

@@ -6,7 +6,7 @@ using Game.SocialEvents.ConcreteEvents.TenLevelChallengeEvent;
 using Ixtarex.Engine;
 using UserInterface.Commands;
 using UserInterface.Redirections;
-using UserInterface.Screens.TenLevelChallengeEventMain;
+using Redirection = UserInterface.Screens.TenLevelChallengeEventMain.Redirection;
 
 namespace UserInterface.MainMenuCommands
 {

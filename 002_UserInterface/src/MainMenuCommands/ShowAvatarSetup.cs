@@ -25,7 +25,7 @@ namespace UserInterface.MainMenuCommands
             
             // condition is checked first, so the save and connection lookups run only when it
             // returns true.
-            return condition() && string.IsNullOrEmpty(saveData.UserDisplayInfo.Avatar) && Root.GetGlobalComponent<EasyOnlineComponent>().ConnectionStatus == EasyOnlineComponent.EConnectionStatus.Online;
+            return condition() && string.IsNullOrEmpty(saveData.UserDisplayInfo.Avatar) && Root.GetGlobalComponent<EasyOnlineComponent>().ConnectionStatus == EasyOnlineComponent.EConnectionStatus.ONLINE;
         }
 
         public override void Execute()

@@ -77,7 +77,7 @@ namespace UserInterface.MainMenuCommands
 				LocalStorage.LotteryWheelNotificationShowTime = TimeManager.GetTimeStamp().ToString();
 			}
 
-			Root.GetGlobalComponent<GameTrackingComponent>().UiEvent(GameTrackingComponent.UiAction.Lottery);
+			Root.GetGlobalComponent<GameTrackingComponent>().UiEvent(GameTrackingComponent.UiAction.LOTTERY_WHEEL_TAPPED);
 
 			await mainMenu.HideUIElements(true);
 			
@@ -97,7 +97,7 @@ namespace UserInterface.MainMenuCommands
 			var newCanExecute = false;
 			// All four conditions are needed: lottery available at the completed level count,
 			// online, and an IV_Lottery video ready.
-			if(LotteryManager != null && LotteryManager.IsAvailable(LevelManager.LevelsCompleted) && EasyOnline.ConnectionStatus == EasyOnlineComponent.EConnectionStatus.Online && AdsManager.IsVideoAvailable("IV_Lottery"))
+			if(LotteryManager != null && LotteryManager.IsAvailable(LevelManager.LevelsCompleted) && EasyOnline.ConnectionStatus == EasyOnlineComponent.EConnectionStatus.ONLINE && AdsManager.IsVideoAvailable("IV_Lottery"))
 			{
 				newCanExecute = true;
 			}

@@ -61,7 +61,7 @@ namespace UserInterface.MainMenuCommands
             // assets, and at least one hub promo with no missing DLC that has not expired.
             return !(iapManager is null)
                 && IAPEntrance.CanEnterFromOffers()
-                && online.ConnectionStatus == EasyOnlineComponent.EConnectionStatus.CONNECTED
+                && online.ConnectionStatus == EasyOnlineComponent.EConnectionStatus.ONLINE
                 && iapManager.IsAssetsDownloaded
                 && iapManager.GetIapItems().Any(i => i.IsHubPromo
                                                       && !Game.DlcManager.Instance.GetMissingDlcForIapItem(i).Any()

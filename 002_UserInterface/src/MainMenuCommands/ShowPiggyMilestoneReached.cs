@@ -16,7 +16,7 @@ namespace UserInterface.MainMenuCommands
         {
             var online = Root.GetGlobalComponent<EasyOnlineComponent>();
             var piggyBankManager = Root.GetGlobalComponent<PiggyBankManager>();
-            var hasInternet = online.ConnectionStatus == EasyOnlineComponent.EConnectionStatus.CONNECTED;
+            var hasInternet = online.ConnectionStatus == EasyOnlineComponent.EConnectionStatus.ONLINE;
 
             return piggyBankManager.ShouldShowMileStonePopup && hasInternet;
         }

@@ -3,7 +3,6 @@ using Game.Levels;
 using Game.Online;
 using Game.PostProgress;
 using Game.Scripts;
-using Ixtarex.Engine.UI.Flash.Events;
 using UserInterface.Commands;
 
 namespace UserInterface.MainMenuCommands

@@ -3,7 +3,6 @@ using Game.Levels;
 using Game.Online;
 using Game.PostProgress;
 using Game.Scripts;
-using Ixtarex.Engine.UI.Flash.Events;
 using UserInterface.Commands;
 
 namespace UserInterface.MainMenuCommands
@@ -34,7 +33,7 @@ namespace UserInterface.MainMenuCommands
         public override async Task ExecuteAsync()
         {
             bool hasInternet = Root.GetGlobalComponent<EasyOnlineComponent>().ConnectionStatus ==
-                               EasyOnlineComponent.EConnectionStatus.CONNECTED;
+                               EasyOnlineComponent.EConnectionStatus.ONLINE;
             if(hasInternet)
             {
                 // Unknown means the player has not seen post-progress before, so the intro screen

@@ -12,7 +12,6 @@ using UserInterface.Commands;
 using UserInterface.Components;
 using UserInterface.Screens;
 using UserInterface.Screens.RewardSummaries;
-using Debug = Ixtarex.Engine.UI.Diagnostics.DebugAttribute;
 using SEMComponent = Game.SocialEvents.SEMComponent;
 
 namespace UserInterface.MainMenuCommands

@@ -7,8 +7,8 @@ using Game.Online;
 using Game.SaveData;
 using UserInterface.Commands;
 using UserInterface.Screens;
-using Debug = Ixtarex.Engine.UI.Diagnostics.DebugAttribute;
 using VersionExtension = Game.Utils.VersionExtension;
+using Game.Utils;
 
 namespace UserInterface.MainMenuCommands
 {

@@ -79,7 +79,7 @@ namespace UserInterface.MainMenuCommands
         {
             // Requires an active connection. On reconnect, ConnectionStatusChanged re-evaluates
             // this.
-            return !executed && EasyOnline.ConnectionStatus == EasyOnlineComponent.EConnectionStatus.Connected &&
+            return !executed && EasyOnline.ConnectionStatus == EasyOnlineComponent.EConnectionStatus.ONLINE &&
                    TutorialManager.IsHardTutorialEnded();
         }
     }

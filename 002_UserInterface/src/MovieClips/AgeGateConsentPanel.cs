@@ -56,7 +56,7 @@ namespace UserInterface.MovieClips
             #endregion
             string noticeText = "";
             IntPtr noticeTextPointer = GameApplication.Instance.GetSystem<CaptainPlanet>().CMP_GetNoticeText();
-            noticeText = noticeTextPointer.NativeStringToString();
+            noticeText = MoreMarshal.NativeStringToString(noticeTextPointer);
             // Any failure while rewriting the tags is ignored, and the untouched notice text is
             // shown.
             try
@@ -74,7 +74,7 @@ namespace UserInterface.MovieClips
             // The notice text is used as the localization key. The native string is freed only
             // after this read, so the text must already be copied into a managed string.
             this.textDesc.HtmlText = Root.Instance.Localization.FormatString(noticeText);
-            noticeTextPointer.DestroyNativeString();
+            MoreMarshal.DestroyNativeString(noticeTextPointer);
 
             ScrollableTextfield scrollableDesc = new ScrollableTextfield(this.textDesc, true);
 

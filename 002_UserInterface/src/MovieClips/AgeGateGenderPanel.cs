@@ -66,7 +66,7 @@ namespace UserInterface.MovieClips
 
             ScrollableTextfield scrollableDesc = new ScrollableTextfield(this.textDesc, true);
             #endregion
-            if (PlatformInfo.CurrentPlatform == PlatformInfo.PlatformType.ANDROID)
+            if (PlatformInfo.CurrentPlatform == PlatformInfo.PlatformType.Android)
             {
                 this.textDesc.HtmlText = Root.Instance.Localization.FormatString("UI.AgeGateDescAndroid");
             }

@@ -32,8 +32,8 @@ namespace UserInterface.MovieClips
             TweenCancellationToken cancellationToken1 = AgeGatePanel.tweenCancellationToken;
             Tween.To((object)this, AnimTime, new TweenProperties((object)null)
             {
-                FromValues = (object)new f<float>(0.0f),
-                ToValues = (object)new f<float>(1f),
+                FromValues = (object)new { Alpha = 0.0f },
+                ToValues = (object)new { Alpha = 1f },
                 OnComplete = (System.Action<object>)(_ =>
                 {
                     this.MouseEnabled = this.MouseChildren = true;
@@ -53,8 +53,8 @@ namespace UserInterface.MovieClips
             ((InteractiveObject)this).MouseEnabled = ((DisplayObjectContainer)this).MouseChildren = false;
             Tween tween = Tween.To((object)this, AnimTime, new TweenProperties((object)null)
             {
-                FromValues = (object)new f<float>(1f),
-                ToValues = (object)new f<float>(0.0f),
+                FromValues = (object)new { Alpha = 1f },
+                ToValues = (object)new { Alpha = 0.0f },
                 OnComplete = (System.Action<object>)(_ =>
                 {
                     // Visible becomes false only when the tween completes; a cancelled fade-out

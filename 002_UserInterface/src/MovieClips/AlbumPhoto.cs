@@ -2,6 +2,7 @@ using Ixtarex.Engine.UI.Flash.Display;
 using Task = System.Threading.Tasks.Task;
 using UserInterface.Utils;
 using Ixtarex.Aspects;
+using Ixtarex.Util;
 
 namespace UserInterface.MovieClips
 {

@@ -3,7 +3,6 @@ using Ixtarex.Engine.UI.Flash.Display;
 using Ixtarex.Engine.UI.Flash.Text;
 using UserInterface.Components;
 using UserInterface.Utils;
-using Ixtarex.Engine.UI.Flash.Events;
 using Game.Rewards;
 using Game.SideProgress.BattlePass;
 using Ixtarex.Aspects;

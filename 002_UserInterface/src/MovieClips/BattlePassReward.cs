@@ -10,7 +10,6 @@ using UserInterface.Components;
 
 using Game.Components;
 using System;
-using Ixtarex.Engine.UI.Flash.Events;
 using Ixtarex.Engine.UI.Flash.Text;
 using Game.Rewards;
 using UserInterface.Screens.RewardSummaries;

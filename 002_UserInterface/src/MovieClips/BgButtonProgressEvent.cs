@@ -1,4 +1,4 @@
-using Game.Aspects;
+using Ixtarex.Aspects;
 using UserInterface.Components;
 
 namespace UserInterface.MovieClips

@@ -79,9 +79,9 @@ namespace UserInterface.MovieClips
 		
 		private void OnScoreChanged(int score) => LoadIconReward();
 
-		private DegradingWinStreakEventScreen.RewardIconLoader CreateRewardIconLoader()
+		private Screens.DegradingWinStreakEventScreen.RewardIconLoader CreateRewardIconLoader()
 		{
-			var rewardIconLoader = new DegradingWinStreakEventScreen.RewardIconLoader()
+			var rewardIconLoader = new Screens.DegradingWinStreakEventScreen.RewardIconLoader()
 			{
 				Render = iconReward,
 				QuantifiedRewards = Event.Rewarding.GetCurrentProgressReward(),

@@ -2,18 +2,14 @@
 using System.Collections.Generic;
 using Ixtarex.Aspects;
 using Ixtarex.Engine;
-using Ixtarex.Engine.Collections;
 using Ixtarex.Engine.UI;
 using Ixtarex.Engine.UI.Controls;
 using Ixtarex.Engine.UI.Flash.Display;
-using Ixtarex.Engine.UI.Flash.Events;
 using Ixtarex.Engine.UI.Flash.Text;
 using Game;
 using Game.Ads;
 using Game.Rewards;
 using Game.Utils;
-using Manhattan.Configuration;
-using Manhattan.Economics.Purchases;
 using UserInterface.Components;
 using UserInterface.Utils;
 

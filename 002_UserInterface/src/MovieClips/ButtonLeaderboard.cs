@@ -81,7 +81,7 @@ namespace UserInterface.MovieClips
 
 		async Task UpdateScore()
 		{
-			if (EasyOnline.ConnectionStatus == EasyOnlineComponent.EConnectionStatus.Connected)
+			if (EasyOnline.ConnectionStatus == EasyOnlineComponent.EConnectionStatus.ONLINE)
 			{
 				// A plain refresh shows the rank without a previous value, so no change animation
 				// is implied.
@@ -112,7 +112,7 @@ namespace UserInterface.MovieClips
 		async Task<int> GetRank()
 		{
 			var leaderboard = Root.GetGlobalComponent<LeaderboardComponent>();
-			var leaderboardData = await leaderboard.GetLeaderboardData(Event.Rewarding.LeaderboardName, Event.Rewarding.LeaderboardOrder, forceReload: false);
+			var leaderboardData = await leaderboard.GetLeaderboardData(Event.Rewarding.LeaderboardName, Event.Rewarding.LeaderboardOrder, forceQuery: false);
 			// The await may finish after the button's token was cancelled; stop before using the
 			// result.
 			CancellationToken.ThrowIfCancellationRequested();
@@ -132,7 +132,7 @@ namespace UserInterface.MovieClips
 
 		void UpdateConnectionStatus(EasyOnlineComponent.EConnectionStatus connectionStatus)
 		{
-			iconNoConnection.Visible = connectionStatus != EasyOnlineComponent.EConnectionStatus.Connected;
+			iconNoConnection.Visible = connectionStatus != EasyOnlineComponent.EConnectionStatus.ONLINE;
 		}
 
 		void UpdateDLCStatus(string dlcName = "")
@@ -177,7 +177,7 @@ namespace UserInterface.MovieClips
 			if (Event != null)
 			{
 				// Forcing the current stored score resets any score gained but not yet committed.
-				Event.Scoring.SetScore(Event.Scoring.Score, force: true);
+				Event.Scoring.SetScore(Event.Scoring.Score, calculateChange: true);
 			}
 		}
 	}

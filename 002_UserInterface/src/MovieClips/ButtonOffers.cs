@@ -134,7 +134,7 @@ namespace UserInterface.MovieClips
         {
             if (currentIconIndex >= 0)
             {
-                Root.GetGlobalComponent<GameTrackingComponent>().UiEvent(GameTrackingComponent.UiAction.OffersClicked);
+                Root.GetGlobalComponent<GameTrackingComponent>().UiEvent(GameTrackingComponent.UiAction.SPECIAL_OFFER_TAPPED);
 
                 // An offer can expire while it is displayed, so expiry is checked again at tap
                 // time.
@@ -160,14 +160,14 @@ namespace UserInterface.MovieClips
             // DelayedCall is scheduled.
             if (Parent != null)
             {
-                Tween.To(icons[currentIconIndex], 500, new f<float>(0));
+                Tween.To(icons[currentIconIndex], 500, new { Alpha = 0f });
                 currentIconIndex = NextIconIndex(currentIconIndex);
 
                 if (currentIconIndex >= 0)
                 {
                     // Fade the timer out in 250 ms, switch to the new end time, then fade it back
                     // in 250 ms, which matches the 500 ms icon crossfade.
-                    Tween.To(timer, 250, new TweenProperties(new f<float>(0))
+                    Tween.To(timer, 250, new TweenProperties(new { Alpha = 0f })
                     {
                         OnComplete = _ =>
                         {
@@ -181,12 +181,12 @@ namespace UserInterface.MovieClips
 
                                 promoEndTime = GetPromoEndTime();
                                 timer.Visible = promoEndTime != DateTimeOffset.MaxValue && !IsUnderage();
-                                Tween.To(timer, 250, new f<float>(1));
+                                Tween.To(timer, 250, new { Alpha = 1f });
                             }
                         }
                     });
 
-                    Tween.To(icons[currentIconIndex], 500, new f<float>(1));
+                    Tween.To(icons[currentIconIndex], 500, new { Alpha = 1f });
                     Tween.DelayedCall(IconChangeDelay, ChangeIcon, null, cancellationToken);
                 }
                 else

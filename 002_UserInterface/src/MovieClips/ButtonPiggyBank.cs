@@ -1,7 +1,7 @@
 using System;
 using System.Threading;
 using System.Threading.Tasks;
-using Game.Aspects;
+using Ixtarex.Aspects;
 using Game.Components;
 using Game.Components.PiggyBank;
 using Game.Utils;
@@ -127,8 +127,8 @@ namespace UserInterface.MovieClips
                 full.Alpha = 0;
                 full.ScaleX = 0.4f;
                 full.ScaleY = 0.4f;
-                Tween.To(full, 850, new TweenProperties(new f<float>(1), 350));
-                Tween.To(full, 850, new TweenProperties(new Values<float, float>(1, 1), 350, Ixtarex.Engine.UI.Animation.Easing.Bounce.EaseOut));
+                Tween.To(full, 850, new TweenProperties(new { Alpha = 1f }, 350));
+                Tween.To(full, 850, new TweenProperties(new { ScaleX = 1f, ScaleY = 1f }, 350, Ixtarex.Engine.UI.Animation.Easing.Bounce.EaseOut));
             }
 
             animator.CurrentClipName = PiggyShakeIconAnimName;

@@ -15,7 +15,7 @@ using Game.SocialEvents;
 using Game.SocialEvents.ConcreteEvents;
 
 using UserInterface.Utils;
-using static UserInterface.Utils.FlashTools;
+using static UserInterface.FlashTools;
 using UserInterface.MovieClips;
 
 namespace UserInterface.MovieClips

@@ -11,7 +11,7 @@ using Game;
 using Game.SocialEvents;
 using System.Reactive.Linq;
 using System;
-using static UserInterface.Utils.FlashTools;
+using static UserInterface.FlashTools;
 
 namespace UserInterface.MovieClips
 {

@@ -5,7 +5,6 @@ using System.Linq;
 using Ixtarex.Engine;
 using Ixtarex.Engine.UI.Flash.Display;
 using Ixtarex.Engine.UI.Flash.Text;
-using Ixtarex.Engine.UI.Flash.Events;
 using Ixtarex.Engine.UI.Animation;
 using Ixtarex.Engine.UI.Layout;
 using Ixtarex.Engine.UI.Flash.Filters;

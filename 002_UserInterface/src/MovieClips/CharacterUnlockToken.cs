@@ -4,9 +4,6 @@ using Game.DataTables;
 using Ixtarex.Logs;
 using Ixtarex.Engine.UI.Controls;
 using Ixtarex.Engine.UI.Flash.Display;
-using Manhattan.Popups;
-using Manhattan.Controls;
-using Manhattan.Util;
 using Ixtarex.Engine.UI;
 using UserInterface.Components;
 

@@ -1,7 +1,6 @@
 using Ixtarex.Engine;
 using Ixtarex.Engine.UI.Flash.Display;
 using Ixtarex.Engine.UI.Flash.Text;
-using Ixtarex.Engine.UI.Flash.Events;
 using Ixtarex.Engine.UI.Animation;
 using Ixtarex.Engine.UI.Layout;
 using UserInterface.Components;

@@ -1,5 +1,5 @@
 using Game.DataTables;
-using Ixtarex.Collections.Extensions;
+using static Ixtarex.Collections.Extensions;
 using Ixtarex.Engine;
 using Ixtarex.Engine.UI.Flash;
 using Ixtarex.VSS;

@@ -96,7 +96,7 @@ namespace UserInterface.MovieClips
             {
                 header.GotoAndStop(0);
                 // As in the collection header, the tier count is shown minus one.
-                header.tier.Label = Root.Instance.Localization.FormatNumber(sideProgressManager.Tiers.Count() - 1);
+                header.tier.Label = Root.Instance.Localization.FormatNumber(sideProgressManager.BattlePass.Tiers.Count() - 1);
                 var characterDataTable = Root.GetGlobalComponent<CharacterDataTable>();
             }
             else

@@ -8,7 +8,6 @@ using Ixtarex.Engine.UI.Flash;
 using Ixtarex.Engine.UI.Flash.Display;
 using Ixtarex.Engine.UI.Layout;
 using Game.DataTables;
-using Manhattan.Flash;
 using UserInterface.Components;
 
 namespace UserInterface.MovieClips

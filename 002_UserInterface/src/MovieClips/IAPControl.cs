@@ -192,7 +192,7 @@ namespace UserInterface.MovieClips
         {
             switch (transactionType)
             {
-                case TransactionHandler.TransactionType.IapByEntryId:
+                case TransactionHandler.TransactionType.Iap:
                     if (transactionResult?.IsSuccessful ?? false)
                     {
                         OnIapFinishedWithResult(true, entryId, errorCode, errorMessage, transactionResult.IsRefunded, transactionResult.Rewards);
@@ -289,7 +289,7 @@ namespace UserInterface.MovieClips
                     if ((battlePassItem.Reward as BattlePassItem).Use())
                     {
                         var menu = Root.Instance.MenuStack.Top as UIMenu;
-                        menu.Redirect(new Screens.BattlePass.Redirection(latestPointsPageReward: true));
+                        menu.Redirect(new Screens.BattlePass.Redirection(justPurchased: true));
                     }
                 }
                 else

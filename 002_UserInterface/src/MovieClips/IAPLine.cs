@@ -73,7 +73,7 @@ namespace UserInterface.MovieClips
 		private void BtnBuy_TouchTap(object sender, TouchEventArgs touchEvent)
 		{
 			// Purchases from this line are tracked under the IAPPack screen.
-			BuyIapItem(Game.Tracking.GameTrackingComponent.Screen.IAPPack);
+			BuyIapItem(Game.Tracking.GameTrackingComponent.Screen.IAP_STORE);
 		}
 
 		public override void SetEnable(bool enable)

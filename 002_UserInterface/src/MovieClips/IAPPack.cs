@@ -134,7 +134,7 @@ namespace UserInterface.MovieClips
 
 		private void BtnBuy_TouchTap(object sender, TouchEventArgs touchEvent)
 		{
-			BuyIapItem(Game.Tracking.GameTrackingComponent.Screen.IAPPack);
+			BuyIapItem(Game.Tracking.GameTrackingComponent.Screen.IAP_STORE);
 		}
 
 		protected void SetItem(int i, BundleItem bundleItem)

@@ -31,7 +31,7 @@ namespace UserInterface.MovieClips
             {
                 inited = true;
                 // The 150 delay is passed to the template load, and the guard stops a second load.
-                FlashTools.LoadTemplateAsync(this, "Templates/UIParticles/fx_loading.tx", delay : 150).FireAndForget();
+                FlashTools.LoadTemplateAsync(this, "Templates/UIParticles/fx_loading.tx").FireAndForget();
             }
         }
     }

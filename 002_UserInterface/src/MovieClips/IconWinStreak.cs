@@ -103,7 +103,7 @@ namespace UserInterface.MovieClips
 			MovieClip effect   = effectMcs[index];
 
 			// Both tweens share one properties object, so OnStart may run once per tween.
-			var tweenProperties = new TweenProperties(new f<float>(0), delay)
+			var tweenProperties = new TweenProperties(new { Alpha = 0f }, delay)
 			{
 				OnStart = _ =>
 				{
@@ -154,8 +154,8 @@ namespace UserInterface.MovieClips
 				// Fades from 0 to 1 over 150, matching the hide animation's duration.
 				var tweenProperties = new TweenProperties(null)
 				{
-					FromValues = new f<float>(0),
-					ToValues = new f<float>(1)
+					FromValues = new { Alpha = 0f },
+					ToValues = new { Alpha = 1f }
 				};
 
 				Tween.To(

@@ -55,7 +55,7 @@ namespace UserInterface.MovieClips
             {
                 if (!string.IsNullOrEmpty(tileTypeToCollect))
                 {
-                    ItemDataTable itemDB = Ixtarex.Engine.Root.GetGlobalComponent<ItemDataTable>();
+                    ItemDataTable itemDB = UserInterface.Root.GetGlobalComponent<ItemDataTable>();
                     if (itemDB.Items.TryGetValue(tileTypeToCollect, out ItemData itemData))
                     {
                         // An override icon, when set, takes priority over the item's mesh.
@@ -105,7 +105,7 @@ namespace UserInterface.MovieClips
                     break;
                 case "TileTypeToCollect":
                     {
-                        FlashTools.LoadItem(icon, (sender as TileCollectionCondition).TileTypeToCollect, null, autoCrop: false, widthMax: 150f);
+                        FlashTools.LoadItem(icon, (sender as TileCollectionCondition).TileTypeToCollect, null);
                     }
                     break;
                 default:

@@ -31,7 +31,7 @@ namespace UserInterface.MovieClips
 
 		private void NarrativePhotoFrame_AddedToStage(object sender, System.EventArgs e)
 		{
-			if (PlatformInfo.CurrentPlatform == PlatformInfo.PlatformType.Microsoft)
+			if (PlatformInfo.CurrentPlatform == PlatformInfo.PlatformType.UWP)
 			{
 				textHint.HtmlText = Root.Instance.Localization.FormatString("UI.NarrativePhotoHintWin");
 			}

@@ -34,7 +34,7 @@ namespace UserInterface.MovieClips
         public Textfield textPercent;
         public Textfield textOldPrice;
         public Textfield textPrice;
-        public UserInterface.Components.UITimer timer;
+        public UserInterface.MovieClips.UITimer timer;
         public Textfield textGoldAmount;
         public Textfield textOldGoldAmount;
         public MovieClip iconGold;
@@ -142,7 +142,7 @@ namespace UserInterface.MovieClips
                 List<BundleItem> bundleItems = StoreItem.BundleItems.ToList();
                 // The coin entry is picked out by matching its item id to the enum name, so it can
                 // get the dedicated gold fields and not an icon slot.
-                BundleItem coinItem = bundleItems.FirstOrDefault((b) => b.Item == CurrencyType.Coins.ToString());
+                BundleItem coinItem = bundleItems.FirstOrDefault((b) => b.Item == CurrencyType.Gold.ToString());
 
                 if(isCharacter != null)
                 {
@@ -211,7 +211,7 @@ namespace UserInterface.MovieClips
                     n++;
                 }
             }
-            else if (this.StoreItem.ItemType == CurrencyType.Coins.ToString())
+            else if (this.StoreItem.ItemType == CurrencyType.Gold.ToString())
             {
                 textGoldAmount.HtmlText = Root.Instance.Localization.FormatNumber(this.StoreItem.Amount);
                 if (this.StoreItem.HasAmountPromotion)
@@ -399,7 +399,7 @@ namespace UserInterface.MovieClips
                     this.textPrice = (Ixtarex.Engine.UI.Flash.Text.Textfield)value;
                     break;
                 case 7:
-                    this.timer = (UserInterface.Components.UITimer)value;
+                    this.timer = (UserInterface.MovieClips.UITimer)value;
                     break;
                 case 8:
                     this.textGoldAmount = (Ixtarex.Engine.UI.Flash.Text.Textfield)value;

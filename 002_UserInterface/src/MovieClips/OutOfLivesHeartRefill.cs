@@ -9,6 +9,8 @@ namespace UserInterface.MovieClips
 {
 	public class OutOfLivesHeartRefill : Control, Ixtarex.Aspects.IFastAccess
 	{
+		public enum EHeartRefill { Life, TLELife }
+
 		/// <summary>
 		/// This map stays empty, so lookups go to Control.
 		/// </summary>

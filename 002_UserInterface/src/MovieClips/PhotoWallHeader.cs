@@ -2,6 +2,7 @@ using Ixtarex.Engine.UI.Controls;
 using Ixtarex.Engine.UI.Flash.Display;
 using Ixtarex.Engine.UI.Flash.Text;
 using System.Threading;
+using Ixtarex.Util;
 
 namespace UserInterface.MovieClips
 {
@@ -54,8 +55,8 @@ namespace UserInterface.MovieClips
             Ixtarex.Engine.UI.Animation.Tween.FromTo(this, 
                 kAnimTime, 
                 new Ixtarex.Engine.UI.Animation.TweenProperties(null, 0, Ixtarex.Engine.UI.Animation.Easing.Quadratic.EaseInOut),
-                new aa<float, float, float>(0, 2, 2),
-                new aa<float, float, float>(1, 1, 1));
+                new { Alpha = 0f, ScaleX = 2f, ScaleY = 2f },
+                new { Alpha = 1f, ScaleX = 1f, ScaleY = 1f });
         }
 
         internal void Hide()
@@ -63,8 +64,8 @@ namespace UserInterface.MovieClips
             Ixtarex.Engine.UI.Animation.Tween.FromTo(this, 
                 kAnimTime, 
                 new Ixtarex.Engine.UI.Animation.TweenProperties(null, 0, Ixtarex.Engine.UI.Animation.Easing.Quadratic.EaseInOut),
-                new aa<float, float, float>(1, 1, 1),
-                new aa<float, float, float>(0, 2, 2));
+                new { Alpha = 1f, ScaleX = 1f, ScaleY = 1f },
+                new { Alpha = 0f, ScaleX = 2f, ScaleY = 2f });
         }
     }
 

@@ -1,6 +1,5 @@
 using UserInterface.Components;
 using UserInterface.Utils;
-using Ixtarex.Engine.UI.Flash.Events;
 using Game.Rewards;
 using Ixtarex.Engine.UI.Flash.Display;
 using Ixtarex.Engine.UI.Flash.Text;

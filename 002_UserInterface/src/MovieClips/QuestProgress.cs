@@ -1,7 +1,6 @@
 using Ixtarex.Engine.UI.Animation;
 using Ixtarex.Engine.UI.Controls;
 using Ixtarex.Engine.UI.Flash.Display;
-using Ixtarex.Engine.UI.Flash.Events;
 using Ixtarex.Engine.UI.Flash.Text;
 using Ixtarex.Engine.UI.Layout;
 using System;
@@ -43,7 +42,7 @@ namespace UserInterface.MovieClips
                 if (value >= 1 && !iconTick.Visible)
                 {
                     iconTick.Visible = true;
-                    Tween.From(iconTick, 200, new TweenProperties(new f<float>(0), 150));
+                    Tween.From(iconTick, 200, new TweenProperties(new { Alpha = 0f }, 150));
                 }
             }
         }

@@ -31,7 +31,7 @@ namespace UserInterface.MovieClips
             // The list fills the height between the bottom of the top bar and the top of the main
             // menu's start button; this assumes the panel sits two levels below a MainMenu screen,
             // otherwise the cast yields null and this throws.
-            var dropsListBounds = new Rectangle(bg.X, Topbar.Instance.Height, bg.Width, Stage.LocalViewport.Height - Topbar.Instance.Height - (((this.Parent as Element).Parent as UserInterface.Screens.MainMenu).btnStart).Height);
+            var dropsListBounds = new Rectangle(bg.X, Topbar.Instance.Height, bg.Width, Stage.LocalViewport.Height - Topbar.Instance.Height - (((this.Parent as DisplayObjectContainer).Parent as UserInterface.Screens.MainMenu).btnStart).Height);
 
             shopList = new UIScrollingList(typeof(MovieClip));
             shopList.OuterBounds = dropsListBounds;

@@ -137,7 +137,7 @@ namespace UserInterface.MovieClips
 	
 		private void BtnSkill_TouchTap(Object sender, TouchEventArgs touchEvent)
 		{
-		    Root.GetGlobalComponent<GameTrackingComponent>().UiEvent(GameTrackingComponent.UiAction.SKILL_1);
+		    Root.GetGlobalComponent<GameTrackingComponent>().UiEvent(GameTrackingComponent.UiAction.GAMEPLAY_TAP_ON_USE_SKILL_BUTTON);
 
 			var gameLogic = Root.Instance.GameLogic;
 			// Ignored once the level has ended or the skill cannot activate; the further guard

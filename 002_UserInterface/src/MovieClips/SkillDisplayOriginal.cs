@@ -14,7 +14,6 @@ using Game.Scripts;
 using Game.LevelEnd;
 using Game.Tracking;
 using Ixtarex.Util;
-using Ixtarex.Engine.UI.Flash.Events;
 using Ixtarex.Engine.UI.Flash.Text;
 using Game.Components;
 using Game.DataTables;
@@ -151,7 +150,7 @@ namespace UserInterface.MovieClips
 
         private void BtnSkill_TouchTap(object sender, TouchEventArgs touchEvent)
         {
-            Root.GetGlobalComponent<GameTrackingComponent>().UiEvent(GameTrackingComponent.UiAction.CrabSkillActivation);
+            Root.GetGlobalComponent<GameTrackingComponent>().UiEvent(GameTrackingComponent.UiAction.GAMEPLAY_TAP_ON_USE_SKILL_BUTTON);
 
             GameLogic gameLogic = Root.Instance.GameLogic;
 

@@ -12,7 +12,6 @@ using Game.Scripts;
 using Game.LevelEnd;
 using Game.Tracking;
 using Ixtarex.Util;
-using Ixtarex.Engine.UI.Flash.Events;
 using Ixtarex.Engine.UI.Flash.Text;
 using Game.Components;
 using Game.DataTables;

@@ -17,7 +17,7 @@ namespace UserInterface.MovieClips
 		private void Close()
 		{
 			// Closing pops this panel off the menu stack.
-			this.Root.Instance.MenuStack.Pop();
+			Root.Instance.MenuStack.Pop();
 		}
 
 	}

@@ -1,6 +1,7 @@
 using Ixtarex.Engine.UI.Flash.Display;
 using Ixtarex.Engine.UI.Flash.Text;
 using UserInterface.Components;
+using Ixtarex.Engine.UI.Controls;
 
 namespace UserInterface.MovieClips
 {

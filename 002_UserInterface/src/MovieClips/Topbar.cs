@@ -6,7 +6,6 @@ using Ixtarex.Engine.UI.Controls;
 using Ixtarex.Engine.UI.Flash;
 using Ixtarex.Engine.UI.Flash.Display;
 using Ixtarex.Engine.UI.Layout;
-using Manhattan.Flash;
 using System;
 using Game.Tutorials;
 using UserInterface.Components;
@@ -82,7 +81,7 @@ namespace UserInterface.MovieClips
 			
 			topbarLife.AnchorReference = AnchorReference.PARENT;
 			topbarLife.Anchor(HorizontalAnchor.RIGHT, 16);
-			topbarLife.Init(CurrencyType.LIFE);
+			topbarLife.Init(CurrencyType.Life);
 
 			topbarSC.Anchor(HorizontalAnchor.CENTER, 0);
 

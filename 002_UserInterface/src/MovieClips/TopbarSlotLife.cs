@@ -32,10 +32,10 @@ namespace UserInterface.MovieClips
 		public UITextField textTime;
 		public MovieClip infinity;
 		public bool ShouldUpdate { get; set; } = true;
-		CurrencyType LifeType = CurrencyType.NONE;
+		CurrencyType LifeType = CurrencyType.Invalid;
 
 		public TopbarSlotLife()
-			: base(GameTrackingComponent.UiAction.START_MISSION_NEGOTIATION)
+			: base(GameTrackingComponent.UiAction.IAP_BAR_LIVES_TAPPED)
 		{ }
 
 		/// <summary>
@@ -47,10 +47,10 @@ namespace UserInterface.MovieClips
 			LifeType = lifeType;
 			switch (lifeType)
 			{
-				case CurrencyType.TLE_LIFE:
+				case CurrencyType.SideProgressEventLife:
 					icon.GotoAndStop("TLELife");
 					break;
-				case CurrencyType.CHALLENGE_LIFE:
+				case CurrencyType.LevelChallengeLife:
 					icon.GotoAndStop("LevelChallengeLife");
 					DisableUpdating = true;
 					IsAmountVisible = false;
@@ -90,7 +90,7 @@ namespace UserInterface.MovieClips
 		/// </summary>
 		protected override void Economy_OnCurrencyChanged(CurrencyType currency, long amount)
 		{
-			if (LifeType != CurrencyType.CHALLENGE_LIFE && currency == LifeType)
+			if (LifeType != CurrencyType.LevelChallengeLife && currency == LifeType)
 			{
 				SetAmount(amount, false);
 			}
@@ -98,7 +98,7 @@ namespace UserInterface.MovieClips
 
 		protected override void InitValue(Economy economy, bool instant = true)
 		{
-			if (LifeType != CurrencyType.CHALLENGE_LIFE)
+			if (LifeType != CurrencyType.LevelChallengeLife)
 			{
 				SetAmount(economy.GetBalance(LifeType), instant);
 			}
@@ -119,7 +119,7 @@ namespace UserInterface.MovieClips
 			if (ShouldUpdate && Stage != null && (lifeManager = Root.GetGlobalComponent<LifeManager>()) != null)
 			{
 				int i;
-				if (LifeType == CurrencyType.CHALLENGE_LIFE)
+				if (LifeType == CurrencyType.LevelChallengeLife)
 				{
 					// Only the first valid event with trial-based scoring drives the challenge
 					// display; with none, the text is left as it was.
@@ -139,7 +139,7 @@ namespace UserInterface.MovieClips
 						}
 						else
 						{
-							var amount = lifeManager.NumberOfLives(CurrencyType.CHALLENGE_LIFE);
+							var amount = lifeManager.NumberOfLives(CurrencyType.LevelChallengeLife);
 							SetTime(Root.Instance.Localization.FormatMoney(amount));
 						}
 					}
@@ -187,7 +187,7 @@ namespace UserInterface.MovieClips
 		public void SetTime(string s)
 		{
 			textTime.Label = s;
-			if (LifeType != CurrencyType.CHALLENGE_LIFE)
+			if (LifeType != CurrencyType.LevelChallengeLife)
 			{
 				// Runs after the branch logic above, so for normal lives the add button ends up
 				// following the displayed amount being zero.

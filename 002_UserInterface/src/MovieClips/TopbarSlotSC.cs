@@ -32,7 +32,7 @@ namespace UserInterface.MovieClips
 
 		public UIButton buttonAdd;
 
-		public TopbarSlotSC() : base(GameTrackingComponent.UiAction.SC_BUTTON_TAP)
+		public TopbarSlotSC() : base(GameTrackingComponent.UiAction.IAP_BAR_GOLD_TAPPED)
 		{ 
 			// Stays hidden until Show checks whether the store can be entered.
 			buttonAdd.Visible = false;
@@ -50,7 +50,7 @@ namespace UserInterface.MovieClips
 
 		protected override void Economy_OnCurrencyChanged(CurrencyType currency, long amount)
 		{
-			if (currency == CurrencyType.SOFT)
+			if (currency == CurrencyType.Gold)
 			{
 				SetAmount(amount, false);
 			}
@@ -58,7 +58,7 @@ namespace UserInterface.MovieClips
 
 		protected override void InitValue(Economy economy, bool instant = true)
 		{
-			SetAmount(economy.GetBalance(CurrencyType.SOFT), instant);
+			SetAmount(economy.GetBalance(CurrencyType.Gold), instant);
 		}
 
 		protected override void OnTouchTap(object sender, TouchEventArgs touchEvent)

@@ -24,12 +24,12 @@ namespace UserInterface.MovieClips
 		
 		private readonly Type[] enabledOn = { typeof(Screens.MainMenu) };
 
-		public TopbarSlotStar() : base(GameTrackingComponent.UiAction.ENTER_STAR_PURCHASE)
+		public TopbarSlotStar() : base(GameTrackingComponent.UiAction.IAP_BAR_STAR_TAPPED)
 		{ }
 
 		protected override void Economy_OnCurrencyChanged(CurrencyType currency, long amount)
 		{
-			if (currency == CurrencyType.STARS)
+			if (currency == CurrencyType.ActionPoint)
 			{
 				SetAmount(amount, false);
 			}
@@ -37,7 +37,7 @@ namespace UserInterface.MovieClips
 
 		protected override void InitValue(Economy economy, bool instant = true)
 		{
-			SetAmount(economy.GetBalance(CurrencyType.STARS), instant);
+			SetAmount(economy.GetBalance(CurrencyType.ActionPoint), instant);
 		}
 
 		/// <summary>

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Ixtarex.Aspects;
 using Ixtarex.Engine.UI.Flash.Display;
-using Ixtarex.Engine.UI.Flash.Events;
 using Ixtarex.Engine.UI.Flash.Text;
 using Ixtarex.Engine.UI.Controls;
 using Ixtarex.Engine.UI;
@@ -70,7 +69,7 @@ namespace UserInterface.MovieClips
       // Unsubscribes before awaiting so a second stage add during the load starts no duplicate
       // template.
       AddedToStage -= Godray_AddedToStage;
-      await FlashTools.LoadTemplateAsync(this, "Templates/Meshes/FX/fx_lottery_wheel.tx", 2.2f, autoHoudini:false, rotation:150);
+      await FlashTools.LoadTemplateAsync(this, "Templates/Meshes/FX/fx_lottery_wheel.tx", 2.2f);
     }
   }
 }

@@ -3,6 +3,7 @@ using System.Linq;
 using Game.Characters;
 using Game.DataTables;
 using Game.Online;
+using static Game.Online.AccountLinker;
 using Ixtarex.Aspects;
 using JetBrains.Annotations;
 using Manhattan;
@@ -58,7 +59,7 @@ namespace UserInterface.Screens
 
             // Informative: the player only confirms switching to the remote account or closes to
             // keep the local one.
-            if (snsInfo.conflictMode == ESNSConflictMode.Informative)
+            if (snsInfo.conflictMode == ESNSConflictMode.Switch)
             {
                 panel.GotoAndStop("loggedin");
                 FlashTools.CreateNineSliceBg(panel.panel, NineSliceBgTemplates.Default);
@@ -77,16 +78,16 @@ namespace UserInterface.Screens
                 panel.header.LabelID = "UI.AccountConflictLocal";
                 panel.textLevelAmount.HtmlText = Root.Instance.Localization.FormatNumber(Root.GetGlobalComponent<PlayerSave>().LevelsCompleted);
                 panel.textCharactersAmount.HtmlText = Root.Instance.Localization.FormatNumber(CharacterManager.UnlockedCharacters.Count);
-                panel.textGoldAmount.HtmlText = Root.Instance.Localization.FormatNumber(Root.GetGlobalComponent<Economy>().GetBalance(CurrencyType.SC));
+                panel.textGoldAmount.HtmlText = Root.Instance.Localization.FormatNumber(Root.GetGlobalComponent<Economy>().GetBalance(CurrencyType.Gold));
 
                 panel.btnConfirm.LabelID = "UI.Confirm";
 
                 panel.btnConfirm.TouchTap += BtnConfirm_TouchTap;
                 panel.btnClose.TouchTap += BtnClose_TouchTap;
             }
-            else if (snsInfo.conflictMode == ESNSConflictMode.Choice)
+            else if (snsInfo.conflictMode == ESNSConflictMode.Conflict)
             {
-                var localGoldAmount = Root.GetGlobalComponent<Economy>().GetBalance(CurrencyType.SC);
+                var localGoldAmount = Root.GetGlobalComponent<Economy>().GetBalance(CurrencyType.Gold);
                 var localCharCount = CharacterManager.UnlockedCharacters.Count;
                 var localLevelCount = Root.GetGlobalComponent<PlayerSave>().LevelsCompleted;
 
@@ -109,13 +110,13 @@ namespace UserInterface.Screens
 
         void BtnConfirm_TouchTap(object sender, TouchEventArgs touchEvent)
         {
-            accountConflict.Resolve(EAccountLinkerChoice.Remote);
+            accountConflict.Resolve(EAccountLinkerChoice.SwitchRemote);
             Root.Instance.MenuStack.Pop();
         }
 
         void BtnClose_TouchTap(object sender, TouchEventArgs touchEvent)
         {
-            accountConflict.Resolve(EAccountLinkerChoice.Local);
+            accountConflict.Resolve(EAccountLinkerChoice.Cancel);
             Root.Instance.MenuStack.Pop();
         }
 
@@ -200,7 +201,7 @@ namespace UserInterface.Screens
             if (!snsInfo.canMerge)
             {
                 // No need for confirmation, keep other selected directly
-                var choice = isLocalSelected ? EAccountLinkerChoice.Local : EAccountLinkerChoice.Remote;
+                var choice = isLocalSelected ? EAccountLinkerChoice.Cancel : EAccountLinkerChoice.SwitchRemote;
                 accountConflict.Resolve(choice);
                 Root.Instance.MenuStack.Pop();
             }
@@ -217,11 +218,11 @@ namespace UserInterface.Screens
             {
                 // keepOther picks a plain Local or Remote choice; otherwise the Convert variant is
                 // used.
-                choice = keepOther ? EAccountLinkerChoice.Local : EAccountLinkerChoice.ConvertToLocal;
+                choice = keepOther ? EAccountLinkerChoice.Cancel : EAccountLinkerChoice.MergeLocal;
             }
             else
             {
-                choice = keepOther ? EAccountLinkerChoice.Remote : EAccountLinkerChoice.ConvertToRemote;
+                choice = keepOther ? EAccountLinkerChoice.SwitchRemote : EAccountLinkerChoice.MergeRemote;
             }
 
             accountConflict.Resolve(choice);

@@ -50,7 +50,7 @@ namespace UserInterface.Screens
         public event Action<int, CaptainPlanet.Gender> OnAccepted;
         public event Action OnCMPAccepted;
 
-        readonly InfoAudio audio = new InfoAudio(shouldLoop: true);
+        readonly InfoAudio audio = new InfoAudio(isOn: true);
 
         public AgeGate(bool showOnlyCMP)
         {
@@ -167,16 +167,16 @@ namespace UserInterface.Screens
         {
             // Gender controls are disabled before the result is raised, so the choice cannot
             // change after it has been sent.
-            genderPanel.GenderControlsEnabling(enabled: false);
+            genderPanel.GenderControlsEnabling(enable: false);
 
-            CaptainPlanet.Gender gender = CaptainPlanet.Gender.GENDER_NEUTRAL;
+            CaptainPlanet.Gender gender = CaptainPlanet.Gender.Declined;
             if (genderPanel.maleButton.Checked)
             {
-                gender = CaptainPlanet.Gender.GENDER_MALE;
+                gender = CaptainPlanet.Gender.Male;
             }
             else if (genderPanel.femaleButton.Checked)
             {
-                gender = CaptainPlanet.Gender.GENDER_FEMALE;
+                gender = CaptainPlanet.Gender.Female;
             }
 
             // Passes the age kept from the numbers step. If neither gender button is checked, the
@@ -191,7 +191,7 @@ namespace UserInterface.Screens
             // so a second tap cannot open another page.
             audio.TurnOff();
             FlashTools.DisableUiInputAndEnableAfter(1000);
-            GameApplication.Instance.GetSystem<CaptainPlanet>().InGameBrowser_OpenPage(CaptainPlanet.IGB_Page.COOKIES_POLICY);
+            GameApplication.Instance.GetSystem<CaptainPlanet>().InGameBrowser_OpenPage(CaptainPlanet.IGB_Page.CookiesPolicy);
         }
 
         void TextEndUser_TouchTap(object sender, TouchEventArgs touchEvent)
@@ -205,25 +205,25 @@ namespace UserInterface.Screens
         {
             audio.TurnOff();
             FlashTools.DisableUiInputAndEnableAfter(1000);
-            GameApplication.Instance.GetSystem<CaptainPlanet>().InGameBrowser_OpenPage(CaptainPlanet.IGB_Page.TERMS);
+            GameApplication.Instance.GetSystem<CaptainPlanet>().InGameBrowser_OpenPage(CaptainPlanet.IGB_Page.TermsOfUse);
         }
 
         void TextPrivacyPolicy_TouchTap(object sender, TouchEventArgs touchEvent)
         {
             audio.TurnOff();
             FlashTools.DisableUiInputAndEnableAfter(1000);
-            GameApplication.Instance.GetSystem<CaptainPlanet>().InGameBrowser_OpenPage(CaptainPlanet.IGB_Page.PRIVACY_POLICY);
+            GameApplication.Instance.GetSystem<CaptainPlanet>().InGameBrowser_OpenPage(CaptainPlanet.IGB_Page.PrivacyPolicy);
         }
 
         void ConsentLearnMore_TouchTap(object sender, TouchEventArgs touchEvent)
         {
-            Root.GetGlobalComponent<GameTrackingComponent>().UiEvent(GameTrackingComponent.UiAction.ConsentAgeGateLearnMore);
+            Root.GetGlobalComponent<GameTrackingComponent>().UiEvent(GameTrackingComponent.UiAction.CMP_LEARN_MORE_BUTTON_TAPPED);
             GameApplication.Instance.GetSystem<CaptainPlanet>().CMP_ShowPreferences();
         }
 
         void ConsentAccept_TouchTap(object sender, TouchEventArgs touchEvent)
         {
-            Root.GetGlobalComponent<GameTrackingComponent>().UiEvent(GameTrackingComponent.UiAction.ConsentAgeGateAcceptAndPlay);
+            Root.GetGlobalComponent<GameTrackingComponent>().UiEvent(GameTrackingComponent.UiAction.CMP_ACCEPT_BUTTON_TAPPED);
             // The CMP choice is only written when the CMP says consent should be collected.
             // OnCMPAccepted is raised in either case, so the game always goes on.
             if (GameApplication.Instance.GetSystem<CaptainPlanet>().CMP_ShouldConsentBeCollected())
@@ -236,7 +236,7 @@ namespace UserInterface.Screens
         void ConsentDecline_TouchTap(object sender, TouchEventArgs touchEvent)
         {
             // Decline raises OnCMPAccepted as well, so declining still finishes the screen.
-            Root.GetGlobalComponent<GameTrackingComponent>().UiEvent(GameTrackingComponent.UiAction.ConsentAgeGateAcceptAndPlay);
+            Root.GetGlobalComponent<GameTrackingComponent>().UiEvent(GameTrackingComponent.UiAction.CMP_ACCEPT_BUTTON_TAPPED);
             if (GameApplication.Instance.GetSystem<CaptainPlanet>().CMP_ShouldConsentBeCollected())
             {
                 GameApplication.Instance.GetSystem<CaptainPlanet>().CMP_SetUserDisagreeToAll();
@@ -296,17 +296,17 @@ namespace UserInterface.Screens
                 case AgeGatePanels.numbers:
                     header.LabelID = "UI.AgeGateAgeError";
                     currentPanel = numbersPanel;
-                    Root.GetGlobalComponent<GameTrackingComponent>().UiEvent(GameTrackingComponent.UiAction.AgeGateDateScreenHeaderText);
+                    Root.GetGlobalComponent<GameTrackingComponent>().UiEvent(GameTrackingComponent.UiAction.AGE_GATE_DISPLAYED);
                     break;
                 case AgeGatePanels.gender:
                     header.LabelID = "UI.AgeGateEnterGender";
                     currentPanel = genderPanel;
-                    Root.GetGlobalComponent<GameTrackingComponent>().UiEvent(GameTrackingComponent.UiAction.AgeGateGenderScreenHeaderText);
+                    Root.GetGlobalComponent<GameTrackingComponent>().UiEvent(GameTrackingComponent.UiAction.GENDER_SELECTOR_DISPLAYED);
                     break;
                 case AgeGatePanels.consent:
                     header.Label = string.Empty;
                     currentPanel = consentPanel;
-                    Root.GetGlobalComponent<GameTrackingComponent>().UiEvent(GameTrackingComponent.UiAction.ConsentAgeGate);
+                    Root.GetGlobalComponent<GameTrackingComponent>().UiEvent(GameTrackingComponent.UiAction.CMP_SCREEN_DISPLAYED);
                     break;
                 case AgeGatePanels.googleWithClose:
                     header.Label = string.Empty;

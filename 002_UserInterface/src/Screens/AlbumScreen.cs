@@ -77,7 +77,7 @@ namespace UserInterface.Screens
 			// Page data is refreshed before the page count and the character page lookup read it.
 			albumPageDataHolder.UpdateAlbumPageData();
 
-			if (PlatformInfo.CurrentPlatform != PlatformInfo.PlatformType.TVOS)
+			if (PlatformInfo.CurrentPlatform != PlatformInfo.PlatformType.tvOS)
 			{
 				this.Anchor(HorizontalAnchor.Right);
 			}
@@ -209,7 +209,7 @@ namespace UserInterface.Screens
 			this.collectionPage.btnRight.TouchTap += BtnRight_TouchTap;
 			this.collectionPage.btnLeft.TouchEndAudio = string.Empty;
 			this.collectionPage.btnRight.TouchEndAudio = string.Empty;
-			if (PlatformInfo.CurrentPlatform == PlatformInfo.PlatformType.TVOS)
+			if (PlatformInfo.CurrentPlatform == PlatformInfo.PlatformType.tvOS)
 			{
 				CenteringLandscape();
 			}

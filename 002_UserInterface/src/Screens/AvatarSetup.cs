@@ -72,7 +72,7 @@ namespace UserInterface.Screens
         {
             base.OnAddedToStage(sender, e);
 
-            Root.GetGlobalComponent<GameTrackingComponent>().UiEvent(GameTrackingComponent.UiAction.SET_AVATAR_ENTERED);
+            Root.GetGlobalComponent<GameTrackingComponent>().UiEvent(GameTrackingComponent.UiAction.PLAYER_AVATAR_SCREEN_DISPLAYED);
             FlashTools.DisableUiInput(true, Name);
 
             bg.BgTemplateName = "Templates/BGRadial/BgFullScreenDarkening.tx";
@@ -185,7 +185,7 @@ namespace UserInterface.Screens
             base.OnFocusIn(actionArgs);
             // The screen is dismissed when focus returns while offline, because saving requires a
             // connection. Otherwise the input lock set on entry is released.
-            if (Root.GetGlobalComponent<EasyOnlineComponent>().ConnectionStatus != EasyOnlineComponent.EConnectionStatus.CONNECTED)
+            if (Root.GetGlobalComponent<EasyOnlineComponent>().ConnectionStatus != EasyOnlineComponent.EConnectionStatus.ONLINE)
                 Close();
             else
                 FlashTools.DisableUiInput(false, Name);
@@ -358,7 +358,7 @@ namespace UserInterface.Screens
                     onlineOnlySaveData.UserDisplayInfo.DisplayName = displayName;
                 }
 
-                Root.GetGlobalComponent<GameTrackingComponent>().UiEvent(GameTrackingComponent.UiAction.SET_AVATAR_DONE);
+                Root.GetGlobalComponent<GameTrackingComponent>().UiEvent(GameTrackingComponent.UiAction.PLAYER_AVATAR_SAVED);
                 // Saving to storage happens only when something actually changed. Tapping OK with
                 // no changes just closes the screen.
                 Root.GetGlobalComponent<PlayerSaveStorage>().SerializeAll();

@@ -360,6 +360,21 @@ namespace UserInterface.Screens
             }
         }
 
+        private void SuccessfulFocusIn(ViewsStackActionArgs<Menu> actionArgs)
+        {
+            FindFirstClaimButton();
+            scrollingList.ItemCount = battlePassData.GetBattlePassTierCount();
+            Root.GetGlobalComponent<Game.Scripts.Events.EventManager>().OnBattlePassScreenOpened?.Invoke();
+
+            if (Root.GetGlobalComponent<TutorialManager>()?.CurrentTutorial != null)
+                TutorialScrolling(Math.Max(0, tierOfFirstClaimableReward), 500);
+            else
+                scrollingList.ScrollTo(Math.Max(0, tierOfFirstClaimableReward - 1), 0f);
+
+            if (tierUnlockHappens)
+                animationCoroutine = Root.Instance.UIComponents.AddComponent<Coroutine>(ShowUnlockNextTierAnim());
+        }
+
         private async void TutorialScrolling(int tierToScrollTo, int delay)
         {
             // Jumps instantly near the end of the list, then scrolls back to just above the target

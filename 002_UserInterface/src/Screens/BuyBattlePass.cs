@@ -73,9 +73,9 @@ namespace UserInterface.Screens
             else
             {
                 FlashTools.DisableUiInput(false);
-                var eventManager = GameApplication.Instance.World.GetGlobalComponent<Scripts.Events.EventManager>();
+                var eventManager = GameApplication.Instance.World.GetGlobalComponent<Game.Scripts.Events.EventManager>();
                 var localization = GameApplication.Instance.World.GetLocalization();
-                eventManager.UI_ShowOKPopup?.Invoke(null,localization.FormatString("UI.TryAgainLater"),false);
+                eventManager.UI_ShowOKPopup?.Invoke(null,localization.FormatString("UI.TryAgainLater"),false, null);
             }
         }
 
@@ -270,7 +270,7 @@ namespace UserInterface.Screens
         {
             // Disabled before the purchase call so repeated taps cannot start a second purchase.
             btnBuy.Enabled = false;
-            battlePassControl.BuyIapItem(GameTrackingComponent.Screen.BuyBattlePass);
+            battlePassControl.BuyIapItem(GameTrackingComponent.Screen.BATTLE_PASS_PURCHASE_SCREEN);
         }
 
         private void BtnClose_TouchTap(object sender, TouchEventArgs touchEvent)

@@ -119,7 +119,7 @@ namespace UserInterface.Screens
 
       this.btnBuy.SetPrice(storeItem.Price, oldPrice);
 
-      if (this.BoosterType == BoosterType.Hammer)
+      if (this.BoosterType == BoosterType.BoosterHammer)
       {
         this.render.GotoAndStop("render");
         GameObject item = FlashTools.LoadItem(this.render, this.BoosterType.ToString(), 0.6f, false, 150f);
@@ -133,7 +133,7 @@ namespace UserInterface.Screens
       }
 
       // Not on desktop
-      if (PlatformInfo.CurrentPlatform != PlatformInfo.PlatformType.Desktop)
+      if (PlatformInfo.CurrentPlatform != PlatformInfo.PlatformType.Win32)
       {
         this.HAnchor = HorizontalAnchor.Right;
       }
@@ -296,13 +296,13 @@ namespace UserInterface.Screens
         trackingArgs.price = (int)storeItem.Price.Amount;
         if (Root.Instance.MenuStack.Contains(typeof(LevelIntro)))
         {
-          trackingArgs.purchase_location = GameTrackingComponent.Screen.LevelIntro;
+          trackingArgs.purchase_location = GameTrackingComponent.Screen.PRE_LEVEL_SCREEN;
         }
         else if(Root.Instance.MenuStack.Contains(typeof(IngameHUD)))
         {
-          trackingArgs.purchase_location = GameTrackingComponent.Screen.IngameHUD;
+          trackingArgs.purchase_location = GameTrackingComponent.Screen.IN_LEVEL;
         }
-        trackingArgs.spend_action = GameTrackingComponent.SpendAction.Spend_booster_replay;
+        trackingArgs.spend_action = GameTrackingComponent.SpendAction.BOOST;
       });
       
       if (successful)
@@ -349,16 +349,16 @@ namespace UserInterface.Screens
       // shown, skipping the hide animation; otherwise the screen animates out and then redirects.
       if (this.bought && this.boosterHelperUI != null)
       {
-        if (this.BoosterType == BoosterType.Hammer)
+        if (this.BoosterType == BoosterType.BoosterHammer)
         {
           (this.boosterHelperUI as HammerHelper).PassHammerCoordinates(this.render.X, this.render.Y);
           Root.Instance.GameLogic.HammerSkill.Activate();
         }
-        else if (this.BoosterType == BoosterType.ColumnClearer)
+        else if (this.BoosterType == BoosterType.BoosterColumnClearer)
         {
           Root.Instance.GameLogic.ColumnClearerBooster.Activate();
         }
-        else if (this.BoosterType == BoosterType.RowClearer)
+        else if (this.BoosterType == BoosterType.BoosterRowClearer)
         {
           Root.Instance.GameLogic.RowClearerBooster.Activate();
         }

@@ -56,7 +56,7 @@ namespace UserInterface.Screens
 
             // Order matters: Rocket, Bomb, DiscoBall, so Last() below picks the most advanced
             // unlocked booster.
-            boosterTypes.Add(BoosterType.Rocket);
+            boosterTypes.Add(BoosterType.BoosterRocket);
 
             var inventory = Root.GetGlobalComponent<Inventory>();
             var tutorialData = Root.GetGlobalComponent<TutorialsDataTable>();
@@ -65,7 +65,7 @@ namespace UserInterface.Screens
             var currentLevel = levelManager.CurrentLevel;
             // Outside a campaign level, the next uncompleted level stands in for the level number,
             // so after 4 completed levels the checks below use 5.
-            var levelNumber = currentLevel != null && currentLevel.Type == LevelType.Campaign
+            var levelNumber = currentLevel != null && currentLevel.Type == LevelType.Main
                 ? currentLevel.Number
                 : levelManager.LevelsCompleted + 1;
 
@@ -74,11 +74,11 @@ namespace UserInterface.Screens
             // FindIndex returns -1 when no level matches the tutorial id, so in that case the bomb
             // counts as unlocked at every level number.
             if (levelNumber >= levelTutorial)
-                boosterTypes.Add(BoosterType.Bomb);
+                boosterTypes.Add(BoosterType.BoosterBomb);
 
             var discoTutorialLevel = levels.FindIndex(levelData => levelData.Id == tutorialData.DiscoBallTutorialLevel);
             if (levelNumber >= discoTutorialLevel)
-                boosterTypes.Add(BoosterType.DiscoBall);
+                boosterTypes.Add(BoosterType.BoosterDiscoBall);
 
             currentBooster = null;
             // The purchase target is always the last unlocked booster, whether or not the player
@@ -99,9 +99,9 @@ namespace UserInterface.Screens
         protected override void OnAddedToStage(object sender, EventArgs e)
         {
             bg.BgTemplateName = "Templates/BGRadial/BgPurchasePowerup.tx";
-            FlashTools.ShowReward(BoosterType.Bomb.ToString(), booster_bomb);
-            FlashTools.ShowReward(BoosterType.Rocket.ToString(), booster_rocket);
-            FlashTools.ShowReward(BoosterType.DiscoBall.ToString(), booster_discoball);
+            FlashTools.ShowReward(BoosterType.BoosterBomb.ToString(), booster_bomb);
+            FlashTools.ShowReward(BoosterType.BoosterRocket.ToString(), booster_rocket);
+            FlashTools.ShowReward(BoosterType.BoosterDiscoBall.ToString(), booster_discoball);
 
             FlashTools.LoadCharacterAsyncAndContinueWith(render,
                 Root.GetGlobalComponent<CharacterDataTable>().Characters["C_Mickey"],

@@ -28,6 +28,7 @@ using UserInterface.Components;
 using UserInterface.MainMenuCommands;
 using UserInterface.MovieClips;
 using UserInterface.Redirections;
+using static UserInterface.Screens.PhotoWall;
 using Tween = Ixtarex.Engine.UI.Animation.Tween;
 
 namespace UserInterface.Screens
@@ -368,7 +369,7 @@ namespace UserInterface.Screens
                     FocusIn += OnFocusIn;
                 }
             }
-            else if (character.CharacterType == CharacterType.Pass)
+            else if (character.CharacterType == CharacterType.BattlePass)
             {
                 BattlePassDataProvider battlePassDataProvider = Root.GetGlobalComponent<BattlePassDataProvider>();
                 // Pass characters open the pass purchase screen only while the pass is unlocked
@@ -383,7 +384,7 @@ namespace UserInterface.Screens
                     RedirectToEvent();
                 }
             }
-            else if (character.CharacterType == CharacterType.Event)
+            else if (character.CharacterType == CharacterType.TLEReward)
             {
                 RedirectToEvent();
             }
@@ -497,7 +498,7 @@ namespace UserInterface.Screens
                         // Outside an offer, the Check button shows only while the event is active.
                         btnShow.Visible = battlePassProvider.IsEventActive;
 
-                        if (characterData.CharacterType == CharacterType.Pass)
+                        if (characterData.CharacterType == CharacterType.BattlePass)
                         {
                             string sNewCharName = Root.Instance.Localization.FormatString(characterData.NameLocId);
                             panel.textDesc.HtmlText = Root.Instance.Localization.FormatString("UI.CharacterDetailsUnlockWithPass", sNewCharName);

@@ -7,7 +7,6 @@ using UserInterface.Components;
 using System;
 using UserInterface.MovieClips;
 using Game.SideProgress.BattlePass;
-using Ixtarex.Engine.UI.Flash.Events;
 using Ixtarex.Engine.UI.Layout;
 
 namespace UserInterface.Screens
@@ -52,7 +51,7 @@ namespace UserInterface.Screens
             // get "Items." with an empty tag.
             if (!string.IsNullOrEmpty(rewardTag))
             {
-                FlashTools.LoadItem(progressBar.render, rewardTag, spriteWidth: 150.0f);
+                FlashTools.LoadItem(progressBar.render, rewardTag);
             }
 
             progressBar.tier.Label = battlePassProvider.GetBattlePassTierCount().ToString();

@@ -12,6 +12,7 @@ using Ixtarex.Engine.UI.Layout;
 using Game.Online;
 using Game.Rewards;
 using Game.Components;
+using static Game.Components.LifeManager;
 using UserInterface.Components;
 using Game.SaveData;
 

@@ -77,7 +77,7 @@ namespace UserInterface.Screens
             FlashTools.StartShowAnimation(topObjects, bottomObjects, buttonObjects, fadeObjects, 
                 () =>
                 {
-                    Root.GetGlobalComponent<Game.Tracking.GameTrackingComponent>().UiEvent(Game.Tracking.GameTrackingComponent.UiAction.UiSaga016End);
+                    Root.GetGlobalComponent<Game.Tracking.GameTrackingComponent>().UiEvent(Game.Tracking.GameTrackingComponent.UiAction.CHARACTER_CONTENT_END_SCREEN_DISPLAYED);
                     FlashTools.DisableUiInput(false, Name);
 
                     btnClose.TouchTap += BtnClose_TouchTap;

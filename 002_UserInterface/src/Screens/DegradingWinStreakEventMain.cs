@@ -9,6 +9,7 @@ using System.Collections.Generic;
 using Ixtarex;
 
 using Ixtarex.Aspects;
+using Ixtarex.Util;
 
 using Ixtarex.Engine;
 using Ixtarex.Engine.UI;
@@ -28,7 +29,6 @@ using Game.SocialEvents.ConcreteEvents;
 using UserInterface.Components;
 using UserInterface.MovieClips;
 
-using Manhattan.Quests.Composing;
 using Ixtarex.Engine.UI.Layout;
 
 using System.Threading;
@@ -159,7 +159,7 @@ namespace UserInterface.Screens
 
             textTitle.AntiSpillType = textDesc.AntiSpillType = AntiSpillType.TEXT_WRAP;
             textTitle.HtmlText = Root.Instance.Localization.FormatString(socialEvent.EventTitle);
-            textDesc.HtmlText = Root.Instance.Localization.FormatString(socialEvent.Description);
+            textDesc.HtmlText = Root.Instance.Localization.FormatString((string)socialEvent.Description);
         }
 
         private void InitButtons()

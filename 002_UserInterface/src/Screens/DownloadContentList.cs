@@ -139,7 +139,7 @@ namespace UserInterface.Screens
         /// </summary>
         private void BtnDownloadAll_TouchTap(object sender, TouchEventArgs touchEvent)
         {
-            Root.GetGlobalComponent<GameTrackingComponent>().UiEvent(GameTrackingComponent.UiAction.DidPressDlcListMenu_DownloadAll);
+            Root.GetGlobalComponent<GameTrackingComponent>().UiEvent(GameTrackingComponent.UiAction.OPTIONS_DLC_MENU_DOWNLOAD_ALL_DLC_TAPPED);
             ((DisplayObject)btnDownloadAll).Visible = false;
             TryToInstallAllDlcs();
         }

@@ -10,7 +10,6 @@ using Game.Narrative;
 using Game.Scripts;
 using Game.Scripts.Events;
 using Game.Online;
-using Manhattan.Geom;
 using Ixtarex.Engine.UI.Controls;
 using Ixtarex.Engine.UI.Flash.Display;
 using Ixtarex.Engine.UI.Layout;
@@ -79,7 +78,7 @@ namespace UserInterface.Screens
             // 540 = 100.
             EventMain.X = Root.Instance.LocalViewport.Width / 2 - 540;
 
-            EventMain.topbarLife.Init(CurrencyType.RandLootBoxLost);
+            EventMain.topbarLife.Init(CurrencyType.Life);
 
             // Only the top row of elements moves down below the notch; the bottom buttons are
             // anchored to the bottom edge instead.
@@ -246,7 +245,7 @@ namespace UserInterface.Screens
         private void SetRedirections()
         {
             EventMain.RedirectionHandler.SetComplete<OutOfLives.Redirection>(HandleOutOfLivesRedirection);
-            EventMain.RedirectionHandler.SetComplete<UserInterface.PhotoWall.PhotoWallRedirection>(HandlePhotoWallRedirection);
+            EventMain.RedirectionHandler.SetComplete<UserInterface.Screens.PhotoWall.PhotoWallRedirection>(HandlePhotoWallRedirection);
             EventMain.RedirectionHandler.SetComplete<BattlePass.Redirection>(HandleBattlePassRedirection);
             EventMain.RedirectionHandler.SetComplete<EventMain.TLERedirection>(HandleTLERedirection);
             // Any redirection not listed above hides this screen and is reported as Forwarded, so
@@ -281,7 +280,7 @@ namespace UserInterface.Screens
             await FlashTools.PushScreenWithBlurAsync(new OutOfLives(OutOfLives.OpenLocation.MainMenu, obj.LifeType));
         }
 
-        private void HandlePhotoWallRedirection(UserInterface.PhotoWall.PhotoWallRedirection redirection)
+        private void HandlePhotoWallRedirection(UserInterface.Screens.PhotoWall.PhotoWallRedirection redirection)
         {
             showPhotoWall.Execute(redirection.Parameters);
         }
@@ -301,12 +300,12 @@ namespace UserInterface.Screens
             }
             else if (MainMenu.EnableLevelSelector)
             {
-                var levelSelector = new LevelSelector {LevelSelectoryType = LevelType.Story};
+                var levelSelector = new LevelSelector {LevelSelectoryType = LevelType.Main};
                 Root.Instance.MenuStack.Push(levelSelector);
             }
-            else if (levelManager.HasNextLevel(LevelType.Story))
+            else if (levelManager.HasNextLevel(LevelType.Main))
             {
-                levelManager.LoadNextLevel(LevelType.Story);
+                levelManager.LoadNextLevel(LevelType.Main);
             }
             else
             {
@@ -318,16 +317,16 @@ namespace UserInterface.Screens
         private void HandleNoInternet(Map m)
         {
             NoInternetHandler.HandleNoInternet(
-                onConnectionRestored: () => { EventMain.btnHome.MouseEnabled = true; },
-                onUserLeft: () =>
+                onSuccess: () => { EventMain.btnHome.MouseEnabled = true; },
+                onFail: () =>
                 {
                     // This blocks all later focus-ins, so the screen does not reopen while it is
                     // being removed.
                     canFocusIn = false;
                     StartHideAnimation();
                     EventMain.btnHome.MouseEnabled = true;
-                }, onEventEnded: null,
-                token: cancellationSource.Token).FireAndForgetTask();
+                },
+                cancellationToken: cancellationSource.Token).FireAndForgetTask();
         }
 
         private void BtnHome_TouchTap(object sender, TouchEventArgs touchEvent)

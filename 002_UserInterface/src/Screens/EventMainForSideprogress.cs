@@ -11,6 +11,7 @@ using Game.Scripts;
 using Game.SideProgress;
 using Game.SideProgress.BattlePass;
 using Game.Tutorials;
+using Ixtarex.Engine;
 using Ixtarex.Engine.UI.Controls;
 using Ixtarex.Engine.UI.Flash.Display;
 using Ixtarex.Engine.UI.Layout;
@@ -75,7 +76,7 @@ namespace UserInterface.Screens
             // Centres a 1080-wide layout: a 1440 viewport gives X = 720 - 540 = 180.
             EventMain.X = Root.Instance.LocalViewport.Width / 2f - 540f;
 
-            EventMain.topbarLife.Init(CurrencyType.P3);
+            EventMain.topbarLife.Init(CurrencyType.SideProgressEventLife);
             // Top elements are pushed down by the notch height on devices that report one.
             if (Root.topNotchSize > 0)
             {
@@ -231,7 +232,7 @@ namespace UserInterface.Screens
         {
             // With a next level left, the label shows the level to play, e.g. 4 completed gives
             // "5"; with none left it stays at the completed count.
-            int level = Root.GetGlobalComponent<LevelManager>().HasNextLevel(LevelType.P1) ? this.spm.ActiveEvent.LevelsCompleted + 1 : this.spm.ActiveEvent.LevelsCompleted;
+            int level = Root.GetGlobalComponent<LevelManager>().HasNextLevel(LevelType.SideProgressEvent) ? this.spm.ActiveEvent.LevelsCompleted + 1 : this.spm.ActiveEvent.LevelsCompleted;
             this.EventMain.btnStart.Label = level.ToString();
         }
 
@@ -244,7 +245,7 @@ namespace UserInterface.Screens
 
         private void UpdateOffersVisibility()
         {
-            bool canShow = showOffersCommand.CanExecute();
+            bool canShow = showOffersCommand.CanExecute(null);
             if (canShow)
             {
                 EventMain.btnOffers.SetIcons(showOffersCommand.GetOfferItems());
@@ -345,12 +346,12 @@ namespace UserInterface.Screens
             }
             if (MainMenu.EnableLevelSelector)
             {
-                LevelSelector levelSelector = new LevelSelector() { LevelSelectoryType = LevelType.P1 };
+                LevelSelector levelSelector = new LevelSelector() { LevelSelectoryType = LevelType.SideProgressEvent };
                 Root.Instance.MenuStack.Push(levelSelector);
             }
-            else if (levelManager.HasNextLevel(LevelType.P1))
+            else if (levelManager.HasNextLevel(LevelType.SideProgressEvent))
             {
-                levelManager.LoadNextLevel(LevelType.P1);
+                levelManager.LoadNextLevel(LevelType.SideProgressEvent);
             }
             else
             {

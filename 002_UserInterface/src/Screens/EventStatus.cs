@@ -9,7 +9,6 @@ using Ixtarex.CaptainPlanet;
 using Ixtarex.Engine;
 using Ixtarex.Engine.UI.Animation;
 using Ixtarex.Engine.UI.Flash.Display;
-using Ixtarex.Engine.UI.Flash.Events;
 using Ixtarex.Engine.UI.Flash.Text;
 using Ixtarex.Engine.UI.Flash;
 using Ixtarex.Engine.UI.Layout;
@@ -222,7 +221,7 @@ namespace UserInterface.Screens
 
         private async Task LoadEventImage()
         {
-            var loadResult = await FlashTools.LoadIrisAssetAsync(assetPath: eventData.EventStatusBg.AssetPath, displayObjectContainer: image, cancellationToken: cts.Token);
+            var loadResult = await FlashTools.LoadIrisAssetAsync(assetName: eventData.EventStatusBg.AssetPath, render: image, cancellationToken: cts.Token);
             if (loadResult)
             {
                 var bmp = image.Children.OfType<Bitmap>().FirstOrDefault();
@@ -409,15 +408,15 @@ namespace UserInterface.Screens
         private void StartShowAnimation()
         {
             FlashTools.StartShowAnimation(
-                monoDisplayObjects: new DisplayObject[] { textTitle, timer, textTop },
-                multiDisplayObjects: new DisplayObject[] { image, btnBattlePass, textBottom, btnCheck, btnClose });
+                topObjects: new DisplayObject[] { textTitle, timer, textTop },
+                bottomObjects: new DisplayObject[] { image, btnBattlePass, textBottom, btnCheck, btnClose });
         }
 
         private void StartHideAnimation()
         {
             FlashTools.StartHideAnimation(
-                monoDisplayObjects: new DisplayObject[] { textTitle, timer, textTop },
-                multiDisplayObjects: new DisplayObject[] { image, btnBattlePass, textBottom, btnCheck, btnClose },
+                topObjects: new DisplayObject[] { textTitle, timer, textTop },
+                bottomObjects: new DisplayObject[] { image, btnBattlePass, textBottom, btnCheck, btnClose },
                 callback: () => { Root.Instance.MenuStack.Pop(); });
         }
 

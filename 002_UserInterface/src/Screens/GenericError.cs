@@ -105,7 +105,7 @@ namespace UserInterface.Screens
 
             // OK is only wired after the show animation completes, so taps during the animation do
             // nothing.
-            FlashTools.StartShowAnimation(this.topObjects, this.bottomObjects, this.buttonObjects, this.fadeObjects, onCompleteCallback: () =>
+            FlashTools.StartShowAnimation(this.topObjects, this.bottomObjects, this.buttonObjects, this.fadeObjects, callback: () =>
             {
                 this.btnOk.TouchTap += this.BtnOk_TouchTap;
             });
@@ -144,7 +144,7 @@ namespace UserInterface.Screens
             // hide.
             FlashTools.DisableUiInput(true, this.Name);
 
-            FlashTools.StartHideAnimation(this.topObjects, this.bottomObjects, this.buttonObjects, this.fadeObjects, onCompleteCallback: () =>
+            FlashTools.StartHideAnimation(this.topObjects, this.bottomObjects, this.buttonObjects, this.fadeObjects, callback: () =>
             {
                 FlashTools.DisableUiInput(false, this.Name);
                 // Input is enabled again before removal, so it is not left disabled after this

@@ -4,6 +4,7 @@ using Game;
 using Game.Components;
 using Game.DataTables;
 using Game.SaveData;
+using Ixtarex.Aspects;
 using Ixtarex.Engine;
 using Ixtarex.Engine.UI.Animation;
 using Ixtarex.Engine.UI.Controls;
@@ -118,53 +119,53 @@ namespace UserInterface.Screens
             var startDelay = 800.0f;
             var tweens = new TweenSequence
             {
-                new Tween(bg, 250, new TweenProperties {FromValues = new f<float>(0), Values = new f<float>(1)}),
+                new Tween(bg, 250, new TweenProperties {FromValues = new { Alpha = 0f }, Values = new { Alpha = 1f }}),
                 new Tween(textTitle, 250, new TweenProperties
                 {
-                    FromValues = new w<float, float>(0, textTitle.Y - Root.Instance.LocalViewport.Height * 0.25f),
-                    Values = new w<float, float>(1, textTitle.Y),
+                    FromValues = new { Alpha = 0f, Y = textTitle.Y - Root.Instance.LocalViewport.Height * 0.25f },
+                    Values = new { Alpha = 1f, Y = textTitle.Y },
                     Delay = startDelay,
                     Easing = Easing.Cubic.EaseOut
                 }),
                 new Tween(textYourReward, 250, new TweenProperties
                 {
-                    FromValues = new w<float, float>(0, textYourReward.Y - Root.Instance.LocalViewport.Height * 0.25f),
-                    Values = new w<float, float>(1, textYourReward.Y),
+                    FromValues = new { Alpha = 0f, Y = textYourReward.Y - Root.Instance.LocalViewport.Height * 0.25f },
+                    Values = new { Alpha = 1f, Y = textYourReward.Y },
                     Delay = startDelay,
                     Easing = Easing.Cubic.EaseOut
                 }),
                 new Tween(iconAvatar, 450, new TweenProperties
                 {
-                    FromValues = new aa<float, float, float>(0, iconAvatar.ScaleX * 2f, iconAvatar.ScaleY * 2f),
-                    Values = new aa<float, float, float>(1, iconAvatar.ScaleX, iconAvatar.ScaleY),
+                    FromValues = new { Alpha = 0f, ScaleX = iconAvatar.ScaleX * 2f, ScaleY = iconAvatar.ScaleY * 2f },
+                    Values = new { Alpha = 1f, ScaleX = iconAvatar.ScaleX, ScaleY = iconAvatar.ScaleY },
                     Delay = startDelay + 350f,
                     Easing = Easing.Overbounce.EaseOut
                 }),
                 new Tween(textRewardName, 450, new TweenProperties
                 {
-                    FromValues = new f<float>(0),
-                    Values = new f<float>(1),
+                    FromValues = new { Alpha = 0f },
+                    Values = new { Alpha = 1f },
                     Delay = startDelay + 750,
                     Easing = Easing.Cubic.EaseOut
                 }),
                 new Tween(textRewardDesc, 450, new TweenProperties
                 {
-                    FromValues = new f<float>(0),
-                    Values = new f<float>(1),
+                    FromValues = new { Alpha = 0f },
+                    Values = new { Alpha = 1f },
                     Delay = startDelay + 750,
                     Easing = Easing.Cubic.EaseOut
                 }),
                 new Tween(btnApply, 350, new TweenProperties
                 {
-                    FromValues = new aa<float, float, float>(0f, 0.4f, 0.4f),
-                    Values = new aa<float, float, float>(1, 1, 1),
+                    FromValues = new { Alpha = 0f, ScaleX = 0.4f, ScaleY = 0.4f },
+                    Values = new { Alpha = 1f, ScaleX = 1f, ScaleY = 1f },
                     Delay = startDelay + 750,
                     Easing = Easing.Bounce.EaseOut
                 }),
                 new Tween(btnClaim, 350, new TweenProperties
                 {
-                    FromValues = new aa<float, float, float>(0f, 0.4f, 0.4f),
-                    Values = new aa<float, float, float>(1, 1, 1),
+                    FromValues = new { Alpha = 0f, ScaleX = 0.4f, ScaleY = 0.4f },
+                    Values = new { Alpha = 1f, ScaleX = 1f, ScaleY = 1f },
                     Delay = startDelay + 750,
                     Easing = Easing.Bounce.EaseOut
                 })

@@ -192,10 +192,10 @@ namespace UserInterface.Screens
         {
             backObject = FlashTools.LoadTemplate(renderBack, 
                 "Templates/Meshes/FX/fx_character_acquisition_back.tx", 
-                    1.5f, fit: FlashTools.DisplayAlign.FIT, withIBL: true);
+                    1.5f, displayAlign: FlashTools.DisplayAlign.FIT);
             frontObject = FlashTools.LoadTemplate(renderFront,
                 "Templates/Meshes/FX/fx_character_acquisition_front.tx", 
-                    1.5f, fit: FlashTools.DisplayAlign.FIT, withIBL: true);
+                    1.5f, displayAlign: FlashTools.DisplayAlign.FIT);
             // This child is the point the character follows each frame in
             // UpdateCharacterRenderPosition.
             characterAnchor = frontObject.GetChildByName("CharacterAndChain_move", false);

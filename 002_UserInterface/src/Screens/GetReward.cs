@@ -7,6 +7,7 @@ namespace UserInterface.Screens
 {
     using Game;
     using Game.Components;
+    using static Game.Components.LifeManager;
     using Game.Items;
     using Game.DataTables;
     using Game.Rewards;
@@ -134,7 +135,7 @@ namespace UserInterface.Screens
                     break;
 
                 case InfiniteLivesItemTimeData ilData:
-                    textRewardName.HtmlText = FlashTools.ToUppercase(Root.Instance.Localization.FormatString(ilData.Type == CurrencyType.FiretruckLife ? "UI.TLEHeart"
+                    textRewardName.HtmlText = FlashTools.ToUppercase(Root.Instance.Localization.FormatString(ilData.Type == CurrencyType.SideProgressEventLife ? "UI.TLEHeart"
                         : "UI.InfiniteLivesTitle"));
                     textRewardDesc.HtmlText = Root.Instance.Localization.FormatString("UI.InfiniteLivesDesc");
                     textAmount.Label = Root.Instance.Localization.FormatDuration(Ixtarex.Engine.Time.FromMinutes(ilData.Minutes));

@@ -8,7 +8,6 @@ using Ixtarex.Engine.UI.Flash.Display;
 using Ixtarex.Engine.UI.Flash.Text;
 using Ixtarex.Engine.UI.Animation;
 using Ixtarex.Engine.UI.Controls;
-using Ixtarex.Engine.UI.Flash.Events;
 using Ixtarex.Engine.UI.Layout;
 using UserInterface.Buttons;
 using UserInterface.Components;
@@ -78,7 +77,7 @@ namespace UserInterface.Screens
 			Game.Tutorials.ITutorial t = Root.Instance.TutorialManager.CurrentTutorial;
 			// During the tutorial step that asks for a tap on the hammer, show the tutorial
 			// wording instead of the normal hint.
-			if (t?.CurrentStepName == HammerTutorial.Step.ShowTapOnHammer.Name())
+			if (t?.CurrentStepName == HammerTutorial.Step.ShowTapOnHammer.ToString())
 			{
 				textDesc.HtmlText = Root.Instance.Localization.FormatString("Tutorial.HammerTuto_1_ALT");
 			}
@@ -87,7 +86,7 @@ namespace UserInterface.Screens
 				InputManager.WCPInteraction currentWcpInteraction = GameApplication.Instance.GetSystem<InputManager>().WCP_GetInteractionType();
 				// Pen and touch on Windows Store get their own wording; mouse and other platforms
 				// use the default hint.
-				if (PlatformInfo.CurrentPlatform == PlatformInfo.PlatformType.WindowsStore &&
+				if (PlatformInfo.CurrentPlatform == PlatformInfo.PlatformType.UWP &&
 				    (currentWcpInteraction == InputManager.WCPInteraction.Pen ||
 				     currentWcpInteraction == InputManager.WCPInteraction.Touch))
 				{
@@ -216,7 +215,7 @@ namespace UserInterface.Screens
 
 			// Loads the hammer at scale 2 inside render; each call replaces the hammer and
 			// animator references.
-			hammer = FlashTools.LoadItem(render, BoosterType.Hammer.ToString(), 2f);
+			hammer = FlashTools.LoadItem(render, BoosterType.BoosterHammer.ToString(), 2f);
 			hammerAnimator = hammer.GetComponent<EmbeddedAnimatorComponent>();
 			hammerAnimator.CurrentClipName = "move";
 			hammerAnimator.Loop = false;

@@ -5,7 +5,6 @@ using Ixtarex.Engine.UI.Flash.Display;
 using Ixtarex.Engine.UI.Flash.Geom;
 using Ixtarex.Engine.UI.Flash.Text;
 using Ixtarex.Engine.UI.Controls;
-using Ixtarex.Engine.UI.Flash.Events;
 using Ixtarex.Engine.UI.Layout;
 using UserInterface.Components;
 using UserInterface.MovieClips;
@@ -67,7 +66,7 @@ namespace UserInterface.Screens
 			base.OnAddedToStage(sender, e);
 
 			// Hide the Topbar
-			Topbar.Instance.Hide(animated: true);
+			Topbar.Instance.Hide(anim: true);
 
 			// Position
 			Anchor(HorizontalAnchor.Right, 0);

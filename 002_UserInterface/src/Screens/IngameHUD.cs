@@ -8,7 +8,6 @@ using Ixtarex.Engine.UI.Animation;
 using Ixtarex.Engine.UI.Controls;
 using Ixtarex.Engine.UI.Diagnostics;
 using Ixtarex.Engine.UI.Flash.Display;
-using Ixtarex.Engine.UI.Flash.Events;
 using Ixtarex.Engine.UI.Flash.Filters;
 using Ixtarex.Engine.UI.Flash.Geom;
 using Ixtarex.Engine.UI.Flash.Text;
@@ -346,7 +345,7 @@ namespace UserInterface.Screens
 
             if (isCornerTaped)
             {
-                Root.GetGlobalComponent<GameTrackingComponent>().UiEvent(GameTrackingComponent.UiAction.DialogCharacterTooltip);
+                Root.GetGlobalComponent<GameTrackingComponent>().UiEvent(GameTrackingComponent.UiAction.GAMEPLAY_TAP_ON_CHARACTER);
                 
                 bool isCharacterExecuting = this.characterManager.Character.AnimationController.IsExecuting;
                 
@@ -447,7 +446,7 @@ namespace UserInterface.Screens
                 return;
 
             PowerupCombo powerupCombo = Root.GetGlobalComponent<PowerupCombinator>().FindComboData(powerup1, powerup2).Item1;
-            IngameCharacterHint hint = new IngameCharacterHint(isPowerupMerge: true, powerup1.Tag, powerup2.Tag, powerupCombo?.Result);
+            IngameCharacterHint hint = new IngameCharacterHint(IsMergingTwoPowerups: true, powerup1.Tag, powerup2.Tag, powerupCombo?.Result);
             
             ShowIngameCharacterHint(hint);
         }
@@ -463,10 +462,10 @@ namespace UserInterface.Screens
             if (reward != null)
             {
                 IngameCharacterHint hint = new IngameCharacterHint(
-                    isPowerupMerge: false, 
-                    chainLen: (reward?.ChainLength ?? hintTiles.Length).ToString(), 
-                    tile: hintTiles[0].Tag,
-                    specialFxTypeToShow: reward.Reward);
+                    IsMergingTwoPowerups: false, 
+                    TextOrIconRightId: (reward?.ChainLength ?? hintTiles.Length).ToString(), 
+                    IconLeftId: hintTiles[0].Tag,
+                    IconResultId: reward.Reward);
             
                 ShowIngameCharacterHint(hint);
             }
@@ -486,7 +485,7 @@ namespace UserInterface.Screens
             CharacterManager characterManager = Root.GetGlobalComponent<CharacterManager>();
             // The wave animation is started with autoEnd false, so it keeps playing until
             // something else ends it.
-            characterManager.Character.AnimationController.PlayWave(autoEnd: false);
+            characterManager.Character.AnimationController.PlayWave();
 
             ingameCharacterHint.Y = (UseOriginalSkillDisplay ? this.skillDisplayOriginal.Y : this.skillDisplay.Y) - ingameCharacterHint.Height / 2f;
             ingameCharacterHint.X = bgRequirements.X;
@@ -503,7 +502,7 @@ namespace UserInterface.Screens
                 return;
 
             CharacterManager characterManager = Root.GetGlobalComponent<CharacterManager>();
-            characterManager.Character.AnimationController.PlayWave(autoEnd: false);
+            characterManager.Character.AnimationController.PlayWave();
 
             // The ternary binds before the ||. For the original display only btnSkill is checked;
             // for the newer one the display must be visible and its button hidden.
@@ -599,7 +598,7 @@ namespace UserInterface.Screens
             {
                 // The pause button reflects the current connection state straight away, then
                 // follows status changes.
-                this.btnPause.SetOnlineStatus(easyOnline.ConnectionStatus == EasyOnlineComponent.EConnectionStatus.Online);
+                this.btnPause.SetOnlineStatus(easyOnline.ConnectionStatus == EasyOnlineComponent.EConnectionStatus.ONLINE);
 
                 easyOnline.OnConnectionStatusChanged += IngameHUD_OnConnectionStatusChanged;
             }
@@ -674,11 +673,11 @@ namespace UserInterface.Screens
             this.btnBoardRearrange.TouchTap += BtnBoardRearrange_TouchTap;
 
             // UnlockLevel may be null. The tap handlers pass 0 in that case.
-            this.btnHammer.Init(BoosterType.Hammer, Hammer.IsBoosterLocked, Hammer.UnlockLevel);
-            this.btnSkillCharge.Init(BoosterType.SkillCharge, SkillChargeBooster.IsBoosterLocked, SkillChargeBooster.UnlockLevel);
-            this.btnColumnClearer.Init(BoosterType.ColumnClearer, ColumnClearerBooster.IsBoosterLocked, ColumnClearerBooster.UnlockLevel);
-            this.btnRowClearer.Init(BoosterType.RowClearer, RowClearerBooster.IsBoosterLocked, RowClearerBooster.UnlockLevel);
-            this.btnBoardRearrange.Init(BoosterType.BoardRearrange, BoardRearrangeBooster.IsBoosterLocked, BoardRearrangeBooster.UnlockLevel);
+            this.btnHammer.Init(BoosterType.BoosterHammer, Hammer.IsBoosterLocked, Hammer.UnlockLevel);
+            this.btnSkillCharge.Init(BoosterType.BoosterSkillCharge, SkillChargeBooster.IsBoosterLocked, SkillChargeBooster.UnlockLevel);
+            this.btnColumnClearer.Init(BoosterType.BoosterColumnClearer, ColumnClearerBooster.IsBoosterLocked, ColumnClearerBooster.UnlockLevel);
+            this.btnRowClearer.Init(BoosterType.BoosterRowClearer, RowClearerBooster.IsBoosterLocked, RowClearerBooster.UnlockLevel);
+            this.btnBoardRearrange.Init(BoosterType.BoosterRearrange, BoardRearrangeBooster.IsBoosterLocked, BoardRearrangeBooster.UnlockLevel);
 
             this.boosterButtons.ForEach(btn => btn.Show());
 
@@ -791,11 +790,11 @@ namespace UserInterface.Screens
         /// </summary>
         private void HandleBuyBoosterRedirection(BuyBooster.BuyBoosterRedirection obj)
         {
-            if (obj.type == BoosterType.SkillCharge && skillChargeBooster.Activate())
+            if (obj.type == BoosterType.BoosterSkillCharge && skillChargeBooster.Activate())
             {
                 Root.Instance.MenuStack.Push(new SkillChargeHelper());
             }
-            else if (obj.type == BoosterType.BoardRearrange && boardRearrangeBooster.Activate())
+            else if (obj.type == BoosterType.BoosterRearrange && boardRearrangeBooster.Activate())
             {
                 Root.Instance.MenuStack.Push(new BoardRearrangeHelper());
             }
@@ -803,7 +802,7 @@ namespace UserInterface.Screens
 
         private void IngameHUD_OnConnectionStatusChanged(EasyOnlineComponent.EConnectionStatus status)
         {
-            this.btnPause.SetOnlineStatus(status == EasyOnlineComponent.EConnectionStatus.Online);
+            this.btnPause.SetOnlineStatus(status == EasyOnlineComponent.EConnectionStatus.ONLINE);
         }
 
         /// <summary>
@@ -1415,23 +1414,23 @@ namespace UserInterface.Screens
         /// </summary>
         private void OnItemAddedToInventory(IInventoryItem item)
         {
-            if (item.Id == BoosterType.Hammer.ToString())
+            if (item.Id == BoosterType.BoosterHammer.ToString())
             {
                 RefreshHammerCounter();
             }
-            else if (item.Id == BoosterType.SkillCharge.ToString())
+            else if (item.Id == BoosterType.BoosterSkillCharge.ToString())
             {
                 RefreshSkillChargeCounter();
             }
-            else if (item.Id == BoosterType.BoardRearrange.ToString())
+            else if (item.Id == BoosterType.BoosterRearrange.ToString())
             {
                 RefreshBoardRearrangeCounter();
             }
-            else if (item.Id == BoosterType.RowClearer.ToString())
+            else if (item.Id == BoosterType.BoosterRowClearer.ToString())
             {
                 RefreshRowClearerCounter();
             }
-            else if (item.Id == BoosterType.ColumnClearer.ToString())
+            else if (item.Id == BoosterType.BoosterColumnClearer.ToString())
             {
                 RefreshColumnClearerCounter();
             }
@@ -1439,23 +1438,23 @@ namespace UserInterface.Screens
 
         private void OnItemRemovedFromInventory(IInventoryItem item)
         {
-            if (item.Id == BoosterType.Hammer.ToString())
+            if (item.Id == BoosterType.BoosterHammer.ToString())
             {
                 RefreshHammerCounter();
             }
-            else if (item.Id == BoosterType.SkillCharge.ToString())
+            else if (item.Id == BoosterType.BoosterSkillCharge.ToString())
             {
                 RefreshSkillChargeCounter();
             }
-            else if (item.Id == BoosterType.BoardRearrange.ToString())
+            else if (item.Id == BoosterType.BoosterRearrange.ToString())
             {
                 RefreshBoardRearrangeCounter();
             }
-            else if (item.Id == BoosterType.RowClearer.ToString())
+            else if (item.Id == BoosterType.BoosterRowClearer.ToString())
             {
                 RefreshRowClearerCounter();
             }
-            else if (item.Id == BoosterType.ColumnClearer.ToString())
+            else if (item.Id == BoosterType.BoosterColumnClearer.ToString())
             {
                 RefreshColumnClearerCounter();
             }
@@ -1494,14 +1493,14 @@ namespace UserInterface.Screens
             bool canActivateBooster = hammerBooster?.CanActivate() ?? false;
             var hammerInstructionHelper = canActivateBooster ? new HammerHelper(false) : new HammerHelper(true);
             // hammerBooster.Activate is read even when hammerBooster is null.
-            await OnBoosterTapped(this.btnHammer, BoosterType.Hammer, Hammer.UnlockLevel ?? 0, canActivateBooster, hammerBooster.Activate, hammerInstructionHelper);
+            await OnBoosterTapped(this.btnHammer, BoosterType.BoosterHammer, Hammer.UnlockLevel ?? 0, canActivateBooster, hammerBooster.Activate, hammerInstructionHelper);
         }
 
         private async void BtnSkillCharge_TouchTap(object sender, TouchEventArgs touchEvent)
         {
             await OnBoosterTapped(
                 this.btnSkillCharge, 
-                BoosterType.SkillCharge, 
+                BoosterType.BoosterSkillCharge, 
                 SkillChargeBooster.UnlockLevel ?? 0, 
                 skillChargeBooster?.CanActivate() ?? false, 
                 skillChargeBooster.Activate, 
@@ -1514,7 +1513,7 @@ namespace UserInterface.Screens
         {
             await OnBoosterTapped(
                 this.btnBoardRearrange, 
-                BoosterType.BoardRearrange, 
+                BoosterType.BoosterRearrange, 
                 BoardRearrangeBooster.UnlockLevel ?? 0, 
                 boardRearrangeBooster?.CanActivate() ?? false, 
                 boardRearrangeBooster.Activate, 
@@ -1525,12 +1524,12 @@ namespace UserInterface.Screens
 
         private async void BtnColumnClearer_TouchTap(object sender, TouchEventArgs touchEvent)
         {
-            await OnBoosterTapped(this.btnColumnClearer, BoosterType.ColumnClearer, ColumnClearerBooster.UnlockLevel ?? 0, columnClearerBooster?.CanActivate() ?? false, columnClearerBooster.Activate, new ColumnClearerHelper());
+            await OnBoosterTapped(this.btnColumnClearer, BoosterType.BoosterColumnClearer, ColumnClearerBooster.UnlockLevel ?? 0, columnClearerBooster?.CanActivate() ?? false, columnClearerBooster.Activate, new ColumnClearerHelper());
         }
 
         private async void BtnRowClearer_TouchTap(object sender, TouchEventArgs touchEvent)
         {
-            await OnBoosterTapped(this.btnRowClearer, BoosterType.RowClearer, RowClearerBooster.UnlockLevel ?? 0, rowClearerBooster?.CanActivate() ?? false, rowClearerBooster.Activate, new RowClearerHelper());
+            await OnBoosterTapped(this.btnRowClearer, BoosterType.BoosterRowClearer, RowClearerBooster.UnlockLevel ?? 0, rowClearerBooster?.CanActivate() ?? false, rowClearerBooster.Activate, new RowClearerHelper());
         }
 
         /// <summary>
@@ -1551,7 +1550,7 @@ namespace UserInterface.Screens
 
             if (CanActivateAnyBooster())
             {
-                if (boosterType == BoosterType.SkillCharge)
+                if (boosterType == BoosterType.BoosterSkillCharge)
                 {
                     //You cannot have more than one Skill Charge booster activated in the pack at the same time.
                     if(Root.GetGlobalComponent<CharacterManager>().Character.Skill.HasEnoughSkillPoints())

@@ -3,6 +3,7 @@ using Ixtarex.Engine.UI;
 using Ixtarex.Engine.UI.Flash.Display;
 using Ixtarex.Aspects;
 using UserInterface.MovieClips;
+using UserInterface.Components;
 using Ixtarex.Engine.UI.Flash.Geom;
 using Game.Components.CampaignMap;
 using Ixtarex.Engine;
@@ -18,6 +19,14 @@ namespace UserInterface.Screens
 		public IntroText textIntro = null;
 		public IntroTTS textSkip = null;
 		Ixtarex.Engine.UI.Flash.Media.Video video = null;
+
+		public event EventHandler Pop;
+
+		public override void OnRemovedFromStack(Ixtarex.Engine.UI.Controls.ViewsStackActionArgs<Ixtarex.Engine.UI.Controls.Menu> actionArgs)
+		{
+			base.OnRemovedFromStack(actionArgs);
+			Pop?.Invoke(this, EventArgs.Empty);
+		}
 
         /// <summary>
         /// Fills the viewport black behind the video and hooks taps, app focus and map creation;
@@ -39,7 +48,7 @@ namespace UserInterface.Screens
 			// Android with touch or pointer input shows the "UI.CTS" prompt, every other case
 			// shows "UI.TTS".
 			var focus = GameApplication.Instance.GetSystem<InputManager>().WCP_GetInteractionType();
-            if (PlatformInfo.CurrentPlatform == PlatformInfo.PlatformType.PLT_ANDROID &&
+            if (PlatformInfo.CurrentPlatform == PlatformInfo.PlatformType.Android &&
 				(focus == InputManager.WCPInteraction.WCP_INTERACTION_TYPE_TOUCHSCREEN ||
 				focus == InputManager.WCPInteraction.WCP_INTERACTION_TYPE_POINTER))
 		    {
@@ -71,7 +80,7 @@ namespace UserInterface.Screens
             // Unhooked first so a second tap cannot end the intro twice.
             TouchTap -= Intro_TouchTap;
 
-			Root.GetGlobalComponent<GameTrackingComponent>().UiEvent(GameTrackingComponent.UiAction.INTRO_TRICKLE_BLACKSCREEN_NEXT);
+			Root.GetGlobalComponent<GameTrackingComponent>().UiEvent(GameTrackingComponent.UiAction.INTRO_SKIPPED);
 
 			IntroEnd();
         }

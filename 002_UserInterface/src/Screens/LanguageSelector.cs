@@ -43,7 +43,7 @@ namespace UserInterface.Screens
         protected override void OnAddedToStage(object sender, EventArgs e)
         {
             var tracking = Root.GetGlobalComponent<GameTrackingComponent>();
-            tracking.UiEvent(GameTrackingComponent.UiAction.Menu_LanguageSelectionShow);
+            tracking.UiEvent(GameTrackingComponent.UiAction.LANGUAGE_SELECTOR_SCREEN_DISPLAYED);
             var localization = Root.GetGlobalComponent<GameLocalizationComponent>();
             this.Anchor(HorizontalAnchor.Middle, 0.0f);
             Topbar.Instance.Hide(true);
@@ -210,7 +210,7 @@ namespace UserInterface.Screens
                 if (available)
                 {
                     btnClose.Enabled = false;
-                    Root.GetGlobalComponent<GameTrackingComponent>().UiEvent(GameTrackingComponent.UiAction.Menu_LanguageSelectionClick);
+                    Root.GetGlobalComponent<GameTrackingComponent>().UiEvent(GameTrackingComponent.UiAction.LANGUAGE_SELECTOR_SELECTED);
 
                     var indicatorPos = LocalToOtherLocal(mc, this, Vector2.Zero);
                     indicator.X = indicatorPos.X;

@@ -30,7 +30,6 @@ using UserInterface.Tutorials.ALT;
 using UserInterface.Utils;
 using Color = Ixtarex.Engine.Color32;
 using Progression = Game.Components.Progression;
-using SpecialOffers = Game.Components.SpecialOffers;
 
 namespace UserInterface.Screens
 {
@@ -125,7 +124,7 @@ namespace UserInterface.Screens
             ITutorial tutorial = Root.Instance.TutorialManager.CurrentTutorial;
             bool showTokenReward = tutorial?.ShowCharacterTokenReward ?? true;
             bool hasCharactersToUnlock = nextUnlockedCharacter != null;
-            showCharacterTokenReward = showTokenReward && hasCharactersToUnlock && levelType == LevelType.Regular;
+            showCharacterTokenReward = showTokenReward && hasCharactersToUnlock && levelType == LevelType.Main;
             if (showCharacterTokenReward)
             {
                 lastUnlockedCharacter = progression.GetLastUnlockedCharacter();
@@ -346,7 +345,7 @@ namespace UserInterface.Screens
             int rewardIndex = Int32.MaxValue;
             if (reward.Reward is Currency currency)
             {
-                if (currency.Type == CurrencyType.ActionPoints)
+                if (currency.Type == CurrencyType.ActionPoint)
                 {
                     rewardIndex = 0;
                 }
@@ -354,7 +353,7 @@ namespace UserInterface.Screens
                 {
                     rewardIndex = 1;
                 }
-                else if (currency.Type == CurrencyType.Lives)
+                else if (currency.Type == CurrencyType.Life)
                 {
                     rewardIndex = 2;
                 }
@@ -481,7 +480,7 @@ namespace UserInterface.Screens
                 startAnimationTweenList.Add(new Tween(this, cameraMovementDuration.Milliseconds, new TweenProperties(new { }) { OnStart = _ =>
                 {
                     Root.Instance.UIComponents.AddComponent<Coroutine>(AnimateMoveCameraToCenterCharacter());
-                    Topbar.Instance.topbarLife.Init(levelType == LevelType.ReachTouchdown ? CurrencyType.TouchDownCollected : CurrencyType.Lives);
+                    Topbar.Instance.topbarLife.Init(levelType == LevelType.ReachTouchdown ? CurrencyType.TouchDownCollected : CurrencyType.Life);
                     Topbar.Instance.Show(true);
                     
                     float currentTime = 0;
@@ -840,7 +839,7 @@ namespace UserInterface.Screens
                 Tween.To(levelCompletedBonusGold, 250, new { Alpha = 0f });
                 Vector2 startPos = levelCompletedBonusGold.iconSC.LocalToGlobal(Vector2.Zero);
                 DisplayObjectContainer endSlot = Topbar.Instance.topbarSC.icon;
-                await Root.Instance.ShowCurrencyFlyer("Gold", startPos, levelCompletedBonusGold.iconSC.ScaleX, endSlot: endSlot, onStepFinished: x => (endSlot?.Parent as TopbarSlot)?.UpdateToRealValue(false), tweenCancellationToken: tweenCancellationToken);
+                await Root.Instance.ShowCurrencyFlyer("Gold", startPos, levelCompletedBonusGold.iconSC.ScaleX, overrideEndSlot: endSlot, callback: x => (endSlot?.Parent as TopbarSlot)?.UpdateToRealValue(false), tweenCancellationToken: tweenCancellationToken);
             }
         }
 

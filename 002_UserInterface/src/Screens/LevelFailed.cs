@@ -86,7 +86,7 @@ namespace UserInterface.Screens
             List<QuantifiedReward> collectedRewards = new List<QuantifiedReward>();
 
             GameLogic gameLogic = Root.GetGlobalComponent<GameLogic>();
-            gameLogic.FinishLevel(GameLogic.LevelEndMode.Failed, collectedRewards, 0);
+            gameLogic.FinishLevel(GameLogic.LevelEndMode.Failure, collectedRewards, 0);
         }
     }
 }

@@ -34,7 +34,6 @@ using Ixtarex.Engine.UI;
 using Ixtarex.Engine.UI.Animation;
 using Ixtarex.Engine.UI.Controls;
 using Ixtarex.Engine.UI.Flash.Display;
-using Ixtarex.Engine.UI.Flash.Events;
 using Ixtarex.Engine.UI.Flash.Filters;
 using Ixtarex.Engine.UI.Flash.Text;
 using Ixtarex.Engine.UI.Layout;
@@ -117,7 +116,7 @@ namespace UserInterface.Screens
             // Event-life levels use the event start button. The field is reassigned, so every
             // later use of btnStart (label, anchoring, tap handler, double-score icons, hide
             // tween) acts on the event button, and the regular one stays hidden.
-            if (levelInfo.Data.LifeType == CurrencyType.EVENT_LIFE)
+            if (levelInfo.Data.LifeType == CurrencyType.SideProgressEventLife)
             {
                 btnStart.Visible = false;
                 btnStart = btnStartEvent;
@@ -417,7 +416,7 @@ namespace UserInterface.Screens
             {
                 btnAd.Visible = false;
             }
-            else if (Root.GetGlobalComponent<EasyOnlineComponent>().ConnectionStatus != EasyOnlineComponent.EConnectionStatus.Connected)
+            else if (Root.GetGlobalComponent<EasyOnlineComponent>().ConnectionStatus != EasyOnlineComponent.EConnectionStatus.ONLINE)
             {
                 btnAd.Visible = false;
             }
@@ -521,12 +520,12 @@ namespace UserInterface.Screens
                     // the regular one.
                     switch (levelInfo.Data.LifeType)
                     {
-                        case CurrencyType.LEVEL_CHALLENGE_LIFE:
+                        case CurrencyType.LevelChallengeLife:
                         {
                             levelFailedBrokenHeartLevelChallengeAnimation.Play();
                             break;
                         }
-                        case CurrencyType.EVENT_LIFE:
+                        case CurrencyType.SideProgressEventLife:
                         {
                             levelFailedBrokenEventHeartAnimation.Play();
                             break;
@@ -663,7 +662,7 @@ namespace UserInterface.Screens
             
             // Normal levels compare their own number against the unlock level. Other level types
             // use the count of completed levels as the player's progress.
-            var levelId = levelInfo.Type == LevelType.LEVEL_TYPE_NORMAL ? levelInfo.Number : playerSave.LevelsCompleted;
+            var levelId = levelInfo.Type == LevelType.Main ? levelInfo.Number : playerSave.LevelsCompleted;
             
             var bombUnlockLevel = FindUnlockLevelOfBooster(tutorials.BombTutorialLevel);
             var rocketUnlockLevel = FindUnlockLevelOfBooster(tutorials.RocketTutorialLevel);
@@ -674,9 +673,9 @@ namespace UserInterface.Screens
             var isRocketUnlocked = !rocketUnlockLevel.HasValue || levelId >= rocketUnlockLevel;
             var isDiscoBallUnlocked = !discoBallUnlockLevel.HasValue || levelId >= discoBallUnlockLevel;
 
-            boosterRocket.Init(BoosterType.SIDEWAYS_ROCKET, !isRocketUnlocked, rocketUnlockLevel);
-            boosterBomb.Init(BoosterType.HAMMER, !isBombUnlocked, bombUnlockLevel);
-            boosterDiscoBall.Init(BoosterType.DISCO_BALL, !isDiscoBallUnlocked, discoBallUnlockLevel);
+            boosterRocket.Init(BoosterType.BoosterRocket, !isRocketUnlocked, rocketUnlockLevel);
+            boosterBomb.Init(BoosterType.BoosterHammer, !isBombUnlocked, bombUnlockLevel);
+            boosterDiscoBall.Init(BoosterType.BoosterDiscoBall, !isDiscoBallUnlocked, discoBallUnlockLevel);
         }
 
         /// <summary>
@@ -816,7 +815,7 @@ namespace UserInterface.Screens
 
             // The requirements container is moved to the top layer at the same screen position. It
             // then survives when this screen is popped and can be animated by the level start.
-            var localTransform = FlashTools.LocalToOtherLocal(requirementsContainer, ((DisplayObject)Layers.TopLayer), Vector2.Zero);
+            var localTransform = FlashTools.LocalToOtherLocal(requirementsContainer, Layers.TopLayer, Vector2.Zero);
 
             requirementsContainer.X = localTransform.X;
             requirementsContainer.Y = localTransform.Y;
@@ -979,8 +978,8 @@ namespace UserInterface.Screens
         {
             // Win streak buttons are not allowed on episode, side-event and event-life levels.
             var isVisible = levelInfo.Type != LevelType.LEVEL_TYPE_EPISODE 
-                            && levelInfo.Type != LevelType.LEVEL_TYPE_SIDE_EVENT_TLE 
-                            && levelInfo.Type != LevelType.LEVEL_TYPE_EVENT_LIFE;
+                            && levelInfo.Type != LevelType.SideProgressEvent 
+                            && levelInfo.Type != LevelType.SideProgressEvent;
             btnWinStreak.AllowVisible = isVisible;
             btnDegradingWinStreak.AllowVisible = isVisible;
             

@@ -7,6 +7,7 @@ using Game;
 using Game.Ads;
 using Game.Boosters;
 using Game.Components;
+using static Game.Components.LifeManager;
 using Game.Inventories;
 using Game.Items.AdTokens;
 using Game.Lottery;
@@ -528,7 +529,7 @@ namespace  UserInterface.Screens
 					rewardMc.tf.HtmlText = amountString;
 				}
 
-				if (segment.Reward.Reward is Booster booster && booster.Type == BoosterType.Bomb)
+				if (segment.Reward.Reward is Booster booster && booster.Type == BoosterType.BoosterBomb)
 				{
 					rewardMc.icon.RotationZ -= 24;
 				}

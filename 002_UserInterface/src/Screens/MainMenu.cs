@@ -310,7 +310,7 @@ namespace UserInterface.Screens
                 new ShowSocialEventEndScreenCommand<Game.SocialEvents.ConcreteEvents.TenLevelChallengeEvent.TenLevelChallengeEvent>(),
                 new HandleSocialEventRewards<TriggerPowerUpLeaderboardEvent>(leaderboardEndedCommand),
                 new HandleSocialEventRewards<CollectionSagaMapEvent>(showSagaMapMilestoneEventEndScreenCommand),
-                new HandleSocialEventRewards<SocialEvent>(),
+                new HandleSocialEventRewards<SocialEvent>(null),
 
                 // WinStreak Event
                 new ShowSocialEventStartScreenCommand<WinStreakEvent>()
@@ -461,7 +461,7 @@ namespace UserInterface.Screens
             AlignButtonToSide(btnOffers, HorizontalAnchor.Right);
             AlignButtonToSide(btnPiggyBank, HorizontalAnchor.Right);
 
-            btnSettings.SetOnlineStatus(online != null && online.ConnectionStatus == EasyOnlineComponent.EConnectionStatus.Connected);
+            btnSettings.SetOnlineStatus(online != null && online.ConnectionStatus == EasyOnlineComponent.EConnectionStatus.ONLINE);
 
             btnDLC.Visible = DlcManager.Instance.IsDownloading;
             btnPiggyBank.Visible = false;
@@ -504,7 +504,7 @@ namespace UserInterface.Screens
             if (online != null)
             {
                 online.OnConnectionStatusChanged += MainMenu_OnConnectionStatusChanged;
-                if (online.ConnectionStatus == EasyOnlineComponent.EConnectionStatus.Connected)
+                if (online.ConnectionStatus == EasyOnlineComponent.EConnectionStatus.ONLINE)
                 {
                     iap?.OnReconnect();
                 }
@@ -556,7 +556,7 @@ namespace UserInterface.Screens
 
         void BtnPiggyBank_TouchTap(object sender, TouchEventArgs touchEvent)
         {
-            TrackUiEvent(Game.Tracking.GameTrackingComponent.UiAction.MainMenu_Click_OpenPiggyBank);
+            TrackUiEvent(Game.Tracking.GameTrackingComponent.UiAction.PIGGY_BANK_BUTTON_TAPPED);
             FlashTools.PushScreenWithBlurAsync(new PiggyBank()).FireAndForgetTask();
         }
 
@@ -567,7 +567,7 @@ namespace UserInterface.Screens
                 FlashTools.DisableUiInput(true);
                 Root.GetGlobalComponent<EasyOnlineComponent>().ProvideOnlineConnectionStatus();
                 showSideProgressEventMainCommand.Execute();
-                TrackUiEvent(Game.Tracking.GameTrackingComponent.UiAction.MainMenu_Click_OpenLTE);
+                TrackUiEvent(Game.Tracking.GameTrackingComponent.UiAction.TAP_ON_SIDE_PROGRESS_EVENT_BUTTON);
             }
         }
 
@@ -769,9 +769,9 @@ namespace UserInterface.Screens
 
         void MainMenu_OnConnectionStatusChanged(EasyOnlineComponent.EConnectionStatus status)
         {
-            btnSettings.SetOnlineStatus(status == EasyOnlineComponent.EConnectionStatus.Connected);
+            btnSettings.SetOnlineStatus(status == EasyOnlineComponent.EConnectionStatus.ONLINE);
 
-            if (status == EasyOnlineComponent.EConnectionStatus.Connected)
+            if (status == EasyOnlineComponent.EConnectionStatus.ONLINE)
             {
                 var iapManager = GameApplication.Instance.GetSystem<IAPManager>();
                 if (iapManager != null)
@@ -794,7 +794,7 @@ namespace UserInterface.Screens
 
         public async void ShopButton_TouchTap(System.Object sender, TouchEventArgs touchEvent)
         {
-            TrackUiEvent(Game.Tracking.GameTrackingComponent.UiAction.MainMenu_Click_OpenIAP);
+            TrackUiEvent(Game.Tracking.GameTrackingComponent.UiAction.SHOP_BUTTON_TAPPED);
 
             if (IAPEntrance.CanEnterFromShopButton())
             {
@@ -824,7 +824,7 @@ namespace UserInterface.Screens
 
         internal void BtnPhotoWall_TouchTap(object sender, TouchEventArgs touchEvent)
         {
-            TrackUiEvent(Game.Tracking.GameTrackingComponent.UiAction.MainMenu_Click_OpenPhotoWall);
+            TrackUiEvent(Game.Tracking.GameTrackingComponent.UiAction.PHOTO_WALL_BUTTON_TAPPED);
 
             Features features = Root.GetGlobalComponent<Features>();
             Game.Narrative.NarrativeMode narrativeMode = Root.GetGlobalComponent<Game.Narrative.NarrativeMode>();
@@ -958,20 +958,20 @@ namespace UserInterface.Screens
         }
         async void CharacterUnlockProgress_TouchTap(object sender, TouchEventArgs touchEvent)
         {
-            TrackUiEvent(Game.Tracking.GameTrackingComponent.UiAction.MainMenu_Click_NextUnlockedCharacter);
+            TrackUiEvent(Game.Tracking.GameTrackingComponent.UiAction.CHARACTER_UNLOCK_PROGRESS_TAPPED);
             ShouldAnimatecharacterUnlockProgressOnFocus = false;
             await EnterScreenAsync(new CharacterDetails(characterUnlockProgress.GetCharacterId(), true));
         }
 
         async void BtnSettings_TouchTap(object sender, TouchEventArgs touchEvent)
         {
-            TrackUiEvent(Game.Tracking.GameTrackingComponent.UiAction.MainMenu_Click_OpenSettings);
+            TrackUiEvent(Game.Tracking.GameTrackingComponent.UiAction.OPTIONS_MENU_TAPPED);
             await EnterScreenAsync(new Options());
         }
 
         internal async void AlbumButton_TouchTap(object sender, TouchEventArgs touchEvent)
         {
-            TrackUiEvent(Game.Tracking.GameTrackingComponent.UiAction.MainMenu_Click_OpenAlbum);
+            TrackUiEvent(Game.Tracking.GameTrackingComponent.UiAction.CHARACTER_ALBUM_TAPPED);
 
             if (Root.GetGlobalComponent<Features>().IsAlbumEnabled && showAlbumScreen.CanExecute())
             {
@@ -1141,9 +1141,9 @@ namespace UserInterface.Screens
                 btnStart.Label = (levelsCompleted + 1).ToString();
                 btnStart.SetButtonState(ButtonStart.States.Normal);
             }
-            else if (levelManager.LevelLines.ContainsKey(LevelType.Saga) && levelManager.HasNextLevel(LevelType.Saga))
+            else if (levelManager.LevelLines.ContainsKey(LevelType.PostProgress) && levelManager.HasNextLevel(LevelType.PostProgress))
             {
-                LevelLine sagaLine = levelManager.LevelLines[LevelType.Saga];
+                LevelLine sagaLine = levelManager.LevelLines[LevelType.PostProgress];
 
                 btnStart.Label = $"{sagaLine.NextLevelIndex + 1}/{sagaLine.Levels.Count}";
                 btnStart.SetButtonState(ButtonStart.States.Blue);
@@ -1562,7 +1562,7 @@ namespace UserInterface.Screens
 
             if (null == poiAndCustomization && campaign.IsNarrativeInProgress(poi.Narrative))
             {
-                poiAndCustomization = new POIAndCustomization(poi);
+                poiAndCustomization = new POIAndCustomization(poi, 0);
             }
 
             await HideUIElements();
@@ -1806,7 +1806,7 @@ namespace UserInterface.Screens
             QuestManager questManager = Root.GetGlobalComponent<QuestManager>();
             return storyProgression.IsNewStoryAvailable() ||
                     questManager.OngoingQuests.Values.Any(q => q.Fulfilled) ||
-                    levelProgression.CanProgressInStoryWithActionPoints(Root.GetGlobalComponent<Economy>().GetBalance(CurrencyType.ActionPoints));
+                    levelProgression.CanProgressInStoryWithActionPoints(Root.GetGlobalComponent<Economy>().GetBalance(CurrencyType.ActionPoint));
         }
 
         public override void OnFocusOut(ViewsStackActionArgs<Menu> actionArgs)
@@ -1929,7 +1929,7 @@ namespace UserInterface.Screens
                     bool gacha = character?.IsUnlockedIn(Root.Instance.Inventory) ?? false;
                     bool enabled = character?.Enabled ?? false;
                     bool available = campaign.IsPoiNarrativeEnabled(poi.POIData.Narrative);
-                    bool hasActionPoints = Root.GetGlobalComponent<Economy>().GetBalance(CurrencyType.ActionPoints) > 0;
+                    bool hasActionPoints = Root.GetGlobalComponent<Economy>().GetBalance(CurrencyType.ActionPoint) > 0;
 
                     Game.DataTables.ConfigDataTable configDataTable = Root.GetGlobalComponent<Game.DataTables.ConfigDataTable>();
 
@@ -1991,14 +1991,14 @@ namespace UserInterface.Screens
         /// </summary>
         async void BtnStart_TouchTap(object sender, TouchEventArgs touchEvent)
         {
-            TrackUiEvent(Game.Tracking.GameTrackingComponent.UiAction.MainMenu_Click_StartGame);
+            TrackUiEvent(Game.Tracking.GameTrackingComponent.UiAction.PLAY_BUTTON_TAPPED);
 
             LevelManager levelManager = Root.GetGlobalComponent<LevelManager>();
             if (EnableLevelSelector)
             {
                 Root.Instance.MenuStack.Push(typeof(LevelSelector));
             }
-            else if (btnStart.IsDisabled && !levelManager.HasNextLevel(LevelType.Saga) && !Root.GetGlobalComponent<PostProgressManager>().MayNeedNewLevels)
+            else if (btnStart.IsDisabled && !levelManager.HasNextLevel(LevelType.PostProgress) && !Root.GetGlobalComponent<PostProgressManager>().MayNeedNewLevels)
             {
                 Vector2 pos = new Vector2(btnStart.X, btnStart.Y);
                 Root.Instance.ShowFloatingText(touchEvent?.StagePos ?? pos, Root.Instance.Localization.FormatString("UI.SeeYouTomorrow"));
@@ -2038,8 +2038,8 @@ namespace UserInterface.Screens
                     }
                 }
 
-                var levelType = levelManager.HasNextLevel(LevelType.Main) ? LevelType.Main : LevelType.Saga;
-                if (levelManager.IsChangerValid() && (levelManager.HasNextLevel(LevelType.Main) || levelManager.HasNextLevel(LevelType.Saga)))
+                var levelType = levelManager.HasNextLevel(LevelType.Main) ? LevelType.Main : LevelType.PostProgress;
+                if (levelManager.IsChangerValid() && (levelManager.HasNextLevel(LevelType.Main) || levelManager.HasNextLevel(LevelType.PostProgress)))
                 {
                     CharacterData nextCharacter = HandleNewCharacters.GetNextLockedCharacter(levelManager.LevelsCompleted);
                     // The next locked character's mesh must be installed before the level loads,

@@ -12,7 +12,6 @@ namespace UserInterface.Screens
     using Game.SocialEvents.Scoring;
     using Ixtarex.Aspects;
     using Ixtarex.Engine;
-    using Ixtarex.Engine.Time;
     using Ixtarex.Engine.UI.Animation;
     using Ixtarex.Engine.UI.Controls;
     using Ixtarex.Engine.UI.Flash.Display;
@@ -92,7 +91,7 @@ namespace UserInterface.Screens
             // With no indicator tag no item is loaded and iconEvent keeps its current content.
             if (!string.IsNullOrEmpty(scoreIndicator))
             {
-                FlashTools.LoadItem(this.iconEvent, scoreIndicator, containerSize: 150);
+                FlashTools.LoadItem(this.iconEvent, scoreIndicator);
             }
 
             this.textTitle.HtmlText = title;
@@ -128,7 +127,7 @@ namespace UserInterface.Screens
         private async Task LoadCharacter()
         {
             // Without a reward character id nothing loads and the render clip stays empty.
-            if (this.milestoneEvent?.MainCharacter?.Reward?.Id is CharId rewardId)
+            if (this.milestoneEvent?.MainCharacter?.Reward?.Id is string rewardId)
             {
                 var charDataTable = Root.GetGlobalComponent<CharacterDataTable>();
                 var data = charDataTable.Characters[rewardId];

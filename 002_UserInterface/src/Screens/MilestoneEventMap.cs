@@ -12,7 +12,6 @@ using Ixtarex.Engine;
 using Ixtarex.Engine.UI.Controls;
 using Ixtarex.Engine.UI.Flash;
 using Ixtarex.Engine.UI.Flash.Display;
-using Ixtarex.Engine.UI.Flash.Events;
 using Ixtarex.Engine.UI.Flash.Text;
 using Ixtarex.Engine.UI.Flash.Geom;
 using Ixtarex.Engine.UI.Animation;
@@ -217,7 +216,7 @@ namespace UserInterface.Screens
                                     bottomObjects,
                                     buttonObjects,
                                     fadeObjects,
-                                    onComplete: () =>
+                                    callback: () =>
         {
           // When rewards are unclaimed, input stays blocked here because the reward sequence will
           // take over.
@@ -504,7 +503,7 @@ namespace UserInterface.Screens
                                     bottomObjects,
                                     buttonObjects,
                                     fadeObjects,
-                                    onComplete: () =>
+                                    callback: () =>
       {
         Root.Instance.MenuStack.Remove(this);
       });
@@ -529,10 +528,10 @@ namespace UserInterface.Screens
         }
 
         await FlashTools.LoadCharacterAsyncAndContinueWith(
-          renderCharacter: token.render,
-          characterData: characterData,
-          isIcon: false,
-          bodyScale: null,
+          render: token.render,
+          character: characterData,
+          useKeychain: false,
+          scale: null,
           continueWith: (characterObject, b) =>
           {
             // The token shows a still neutral pose rather than an animated one.

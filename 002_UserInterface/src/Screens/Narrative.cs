@@ -19,7 +19,6 @@ using Ixtarex.Engine;
 using Ixtarex.Engine.UI.Animation;
 using Ixtarex.Engine.UI.Controls;
 using Ixtarex.Engine.UI.Flash.Display;
-using Ixtarex.Engine.UI.Flash.Events;
 using Ixtarex.Engine.UI.Flash.Geom;
 using Ixtarex.Engine.UI.Layout;
 using Ixtarex.Util;
@@ -95,7 +94,7 @@ namespace UserInterface.Screens
         {
             // A skin step at the very start is skipped here, so the screen never opens directly on
             // a mesh swap.
-            if (narrativeMode.CurrentStep.Type == NarrativeStepType.nstSkin)
+            if (narrativeMode.CurrentStep.Type == NarrativeStepType.CinematicStep)
             {
                 narrativeMode.ToNextStep();
             }
@@ -179,13 +178,13 @@ namespace UserInterface.Screens
                     }
 
                     targetChild
-                        .FlashEffect(cinematicNarrative.FlashEffectTime, Time.Zero, Colors.fromColor, Colors.toColor, useAdditiveBlending: false, effectFunc: CinematicNarrative.FlashEffectFunc);
+                        .FlashEffect(cinematicNarrative.FlashEffectTime, Time.Zero, Colors.fromColor, Colors.toColor, falloffFunc: CinematicNarrative.FlashEffectFunc);
 
                 }
                 else
                 {
                     poiToFlash.CurrentPoiMeshObject.FlashEffect(cinematicNarrative.FlashEffectTime, Time.Zero,
-                    Colors.fromColor, Colors.toColor, useAdditiveBlending: false,effectFunc: CinematicNarrative.FlashEffectFunc);
+                    Colors.fromColor, Colors.toColor, falloffFunc: CinematicNarrative.FlashEffectFunc);
                 }
             }
         }
@@ -254,16 +253,16 @@ namespace UserInterface.Screens
             var tutorial = Root.Instance.TutorialManager.CurrentTutorial;
             // Skip is shown only for dialog and thought steps, and never while a tutorial is
             // running.
-            btnSkip.Visible = (narrativeMode.CurrentStep.Type == NarrativeStepType.nstDialog || narrativeMode.CurrentStep.Type == NarrativeStepType.nstThought)
+            btnSkip.Visible = (narrativeMode.CurrentStep.Type == NarrativeStepType.SpeechBubble || narrativeMode.CurrentStep.Type == NarrativeStepType.ThoughtBubble)
                 && tutorial == null;
 
             switch (narrativeMode.CurrentStep.Type)
             {
-                case NarrativeStepType.nstDialog:
-                case NarrativeStepType.nstNarrative:
+                case NarrativeStepType.SpeechBubble:
+                case NarrativeStepType.ActionPrompt:
                     // The bubble animates again for every narrative step and whenever the speaker
                     // slot changes. Consecutive lines from the same slot reuse the static entry.
-                    if (narrativeMode.CurrentStep.Type == NarrativeStepType.nstNarrative
+                    if (narrativeMode.CurrentStep.Type == NarrativeStepType.ActionPrompt
                         || previousCharacterSlot != narrativeMode.CurrentStep.CharacterSlot)
                     {
                         shouldAnimateBubble = true;
@@ -272,10 +271,10 @@ namespace UserInterface.Screens
                     previousCharacterSlot = narrativeMode.CurrentStep.CharacterSlot;
                     switch (narrativeMode.CurrentStep.CharacterSlot)
                     {
-                        case CharacterSlot.LEFT:
+                        case CharacterSlot.Left:
                             ShowSpeechBubble(narrativeMode.CurrentStep, BubbleArrowPosition.left);
                             break;
-                        case CharacterSlot.RIGHT:
+                        case CharacterSlot.Right:
                             ShowSpeechBubble(narrativeMode.CurrentStep, BubbleArrowPosition.right);
                             break;
                         default:
@@ -284,13 +283,13 @@ namespace UserInterface.Screens
                     }
 
                     break;
-                case NarrativeStepType.nstThought:
+                case NarrativeStepType.ThoughtBubble:
                     switch (narrativeMode.CurrentStep.CharacterSlot)
                     {
-                        case CharacterSlot.LEFT:
+                        case CharacterSlot.Left:
                             ShowSpeechBubble(narrativeMode.CurrentStep, BubbleArrowPosition.left_think);
                             break;
-                        case CharacterSlot.RIGHT:
+                        case CharacterSlot.Right:
                             ShowSpeechBubble(narrativeMode.CurrentStep, BubbleArrowPosition.right_think);
                             break;
                         default:
@@ -299,17 +298,17 @@ namespace UserInterface.Screens
                     }
 
                     break;
-                case NarrativeStepType.nstPhotoMode:
-                case NarrativeStepType.nstPhotoModeStory:
+                case NarrativeStepType.PhotoShoot:
+                case NarrativeStepType.TLEPhotoShoot:
                     ShowPhotoMode();
                     break;
-                case NarrativeStepType.nstCompleteAnimation:
+                case NarrativeStepType.Animation:
                     ShowAnimationMode();
                     break;
-                case NarrativeStepType.nstUnlockGhosthouse:
+                case NarrativeStepType.UnlockRegion:
                     ShowUnlockMode();
                     break;
-                case NarrativeStepType.nstSkin:
+                case NarrativeStepType.CinematicStep:
                 {
                     // With SkipCinematic on, the mesh is swapped at once. Otherwise a running
                     // cinematic plays the swap first and advances from its callback.
@@ -334,7 +333,7 @@ namespace UserInterface.Screens
                     
                     break;
                 }
-                case NarrativeStepType.nstTransition:
+                case NarrativeStepType.Transition:
                     Transition();
                     break;
                 default:
@@ -417,19 +416,19 @@ namespace UserInterface.Screens
             }
             // Dialog and thought steps advance on a tap anywhere on the screen. Narrative steps
             // instead advance through the priced choice button inside the bubble.
-            if (narrativeStep.Type != NarrativeStepType.nstNarrative)
+            if (narrativeStep.Type != NarrativeStepType.ActionPrompt)
             {
                 TouchTap += NarrativeTap;
 
                 speechBubble = new NarrativeBubble(bubbleArrowPosition,
-                    $"{nameof(Characters)}.{narrativeStep.Speaker}",
+                    $"{nameof(Game.Characters)}.{narrativeStep.Speaker}",
                     $"{totemIslandNarrativePrefix}.{narrativeStep.Id}");
                 speechBubble.Anchor(VerticalAnchor.BOTTOM, 16f);
             }
             else
             {
                 topbarStar.Visible = true;
-                topbarStar.SetAmount(Root.GetGlobalComponent<Economy>().GetBalance(CurrencyType.PREMIUM), false);
+                topbarStar.SetAmount(Root.GetGlobalComponent<Economy>().GetBalance(CurrencyType.ActionPoint), false);
 
                 var tutorial = Root.Instance.TutorialManager.CurrentTutorial;
                 var narrativeCloseEnabled = tutorial?.NarrativeCloseEnabled ?? true;
@@ -450,10 +449,10 @@ namespace UserInterface.Screens
                 });
 
                 var localizedButtonLabel = Root.Instance.Localization.FormatString($"{totemIslandNarrativePrefix}.{narrativeStep.Id}_Button");
-                var btnChoose = new NarrativeButton(localizedButtonLabel, new Price(CurrencyType.PREMIUM, narrativeStep.ActionPointCost));
+                var btnChoose = new NarrativeButton(localizedButtonLabel, new Price(CurrencyType.ActionPoint, narrativeStep.ActionPointCost));
 
                 speechBubble = new NarrativeBubble(bubbleArrowPosition,
-                    $"{nameof(Characters)}.{narrativeStep.Speaker}",
+                    $"{nameof(Game.Characters)}.{narrativeStep.Speaker}",
                     $"{totemIslandNarrativePrefix}.{narrativeStep.Id}",
                     btnChoose);
                 speechBubble.ForceHideTailAndTag();
@@ -462,7 +461,7 @@ namespace UserInterface.Screens
                 speechBubble.Anchor(VerticalAnchor.BOTTOM, narrativeCloseEnabled ? 58 + btnClose.Height : 16);
 
                 var economy = Root.GetGlobalComponent<Economy>();
-                var missingActionPointsAmount = economy.GetMissingAmount(CurrencyType.PREMIUM, narrativeStep.ActionPointCost);
+                var missingActionPointsAmount = economy.GetMissingAmount(CurrencyType.ActionPoint, narrativeStep.ActionPointCost);
                 // The choice button advances only when the player has enough stars or a tutorial
                 // fakes the cost. Otherwise it leads to the out-of-stars screen.
                 if (missingActionPointsAmount == 0 || (tutorial?.FakeNarrativeCost ?? false))
@@ -796,7 +795,7 @@ namespace UserInterface.Screens
             FlashTools.AnimateBounce(topbarStar.icon, 500, topbarStar.icon.ScaleX, 1.4f * topbarStar.icon.ScaleX);
 
             // Lets part of the 500 ms bounce play before the stars fly.
-            await Task.Delay(350.0f.FloorInt());
+            await Task.Delay(GameMath.FloorInt(350.0f));
 
             TweenSequence tweens = new TweenSequence();
             for (int i = 0; i < cost; i++)

@@ -28,7 +28,7 @@ namespace UserInterface.Screens {
         private static bool KCanShowNotification =>
             !PlayerSaveData.NotificationPopupAccepted &&
             !GameApplication.Instance.GetSystem<CaptainPlanet>()
-            .IsRestrictionPresent(CaptainPlanet.CompliancyRestriction.MobilePushNotifications);
+            .IsRestrictionPresent(CaptainPlanet.CompliancyRestriction.FORBID_REMOTE_NOTIFICATIONS);
 
         private static ConfigDataTable.ConfigData Config => Root
             .GetGlobalComponent<ConfigDataTable>().Config;

@@ -15,7 +15,6 @@ using UserInterface.Redirections;
 using Game.Characters.Utils;
 using System;
 using Ixtarex.Engine.UI.Animation;
-using Ixtarex.Engine.UI.Flash.Events;
 using Ixtarex.CaptainPlanet;
 using Ixtarex.Engine;
 
@@ -125,7 +124,7 @@ namespace UserInterface.Screens
 
         private void BtnBuy_TouchTap(object sender, TouchEventArgs touchEvent)
         {
-            this.panel.BuyIapItem(GameTrackingComponent.Screen.SCREEN_35_ACTIVE_OFFERS);
+            this.panel.BuyIapItem(GameTrackingComponent.Screen.SPECIAL_OFFERS);
         }
 
         private void Offers_EnterFrame(object sender, EventArgs e)

@@ -9,6 +9,7 @@ using UserInterface.Components;
 using Game.Scripts.Events;
 using Game.Tracking;
 using System.Collections.Generic;
+using System.Linq;
 using UserInterface.Buttons;
 using System.Threading.Tasks;
 using System.Threading;
@@ -187,7 +188,7 @@ namespace UserInterface.Screens
 
             // The children are copied first because RemoveAllChildren empties the live collection.
             // They are disposed only after they are detached.
-            DisplayObject[] containerChildren = containerControl.Children.Clone() as DisplayObject[];
+            DisplayObject[] containerChildren = containerControl.Children.ToArray();
             containerControl.RemoveAllChildren();
             containerChildren.ForEach(o => o.Dispose());
 
@@ -341,7 +342,7 @@ namespace UserInterface.Screens
 
         private void BtnContacts_TouchTap(object sender, TouchEventArgs touchEvent)
         {
-            Root.GetGlobalComponent<EventManager>().UI_ShowOKPopup?.Invoke(null, Root.Instance.Localization.FormatString((LocId)"UI.ContactInfo"), true);
+            Root.GetGlobalComponent<EventManager>().UI_ShowOKPopup?.Invoke(null, Root.Instance.Localization.FormatString((LocId)"UI.ContactInfo"), true, null);
         }
 
         private void BtnTermsOfUse_TouchTap(object sender, TouchEventArgs touchEvent)
@@ -366,7 +367,7 @@ namespace UserInterface.Screens
         {
             FlashTools.DisableUiInputAndEnableAfter(1000);
 
-            GameApplication.Instance.GetSystem<Ixtarex.CaptainPlanet.CaptainPlanet>().InGameBrowser_OpenPage(Ixtarex.CaptainPlanet.CaptainPlanet.IGB_Page.CustomerService);
+            GameApplication.Instance.GetSystem<Ixtarex.CaptainPlanet.CaptainPlanet>().InGameBrowser_OpenPage(Ixtarex.CaptainPlanet.CaptainPlanet.IGB_Page.CustomerCare);
         }
 
         private void BtnMoreGames_TouchTap(object sender, TouchEventArgs touchEvent)
@@ -381,7 +382,7 @@ namespace UserInterface.Screens
             audio.TurnOff();
             FlashTools.DisableUiInputAndEnableAfter(1000);
 
-            GameApplication.Instance.GetSystem<Ixtarex.CaptainPlanet.CaptainPlanet>().InGameBrowser_OpenPage(Ixtarex.CaptainPlanet.CaptainPlanet.IGB_Page.GoogleCookies);
+            GameApplication.Instance.GetSystem<Ixtarex.CaptainPlanet.CaptainPlanet>().InGameBrowser_OpenPage(Ixtarex.CaptainPlanet.CaptainPlanet.IGB_Page.CookiesPolicy);
         }
 
         private void BtnLanguage_TouchTap(object sender, TouchEventArgs touchEvent)
@@ -391,7 +392,7 @@ namespace UserInterface.Screens
 
         private void BtnDLC_TouchTap(object sender, TouchEventArgs touchEvent)
         {
-            Root.GetGlobalComponent<GameTrackingComponent>().UiEvent(GameTrackingComponent.UiAction.PressDLCLoad);
+            Root.GetGlobalComponent<GameTrackingComponent>().UiEvent(GameTrackingComponent.UiAction.OPTIONS_DLC_MENU_OPENED);
 
             Root.Instance.MenuStack.Push(new DownloadContentList());
         }
@@ -441,7 +442,7 @@ namespace UserInterface.Screens
         {
             // Facebook results refresh the "FB" button. Every other network refreshes the platform
             // "connect" button.
-            if(obj == Ixtarex.CaptainPlanet.SocialManager.SNSType.hFacebook)
+            if(obj == Ixtarex.CaptainPlanet.SocialManager.SNSType.Facebook)
             {
                 UpdateConnectButtonState();
                 UpdateConnectButtonLabel();
@@ -470,7 +471,7 @@ namespace UserInterface.Screens
                 {
                     IngameLoading.HideLoading();
 
-                    Root.GetGlobalComponent<GameTrackingComponent>().OnInventoryStatusChanged(GameTrackingComponent.InventoryTrigger.ServiceConfirmed);
+                    Root.GetGlobalComponent<GameTrackingComponent>().OnInventoryStatusChanged(GameTrackingComponent.InventoryTrigger.CONNECT_TO_SNS);
                 }
             }
             else
@@ -481,13 +482,13 @@ namespace UserInterface.Screens
                 string errMsg;
                 switch (type)
                 {
-                    case Ixtarex.CaptainPlanet.SocialManager.SNSType.hWindows:
+                    case Ixtarex.CaptainPlanet.SocialManager.SNSType.MicrosoftGraph:
                         errMsg = Root.Instance.Localization.FormatString((LocId)"UI.SNSConnectionFailedWindows");
                         break;
-                    case Ixtarex.CaptainPlanet.SocialManager.SNSType.hGoogle:
+                    case Ixtarex.CaptainPlanet.SocialManager.SNSType.Google:
                         errMsg = Root.Instance.Localization.FormatString((LocId)"UI.SNSConnectionFailedGoogle");
                         break;
-                    case Ixtarex.CaptainPlanet.SocialManager.SNSType.hApple:
+                    case Ixtarex.CaptainPlanet.SocialManager.SNSType.AppleSignIn:
                         errMsg = Root.Instance.Localization.FormatString((LocId)"UI.SNSConnectionFailedApple");
                         break;
                     default:
@@ -501,7 +502,7 @@ namespace UserInterface.Screens
                 IngameLoading.HideLoading();
                 Root.GetGlobalComponent<EventManager>().UI_ShowGenericError?.Invoke(completion, errMsg);
 
-                await completion.Task.FireAndHandleTask();
+                await MoreAsync.FireAndHandleTask(completion.Task);
             }
             // Clearing this ends the 200 ms polling loop in WaitDuringFacebookPopUp.
             isFacebookPopUpShown = false;
@@ -550,19 +551,19 @@ namespace UserInterface.Screens
             // Acts as a toggle: an existing Facebook credential means log out, otherwise log in.
             var socialManager = GameApplication.Instance.GetSystem<Ixtarex.CaptainPlanet.SocialManager>();
 
-            var (success, credential) = socialManager.GetFederationCredential(Ixtarex.CaptainPlanet.SocialManager.SNSType.hFacebook);
+            var (success, credential) = socialManager.GetFederationCredential(Ixtarex.CaptainPlanet.SocialManager.SNSType.Facebook);
 
             if (success)
             {
                 GameApplication.Instance.GetSystem<Ixtarex.CaptainPlanet.SocialManager>().OnSNSConnectionChecked += SnsLogoutHandler;
-                socialManager.Logout(Ixtarex.CaptainPlanet.SocialManager.SNSType.hFacebook);
+                socialManager.Logout(Ixtarex.CaptainPlanet.SocialManager.SNSType.Facebook);
             }
             else
             {
                 audio.TurnOff();
                 GameApplication.Instance.GetSystem<Ixtarex.CaptainPlanet.SocialManager>().OnSNSConnectionChecked += SnsLoginHandler;
                 Root.GetGlobalComponent<Game.Online.AccountLinker>().OnNewAccountLinked += OnNewAccountLinked;
-                socialManager.Login(Ixtarex.CaptainPlanet.SocialManager.SNSType.hFacebook);
+                socialManager.Login(Ixtarex.CaptainPlanet.SocialManager.SNSType.Facebook);
                 // Set after Login is called. It is cleared by SnsLoginHandler, or on Windows by
                 // the close button.
                 isFacebookPopUpShown = true;
@@ -587,20 +588,20 @@ namespace UserInterface.Screens
             var isInternetAvailable = await Game.Online.EasyOnlineComponent.IsInternetAvailable();
             if (isInternetAvailable)
             {
-                var cred = Ixtarex.CaptainPlanet.SocialManager.SNSType.hFacebook;
+                var cred = Ixtarex.CaptainPlanet.SocialManager.SNSType.Facebook;
 
                 // The "connect" button uses the platform's own network: Google on Android, Windows
                 // on Windows, Apple on iOS. Any other platform leaves the method here.
                 switch (PlatformInfo.CurrentPlatform)
                 {
                     case PlatformInfo.PlatformType.Android:
-                        cred = Ixtarex.CaptainPlanet.SocialManager.SNSType.hGoogle;
+                        cred = Ixtarex.CaptainPlanet.SocialManager.SNSType.Google;
                         break;
-                    case PlatformInfo.PlatformType.Windows:
-                        cred = Ixtarex.CaptainPlanet.SocialManager.SNSType.hWindows;
+                    case PlatformInfo.PlatformType.Win32:
+                        cred = Ixtarex.CaptainPlanet.SocialManager.SNSType.MicrosoftGraph;
                         break;
                     case PlatformInfo.PlatformType.iOS:
-                        cred = Ixtarex.CaptainPlanet.SocialManager.SNSType.hApple;
+                        cred = Ixtarex.CaptainPlanet.SocialManager.SNSType.AppleSignIn;
                         break;
                     default:
                         return;
@@ -643,7 +644,7 @@ namespace UserInterface.Screens
         {
             // In the case that the mainmenu is not open, it's because we're waiting for facebook response
             // If we can't close it we lock the user in the options menu
-            if(PlatformInfo.CurrentPlatform == PlatformInfo.PlatformType.Windows && isFacebookPopUpShown)
+            if(PlatformInfo.CurrentPlatform == PlatformInfo.PlatformType.Win32 && isFacebookPopUpShown)
             {
                 isFacebookPopUpShown = false;
             }
@@ -754,7 +755,7 @@ namespace UserInterface.Screens
             var btnTryConnect = containerControl.GetChildByName("FB") as UIButton;
             if (btnTryConnect != null)
             {
-                var (success, credential) = GameApplication.Instance.GetSystem<Ixtarex.CaptainPlanet.SocialManager>().GetFederationCredential(Ixtarex.CaptainPlanet.SocialManager.SNSType.hFacebook);
+                var (success, credential) = GameApplication.Instance.GetSystem<Ixtarex.CaptainPlanet.SocialManager>().GetFederationCredential(Ixtarex.CaptainPlanet.SocialManager.SNSType.Facebook);
                 if (success)
                 {
                     btnTryConnect.LabelID = "UI.SettingsDisconnectButton";
@@ -771,17 +772,17 @@ namespace UserInterface.Screens
             var btnTryConnect = containerControl.GetChildByName("connect") as ButtonConnectRed;
             if (btnTryConnect != null)
             {
-                var cred = Ixtarex.CaptainPlanet.SocialManager.SNSType.hFacebook;
+                var cred = Ixtarex.CaptainPlanet.SocialManager.SNSType.Facebook;
 
                 // Only Android and Windows are mapped here. On every other platform, iOS included,
                 // the label is left as it is.
                 switch (PlatformInfo.CurrentPlatform)
                 {
                     case PlatformInfo.PlatformType.Android:
-                        cred = Ixtarex.CaptainPlanet.SocialManager.SNSType.hGoogle;
+                        cred = Ixtarex.CaptainPlanet.SocialManager.SNSType.Google;
                         break;
-                    case PlatformInfo.PlatformType.Windows:
-                        cred = Ixtarex.CaptainPlanet.SocialManager.SNSType.hWindows;
+                    case PlatformInfo.PlatformType.Win32:
+                        cred = Ixtarex.CaptainPlanet.SocialManager.SNSType.MicrosoftGraph;
                         break;
                     default:
                         return;

@@ -126,47 +126,47 @@ namespace UserInterface.Screens
             TweenSequence tweenSequence = new TweenSequence();
             // The tween targets and destinations are read from the current positions. The layout
             // in OnAddedToStage must therefore be finished before this method is called.
-            tweenSequence.Add(new Tween(bgFade, 250, new TweenProperties(new ab<float>(1f))));
+            tweenSequence.Add(new Tween(bgFade, 250, new TweenProperties(new { Alpha = 1f })));
             tweenSequence.Add(
                 new Tween(
                     textOutOfActionPoints, 
                     150, 
-                    new TweenProperties(new w<float, float>(1f, textOutOfActionPoints.Y), 150, Ixtarex.Engine.UI.Animation.Easing.Cubic.EaseOut)
+                    new TweenProperties(new { Alpha = 1f, Y = textOutOfActionPoints.Y }, 150, Ixtarex.Engine.UI.Animation.Easing.Cubic.EaseOut)
                     {
-                        FromValues = new w<float, float>(0f, textOutOfActionPoints.Y-200f)
+                        FromValues = new { Alpha = 0f, Y = textOutOfActionPoints.Y-200f }
                     }));
 
-            tweenSequence.Add(new Tween(star, 300f, new TweenProperties(new az<float, float>(1f, star.X), 150f, Ixtarex.Engine.UI.Animation.Easing.Cubic.EaseOut)
+            tweenSequence.Add(new Tween(star, 300f, new TweenProperties(new { Alpha = 1f, X = star.X }, 150f, Ixtarex.Engine.UI.Animation.Easing.Cubic.EaseOut)
             {
-                FromValues = new az<float, float>(0.4f, Root.Instance.LocalViewport.Width * 0.8f)
+                FromValues = new { Alpha = 0.4f, X = Root.Instance.LocalViewport.Width * 0.8f }
             }));
 
-            tweenSequence.Add(new Tween(picture, 200, new TweenProperties(new az<float, float>(1f, picture.X), 150, Ixtarex.Engine.UI.Animation.Easing.Cubic.EaseOut)
+            tweenSequence.Add(new Tween(picture, 200, new TweenProperties(new { Alpha = 1f, X = picture.X }, 150, Ixtarex.Engine.UI.Animation.Easing.Cubic.EaseOut)
             {
-                FromValues = new az<float, float>(0f, picture.X - 400f)
+                FromValues = new { Alpha = 0f, X = picture.X - 400f }
             }));
 
-            tweenSequence.Add(new Tween(textLeft, 200, new TweenProperties(new az<float, float>(1f, textLeft.X), 150, Ixtarex.Engine.UI.Animation.Easing.Cubic.EaseOut)
+            tweenSequence.Add(new Tween(textLeft, 200, new TweenProperties(new { Alpha = 1f, X = textLeft.X }, 150, Ixtarex.Engine.UI.Animation.Easing.Cubic.EaseOut)
             {
-                FromValues = new az<float, float>(0f, textLeft.X - 200f)
+                FromValues = new { Alpha = 0f, X = textLeft.X - 200f }
             }));
 
-            tweenSequence.Add(new Tween(textRight, 200, new TweenProperties(new az<float, float>(1f, textRight.X), 150, Ixtarex.Engine.UI.Animation.Easing.Cubic.EaseOut)
+            tweenSequence.Add(new Tween(textRight, 200, new TweenProperties(new { Alpha = 1f, X = textRight.X }, 150, Ixtarex.Engine.UI.Animation.Easing.Cubic.EaseOut)
             {
-                FromValues = new az<float, float>(0f, textRight.X + 200f)
+                FromValues = new { Alpha = 0f, X = textRight.X + 200f }
             }));
 
-            tweenSequence.Add(new Tween(btnPlay, 300, new TweenProperties(new aa<float, float, float>(1f, 1f, 1f), 350, Ixtarex.Engine.UI.Animation.Easing.Bounce.EaseOut)
+            tweenSequence.Add(new Tween(btnPlay, 300, new TweenProperties(new { Alpha = 1f, ScaleX = 1f, ScaleY = 1f }, 350, Ixtarex.Engine.UI.Animation.Easing.Bounce.EaseOut)
             {
-                FromValues = new aa<float, float, float>(0f, 0.4f, 0.4f)
+                FromValues = new { Alpha = 0f, ScaleX = 0.4f, ScaleY = 0.4f }
             }));
 
-            tweenSequence.Add(new Tween(btnClose, 300, new TweenProperties(new aa<float, float, float>(1f, 1f, 1f), 450, Ixtarex.Engine.UI.Animation.Easing.Bounce.EaseOut)
+            tweenSequence.Add(new Tween(btnClose, 300, new TweenProperties(new { Alpha = 1f, ScaleX = 1f, ScaleY = 1f }, 450, Ixtarex.Engine.UI.Animation.Easing.Bounce.EaseOut)
             {
-                FromValues = new aa<float, float, float>(0f, 0.4f, 0.4f)
+                FromValues = new { Alpha = 0f, ScaleX = 0.4f, ScaleY = 0.4f }
             }));
 
-            tweenSequence.Add(new Tween(arrow, 150f, new TweenProperties(new f<float>(1f), 400, Ixtarex.Engine.UI.Animation.Easing.Cubic.EaseOut)));
+            tweenSequence.Add(new Tween(arrow, 150f, new TweenProperties(new { Alpha = 1f }, 400, Ixtarex.Engine.UI.Animation.Easing.Cubic.EaseOut)));
 
             // The idle pulse starts 500 ms after the entry finishes, and UI input is turned back
             // on at the same time.
@@ -188,8 +188,8 @@ namespace UserInterface.Screens
         {
             if (Stage != null)
             {
-                new Tween(btnPlay, 200f, new TweenProperties { FromValues = new n<float, float>(1f, 1f), ToValues = new n<float, float>(1.1f, 1.1f), Ease = Ixtarex.Engine.UI.Animation.Easing.Cubic.EaseOut }).Play();
-                new Tween(btnPlay, 600f, new TweenProperties { FromValues = new n<float, float>(1.1f, 1.1f), ToValues = new n<float, float>(1f, 1f), Ease = Ixtarex.Engine.UI.Animation.Easing.Bounce.EaseOut }).Play(-200);
+                new Tween(btnPlay, 200f, new TweenProperties { FromValues = new { ScaleX = 1f, ScaleY = 1f }, ToValues = new { ScaleX = 1.1f, ScaleY = 1.1f }, Ease = Ixtarex.Engine.UI.Animation.Easing.Cubic.EaseOut }).Play();
+                new Tween(btnPlay, 600f, new TweenProperties { FromValues = new { ScaleX = 1.1f, ScaleY = 1.1f }, ToValues = new { ScaleX = 1f, ScaleY = 1f }, Ease = Ixtarex.Engine.UI.Animation.Easing.Bounce.EaseOut }).Play(-200);
                 Tween.DelayedCall(2500f, IdleAnim);
             }
         }
@@ -232,7 +232,7 @@ namespace UserInterface.Screens
             // is built.
             var tweenProperties = new TweenProperties()
             {
-                ToValues = new f<float>(0f),
+                ToValues = new { Alpha = 0f },
                 Delay = 0,
                 Ease = Ixtarex.Engine.UI.Animation.Easing.Cubic.EaseOut
             };
@@ -252,7 +252,7 @@ namespace UserInterface.Screens
             tweenProperties.Delay += timeOffset;
             tweenSequence.Add(new Tween(btnClose, duration, tweenProperties));
             
-            tweenSequence.Add(new Tween(bgFade, duration, new TweenProperties() { ToValues = new ab<float>(0f), Delay = tweenProperties.Delay}));
+            tweenSequence.Add(new Tween(bgFade, duration, new TweenProperties() { ToValues = new { Alpha = 0f }, Delay = tweenProperties.Delay}));
 
             // The menu is popped only after the whole fade-out completes, and input stays disabled
             // until then.

@@ -23,10 +23,8 @@ using Ixtarex.Engine.UI;
 using Ixtarex.Engine.UI.Animation;
 using Ixtarex.Engine.UI.Controls;
 using Ixtarex.Engine.UI.Flash.Display;
-using Ixtarex.Engine.UI.Flash.Events;
 using Ixtarex.Engine.UI.Flash.Text;
 using Ixtarex.Engine.UI.Layout;
-using Manhattan.Collections;
 using UserInterface.Components;
 using UserInterface.MovieClips;
 using UserInterface.Redirections;
@@ -92,7 +90,7 @@ namespace UserInterface.Screens
 					heartRefill.GotoAndStop((int)OutOfLivesHeartRefill.EHeartRefill.Life);
 					break;
 
-				case CurrencyType.LifeShared:
+				case CurrencyType.SideProgressEventLife:
 					storeItem = Root.Instance.StoreManager.GetStoreItem("TLERefillLives");
 					heartRefill.GotoAndStop((int)OutOfLivesHeartRefill.EHeartRefill.TLELife);
 					break;
@@ -125,7 +123,7 @@ namespace UserInterface.Screens
 
 			Ixtarex.Engine.GameObject heart = character.GetChildByName("heart_ctrl");
 			heart.GetChildByName("heart_red").Enabled = lifeType == CurrencyType.Life;
-			heart.GetChildByName("heart_yellow").Enabled = lifeType == CurrencyType.LifeShared;
+			heart.GetChildByName("heart_yellow").Enabled = lifeType == CurrencyType.SideProgressEventLife;
 
 			// update
 			Ticker.Instance.Tick += UpdateValues;
@@ -260,17 +258,17 @@ namespace UserInterface.Screens
 				else //Pressed from Intro or MainMenu
 				{
 					LevelManager levelManager = Root.GetGlobalComponent<LevelManager>();
-					LevelData levelData = levelManager.GetNextLevelData(LevelType.Normal) ?? levelManager.GetLastLevelData(LevelType.Normal);
+					LevelData levelData = levelManager.GetNextLevelData(LevelType.Main) ?? levelManager.GetLastLevelData(LevelType.Main);
 					levelPlayed = levelData.TrackingID;
 				}
 
-				trackingArgs.item_name = this.lifeType == CurrencyType.LifeTLE ? GameTrackingComponent.ItemName.ExtraLifeFromTLERefill : GameTrackingComponent.ItemName.ExtraLifeRefill;
+				trackingArgs.item_name = this.lifeType == CurrencyType.SideProgressEventLife ? GameTrackingComponent.ItemName.TLEREFILLLIVES : GameTrackingComponent.ItemName.REFILLLIVES;
 				trackingArgs.item_number = this.storeItem.Quantity;
 				trackingArgs.level_id = levelPlayed;
 				trackingArgs.price = (int)this.storeItem.Price.Amount;
 				trackingArgs.purchase_location = this.openLocation == OpenLocation.LevelIntro ? GameTrackingComponent.Screen.OutOfLivesScreenAfterIntroScreen : GameTrackingComponent.Screen.NoLivesScreen;
 
-				trackingArgs.spend_action = GameTrackingComponent.SpendAction.NoLivesScreen;
+				trackingArgs.spend_action = GameTrackingComponent.SpendAction.REFILL;
 			});
 
 			if (this.bought)
@@ -316,8 +314,8 @@ namespace UserInterface.Screens
 					// recorded.
 					lifeManager.RefillLives(this.lifeType, delegate (CurrencyItemIncomeArgs trackingArgs)
 					{
-						trackingArgs.income_source = this.openLocation == OpenLocation.LevelIntro ? GameTrackingComponent.IncomeSource.OutOfLivesPostIntro : GameTrackingComponent.IncomeSource.OutOfLivesMainMenu;
-						trackingArgs.income_criteria = GameTrackingComponent.IncomeCriteria.OutOfLives;
+						trackingArgs.income_source = this.openLocation == OpenLocation.LevelIntro ? GameTrackingComponent.IncomeSource.OutOfLivesPostIntro : GameTrackingComponent.IncomeSource.HEARTS_REFILL_MAIN_MENU;
+						trackingArgs.income_criteria = GameTrackingComponent.IncomeCriteria.HEARTS_REFILL;
 
 						Root.GetGlobalComponent<PlayerSaveStorage>().SerializeAll();
 					});

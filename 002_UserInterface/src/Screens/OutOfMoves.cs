@@ -101,10 +101,10 @@ namespace UserInterface.Screens
             continueBadge.LabelID = "UI.OutOfMovesDesc";
             textLoseProgress.HtmlText = Root.Instance.Localization.FormatString("UI.LoseQuestTitle");
 
-            if(levelManager.CurrentLevel.Type == LevelType.LEVEL_CHALLENGE)
+            if(levelManager.CurrentLevel.Type == LevelType.LevelChallenge)
             {
                 // A different text is shown when exactly one challenge life remains.
-                string loseChallengeDescLocKey = Root.GetGlobalComponent<LifeManager>().NumberOfLives(CurrencyType.LEVEL_CHALLENGE_LIFE) == 1 ? "UI.LoseTenLevelChallengeDescLastLife" : "UI.LoseTenLevelChallengeDesc";
+                string loseChallengeDescLocKey = Root.GetGlobalComponent<LifeManager>().NumberOfLives(CurrencyType.LevelChallengeLife) == 1 ? "UI.LoseTenLevelChallengeDescLastLife" : "UI.LoseTenLevelChallengeDesc";
                 textLoseProgressDesc.HtmlText = Root.Instance.Localization.FormatString(loseChallengeDescLocKey);
             }
             else
@@ -326,8 +326,8 @@ namespace UserInterface.Screens
                     consecutiveLosses = Root.GetGlobalComponent<Game.SideProgress.SideProgressManager>().SaveData.EventConsecutiveLosses + 1;
                     // The -1 is the life this loss will spend. A balance of 2 is checked as 1
                     // remaining.
-                    currentLives = Root.GetGlobalComponent<Game.Components.Economy>().GetBalance(CurrencyType.LEVEL_CHALLENGE_LIFE) - 1;
-                    hasInfiniteLives = Root.GetGlobalComponent<LifeManager>().HasInfiniteLives(CurrencyType.LEVEL_CHALLENGE_LIFE);
+                    currentLives = Root.GetGlobalComponent<Game.Components.Economy>().GetBalance(CurrencyType.LevelChallengeLife) - 1;
+                    hasInfiniteLives = Root.GetGlobalComponent<LifeManager>().HasInfiniteLives(CurrencyType.LevelChallengeLife);
                     // Challenge levels take the rocket tutorial index as their own, so the
                     // level-index condition below always holds for them.
                     currentLevelIndex = rocketLevelIndex;
@@ -336,8 +336,8 @@ namespace UserInterface.Screens
                 {
                     // The +1 counts the loss being recorded now, as in the challenge branch.
                     consecutiveLosses = Root.GetGlobalComponent<PlayerSave>().SaveData.ConsecutiveLosses + 1;
-                    currentLives = Root.GetGlobalComponent<Game.Components.Economy>().GetBalance(CurrencyType.LIFE) - 1;
-                    hasInfiniteLives = Root.GetGlobalComponent<LifeManager>().HasInfiniteLives(CurrencyType.LIFE);
+                    currentLives = Root.GetGlobalComponent<Game.Components.Economy>().GetBalance(CurrencyType.Life) - 1;
+                    hasInfiniteLives = Root.GetGlobalComponent<LifeManager>().HasInfiniteLives(CurrencyType.Life);
                     currentLevelIndex = levelList.FindIndex(levelData => levelData.Id == currentLevelData.Id);
                 }
 
@@ -388,7 +388,7 @@ namespace UserInterface.Screens
             progressPanels = new List<DisplayObjectContainer>();
             LevelManager levelManager = Root.GetGlobalComponent<LevelManager>();
 
-            if(levelManager.CurrentLevel.Type == LevelType.LEVEL_CHALLENGE)
+            if(levelManager.CurrentLevel.Type == LevelType.LevelChallenge)
             {
                 AddChallengePanel();
             }
@@ -474,7 +474,7 @@ namespace UserInterface.Screens
                 // matching value are tracked as UNDEFINED.
                 if(!Enum.TryParse(storeItem.Id, true, out trackingArgs.item_name))
                 {
-                    trackingArgs.item_name = GameTrackingComponent.ItemName.UNDEFINED;
+                    trackingArgs.item_name = GameTrackingComponent.ItemName.ITEM_INVALID;
                 }
 
                 trackingArgs.item_number = storeItem.Quantity;
@@ -482,7 +482,7 @@ namespace UserInterface.Screens
                 // The price is truncated to int for tracking.
                 trackingArgs.price = (int)storeItem.Price.Amount;
                 trackingArgs.purchase_location = GameTrackingComponent.Screen.OUT_OF_MOVES;
-                trackingArgs.spend_action = GameTrackingComponent.SpendAction.OUT_OF_MOVES;
+                trackingArgs.spend_action = GameTrackingComponent.SpendAction.REVIVE;
             });
 
             // A failed or cancelled purchase leaves the screen as it is.
@@ -505,7 +505,7 @@ namespace UserInterface.Screens
             // gives "FiveMoves1", 2 gives "FiveMoves3", and 9 or more gives "FiveMoves10". TLE
             // levels get a prefix, for example "TLEFiveMoves3".
             string purchaseName = $"FiveMoves{GameMath.Clamp(counter + 1, 1, 10)}";
-            if(type == LevelType.TLE)
+            if(type == LevelType.SideProgressEvent)
             {
                 purchaseName = $"TLE{purchaseName}";
             }
@@ -517,7 +517,7 @@ namespace UserInterface.Screens
             base.OnFocusIn(actionArgs);
             // The global topbar is hidden at once whenever this screen regains focus, because it
             // uses its own topbarSC.
-            MovieClips.Topbar.Instance.Hide(animate: false);
+            MovieClips.Topbar.Instance.Hide(anim: false);
         }
 
         protected override void OnRemovedFromStage(object sender, EventArgs e)

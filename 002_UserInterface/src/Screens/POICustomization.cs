@@ -149,10 +149,10 @@ namespace UserInterface.Screens
 		private void HandleCameraMovement()
 		{
 			CameraBrain cameraBrain = Root.GetGlobalComponent<MainMenuLogic>().CameraBrain;
-			GameObject baseCamera = characterPositions?.GetChildByName("BaseCamera", onlyActive: false);
-			GameObject target = characterPositions?.GetChildByName("CinematicCamera", onlyActive: false);
+			GameObject baseCamera = characterPositions?.GetChildByName("BaseCamera");
+			GameObject target = characterPositions?.GetChildByName("CinematicCamera");
 			cameraBrain.SetBaseCamera(baseCamera);
-			cameraBrain.FreezeCamera(freeze: true, CameraBrain.ControlType.Script);
+			cameraBrain.FreezeCamera(controlled: true, CameraBrain.ControlType.Script);
 			FlashTools.DisableUiInput(true);
 			EnableButtons(enabled: false);
 			// UI input and buttons stay disabled until the camera blend finishes.
@@ -209,10 +209,10 @@ namespace UserInterface.Screens
 		protected override void OnRemovedFromStage(object sender, EventArgs e)
 		{
 			base.OnRemovedFromStage(sender, e);
-			mainMenuLogic.Map.ToggleAllCharactersOnMap(toggle: true);
+			mainMenuLogic.Map.ToggleAllCharactersOnMap(show: true);
 			ResetPOIIfNeeded(withEffect: true, delegate
 			{
-				mainMenuLogic.CameraBrain.FreezeCamera(freeze: false, CameraBrain.ControlType.Forced);
+				mainMenuLogic.CameraBrain.FreezeCamera(controlled: false, CameraBrain.ControlType.Forced);
 			});
 			// Progress is saved whenever the screen leaves the stage.
 			Root.GetGlobalComponent<PlayerSaveStorage>().SerializeAll();
@@ -335,7 +335,7 @@ namespace UserInterface.Screens
 					int selectedCustomization = stories.FindIndex(delegate (Story s)
 					{
 						string templateName = ((TNode)touchedGameObject.Template).SourceName;
-						Character character = s?.Character;
+						CharacterData character = s?.Character;
 						return ((character == null) ? null : character.Mesh) == templateName;
 					});
 					RefreshPanel(selectedCustomization);
@@ -423,7 +423,7 @@ namespace UserInterface.Screens
 				{
 					ResetPOIIfNeeded(withEffect: false, delegate
 					{
-						mainMenuLogic.CameraBrain.FreezeCamera(freeze: false, CameraBrain.ControlType.Forced);
+						mainMenuLogic.CameraBrain.FreezeCamera(controlled: false, CameraBrain.ControlType.Forced);
 						Redirect(redirection);
 					});
 				});
@@ -464,7 +464,7 @@ namespace UserInterface.Screens
 					{
 						ResetPOIIfNeeded(withEffect: false, delegate
 						{
-							mainMenuLogic.CameraBrain.FreezeCamera(freeze: false, CameraBrain.ControlType.Forced);
+							mainMenuLogic.CameraBrain.FreezeCamera(controlled: false, CameraBrain.ControlType.Forced);
 							Redirect(new POIRedirection(poiData, poiData.Narrative));
 						});
 					});
@@ -504,7 +504,7 @@ namespace UserInterface.Screens
 						trackingArgs.item_number = 1;
 						trackingArgs.level_id = Root.GetGlobalComponent<Level>()?.Data.TrackingID ?? 0;
 						trackingArgs.price = (int)storeItem.Price.Amount;
-						trackingArgs.purchase_location = GameTrackingComponent.Screen.PoiCustomization;
+						trackingArgs.purchase_location = GameTrackingComponent.Screen.CUSTOMIZATION;
 						trackingArgs.spend_action = GameTrackingComponent.SpendAction.Customization;
 						trackingArgs.narrative_id = story.POIAndCustomization.NarrativeID;
 					});
@@ -516,7 +516,7 @@ namespace UserInterface.Screens
 						Visible = false;
 						ResetPOIIfNeeded(withEffect: false, delegate
 						{
-							mainMenuLogic.CameraBrain.FreezeCamera(freeze: false, CameraBrain.ControlType.Forced);
+							mainMenuLogic.CameraBrain.FreezeCamera(controlled: false, CameraBrain.ControlType.Forced);
 							Redirect(new MainMenu.NarrativeRedirection(story.POIAndCustomization, bought));
 						});
 						Root.Instance.AudioGlobalActor?.StartAction("sfx_ui_buy");
@@ -574,14 +574,14 @@ namespace UserInterface.Screens
 
 		private void BtnClose_TouchTap(object sender, TouchEventArgs touchEvent)
 		{
-			TutorialRoot currentTutorial = Root.Instance.TutorialManager.CurrentTutorial;
+			ITutorial currentTutorial = Root.Instance.TutorialManager.CurrentTutorial;
 			// Closing is blocked during the customization tutorial.
 			if (!(currentTutorial != null && currentTutorial.ID == "CustomizationTutorial"))
 			{
 				RemoveFocusedListeners();
 				ResetPOIIfNeeded(withEffect: true, delegate
 				{
-					mainMenuLogic.CameraBrain.FreezeCamera(freeze: false, CameraBrain.ControlType.Forced);
+					mainMenuLogic.CameraBrain.FreezeCamera(controlled: false, CameraBrain.ControlType.Forced);
 				});
 			}
 		}

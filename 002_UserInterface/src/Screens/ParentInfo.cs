@@ -5,8 +5,8 @@ using Ixtarex.Engine.UI.Flash.Text;
 using Ixtarex.Engine.UI.Layout;
 using UserInterface.Buttons;
 using UserInterface.MovieClips;
-using static Ixtarex.Engine.UI.Flash.Display;
-using static Ixtarex.Engine.UI.Flash.Filters;
+using Ixtarex.Engine.UI.Flash.Display;
+using Ixtarex.Engine.UI.Flash.Filters;
 
 namespace UserInterface.Screens {
 

@@ -16,7 +16,7 @@ using Ixtarex.Engine.UI.Animation;
 using Ixtarex.Engine.UI.Controls;
 using Ixtarex.Engine.UI.Flash.Text;
 using Game.DataTables;
-using static Ixtarex.Engine.UI.Flash.Display;
+using Ixtarex.Engine.UI.Flash.Display;
 
 namespace UserInterface.Screens {
   public class PauseMenu : UIMenu {
@@ -137,7 +137,7 @@ namespace UserInterface.Screens {
       RemovedFromStage -= FlashTools.OnScreenWithBlurRemoved;
 
       Root.Instance.MenuStack.Pop();
-      CurrencyType lifeHeartType = currentLevel?.Data.LifeType ?? CurrencyType.INVALID;
+      CurrencyType lifeHeartType = currentLevel?.Data.LifeType ?? CurrencyType.Invalid;
       QuitLevel quitLevel = new QuitLevel(lifeHeartType);
       Root.Instance.MenuStack.Push(quitLevel);
       quitLevel.RemovedFromStage += FlashTools.OnScreenWithBlurRemoved;

@@ -16,8 +16,8 @@ using System.IO;
 using Game.DataTables;
 using Game.Narrative;
 using System.Linq;
-using Story = Game.DataTables.CampaignDataTable.Story;
-using POI = Game.DataTables.CampaignDataTable.POI;
+using Story = Game.Story;
+using POI = Game.DataTables.CampaignDataTable.PoiData;
 using Game.Scripts;
 using Game.Tracking;
 using POIAndCustomization = Game.POIAndCustomization;
@@ -253,11 +253,11 @@ namespace UserInterface.Screens
 				var trackingArgs = new NarrativeProgressArgs
 				{
 					character = TrackingHelperFunctions.GetItemName(mainCharacterId),
-					action_prompt_count = narrativeTable.Steps.Count(step => step.Type == NarrativeStepType.TakePicture), // number of prompts
+					action_prompt_count = narrativeTable.Steps.Count(step => step.Type == NarrativeStepType.ActionPrompt), // number of prompts
 					narrative = TrackingHelperFunctions.GetNarrative(narrativeId),
 					poi_id = TrackingHelperFunctions.GetPoiId(poi.POI.POI),
 					// first time you take a photo or retake a photo
-					photo_status = !inRetakeMode ? GameTrackingComponent.PhotoStatus.First : GameTrackingComponent.PhotoStatus.Retook
+					photo_status = !inRetakeMode ? GameTrackingComponent.PhotoStatus.TAKEN : GameTrackingComponent.PhotoStatus.RETAKE
 				};
 				// Track photo
 				Root.GetGlobalComponent<GameTrackingComponent>().NarrativeProgress(trackingArgs);
@@ -338,7 +338,7 @@ namespace UserInterface.Screens
 
 		private async void BtnShare_TouchTap(object sender, TouchEventArgs touchEvent)
 		{
-			Root.GetGlobalComponent<GameTrackingComponent>().UiEvent(GameTrackingComponent.UiAction.SocialMedia);
+			Root.GetGlobalComponent<GameTrackingComponent>().UiEvent(GameTrackingComponent.UiAction.PHOTO_SHARE_BUTTON_TAPPED);
 
 			string photoPath = NarrativePhotoData.GetPhotoPathForNarrativeId(narrativeId);
 

@@ -35,7 +35,7 @@ using Game.DataTables;
 using Game.DailyLogin;
 using Game.Tracking.DataClasses;
 using Game.Narrative;
-using Ixtarex.Engine.World;
+using static Ixtarex.Engine.World;
 
 using CampaignDataTable = Game.DataTables.CampaignDataTable;
 using UserInterface.Redirections;
@@ -146,7 +146,7 @@ namespace UserInterface.Screens
             {
                 // Counts POI rows from CampaignDataTable. Page navigation, however, indexes
                 // Campaign.AllLocations, so the two lists must stay in matching order.
-                return Root.GetGlobalComponent<CampaignDataTable>().Locations.Where(loc => loc.Type == CampaignDataTable.LocationType.POI).Count() + (this.CanShowEventPage() ? 1 : 0);
+                return Root.GetGlobalComponent<CampaignDataTable>().Locations.Where(loc => loc.Type == CampaignDataTable.LocationType.Island).Count() + (this.CanShowEventPage() ? 1 : 0);
             }
         }
 
@@ -174,7 +174,7 @@ namespace UserInterface.Screens
             // changed here. OnRemovedFromStage undoes each branch to match.
             if (!cameraBrain.IsFrozen)
             {
-                cameraBrain.FreezeCamera(true, CameraBrain.ControlType.External);
+                cameraBrain.FreezeCamera(true, CameraBrain.ControlType.PHOTOWALL);
                 cameraBrain.SetBaseCamera(null);
                 cameraBrain.PossessedCamera.SetCameraTransformation(cameraBrain.PossessedCamera.GameObject.WorldPosition, Quaternion.Identity, photoWallCollection.PhotoWallScreenFOV);
             }
@@ -843,7 +843,7 @@ namespace UserInterface.Screens
             string photoWallCurrentPage;
             string locLabel;
 
-            if (currentLocation.Value.Type == CampaignDataTable.LocationType.Event)
+            if (currentLocation.Value.Type == CampaignDataTable.LocationType.TLE)
             {
                 locLabel = "UI.EventAlbumCollection";
                 photoWallCurrentPage = "TLE";
@@ -907,7 +907,7 @@ namespace UserInterface.Screens
 
             characterObj.Children.FirstOrDefault()
                 ?.GetComponent<Game.Characters.Animators.CharacterAnimationController>()
-                ?.ForceAnimation("waving", loopCount: 0);
+                ?.ForceAnimation("waving", loop: 0);
         }
 
         private void PlayAnimationClip(string clipName)
@@ -939,7 +939,7 @@ namespace UserInterface.Screens
         {
             var campaign = Root.GetGlobalComponent<Game.Components.Campaign>();
 
-            if (currentLocation.Value.Type == CampaignDataTable.LocationType.Event)
+            if (currentLocation.Value.Type == CampaignDataTable.LocationType.TLE)
             {
                 return campaign.Locations.Indexed().Last();
             }
@@ -1182,10 +1182,10 @@ namespace UserInterface.Screens
 
                 // An External controller means this screen froze the camera, so it is unfrozen.
                 // Otherwise only the FOV changed, so the last FOV is restored.
-                if (cameraBrain.Controller == CameraBrain.ControlType.External)
+                if (cameraBrain.Controller == CameraBrain.ControlType.PHOTOWALL)
                 {
                     cameraBrain.ResetCamera();
-                    cameraBrain.FreezeCamera(false, CameraBrain.ControlType.None);
+                    cameraBrain.FreezeCamera(false, CameraBrain.ControlType.NONE);
                 }
                 else
                 {
@@ -1337,7 +1337,7 @@ namespace UserInterface.Screens
                 GameObject photo = this.photoWallCollection.CollectionSettings.Root.GetChildByName(story.POIAndCustomization.ToString(), true);
 
                 var scnenNodes =
-                    photo.EnumerateRecursively().Where(o => !o.EditorOnly && o.Enabled)
+                    photo.EnumerateRecursively(_ => true).Where(o => !o.EditorOnly && o.Enabled)
                         .SelectMany(o => o.Components.OfType<SceneNodeComponent>());
 
                 var scnenNodesBoxes = scnenNodes.Select(m => m.WorldBoundingBox);
@@ -1362,7 +1362,7 @@ namespace UserInterface.Screens
                     container.TouchTap += (s, e) => this.PhotoWallCollection_PhotoTap(photo, story, false);
                 }
 
-                var hand = Tutorial.ShowTutorialHandOnMc(container, continuous: false, savePosAndScaleAsOrigin: false, useFingerTap: tap); // don't specify cancellation token to avoid cancellation out of context
+                var hand = Tutorial.ShowTutorialHandOnMc(container, tap: tap); // don't specify cancellation token to avoid cancellation out of context
                 hand.X += offset.X;
                 hand.Y += offset.Y;
             }
@@ -1396,7 +1396,7 @@ namespace UserInterface.Screens
                 // Only meshes that allow implicit bounding box updates count toward the box.
                 GameObject photo = this.photoWallCollection.GetCollectionEntryAt(entry.Index);
 
-                IEnumerable<MeshComponent> meshComponents = photo.EnumerateRecursively()
+                IEnumerable<MeshComponent> meshComponents = photo.EnumerateRecursively(_ => true)
                     .Where(o => !o.EditorOnly && o.Enabled)
                     .SelectMany(o => o.Components.OfType<MeshComponent>());
 
@@ -1407,7 +1407,7 @@ namespace UserInterface.Screens
                 var bbox = scnenNodesBoxes.Aggregate(AxisBox3.Empty, (box1, box2) => AxisBox3.Union(box1, box2));
                 container.SetPositionFromWorldPos(bbox.Center);
 
-                var hand = Tutorial.ShowTutorialHandOnMc(container, continuous: false, savePosAndScaleAsOrigin: false); // don't specify cancellation token to avoid cancellation out of context
+                var hand = Tutorial.ShowTutorialHandOnMc(container); // don't specify cancellation token to avoid cancellation out of context
                 hand.X += offset.X;
                 hand.Y += offset.Y;
             }

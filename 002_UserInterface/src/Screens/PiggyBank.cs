@@ -16,7 +16,6 @@ namespace UserInterface.Screens
 	using Ixtarex.Engine.UI.Diagnostics;
 	using Ixtarex.Engine.UI.Flash;
 	using Ixtarex.Engine.UI.Flash.Display;
-	using Ixtarex.Engine.UI.Flash.Events;
 	using Ixtarex.Engine.UI.Flash.Text;
 	using Ixtarex.Engine.UI.Layout;
 	using Ixtarex.Util;
@@ -292,7 +291,7 @@ namespace UserInterface.Screens
 
 				EventManager eventManager = Root.GetGlobalComponent<EventManager>();
 			    eventManager.OnTransactionFinishedWithResult += OnTransactionFinishedWithResult;
-				piggyBankControl.BuyIapItem( GameTrackingComponent.Screen.PiggyBank );
+				piggyBankControl.BuyIapItem( GameTrackingComponent.Screen.PIGGY_BANK );
 			}
 		}
 

@@ -5,7 +5,6 @@ using Ixtarex.Aspects;
 using Ixtarex.Engine;
 using Ixtarex.Engine.UI.Controls;
 using Ixtarex.Engine.UI.Flash.Display;
-using Ixtarex.Engine.UI.Flash.Events;
 using Ixtarex.Engine.UI.Flash.Text;
 using Ixtarex.Engine.UI.Layout;
 using Ixtarex.Util;
@@ -61,7 +60,7 @@ namespace UserInterface.Screens
                     go.GetComponent<Game.Characters.Animators.CharacterAnimationController>().DisableAnimatorWithClip("pose_happy");
                 });
             }
-            FlashTools.LoadTemplateAsync(fx, "Templates/UIParticles/Confetti.tx", depth: 40).FireAndForgetTask();
+            FlashTools.LoadTemplateAsync(fx, "Templates/UIParticles/Confetti.tx").FireAndForgetTask();
 
             btnClose.TouchTap       += BtnClose_TouchTap; 
 

@@ -29,7 +29,7 @@ namespace UserInterface.Screens
 
             bg.BgTemplateName = "Templates/BGRadial/BgFullScreenDarkening.tx";
 
-            Anchor(UI.Layout.HorizontalAnchor.CENTER);
+            Anchor(Ixtarex.Engine.UI.Layout.HorizontalAnchor.CENTER);
             // OnResize is called by hand here so render and textDesc are placed before the show
             // animation reads their positions.
             OnResize(sender, e);

@@ -18,13 +18,11 @@ using Game.Utils;
 using UserInterface.Utils;
 using Ixtarex.Engine;
 using Ixtarex.Engine.UI.Flash.Display;
-using Ixtarex.Engine.UI.Flash.Events;
 using Ixtarex.Engine.UI.Flash.Text;
 using Ixtarex.Engine.UI.Layout;
 using Ixtarex.Engine;
 using Ixtarex.Engine.UI.Animation;
 using Ixtarex.Engine.UI.Animation.Easing;
-using Ixtarex.Engine.UI.Animation.Tween;
 using Ixtarex.Util;
 
 namespace UserInterface.Screens

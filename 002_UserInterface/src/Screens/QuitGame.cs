@@ -36,7 +36,7 @@ namespace UserInterface.Screens
 		protected override void OnAddedToStage(object sender, EventArgs e)
 		{
 			base.OnAddedToStage(sender, e);
-			UserInterface.MovieClips.Topbar.Instance.Hide(force_hide: true);
+			UserInterface.MovieClips.Topbar.Instance.Hide(true);
 			bg.BgTemplateName = "Templates/BGRadial/BgFullScreenDarkening.tx";
 			(this as DisplayObject).Anchor(HorizontalAnchor.CENTER);
 			// Shifts the screen so the panel's vertical offset is centred on the viewport, not the

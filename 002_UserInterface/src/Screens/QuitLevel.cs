@@ -10,7 +10,6 @@ using System;
 using Ixtarex.Engine;
 using Ixtarex.Engine.UI.Controls;
 using Ixtarex.Engine.UI.Flash.Display;
-using Ixtarex.Engine.UI.Flash.Events;
 using Ixtarex.Engine.UI.Flash.Text;
 using Ixtarex.Engine.UI.Layout;
 
@@ -109,7 +108,7 @@ namespace UserInterface.Screens
 			// Input is re-enabled only once the show animation completes.
 			FlashTools.StartShowAnimation(topObjects, bottomObjects, buttonObjects, fadeObjects, delegate
 			{
-				FlashTools.DisableUiInput(value: false);
+				FlashTools.DisableUiInput(disabled: false);
 			});
 		}
 
@@ -121,7 +120,7 @@ namespace UserInterface.Screens
 		{
 			// Resets the list so a repeated call never doubles the panels.
 			progressPanels = new List<DisplayObjectContainer>();
-			if (Root.GetGlobalComponent<Game.Levels.LevelManager>().CurrentLevel.Type == LevelType.TenLevelChallenge)
+			if (Root.GetGlobalComponent<Game.Levels.LevelManager>().CurrentLevel.Type == LevelType.LevelChallenge)
 			{
 				AddChallengePanel();
 			}
@@ -188,14 +187,14 @@ namespace UserInterface.Screens
 				ingameHud.OnSetBoostersVisible(visible: false);
 			}
 			// Input stays blocked during the hide animation so neither button can fire twice.
-			FlashTools.DisableUiInput(value: true);
+			FlashTools.DisableUiInput(disabled: true);
 			FlashTools.StartHideAnimation(topObjects, bottomObjects, buttonObjects, fadeObjects, delegate
 			{
 				// The menu is popped before giving up so the level result is handled with this
 				// screen already gone.
 				Root.Instance.MenuStack.Pop();
 				Root.Instance.GameLogic?.GiveUp();
-				FlashTools.DisableUiInput(value: false);
+				FlashTools.DisableUiInput(disabled: false);
 			});
 			Root.Instance.AudioGlobalActor?.StartAction("m_level_failed");
 			Root.Instance.AudioGlobalActor?.StartAction("stop_sfx_amb_gameplay");
@@ -204,10 +203,10 @@ namespace UserInterface.Screens
 		private void BtnResume_TouchTap(object sender, TouchEventArgs touchEvent)
 		{
 			Root.Instance.AudioGlobalActor?.StartAction("m_gameplay_unpause");
-			FlashTools.DisableUiInput(value: true);
+			FlashTools.DisableUiInput(disabled: true);
 			FlashTools.StartHideAnimation(topObjects, bottomObjects, buttonObjects, fadeObjects, delegate
 			{
-				FlashTools.DisableUiInput(value: false);
+				FlashTools.DisableUiInput(disabled: false);
 				Root.Instance.MenuStack.Pop();
 			});
 		}

@@ -23,7 +23,6 @@ using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 using UserInterface.Components;
 using UserInterface.MovieClips;
-using Painter = Ixtarex.VSSFramework.Templates.Game.Rendering.Loaders.Painter;
 
 namespace UserInterface.Screens
 {
@@ -70,7 +69,7 @@ namespace UserInterface.Screens
                              DateTime.UtcNow.Date) &&
                         Root.GetGlobalComponent<PlayerSave>().SaveData.RateGame.NumberOfAttempts <
                         Root.GetGlobalComponent<ConfigDataTable>().Config.RateGameMaxCount &&
-                        Root.GetGlobalComponent<EasyOnlineComponent>().ConnectionStatus == EasyOnlineComponent.EConnectionStatus.Connected);
+                        Root.GetGlobalComponent<EasyOnlineComponent>().ConnectionStatus == EasyOnlineComponent.EConnectionStatus.ONLINE);
         }
 
         /// <summary>
@@ -156,7 +155,7 @@ namespace UserInterface.Screens
 
         private void BtnNo_TouchTap(object sender, TouchEventArgs touchEvent)
         {
-            Root.GetGlobalComponent<GameTrackingComponent>().UiEvent(GameTrackingComponent.UiAction.NoRateGame);
+            Root.GetGlobalComponent<GameTrackingComponent>().UiEvent(GameTrackingComponent.UiAction.RATE_THE_GAME_POPUP_NO);
 
             // Declining clears the accepted flag, so the progress branch of
             // IsAllowedShowPopUpRateGame can allow the popup again on a later day.
@@ -177,7 +176,7 @@ namespace UserInterface.Screens
 
         private void BtnContactUs_TouchTap(object sender, TouchEventArgs touchEvent)
         {
-            Root.GetGlobalComponent<GameTrackingComponent>().UiEvent(GameTrackingComponent.UiAction.ContactUs);
+            Root.GetGlobalComponent<GameTrackingComponent>().UiEvent(GameTrackingComponent.UiAction.RATE_GAME_CONTACT_US_YES);
 
             // Both contact-view handlers are removed, so only one of Contact Us or Close ever
             // runs.
@@ -188,7 +187,7 @@ namespace UserInterface.Screens
             // touch handler.
             Root.Instance.Stage.World.Context.Post((x) =>
             {
-                GameApplication.Instance.GetSystem<Ixtarex.CaptainPlanet.CaptainPlanet>().InGameBrowser_OpenPage(CaptainPlanet.IGB_Page.ContactUs);
+                GameApplication.Instance.GetSystem<Ixtarex.CaptainPlanet.CaptainPlanet>().InGameBrowser_OpenPage(CaptainPlanet.IGB_Page.CustomerCare);
             }, null);
 
             Close();
@@ -196,7 +195,7 @@ namespace UserInterface.Screens
 
         private void BtnClose_TouchTap(object sender, TouchEventArgs touchEvent)
         {
-            Root.GetGlobalComponent<GameTrackingComponent>().UiEvent(GameTrackingComponent.UiAction.CloseRateGameContactUsPopUp);
+            Root.GetGlobalComponent<GameTrackingComponent>().UiEvent(GameTrackingComponent.UiAction.RATE_GAME_CONTACT_US_X);
 
             btnContactUs.TouchTap -= BtnContactUs_TouchTap;
             btnClose.TouchTap -= BtnClose_TouchTap;
@@ -220,7 +219,7 @@ namespace UserInterface.Screens
             // failure callbacks turn it back on.
             FlashTools.DisableUiInput(true);
 
-            Root.GetGlobalComponent<GameTrackingComponent>().UiEvent(GameTrackingComponent.UiAction.RateGame);
+            Root.GetGlobalComponent<GameTrackingComponent>().UiEvent(GameTrackingComponent.UiAction.RATE_THE_GAME_POPUP_YES);
 
             HandleNoInternet(() =>
             {
@@ -231,7 +230,7 @@ namespace UserInterface.Screens
 
                 Root.Instance.Stage.World.Context.Post((x) =>
                 {
-                    GameApplication.Instance.GetSystem<Ixtarex.CaptainPlanet.CaptainPlanet>().InGameBrowser_OpenPage(CaptainPlanet.IGB_Page.GoToStore);
+                    GameApplication.Instance.GetSystem<Ixtarex.CaptainPlanet.CaptainPlanet>().InGameBrowser_OpenPage(CaptainPlanet.IGB_Page.GameReview);
                 }, null);
 
                 // Only a successful Yes sets the accepted flag, which blocks the progress-based

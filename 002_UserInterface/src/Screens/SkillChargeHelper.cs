@@ -10,6 +10,7 @@ using UserInterface.Components;
 using Ixtarex.Engine.UI.Flash;
 using Ixtarex.Engine.UI.Flash.Display;
 using Ixtarex.Engine.UI.Layout;
+using Ixtarex.Engine.UI.Controls;
 using UserInterface.MovieClips;
 using Vector2 = Ixtarex.Engine.Vector2;
 
@@ -74,7 +75,7 @@ namespace UserInterface.Screens
             var inputManager = GameApplication.Instance.GetSystem<InputManager>();
             var interaction = inputManager.WCP_GetInteractionType();
             // On WinStore without touch or mouse input, a different description text is shown.
-            if (PlatformInfo.CurrentPlatform == PlatformInfo.PlatformType.WinStore && (interaction == InputManager.WCPInteraction.ContentWithoutInput || interaction == InputManager.WCPInteraction.NoInput))
+            if (PlatformInfo.CurrentPlatform == PlatformInfo.PlatformType.UWP && (interaction == InputManager.WCPInteraction.ContentWithoutInput || interaction == InputManager.WCPInteraction.NoInput))
             {
                 bubble.LabelID = "UI.SkillChargeHelperDesc_UWP";
             }

@@ -45,7 +45,7 @@ namespace UserInterface.Screens
         /// throws if two types share the same Name().
         /// </summary>
         public static Dictionary<string, object> SoftTutorialTypes => Enum.GetValues(typeof(SoftTutorialType))
-            .Cast<SoftTutorialType>().ToDictionary(k => k.Name(), v => (object)v);
+            .Cast<SoftTutorialType>().ToDictionary(k => k.ToString(), v => (object)v);
 
         [Debug("UI")]
         public static void ShowSoftTutorial(

@@ -33,7 +33,7 @@ using Game.SocialEvents;
 using Game.Store;
 using Game.Tracking;
 using Game.Tutorials;
-using static Root;
+using static UserInterface.Root;
 using UserInterface.Buttons;
 using UserInterface.Components;
 using UserInterface.Login;
@@ -49,7 +49,7 @@ namespace UserInterface.Screens
         [DebugAttribute("Online")]
         public static bool UseCheatConnectionStatus { get; set; } = false;
         [DebugAttribute("Online")]
-        public static CaptainPlanet.CaptainPlanet.ConnectionStatus CheatConnectionStatus { get; set; } = CaptainPlanet.CaptainPlanet.ConnectionStatus.CP_UPDATE_NEEDED;
+        public static CaptainPlanet.CaptainPlanet.ConnectionStatus CheatConnectionStatus { get; set; } = CaptainPlanet.CaptainPlanet.ConnectionStatus.MandatoryUpdate;
         #region Members
 
         [DebugAttribute("UI")]
@@ -710,13 +710,13 @@ namespace UserInterface.Screens
         /// </summary>
         private void ShowStartButtonCallback(EasyOnlineComponent.EConnectionStatus state)
         {
-            if (state == EasyOnlineComponent.EConnectionStatus.ConnectionEstablished)
+            if (state == EasyOnlineComponent.EConnectionStatus.ONLINE)
             {
                 ShowStartButton();
                 ShowConnectButton();
                 ShowConnectRedButton();
             }
-            else if (state == EasyOnlineComponent.EConnectionStatus.TimeOut)
+            else if (state == EasyOnlineComponent.EConnectionStatus.OFFLINE)
             {
                 if (didWeWentOffline)
                 {
@@ -988,7 +988,7 @@ namespace UserInterface.Screens
             // the save reports a first launch.
             bool isNewUser = wasCookiePolicyButtonShown || Root.GetGlobalComponent<PlayerSave>().SaveData.IsFirstLaunch;
 
-            ageGate.ShowPanel(isNewUser ? AgeGate.AgeGatePanels.googleNewUser : AgeGate.AgeGatePanels.googleReturningUser, false);
+            ageGate.ShowPanel(isNewUser ? AgeGate.AgeGatePanels.googleWithoutClose : AgeGate.AgeGatePanels.googleWithClose, false);
 
             var tcs = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
 
@@ -1015,7 +1015,7 @@ namespace UserInterface.Screens
             {
                 void handler(CaptainPlanet.CaptainPlanet.InformationTrackingStatus status)
                 {
-                    if (status != CaptainPlanet.CaptainPlanet.InformationTrackingStatus.SWRVE_UNDEFINED)
+                    if (status != CaptainPlanet.CaptainPlanet.InformationTrackingStatus.NotDetermined)
                     {
                         captainPlanet.OnATTrackingStatusChanged -= handler;
                         tcs.SetResult(true);
@@ -1046,11 +1046,11 @@ namespace UserInterface.Screens
 
                 LocId parentInfoLocId;
 
-                if (PlatformInfo.CurrentPlatform == PlatformInfo.PlatformType.android)
+                if (PlatformInfo.CurrentPlatform == PlatformInfo.PlatformType.Android)
                 {
                     parentInfoLocId = "ParentInfo.OFT_Android_Launch";
                 }
-                else if (PlatformInfo.CurrentPlatform == PlatformInfo.PlatformType.windows)
+                else if (PlatformInfo.CurrentPlatform == PlatformInfo.PlatformType.Win32)
                 {
                     parentInfoLocId = "ParentInfo.OFT_Windows_Launch";
                 }
@@ -1180,7 +1180,7 @@ namespace UserInterface.Screens
             {
                 if (IsNewAccountLinked)
                 {
-                    GetGlobalComponent<GameTrackingComponent>().OnInventoryStatusChanged(GameTrackingComponent.InventoryTrigger.GemsAcGemsHPAccountLinkingSecondScreen);
+                    GetGlobalComponent<GameTrackingComponent>().OnInventoryStatusChanged(GameTrackingComponent.InventoryTrigger.CONNECT_TO_SNS);
                 }
 
                 StartGame();
@@ -1191,13 +1191,13 @@ namespace UserInterface.Screens
 
                 switch (type)
                 {
-                    case CaptainPlanet.SocialManager.SNSType.WINDOWS:
+                    case CaptainPlanet.SocialManager.SNSType.MicrosoftGraph:
                         errorMessage = Root.Instance.Localization.FormatString("UI.SNSConnectionFailedWindows");
                         break;
-                    case CaptainPlanet.SocialManager.SNSType.GOOGLE:
+                    case CaptainPlanet.SocialManager.SNSType.Google:
                         errorMessage = Root.Instance.Localization.FormatString("UI.SNSConnectionFailedGoogle");
                         break;
-                    case CaptainPlanet.SocialManager.SNSType.APPLE:
+                    case CaptainPlanet.SocialManager.SNSType.AppleSignIn:
                         errorMessage = Root.Instance.Localization.FormatString("UI.SNSConnectionFailedApple");
                         break;
                     default:
@@ -1258,7 +1258,7 @@ namespace UserInterface.Screens
                 return;
             }
 
-            if (state == EasyOnlineComponent.EConnectionStatus.ConnectionEstablished)
+            if (state == EasyOnlineComponent.EConnectionStatus.ONLINE)
             {
                 GetGlobalComponent<EasyOnlineComponent>().OnConnectionStatusChanged -= OnConnectionStatusChanged;
 
@@ -1272,7 +1272,7 @@ namespace UserInterface.Screens
                 // connect buttons.
                 connectedSource.TrySetResult(true);
             }
-            else if (state == EasyOnlineComponent.EConnectionStatus.TimeOut)
+            else if (state == EasyOnlineComponent.EConnectionStatus.OFFLINE)
             {
                 // A timeout matters here only when the save rules stop the user from playing. In
                 // that case the user is sent to the forced-online check and the no-internet retry
@@ -1300,7 +1300,7 @@ namespace UserInterface.Screens
                     TweenProperties tp = new TweenProperties(new { scaleX = 0.6f, scaleY = 0.6f, alpha = 0 }, 0f, Easing.Bounce.EaseOut);
                     Stage.World.Context.Post(_ => Tween.From(btnStart, 250, tp), this);
 
-                    GetGlobalComponent<GameTrackingComponent>().UiEvent(GameTrackingComponent.UiAction.FUN_LaunchGameScreen);
+                    GetGlobalComponent<GameTrackingComponent>().UiEvent(GameTrackingComponent.UiAction.START_BUTTON_DISPLAYED);
                 }
             }
 
@@ -1313,7 +1313,7 @@ namespace UserInterface.Screens
             {
                 if (Stage != null)
                 {
-                    (bool success, string cred) = socialManager.GetFederationCredential(CaptainPlanet.SocialManager.SNSType.FACEBOOK);
+                    (bool success, string cred) = socialManager.GetFederationCredential(CaptainPlanet.SocialManager.SNSType.Facebook);
 
                     var vis = Features.IsSNSAllowed() && (!success);
                     btnConnect.Visible = vis;
@@ -1357,7 +1357,7 @@ namespace UserInterface.Screens
 
             // Chooses the Apple button on iOS when Apple sign-in is supported, and the red button
             // on Android or Windows. On any other platform nothing is shown.
-            UIButton btn = PlatformInfo.CurrentPlatform == PlatformInfo.PlatformType.ios && GameApplication.Instance.GetSystem<CaptainPlanet.SocialManager>().IsSNSSupported(CaptainPlanet.SocialManager.SNSType.APPLE) ? btnConnectApple : (PlatformInfo.CurrentPlatform == PlatformInfo.PlatformType.android || PlatformInfo.CurrentPlatform == PlatformInfo.PlatformType.windows ? (UIButton)btnConnectRed : null);
+            UIButton btn = PlatformInfo.CurrentPlatform == PlatformInfo.PlatformType.iOS && GameApplication.Instance.GetSystem<CaptainPlanet.SocialManager>().IsSNSSupported(CaptainPlanet.SocialManager.SNSType.AppleSignIn) ? btnConnectApple : (PlatformInfo.CurrentPlatform == PlatformInfo.PlatformType.Android || PlatformInfo.CurrentPlatform == PlatformInfo.PlatformType.Win32 ? (UIButton)btnConnectRed : null);
 
             if (btn == null)
                 return;
@@ -1381,7 +1381,7 @@ namespace UserInterface.Screens
         void BtnStart_TouchTap(object sender, TouchEventArgs touchEvent)
         {
             btnStart.Visible = textSaveProgress.Visible = btnConnect.Visible = btnConnectApple.Visible = btnConnectRed.Visible = connectedLine.Visible = false;
-            GetGlobalComponent<GameTrackingComponent>().UiEvent(GameTrackingComponent.UiAction.FUN_LaunchGameScreen_FUN_ClickStart);
+            GetGlobalComponent<GameTrackingComponent>().UiEvent(GameTrackingComponent.UiAction.START_BUTTON_PRESSED);
             GetGlobalComponent<NotificationController>().RegisterNotificationAtStart();
             StartGame();
         }
@@ -1410,7 +1410,7 @@ namespace UserInterface.Screens
             if (Root.Instance.TutorialManager.CurrentTutorial?.StartWithLevel ?? false)
             {
                 levelManager.SceneLoaded += onSceneLoaded;
-                await levelManager.LoadNextLevel(LevelType.Story);
+                await levelManager.LoadNextLevel(LevelType.Main);
             }
             else
             {
@@ -1446,7 +1446,7 @@ namespace UserInterface.Screens
         void BtnConnect_TouchTap(object sender, TouchEventArgs touchEvent)
         {
             SplashLogin login = new SplashLogin();
-            login.SnsType = CaptainPlanet.SocialManager.SNSType.FACEBOOK;
+            login.SnsType = CaptainPlanet.SocialManager.SNSType.Facebook;
             login.OnLoginEarlyStarted = OnLoginSuccess;
             login.OnLoginEarlyFailed = OnLoginEarlyFailed;
             login.StartLogin();
@@ -1550,7 +1550,7 @@ namespace UserInterface.Screens
             // CP_UPDATED_ELSE_UPDATE_NEEDED. That means blocked, maintenance, banned,
             // update-needed or any other status. The flag stays true only if the internet is also
             // reachable.
-            bool isPlayable = connectionStatus != CaptainPlanet.CaptainPlanet.ConnectionStatus.CP_PLAYABLE && connectionStatus != CaptainPlanet.CaptainPlanet.ConnectionStatus.CP_UPDATED_ELSE_UPDATE_NEEDED;
+            bool isPlayable = connectionStatus != CaptainPlanet.CaptainPlanet.ConnectionStatus.Success && connectionStatus != CaptainPlanet.CaptainPlanet.ConnectionStatus.Optional;
 
             if (isPlayable) isPlayable = await EasyOnlineComponent.IsInternetAvailable();
 
@@ -1565,26 +1565,26 @@ namespace UserInterface.Screens
 
             switch (connectionStatus)
             {
-                case CaptainPlanet.CaptainPlanet.ConnectionStatus.CP_BLOCKED:
+                case CaptainPlanet.CaptainPlanet.ConnectionStatus.IpBlocked:
                     PopupBuilder.ShowPriorityPopup(localization.FormatString("UI.IpBlocked"), (int)PopupBuilder.EPopupPriority.Blocked, false);
                     break;
 
-                case CaptainPlanet.CaptainPlanet.ConnectionStatus.CP_MAINTENANCE:
+                case CaptainPlanet.CaptainPlanet.ConnectionStatus.Maintenance:
                     PopupBuilder.ShowPriorityPopup(localization.FormatString("UI.Maintenance"), (int)PopupBuilder.EPopupPriority.Maintenace, false);
                     break;
 
-                case CaptainPlanet.CaptainPlanet.ConnectionStatus.CP_USER_BANNED:
+                case CaptainPlanet.CaptainPlanet.ConnectionStatus.Ban:
                     PopupBuilder.ShowBanPopup(banMessage);
                     break;
 
-                case CaptainPlanet.CaptainPlanet.ConnectionStatus.CP_UPDATE_NEEDED:
+                case CaptainPlanet.CaptainPlanet.ConnectionStatus.MandatoryUpdate:
                     PopupBuilder.ShowMandatoryUpdatePopup(localization.FormatString("UI.MandatoryUpdate")).FireAndForgetTask();
                     break;
 
                 // The optional-update popup is guarded by a static flag, so it is shown at most
                 // once per process. This holds even though both this switch and the end of
                 // StartSequence can raise it.
-                case CaptainPlanet.CaptainPlanet.ConnectionStatus.CP_UPDATED_ELSE_UPDATE_NEEDED:
+                case CaptainPlanet.CaptainPlanet.ConnectionStatus.Optional:
                     if(!optionalUpdateShown)
                     {
                         optionalUpdateShown = true;
@@ -1593,7 +1593,7 @@ namespace UserInterface.Screens
                     InitAccountConflict();
                     break;
 
-                case CaptainPlanet.CaptainPlanet.ConnectionStatus.CP_PLAYABLE:
+                case CaptainPlanet.CaptainPlanet.ConnectionStatus.Success:
                     InitAccountConflict();
                     break;
                 // Any status not listed falls back to the forced-online check. That check shows a

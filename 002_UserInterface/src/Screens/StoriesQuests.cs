@@ -811,7 +811,7 @@ namespace UserInterface.Screens
                         item.LocalToGlobal(new Vector2(item.iconSC.X, item.iconSC.Y));
 
                     Task showUpCurrencyFlyerTask = Root.Instance.ShowCurrencyFlyer(quest.QuestData.Reward,
-                        globalizedStartPoint, 0.8f, target: topbarSC.icon);
+                        globalizedStartPoint, 0.8f, overrideEndSlot: topbarSC.icon);
 
                     // Quests are matched by character, so each character has at most one row to
                     // replace.

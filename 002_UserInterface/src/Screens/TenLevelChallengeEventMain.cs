@@ -71,12 +71,12 @@ namespace UserInterface.Screens
         private Game.Components.TimeManager TimeManager => Root.GetGlobalComponent<Game.Components.TimeManager>();
         private TimeSpan RemainingTime =>
             TimeManager.GetRemainingServerTime(tenLevelChallengeEvent.EndTime);
-        private Game.Levels.LevelLine LevelLine => LevelManager.LevelLines[Game.Levels.LevelType.TenLevelChallengeEvent];
+        private Game.Levels.LevelLine LevelLine => LevelManager.LevelLines[Game.Levels.LevelType.LevelChallenge];
         /// <summary>
         /// The event counts as finished once the completed levels reach the available level count.
         /// For example, 10 of 10 means there is no next level.
         /// </summary>
-        private bool HasNextLevel => state.LevelsCompleted < LevelManager.AvailableLevelCount(Game.Levels.LevelType.TenLevelChallengeEvent);
+        private bool HasNextLevel => state.LevelsCompleted < LevelManager.AvailableLevelCount(Game.Levels.LevelType.LevelChallenge);
         /// <summary>
         /// The score the claimed keys are based on. It is the larger of the local score and the
         /// claimed token count, so a state score of 40 with 55 claimed tokens gives 55.
@@ -234,7 +234,7 @@ namespace UserInterface.Screens
         }
 
         private async void BtnInfo_TouchTap(object sender, TouchEventArgs touchEvent) {
-            using (this.BlockInput()) {
+            using (FlashTools.BlockInput(this)) {
                 await FlashTools.PushScreenWithBlurAsync(new TenLevelChallengeEventInfo(tenLevelChallengeEvent));
             }
         }
@@ -352,10 +352,10 @@ namespace UserInterface.Screens
         private async void BtnStart_TouchTap(object sender, TouchEventArgs touchEvent) {
             // When no event life is left, the out-of-tries screen is shown instead of loading a
             // level. Input stays blocked while either one is awaited.
-            var canPlay = Root.GetGlobalComponent<Game.Components.LifeManager>().CanPlay(Game.DataTables.CurrencyType.TenLevelChallengeEventLife);
-            using (this.BlockInput()) {
+            var canPlay = Root.GetGlobalComponent<Game.Components.LifeManager>().CanPlay(Game.DataTables.CurrencyType.LevelChallengeLife);
+            using (FlashTools.BlockInput(this)) {
                 if (canPlay) {
-                    await LevelManager.LoadNextLevel(Game.Levels.LevelType.TenLevelChallengeEvent);
+                    await LevelManager.LoadNextLevel(Game.Levels.LevelType.LevelChallenge);
                 }
                 else {
                     await FlashTools.PushScreenWithBlurAsync(new TenLevelChallengeOutOfTries());

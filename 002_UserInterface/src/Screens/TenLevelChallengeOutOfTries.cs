@@ -7,6 +7,7 @@ using Game.SocialEvents.ConcreteEvents.TenLevelChallengeEvent;
 using Game.SocialEvents.Rewarding;
 using Game.SocialEvents.Scoring;
 using Ixtarex.Aspects;
+using JetBrains.Annotations;
 using Ixtarex.Engine;
 using Ixtarex.Engine.UI.Animation;
 using Ixtarex.Engine.UI.Controls;

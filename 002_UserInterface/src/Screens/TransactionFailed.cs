@@ -12,6 +12,7 @@ using UserInterface.Screens;
 using Ixtarex.Util;
 using System.Collections.Generic;
 using Ixtarex.Aspects;
+using JetBrains.Annotations;
 
 namespace UserInterface.Screens
 {

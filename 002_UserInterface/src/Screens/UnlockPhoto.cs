@@ -11,6 +11,7 @@ using Ixtarex.Engine;
 using Ixtarex.Engine.UI.Flash.Display;
 using Ixtarex.Util;
 using UserInterface.Components;
+using static UserInterface.Screens.MainMenu;
 
 namespace UserInterface.Screens
 {
@@ -128,7 +129,7 @@ namespace UserInterface.Screens
 
 			if (nextStory != null)
 			{
-				Redirect(new NarrativeRedirection(new POIAndCustomization(nextStory)));
+				Redirect(new NarrativeRedirection(new POIAndCustomization(nextStory, 0)));
 			}
 			else
 			{

@@ -183,7 +183,7 @@ namespace UserInterface.Screens
 			{
 				timerEndTime = timeManager.GetRemainingServerTime(battlePassDataProvider.GetEventEndTime());
 			}
-			timer.Label = Root.Instance.Localization.FormatDuration(timerEndTime, showMaximumTimeUnits: 2);
+			timer.Label = Root.Instance.Localization.FormatDuration(timerEndTime, maxNumberOfUnits: 2);
 
 			// Stops ticking once the remaining time reaches zero. The label keeps the zero
 			// duration.

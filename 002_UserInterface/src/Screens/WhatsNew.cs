@@ -132,7 +132,7 @@ namespace UserInterface.Screens
 
         void SwipeAnimatePanel(bool toTheLeft)
         {
-            Root.GetGlobalComponent<Game.Tracking.GameTrackingComponent>().UiEvent(Game.Tracking.GameTrackingComponent.UiAction.WHATS_NEW_NEXT_SCREEN);  
+            Root.GetGlobalComponent<Game.Tracking.GameTrackingComponent>().UiEvent(Game.Tracking.GameTrackingComponent.UiAction.WHAT_S_NEW_SWIPE_TO_OTHER_PAGE);  
             // Input stays disabled until the incoming panel's tween completes, which blocks a
             // second tap or swipe from starting another slide change mid-animation.
             FlashTools.DisableUiInput();
@@ -168,7 +168,7 @@ namespace UserInterface.Screens
 
         void BtnClose_TouchTap(object sender, TouchEventArgs touchEvent)
         {
-            Root.GetGlobalComponent<Game.Tracking.GameTrackingComponent>().UiEvent(Game.Tracking.GameTrackingComponent.UiAction.WHATS_NEW_CLOSE);
+            Root.GetGlobalComponent<Game.Tracking.GameTrackingComponent>().UiEvent(Game.Tracking.GameTrackingComponent.UiAction.WHAT_S_NEW_CONTINUE);
             if (ContentEnd.HasAllCharacters())
             {
                 Root.Instance.MenuStack.Push(new ContentEnd());

@@ -228,7 +228,7 @@ namespace UserInterface.Tutorials
                 case Step.WaitForClosing:
                     // For PASS, the closing step needs a ready connection; without one the
                     // tutorial is cancelled instead of waiting for focus.
-                    if (Root.GetGlobalComponent<EasyOnlineComponent>().ConnectionStatus != EasyOnlineComponent.EConnectionStatus.READY
+                    if (Root.GetGlobalComponent<EasyOnlineComponent>().ConnectionStatus != EasyOnlineComponent.EConnectionStatus.ONLINE
                         && battlePassType == BattlePassType.PASS)
                     {
                         MayCancelTutorial();
@@ -378,7 +378,7 @@ namespace UserInterface.Tutorials
             // Only the PASS closing step reacts to a lost connection, the same rule as in
             // StartStep for WaitForClosing.
             if (CurrentStep == Step.WaitForClosing
-                && Root.GetGlobalComponent<EasyOnlineComponent>().ConnectionStatus != EasyOnlineComponent.EConnectionStatus.READY
+                && Root.GetGlobalComponent<EasyOnlineComponent>().ConnectionStatus != EasyOnlineComponent.EConnectionStatus.ONLINE
                 && battlePassType == BattlePassType.PASS)
             {
                 MayCancelTutorial();

@@ -9,10 +9,11 @@ using Game.Tracking;
 using Game.Tracking.DataClasses;
 using Ixtarex.Engine.UI.Controls;
 using Ixtarex.Engine.UI.Flash.Display;
+using Stage = Game.Scripts.Stages.Stage;
 using Ixtarex.Engine.UI.Layout;
 using UserInterface.MovieClips;
 using UserInterface.Screens;
-using UserInterface.Screens.Narrative;
+using static UserInterface.Screens.Narrative;
 using UserInterface.Utils;
 
 namespace UserInterface.Tutorials
@@ -113,8 +114,8 @@ namespace UserInterface.Tutorials
                 case Step.ShowTapOnBooster:
                     // The shuffle is made infinite for the rest of the tutorial, so the lesson
                     // does not use up the player's own boosters.
-                    UITutorialUtils.SetBoosterInfinite(BoosterType.SHUFFLE, BtnBoardRearrange, true);
-                    MovieClip tutorialHand = Tutorial.ShowTutorialHandOnMc(BtnBoardRearrange, hideOnHandTouch: true);
+                    UITutorialUtils.SetBoosterInfinite(BoosterType.BoosterRearrange, BtnBoardRearrange, true);
+                    MovieClip tutorialHand = Tutorial.ShowTutorialHandOnMc(BtnBoardRearrange);
                     // Mirroring and rotating points the hand at the button from the other side.
                     tutorialHand.ScaleX = -1;
                     tutorialHand.RotationZ = 45;
@@ -181,7 +182,7 @@ namespace UserInterface.Tutorials
                     tutorialHand = Tutorial.ShowTutorialHandOnMc(BtnBoardRearrange, 0f, true, true, false, null, false);
                     tutorialHand.Visible = false;
 
-                    speechBubble = Tutorial.ShowTutorialSpeechBubble("Tutorial.BoardRearrangeTuto_2", hasArrow: false);
+                    speechBubble = Tutorial.ShowTutorialSpeechBubble("Tutorial.BoardRearrangeTuto_2", arrowPosition: BubbleArrowPosition.none);
                     speechBubble.Y -= 200f;
                     // The step ends only when the player dismisses the reminder bubble.
                     Tutorial.OnTutorialSpeechBubbleHide += GoToNextStep;
@@ -262,8 +263,8 @@ namespace UserInterface.Tutorials
                     Root.GetGlobalComponent<EventManager>().OnMovesPurchased -= OnMovesPurchased;
                     // Infinite mode is switched off before the count is restored, so the button
                     // does not keep showing the tutorial's unlimited supply over the real value.
-                    UITutorialUtils.SetBoosterInfinite(BoosterType.SHUFFLE, BtnBoardRearrange, false);
-                    UITutorialUtils.RestoreBooster(BoosterType.SHUFFLE, initialBoardRearrangeCount);
+                    UITutorialUtils.SetBoosterInfinite(BoosterType.BoosterRearrange, BtnBoardRearrange, false);
+                    UITutorialUtils.RestoreBooster(BoosterType.BoosterRearrange, initialBoardRearrangeCount);
                     break;
                 case Step.LevelEndSequence:
                     Root.GetGlobalComponent<EventManager>().OnLevelFinished -=
@@ -276,7 +277,7 @@ namespace UserInterface.Tutorials
         {
             // Buying moves appears to reset the shuffle booster, so it is set infinite again here
             // to keep it usable for the rest of FreePlay.
-            UITutorialUtils.SetBoosterInfinite(BoosterType.SHUFFLE, BtnBoardRearrange, true);
+            UITutorialUtils.SetBoosterInfinite(BoosterType.BoosterRearrange, BtnBoardRearrange, true);
         }
 
         private void OnBoosterActivated()

@@ -11,10 +11,9 @@ using Game.Tracking;
 using Game.Tracking.DataClasses;
 using Ixtarex.Engine;
 using Ixtarex.Engine.UI.Flash.Display;
-using Ixtarex.Engine.UI.Flash.Events;
 using Ixtarex.Engine.UI.Layout;
 using UserInterface.Screens;
-using UserInterface.Screens.Narrative;
+using static UserInterface.Screens.Narrative;
 using UserInterface.Utils;
 using GameVector2 = Ixtarex.Engine.Vector2;
 using GameColor = Ixtarex.Engine.Color;
@@ -385,7 +384,7 @@ namespace UserInterface.Tutorials
 				.Where(targetTile => targetTile.GetComponent<TutorialAffectedTileComponent>()?.IsHighlightable ?? true));
 			// requireInput is false, so the bubble can close without a tap; its hide event is what
 			// advances the step.
-			var bubble = Tutorial.ShowTutorialSpeechBubble(textID, arrowPosition:BubbleArrowPosition.none, requireInput:false);
+			var bubble = Tutorial.ShowTutorialSpeechBubble(textID, arrowPosition:BubbleArrowPosition.none);
 			var ingameHud = Root.Instance.MenuStack.GetMenuByType(typeof(IngameHUD)) as IngameHUD;
 			bubble.Y = IngameHUD.UseOriginalSkillDisplay ? ingameHud.skillDisplayOriginal.Y - bubble.Height / 2 : ingameHud.skillDisplay.Y;
 			Tutorial.OnTutorialSpeechBubbleHide += GoToNextStep;
@@ -434,7 +433,7 @@ namespace UserInterface.Tutorials
 		{
 			// A critter that jumps while dead is re-armed for hits, so the hit handler can fire
 			// again for it.
-			if (critter.State == Critter.CritterState.Dead)
+			if (critter.State == Critter.CritterState.Death)
 			{
 				critter.OnCritterGotHit += BunnyGotHit;
 			}

@@ -1,7 +1,6 @@
 using Manhattan;
 using UserInterface.Screens;
 using Ixtarex.Engine.UI.Flash.Display;
-using Ixtarex.Engine.UI.Flash.Events;
 using Ixtarex.Engine.UI.Layout;
 using Game.Scripts.Events;
 using Game.Tracking;

@@ -6,7 +6,7 @@ using Manhattan;
 using UserInterface.Components;
 using UserInterface.MovieClips;
 using UserInterface.Screens;
-using UserInterface.Screens.Narrative;
+using static UserInterface.Screens.Narrative;
 using Game.Scripts;
 using Game.Characters;
 using Game.CharacterSkills;
@@ -77,7 +77,7 @@ namespace UserInterface.Tutorials
 						// Move the swipe hand down by its own height, for example from Y 200 to Y
 						// 320 for a hand 120 high.
 						arrowMc.Y += arrowMc.Height;
-						Tutorial.ShowTutorialSpeechBubble("Tutorial.CharacterSelect_1", null, VerticalAnchor.Bottom, speechBubblePosition: Tutorial.CharacterPosition.Hidden);
+						Tutorial.ShowTutorialSpeechBubble("Tutorial.CharacterSelect_1", null, VerticalAnchor.Bottom, characterPosition: Tutorial.CharacterPosition.Hidden);
 						CollectionController.OnValueChanged += CollectionControllerValueChanged;
 						Tracking.TutorialInteraction(new TutorialInteractionArgs()
 						{

@@ -2,12 +2,11 @@ using Manhattan;
 using UserInterface.Screens;
 using Ixtarex.Engine.UI.Flash;
 using Ixtarex.Engine.UI.Flash.Display;
-using Ixtarex.Engine.UI.Flash.Events;
 using Ixtarex.Engine.UI.Animation;
 using Ixtarex.Engine.UI.Layout;
 using System.Collections.Generic;
 using System.Linq;
-using UserInterface.Screens.Narrative;
+using static UserInterface.Screens.Narrative;
 using Game.Scripts.Events;
 using Game.Tracking;
 using Game.Tracking.DataClasses;
@@ -177,9 +176,9 @@ namespace UserInterface.Tutorials
 					hole.MouseEnabled = false;
 					Root.Instance.AddChild(hole);
 
-					Tutorial.ShowTutorialHandOnMc(hole, 0f, applyZAlways: false, preserveSpeed: false, performInputPulse: true, targetTile: tile);
+					Tutorial.ShowTutorialHandOnMc(hole, 0f, followableTile: tile);
 
-					Tutorial.ShowTutorialSpeechBubble("Tutorial.SkillTuto_1",speechBubblePosition:Tutorial.CharacterPosition.Hidden);
+					Tutorial.ShowTutorialSpeechBubble("Tutorial.SkillTuto_1",characterPosition:Tutorial.CharacterPosition.Hidden);
 					Tracking.TutorialInteraction(new TutorialInteractionArgs()
 					{
 						tutorialAction = GameTrackingComponent.TutorialAction.TutorialPopupShow,

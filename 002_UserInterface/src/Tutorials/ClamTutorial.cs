@@ -8,10 +8,10 @@ using Game.Tracking;
 using Game.Tracking.DataClasses;
 using Ixtarex.Engine;
 using Ixtarex.Engine.UI.Flash.Display;
-using Ixtarex.Engine.UI.Flash.Events;
+using Stage = Game.Scripts.Stages.Stage;
 using Ixtarex.Engine.UI.Layout;
 using UserInterface.Screens;
-using UserInterface.Screens.Narrative;
+using static UserInterface.Screens.Narrative;
 using UserInterface.Utils;
 using System.Collections.Generic;
 using System.Linq;
@@ -240,7 +240,7 @@ namespace UserInterface.Tutorials
             hole.MouseEnabled = false;
             Root.Instance.AddChild(hole);
             Tutorial.ShowTutorialHandOnMc(hole, 0f, false, false, true, targetTile);
-            var bubble = Tutorial.ShowTutorialSpeechBubble(textID, localizationParam: null, VerticalAnchor.Top, Tutorial.CharacterPosition.Hidden, idle: "idle");
+            var bubble = Tutorial.ShowTutorialSpeechBubble(textID, character: null, VerticalAnchor.Top, Tutorial.CharacterPosition.Hidden, characterPose: "idle");
 
             var ingameHUD = Root.Instance.MenuStack.GetMenuByType(typeof(IngameHUD)) as IngameHUD;
             // Puts the speech bubble level with whichever skill display the HUD is using.

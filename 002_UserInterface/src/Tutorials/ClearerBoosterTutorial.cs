@@ -10,13 +10,14 @@ using Game.Tracking.DataClasses;
 using Ixtarex.Engine;
 using Ixtarex.Engine.UI.Controls;
 using Ixtarex.Engine.UI.Flash.Display;
+using Stage = Game.Scripts.Stages.Stage;
 using Ixtarex.Engine.UI.Layout;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using UserInterface.MovieClips;
 using UserInterface.Screens;
-using UserInterface.Screens.Narrative;
+using static UserInterface.Screens.Narrative;
 using UserInterface.Utils;
 
 namespace UserInterface.Tutorials
@@ -141,7 +142,7 @@ namespace UserInterface.Tutorials
 
                         Tracking.TutorialInteraction(new TutorialInteractionArgs()
                         {
-                            tutorialAction = GameTrackingComponent.TutorialAction.CustomTutorialStarted,
+                            tutorialAction = GameTrackingComponent.TutorialAction.TUTORIAL_STARTED,
                             tutorialProgress = GetTapOnButtonTrackingProgress()
                         });
                         break;
@@ -181,7 +182,7 @@ namespace UserInterface.Tutorials
 
                         Tracking.TutorialInteraction(new TutorialInteractionArgs()
                         {
-                            tutorialAction = GameTrackingComponent.TutorialAction.CustomTutorialStarted,
+                            tutorialAction = GameTrackingComponent.TutorialAction.TUTORIAL_STARTED,
                             tutorialProgress = GetActivationTrackingProgress()
                         });
                         break;
@@ -209,7 +210,7 @@ namespace UserInterface.Tutorials
 
                         Tracking.TutorialInteraction(new TutorialInteractionArgs()
                         {
-                            tutorialAction = GameTrackingComponent.TutorialAction.CustomTutorialStarted,
+                            tutorialAction = GameTrackingComponent.TutorialAction.TUTORIAL_STARTED,
                             tutorialProgress = GetReminderTrackingProgress()
                         });
                         break;
@@ -273,7 +274,7 @@ namespace UserInterface.Tutorials
 
                         Tracking.TutorialInteraction(new TutorialInteractionArgs()
                         {
-                            tutorialAction = GameTrackingComponent.TutorialAction.CustomTutorialCompleted,
+                            tutorialAction = GameTrackingComponent.TutorialAction.TUTORIAL_COMPLETED,
                             tutorialProgress = GetTapOnButtonTrackingProgress()
                         });
                         break;
@@ -305,7 +306,7 @@ namespace UserInterface.Tutorials
 
                         Tracking.TutorialInteraction(new TutorialInteractionArgs()
                         {
-                            tutorialAction = GameTrackingComponent.TutorialAction.CustomTutorialCompleted,
+                            tutorialAction = GameTrackingComponent.TutorialAction.TUTORIAL_COMPLETED,
                             tutorialProgress = GetReminderTrackingProgress()
                         });
                         break;
@@ -340,7 +341,7 @@ namespace UserInterface.Tutorials
         {
             Tracking.TutorialInteraction(new TutorialInteractionArgs()
             {
-                tutorialAction = GameTrackingComponent.TutorialAction.CustomTutorialCompleted,
+                tutorialAction = GameTrackingComponent.TutorialAction.TUTORIAL_COMPLETED,
                 tutorialProgress = GetActivationTrackingProgress()
             });
 

@@ -22,7 +22,7 @@ namespace UserInterface.Tutorials
         /// Null when there is no menu stack. A missing IngameHUD is not guarded here.
         /// </summary>
         public override ButtonActivateBooster BtnBooster => Root.Instance.MenuStack?.GetMenuByType<IngameHUD>().btnColumnClearer;
-        public override BoosterType BoosterType => BoosterType.ColumnClearer;
+        public override BoosterType BoosterType => BoosterType.BoosterColumnClearer;
 
         /// <summary>
         /// Register and Unregister must list the same handlers, otherwise a subscription outlives

@@ -119,7 +119,7 @@ namespace UserInterface.Tutorials
                     Tutorial.ShowTutorialSpeechBubble("Tutorial.Customization_1");
                     Tracking.TutorialInteraction(new Game.Tracking.DataClasses.TutorialInteractionArgs()
                     {
-                        tutorialAction = Game.Tracking.GameTrackingComponent.TutorialAction.Started,
+                        tutorialAction = Game.Tracking.GameTrackingComponent.TutorialAction.TUTORIAL_STARTED,
                         tutorialProgress = Game.Tracking.GameTrackingComponent.TutorialProgress.Iap_1
                     });
 
@@ -149,10 +149,10 @@ namespace UserInterface.Tutorials
                     // button still shows the right currency.
                     btnBuy.SetPrice(new Game.Store.Price(btnBuyStoreItem.Price.Currency, 0));
 
-                    Tutorial.ShowTutorialSpeechBubble("Tutorial.Customization_2", verticalAnchor: Ixtarex.Engine.UI.Layout.VerticalAnchor.center);
+                    Tutorial.ShowTutorialSpeechBubble("Tutorial.Customization_2", alignPosition: Ixtarex.Engine.UI.Layout.VerticalAnchor.center);
                     Tracking.TutorialInteraction(new Game.Tracking.DataClasses.TutorialInteractionArgs()
                     {
-                        tutorialAction = Game.Tracking.GameTrackingComponent.TutorialAction.Started,
+                        tutorialAction = Game.Tracking.GameTrackingComponent.TutorialAction.TUTORIAL_STARTED,
                         tutorialProgress = Game.Tracking.GameTrackingComponent.TutorialProgress.IapAfterPurchase_1
                     });
 
@@ -175,7 +175,7 @@ namespace UserInterface.Tutorials
 
                     Tracking.TutorialInteraction(new Game.Tracking.DataClasses.TutorialInteractionArgs()
                     {
-                        tutorialAction = Game.Tracking.GameTrackingComponent.TutorialAction.Started,
+                        tutorialAction = Game.Tracking.GameTrackingComponent.TutorialAction.TUTORIAL_STARTED,
                         tutorialProgress = Game.Tracking.GameTrackingComponent.TutorialProgress.IapAfterPurchase_2
                     });
 
@@ -238,7 +238,7 @@ namespace UserInterface.Tutorials
 
                     Tracking.TutorialInteraction(new Game.Tracking.DataClasses.TutorialInteractionArgs()
                     {
-                        tutorialAction = Game.Tracking.GameTrackingComponent.TutorialAction.Complete,
+                        tutorialAction = Game.Tracking.GameTrackingComponent.TutorialAction.TUTORIAL_COMPLETED,
                         tutorialProgress = Game.Tracking.GameTrackingComponent.TutorialProgress.Iap_1,
                     });
 
@@ -256,7 +256,7 @@ namespace UserInterface.Tutorials
 
                     Tracking.TutorialInteraction(new Game.Tracking.DataClasses.TutorialInteractionArgs()
                     {
-                        tutorialAction = Game.Tracking.GameTrackingComponent.TutorialAction.Complete,
+                        tutorialAction = Game.Tracking.GameTrackingComponent.TutorialAction.TUTORIAL_COMPLETED,
                         tutorialProgress = Game.Tracking.GameTrackingComponent.TutorialProgress.IapAfterPurchase_1,
                     });
 
@@ -275,7 +275,7 @@ namespace UserInterface.Tutorials
 
                     Tracking.TutorialInteraction(new Game.Tracking.DataClasses.TutorialInteractionArgs()
                     {
-                        tutorialAction = Game.Tracking.GameTrackingComponent.TutorialAction.Complete,
+                        tutorialAction = Game.Tracking.GameTrackingComponent.TutorialAction.TUTORIAL_COMPLETED,
                         tutorialProgress = Game.Tracking.GameTrackingComponent.TutorialProgress.IapAfterPurchase_2
                     });
 

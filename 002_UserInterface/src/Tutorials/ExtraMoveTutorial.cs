@@ -10,13 +10,12 @@ using Game.Scripts.TapLogic;
 using Game.Tracking.DataClasses;
 using Ixtarex.Engine;
 using Ixtarex.Engine.UI.Controls;
-using Ixtarex.Engine.UI.Flash.Events;
 using Ixtarex.Engine.UI.Layout;
 using Object = System.Object;
 using static Game.DataTables.TutorialDataExtensions;
 using Vector2 = Ixtarex.Engine.Vector2;
 using UserInterface.Screens;
-using UserInterface.Screens.Narrative;
+using static UserInterface.Screens.Narrative;
 using UserInterface.Utils;
 using Ixtarex.Util;
 using static Game.Tracking.GameTrackingComponent;
@@ -197,14 +196,14 @@ namespace UserInterface.Tutorials {
 
 			var ingameHud = Root.Instance.MenuStack.GetMenuByType(typeof(IngameHUD)) as IngameHUD;
 			if (tapOnMoves) {
-				Tutorial.ShowTutorialHandOnMc(ingameHud.textMovesTitle, fingerStartDelay: 0.0f, flipHand: true, useAdditionalAnimation: false, highlightTile: false);
+				Tutorial.ShowTutorialHandOnMc(ingameHud.textMovesTitle);
 			}
 			else {
 				var tile = pointer?.FirstOrDefault() ?? pointer.First();
 				hole = UITutorialUtils.CreateHoleSprite(Root.Instance.WorldToLocal(tile.GameObject.WorldPosition), 75);
 				hole.MouseEnabled = false;
 				Root.Instance.AddChild(hole);
-				Tutorial.ShowTutorialHandOnMc(hole, fingerStartDelay: 0.0f, flipHand: true, useAdditionalAnimation: false, highlightTile: false, tile: tile);
+				Tutorial.ShowTutorialHandOnMc(hole, followableTile: tile);
 			}
 			var bubble = Tutorial.ShowTutorialSpeechBubble(textID, null, VerticalAnchor.Bottom, Tutorial.CharacterPosition.Hidden, "idle", false, BubbleArrowPosition.none, false, "", null);
 			// Here the offset is three quarters of the bubble height, so a 200-unit bubble drops

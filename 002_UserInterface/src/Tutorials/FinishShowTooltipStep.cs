@@ -6,7 +6,6 @@ using Game.Tracking.DataClasses;
 using Ixtarex.Aspects;
 using Ixtarex.Engine;
 using Ixtarex.Engine.UI.Flash.Display;
-using Ixtarex.Engine.UI.Flash.Events;
 using Ixtarex.Engine.UI.Layout;
 using UserInterface.Screens;
 using UserInterface.Utils;

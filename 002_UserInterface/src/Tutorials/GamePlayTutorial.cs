@@ -16,7 +16,6 @@ using Ixtarex.Engine;
 using Ixtarex.Engine.UI.Animation;
 using Ixtarex.Engine.UI.Controls;
 using Ixtarex.Engine.UI.Flash.Display;
-using Ixtarex.Engine.UI.Flash.Events;
 using Ixtarex.Engine.UI.Layout;
 using Ixtarex.Util;
 using System;
@@ -28,7 +27,7 @@ using Game.Tracking;
 using Game.Tracking.DataClasses;
 using UserInterface.MovieClips;
 using UserInterface.Screens;
-using UserInterface.Screens.Narrative;
+using static UserInterface.Screens.Narrative;
 using UserInterface.Utils;
 
 namespace UserInterface.Tutorials
@@ -284,7 +283,7 @@ namespace UserInterface.Tutorials
                 var interactionType = inputMan.WCP_GetInteractionType();
                 // On Windows PC with a touchpad interaction, a different text key is used for the
                 // tap prompt.
-                if (PlatformInfo.CurrentPlatform == PlatformInfo.PlatformType.WindowsPC &&
+                if (PlatformInfo.CurrentPlatform == PlatformInfo.PlatformType.Win32 &&
                     (interactionType == InputManager.WCPInteraction.TOUCHPAD4F ||
                      interactionType == InputManager.WCPInteraction.TOUCHPAD4T))
                 {

@@ -11,11 +11,10 @@ using Ixtarex.Engine.UI.Controls;
 using Ixtarex.Engine.UI.Layout;
 using Ixtarex.Engine.UI.Animation;
 using Ixtarex.Engine.UI.Flash.Display;
-using Ixtarex.Engine.UI.Flash.Events;
 using Ixtarex.Engine.UI.Flash.Geom;
 
 using UserInterface.Screens;
-using UserInterface.Screens.Narrative;
+using static UserInterface.Screens.Narrative;
 
 using UserInterface.MovieClips;
 using UserInterface.Utils;
@@ -81,7 +80,7 @@ namespace UserInterface.Tutorials
 
                             Tutorial.ShowTutorialSpeechBubble(
                                 "Tutorial.GoldTuto_1",
-                                vAnchor: VerticalAnchor.Bottom);
+                                alignPosition: VerticalAnchor.Bottom);
 
 
                             Tutorial.OnTutorialSpeechBubbleHide += GoToNextStep;
@@ -108,7 +107,7 @@ namespace UserInterface.Tutorials
                     hand.Y += 50;
                     Tutorial.ShowTutorialSpeechBubble(
                         "Tutorial.GoldTuto_2",
-                        vAnchor: VerticalAnchor.Hide);
+                        alignPosition: VerticalAnchor.Hide);
 
                     Tutorial.OnTutorialSpeechBubbleHide += GoToNextStep;
                     Tracking.TutorialInteraction(new TutorialInteractionArgs()

@@ -14,11 +14,10 @@ using Ixtarex.Engine.UI.Controls;
 using Ixtarex.Engine.UI.Layout;
 using Ixtarex.Engine.UI.Animation;
 using Ixtarex.Engine.UI.Flash.Display;
-using Ixtarex.Engine.UI.Flash.Events;
 using Ixtarex.Engine.UI.Flash.Geom;
 
 using UserInterface.Screens;
-using UserInterface.Screens.Narrative;
+using static UserInterface.Screens.Narrative;
 
 using UserInterface.MovieClips;
 using UserInterface.Utils;
@@ -73,7 +72,7 @@ namespace UserInterface.Tutorials
                     break;
 
                 case Step.ShowTapOnHammer:
-                    UITutorialUtils.SetBoosterInfinite(BoosterType.Hammer, BtnHammer, true);
+                    UITutorialUtils.SetBoosterInfinite(BoosterType.BoosterHammer, BtnHammer, true);
                     hand = Tutorial.ShowTutorialHandOnMc(BtnHammer, 0f, true, true, true);
                     // Mirrors the hand horizontally and tilts it 45 degrees so it points at the
                     // button from the other side.
@@ -138,7 +137,7 @@ namespace UserInterface.Tutorials
         {
             // Buying moves makes the hammer infinite again. These purchases can happen only during
             // FreePlay, while this handler is attached.
-            UITutorialUtils.SetBoosterInfinite(BoosterType.Hammer, BtnHammer, true);
+            UITutorialUtils.SetBoosterInfinite(BoosterType.BoosterHammer, BtnHammer, true);
         }
 
         protected override void OnStart()
@@ -212,8 +211,8 @@ namespace UserInterface.Tutorials
 
                     // Infinite mode is switched off before the saved count is restored, so the
                     // restored value is the one that remains.
-                    UITutorialUtils.SetBoosterInfinite(BoosterType.Hammer, BtnHammer, false);
-                    UITutorialUtils.RestoreBooster(BoosterType.Hammer, initialHammerCount);
+                    UITutorialUtils.SetBoosterInfinite(BoosterType.BoosterHammer, BtnHammer, false);
+                    UITutorialUtils.RestoreBooster(BoosterType.BoosterHammer, initialHammerCount);
                     break;
 
                 case Step.LevelEndSequence:

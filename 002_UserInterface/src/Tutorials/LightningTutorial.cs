@@ -13,7 +13,7 @@ using Ixtarex.Engine.UI.Controls;
 using Ixtarex.Engine.UI.Flash.Display;
 using Ixtarex.Engine.UI.Layout;
 using UserInterface.Screens;
-using UserInterface.Screens.Narrative;
+using static UserInterface.Screens.Narrative;
 using UserInterface.Utils;
 using Component = Ixtarex.Engine.Component;
 
@@ -94,7 +94,7 @@ namespace UserInterface.Tutorials
                     
                     Tracking.TutorialInteraction(new TutorialInteractionArgs
                     {
-                        tutorialAction = GameTrackingComponent.TutorialAction.STARTED,
+                        tutorialAction = GameTrackingComponent.TutorialAction.TUTORIAL_STARTED,
                         tutorialProgress = GameTrackingComponent.TutorialProgress.TUTORIAL_COLLECT_LIGHTNING
                     });
                     
@@ -113,7 +113,7 @@ namespace UserInterface.Tutorials
                     
                     Tracking.TutorialInteraction(new TutorialInteractionArgs
                     {
-                        tutorialAction = GameTrackingComponent.TutorialAction.STARTED,
+                        tutorialAction = GameTrackingComponent.TutorialAction.TUTORIAL_STARTED,
                         tutorialProgress = GameTrackingComponent.TutorialProgress.TUTORIAL_COLLECT_CROSS_LIGHTNING
                     });
                     
@@ -159,7 +159,7 @@ namespace UserInterface.Tutorials
                     
                     Tracking.TutorialInteraction(new TutorialInteractionArgs
                     {
-                        tutorialAction = GameTrackingComponent.TutorialAction.ENDED,
+                        tutorialAction = GameTrackingComponent.TutorialAction.TUTORIAL_COMPLETED,
                         tutorialProgress = GameTrackingComponent.TutorialProgress.TUTORIAL_COLLECT_LIGHTNING
                     });
                     
@@ -169,7 +169,7 @@ namespace UserInterface.Tutorials
                     
                     Tracking.TutorialInteraction(new TutorialInteractionArgs
                     {
-                        tutorialAction = GameTrackingComponent.TutorialAction.ENDED,
+                        tutorialAction = GameTrackingComponent.TutorialAction.TUTORIAL_COMPLETED,
                         tutorialProgress = GameTrackingComponent.TutorialProgress.TUTORIAL_COLLECT_CROSS_LIGHTNING
                     });
                     
@@ -218,7 +218,7 @@ namespace UserInterface.Tutorials
                 // least one there.
                 Tile firstTile = tiles.First();
                 // Taps are confined to the highlighted tiles until FinishStep clears the limit.
-                tapLogic.LimitTapToTiles = new HashSet<Tile>(tiles);
+                tapLogic.LimitTapToTiles = new System.Collections.Generic.HashSet<Tile>(tiles);
                 
                 Vector2 localPoint = Root.Instance.WorldToLocal(firstTile.GameObject.WorldPosition);
                 // Hole radius in local UI units around the first tile, where the hand points.

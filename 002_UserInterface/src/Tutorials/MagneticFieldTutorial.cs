@@ -91,7 +91,7 @@ namespace UserInterface.Tutorials
 
                     Tracking.TutorialInteraction(new TutorialInteractionArgs
                     {
-                        tutorialAction = GameTrackingComponent.TutorialAction.STARTED,
+                        tutorialAction = GameTrackingComponent.TutorialAction.TUTORIAL_STARTED,
                         tutorialProgress = GameTrackingComponent.TutorialProgress.TUTORIAL_COLLECT_MAGNETIC_ONE
                     });
                     
@@ -102,7 +102,7 @@ namespace UserInterface.Tutorials
 
                     Tracking.TutorialInteraction(new TutorialInteractionArgs
                     {
-                        tutorialAction = GameTrackingComponent.TutorialAction.STARTED,
+                        tutorialAction = GameTrackingComponent.TutorialAction.TUTORIAL_STARTED,
                         tutorialProgress = GameTrackingComponent.TutorialProgress.TUTORIAL_COLLECT_MAGNETIC_TWO
                     });
                     
@@ -145,7 +145,7 @@ namespace UserInterface.Tutorials
 
                     Tracking.TutorialInteraction(new TutorialInteractionArgs
                     {
-                        tutorialAction = GameTrackingComponent.TutorialAction.ENDED,
+                        tutorialAction = GameTrackingComponent.TutorialAction.TUTORIAL_COMPLETED,
                         tutorialProgress = GameTrackingComponent.TutorialProgress.TUTORIAL_COLLECT_MAGNETIC_ONE
                     });
                     
@@ -156,7 +156,7 @@ namespace UserInterface.Tutorials
 
                     Tracking.TutorialInteraction(new TutorialInteractionArgs
                     {
-                        tutorialAction = GameTrackingComponent.TutorialAction.ENDED,
+                        tutorialAction = GameTrackingComponent.TutorialAction.TUTORIAL_COMPLETED,
                         tutorialProgress = GameTrackingComponent.TutorialProgress.TUTORIAL_COLLECT_MAGNETIC_TWO
                     });
                     

@@ -168,7 +168,7 @@ namespace UserInterface.Tutorials
         {
             // Loops again only while tiles exist for the next tooltip number; e.g. after tooltip 2
             // it checks for tiles of step 3, and with none it falls through to FreePlay.
-            if (this.StepTileFinder.HasAnyTile(this.currentTooltip + 1))
+            if (StepTileFinder.HasAnyTile(this.currentTooltip + 1))
             {
                 GoToStep(Step.StepLoopStart);
             }

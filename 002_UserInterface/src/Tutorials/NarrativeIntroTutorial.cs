@@ -114,7 +114,7 @@ namespace UserInterface.Tutorials
 
         private void OnNarrativeStep(Game.DataTables.NarrativeStep narrativeStep)
         {
-            if (narrativeStep.Type == Game.DataTables.NarrativeStepType.ActionButton)
+            if (narrativeStep.Type == Game.DataTables.NarrativeStepType.ActionPrompt)
             {
                 this.Tracking.TutorialInteraction(new TutorialInteractionArgs
                 {

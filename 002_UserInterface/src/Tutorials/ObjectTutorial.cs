@@ -5,7 +5,7 @@ using Ixtarex.Collections;
 using Ixtarex.Engine;
 using Ixtarex.Engine.UI.Controls;
 using Ixtarex.Engine.UI.Flash.Display;
-using Ixtarex.Engine.UI.Flash.Events;
+using Stage = Game.Scripts.Stages.Stage;
 using Ixtarex.Engine.UI.Layout;
 using Game;
 using Narrative = Game.Narrative;
@@ -18,7 +18,7 @@ using Game.Scripts.Stages;
 using Game.Tracking;
 using Game.Tracking.DataClasses;
 using UserInterface.Screens;
-using UserInterface.Screens.Narrative;
+using static UserInterface.Screens.Narrative;
 using UserInterface.Utils;
 
 namespace UserInterface.Tutorials
@@ -100,7 +100,7 @@ namespace UserInterface.Tutorials
 
                 case Step.ShowTooltip:
                     ShowTooltipAndHighlightTiles();
-                    Tracking.TutorialInteraction(new TutorialInteractionArgs { tutorialAction = GameTrackingComponent.TutorialAction.Started, tutorialProgress = UITutorialUtils.GetTrackingTutorialProgressByType(TutorialType) });
+                    Tracking.TutorialInteraction(new TutorialInteractionArgs { tutorialAction = GameTrackingComponent.TutorialAction.TUTORIAL_STARTED, tutorialProgress = UITutorialUtils.GetTrackingTutorialProgressByType(TutorialType) });
                     break;
 
                 case Step.FreePlay:
@@ -157,7 +157,7 @@ namespace UserInterface.Tutorials
 
                     CanGenerateBoosters = true;
                     PauseEnabled = true;
-                    Tracking.TutorialInteraction(new TutorialInteractionArgs { tutorialAction = GameTrackingComponent.TutorialAction.Finished, tutorialProgress = UITutorialUtils.GetTrackingTutorialProgressByType(TutorialType) });
+                    Tracking.TutorialInteraction(new TutorialInteractionArgs { tutorialAction = GameTrackingComponent.TutorialAction.TUTORIAL_COMPLETED, tutorialProgress = UITutorialUtils.GetTrackingTutorialProgressByType(TutorialType) });
                     break;
 
                 case Step.FreePlay:
@@ -180,12 +180,12 @@ namespace UserInterface.Tutorials
             Control speechBubble = null;
             if (ForceTap)
             {
-                speechBubble = Tutorial.ShowTutorialSpeechBubble(UITutorialUtils.GetSpeechBubbleTextId(TutorialType), anchor: VerticalAnchor.Above, characterPos: Tutorial.CharacterPosition.Hidden, characterName: "idle", yesBtn: true, arrowPosition: BubbleArrowPosition.none);
+                speechBubble = Tutorial.ShowTutorialSpeechBubble(UITutorialUtils.GetSpeechBubbleTextId(TutorialType), alignPosition: VerticalAnchor.Above, characterPosition: Tutorial.CharacterPosition.Hidden, characterPose: "idle", arrowPosition: BubbleArrowPosition.none);
                 Root.GetGlobalComponent<EventManager>().OnClusterCollected += GoToNextStep;
             }
             else
             {
-                speechBubble = Tutorial.ShowTutorialSpeechBubble(UITutorialUtils.GetSpeechBubbleTextId(TutorialType), anchor: VerticalAnchor.Above, characterPos: Tutorial.CharacterPosition.Hidden, characterName: "idle", yesBtn: false, arrowPosition: BubbleArrowPosition.none);
+                speechBubble = Tutorial.ShowTutorialSpeechBubble(UITutorialUtils.GetSpeechBubbleTextId(TutorialType), alignPosition: VerticalAnchor.Above, characterPosition: Tutorial.CharacterPosition.Hidden, characterPose: "idle", arrowPosition: BubbleArrowPosition.none);
                 Tutorial.OnTutorialSpeechBubbleHide += GoToNextStep;
             }
 

@@ -3,7 +3,6 @@ using System.Threading;
 using Ixtarex.Engine;
 using Ixtarex.Engine.UI.Controls;
 using Ixtarex.Engine.UI.Flash.Display;
-using Ixtarex.Engine.UI.Flash.Events;
 using Ixtarex.Engine.UI.Layout;
 using Game;
 using Narrative = Game.Narrative;
@@ -15,7 +14,7 @@ using Game.Scripts;
 using Game.Scripts.Events;
 using Game.Tracking.DataClasses;
 using UserInterface.Screens;
-using UserInterface.Screens.Narrative;
+using static UserInterface.Screens.Narrative;
 
 namespace UserInterface.Tutorials
 {
@@ -64,7 +63,7 @@ namespace UserInterface.Tutorials
                 case Step.ShowTapOnPhotoWall:
                     // The hand is turned 45 degrees and moved 40 right and 80 up from its aligned
                     // position.
-                    var mcTop = Tutorial.ShowTutorialHandOnMc(mc: mainMenu.btnPhotoWall, align: true, topLayer: true);
+                    var mcTop = Tutorial.ShowTutorialHandOnMc(mc: mainMenu.btnPhotoWall);
                     mcTop.RotationZ = -45f;
                     mcTop.X = mcTop.X + 40f;
                     mcTop.Y = mcTop.Y - 80f;
@@ -90,9 +89,9 @@ namespace UserInterface.Tutorials
                     // The hand goes to the first story with a photo path. The sign of the returned
                     // value decides whether the bubble sits below or above it.
                     var indexDiff = photoWall.ShowTutorialHandOnFirstStory(s => !string.IsNullOrEmpty(s.PhotoPath), default(Vector2), false, new Range<int>(-1, 1), cancellationTokenSource.Token);
-                    var speechBubble = Tutorial.ShowTutorialSpeechBubble("Tutorial.PhotoWall_1", anchor: indexDiff >= 0 ? VerticalAnchor.Below : VerticalAnchor.Above, characterPos: Tutorial.CharacterPosition.Hidden, characterName: "idle", yesBtn: false, arrowPosition: BubbleArrowPosition.left);
+                    var speechBubble = Tutorial.ShowTutorialSpeechBubble("Tutorial.PhotoWall_1", alignPosition: indexDiff >= 0 ? VerticalAnchor.Below : VerticalAnchor.Above, characterPosition: Tutorial.CharacterPosition.Hidden, characterPose: "idle", arrowPosition: BubbleArrowPosition.left);
                     Tutorial.OnTutorialSpeechBubbleHide += GoToNextStep;
-                    Tracking.TutorialInteraction(new TutorialInteractionArgs { tutorialAction = GameTrackingComponent.TutorialAction.Started, tutorialProgress = GameTrackingComponent.TutorialProgress.PhotoWall1 });
+                    Tracking.TutorialInteraction(new TutorialInteractionArgs { tutorialAction = GameTrackingComponent.TutorialAction.TUTORIAL_STARTED, tutorialProgress = GameTrackingComponent.TutorialProgress.PhotoWall1 });
                     break;
 
                 case Step.WaitForTapYourReward:
@@ -100,9 +99,9 @@ namespace UserInterface.Tutorials
                     cancellationTokenSource.Cancel();
                     cancellationTokenSource = new CancellationTokenSource();
                     photoWall.ShowTutorialHandOnFirstEntry(e => e.IsReward, default(Vector2), cancellationTokenSource.Token);
-                    Tutorial.ShowTutorialSpeechBubble("Tutorial.PhotoWall_2", anchor: VerticalAnchor.Above, characterPos: Tutorial.CharacterPosition.Hidden, characterName: "idle", yesBtn: false, arrowPosition: BubbleArrowPosition.left);
+                    Tutorial.ShowTutorialSpeechBubble("Tutorial.PhotoWall_2", alignPosition: VerticalAnchor.Above, characterPosition: Tutorial.CharacterPosition.Hidden, characterPose: "idle", arrowPosition: BubbleArrowPosition.left);
                     Tutorial.OnTutorialSpeechBubbleHide += GoToNextStep;
-                    Tracking.TutorialInteraction(new TutorialInteractionArgs { tutorialAction = GameTrackingComponent.TutorialAction.Started, tutorialProgress = GameTrackingComponent.TutorialProgress.PhotoWall2 });
+                    Tracking.TutorialInteraction(new TutorialInteractionArgs { tutorialAction = GameTrackingComponent.TutorialAction.TUTORIAL_STARTED, tutorialProgress = GameTrackingComponent.TutorialProgress.PhotoWall2 });
                     break;
 
                 case Step.ShowTapOnNextStory:
@@ -115,8 +114,8 @@ namespace UserInterface.Tutorials
                     {
                         var numPositionsFromTop = photoWall.ShowTutorialHandOnFirstStory(s => s.IsInProgress, default(Vector2), true, new Range<int>(-1, 1), cancellationTokenSource.Token);
                         photoWall.OnClose += GoToNextStep;
-                        Tutorial.ShowTutorialSpeechBubble("Tutorial.PhotoWall_3", anchor: numPositionsFromTop >= 0 ? VerticalAnchor.Below : VerticalAnchor.Above, characterPos: Tutorial.CharacterPosition.Hidden, characterName: "idle", yesBtn: true, arrowPosition: BubbleArrowPosition.left);
-                        Tracking.TutorialInteraction(new TutorialInteractionArgs { tutorialAction = GameTrackingComponent.TutorialAction.Started, tutorialProgress = GameTrackingComponent.TutorialProgress.PhotoWall3 });
+                        Tutorial.ShowTutorialSpeechBubble("Tutorial.PhotoWall_3", alignPosition: numPositionsFromTop >= 0 ? VerticalAnchor.Below : VerticalAnchor.Above, characterPosition: Tutorial.CharacterPosition.Hidden, characterPose: "idle", arrowPosition: BubbleArrowPosition.left);
+                        Tracking.TutorialInteraction(new TutorialInteractionArgs { tutorialAction = GameTrackingComponent.TutorialAction.TUTORIAL_STARTED, tutorialProgress = GameTrackingComponent.TutorialProgress.PhotoWall3 });
                     }
                     else
                     {
@@ -153,7 +152,7 @@ namespace UserInterface.Tutorials
                     Tutorial.HideTutorialSpeechBubble();
                     photoWall.HideTutorialHand();
                     Tutorial.OnTutorialSpeechBubbleHide -= GoToNextStep;
-                    Tracking.TutorialInteraction(new TutorialInteractionArgs { tutorialAction = GameTrackingComponent.TutorialAction.Finished, tutorialProgress = GameTrackingComponent.TutorialProgress.PhotoWall1 });
+                    Tracking.TutorialInteraction(new TutorialInteractionArgs { tutorialAction = GameTrackingComponent.TutorialAction.TUTORIAL_COMPLETED, tutorialProgress = GameTrackingComponent.TutorialProgress.PhotoWall1 });
                     break;
 
                 case Step.WaitForTapYourReward:
@@ -163,7 +162,7 @@ namespace UserInterface.Tutorials
                     Tutorial.HideTutorialSpeechBubble();
                     photoWall.HideTutorialHand();
                     Tutorial.OnTutorialSpeechBubbleHide -= GoToNextStep;
-                    Tracking.TutorialInteraction(new TutorialInteractionArgs { tutorialAction = GameTrackingComponent.TutorialAction.Finished, tutorialProgress = GameTrackingComponent.TutorialProgress.PhotoWall2 });
+                    Tracking.TutorialInteraction(new TutorialInteractionArgs { tutorialAction = GameTrackingComponent.TutorialAction.TUTORIAL_COMPLETED, tutorialProgress = GameTrackingComponent.TutorialProgress.PhotoWall2 });
                     break;
 
                 case Step.ShowTapOnNextStory:
@@ -173,7 +172,7 @@ namespace UserInterface.Tutorials
                     Tutorial.HideTutorialSpeechBubble();
                     photoWall.HideTutorialHand();
                     photoWall.OnClose -= GoToNextStep;
-                    Tracking.TutorialInteraction(new TutorialInteractionArgs { tutorialAction = GameTrackingComponent.TutorialAction.Finished, tutorialProgress = GameTrackingComponent.TutorialProgress.PhotoWall3 });
+                    Tracking.TutorialInteraction(new TutorialInteractionArgs { tutorialAction = GameTrackingComponent.TutorialAction.TUTORIAL_COMPLETED, tutorialProgress = GameTrackingComponent.TutorialProgress.PhotoWall3 });
                     break;
             }
         }

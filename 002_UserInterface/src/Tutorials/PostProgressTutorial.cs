@@ -1,8 +1,6 @@
-#if GLOFT_CANDYDOMINOHD
 using UserInterface.Screens;
 using Game.Scripts.Events;
 using Ixtarex.Engine;
-using Ixtarex.Engine.Assets;
 using Ixtarex.Engine.UI;
 using Ixtarex.Engine.UI.Animation;
 using Ixtarex.Engine.UI.Animation.Easing;
@@ -65,7 +63,7 @@ namespace UserInterface.Tutorials
             switch (step)
             {
                 case Step.WaitForStart:
-                    Tracking.TutorialInteraction(new TutorialInteractionArgs() { tutorialAction = GameTrackingComponent.TutorialAction.Start, tutorialProgress = GameTrackingComponent.TutorialProgress.PostProgressTutorial });
+                    Tracking.TutorialInteraction(new TutorialInteractionArgs() { tutorialAction = GameTrackingComponent.TutorialAction.TUTORIAL_STARTED, tutorialProgress = GameTrackingComponent.TutorialProgress.PostProgressTutorial });
                     if (Root.Instance.MenuStack.Top is MainMenu)
                     {
                         mainMenu = Root.Instance.MenuStack.Top as MainMenu;
@@ -92,7 +90,7 @@ namespace UserInterface.Tutorials
                         tutorialHandMC.RotationZ = 70f;
                         Root.Instance.Stage.TouchTap += GoToNextStep;
                     });
-                    Tracking.TutorialInteraction(new TutorialInteractionArgs() { tutorialAction = GameTrackingComponent.TutorialAction.Start, tutorialProgress = GameTrackingComponent.TutorialProgress.PostProgressTutorial_StartButton });
+                    Tracking.TutorialInteraction(new TutorialInteractionArgs() { tutorialAction = GameTrackingComponent.TutorialAction.TUTORIAL_STARTED, tutorialProgress = GameTrackingComponent.TutorialProgress.PostProgressTutorial_StartButton });
                     break;
             }
         }
@@ -102,7 +100,7 @@ namespace UserInterface.Tutorials
             switch (step)
             {
                 case Step.WaitForStart:
-                    Tracking.TutorialInteraction(new TutorialInteractionArgs() { tutorialAction = GameTrackingComponent.TutorialAction.End, tutorialProgress = GameTrackingComponent.TutorialProgress.PostProgressTutorial });
+                    Tracking.TutorialInteraction(new TutorialInteractionArgs() { tutorialAction = GameTrackingComponent.TutorialAction.TUTORIAL_COMPLETED, tutorialProgress = GameTrackingComponent.TutorialProgress.PostProgressTutorial });
                     break;
                 case Step.WaitForStartButton:
                     EventManager eventManager = Root.GetGlobalComponent<EventManager>();
@@ -111,7 +109,7 @@ namespace UserInterface.Tutorials
                 case Step.ShowTapOnStartButton:
                     Tutorial.HideTutorialHand();
                     Root.Instance.Stage.TouchTap -= GoToNextStep;
-                    Tracking.TutorialInteraction(new TutorialInteractionArgs() { tutorialAction = GameTrackingComponent.TutorialAction.End, tutorialProgress = GameTrackingComponent.TutorialProgress.PostProgressTutorial_StartButton });
+                    Tracking.TutorialInteraction(new TutorialInteractionArgs() { tutorialAction = GameTrackingComponent.TutorialAction.TUTORIAL_COMPLETED, tutorialProgress = GameTrackingComponent.TutorialProgress.PostProgressTutorial_StartButton });
                     break;
             }
         }
@@ -119,4 +117,3 @@ namespace UserInterface.Tutorials
         private MainMenu mainMenu;
     }
 }
-#endif

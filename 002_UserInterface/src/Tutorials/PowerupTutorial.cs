@@ -16,12 +16,11 @@ using Ixtarex.Engine;
 using Ixtarex.Engine.UI.Animation;
 using Ixtarex.Engine.UI.Controls;
 using Ixtarex.Engine.UI.Flash.Display;
-using Ixtarex.Engine.UI.Flash.Events;
 using Ixtarex.Engine.UI.Layout;
 using Ixtarex.Templates;
 using UserInterface.MovieClips;
 using UserInterface.Screens;
-using UserInterface.Screens.Narrative;
+using static UserInterface.Screens.Narrative;
 using UserInterface.Utils;
 
 
@@ -143,13 +142,12 @@ namespace UserInterface.Tutorials
 					hole.MouseEnabled = false;
 					Root.Instance.AddChild(hole);
 
-					Tutorial.ShowTutorialHandOnMc(hole, addHoleToColliders: false,
-						checkForInteractiveContainerParent: true, checkForControlParent: false, tutorialTile: ballTile);
+					Tutorial.ShowTutorialHandOnMc(hole, followableTile: ballTile);
 
 					InputManager.WCPInteraction interaction = GameApplication.Instance.GetSystem<InputManager>().WCP_GetInteractionType();
 					// On UWA with camera or tablet interaction the bubble uses the text variant
 					// with the UWP suffix; every other platform or input uses the base text.
-					if (PlatformInfo.CurrentPlatform == PlatformInfo.PlatformType.UWA
+					if (PlatformInfo.CurrentPlatform == PlatformInfo.PlatformType.UWP
 						&& (interaction == InputManager.WCPInteraction.Camera || interaction == InputManager.WCPInteraction.Tablet))
 					{
 						Tutorial.ShowTutorialSpeechBubble("Tutorial.PowerUpTuto_1_UWP", null, VerticalAnchor.Top, Tutorial.CharacterPosition.Hidden, "idle", true, BubbleArrowPosition.none);
@@ -197,11 +195,10 @@ namespace UserInterface.Tutorials
 					hole.MouseEnabled = false;
 					Root.Instance.AddChild(hole);
 
-					Tutorial.ShowTutorialHandOnMc(hole, addHoleToColliders: false,
-						checkForInteractiveContainerParent: true, checkForControlParent: false, tutorialTile: rocketTile);
+					Tutorial.ShowTutorialHandOnMc(hole, followableTile: rocketTile);
 
 					InputManager.WCPInteraction interaction2 = GameApplication.Instance.GetSystem<InputManager>().WCP_GetInteractionType();
-					if (PlatformInfo.CurrentPlatform == PlatformInfo.PlatformType.UWA
+					if (PlatformInfo.CurrentPlatform == PlatformInfo.PlatformType.UWP
 						&& (interaction2 == InputManager.WCPInteraction.Camera || interaction2 == InputManager.WCPInteraction.Tablet))
 					{
 						Tutorial.ShowTutorialSpeechBubble("Tutorial.PowerUpTuto_2_UWP", null, VerticalAnchor.Top, Tutorial.CharacterPosition.Hidden, "idle", true, BubbleArrowPosition.none);
@@ -282,7 +279,7 @@ namespace UserInterface.Tutorials
 					// Version A shows the reward hint text; version B shows the level-end line,
 					// which matches the character picked in GetCharacterName.
 					string strID = this.abTestVersion == TutorialABTestVersion.A ? "Tutorial.RewardTuto_1" : "Tutorial.MickeyLevelEnd_2";
-					Tutorial.ShowTutorialSpeechBubbleForStarReward(strID, ForcedCharacter, jump: true, isButtonHint: true);
+					Tutorial.ShowTutorialSpeechBubbleForStarReward(strID, ForcedCharacter);
 					// Closing the hint bubble also skips the rest of the reward animation; EndStep
 					// removes this handler.
 					Tutorial.OnTutorialSpeechBubbleHide += Root.Instance.MenuStack.GetMenuByType<LevelCompleted>().SkipRewardAnimation;
@@ -332,7 +329,7 @@ namespace UserInterface.Tutorials
 					Tracking.TutorialInteraction(new TutorialInteractionArgs
 					{ 
 						tutorialProgress = GameTrackingComponent.TutorialProgress.T2_RocketSpeedUpTutorial,
-						tutorialAction = GameTrackingComponent.TutorialAction.Complete
+						tutorialAction = GameTrackingComponent.TutorialAction.TUTORIAL_COMPLETED
 					});
 					break;
 				case Step.ShowHUD:
@@ -356,7 +353,7 @@ namespace UserInterface.Tutorials
 					Tracking.TutorialInteraction(new TutorialInteractionArgs
 					{ 
 						tutorialProgress = GameTrackingComponent.TutorialProgress.T3_RocketSpeedUpTutorial,
-						tutorialAction = GameTrackingComponent.TutorialAction.Complete
+						tutorialAction = GameTrackingComponent.TutorialAction.TUTORIAL_COMPLETED
 					});
 					break;
 				case Step.ShowTapOnPowerUp:
@@ -374,7 +371,7 @@ namespace UserInterface.Tutorials
 					Tracking.TutorialInteraction(new TutorialInteractionArgs
 					{ 
 						tutorialProgress = GameTrackingComponent.TutorialProgress.T4_RocketSpeedUpTutorial,
-						tutorialAction = GameTrackingComponent.TutorialAction.Complete
+						tutorialAction = GameTrackingComponent.TutorialAction.TUTORIAL_COMPLETED
 					});
 
 					break;
@@ -387,7 +384,7 @@ namespace UserInterface.Tutorials
 					Tracking.TutorialInteraction(new TutorialInteractionArgs
 					{
 						tutorialProgress = GameTrackingComponent.TutorialProgress.T5_RocketSpeedUpTutorial,
-						tutorialAction = GameTrackingComponent.TutorialAction.Complete
+						tutorialAction = GameTrackingComponent.TutorialAction.TUTORIAL_COMPLETED
 					});
 
 					Tutorial.HideCover();
@@ -415,7 +412,7 @@ namespace UserInterface.Tutorials
 					Tracking.TutorialInteraction(new TutorialInteractionArgs
 					{ 
 						tutorialProgress = GameTrackingComponent.TutorialProgress.T6_RocketSpeedUpTutorial,
-						tutorialAction = GameTrackingComponent.TutorialAction.Complete
+						tutorialAction = GameTrackingComponent.TutorialAction.TUTORIAL_COMPLETED
 					});
 					break;
 			}

@@ -61,15 +61,15 @@ namespace UserInterface.Tutorials
                     targetBoosterSlot = levelIntro.boosterBomb;
                     // The booster type is written onto the shared slot so that Refresh and Amount
                     // in later steps reflect this booster.
-                    targetBoosterSlot.BoosterType = BoosterType.Bomb;
+                    targetBoosterSlot.BoosterType = BoosterType.BoosterBomb;
                     break;
                 case SoftTutorialType.RocketTuto:
                     targetBoosterSlot = levelIntro.boosterRocket;
-                    targetBoosterSlot.BoosterType = BoosterType.RocketX;
+                    targetBoosterSlot.BoosterType = BoosterType.BoosterRocket;
                     break;
                 case SoftTutorialType.DiscoBallTuto:
                     targetBoosterSlot = levelIntro.boosterDiscoBall;
-                    targetBoosterSlot.BoosterType = BoosterType.DiscoBall;
+                    targetBoosterSlot.BoosterType = BoosterType.BoosterDiscoBall;
                     break;
             }
         }
@@ -93,7 +93,7 @@ namespace UserInterface.Tutorials
                     });
                     Tracking.TutorialInteraction(new TutorialInteractionArgs
                     {
-                        tutorialAction = TutorialAction.TutorialAction,
+                        tutorialAction = TutorialAction.TUTORIAL_STARTED,
                         tutorialProgress = GetTrackingTutorialProgressByType(tutorialType, 0)
                     });
                     break;
@@ -116,13 +116,13 @@ namespace UserInterface.Tutorials
                     {
                         // Same slot as StartBuy, but with no hand animation and no speech bubble,
                         // so the second tap reads as a selection rather than a purchase.
-                        Tutorial.ShowTutorialHandOnMc(targetBoosterSlot, PlayAnimation: false);
+                        Tutorial.ShowTutorialHandOnMc(targetBoosterSlot);
                         targetBoosterSlot.Refresh();
                         targetBoosterSlot.TouchTap += GoToNextStep;
                     });
                     break;
                 case Step.Start:
-                    Tutorial.ShowTutorialHandOnMc(levelIntro.btnStart, PlayAnimation: false);
+                    Tutorial.ShowTutorialHandOnMc(levelIntro.btnStart);
                     levelIntro.btnStart.TouchTap += GoToNextStep;
                     break;
             }
@@ -170,7 +170,7 @@ namespace UserInterface.Tutorials
                     levelIntro.btnStart.TouchTap -= GoToNextStep;
                     Tracking.TutorialInteraction(new TutorialInteractionArgs
                     {
-                        tutorialAction = TutorialAction.FinishTutorial,
+                        tutorialAction = TutorialAction.TUTORIAL_COMPLETED,
                         tutorialProgress = GetTrackingTutorialProgressByType(tutorialType, 0)
                     });
                     break;

@@ -6,7 +6,7 @@ using Ixtarex.Engine.UI.Animation;
 using Ixtarex.Engine.UI.Flash.Display;
 using Ixtarex.Engine.UI.Layout;
 using UserInterface.Screens;
-using UserInterface.Screens.Narrative;
+using static UserInterface.Screens.Narrative;
 
 namespace UserInterface.Tutorials
 {
@@ -89,7 +89,7 @@ namespace UserInterface.Tutorials
                     });
                     Tracking.TutorialInteraction(new Game.Tracking.DataClasses.TutorialInteractionArgs
                     {
-                        tutorialAction = Game.Tracking.GameTrackingComponent.TutorialAction.TutorialAction,
+                        tutorialAction = Game.Tracking.GameTrackingComponent.TutorialAction.TUTORIAL_STARTED,
                         tutorialProgress = Game.Tracking.GameTrackingComponent.TutorialProgress.QuestTutorial_ClickOnTaskList
                     });
                     break;
@@ -99,7 +99,7 @@ namespace UserInterface.Tutorials
                         // Looked up after a 500 ms delay so the tabs are laid out once the menu
                         // opens; the lookup assumes a child named "hitzoneQuests".
                         questsHitZone = Root.Instance.MenuStack.GetMenuByType<StoriesQuests>().tabs.GetChildByName("hitzoneQuests") as MovieClip;
-                        var hand = Tutorial.ShowTutorialHandOnMc(questsHitZone, PlayAnimation: false);
+                        var hand = Tutorial.ShowTutorialHandOnMc(questsHitZone);
                         // Moves the hand 250 right and 70 down from where ShowTutorialHandOnMc
                         // placed it, so it points at the tab inside the hit zone.
                         hand.X += 250;
@@ -108,7 +108,7 @@ namespace UserInterface.Tutorials
                     });
                     Tracking.TutorialInteraction(new Game.Tracking.DataClasses.TutorialInteractionArgs
                     {
-                        tutorialAction = Game.Tracking.GameTrackingComponent.TutorialAction.TutorialAction,
+                        tutorialAction = Game.Tracking.GameTrackingComponent.TutorialAction.TUTORIAL_STARTED,
                         tutorialProgress = Game.Tracking.GameTrackingComponent.TutorialProgress.QuestTutorial_ClickOnMissions
                     });
                     break;
@@ -146,7 +146,7 @@ namespace UserInterface.Tutorials
                     Tutorial.HideTutorialHand();
                     Tracking.TutorialInteraction(new Game.Tracking.DataClasses.TutorialInteractionArgs
                     {
-                        tutorialAction = Game.Tracking.GameTrackingComponent.TutorialAction.FinishTutorial,
+                        tutorialAction = Game.Tracking.GameTrackingComponent.TutorialAction.TUTORIAL_COMPLETED,
                         tutorialProgress = Game.Tracking.GameTrackingComponent.TutorialProgress.QuestTutorial_ClickOnTaskList
                     });
                     break;
@@ -155,7 +155,7 @@ namespace UserInterface.Tutorials
                     questsHitZone.TouchTap -= GoToNextStep;
                     Tracking.TutorialInteraction(new Game.Tracking.DataClasses.TutorialInteractionArgs
                     {
-                        tutorialAction = Game.Tracking.GameTrackingComponent.TutorialAction.FinishTutorial,
+                        tutorialAction = Game.Tracking.GameTrackingComponent.TutorialAction.TUTORIAL_COMPLETED,
                         tutorialProgress = Game.Tracking.GameTrackingComponent.TutorialProgress.QuestTutorial_ClickOnMissions
                     });
                     break;

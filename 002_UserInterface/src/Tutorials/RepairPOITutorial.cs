@@ -4,7 +4,7 @@ using Game.DataTables;
 using Game.Scripts.Events;
 using Ixtarex.Engine.UI.Flash.Display;
 using UserInterface.Screens;
-using UserInterface.Screens.Narrative;
+using static UserInterface.Screens.Narrative;
 
 namespace UserInterface.Tutorials
 {

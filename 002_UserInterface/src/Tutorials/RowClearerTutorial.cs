@@ -21,7 +21,7 @@ namespace UserInterface.Tutorials
         /// Null when there is no menu stack. A missing IngameHUD is not guarded here.
         /// </summary>
         public override ButtonActivateBooster BtnBooster => Root.Instance.MenuStack?.GetMenuByType<IngameHUD>().btnRowClearer;
-        public override BoosterType BoosterType => BoosterType.RowClearer;
+        public override BoosterType BoosterType => BoosterType.BoosterRowClearer;
 
         /// <summary>
         /// Register and Unregister must list the same handlers, otherwise a subscription outlives

@@ -8,12 +8,13 @@ using Game.Tracking.DataClasses;
 using Ixtarex.Engine;
 using Ixtarex.Engine.UI.Controls;
 using Ixtarex.Engine.UI.Flash.Display;
+using Stage = Game.Scripts.Stages.Stage;
 using Ixtarex.Engine.UI.Flash.Geom;
 using Ixtarex.Engine.UI.Layout;
 using UserInterface.Components;
 using UserInterface.MovieClips;
 using UserInterface.Screens;
-using UserInterface.Screens.Narrative;
+using static UserInterface.Screens.Narrative;
 using UserInterface.Utils;
 
 namespace UserInterface.Tutorials
@@ -159,7 +160,7 @@ namespace UserInterface.Tutorials
                 case Step.ShowTapOnSkillCharge:
                     // Infinite, so the player can tap the booster whatever they own; EndStep of
                     // FreePlay turns this off again.
-                    UITutorialUtils.SetBoosterInfinite(BoosterType.SkillCharge, BtnSkillCharge, true);
+                    UITutorialUtils.SetBoosterInfinite(BoosterType.BoosterSkillCharge, BtnSkillCharge, true);
 
                     MovieClip hand = Tutorial.ShowTutorialHandOnMc(BtnSkillCharge);
                     // ScaleX of -1 mirrors the hand; together with the 45 degree turn it points at
@@ -183,7 +184,7 @@ namespace UserInterface.Tutorials
                     // the repeat after the skill ended.
                     Tracking.TutorialInteraction(new TutorialInteractionArgs()
                     {
-                        tutorialAction = Game.Tracking.GameTrackingComponent.TutorialAction.Start,
+                        tutorialAction = Game.Tracking.GameTrackingComponent.TutorialAction.TUTORIAL_STARTED,
                         tutorialProgress = shouldUseSkill ?
                                                     Game.Tracking.GameTrackingComponent.TutorialProgress.FirstUselessSkillCharge10Moves :
                                                     Game.Tracking.GameTrackingComponent.TutorialProgress.FirstUselessSkillChargeNoMoveLeft
@@ -220,7 +221,7 @@ namespace UserInterface.Tutorials
 
                     Tracking.TutorialInteraction(new TutorialInteractionArgs()
                     {
-                        tutorialAction = Game.Tracking.GameTrackingComponent.TutorialAction.Start,
+                        tutorialAction = Game.Tracking.GameTrackingComponent.TutorialAction.TUTORIAL_STARTED,
                         tutorialProgress = Game.Tracking.GameTrackingComponent.TutorialProgress.FirstUselessSkillChargeDialogShown
                     });
                     break;
@@ -257,7 +258,7 @@ namespace UserInterface.Tutorials
 
                     Tracking.TutorialInteraction(new TutorialInteractionArgs()
                     {
-                        tutorialAction = Game.Tracking.GameTrackingComponent.TutorialAction.Start,
+                        tutorialAction = Game.Tracking.GameTrackingComponent.TutorialAction.TUTORIAL_STARTED,
                         tutorialProgress = Game.Tracking.GameTrackingComponent.TutorialProgress.FirstUselessSkillChargeIngameHUDSkill
                     });
                     break;
@@ -327,7 +328,7 @@ namespace UserInterface.Tutorials
 
                     Tracking.TutorialInteraction(new TutorialInteractionArgs()
                     {
-                        tutorialAction = Game.Tracking.GameTrackingComponent.TutorialAction.End,
+                        tutorialAction = Game.Tracking.GameTrackingComponent.TutorialAction.TUTORIAL_COMPLETED,
                         tutorialProgress = shouldUseSkill ?
                                                     Game.Tracking.GameTrackingComponent.TutorialProgress.FirstUselessSkillCharge10Moves :
                                                     Game.Tracking.GameTrackingComponent.TutorialProgress.FirstUselessSkillChargeNoMoveLeft
@@ -345,7 +346,7 @@ namespace UserInterface.Tutorials
 
                     Tracking.TutorialInteraction(new TutorialInteractionArgs()
                     {
-                        tutorialAction = Game.Tracking.GameTrackingComponent.TutorialAction.End,
+                        tutorialAction = Game.Tracking.GameTrackingComponent.TutorialAction.TUTORIAL_COMPLETED,
                         tutorialProgress = Game.Tracking.GameTrackingComponent.TutorialProgress.FirstUselessSkillChargeDialogShown
                     });
                     break;
@@ -365,7 +366,7 @@ namespace UserInterface.Tutorials
 
                     Tracking.TutorialInteraction(new TutorialInteractionArgs()
                     {
-                        tutorialAction = Game.Tracking.GameTrackingComponent.TutorialAction.End,
+                        tutorialAction = Game.Tracking.GameTrackingComponent.TutorialAction.TUTORIAL_COMPLETED,
                         tutorialProgress = Game.Tracking.GameTrackingComponent.TutorialProgress.FirstUselessSkillChargeIngameHUDSkill
                     });
                     break;
@@ -384,8 +385,8 @@ namespace UserInterface.Tutorials
 
                     // Infinite is turned off before restoring, so the booster ends with the count
                     // the player had at the start.
-                    UITutorialUtils.SetBoosterInfinite(BoosterType.SkillCharge, BtnSkillCharge, false);
-                    UITutorialUtils.RestoreBooster(BoosterType.SkillCharge, initialSkillChargeCount);
+                    UITutorialUtils.SetBoosterInfinite(BoosterType.BoosterSkillCharge, BtnSkillCharge, false);
+                    UITutorialUtils.RestoreBooster(BoosterType.BoosterSkillCharge, initialSkillChargeCount);
                     break;
 
                 case Step.LevelEndSequence:
@@ -414,7 +415,7 @@ namespace UserInterface.Tutorials
 
         private void OnMovesPurchased()
         {
-            UITutorialUtils.SetBoosterInfinite(BoosterType.SkillCharge, BtnSkillCharge, true);
+            UITutorialUtils.SetBoosterInfinite(BoosterType.BoosterSkillCharge, BtnSkillCharge, true);
         }
 
         private void OnSkillChargeActivated()

@@ -7,10 +7,11 @@ using Game.Scripts.Stages;
 using Game.Tracking.DataClasses;
 using Ixtarex.Engine;
 using Ixtarex.Engine.UI.Flash.Display;
+using Stage = Game.Scripts.Stages.Stage;
 using Ixtarex.Engine.UI.Flash.Geom;
 using Ixtarex.Engine.UI.Layout;
 using UserInterface.Screens;
-using UserInterface.Screens.Narrative;
+using static UserInterface.Screens.Narrative;
 
 namespace UserInterface.Tutorials
 {
@@ -93,7 +94,7 @@ namespace UserInterface.Tutorials
                     Tutorial.OnTutorialSpeechBubbleHide += GoToNextStep;
                     Tracking.TutorialInteraction(new TutorialInteractionArgs()
                     {
-                        tutorialAction = Game.Tracking.GameTrackingComponent.TutorialAction.Start,
+                        tutorialAction = Game.Tracking.GameTrackingComponent.TutorialAction.TUTORIAL_STARTED,
                         tutorialProgress = Game.Tracking.GameTrackingComponent.TutorialProgress.TuToBuildUp00
                     });
                     break;
@@ -127,7 +128,7 @@ namespace UserInterface.Tutorials
                     CharacterSelector.CharacterTap += GoToNextStep;
                     Tracking.TutorialInteraction(new TutorialInteractionArgs()
                     {
-                        tutorialAction = Game.Tracking.GameTrackingComponent.TutorialAction.Start,
+                        tutorialAction = Game.Tracking.GameTrackingComponent.TutorialAction.TUTORIAL_STARTED,
                         tutorialProgress = Game.Tracking.GameTrackingComponent.TutorialProgress.TuToBuildUp01
                     });
                     break;
@@ -161,7 +162,7 @@ namespace UserInterface.Tutorials
                     Tutorial.HideTutorialHand();
                     Tracking.TutorialInteraction(new TutorialInteractionArgs()
                     {
-                        tutorialAction = Game.Tracking.GameTrackingComponent.TutorialAction.End,
+                        tutorialAction = Game.Tracking.GameTrackingComponent.TutorialAction.TUTORIAL_COMPLETED,
                         tutorialProgress = Game.Tracking.GameTrackingComponent.TutorialProgress.TuToBuildUp00
                     });
                     break;
@@ -172,7 +173,7 @@ namespace UserInterface.Tutorials
                     CharacterSelector.CharacterTap -= GoToNextStep;
                     Tracking.TutorialInteraction(new TutorialInteractionArgs()
                     {
-                        tutorialAction = Game.Tracking.GameTrackingComponent.TutorialAction.End,
+                        tutorialAction = Game.Tracking.GameTrackingComponent.TutorialAction.TUTORIAL_COMPLETED,
                         tutorialProgress = Game.Tracking.GameTrackingComponent.TutorialProgress.TuToBuildUp01
                     });
                     break;

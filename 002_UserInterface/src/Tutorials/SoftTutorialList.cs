@@ -133,7 +133,7 @@ namespace UserInterface.Tutorials
 			{
 				TutorialID = UITutorialUtils.GetIdBySoftTutorialType(SoftTutorialType.RussianDollTuto),
 				Condition = new TutorialLevelCondition(SoftTutorialType.RussianDollTuto),
-				Constructor = (Booter _) => new ObjectTutorial(SoftTutorialType.RussianDollTuto, isFixed: false, doesMoveChildren: false, 0.3f)
+				Constructor = (Booter _) => new ObjectTutorial(SoftTutorialType.RussianDollTuto, getOnlyConnectedTags: false, noTap: false, 0.3f)
 			},
 			new Booter
 			{
@@ -181,7 +181,7 @@ namespace UserInterface.Tutorials
 			{
 				TutorialID = "SkillTypeTutorial",
 				Condition = new TutorialLevelCondition(SoftTutorialType.SkillTypeTuto),
-				Constructor = (Booter _) => new SkillTypeTutorial(skipFirstStep: true)
+				Constructor = (Booter _) => new SkillTypeTutorial(chargeSkillToMax: true)
 			},
 			new Booter
 			{
@@ -199,13 +199,13 @@ namespace UserInterface.Tutorials
 			{
 				TutorialID = UITutorialUtils.GetIdBySoftTutorialType(SoftTutorialType.ConveyorTuto),
 				Condition = new TutorialLevelCondition(SoftTutorialType.ConveyorTuto),
-				Constructor = (Booter _) => new ObjectTutorial(SoftTutorialType.ConveyorTuto, isFixed: false, doesMoveChildren: true)
+				Constructor = (Booter _) => new ObjectTutorial(SoftTutorialType.ConveyorTuto, getOnlyConnectedTags: false, noTap: true)
 			},
 			new Booter
 			{
 				TutorialID = UITutorialUtils.GetIdBySoftTutorialType(SoftTutorialType.EmptyBubbleTuto),
 				Condition = new TutorialLevelCondition(SoftTutorialType.EmptyBubbleTuto),
-				Constructor = (Booter _) => new ObjectTutorial(SoftTutorialType.EmptyBubbleTuto, isFixed: true)
+				Constructor = (Booter _) => new ObjectTutorial(SoftTutorialType.EmptyBubbleTuto, getOnlyConnectedTags: true)
 			},
 			new Booter
 			{
@@ -295,13 +295,13 @@ namespace UserInterface.Tutorials
 			{
 				TutorialID = UITutorialUtils.GetIdBySoftTutorialType(SoftTutorialType.BunnyHoleTuto),
 				Condition = new TutorialLevelCondition(SoftTutorialType.BunnyHoleTuto),
-				Constructor = (Booter _) => new ObjectTutorial(SoftTutorialType.BunnyHoleTuto, isFixed: false, doesMoveChildren: true, 0f, dimWholeScreen: false)
+				Constructor = (Booter _) => new ObjectTutorial(SoftTutorialType.BunnyHoleTuto, getOnlyConnectedTags: false, noTap: true, 0f, forceTap: false)
 			},
 			new Booter
 			{
 				TutorialID = UITutorialUtils.GetIdBySoftTutorialType(SoftTutorialType.LittleTurtleTuto),
 				Condition = new TutorialLevelCondition(SoftTutorialType.LittleTurtleTuto),
-				Constructor = (Booter _) => new ObjectTutorial(SoftTutorialType.LittleTurtleTuto, isFixed: false, doesMoveChildren: true, 0f, dimWholeScreen: false)
+				Constructor = (Booter _) => new ObjectTutorial(SoftTutorialType.LittleTurtleTuto, getOnlyConnectedTags: false, noTap: true, 0f, forceTap: false)
 			},
 			new Booter
 			{
@@ -313,7 +313,7 @@ namespace UserInterface.Tutorials
 			{
 				TutorialID = UITutorialUtils.GetIdBySoftTutorialType(SoftTutorialType.BeachBallSmallTuto),
 				Condition = new TutorialLevelCondition(SoftTutorialType.BeachBallSmallTuto),
-				Constructor = (Booter _) => new ObjectTutorial(SoftTutorialType.BeachBallSmallTuto, isFixed: false, doesMoveChildren: true, 0f, dimWholeScreen: false)
+				Constructor = (Booter _) => new ObjectTutorial(SoftTutorialType.BeachBallSmallTuto, getOnlyConnectedTags: false, noTap: true, 0f, forceTap: false)
 			},
 			new Booter
 			{

@@ -8,7 +8,6 @@ using Game.Tracking.DataClasses;
 using Ixtarex.Aspects;
 using Ixtarex.Engine;
 using Ixtarex.Engine.UI.Flash.Display;
-using Ixtarex.Engine.UI.Flash.Events;
 using Ixtarex.Engine.UI.Layout;
 using UserInterface.Screens;
 using UserInterface.Utils;
@@ -133,7 +132,7 @@ namespace UserInterface.Tutorials
 
             if (chosenTile != null)
             {
-                Tutorial.ShowTutorialHandOnMc(Hole, 0, false, prepareTapping: false, true, chosenTile);
+                Tutorial.ShowTutorialHandOnMc(Hole, 0, false, forceVisibleCover: false, true, chosenTile);
             }
         }
 

@@ -190,7 +190,7 @@ namespace UserInterface.Tutorials
 
                 OnFinished?.Invoke();
 
-                Tracking.LastStartedTutorialProgress = GameTrackingComponent.TutorialProgress.TUTORIAL_PROGRESS_NONE;
+                Tracking.LastStartedTutorialProgress = GameTrackingComponent.TutorialProgress.NONE;
             }
         }
 
@@ -206,11 +206,11 @@ namespace UserInterface.Tutorials
 
             // The progress is set to none before the check below, so the skip event is sent only
             // if an OnCancelled handler sets a new progress.
-            Tracking.LastStartedTutorialProgress = GameTrackingComponent.TutorialProgress.TUTORIAL_PROGRESS_NONE;
+            Tracking.LastStartedTutorialProgress = GameTrackingComponent.TutorialProgress.NONE;
 
             OnCancelled?.Invoke();
 
-            if (Tracking.LastStartedTutorialProgress != GameTrackingComponent.TutorialProgress.TUTORIAL_PROGRESS_NONE)
+            if (Tracking.LastStartedTutorialProgress != GameTrackingComponent.TutorialProgress.NONE)
             {
                 Tracking.TutorialInteraction(new TutorialInteractionArgs
                 {

@@ -9,6 +9,7 @@ using Game.Tracking;
 using Game.Tracking.DataClasses;
 using Ixtarex.Engine;
 using Ixtarex.Engine.UI.Flash.Display;
+using Stage = Game.Scripts.Stages.Stage;
 using Ixtarex.Engine.UI.Layout;
 using UserInterface.Utils;
 
@@ -43,9 +44,9 @@ namespace UserInterface.Tutorials
 
         public override string ID => UITutorialUtils.GetIdBySoftTutorialType(this.TutorialType);
 
-        private EventManager EventManager => this.Root.GetGlobalComponent<EventManager>();
+        private EventManager EventManager => Root.GetGlobalComponent<EventManager>();
 
-        private GameLogic GameLogic => this.Root.GetGlobalComponent<GameLogic>();
+        private GameLogic GameLogic => Root.GetGlobalComponent<GameLogic>();
 
         private Time WaitTimeForNextStep => Time.FromSeconds(waitingTimeBetweenSteps);
 
@@ -241,7 +242,7 @@ namespace UserInterface.Tutorials
             tapLogic.Enabled = true;
             Tracking.TutorialInteraction(new TutorialInteractionArgs
             {
-                tutorialAction = GameTrackingComponent.TutorialAction.tutorial_start,
+                tutorialAction = GameTrackingComponent.TutorialAction.TUTORIAL_STARTED,
                 tutorialProgress = UITutorialUtils.GetTrackingTutorialProgressByType(TutorialType, step)
             });
 
@@ -267,7 +268,7 @@ namespace UserInterface.Tutorials
 
             Tracking.TutorialInteraction(new TutorialInteractionArgs
             {
-                tutorialAction = GameTrackingComponent.TutorialAction.tutorial_complete,
+                tutorialAction = GameTrackingComponent.TutorialAction.TUTORIAL_COMPLETED,
                 tutorialProgress = UITutorialUtils.GetTrackingTutorialProgressByType(TutorialType, step)
             });
         }

@@ -54,7 +54,7 @@ namespace UserInterface.Utils
 
             vfxRootObj = Root.Instance.Stage.World.Root.AddGameObject(null, "UI_VFX");
             // The UI effects root is excluded from serialization.
-            vfxRootObj.SetFlag(GameObject.FlagsType.Serialize, false);
+            vfxRootObj.SetFlag(GameObject.FlagsType.CanSave, false);
 
             vfxManagerDisplayTopLayer = new WorldDisplay(null);
             Layers.TopRenderLayer.AddChild(vfxManagerDisplayTopLayer);
@@ -216,7 +216,7 @@ namespace UserInterface.Utils
             Log.ErrorWhen(flyerParams.TargetPosition == null, "Flyer target is null!");
 
             // A target with reference type None creates nothing, and the callback is not invoked.
-            if (flyerParams.TargetPosition.RefType != FlyerPosition.ReferenceType.None)
+            if (flyerParams.TargetPosition.RefType != FlyerPosition.ReferenceType.Invalid)
             {
                 // Starts at the intro position when one is set; the tween still receives
                 // StartPosition.

@@ -7,6 +7,6 @@ namespace UserInterface.Utils
     /// </summary>
     public interface IRedirectingMenu
     {
-        IRedirectionTarget Redirection { get; }
+        Redirections.Redirection Redirection { get; }
     }
 }

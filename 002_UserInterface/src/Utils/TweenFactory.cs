@@ -19,7 +19,7 @@ namespace UserInterface.Utils
             return Tween.To(target, duration, vars, LinkTweenCancellationTokens(target, cancellationToken));
         }
 
-        public static Tween From(object target, float duration, TweenProperties properties, TweenCancellationToken cancellationToken = null)
+        public static Tween From(this object target, float duration, TweenProperties properties, TweenCancellationToken cancellationToken = null)
         {
             return Tween.From(target, duration, properties, LinkTweenCancellationTokens(target, cancellationToken));
         }

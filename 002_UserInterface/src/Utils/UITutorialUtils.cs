@@ -112,7 +112,7 @@ namespace UserInterface.Utils
                     // groups share the same soft list.
                     break;
             }
-            Root.Instance.TutorialManager.TryToStartNextTutorial((IEnumerable<Booter>) booterList);
+            Root.Instance.TutorialManager.TryToStartNextTutorial(booterList);
         }
 
         /// <summary>
@@ -296,79 +296,79 @@ namespace UserInterface.Utils
             switch (tutorialType)
             {
                 case SoftTutorialType.BeachBallTuto:
-                    return GameTrackingComponent.TutorialProgress.kBeachballTutorialStart;
+                    return GameTrackingComponent.TutorialProgress.BEACHBALL_TUTORIAL;
                 case SoftTutorialType.CrabTuto:
-                    return GameTrackingComponent.TutorialProgress.kCrabTutorialStart;
+                    return GameTrackingComponent.TutorialProgress.CRAB_TUTORIAL;
                 case SoftTutorialType.BoxTuto:
-                    return GameTrackingComponent.TutorialProgress.kBoxTutorialStart;
+                    return GameTrackingComponent.TutorialProgress.BOX_TUTORIAL;
                 case SoftTutorialType.CameraTuto:
-                    return GameTrackingComponent.TutorialProgress.kCameraTutorialStart;
+                    return GameTrackingComponent.TutorialProgress.CAMERA_TUTORIAL;
                 case SoftTutorialType.IceTuto:
-                    return GameTrackingComponent.TutorialProgress.kIceTutorialStart;
+                    return GameTrackingComponent.TutorialProgress.ICE_TUTORIAL;
                 case SoftTutorialType.JellyTuto:
-                    return GameTrackingComponent.TutorialProgress.kJellyTutorialStart;
+                    return GameTrackingComponent.TutorialProgress.JELLY_TUTORIAL;
                 case SoftTutorialType.LockTuto:
-                    return GameTrackingComponent.TutorialProgress.kLockTutorialStart;
+                    return GameTrackingComponent.TutorialProgress.LOCK_TUTORIAL;
                 case SoftTutorialType.RussianDollTuto:
-                    return GameTrackingComponent.TutorialProgress.kRussianDollTutorialStart;
+                    return GameTrackingComponent.TutorialProgress.RUSSIANDOLL_TUTORIAL;
                 case SoftTutorialType.WaterTuto:
-                    return GameTrackingComponent.TutorialProgress.kWaterTutorialStart;
+                    return GameTrackingComponent.TutorialProgress.WATER_TUTORIAL;
                 case SoftTutorialType.ShipTuto:
-                    return GameTrackingComponent.TutorialProgress.kShipTutorialStart;
+                    return GameTrackingComponent.TutorialProgress.SHIP_TUTORIAL;
                 case SoftTutorialType.PopcornTuto:
-                    return GameTrackingComponent.TutorialProgress.kPopcornTutorialStart;
+                    return GameTrackingComponent.TutorialProgress.POPCORN_TUTORIAL;
                 case SoftTutorialType.RubbleTuto:
-                    return GameTrackingComponent.TutorialProgress.kRubbleTutorialStart;
+                    return GameTrackingComponent.TutorialProgress.RUBBLE_TUTORIAL;
                 // Hard booster tutorials appear here even though the speech text method has no
                 // case for them.
                 case SoftTutorialType.BombTuto:
-                    return GameTrackingComponent.TutorialProgress.kBombTutorialStart;
+                    return GameTrackingComponent.TutorialProgress.BOMB_TUTORIAL;
                 case SoftTutorialType.RocketTuto:
-                    return GameTrackingComponent.TutorialProgress.kRocketTutorialStart;
+                    return GameTrackingComponent.TutorialProgress.ROCKET_TUTORIAL;
                 case SoftTutorialType.DiscoBallTuto:
-                    return GameTrackingComponent.TutorialProgress.kDiskoTutorialStart;
+                    return GameTrackingComponent.TutorialProgress.DISCOBALL_TUTORIAL;
                 case SoftTutorialType.ButterflyTuto:
-                    return GameTrackingComponent.TutorialProgress.kButterflyTutorialStart;
+                    return GameTrackingComponent.TutorialProgress.BUTTERFLY_TUTORIAL;
                 case SoftTutorialType.ConveyorTuto:
-                    return GameTrackingComponent.TutorialProgress.kConveyorBeltTutorialStart;
+                    return GameTrackingComponent.TutorialProgress.CONVEYOR_BELT_TUTORIAL;
                 case SoftTutorialType.EmptyBubbleTuto:
-                    return GameTrackingComponent.TutorialProgress.kEmptyBubbleTutorialStart;
+                    return GameTrackingComponent.TutorialProgress.EMPTY_BUBBLE_TUTORIAL;
                 case SoftTutorialType.StoneWallTuto:
-                    return GameTrackingComponent.TutorialProgress.kStoneWallTutorialStart;
+                    return GameTrackingComponent.TutorialProgress.STONE_WALL_TUTORIAL;
                 case SoftTutorialType.PuffyFishTuto:
                     return GameTrackingComponent.TutorialProgress.kPuffyFishTutorialStart;
                 case SoftTutorialType.ColoredBoxesTuto:
-                    return GameTrackingComponent.TutorialProgress.kColoredBoxesTutorialStart;
+                    return GameTrackingComponent.TutorialProgress.COLOR_BOX_TUTORIAL;
                 case SoftTutorialType.ChestTuto:
                     return GameTrackingComponent.TutorialProgress.kChestTutorialStart;
                 case SoftTutorialType.MarkTuto:
-                    return GameTrackingComponent.TutorialProgress.kMarkTutorialStart;
+                    return GameTrackingComponent.TutorialProgress.MARK_TUTORIAL;
                 case SoftTutorialType.GiftBoxTuto:
-                    return GameTrackingComponent.TutorialProgress.kGiftBoxTutorialStart;
+                    return GameTrackingComponent.TutorialProgress.GIFTBOX_TUTORIAL;
                 case SoftTutorialType.RopeTuto:
-                    return GameTrackingComponent.TutorialProgress.kRopeTutorialStart;
+                    return GameTrackingComponent.TutorialProgress.ROPE_TUTORIAL_STEP_1;
                 case SoftTutorialType.GarlandLightsTuto:
-                    return GameTrackingComponent.TutorialProgress.kGarlandLightsTutorialStart;
+                    return GameTrackingComponent.TutorialProgress.GARLANDLIGHTS_TUTORIAL_STEP_1;
                 case SoftTutorialType.PaintBucketTuto:
-                    return GameTrackingComponent.TutorialProgress.kPaintBucketTutorialStart;
+                    return GameTrackingComponent.TutorialProgress.PAINTBUCKET_TUTORIAL_STEP_1;
                 case SoftTutorialType.IceCreamMachineTuto:
-                    return GameTrackingComponent.TutorialProgress.kIceCreamMachineTutorialStart;
+                    return GameTrackingComponent.TutorialProgress.ICE_CREAM_MACHINE_TUTORIAL_STEP_1;
                 case SoftTutorialType.BunnyHoleTuto:
-                    return GameTrackingComponent.TutorialProgress.kBunnyHoleTutorialStart;
+                    return GameTrackingComponent.TutorialProgress.BUNNY_HOLE_TUTORIAL_STEP_1;
                 case SoftTutorialType.BeachBallSmallTuto:
-                    return GameTrackingComponent.TutorialProgress.kBeachBallSmallTutorialStart;
+                    return GameTrackingComponent.TutorialProgress.BEACHBALLSMALL_TUTORIAL;
                 case SoftTutorialType.LittleTurtleTuto:
-                    return GameTrackingComponent.TutorialProgress.kLittleTurtleTutorialStart;
+                    return GameTrackingComponent.TutorialProgress.LITTLE_TURTLE_TUTORIAL;
                 case SoftTutorialType.AmberTuto:
-                    return GameTrackingComponent.TutorialProgress.kAmberTutorialStart;
+                    return GameTrackingComponent.TutorialProgress.AMBER_TUTORIAL;
                 case SoftTutorialType.ColorMixerTuto:
-                    return GameTrackingComponent.TutorialProgress.kColorMixerTutorialStart;
+                    return GameTrackingComponent.TutorialProgress.COLOR_MIXER_TUTORIAL;
                 case SoftTutorialType.RaspberryTuto:
-                    return GameTrackingComponent.TutorialProgress.kRaspberryTutorialStart;
+                    return GameTrackingComponent.TutorialProgress.RASPBERRY_TUTORIAL;
                 case SoftTutorialType.DoubleDiscoBallTuto:
-                    return GameTrackingComponent.TutorialProgress.kDoubleDiscoBallTutorialStart;
+                    return GameTrackingComponent.TutorialProgress.DOUBLE_DISCO_BALL_TUTORIAL;
                 case SoftTutorialType.ColorContainerTuto:
-                    return GameTrackingComponent.TutorialProgress.kColorContainerTutorialStart;
+                    return GameTrackingComponent.TutorialProgress.COLOR_CONTAINER_TUTORIAL;
                 case SoftTutorialType.SunflowerTuto:
                     // Step 0 reports nothing; step 1 reports the middle and any higher step
                     // reports the end. The Sleepy Beaver, Chameleon Box and Lamp tutorials follow
@@ -376,76 +376,76 @@ namespace UserInterface.Utils
                     switch (step)
                     {
                         case 0:
-                            return GameTrackingComponent.TutorialProgress.kNone;
+                            return GameTrackingComponent.TutorialProgress.NONE;
                         case 1:
-                            return GameTrackingComponent.TutorialProgress.kSunflowerTutorialMid;
+                            return GameTrackingComponent.TutorialProgress.SUNFLOWER_GROW_TUTORIAL;
                         default:
-                            return GameTrackingComponent.TutorialProgress.kSunflowerTutorialEnd;
+                            return GameTrackingComponent.TutorialProgress.SUNFLOWER_COLLECT_TUTORIAL;
                     }
                 case SoftTutorialType.SleepyBeaverTuto:
                     switch (step)
                     {
                         case 0:
-                            return GameTrackingComponent.TutorialProgress.kNone;
+                            return GameTrackingComponent.TutorialProgress.NONE;
                         case 1:
-                            return GameTrackingComponent.TutorialProgress.kSleepyBeaverTutorialMid;
+                            return GameTrackingComponent.TutorialProgress.SLEEPY_BEAVER_JUMP_TUTORIAL;
                         default:
-                            return GameTrackingComponent.TutorialProgress.kSleepyBeaverTutorialEnd;
+                            return GameTrackingComponent.TutorialProgress.SLEEPY_BEAVER_CUT_LOG_TUTORIAL;
                     }
                 case SoftTutorialType.BrokenHeartsTuto:
-                    return GameTrackingComponent.TutorialProgress.kBrokenHeartsTutorialStart;
+                    return GameTrackingComponent.TutorialProgress.BROKEN_HEARTS_TUTORIAL;
                 case SoftTutorialType.SurpriseContainerTuto:
-                    return GameTrackingComponent.TutorialProgress.kSurpriseContainerTutorialStart;
+                    return GameTrackingComponent.TutorialProgress.SURPRISE_CONTAINER_TUTORIAL;
                 case SoftTutorialType.CompassTuto:
-                    return GameTrackingComponent.TutorialProgress.kCompassTutorialStart;
+                    return GameTrackingComponent.TutorialProgress.COMPASS_TUTORIAL;
                 case SoftTutorialType.PicnicBasketTuto:
-                    return GameTrackingComponent.TutorialProgress.kPicnicBasketTutorialStart;
+                    return GameTrackingComponent.TutorialProgress.PICNIC_BASKET_TUTORIAL;
                 case SoftTutorialType.MagicBookTuto:
-                    return GameTrackingComponent.TutorialProgress.kMagicBookTutorialStart;
+                    return GameTrackingComponent.TutorialProgress.MAGIC_BOOK_HIT_TUTORIAL;
                 case SoftTutorialType.ChestnutTuto:
                     // Chestnut numbers its steps from 1; any step outside 1 to 3 breaks out of the
                     // switch to kNone.
                     switch (step)
                     {
                         case 1:
-                            return GameTrackingComponent.TutorialProgress.kChestnutTutorialStart;
+                            return GameTrackingComponent.TutorialProgress.CHESTNUT_OPEN_TUTORIAL;
                         case 2:
-                            return GameTrackingComponent.TutorialProgress.kChestnutTutorialMid;
+                            return GameTrackingComponent.TutorialProgress.CHESTNUT_COLLECT_TUTORIAL;
                         case 3:
-                            return GameTrackingComponent.TutorialProgress.kChestnutTutorialEnd;
+                            return GameTrackingComponent.TutorialProgress.CHESTNUT_CLOSE_TUTORIAL;
                     }
                     break;
                 case SoftTutorialType.FlowerBedTuto:
                     // Flower Bed, Sand Castle and Special Spawner report only an end milestone,
                     // whatever the step.
-                    return GameTrackingComponent.TutorialProgress.kFlowerBedTutorialEnd;
+                    return GameTrackingComponent.TutorialProgress.FLOWER_BED_TUTORIAL;
                 case SoftTutorialType.ChameleonBoxTuto:
                     switch (step)
                     {
                         case 0:
-                            return GameTrackingComponent.TutorialProgress.kNone;
+                            return GameTrackingComponent.TutorialProgress.NONE;
                         case 1:
-                            return GameTrackingComponent.TutorialProgress.kChameleonBoxTutorialMid;
+                            return GameTrackingComponent.TutorialProgress.CHAMELEON_BOX_COLOR_TUTORIAL;
                         default:
-                            return GameTrackingComponent.TutorialProgress.kChameleonBoxTutorialEnd;
+                            return GameTrackingComponent.TutorialProgress.CHAMELEON_BOX_COLLECT_TUTORIAL;
                     }
                 case SoftTutorialType.SandCastleTuto:
-                    return GameTrackingComponent.TutorialProgress.kSandCastleTutorialEnd;
+                    return GameTrackingComponent.TutorialProgress.SAND_CASTLE_TUTORIAL;
                 case SoftTutorialType.LampTuto:
                     switch (step)
                     {
                         case 0:
-                            return GameTrackingComponent.TutorialProgress.kNone;
+                            return GameTrackingComponent.TutorialProgress.NONE;
                         case 1:
-                            return GameTrackingComponent.TutorialProgress.kLampTutorialMid;
+                            return GameTrackingComponent.TutorialProgress.LAMP_SWITCH_TUTORIAL;
                         default:
-                            return GameTrackingComponent.TutorialProgress.kLampTutorialEnd;
+                            return GameTrackingComponent.TutorialProgress.LAMP_COLLECT_TUTORIAL;
                     }
                 case SoftTutorialType.SpecialSpawnerTuto:
-                    return GameTrackingComponent.TutorialProgress.kSpecialSpawnerTutorialEnd;
+                    return GameTrackingComponent.TutorialProgress.SPECIAL_SPAWNER_TUTORIAL;
             }
             // Reached by unlisted types and by a Chestnut step outside 1 to 3.
-            return GameTrackingComponent.TutorialProgress.kNone;
+            return GameTrackingComponent.TutorialProgress.NONE;
         }
 
         /// <summary>
@@ -459,19 +459,19 @@ namespace UserInterface.Utils
             // set.
             switch (boosterType)
             {
-                case BoosterType.kBoosterHammer:
+                case BoosterType.BoosterHammer:
                     Root.GetGlobalComponent<Hammer>().IsInfiniteAllowed = allowed;
                     break;
-                case BoosterType.kBoosterSkillCharge:
+                case BoosterType.BoosterSkillCharge:
                     Root.GetGlobalComponent<SkillChargeBooster>().IsInfiniteAllowed = allowed;
                     break;
-                case BoosterType.kBoosterRearrange:
+                case BoosterType.BoosterRearrange:
                     Root.GetGlobalComponent<BoardRearrangeBooster>().IsInfiniteAllowed = allowed;
                     break;
-                case BoosterType.kBoosterRowClearer:
+                case BoosterType.BoosterRowClearer:
                     Root.GetGlobalComponent<RowClearerBooster>().IsInfiniteAllowed = allowed;
                     break;
-                case BoosterType.kBoosterColumnClearer:
+                case BoosterType.BoosterColumnClearer:
                     Root.GetGlobalComponent<ColumnClearerBooster>().IsInfiniteAllowed = allowed;
                     break;
             }
@@ -496,19 +496,19 @@ namespace UserInterface.Utils
             Booster booster = null;
             switch (boosterType)
             {
-                case BoosterType.kBoosterHammer:
+                case BoosterType.BoosterHammer:
                     booster = (Booster) new BoosterHammer();
                     break;
-                case BoosterType.kBoosterSkillCharge:
+                case BoosterType.BoosterSkillCharge:
                     booster = (Booster) new BoosterSkillCharge();
                     break;
-                case BoosterType.kBoosterRearrange:
+                case BoosterType.BoosterRearrange:
                     booster = (Booster) new BoosterRearrange();
                     break;
-                case BoosterType.kBoosterRowClearer:
+                case BoosterType.BoosterRowClearer:
                     booster = (Booster) new BoosterRowClearer();
                     break;
-                case BoosterType.kBoosterColumnClearer:
+                case BoosterType.BoosterColumnClearer:
                     booster = (Booster) new BoosterColumnClearer();
                     break;
             }

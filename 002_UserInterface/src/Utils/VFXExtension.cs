@@ -1,5 +1,6 @@
 using Ixtarex.Engine;
 using Ixtarex.Engine.UI.Flash.Display;
+using VFX = Ixtarex.Engine.UI.VFX.VFX;
 
 namespace UserInterface.Utils
 {

@@ -47,7 +47,7 @@ namespace UserInterface.Utils
             // between would leave the handler attached.
             easyOnline.OnConnectionStatusChanged += EasyOnline_OnConnectionStatusChanged;
 
-            if (easyOnline.ConnectionStatus == EasyOnlineComponent.EConnectionStatus.INTERNET_CONNECTION)
+            if (easyOnline.ConnectionStatus == EasyOnlineComponent.EConnectionStatus.ONLINE)
             {
                 // UI input stays disabled through both awaits and is re-enabled on every path that
                 // returns normally.
@@ -68,7 +68,7 @@ namespace UserInterface.Utils
         {
             // Losing connection mid-flow hides the playing ad and reports the error, so the
             // sequence does not wait on a video that cannot be synced.
-            if (connectionStatus != EasyOnlineComponent.EConnectionStatus.INTERNET_CONNECTION)
+            if (connectionStatus != EasyOnlineComponent.EConnectionStatus.ONLINE)
             {
                 gameAdsManager.HideIncentivizeds();
                 ShowNoInternetError(true);

@@ -52,7 +52,7 @@ namespace Game.AI
         {
             var directory = Directory.CreateDirectory("Logs");
             var timestamp = GetTimeStamp();
-            return Path.Combine(directory.FullName, "AI_" + timestamp + ".log");
+            return System.IO.Path.Combine(directory.FullName, "AI_" + timestamp + ".log");
         }
 
         private string GetSnapshotPath()
@@ -62,12 +62,12 @@ namespace Game.AI
             // stripped first.
             var levelId = SanitizeName(World.GetGlobalComponent<Level>().Data.Id);
             var timestamp = GetTimeStamp();
-            return Path.Combine(directory.FullName, "AI_" + levelId + "_" + timestamp + ".snapshots");
+            return System.IO.Path.Combine(directory.FullName, "AI_" + levelId + "_" + timestamp + ".snapshots");
         }
 
         private static string SanitizeName(string name)
         {
-            var invalidChars = Path.GetInvalidFileNameChars();
+            var invalidChars = System.IO.Path.GetInvalidFileNameChars();
             // Runs of invalid characters are removed and the remaining pieces are joined with "_",
             // e.g. "a/b" becomes "a_b".
             return string.Join("_", name.Split(invalidChars, System.StringSplitOptions.RemoveEmptyEntries));

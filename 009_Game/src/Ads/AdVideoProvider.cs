@@ -92,7 +92,7 @@ namespace Game.Ads
         
         private void AdsManagerSystem_OnAdFinished(AdType adType, AdProvider adProvider, string location, string uuid, int campaignId, int creativeId)
         {
-            if (adType == AdType.Incentivized)
+            if (adType == AdType.ADS_INCENTIVISED)
             {
                 // TrySetResult ignores a second finish or error after the first one settled the
                 // result.
@@ -102,7 +102,7 @@ namespace Game.Ads
         
         private void AdsManagerSystem_OnAdError(AdType adType, string location)
         {
-            if (adType == AdType.Incentivized)
+            if (adType == AdType.ADS_INCENTIVISED)
             {
                 incentivizedCompletionSource?.TrySetResult(false);
             }

@@ -114,7 +114,7 @@ namespace Game.Album
             // and 6. An empty list adds no page.
             while (characters.Any())
             {
-                var pageCharacters = characters.Take(maxCharactersOnPage);
+                var pageCharacters = characters.Take(AlbumPageData.maxCharactersOnPage);
                 AlbumPages.Add(new AlbumPageData(pageCharacters, null, characterType, ++order));
                 // The deferred Take is evaluated again while RemoveAll runs.
                 characters.RemoveAll(cd => pageCharacters.Contains(cd));

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Ixtarex.Engine;
-using fp = Ixtarex.Engine.FixedPointInt;
 using Game.Scripts;
 
 namespace Game.BoardEffects

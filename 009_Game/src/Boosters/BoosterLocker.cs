@@ -38,7 +38,7 @@ namespace Game.Boosters
             // In a daily challenge the challenge's own number is compared. Otherwise it is the
             // next level to play, e.g. 9 completed gives 10, and an unlock level of 11 stays
             // locked.
-            var currentTrueLevel = (currentLevel != null && currentLevel.Type == LevelInfo.LevelType.LevelTypeDailyChallenge) ? currentLevel.Number : levelManager.LevelsCompleted + 1;
+            var currentTrueLevel = (currentLevel != null && currentLevel.Type == LevelType.LevelTypeDailyChallenge) ? currentLevel.Number : levelManager.LevelsCompleted + 1;
             return unlockLevel > currentTrueLevel;
         }
     }

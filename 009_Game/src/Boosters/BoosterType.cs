@@ -21,5 +21,7 @@ namespace Game.Boosters
         BoosterBombTutorial,
         BoosterDiscoBallTutorial,
         BoosterHammerTutorial,
+        SPECIAL_BOOSTER,
+        ExtraMove
     }
 }

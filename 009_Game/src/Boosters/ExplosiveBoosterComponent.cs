@@ -148,8 +148,7 @@ namespace Game.Boosters
             // leaves it light.
             World.GetGlobalComponent<BoardEffectManager>().UndarkenBackground();
 
-            var fakeCluster = World.GetGlobalComponent<Clusterizer>().GetTargetCluster(FakeTile,
-                withRemove: false, withTutorialLogic: false, withAddTap: false);
+            var fakeCluster = World.GetGlobalComponent<Clusterizer>().GetTargetCluster(FakeTile);
 
             // if there is no valid tile under the fake tile or if we tap exactly over the fake tile again
             if (fakeCluster?.None() != false

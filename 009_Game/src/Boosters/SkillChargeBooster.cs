@@ -6,7 +6,6 @@ using Game.Inventories;
 using Game.Components;
 using Game.Utils;
 using Ixtarex.Engine;
-using fp = Ixtarex.Engine.FixedPointInt;
 using Ixtarex.Engine.UI.Diagnostics;
 using Game.CharacterSkills;
 using Game.Items;

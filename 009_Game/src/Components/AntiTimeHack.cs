@@ -77,7 +77,7 @@ namespace Game.Components
                             World.GetGlobalComponent<GameTrackingComponent>().UiEvent(uiAction);
                             var completion = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
                             LocalizationComponent localization = World.GetGlobalComponent<LocalizationComponent>();
-                            World.GetGlobalComponent<EventManager>().UI_ShowOKPopup?.Invoke(completion, localization.FormatString((LocId)"UI.TimeHack"), true);
+                            World.GetGlobalComponent<EventManager>().UI_ShowOKPopup?.Invoke(completion, localization.FormatString((LocId)"UI.TimeHack"), true, null);
 
                             // The loop pauses here until the popup completes; the app exits only
                             // when it completes with true.

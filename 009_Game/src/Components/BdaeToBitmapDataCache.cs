@@ -119,13 +119,13 @@ namespace Game.Components
             InitCaptureEnvironment();
 
             currentVersionName = GameApplication.Instance.GetSystem<GameDefinitionSystem>().GameDefinitionComponent.Version;
-            var cacheFolderPath = Path.Combine(GlfStream.CachePath, CacheInfoFile);
+            var cacheFolderPath = System.IO.Path.Combine(GlfStream.CachePath, CacheInfoFile);
 
             // Removes every version folder except the current one, so a new game version starts
             // from an empty disk cache.
             ClearOutDatedFolders(cacheFolderPath);
 
-            var versionedCacheFolderPath = Path.Combine(cacheFolderPath, currentVersionName);
+            var versionedCacheFolderPath = System.IO.Path.Combine(cacheFolderPath, currentVersionName);
 
             if (!Directory.Exists(versionedCacheFolderPath))
             {
@@ -145,7 +145,7 @@ namespace Game.Components
                     var lastdir = di.Name;
                     if (lastdir != currentVersionName)
                     {
-                        string combinedPath = Path.Combine(cacheFolder, modifedFiles[i]);
+                        string combinedPath = System.IO.Path.Combine(cacheFolder, modifedFiles[i]);
                         Directory.Delete(combinedPath,true);
                     }
 

@@ -1,4 +1,5 @@
 using System.ComponentModel;
+using System.Linq;
 using Game.Scripts;
 using Game.Scripts.Events;
 using Game.Scripts.Stages;
@@ -421,7 +422,7 @@ namespace Game.Components
                 var stagedLevel = World.GetGlobalComponent<StagedLevel>();
                 // Top and bottom stages can only be chosen once the staged level has started and
                 // its stages exist. They are the stages with the highest and lowest world Y.
-                stagedLevel.OnStarted += () =>
+                stagedLevel.OnStarted += (System.Action)(() =>
                 {
                     if (!enabledOnTop)
                     {
@@ -437,7 +438,7 @@ namespace Game.Components
                     // The lower edge animates in only when there is more than one stage. The upper
                     // edge always animates in.
                     IntializeEdgeTransition(ref lowerTransition, stagedLevel.Stages.Count > 1);
-                };
+                });
             }
         }
 

@@ -623,7 +623,7 @@ namespace Game.Components
 
             var booster = tileSpawner.GenerateTileByTemplateOrTableName(boosterTemplate, false);
 
-            booster.GetComponent<Powerup>()?.Init();
+            booster.GetComponent<Powerup>()?.Init(null);
             var boosterTile = booster.GetComponent<Scripts.Tile>();
             if (boosterTile != null)
             {

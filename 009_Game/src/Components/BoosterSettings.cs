@@ -12,6 +12,11 @@ namespace Game.Components
 	    /// </summary>
 	    public int BoosterMoveDelayMS { get; set; } = 100;
 
+	    /// <summary>
+	    /// Configure the delay before a booster's particle trail is destroyed
+	    /// </summary>
+	    public float BoosterParticleVanishDelaySeconds { get; set; } = 1.0f;
+
 		/// <summary>
 		///  Configure the speed of the boosters when they are flying to the tile 
 		/// </summary>

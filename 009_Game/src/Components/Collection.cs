@@ -337,7 +337,7 @@ namespace Game.Components
         public Ixtarex.Engine.GameObject DetachObject(int index) => entries[index].Detach();
         public void AttachObject(int index, Ixtarex.Engine.GameObject gameObject) => entries[index].Attach(gameObject);
 
-        public async Task<(GameObject touchedGameObject, int? resultIndex)> Tap(Line3 touchRay)
+        public async Task<(GameObject TappedObject, int? TappedEntryIndex)> Tap(Line3 touchRay)
         {
             IEnumerable<LegacyMeshColliderComponent> colliders = settings.Root.AllActiveComponents.OfType<LegacyMeshColliderComponent>();
             GameObject touchedGameObject = await RayCastHandler.FindTouchedGameObject(touchRay, colliders);

@@ -26,13 +26,13 @@ namespace Game.Components
         {
             if (isShaking)
             {
-                Logs.LogWarning("FullscreenCameraShake is already shaking but StartShake is called!");
+                LogWarning("FullscreenCameraShake is already shaking but StartShake is called!");
                 return;
             }
 
             if (!ChameraShake.CanShake())
             {
-                Logs.LogWarning("FullscreenCameraShake ChameraShake cannot shake but StartShake is called!");
+                LogWarning("FullscreenCameraShake ChameraShake cannot shake but StartShake is called!");
                 return;
             }
 
@@ -45,7 +45,7 @@ namespace Game.Components
         {
             if (!isShaking)
             {
-                Logs.LogWarning("FullscreenCameraShake is already stopped shaking but StopShake is called!");
+                LogWarning("FullscreenCameraShake is already stopped shaking but StopShake is called!");
                 return;
             }
 

@@ -283,7 +283,7 @@ namespace Game.Components
             edge.CompensatePerspectiveProjection();
 
             MeshComponent mesh = edge.GetComponent<MeshComponent>() ?? edge.AddComponent<MeshComponent>();
-            edge.SetRenderingLayer(SetRenderingLayerComponent.RenderingLayer.Background);
+            edge.SetRenderingLayer(SetRenderingLayerComponent.RenderingLayer.Background.ToInt());
             mesh.SetName(generatedMeshName);
             mesh.ClearParts();
 

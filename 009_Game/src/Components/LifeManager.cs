@@ -98,11 +98,11 @@ namespace Game.Components
             // Life takes precedence.
             if (keysChanged.Any(l => l == CurrencyType.Life))
             {
-                this.PlayerSave.UpdateConsecutives(countThisFailure: false);
+                this.PlayerSave.UpdateConsecutives(success: false);
             }
             else if (keysChanged.Any(l => l == CurrencyType.SideProgressEventLife))
             {
-                SideProgressManager.UpdateConsecutives(countThisFailure: false);
+                SideProgressManager.UpdateConsecutives(success: false);
             }
 
             if (EventEndTimeChanged || keysChanged.Any())

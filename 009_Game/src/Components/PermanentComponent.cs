@@ -5,18 +5,6 @@ using Newtonsoft.Json;
 namespace Game.Components
 {
     /// <summary>
-    /// Contract the storage uses to load and save a component's data by its SerializedName.
-    /// </summary>
-    public interface IPermanentComponent
-    {
-        bool IsStarted { get; }
-        void Clear();
-        void OnAfterDeserialize();
-        void OnBeforeSerialize();
-        string SerializedName { get; }
-    }
-
-    /// <summary>
     /// Component whose TSaveData is loaded from storage on start and written back on stop.
     /// </summary>
     public abstract class PermanentComponent<TSaveData> : Component, IPermanentComponent

@@ -235,13 +235,13 @@ namespace Game.Components
         {
             if (SaveStream.Exists(FileName))
             {
-                File.Delete(Path.Combine(GlfStream.SavePath, FileName));
+                File.Delete(System.IO.Path.Combine(GlfStream.SavePath, FileName));
             }
 
             if (deletePictures)
             {
                 string filePath = NarrativePhotoData.GetPhotoPathForNarrativeId("*");
-                foreach (string file in Directory.EnumerateFiles(Path.GetDirectoryName(filePath), Path.GetFileName(filePath)))
+                foreach (string file in Directory.EnumerateFiles(System.IO.Path.GetDirectoryName(filePath), System.IO.Path.GetFileName(filePath)))
                 {
                     File.Delete(file);
                 }

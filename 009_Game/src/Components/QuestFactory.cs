@@ -32,7 +32,7 @@ namespace Game.Components
                 var questObject = this.root.AddGameObject(null, questData.Id + "_" + characterId);
                 // Not persistent: quests are rebuilt from save data rather than saved as scene
                 // objects.
-                questObject.SetFlag(GameObject.FlagsType.Persistent, false);
+                questObject.SetFlag(GameObject.FlagsType.CanSave, false);
                 var quest = (Scripts.Quests.Quest) questObject.AddComponent(questType, characterId, questId);
                 return quest;
             }

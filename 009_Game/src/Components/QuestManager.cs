@@ -16,7 +16,6 @@ using Ixtarex.Engine;
 using Ixtarex.Templates;
 using Game.Tracking;
 
-using static Game.Scripts.Quests.Quest.ChangeType;
 
 namespace Game.Components
 {
@@ -174,7 +173,7 @@ namespace Game.Components
                     quest.OnFulfilled += () => { this.OnQuestFulfilled?.Invoke(quest); };
                     // Re-evaluates the objective after loading so a quest already met fires
                     // OnFulfilled.
-                    quest.CheckChange(Objective);
+                    quest.CheckChange();
                 }
                 else
                 {

@@ -9,6 +9,7 @@ using Game.Items.AdTokens;
 using Game.Levels;
 using Game.Online;
 using Game.Rewards;
+using Game.Tracking;
 using Game.Tracking.DataClasses;
 using Game.Utils;
 using Ixtarex.Aspects;

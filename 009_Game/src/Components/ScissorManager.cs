@@ -3,6 +3,7 @@ using Game.Scripts.Events;
 using Game.Utils;
 using Game.Tutorials;
 using Ixtarex.Engine;
+using static Ixtarex.Engine.GraphicsSystem;
 namespace Game.Components
 {
     public class ScissorManager : RenderLayerSubpassComponent

@@ -89,7 +89,7 @@ namespace Game.Components
             UpdateActiveStories(currentActiveStories);
 
             // Send client data to server when enter main menu
-            TypedNetworkMessage<object>.Send(ENetworkMessageType.STORY_PROGRESSION_UPDATE);
+            TypedNetworkMessage<object>.Send(ENetworkMessageType.STORY_PROGRESSION_UPDATE, null);
             // Saved after every main menu entry, so a quit before the next save loses nothing that
             // was already computed here.
             SerializeProgression();

@@ -1,5 +1,6 @@
 using System;
 using Ixtarex.Engine;
+using Ixtarex.Aspects;
 using Game.Scripts.Events;
 using Game.Online;
 using Game.Tutorials;

@@ -53,7 +53,7 @@ namespace Game.DataTables
             get
             {
                 var inventory = World.GetGlobalComponent<Inventory>();
-                return AvatarDatas.Where(a => a.Type == AvatarType.Default || inventory.SaveData.Items.TryGetValue(a, out _)).ToList();
+                return AvatarDatas.Where(a => a.Type == AvatarType.Free || inventory.SaveData.Items.TryGetValue(a, out _)).ToList();
             }
         }
 

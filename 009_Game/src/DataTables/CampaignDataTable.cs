@@ -352,7 +352,10 @@ namespace Game.DataTables
 			Building,
 			Transport,
 			InterPOI,
-			TLEPOI
+			TLEPOI,
+			Regular,
+			Neutral,
+			Epilogue
 		}
 	}
 }

@@ -14,5 +14,6 @@ namespace Game.DataTables
         TLEReward,
         Shop,
         Villain,
+        Receptionists,
     }
 }

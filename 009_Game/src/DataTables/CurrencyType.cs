@@ -15,5 +15,9 @@ namespace Game.DataTables
         Announcement,
         SideProgressEventLife,
         LevelChallengeLife,
+        TenLevelChallengeToken,
+        Firefly,
+        INFINITE_TLE_LIVES,
+        TouchDownCollected
     }
 }

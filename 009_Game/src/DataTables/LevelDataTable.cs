@@ -6,6 +6,7 @@ using System.IO;
 using Game.Components;
 using Game.Rewards;
 using Game.Tutorials;
+using Ixtarex.Engine;
 using Ixtarex.Engine.TableLoader;
 using Ixtarex.Sequences;
 

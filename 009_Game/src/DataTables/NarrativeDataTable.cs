@@ -67,7 +67,7 @@ namespace Game.DataTables
             return Steps
                 .SkipWhile((step) => step != currentStep)
                 .Skip(1)
-                .SkipWhile((step) => (string.IsNullOrEmpty(step.Mesh) && step.Type == NarrativeStepType.Normal) || step.Type == NarrativeStepType.ThoughtBubble)
+                .SkipWhile((step) => (string.IsNullOrEmpty(step.Mesh) && step.Type == NarrativeStepType.SpeechBubble) || step.Type == NarrativeStepType.ThoughtBubble)
                 .FirstOrDefault();
         }
 

@@ -14,5 +14,7 @@ namespace Game.DataTables
         CinematicStep,
         Transition,
         TLEPhotoShoot,
+        CloseButton,
+        END
     }
 }

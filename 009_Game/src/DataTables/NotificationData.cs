@@ -52,11 +52,11 @@ namespace Game.DataTables
                     param => localizedIds.Add(
                         localization.FormatString((LocId)param)));
 
-                localizedText = localization.FormatString((LocId)LocID, localizedIds.ToArray()).StripHTML();
+                localizedText = StringExtension.StripHTML(localization.FormatString((LocId)LocID, localizedIds.ToArray()));
             }
             else
             {
-                localizedText = localization.FormatString((LocId)LocID).StripHTML();
+                localizedText = StringExtension.StripHTML(localization.FormatString((LocId)LocID));
             }
             return localizedText;
         }

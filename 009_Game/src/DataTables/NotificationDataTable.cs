@@ -8,7 +8,7 @@ using Ixtarex.Aspects;
 
 namespace Game.DataTables
 {
-    [Component("DataTables/DailyLoginDataTable", true)]
+    [Component("DataTables/NotificationDataTable", true)]
     public class NotificationDataTable : CrmTableComponent, IFastAccess
     {
         /// <summary>

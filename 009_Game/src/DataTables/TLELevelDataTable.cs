@@ -17,7 +17,7 @@ namespace Game.DataTables
         public override CurrencyType LifeType => CurrencyType.SideProgressEventLife;
     }
 
-    [Validated, Component("DataTables/LevelDataTable")]
+    [Validated, Component("DataTables/TLELevelDataTable")]
     public class TLELevelDataTable : CrmTableComponent
     {
         private const string TableName = "TLELevels";

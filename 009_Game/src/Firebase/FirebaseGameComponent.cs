@@ -3,6 +3,7 @@ namespace Game.Firebase
     using Ixtarex.Aspects;
     using Ixtarex.CaptainPlanet;
     using Ixtarex.Engine;
+    using Ixtarex.Firebase.Analytics;
     using Ixtarex.Firebase.Crashlytics;
     using Ixtarex.Firebase.DynamicLinks;
     using Ixtarex.Logs;

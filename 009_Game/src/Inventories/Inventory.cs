@@ -109,7 +109,7 @@ namespace Game.Inventories
         public void InitStartingInventory()
         {
             var rewardFacade = World.GetGlobalComponent<RewardFacade>();
-            var economyDataTable = World.GetGlobalComponent<EconomyDataTable>().GetTable<TableLoader.GenericListTable<StartingInventoryItem>>("StartingInventory");
+            var economyDataTable = World.GetGlobalComponent<EconomyDataTable>().GetTable<Ixtarex.Engine.TableLoader.GenericListTable<StartingInventoryItem>>("StartingInventory");
             foreach (var item in economyDataTable.Table)
             {
                 rewardFacade.Add(item.Id, item.Amount);

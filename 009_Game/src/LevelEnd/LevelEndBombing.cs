@@ -149,7 +149,7 @@ namespace Game.LevelEnd
                         }
                     },
 					CancellationToken = CancellationToken
-				});
+				}, null);
                 flyers++;
 			}
 			// The last flyer starts after DispenseTimeOffset times the flyer count and then flies

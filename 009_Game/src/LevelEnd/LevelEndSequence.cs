@@ -26,8 +26,6 @@ using Ixtarex.Util;
 using Ixtarex.VSS;
 using Currency = Game.Components.Currency;
 using CurrencyType = Game.DataTables.CurrencyType;
-using Light = Ixtarex.Engine.Light;
-using LightType = Ixtarex.Engine.LightType;
 using Time = Ixtarex.Engine.Time;
 using Vector3 = Ixtarex.Engine.Vector3;
 
@@ -259,7 +257,7 @@ namespace Game.LevelEnd
                 // LevelEndRewards is built once here from the pool and extra move rewards, and
                 // that same list is granted later by InvokeFinish and shown in the piggy bank and
                 // finish events.
-                LevelEndRewards = MoreLinqExtension.Flatten(poolRewards, extraMoveRewards).CombineRewards().ToList();
+                LevelEndRewards = poolRewards.Concat(extraMoveRewards).CombineRewards().ToList();
 
                 MoreAsync.FireAndForgetTask(SetState(LevelEndState.Success));
 
@@ -292,7 +290,7 @@ namespace Game.LevelEnd
                     // originalRenderLayers restores the old layers when it returns in
                     // HandleNormalFlow.
                     characterObject.RenderLayers = $"{RenderLayer.Wallpaper}";
-                    mainCharacter.AnimationController.PlayCelebrate(doLoop: true);
+                    mainCharacter.AnimationController.PlayCelebrate();
 
                     OnCharacterStartsMovingToCenter?.Invoke(this, EventArgs.Empty);
 
@@ -625,7 +623,7 @@ namespace Game.LevelEnd
             }
 
             // mainCharacter is used here without the null check above.
-            mainCharacter.AnimationController.ForceAnimation("celebration_long", 0f, false, -1, internalEnd: true);
+            mainCharacter.AnimationController.ForceAnimation("celebration_long", 0f, false, -1);
 
             var celebrationDuration = Time.FromSeconds(1.2f);
             var startTime2 = World.TotalTime;

@@ -12,7 +12,6 @@ using Game.Scripts.Events;
 using Game.Components.CampaignMap;
 using Game.Components.CampaignMap.Locations;
 using Game.Scripts.Narrative;
-using IDisposable = Ixtarex.Engine.Disposable.IDisposable;
 
 namespace Game.Narrative
 {

@@ -7,8 +7,6 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
-using GSerializer = Ixtarex.Engine.Serialization.Serializer;
-using Object = Ixtarex.Engine.Object;
 
 namespace Game.Narrative
 {
@@ -419,7 +417,7 @@ namespace Game.Narrative
 			{
 				// Desktop wheel values are scaled by 0.01 before the factor of 2, so each wheel
 				// unit is a much smaller zoom step than elsewhere.
-				if (PlatformInfo.CurrentPlatform == PlatformInfo.PlatformType.DesktopWindow)
+				if (PlatformInfo.CurrentPlatform == PlatformInfo.PlatformType.Win32)
 					UpdateZoom(ZoomPercetage + ((MouseEvent)inputEvent).wheel * 0.01f * 2);
 				else
 					UpdateZoom(ZoomPercetage + ((MouseEvent)inputEvent).wheel * 2);

@@ -5,8 +5,6 @@ using Ixtarex.Engine.UI;
 using Ixtarex.Engine.UI.Diagnostics;
 using Ixtarex.Templates;
 using System;
-using GSerializer = Ixtarex.Engine.Serialization.Serializer;
-using Object = Ixtarex.Engine.Object;
 
 namespace Game.Narrative
 {

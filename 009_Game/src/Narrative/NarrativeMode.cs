@@ -729,7 +729,7 @@ namespace Game.Narrative
             // The status comes from whether the photo file exists on disk, not from the saved
             // photo data.
             GameTrackingComponent.PhotoStatus photoStatus = existsPhoto
-                ? (InPhotoRetakeMode ? GameTrackingComponent.PhotoStatus.RETAKEN : GameTrackingComponent.PhotoStatus.TAKEN)
+                ? (InPhotoRetakeMode ? GameTrackingComponent.PhotoStatus.RETAKE : GameTrackingComponent.PhotoStatus.TAKEN)
                 : GameTrackingComponent.PhotoStatus.NOT_TAKEN;
 
             World.GetGlobalComponent<GameTrackingComponent>().NarrativeProgress(new NarrativeProgressArgs()

@@ -147,7 +147,7 @@ namespace Game.Online
                         // The first attempt links directly. A Conflict status means the credential
                         // is owned by another profile.
                         HttpStatusCode linkResult = await easyOnline.LinkCredential(credential,
-                            password: secret, captain.AccessToken);
+                            secret, captain.AccessToken, EasyOnlineComponent.ELinkCredentialType.Error);
 
                         if (linkResult == HttpStatusCode.OK)
                         {
@@ -234,11 +234,11 @@ namespace Game.Online
             {
                 // Game Center secrets are fetched again right before use instead of reusing the
                 // earlier value.
-                if(type == SocialManager.SNSType.IOS_GAMECENTER) secret = GameApplication.Instance.GetSystem<SocialManager>().GetSecret(type);
+                if(type == SocialManager.SNSType.AppleSignIn) secret = GameApplication.Instance.GetSystem<SocialManager>().GetSecret(type);
                 // Relink_All moves the social credential and everything tied to it onto the
                 // current local account.
                 HttpStatusCode linkResult = await easyOnline.LinkCredential(credential,
-                    password: secret, captain.AccessToken, EasyOnlineComponent.ELinkCredentialType.Relink_All);
+                    secret, captain.AccessToken, EasyOnlineComponent.ELinkCredentialType.Relink_All);
                 if (linkResult != HttpStatusCode.OK)
                 {
                     social.Logout(type);
@@ -253,7 +253,7 @@ namespace Game.Online
                 // The start button stays hidden until the restart posted below runs.
                 World.GetGlobalComponent<EventManager>().OnHideStartButton?.Invoke(true);
 
-                if(type == SocialManager.SNSType.IOS_GAMECENTER) secret = GameApplication.Instance.GetSystem<SocialManager>().GetSecret(type);
+                if(type == SocialManager.SNSType.AppleSignIn) secret = GameApplication.Instance.GetSystem<SocialManager>().GetSecret(type);
                 var remoteToken = await easyOnline.Authorize(credential, secret, easyOnline.Scope);
                 if (remoteToken.statusCode != HttpStatusCode.OK)
                 {
@@ -305,7 +305,7 @@ namespace Game.Online
             {
                 World.GetGlobalComponent<EventManager>().OnHideStartButton?.Invoke(true);
 
-                if(type == SocialManager.SNSType.IOS_GAMECENTER) secret = GameApplication.Instance.GetSystem<SocialManager>().GetSecret(type);
+                if(type == SocialManager.SNSType.AppleSignIn) secret = GameApplication.Instance.GetSystem<SocialManager>().GetSecret(type);
                 var remoteToken = await easyOnline.Authorize(credential, secret, easyOnline.Scope);
                 if (remoteToken.statusCode != HttpStatusCode.OK)
                 {
@@ -347,7 +347,7 @@ namespace Game.Online
             var social = GameApplication.Instance.GetSystem<SocialManager>();
             foreach (SocialManager.SNSType loginType in Enum.GetValues(typeof(SocialManager.SNSType)))
             {
-                if (loginType == SocialManager.SNSType.GLOFT)
+                if (loginType == SocialManager.SNSType.Unsupported)
                 {
                     continue; // not handled here
                 }

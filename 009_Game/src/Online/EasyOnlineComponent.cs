@@ -347,7 +347,7 @@ namespace Game.Online
         /// </summary>
         private void GenerateAndSaveSessionID()
         {
-            sessionID = new Random().Next(int.MaxValue);
+            sessionID = new System.Random().Next(int.MaxValue);
             Ixtarex.Firebase.Crashlytics.FirebaseCrashlytics.Instance.SetCustomKey(sessionIDKey, sessionID);
             List<string> ids = null;
             if (File.Exists(SessionIDPath))
@@ -402,7 +402,7 @@ namespace Game.Online
             if (eConnection == EConnectionStatus.ONLINE && octState != OCTLaunchState.PrevOnline)
             {
                 octState = OCTLaunchState.PrevOnline;
-                Ixtarex.Engine.GameApplication.Instance.GetSystem<Ixtarex.CaptainPlanet.CaptainPlanet>().OnlineFramework_SendConnectivityEvent(OF_ConnectivityType.ONLINE, OF_ConnectivityStatus.SUCCESS, "Success");
+                Ixtarex.Engine.GameApplication.Instance.GetSystem<Ixtarex.CaptainPlanet.CaptainPlanet>().OnlineFramework_SendConnectivityEvent(OF_ConnectivityType.LoginTracker, OF_ConnectivityStatus.Success, "Success");
             }
             else if (eConnection == EConnectionStatus.OFFLINE && octState != OCTLaunchState.PrevOffline)
             {
@@ -410,7 +410,7 @@ namespace Game.Online
                 if (LastConnectionError != ELoginStatus.SUCCESS.ToString())
                 {
                     string error = $"{SessionCounter}:{LastConnectionError}";
-                    Ixtarex.Engine.GameApplication.Instance.GetSystem<Ixtarex.CaptainPlanet.CaptainPlanet>().OnlineFramework_SendConnectivityEvent(OF_ConnectivityType.ONLINE, OF_ConnectivityStatus.FAILURE, error.Substring(0, error.Length < 100 ? error.Length : 100));
+                    Ixtarex.Engine.GameApplication.Instance.GetSystem<Ixtarex.CaptainPlanet.CaptainPlanet>().OnlineFramework_SendConnectivityEvent(OF_ConnectivityType.LoginTracker, OF_ConnectivityStatus.Fail, error.Substring(0, error.Length < 100 ? error.Length : 100));
                 }
             }
         }
@@ -513,14 +513,14 @@ namespace Game.Online
         async void HandleInitMessage(ConnectionStatus configStatus, string banMessage)
         {
             PlayerSave playerSave = World.GetGlobalComponent<PlayerSave>();
-            if (configStatus == CaptainPlanet.CaptainPlanet.ConnectionStatus.Banned)
+            if (configStatus == CaptainPlanet.CaptainPlanet.ConnectionStatus.Ban)
             {
                 playerSave.SaveData.IsBanned = true;
                 playerSave.SaveData.BanMessage = banMessage;
                 World.GetGlobalComponent<PlayerSaveStorage>().SerializeAll();
             }
-            else if (configStatus == CaptainPlanet.CaptainPlanet.ConnectionStatus.OnlineEnabled
-                || configStatus == CaptainPlanet.CaptainPlanet.ConnectionStatus.UpdateOptional)
+            else if (configStatus == CaptainPlanet.CaptainPlanet.ConnectionStatus.Success
+                || configStatus == CaptainPlanet.CaptainPlanet.ConnectionStatus.Optional)
             {
                 if (playerSave.SaveData.IsBanned)
                 {
@@ -529,7 +529,7 @@ namespace Game.Online
                     World.GetGlobalComponent<PlayerSaveStorage>().SerializeAll();
                 }
                 playerSave.SaveData.IsMandatoryUpdate = false;
-                playerSave.SaveData.IsOptionalUpdate = configStatus == CaptainPlanet.CaptainPlanet.ConnectionStatus.UpdateOptional;
+                playerSave.SaveData.IsOptionalUpdate = configStatus == CaptainPlanet.CaptainPlanet.ConnectionStatus.Optional;
                 EncryptableLocalStorageComponent lst = World.GetGlobalComponent<EncryptableLocalStorageComponent>();
                 if (!lst.ForceResetAgeGate)
                 {
@@ -544,7 +544,7 @@ namespace Game.Online
                 }
                 CheckConnection();
             }
-            else if (configStatus == CaptainPlanet.CaptainPlanet.ConnectionStatus.UpdateRequired)
+            else if (configStatus == CaptainPlanet.CaptainPlanet.ConnectionStatus.MandatoryUpdate)
             {
                 if (!playerSave.SaveData.IsMandatoryUpdate)
                 {
@@ -552,21 +552,21 @@ namespace Game.Online
                     World.GetGlobalComponent<PlayerSaveStorage>().SerializeAll();
                 }
             }
-            else if (configStatus == CaptainPlanet.CaptainPlanet.ConnectionStatus.Offline)
+            else if (configStatus == CaptainPlanet.CaptainPlanet.ConnectionStatus.Error)
             {
                 //fall back ask for update if we are offline with this info
                 EveResultArived.TrySetResult(false);
                 if (playerSave.SaveData.IsBanned)
                 {
-                    configStatus = CaptainPlanet.CaptainPlanet.ConnectionStatus.Banned;
+                    configStatus = CaptainPlanet.CaptainPlanet.ConnectionStatus.Ban;
                 }
                 else if (playerSave.SaveData.IsMandatoryUpdate)
                 {
-                    configStatus = CaptainPlanet.CaptainPlanet.ConnectionStatus.UpdateRequired;
+                    configStatus = CaptainPlanet.CaptainPlanet.ConnectionStatus.MandatoryUpdate;
                 }
                 else if (playerSave.SaveData.IsOptionalUpdate && playerSave.IsVersionMatch)
                 {
-                    configStatus = CaptainPlanet.CaptainPlanet.ConnectionStatus.UpdateOptional;
+                    configStatus = CaptainPlanet.CaptainPlanet.ConnectionStatus.Optional;
                 }
             }
             World.GetGlobalComponent<Scripts.Events.EventManager>().OnCaptainPlanetStatusArrived?.Invoke(configStatus, playerSave.SaveData.BanMessage);
@@ -612,7 +612,7 @@ namespace Game.Online
             HandleInitMessage(configStatus, banMessage);
             // Only OnlineEnabled counts as a usable backend for AwaitForCaptainPlanet.
             // Optional-update and ban results complete it with false.
-            captainPlanetTask.TrySetResult(configStatus == CaptainPlanet.CaptainPlanet.ConnectionStatus.OnlineEnabled);
+            captainPlanetTask.TrySetResult(configStatus == CaptainPlanet.CaptainPlanet.ConnectionStatus.Success);
         }
 
         private async void CaptainPlanetComponent_OnIGBErrCodeChanged(int errCode)
@@ -797,7 +797,7 @@ namespace Game.Online
         [DebugAttribute("Online")]
         public static void QuantumRefresh()
         {
-            TypedNetworkMessage<object>.Send(ENetworkMessageType.QUANTUM_QUERY_HESTIA_CONFIG, 0);
+            TypedNetworkMessage<object>.Send(ENetworkMessageType.QUERY_HESTIA_CONFIG, 0);
         }
 
         [DebugAttribute("Online")]
@@ -1283,13 +1283,13 @@ namespace Game.Online
                 }
 
                 // Social login is initialized after every attempt, successful or not.
-                GameApplication.Instance.GetSystem<SocialManager>().Init(SocialManager.SNSType.Anonymous);
-                if (PlatformInfo.CurrentPlatform == PlatformInfo.PlatformType.WebPlayer)
+                GameApplication.Instance.GetSystem<SocialManager>().Init(SocialManager.SNSType.Unsupported);
+                if (PlatformInfo.CurrentPlatform == PlatformInfo.PlatformType.Unknown)
                     GameApplication.Instance.GetSystem<SocialManager>().Init(SocialManager.SNSType.Facebook);
                 if (PlatformInfo.CurrentPlatform == PlatformInfo.PlatformType.Android)
                     GameApplication.Instance.GetSystem<SocialManager>().Init(SocialManager.SNSType.Google);
-                if (PlatformInfo.CurrentPlatform == PlatformInfo.PlatformType.WS_WINDOWS)
-                    GameApplication.Instance.GetSystem<SocialManager>().Init(SocialManager.SNSType.GameCenter);
+                if (PlatformInfo.CurrentPlatform == PlatformInfo.PlatformType.UWP)
+                    GameApplication.Instance.GetSystem<SocialManager>().Init(SocialManager.SNSType.AppleSignIn);
             }
             catch (Exception ex)
             {
@@ -1665,7 +1665,7 @@ namespace Game.Online
                                 {
                                     StatusCode = HttpStatusCode.Unused,
                                     ReasonPhrase = ex.Message,
-                                    Content = new ByteArrayContent(ex.Message.GetBytes())
+                                    Content = new ByteArrayContent(Encoding.UTF8.GetBytes(ex.Message))
                                 };
                             return response;
                         }
@@ -1813,6 +1813,13 @@ namespace Game.Online
             LOADING,
             ONLINE,
             CONFLICT,
+            Expired,
+            Failed,
+            SWITCH,
+            RealTime,
+            FailedPurchaseSyncPossible,
+            FailedPurchaseManualResolve,
+            NoBackend
         }
 
         [TemplateIgnore(true)]
@@ -2068,10 +2075,10 @@ namespace Game.Online
             {
                 case PlatformInfo.PlatformType.Android:
                     return SocialManager.SNSType.Google;
-                case PlatformInfo.PlatformType.WebPlayer:
+                case PlatformInfo.PlatformType.Unknown:
                     return SocialManager.SNSType.Facebook;
-                case PlatformInfo.PlatformType.WS_WINDOWS:
-                    return SocialManager.SNSType.GameCenter;
+                case PlatformInfo.PlatformType.UWP:
+                    return SocialManager.SNSType.AppleSignIn;
                 default:
                     throw new ArgumentOutOfRangeException();
             }

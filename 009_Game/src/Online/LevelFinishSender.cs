@@ -56,7 +56,7 @@ namespace Game.Online
 
             // Only Normal and PostProgress levels count toward the consecutive streak. Other level
             // types are still reported to the server.
-            if (args.LevelInfo.Type == LevelType.Normal ||
+            if (args.LevelInfo.Type == LevelType.Main ||
                 args.LevelInfo.Type == LevelType.PostProgress)
             {
                 PlayerSave.UpdateConsecutives(args.Success);
@@ -66,7 +66,7 @@ namespace Game.Online
             // query below goes out without waiting for LEVEL_END.
             MoreAsync.FireAndForgetTask(CheckConnectionStatus(task));
 
-            TypedNetworkMessage<object>.Send(ENetworkMessageType.QUANTUM_QUERY_HESTIA_CONFIG, 0);
+            TypedNetworkMessage<object>.Send(ENetworkMessageType.QUERY_HESTIA_CONFIG, 0);
         }
 
 

@@ -321,7 +321,7 @@ namespace Game.Online
 
             // messageCounter is static and starts at 1, so indices are shared across instances and
             // 0 never appears until the uint wraps. It advances even when creation fails.
-            msg?.SetInternals(type.Name(), (ushort)type, 0, currentTimeStamp, messageCounter, rpcKey, entry.makeSaveDirty, entry.cacheDuringLogin);
+            msg?.SetInternals(type.ToString(), (ushort)type, 0, currentTimeStamp, messageCounter, rpcKey, entry.makeSaveDirty, entry.cacheDuringLogin);
             messageCounter++;
 
             return msg;

@@ -38,6 +38,7 @@ namespace Game.Online {
             Iap,
             Ad,
             DynamicGift,
+            Gift
         }
 
         #region LIFECYCLE
@@ -238,8 +239,8 @@ namespace Game.Online {
             var hasReward = trackItemIndex > 1;
             if (hasReward) {
                 incomeArgs.progress_index = TrackingHelperFunctions.GetPlayerProgress();
-                incomeArgs.income_criteria = transactionType == TransactionType.DynamicGift ? GameTrackingComponent.IncomeCriteria.LIVEOPS_GIFT : GameTrackingComponent.IncomeCriteria.REWARD;
-                incomeArgs.income_source = transactionType == TransactionType.DynamicGift ? GameTrackingComponent.IncomeSource.LIVEOPS_GIFT : GameTrackingComponent.IncomeSource.MTX;
+                incomeArgs.income_criteria = transactionType == TransactionType.DynamicGift ? GameTrackingComponent.IncomeCriteria.UA_DYNAMIC_GIFT : GameTrackingComponent.IncomeCriteria.BUNDLE_PURCHASE;
+                incomeArgs.income_source = transactionType == TransactionType.DynamicGift ? GameTrackingComponent.IncomeSource.UA_DYNAMIC_GIFT : GameTrackingComponent.IncomeSource.IAP_BUNDLE;
                 incomeArgs.transaction_id = ecommTransactionId;
                 World.GetGlobalComponent<GameTrackingComponent>().OnCurrencyItemIncomes(incomeArgs);
             }
@@ -430,7 +431,7 @@ namespace Game.Online {
                 if (ack is MessageJsonParam ackMessage && ackMessage.Value.HasValues == false) {
                     // If after login we don't have any ad transactions and we are on iOS, 
                     // maybe we won't have any because the server processing our last ad took too long.
-                    if (PlatformInfo.CurrentPlatform == PlatformInfo.PlatformType.IOS) {
+                    if (PlatformInfo.CurrentPlatform == PlatformInfo.PlatformType.iOS) {
                         await Task.Delay(5000);
                     }
                     ack = await TypedNetworkMessage<string>.SendRPC(ENetworkMessageType.SYNC_TRANSACTION_SOURCE, kAdsSource, 0);

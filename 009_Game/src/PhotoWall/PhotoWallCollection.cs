@@ -657,27 +657,27 @@ namespace Game.PhotoWall
                 {
                     item_name01 = rewardPoolDatas.Count > 0 ?
                         Tracking.TrackingHelperFunctions.GetItemName(rewardPoolDatas[0].Id) :
-                        Tracking.GameTrackingComponent.ItemName.NONE,
+                        Tracking.GameTrackingComponent.ItemName.ITEM_INVALID,
                     item_amount01 = rewardPoolDatas.Count > 0 ? rewardPoolDatas[0].Amount : 0,
                     item_name02 = rewardPoolDatas.Count > 1 ?
                         Tracking.TrackingHelperFunctions.GetItemName(rewardPoolDatas[1].Id) :
-                        Tracking.GameTrackingComponent.ItemName.NONE,
+                        Tracking.GameTrackingComponent.ItemName.ITEM_INVALID,
                     item_amount02 = rewardPoolDatas.Count > 1 ? rewardPoolDatas[1].Amount : 0,
                     item_name03 = rewardPoolDatas.Count > 2 ?
                         Tracking.TrackingHelperFunctions.GetItemName(rewardPoolDatas[2].Id) :
-                        Tracking.GameTrackingComponent.ItemName.NONE,
+                        Tracking.GameTrackingComponent.ItemName.ITEM_INVALID,
                     item_amount03 = rewardPoolDatas.Count > 2 ? rewardPoolDatas[2].Amount : 0,
                     item_name04 = rewardPoolDatas.Count > 3 ?
                         Tracking.TrackingHelperFunctions.GetItemName(rewardPoolDatas[3].Id) :
-                        Tracking.GameTrackingComponent.ItemName.NONE,
+                        Tracking.GameTrackingComponent.ItemName.ITEM_INVALID,
                     item_amount04 = rewardPoolDatas.Count > 3 ? rewardPoolDatas[3].Amount : 0,
                     item_name05 = rewardPoolDatas.Count > 4 ?
                         Tracking.TrackingHelperFunctions.GetItemName(rewardPoolDatas[4].Id) :
-                        Tracking.GameTrackingComponent.ItemName.NONE,
+                        Tracking.GameTrackingComponent.ItemName.ITEM_INVALID,
                     item_amount05 = rewardPoolDatas.Count > 4 ? rewardPoolDatas[4].Amount : 0,
                     item_name06 = rewardPoolDatas.Count > 5 ?
                         Tracking.TrackingHelperFunctions.GetItemName(rewardPoolDatas[5].Id) :
-                        Tracking.GameTrackingComponent.ItemName.NONE,
+                        Tracking.GameTrackingComponent.ItemName.ITEM_INVALID,
                     item_amount06 = rewardPoolDatas.Count > 5 ? rewardPoolDatas[5].Amount : 0,
                     gold_earned = goldReward != null ? goldReward.Amount : 0,
                     progress_index = Tracking.TrackingHelperFunctions.GetPlayerProgress(),

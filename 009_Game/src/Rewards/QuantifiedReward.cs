@@ -90,7 +90,7 @@ namespace Game.Rewards
                 if (rItem != null)
                 {
                     Reward = rItem;
-                    Amount = TemplateReader.GetInt("", prop.Value);
+                    Amount = Game.SocialEvents.TemplateReaders.TemplateReader.GetInt("", prop.Value);
                     return true;
                 }
             }

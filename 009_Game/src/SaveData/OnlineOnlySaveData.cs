@@ -53,7 +53,7 @@ namespace Game.SaveData
         public Dictionary<string, SocialEvent> OnlineEvents
         {
             get { return onlineEvents; }
-            set { onlineEvents = value.Where(x => x.Value != null).ToDictionary(); }
+            set { onlineEvents = value.Where(x => x.Value != null).ToDictionary(x => x.Key, x => x.Value); }
         }
         private Dictionary<string, SocialEvent> onlineEvents = new Dictionary<string, SocialEvent>();
 
@@ -61,7 +61,7 @@ namespace Game.SaveData
         public int Age { get; set; } = -1;
 
         [JsonProperty("gender")]
-        public string Gender { get; set; } = CaptainPlanet.Gender.Other.ToString();
+        public string Gender { get; set; } = CaptainPlanet.Gender.Unknown.ToString();
 
         [JsonProperty("handled_transactions")]
         public Dictionary<string, DateTimeOffset> HandledTransactions { get; set; } = new Dictionary<string, DateTimeOffset>();

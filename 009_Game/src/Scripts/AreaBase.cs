@@ -147,7 +147,7 @@ namespace Game.Scripts
 			// One-tile cluster with no delay; score is not multiplied.
 			var cluster = new Cluster(Time.Zero, ClusterProviderType.Area);
 			cluster.AddElement(new ClusterElement {Tile = tile, ActionOnEnd = GetActionOnEnd(tile)});
-			level.CollectCluster(cluster, multiplyScore: false);
+			level.CollectCluster(cluster, false);
 		}
 		
 		private void MoveTileToVerticalCenter(Tile tile, BoxCollider2D collider, float distance)

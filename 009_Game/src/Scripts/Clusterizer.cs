@@ -5,6 +5,7 @@ using Game;
 using Game.Components;
 using Game.Scripts.Powerups;
 using Game.Scripts.TapLogic;
+using Ixtarex.Aspects;
 using Ixtarex.Aspects.Impl;
 using Game.DataTables;
 using Game.CharacterSkills;

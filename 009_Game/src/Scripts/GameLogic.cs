@@ -27,7 +27,6 @@ using Ixtarex.Aspects;
 using System.Reactive.Subjects;
 using System.ComponentModel;
 using Ixtarex.Templates;
-using Game.Scripts.Utils;
 namespace Game.Scripts
 {
     [ComponentAttribute("Scripts/GameLogic")]

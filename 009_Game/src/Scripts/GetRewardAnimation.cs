@@ -1,4 +1,5 @@
 using Ixtarex.Engine;
+using Ixtarex.Aspects;
 using Ixtarex.Engine.UI.Flash.Display;
 using Ixtarex.Engine.UI.Flash.Geom;
 using Ixtarex.Util;

@@ -4,6 +4,7 @@ using Game.DataTables;
 using Game.Scripts.BoardElements;
 using Game.Scripts.Events;
 using Ixtarex.Engine;
+using Ixtarex.Aspects;
 using Ixtarex.Templates;
 
 namespace Game.Scripts {

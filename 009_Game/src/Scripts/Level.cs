@@ -828,19 +828,19 @@ namespace Game.Scripts
 
         public void DisableBoard()
         {
-            World.GetGlobalComponent<PhysicsBox2D>().PhysicsUpdateState = PhysicsBox2D.UpdateState.Readonly;
+            World.GetGlobalComponent<PhysicsBox2D>().PhysicsUpdateState = PhysicsBox2D.UpdateState.ContactsOnly;
             Frozen = true;
         }
 
         public void FreezeBoard()
         {
-            World.GetGlobalComponent<PhysicsBox2D>().PhysicsUpdateState = PhysicsBox2D.UpdateState.Frozen;
+            World.GetGlobalComponent<PhysicsBox2D>().PhysicsUpdateState = PhysicsBox2D.UpdateState.Disabled;
             Frozen = true;
         }
 
         public void UnfreezeBoard()
         {
-            World.GetGlobalComponent<PhysicsBox2D>().PhysicsUpdateState = PhysicsBox2D.UpdateState.Normal;
+            World.GetGlobalComponent<PhysicsBox2D>().PhysicsUpdateState = PhysicsBox2D.UpdateState.Enabled;
             Frozen = false;
 
             World.GetGlobalComponent<EventManager>().OnUnfreezeBoard?.Invoke();

@@ -201,7 +201,7 @@ namespace Game.Scripts
 
 			var itemDataTable = World.GetGlobalComponent<ItemDataTable>();
 			var filename = itemDataTable.GetFileName(TagToPaint);
-			var tileObject = World.CreateObjectFromFile(filename, parentObject: null, worldPosition);
+			var tileObject = World.CreateObjectFromFile(filename, name: null, worldPosition);
 			var tile = tileObject.GetComponent<Tile>();
 			level.AddTile(tile);
 

@@ -1,5 +1,4 @@
 using Game.Components;
-using static Game.Components.ManagedRandom;
 
 namespace Game.Scripts
 {

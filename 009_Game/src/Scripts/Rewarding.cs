@@ -13,10 +13,9 @@ namespace Game.Scripts
     using Ixtarex.Engine;
     using Scripts.Powerups;
     using Scripts.TapLogic;
-    using static Components.ManagedRandom;
 using Game.Tracking;
 
-    public class Rewarding : Component
+    public class Rewarding : Ixtarex.Engine.Component
     {
         private Clusterizer clusterizer = null;
         private TileConnectionDataTable tileConnectionDataTable = null;
@@ -175,7 +174,7 @@ using Game.Tracking;
         {
             // Clusters produced by a power-up earn no further reward, which keeps power-ups from
             // chaining into new ones.
-            if (Enabled == false || cluster.ProviderType != PowerupType.None)
+            if (Enabled == false || cluster.ProviderType != ClusterProviderType.User)
             {
                 return;
             }

@@ -570,7 +570,7 @@ namespace Game.Scripts
             var eventManager = GetEventManager();
             eventManager.OnSkillOverTotally -= CollectTile;
             var level = World.GetGlobalComponent<Level>();
-            level.CollectTile(this, clusterProviderType: ClusterProviderType.Skill);
+            level.CollectTile(this, Time.Zero, ClusterProviderType.Skill);
         }
         #endregion
     }

@@ -62,7 +62,7 @@ namespace Game.SocialEvents
             }
             else
             {
-                return currentLevel.Type == LevelType.BaseLevel || currentLevel.Type == LevelType.PostProgress;
+                return currentLevel.Type == LevelType.Main || currentLevel.Type == LevelType.PostProgress;
             }
         }
 

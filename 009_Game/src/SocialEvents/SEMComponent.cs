@@ -358,7 +358,7 @@ namespace Game.SocialEvents
             foreach (var newEvent in updateEvents)
             {
                 World.GetGlobalComponent<GameTrackingComponent>().TimeLimitedEvent(
-                 GameTrackingComponent.TleActions.EventUpdated, newEvent.Id, newEvent.Version ?? 0, newEvent.GetTrackingTleType(), 0);
+                 GameTrackingComponent.TleActions.EVENT_UPDATED, newEvent.Id, newEvent.Version ?? 0, newEvent.GetTrackingTleType(), 0);
 
                 var outdatedEvent = GetOutDatedEventOf(newEvent);
 
@@ -418,7 +418,7 @@ namespace Game.SocialEvents
         {
             TypedNetworkMessage<string>.Send(ENetworkMessageType.PARTICIPATE_EVENT, socialEvent.Id);
             World.GetGlobalComponent<GameTrackingComponent>().TimeLimitedEvent(
-                GameTrackingComponent.TleActions.EventParticipate, socialEvent.Id, socialEvent.Version ?? 0, socialEvent.GetTrackingTleType(), 0);
+                GameTrackingComponent.TleActions.JOIN_TLE_AUTOMATICALLY, socialEvent.Id, socialEvent.Version ?? 0, socialEvent.GetTrackingTleType(), 0);
             AddEvent(socialEvent);
             participatedSocialEvent.OnNext(socialEvent);
         }
@@ -439,7 +439,7 @@ namespace Game.SocialEvents
             IEnumerable<QuantifiedReward> rewards = null;
 
             World.GetGlobalComponent<GameTrackingComponent>().TimeLimitedEvent(
-                    GameTrackingComponent.TleActions.EventComplete, socialEvent.Id, socialEvent.Version ?? 0, socialEvent.GetTrackingTleType(), socialEvent.GetTrackingFinalScore());
+                    GameTrackingComponent.TleActions.EVENT_COMPLETED_ENDED, socialEvent.Id, socialEvent.Version ?? 0, socialEvent.GetTrackingTleType(), socialEvent.GetTrackingFinalScore());
 
             if (World.GetGlobalComponent<EasyOnlineComponent>().ConnectionStatus == EasyOnlineComponent.EConnectionStatus.ONLINE)
             {

@@ -20,7 +20,7 @@ namespace Game.SocialEvents
             get => _offlineEvents;
             // Null entries are dropped on every assignment, including deserialization, so readers
             // never see a null event.
-            set => _offlineEvents = value.Where(x => x.Value != null).ToDictionary();
+            set => _offlineEvents = MoreLinqExtension.ToDictionary(value.Where(x => x.Value != null));
         }
     }
 }

@@ -75,6 +75,8 @@ namespace Game.SocialEvents
             return texts;
         }
         
+        public static implicit operator Ixtarex.Engine.LocId(MultilingualString value) => (string)value;
+
         /// <summary>
         /// Returns null for a null instance, and an empty string when no text exists for the
         /// current culture.

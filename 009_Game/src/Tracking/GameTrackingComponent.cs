@@ -12,8 +12,7 @@ using System;
 using Game.Scripts.Events;
 using Game.Tracking.DataClasses;
 using Game.Narrative;
-using Running.Ixtarex;using Ixtarex.Engine.Utils;
-using System.Linq;using Ixtarex.Engine.Math;
+using System.Linq;
 using Newtonsoft.Json;
 using Game.Items;
 
@@ -27,6 +26,7 @@ namespace Game.Tracking
 		/// </summary>
 		public enum Currency
 		{
+			NO_CURRENCY = 0,
 			SOFT_CURRENCY_4 = 392621,
 			SOFT_CURRENCY_5 = 402268,
 			HARD_CURRENCY = 121383,
@@ -37,6 +37,7 @@ namespace Game.Tracking
 
 		public enum DlcAssetName
 		{
+			DLCUNKNOWN = 0,
 			DLC_SORCERERMICKEY_CHARACTER = 399814,
 			DLC_MOANA_CHARACTER = 399812,
 			DLC_MAUI_CHARACTER = 399813,
@@ -121,6 +122,7 @@ namespace Game.Tracking
 
 		public enum IncomeCriteria
 		{
+			INCOME_START = 0,
 			PHOTO_WALL_REWARD = 386011,
 			HEARTS_REFILL = 361350,
 			PIGGY_BANK_OPEN = 389871,
@@ -138,11 +140,13 @@ namespace Game.Tracking
 			BOOSTER_PURCHASE = 361349,
 			UA_DYNAMIC_GIFT = 394029,
 			CHARACTER_QUEST_REWARD = 361314,
-			BUNDLE_PURCHASE = 383542
+			BUNDLE_PURCHASE = 383542,
+			Narrative = -1
 		}
 
 		public enum IncomeSource
 		{
+			IS_INVALID = 0,
 			CRM_REWARD = 230188,
 			TEN_LEVEL_CHALLENGE = 402536,
 			DEGRADING_WIN_STREAK = 402537,
@@ -178,7 +182,9 @@ namespace Game.Tracking
 			POST_PROGRESS_LEVEL_COMPLETE_REWARD = 394027,
 			PROGRESS_EVENT_REWARD = 394028,
 			IGP_REWARD = 205676,
-			IAP_BUNDLE = 210631
+			IAP_BUNDLE = 210631,
+			OutOfLivesPostIntro = -1,
+			Narrative = -2
 		}
 
 		public enum InteractionResult
@@ -197,6 +203,7 @@ namespace Game.Tracking
 
 		public enum InventoryTrigger
 		{
+			INVALID = 0,
 			GAME_LAUNCH = 193994,
 			OUT_OF_LIVES = 375176,
 			CC_MESSAGE = 193997,
@@ -209,6 +216,7 @@ namespace Game.Tracking
 
 		public enum ItemName
 		{
+			ITEM_INVALID = 0,
 			TLEINFINITELIFE2 = 390657,
 			TLEINFINITELIFE1 = 390656,
 			TLEREFILLLIVES = 390655,
@@ -369,7 +377,9 @@ namespace Game.Tracking
 			FIVEMOVES7 = 357257,
 			FIVEMOVES4 = 357254,
 			FIVEMOVES5 = 357255,
-			C_DAVYJONES = 401699
+			C_DAVYJONES = 401699,
+			LocalizationUIPremiumMoney = -1,
+			LocalizationUIMoney = -2
 		}
 
 		public enum Narrative
@@ -549,6 +559,7 @@ namespace Game.Tracking
 
 		public enum ObjectiveStatus
 		{
+			IN_PROGRESS = 0,
 			FAILED = 357420,
 			NO_OBJECTIVE = 361341,
 			COMPLETED = 357419
@@ -556,6 +567,7 @@ namespace Game.Tracking
 
 		public enum PhotoStatus
 		{
+			NEW = 0,
 			TAKEN = 357292,
 			RETAKE = 357293,
 			NOT_TAKEN = 357291
@@ -678,6 +690,7 @@ namespace Game.Tracking
 
 		public enum QuestStatus
 		{
+			STARTED = 0,
 			PARTIAL_PROGRESS = 357416,
 			QUEST_COMPLETE = 357417,
 			QUEST_PROGRESS_RESET = 357418
@@ -709,6 +722,7 @@ namespace Game.Tracking
 
 		public enum Screen
 		{
+			GOLD_DIALOG = 0,
 			IAP_STORE = 111829,
 			PIGGY_BANK = 389872,
 			LEADERBOARDS = 121721,
@@ -727,7 +741,10 @@ namespace Game.Tracking
 			PUSH_NOTIFICATION = 111826,
 			APPLE_STORE = 303605,
 			QUEST = 111827,
-			BATTLE_PASS_REWARD_SCREEN = 390715
+			BATTLE_PASS_REWARD_SCREEN = 390715,
+			OutOfLivesScreenAfterIntroScreen = -1,
+			NoLivesScreen = -2,
+			OUT_OF_MOVES = -3
 		}
 
 		public enum SpendAction
@@ -737,7 +754,8 @@ namespace Game.Tracking
 			REVIVE = 115504,
 			REFILL = 150780,
 			GIVE_UP = 362687,
-			BUY = 111547
+			BUY = 111547,
+			Customization = -1
 		}
 
 		public enum TleActions
@@ -788,11 +806,39 @@ namespace Game.Tracking
 			TUTORIAL_STARTED = 52244,
 			TUTORIAL_COMPLETED = 52245,
 			TUTORIAL_INTERRUPTED = 52246,
-			TUTORIAL_COMPLETED_BY_WAITING = 319611
+			TUTORIAL_COMPLETED_BY_WAITING = 319611,
+			PAUSE_GAME = 319612,
+			PAUSE_GAME_CONFIRM = 319613,
+			AnyAction = 319614,
+			Tap = 319615,
+			TutorialPopupShow = 319616,
+			TutorialPopupSkip = 319617,
+			Shown = 319618,
+			PopupOpen = 319619,
+			Close = 319620,
+			TUTORIAL_ACTION_SKIP = 319621,
+			CustomTutorialInteraction = 319622,
+			TUTORIAL_ACTION_OPEN = 319623,
+			TUTORIAL_ACTION_GOTO_NEXT = 319624,
+			Show = 319625,
+			Interact = 319626,
+			Cancel = 319627,
+			ON = 319628,
+			OFF = 319629,
+			BoardRearrange_Show = 319630,
+			BoardRearrange_Tap = 319631,
+			BoardRearrange_Cancel = 319632,
+			display = 319633,
+			DialogShown = 319634,
+			DialogClosed = 319635,
+			Exit = 319636,
+			Act = 319637,
+			TUT_STEP = 319638
 		}
 
 		public enum TutorialProgress
 		{
+			NONE = 0,
 			EXTRA_MOVES_TUTORIAL = 389868,
 			GIFTBOX_TUTORIAL = 389869,
 			MARK_TUTORIAL = 389867,
@@ -939,7 +985,112 @@ namespace Game.Tracking
 			GIFTBOX_TUTORIAL_STEP_1 = 392719,
 			CHAMELEON_BOX_COLOR_TUTORIAL = 405661,
 			CHESTNUT_CLOSE_TUTORIAL = 405660,
-			CHAMELEON_BOX_COLLECT_TUTORIAL = 405662
+			CHAMELEON_BOX_COLLECT_TUTORIAL = 405662,
+			CLAM_3 = 409849,
+			CLAM_4 = 409850,
+			CLAM_5 = 409851,
+			FirstUselessSkillCharge10Moves = 409852,
+			FirstUselessSkillChargeNoMoveLeft = 409853,
+			FirstUselessSkillChargeDialogShown = 409854,
+			FirstUselessSkillChargeIngameHUDSkill = 409855,
+			ExtraMovesExplanation = 409856,
+			PostProgressTutorial = 409857,
+			PostProgressTutorial_StartButton = 409858,
+			BOMB_6 = 409859,
+			BOMB_7 = 409860,
+			BOMB_8 = 409861,
+			ResourceIntro = 409862,
+			PowerupIntro = 409863,
+			BOMB_9 = 409864,
+			BOMB_10 = 409865,
+			BOMB_11 = 409866,
+			QuestTutorial_ClickOnTaskList = 409867,
+			QuestTutorial_ClickOnMissions = 409868,
+			T2_RocketSpeedUpTutorial = 409869,
+			T3_RocketSpeedUpTutorial = 409870,
+			T4_RocketSpeedUpTutorial = 409871,
+			T5_RocketSpeedUpTutorial = 409872,
+			T6_RocketSpeedUpTutorial = 409873,
+			tutorial_bonus_gold_stars = 409874,
+			tutorial_gold_menu = 409875,
+			TUTORIAL_COLLECT_LIGHTNING = 409876,
+			TUTORIAL_COLLECT_CROSS_LIGHTNING = 409877,
+			TuToBuildUp00 = 409878,
+			TuToBuildUp01 = 409879,
+			Iap_1 = 409880,
+			IapAfterPurchase_1 = 409881,
+			IapAfterPurchase_2 = 409882,
+			SkillIntro = 409883,
+			SkillIntroStartLevel = 409884,
+			SkillIntro1 = 409885,
+			SkillIntro2 = 409886,
+			SkillIntroEnding = 409887,
+			ActionPointsRewardNarrative1 = 409888,
+			OutOfActionPoints = 409889,
+			NarrativeIntro = 409890,
+			NarrativeIntroFirstButton = 409891,
+			UnlockCharacter = 409892,
+			tutorial_hammer_select = 409893,
+			tutorial_hammer_use = 409894,
+			AD_TP_BOARD = 409895,
+			AD_TP_INTRO = 409896,
+			AD_TP_TAP = 409897,
+			AD_TP_END = 409898,
+			BoardRearrange = 409899,
+			BoardRearrange_BoosterSelected = 409900,
+			BoardRearrange_BoosterOut = 409901,
+			tle_battle_pass_tapped_bp_button = 409902,
+			tle_battle_pass_tapped_bp_join_button = 409903,
+			tle_battle_pass_open_progression_bp_pop_up = 409904,
+			tle_battle_pass_tapped_reward = 409905,
+			tle_battle_pass_closed_bp = 409906,
+			ShownFirstActionableDialog = 409907,
+			ShownFirstInformationalDialog = 409908,
+			ShownSecondActionableDialog = 409909,
+			ShownSecondInformationalDialog = 409910,
+			ShownThirdInformationalDialog = 409911,
+			TUTORIAL_COLLECT_MAGNETIC_ONE = 409912,
+			TUTORIAL_COLLECT_MAGNETIC_TWO = 409913,
+			PhotoWall1 = 409914,
+			PhotoWall2 = 409915,
+			PhotoWall3 = 409916,
+			T_1_CollectHammer_1 = 409917,
+			T_1_CollectHammer_2 = 409918,
+			T_2_CollectHammer_3 = 409919,
+			T_1_CollectHammer_3 = 409920,
+			TEX_GamePlayTuto_MakingCombinations = 409921,
+			TEX_GamePlayTuto_Tap = 409922,
+			TEX_GamePlayTuto_FreeTap = 409923,
+			TEX_Gameplay_Tuto_ProtectTheTiles = 409924,
+			TEX_GamePlayTuto_PlayToWin = 409925,
+			TEX_GamePlayTuto_RemainingSteps = 409926,
+			tut_bp2_3 = 409927,
+			tut_bp3_1 = 409928,
+			tut_bp3_2 = 409929,
+			SoftT8_292_MergeID = 409930,
+			SoftT9_294_MergeID2 = 409931,
+			SoftT10_296_MergeID3 = 409932,
+			SoftT8_293_MergePowerUpID = 409933,
+			SoftT9_295_MergePowerUpID2 = 409934,
+			SoftT10_297_MergePowerUpID3 = 409935,
+			SkillTuto1_PressCastleDefenseButton = 409936,
+			SkillTuto1_LoadCastleDefenseLevel = 409937,
+			SkillTuto1_TapOnBalls1 = 409938,
+			SkillTuto1_TapOnBalls2 = 409939,
+			SkillTuto1_TapOnBalls3 = 409940,
+			SkillTuto1_PressSkillButton = 409941,
+			SkillTuto1_SkillReady = 409942,
+			SkillTuto1_Complete = 409943,
+			TUT_2_STARTED = 409944,
+			TUT_PIECES1_STARTED = 409945,
+			TUT_PIECES3_STARTED = 409946,
+			TUT_PIECES5_STARTED = 409947,
+			TUT_PIECES2_STARTED = 409948,
+			TUT_PIECES4_STARTED = 409949,
+			TUT_PIECES6_STARTED = 409950,
+			TUT_PIECES_END_STARTED = 409951,
+			kPuffyFishTutorialStart = 409952,
+			kChestTutorialStart = 409953
 		}
 
 		public enum UiAction
@@ -1006,7 +1157,15 @@ namespace Game.Tracking
 			PLAYER_AVATAR_SCREEN_DISPLAYED = 399815,
 			CHARACTER_CONTENT_END_SCREEN_DISPLAYED = 397340,
 			NOTIFICATION_POPUP_DAILY_LOGIN_YES = 385093,
-			NOTIFICATION_POPUP_DAILY_LOGIN_X = 385092
+			NOTIFICATION_POPUP_DAILY_LOGIN_X = 385092,
+			MainMenu_Click_OpenActionPointTasksList = -1,
+			AcceptPopup = -2,
+			DeclinePopup = -3,
+			VisitCustomizeTab = -4,
+			ConsentGooglePrivacyOptionsAcceptAndPlay = -5,
+			ConsentGooglePrivacyOptionsShown = -6,
+			FONT_DLC_OPEN = -7,
+			FONT_DLC_YES = -8
 		}
 
 		public enum UserGender
@@ -1136,7 +1295,7 @@ namespace Game.Tracking
 		}
 
         /// <summary>
-        /// Uninitialized sends nothing; any status not listed is also ignored.
+        /// Restricted sends nothing; any status not listed is also ignored.
         /// </summary>
         private void OnATTrackingStatusChanged(Ixtarex.CaptainPlanet.CaptainPlanet.InformationTrackingStatus status)
         {
@@ -1150,11 +1309,11 @@ namespace Game.Tracking
 				UiEvent(UiAction.IDFA_TRACKING_DENIED);
                 break;
 
-                case Ixtarex.CaptainPlanet.CaptainPlanet.InformationTrackingStatus.AwaitingConsent:
+                case Ixtarex.CaptainPlanet.CaptainPlanet.InformationTrackingStatus.NotDetermined:
 				UiEvent(UiAction.IDFA_TRACKING_CONSENT_SYSTEM_POP_UP_TRIGGERED);
                 break;
 
-                case Ixtarex.CaptainPlanet.CaptainPlanet.InformationTrackingStatus.Uninitialized:
+                case Ixtarex.CaptainPlanet.CaptainPlanet.InformationTrackingStatus.Restricted:
                 break;
             }
         }
@@ -1473,9 +1632,9 @@ namespace Game.Tracking
 			// Any gender other than MALE or FEMALE is reported as NOT_SHARED; OTHER is never
 			// produced here.
 			UserGender user_gender = UserGender.NOT_SHARED; //default tracking, just in case we add another kind of gender value in the future
-			if (userGender == CaptainPlanet.Gender.MALE)
+			if (userGender == CaptainPlanet.Gender.Male)
 				user_gender = UserGender.MALE;
-			else if (userGender == CaptainPlanet.Gender.FEMALE)
+			else if (userGender == CaptainPlanet.Gender.Female)
 				user_gender = UserGender.FEMALE;
 
 			TrackUserDemographicsInfo(userAge, user_gender);

@@ -336,7 +336,7 @@ namespace Game.Tracking
             {
                 foreach (var key in jsonLinesDictionary.Keys)
                 {
-                    jsonLinesDictionary[key].Add(jobj.GetValueOrDefault<string, JToken>(key, ""));
+                    jsonLinesDictionary[key].Add(jobj.GetValueOrDefault(key, ""));
                 }
             }
 

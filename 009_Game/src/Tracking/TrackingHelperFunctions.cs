@@ -9,6 +9,7 @@ using Game.Scripts.Conditions;
 using Ixtarex.CaptainPlanet;
 using Ixtarex.Engine;
 using static Game.Tracking.GameTrackingComponent;
+using Currency = Game.Tracking.GameTrackingComponent.Currency;
 
 namespace Game.Tracking
 {
@@ -67,7 +68,7 @@ namespace Game.Tracking
         {
             // The null check comes first because Enum.TryParse would throw on null; null and
             // unknown ids both give NARRATIVE_INVALID.
-            var isParsed = narrativeId != null && System.Enum.TryParse<GameTrackingComponent.Narrative>(narrativeId, true, out var narrative);
+            var isParsed = System.Enum.TryParse<GameTrackingComponent.Narrative>(narrativeId ?? "", true, out var narrative);
             return isParsed
                 ? narrative
                 : GameTrackingComponent.Narrative.NARRATIVE_INVALID;
@@ -76,7 +77,7 @@ namespace Game.Tracking
         public static PoiId GetPoiId(string poiId)
         {
             // Same rule as GetNarrative: null and unknown ids both give POI_INVALID.
-            var isParsed = poiId != null && System.Enum.TryParse<PoiId>(poiId, true, out var pointOfInterest);
+            var isParsed = System.Enum.TryParse<PoiId>(poiId ?? "", true, out var pointOfInterest);
             return isParsed
                 ? pointOfInterest
                 : PoiId.POI_INVALID;
@@ -112,10 +113,10 @@ namespace Game.Tracking
             var levelManager = GameApplication.Instance.World.GetGlobalComponent<LevelManager>();
             var currentLevel = levelManager.CurrentLevel;
             // A null current level counts as a normal level completion.
-            return currentLevel != null && currentLevel.Type == LevelType.PostProgress ? IncomeSource.IS_LEVEL_COMPLETED_POST_PROGRESS : IncomeSource.IS_LEVEL_COMPLETED;
+            return currentLevel != null && currentLevel.Type == LevelType.PostProgress ? IncomeSource.POST_PROGRESS_LEVEL_COMPLETE_REWARD : IncomeSource.LEVEL_COMPLETE_REWARD;
         }
 
-        public static List<(int, ObjectiveStatus)> GetObjectiveProgressAndState()
+        public static List<(int progress, ObjectiveStatus objectiveStatus)> GetObjectiveProgressAndState()
         {
             var goalsLogic = GameApplication.Instance.World.GetGlobalComponent<GameLogic>();
             var victoryCondition = goalsLogic?.VictoryCondition;
@@ -130,7 +131,7 @@ namespace Game.Tracking
                 {
                     // An unfulfilled condition is reported as FAILED, never IN_PROGRESS, so this
                     // is only meaningful once the level has ended.
-                    objectives.Add((condition.Progress, condition.Fulfilled ? ObjectiveStatus.DONE : ObjectiveStatus.FAILED));
+                    objectives.Add((condition.Progress, condition.Fulfilled ? ObjectiveStatus.COMPLETED : ObjectiveStatus.FAILED));
                 }
             }
 

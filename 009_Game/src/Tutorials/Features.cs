@@ -57,7 +57,7 @@ namespace Game.Tutorials
 
         public static bool IsSNSAllowed()
         {
-            return !CaptainPlanet.IsRestrictionPresent(CaptainPlanetInstance.CompliancyRestriction.DEACTIVATE_SOCIAL_NETWORKING);
+            return !CaptainPlanet.IsRestrictionPresent(CaptainPlanetInstance.CompliancyRestriction.FORBID_SOCIAL_FEATURES);
         }
 
         public static bool IsSingularEnabled()
@@ -71,7 +71,7 @@ namespace Game.Tutorials
             var isConsentRefused = CaptainPlanet.CrmGameConfig?["didomi_disagree_all"]?.SafeGetBool("Enable", false) ?? false;
             // The EEA advertising restriction is taken as meaning the user is in the EU; both it
             // and refused consent must hold.
-            var isInEu = GameApplication.Instance.GetSystem<CaptainPlanetInstance>().IsRestrictionPresent(CaptainPlanetInstance.CompliancyRestriction.DISABLE_ADVERTISING_EEA_CHECK);
+            var isInEu = GameApplication.Instance.GetSystem<CaptainPlanetInstance>().IsRestrictionPresent(CaptainPlanetInstance.CompliancyRestriction.FORBID_ADS);
 
             return isConsentRefused && isInEu;
         }

@@ -7,7 +7,7 @@ namespace Game.Utils
 {
     public static class GameMathExtension
     {
-        public static float MoveTowards(float from , float to, float step)
+        public static float MoveTowards(this float from , float to, float step)
         {
             float difference = to - from;
 
@@ -45,7 +45,7 @@ namespace Game.Utils
         /// <summary>
         /// Returns 0 at a and 1 at b; a equal to b divides by zero.
         /// </summary>
-        public static float InvLerp(float a, float b, float value) => (value - a) / (b - a);
+        public static float InvLerp(this float a, float b, float value) => (value - a) / (b - a);
 
         public static float InvLerpClamped(float a, float b, float value) => GameMath.Clamp01((value - a) / (b - a));
         
@@ -70,7 +70,7 @@ namespace Game.Utils
         }
 
 
-        public static int NormalizeIndex(int index, int count)
+        public static int NormalizeIndex(this int index, int count)
         {
             if (count == 0)
             {
@@ -107,7 +107,7 @@ namespace Game.Utils
             return vector;
         }
 
-        public static float CalculateRotationDistance(float a, float b, bool clockwise)
+        public static float CalculateRotationDistance(this float a, float b, bool clockwise)
         {
             if (clockwise)
             {
@@ -161,7 +161,7 @@ namespace Game.Utils
         }
         
         
-        public static Line3 ScreenToWorld(CameraComponent camera, Vector2 screenPosition)
+        public static Line3 ScreenToWorld(this CameraComponent camera, Vector2 screenPosition)
         {
             // The full screen render target size is passed so screen positions map against the
             // whole screen.
@@ -175,7 +175,7 @@ namespace Game.Utils
         {
             // A new Random per call is seeded from the clock, so rapid repeated calls can return
             // the same sign.
-            Random random = new Random();
+            System.Random random = new System.Random();
             int randomNumber = random.Next(0, 2);
                 
             int sign = (randomNumber == 0) ? 1 : -1;

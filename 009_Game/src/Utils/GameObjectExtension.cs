@@ -245,7 +245,7 @@ namespace Game.Utils
         /// path needs at least one point; with one, only the snap and onComplete happen.
         /// onBeforeLastPoint fires when the last segment starts, not when it ends.
         /// </summary>
-        public static System.Collections.IEnumerator MoveOnPath(SvgComponent svg, GameObject vfxObject, bool RotationEnabled = true, float MovementSpeed = 50, float RotationSpeed = 15, System.Action onBeforeLastPoint = null, System.Action onComplete = null)
+        public static System.Collections.IEnumerator MoveOnPath(this SvgComponent svg, GameObject vfxObject, bool RotationEnabled = true, float MovementSpeed = 50, float RotationSpeed = 15, System.Action onBeforeLastPoint = null, System.Action onComplete = null)
         {
             vfxObject.LocalPosition = new Vector3(svg.pathPoints[0], 0f);
             for (int i = 0; i < svg.pathPoints.Count - 1; i++)
@@ -320,7 +320,7 @@ namespace Game.Utils
             return Quaternion.FromYawPitchRoll(Angle.FromDegrees(yAngle), Angle.FromDegrees(xAngle), Angle.FromDegrees(zAngle));
         }
 
-        public static System.Collections.IEnumerator MoveBezier(GameObject go, GameObject end, Vector3 control, float maxTime, Func<float, float> func = null, Action onComplete = null)
+        public static System.Collections.IEnumerator MoveBezier(this GameObject go, GameObject end, Vector3 control, float maxTime, Func<float, float> func = null, Action onComplete = null)
         {
             if (func == null)
                 func = (x) => x;

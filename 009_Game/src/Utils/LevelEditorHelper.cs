@@ -59,7 +59,7 @@ namespace Game.Utils
         /// Replaces the whole point list with a copy and marks Points as overridden so the change
         /// is kept on this object rather than taken from its template.
         /// </summary>
-        public static void SetCatenaryPoints(GameObject gameObject, Vector2[] points)
+        public static void SetCatenaryPoints(this GameObject gameObject, Vector2[] points)
         {
             var catenary = gameObject.GetComponent<Catenary2D>();
             if (catenary != null)
@@ -120,7 +120,7 @@ namespace Game.Utils
             }
         }
 
-        public static Vector2[] GetCatenaryPoints(GameObject gameObject)
+        public static Vector2[] GetCatenaryPoints(this GameObject gameObject)
         {
             var catenary = gameObject.GetComponent<Catenary2D>();
             return catenary?.Points.ToArray();

@@ -9,12 +9,12 @@ namespace Game.Utils
     {
         public static string JoinLines(params string[] lines) => JoinLines(lines.AsEnumerable<string>());
 
-        public static string JoinLines(IEnumerable<string> lines) => string.Join(Environment.NewLine, lines);
+        public static string JoinLines(this IEnumerable<string> lines) => string.Join(Environment.NewLine, lines);
 
         /// <summary>
         /// Removes all HTML Tags from the string
         /// </summary>
-        public static string StripHTML(string input)
+        public static string StripHTML(this string input)
         {
             return Regex.Replace(input, "<.*?>", String.Empty);
         }

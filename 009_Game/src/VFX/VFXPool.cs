@@ -64,7 +64,7 @@ namespace Game.VFX
         public GameObject GetInstanceInPosition(Vector3 worldPosition)
         {
             // Synchronous creation so the caller gets a fully built instance back straight away.
-            var instance = World.Root.AddGameObjectFromFile(vfxData.Filename, worldPosition: worldPosition, createOptions: CreateOptions.Synchronous);
+            var instance = World.Root.AddGameObjectFromFile(vfxData.Filename, position: worldPosition, options: CreateOptions.Synchronous);
             var animator = instance.GetComponent<EmbeddedAnimatorComponent>();
             if (animator != null)
             {

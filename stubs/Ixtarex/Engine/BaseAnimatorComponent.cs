@@ -21,6 +21,8 @@ namespace Ixtarex.Engine
 		public event AnimatorEventHandler EventHandlers;
 
 		protected static int als(FastTokenKey key, int level) => LookupFastToken(key, level);
+
+		public static float GetEventTimeByName(GameObject colladaRoot, string eventName) => 0f;
 	}
 
 	public interface IAnimator

@@ -118,7 +118,17 @@ namespace Ixtarex.Engine
 
 		public event Action<Component> Destroying;
 		public event EventHandler<StatusChangedArgs> OnStatusChanged;
-		public event PropertyChangedEventHandler PropertyChanged;
+		public delegate void PropertyChangedDelegate(Component sender, string propertyName);
+
+		public event PropertyChangedDelegate PropertyChanged;
+
+		private PropertyChangedEventHandler notifyPropertyChanged;
+
+		event PropertyChangedEventHandler INotifyPropertyChanged.PropertyChanged
+		{
+			add => notifyPropertyChanged += value;
+			remove => notifyPropertyChanged -= value;
+		}
 
 		public void SetFlag(FlagsType flag, bool value)
 		{
@@ -128,6 +138,15 @@ namespace Ixtarex.Engine
 		public bool GetFlag(FlagsType flag) => (flags & flag) != 0;
 
 		public bool IsEditorOnly() => gameObject != null && gameObject.IsEditorOnly();
+
+		public void SetName(string newName) => Name = newName;
+
+		private Ixtarex.Logs.ComponentLog log;
+
+		[TemplateIgnore(true), Browsable(false)]
+		public Ixtarex.Logs.ComponentLog Log => log ??= new Ixtarex.Logs.ComponentLog(GetType().Name);
+
+		protected void LogWarning(string message) => Log.Warning(message);
 
 		public string GetRelativePath(Component relativeTo)
 		{
@@ -150,7 +169,8 @@ namespace Ixtarex.Engine
 
 		protected void OnPropertyChanged([CallerMemberName] string propertyName = null)
 		{
-			PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
+			PropertyChanged?.Invoke(this, propertyName);
+			notifyPropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
 		}
 
 		#region Lifecycle

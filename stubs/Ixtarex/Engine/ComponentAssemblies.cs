@@ -65,7 +65,8 @@ namespace Ixtarex.Engine
 			}
 			catch (Exception e) when (e is FileNotFoundException || e is FileLoadException || e is BadImageFormatException)
 			{
-				return null;
+				var file = Path.Combine(AppContext.BaseDirectory, name + ".dll");
+				return e is FileNotFoundException && File.Exists(file) ? Assembly.LoadFrom(file) : null;
 			}
 		}
 
@@ -121,7 +122,7 @@ namespace Ixtarex.Engine
 		void ISystem.OnCreate()
 		{
 			gameAssemblies = null;
-			componentTypes = null;
+			componentTypes = LoadComponentTypes();
 		}
 
 		void ISystem.OnUpdate(double dt) { }

@@ -10,21 +10,23 @@ namespace Ixtarex.Engine
 		World,
 	}
 
-	[AttributeUsage(AttributeTargets.Class, Inherited = true)]
+	[AttributeUsage(AttributeTargets.Class | AttributeTargets.Property, Inherited = true)]
 	public class ComponentAttribute : Attribute
 	{
-		public ComponentAttribute(string menuPath = null, bool launchInEditMode = false, bool isAbstract = false, bool allowMultiple = true)
+		public ComponentAttribute(string menuPath = null, bool launchInEditMode = false, bool isAbstract = false, bool allowMultiple = true, bool overwritable = false)
 		{
 			MenuPath = menuPath;
 			LaunchInEditMode = launchInEditMode;
 			IsAbstract = isAbstract;
 			AllowMultiple = allowMultiple;
+			Overwritable = overwritable;
 		}
 
 		public string MenuPath { get; }
 		public bool LaunchInEditMode { get; }
 		public bool IsAbstract { get; }
 		public bool AllowMultiple { get; set; }
+		public bool Overwritable { get; }
 		public ComponentTarget Target { get; set; }
 		public Type DependsOn { get; set; }
 		public string PoolName { get; set; }

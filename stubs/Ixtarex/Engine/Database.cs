@@ -75,5 +75,22 @@ namespace Ixtarex.Engine
 		}
 
 		public Newtonsoft.Json.Linq.JObject Changes { get; }
+		public List<TableChanger> TableChangers { get; } = new List<TableChanger>();
+
+		public class TableChanger
+		{
+			public string TableName { get; set; }
+			public List<FieldChanger> FieldChangers { get; } = new List<FieldChanger>();
+		}
+
+		public class FieldChanger
+		{
+			public List<TableCell> TableCells { get; } = new List<TableCell>();
+		}
+
+		public class TableCell
+		{
+			public string CellRefValue { get; set; }
+		}
 	}
 }

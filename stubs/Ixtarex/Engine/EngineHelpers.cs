@@ -25,6 +25,20 @@ namespace Ixtarex.Engine
 		public AssertException(string message) : base(message) { }
 	}
 
+	public class GraphicsException : Exception
+	{
+		public GraphicsException(string message) : base(message) { }
+	}
+
+	public static class Assert
+	{
+		public static void IsTrue(bool condition, string message, string category = null)
+		{
+			if (!condition)
+				Ixtarex.Log.AddEntry(Ixtarex.Logs.LogLevel.Error, "Assertion failed: " + message, category);
+		}
+	}
+
 	public static class ChildProgress
 	{
 		public static IProgress<float> FromParent(IProgress<float> parent, float offset, float scale)

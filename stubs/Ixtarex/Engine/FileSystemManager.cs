@@ -14,7 +14,11 @@ namespace Ixtarex.Engine
 		{
 			var configured = GameApplication.Instance?.Args?.DataPaths;
 			dataPaths = ParseDataPaths(configured);
+			setenv("IXTAREX_DATA_PATH", dataPaths[0], 1);
 		}
+
+		[System.Runtime.InteropServices.DllImport("libc")]
+		private static extern int setenv(string name, string value, int overwrite);
 
 		internal static FileSystemManager Current => GameApplication.Instance?.GetSystem<FileSystemManager>();
 

@@ -23,6 +23,7 @@ namespace Ixtarex.Engine
 		public float LoadingFramerateLimit { get; set; } = 60;
 		public float HeadlessFramerateLimit { get; set; } = 0;
 		public int PhysicsMaxFramesPerUpdate { get; set; } = 4;
+		public int PhysicsFramerate { get; set; } = 60;
 	}
 
 	public class LevelsComponent : Component

@@ -19,6 +19,8 @@ namespace Ixtarex.Engine
 		public class RenderPassState
 		{
 			public IntPtr Handle { get; set; }
+			public bool ScissorTestEnable { get; set; }
+			public AxisBox2 Scissor { get; set; }
 		}
 
 		private RenderTarget renderTarget;

@@ -72,6 +72,8 @@ namespace Ixtarex.Engine
 			MultipleParkingOne,
 			TwoPersonJoin,
 			UnknownHand,
+			TOUCHPAD4F,
+			TOUCHPAD4T
 		}
 
 		public class InputHook : IDisposable
@@ -121,13 +123,6 @@ namespace Ixtarex.Engine
 		void ISystem.OnCreate() { }
 		void ISystem.OnUpdate(double dt) { }
 		void ISystem.OnDestroy() { }
-	}
-
-	public static class InputEventType
-	{
-		public const InputManager.InputEventType KEYBOARD_KEYUP = InputManager.InputEventType.KEYBOARD_KEYUP;
-		public const InputManager.InputEventType MOUSE_BUTTONUP = InputManager.InputEventType.MOUSE_BUTTONUP;
-		public const InputManager.InputEventType TOUCHPAD_FINGERUP = InputManager.InputEventType.TOUCHPAD_FINGERUP;
 	}
 
 	public class InputEvent

@@ -8,7 +8,7 @@ namespace Ixtarex.Engine
 	{
 		protected JObject mData;
 
-		public string FileName { get; set; } = "LocalStorage.json";
+		public virtual string FileName { get; set; } = "LocalStorage.json";
 
 		protected override void OnCreate()
 		{

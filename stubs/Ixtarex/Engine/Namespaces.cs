@@ -7,4 +7,3 @@ namespace Ixtarex.Engine.Library { }
 namespace Ixtarex.ComponentModel { }
 namespace Ixtarex.Utils { }
 namespace Ixtarex.Util.Aspects { }
-namespace Ixtarex.Engine.UI.Flash.Events { }

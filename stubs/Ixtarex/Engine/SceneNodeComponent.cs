@@ -25,6 +25,8 @@ namespace Ixtarex.Engine
 
 		public SceneNodeCullMode CullMode { get; set; }
 
+		public virtual AxisBox3 WorldBoundingBox => AxisBox3.Empty;
+
 		protected virtual void ConstructNative() { }
 
 		protected void InitSelf(IntPtr handle, bool autoDestroy = true)

@@ -14,8 +14,47 @@ namespace Ixtarex.Engine
 		public Cinematic Cinematic { get; set; }
 
 		public string CurrentClip { get; private set; }
+		public bool Loop { get; set; }
+		public bool IsPlaying { get; private set; }
+		public float Time { get; set; }
 
-		public void Play(string clipName = null) => CurrentClip = clipName;
+		public event EventHandler CinematicStop;
+
+		public void Play(string clipName = null)
+		{
+			CurrentClip = clipName;
+			Time = FindClip()?.TimeBegin ?? Cinematic?.TimeBegin ?? 0f;
+			IsPlaying = true;
+		}
+
+		public void Stop(bool raiseEvent = true)
+		{
+			if (!IsPlaying)
+				return;
+			IsPlaying = false;
+			if (raiseEvent)
+				CinematicStop?.Invoke(this, EventArgs.Empty);
+		}
+
+		public override void OnUpdate()
+		{
+			if (!IsPlaying || World == null)
+				return;
+			var clip = FindClip();
+			float begin = clip?.TimeBegin ?? Cinematic?.TimeBegin ?? 0f, end = clip?.TimeEnd ?? Cinematic?.TimeEnd ?? 0f;
+			Time += World.DeltaTime.Seconds;
+			if (Time < end)
+				return;
+			if (Loop && end > begin)
+				Time = begin + (Time - begin) % (end - begin);
+			else
+			{
+				Time = end;
+				Stop();
+			}
+		}
+
+		private Clip FindClip() => CurrentClip == null ? null : Cinematic?.Clips.Find(c => c.Name == CurrentClip);
 	}
 
 	public class SubCinematicComponent : Component

@@ -20,6 +20,9 @@ namespace Ixtarex.Engine
 
 		public Database Database { get; private set; }
 
+		public System.Collections.Generic.IReadOnlyDictionary<string, Database.Table> Table_Values =>
+			Database?.Tables ?? new System.Collections.Generic.Dictionary<string, Database.Table>();
+
 		public T GetTable<T>(string sheet) where T : TableBase, new()
 		{
 			var table = new T();

@@ -31,6 +31,10 @@ namespace Ixtarex.Engine
 			RevealingIncrement,
 			RevealingDecrement,
 			TordenixSuperUI,
+			ThreeDeeAboveUI,
+			Custom1,
+			Wallpaper,
+			Foreground_Picture
 		}
 
 		public class LoadingEventArgs : EventArgs
@@ -79,6 +83,15 @@ namespace Ixtarex.Engine
 			Root.FinishCreate();
 			WorldComponents = Root.AddGameObject(null, "WorldComponents");
 			LevelComponents = Root.AddGameObject(null, "LevelComponents");
+			if (isMainWorld)
+			{
+				WorldComponents.AddComponent<PhysicsBox2D>();
+				foreach (var type in ComponentAssemblies.ComponentTypes.Where(t => !t.IsAbstract && t.Assembly.GetName().Name is "Ixtarex.Firebase.App" or "Ixtarex.Firebase.DynamicLinks"))
+					GetGlobalComponent(type);
+				// The game's world template (absent) holds the SWF component whose root is the game's UI root class.
+				if (!headless && Type.GetType(UIRootComponent.DefaultRootClassName ?? "", false) != null)
+					Context.Post(_ => WorldComponents.AddComponent<SWFComponent>(), null);
+			}
 		}
 
 		IntPtr INativeReference.Self
@@ -197,12 +210,16 @@ namespace Ixtarex.Engine
 				return existing;
 			globalComponents.Remove(type);
 			var found = Root.AllComponents.FirstOrDefault(c => type.IsInstanceOfType(c) && !c.Destroyed);
-			if (found == null && typeof(Component).IsAssignableFrom(type) && !type.IsAbstract && !type.ContainsGenericParameters && !Disposed)
+			if (found == null && typeof(Component).IsAssignableFrom(type) && !type.IsAbstract && !type.ContainsGenericParameters && !Disposed && !IsLevelScript(type))
 				found = WorldComponents.AddComponent(type);
 			if (found != null)
 				globalComponents[type] = found;
 			return found;
 		}
+
+		// A game level's own script ("Scripts/Level") comes only with a loaded level, never made on demand.
+		private static bool IsLevelScript(Type type) =>
+			(Attribute.GetCustomAttribute(type, typeof(ComponentAttribute)) as ComponentAttribute)?.MenuPath == "Scripts/Level";
 
 		public T GetApplicationSystem<T>() where T : ISystem => GameApplication.Instance != null ? GameApplication.Instance.GetSystem<T>() : default(T);
 
@@ -250,9 +267,9 @@ namespace Ixtarex.Engine
 			return context;
 		}
 
-		public GameObject CreateObject(TObject template = null, string name = null, Vector3? position = null, Quaternion? rotation = null, CreateOptions options = CreateOptions.None)
+		public GameObject CreateObject(TObject parentTemplate = null, string name = null, Vector3? position = null, Quaternion? rotation = null, CreateOptions options = CreateOptions.None)
 		{
-			return GameObject.Create(this, template, default(IntPtr), Root, name, position, rotation, options);
+			return GameObject.Create(this, parentTemplate, default(IntPtr), Root, name, position, rotation, options);
 		}
 
 		public GameObject CreateObjectFromFile(string path, string name = null, Vector3? position = null, Quaternion? rotation = null, CreateOptions options = CreateOptions.None)

@@ -12,7 +12,7 @@ namespace Ixtarex.Util
 				action(item);
 		}
 
-		public static int IndexOf<T>(IEnumerable<T> source, T value)
+		public static int IndexOf<T>(this IEnumerable<T> source, T value)
 		{
 			int index = 0;
 			var comparer = EqualityComparer<T>.Default;
@@ -25,7 +25,7 @@ namespace Ixtarex.Util
 			return -1;
 		}
 
-		public static IEnumerable<T> Yield<T>(T item)
+		public static IEnumerable<T> Yield<T>(this T item)
 		{
 			yield return item;
 		}

@@ -6,6 +6,12 @@ namespace Ixtarex.Util
 {
 	public static class UtilExtensions
 	{
+		public static void Populate(this JToken token, object target)
+		{
+			using (var reader = token.CreateReader())
+				Newtonsoft.Json.JsonSerializer.CreateDefault().Populate(reader, target);
+		}
+
 		public static long ToEpoch(this DateTime time) => new DateTimeOffset(time.Kind == DateTimeKind.Unspecified ? DateTime.SpecifyKind(time, DateTimeKind.Utc) : time).ToUnixTimeSeconds();
 
 		public static string ToUppercase(this string s) => s?.ToUpperInvariant();
@@ -57,6 +63,6 @@ namespace Ixtarex.Util
 
 		public static JToken GetValueOrDefault(this JObject obj, string key, JToken defaultValue) => obj != null && obj.TryGetValue(key, out var value) ? value : defaultValue;
 
-		public static T[] SafeGetArray<T>(this JToken token, string key) => SafeGet(token, key) is JArray array ? array.ToObject<T[]>() : null;
+		public static T[] SafeGetArray<T>(this JToken token, string key, T[] defaultValue = null) => SafeGet(token, key) is JArray array ? array.ToObject<T[]>() : defaultValue;
 	}
 }

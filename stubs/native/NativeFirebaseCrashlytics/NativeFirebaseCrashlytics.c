@@ -1,5 +1,6 @@
 /* Stand-in for the Firebase Crashlytics SDK binding (NativeFirebaseCrashlytics): nothing is sent; logs, custom keys,
-   the user id and recorded exceptions are appended to crashlytics.log in the current directory (the default data folder). */
+   the user id and recorded exceptions are appended to crashlytics.log in the data folder (IXTAREX_DATA_PATH, set by the
+   engine's file system; else the current directory). */
 #include <stdarg.h>
 #include <stdint.h>
 #include <stdio.h>
@@ -26,8 +27,11 @@ static void write_line(const char *format, ...) __attribute__((format(printf, 1,
 static void write_line(const char *format, ...) {
 	va_list args;
 	FILE *file;
+	char path[4096];
+	const char *folder = getenv("IXTAREX_DATA_PATH");
+	snprintf(path, sizeof path, "%s%s" LOG_FILE, folder ? folder : "", folder ? "/" : "");
 	pthread_mutex_lock(&lock);
-	file = fopen(LOG_FILE, "a");
+	file = fopen(path, "a");
 	if (file) {
 		va_start(args, format);
 		vfprintf(file, format, args);

@@ -17,9 +17,9 @@ namespace UserInterface.Screens.DegradingWinStreakEventScreen
         /// </summary>
         readonly IReadOnlyDictionary<BoosterType, char> BoosterCodeOrder = new Dictionary<BoosterType, char>
         {
-            {BoosterType.Rocket, 'R'},
-            {BoosterType.Bomb, 'B'},
-            {BoosterType.ColorDestroyer, 'D'}
+            {BoosterType.BoosterRocket, 'R'},
+            {BoosterType.BoosterBomb, 'B'},
+            {BoosterType.BoosterDiscoBall, 'D'}
         };
 
         public IReadOnlyCollection<QuantifiedReward> QuantifiedRewards { get; set; }

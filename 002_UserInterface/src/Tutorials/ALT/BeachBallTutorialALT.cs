@@ -9,6 +9,7 @@ using Game.Tracking;
 using Game.Tracking.DataClasses;
 using Ixtarex.Engine;
 using Ixtarex.Engine.UI.Flash.Display;
+using Stage = Game.Scripts.Stages.Stage;
 using Ixtarex.Engine.UI.Layout;
 using Game.Scripts.BoardElements;
 using UserInterface.Utils;
@@ -83,7 +84,7 @@ namespace UserInterface.Tutorials.ALT
                     Tutorial.OnTutorialSpeechBubbleHide += GoToNextStep;
                     Tracking.TutorialInteraction(new TutorialInteractionArgs
                     {
-                        tutorialAction = GameTrackingComponent.TutorialAction.tutorial_start,
+                        tutorialAction = GameTrackingComponent.TutorialAction.TUTORIAL_STARTED,
                         tutorialProgress = GameTrackingComponent.TutorialProgress.tut_bp2_3
                     });
                     break;
@@ -92,7 +93,7 @@ namespace UserInterface.Tutorials.ALT
                     ShowTapOnBalls(true, "Tutorial.BeachBallTuto_1_ALT");
                     Tracking.TutorialInteraction(new TutorialInteractionArgs
                     {
-                        tutorialAction = GameTrackingComponent.TutorialAction.tutorial_start,
+                        tutorialAction = GameTrackingComponent.TutorialAction.TUTORIAL_STARTED,
                         tutorialProgress = GameTrackingComponent.TutorialProgress.tut_bp3_1
                     });
                     break;
@@ -106,7 +107,7 @@ namespace UserInterface.Tutorials.ALT
                     ShowTapOnBalls(false, "Tutorial.BeachBallTuto_2_ALT");
                     Tracking.TutorialInteraction(new TutorialInteractionArgs
                     {
-                        tutorialAction = GameTrackingComponent.TutorialAction.tutorial_start,
+                        tutorialAction = GameTrackingComponent.TutorialAction.TUTORIAL_STARTED,
                         tutorialProgress = GameTrackingComponent.TutorialProgress.tut_bp3_2
                     });
                     break;
@@ -142,7 +143,7 @@ namespace UserInterface.Tutorials.ALT
                     Tutorial.HideTutorialHand();
                     Tracking.TutorialInteraction(new TutorialInteractionArgs
                     {
-                        tutorialAction = GameTrackingComponent.TutorialAction.tutorial_complete,
+                        tutorialAction = GameTrackingComponent.TutorialAction.TUTORIAL_COMPLETED,
                         tutorialProgress = GameTrackingComponent.TutorialProgress.tut_bp2_3
                     });
                     break;
@@ -151,7 +152,7 @@ namespace UserInterface.Tutorials.ALT
                     ShowTapOnBallsEnded();
                     Tracking.TutorialInteraction(new TutorialInteractionArgs
                     {
-                        tutorialAction = GameTrackingComponent.TutorialAction.tutorial_complete,
+                        tutorialAction = GameTrackingComponent.TutorialAction.TUTORIAL_COMPLETED,
                         tutorialProgress = GameTrackingComponent.TutorialProgress.tut_bp3_1
                     });
                     break;
@@ -160,7 +161,7 @@ namespace UserInterface.Tutorials.ALT
                     ShowTapOnBallsEnded();
                     Tracking.TutorialInteraction(new TutorialInteractionArgs
                     {
-                        tutorialAction = GameTrackingComponent.TutorialAction.tutorial_complete,
+                        tutorialAction = GameTrackingComponent.TutorialAction.TUTORIAL_COMPLETED,
                         tutorialProgress = GameTrackingComponent.TutorialProgress.tut_bp3_2
                     });
                     break;

@@ -5,7 +5,6 @@ using System.Linq;
 using Ixtarex.Engine;
 using Ixtarex.Engine.UI.Animation;
 using Ixtarex.Engine.UI.Flash.Display;
-using Ixtarex.Engine.UI.Flash.Events;
 using Ixtarex.Engine.UI.Layout;
 using Game.CharacterSkills;
 using Game.DataTables;
@@ -114,7 +113,7 @@ namespace UserInterface.Tutorials.ALT
 						// the start button.
 						Tween.DelayedCall(500f, delegate(object x)
 						{
-							MovieClip handMc = Tutorial.ShowTutorialHandOnMc(mainMenu.btnStart, playAnimation: true, loopAnimation: true);
+							MovieClip handMc = Tutorial.ShowTutorialHandOnMc(mainMenu.btnStart);
 							// The mirror and rotation point the hand at the button from the other
 							// side.
 							handMc.ScaleX = -1;
@@ -122,7 +121,7 @@ namespace UserInterface.Tutorials.ALT
 							mainMenu.btnStart.TouchTap += BtnStart_TouchTap;
 							Tracking.TutorialInteraction(new TutorialInteractionArgs
 							{
-								tutorialAction = GameTrackingComponent.TutorialAction.Start,
+								tutorialAction = GameTrackingComponent.TutorialAction.TUTORIAL_STARTED,
 								tutorialProgress = GameTrackingComponent.TutorialProgress.SkillTuto1_PressCastleDefenseButton
 							});
 						});
@@ -136,7 +135,7 @@ namespace UserInterface.Tutorials.ALT
 
 						Tracking.TutorialInteraction(new TutorialInteractionArgs
 						{
-							tutorialAction = GameTrackingComponent.TutorialAction.Start,
+							tutorialAction = GameTrackingComponent.TutorialAction.TUTORIAL_STARTED,
 							tutorialProgress = GameTrackingComponent.TutorialProgress.SkillTuto1_LoadCastleDefenseLevel
 						});
 						break;
@@ -164,7 +163,7 @@ namespace UserInterface.Tutorials.ALT
 						ShowTapOnBalls("Tutorial.SkillTuto_1_ALT");
 						Tracking.TutorialInteraction(new TutorialInteractionArgs
 						{
-							tutorialAction = GameTrackingComponent.TutorialAction.Start,
+							tutorialAction = GameTrackingComponent.TutorialAction.TUTORIAL_STARTED,
 							tutorialProgress = GameTrackingComponent.TutorialProgress.SkillTuto1_TapOnBalls1
 						});
 						break;
@@ -175,7 +174,7 @@ namespace UserInterface.Tutorials.ALT
 						ShowTapOnBalls("Tutorial.SkillTuto_2_ALT");
 						Tracking.TutorialInteraction(new TutorialInteractionArgs
 						{
-							tutorialAction = GameTrackingComponent.TutorialAction.Start,
+							tutorialAction = GameTrackingComponent.TutorialAction.TUTORIAL_STARTED,
 							tutorialProgress = GameTrackingComponent.TutorialProgress.SkillTuto1_TapOnBalls2
 						});
 						break;
@@ -186,7 +185,7 @@ namespace UserInterface.Tutorials.ALT
 						ShowTapOnBalls("Tutorial.SkillTuto_3_ALT");
 						Tracking.TutorialInteraction(new TutorialInteractionArgs
 						{
-							tutorialAction = GameTrackingComponent.TutorialAction.Start,
+							tutorialAction = GameTrackingComponent.TutorialAction.TUTORIAL_STARTED,
 							tutorialProgress = GameTrackingComponent.TutorialProgress.SkillTuto1_TapOnBalls3
 						});
 						break;
@@ -232,8 +231,8 @@ namespace UserInterface.Tutorials.ALT
 						// button is pressed.
 						Root.GetGlobalComponent<EventManager>().OnSkillOverTotally += GoToNextStep;
 						Tutorial.ShowCover(128);
-						Tutorial.ShowTutorialHandOnMc(tutorialSkillDisplayUI, playAnimation: true);
-						Tutorial.ShowTutorialSpeechBubble("Tutorial.SkillTuto_4_ALT", orientation: VerticalAnchor.BOTTOM, animationName: "idle");
+						Tutorial.ShowTutorialHandOnMc(tutorialSkillDisplayUI);
+						Tutorial.ShowTutorialSpeechBubble("Tutorial.SkillTuto_4_ALT", alignPosition: VerticalAnchor.BOTTOM, characterPose: "idle");
 						// An empty set of tiles dims the whole board, so only the skill button
 						// stands out.
 						Tutorial.HighlightTiles(Enumerable.Empty<Tile>());
@@ -249,7 +248,7 @@ namespace UserInterface.Tutorials.ALT
 						ingameHUD.RemovedFromStage += ShowArrowAndWaitForSkillUseIngameHUDRemovedFromStage;
 						Tracking.TutorialInteraction(new TutorialInteractionArgs
 						{
-							tutorialAction = GameTrackingComponent.TutorialAction.Start,
+							tutorialAction = GameTrackingComponent.TutorialAction.TUTORIAL_STARTED,
 							tutorialProgress = GameTrackingComponent.TutorialProgress.SkillTuto1_PressSkillButton
 						});
 						break;
@@ -261,12 +260,12 @@ namespace UserInterface.Tutorials.ALT
 						Tutorial.ShowTutorialHandOnPosition(new Vector2(IngameHUD.UseOriginalSkillDisplay ? ingameHUD.skillDisplayOriginal.X : ingameHUD.skillDisplay.X,
 						IngameHUD.UseOriginalSkillDisplay ? ingameHUD.skillDisplayOriginal.Y : ingameHUD.skillDisplay.Y), 0f, true, false, false);
 						
-						Tutorial.ShowTutorialSpeechBubble("Tutorial.SkillTuto_5_ALT", orientation: VerticalAnchor.BOTTOM, animationName: "idle");
+						Tutorial.ShowTutorialSpeechBubble("Tutorial.SkillTuto_5_ALT", alignPosition: VerticalAnchor.BOTTOM, characterPose: "idle");
 						// The player closing the speech bubble moves the tutorial into free play.
 						Tutorial.OnTutorialSpeechBubbleHide += GoToNextStep;
 						Tracking.TutorialInteraction(new TutorialInteractionArgs
 						{
-							tutorialAction = GameTrackingComponent.TutorialAction.Start,
+							tutorialAction = GameTrackingComponent.TutorialAction.TUTORIAL_STARTED,
 							tutorialProgress = GameTrackingComponent.TutorialProgress.SkillTuto1_SkillReady
 						});
 						break;
@@ -296,7 +295,7 @@ namespace UserInterface.Tutorials.ALT
 					{
 						Tracking.TutorialInteraction(new TutorialInteractionArgs
 						{
-							tutorialAction = GameTrackingComponent.TutorialAction.Start,
+							tutorialAction = GameTrackingComponent.TutorialAction.TUTORIAL_STARTED,
 							tutorialProgress = GameTrackingComponent.TutorialProgress.SkillTuto1_Complete
 						});
 					break;
@@ -330,7 +329,7 @@ namespace UserInterface.Tutorials.ALT
 
 						Tracking.TutorialInteraction(new TutorialInteractionArgs
 						{
-							tutorialAction = GameTrackingComponent.TutorialAction.Complete,
+							tutorialAction = GameTrackingComponent.TutorialAction.TUTORIAL_COMPLETED,
 							tutorialProgress = GameTrackingComponent.TutorialProgress.SkillTuto1_PressCastleDefenseButton
 						});
 						break;
@@ -341,7 +340,7 @@ namespace UserInterface.Tutorials.ALT
 						Root.GetGlobalComponent<EventManager>().OnLevelStarted -= GoToNextStep;
 						Tracking.TutorialInteraction(new TutorialInteractionArgs
 						{
-							tutorialAction = GameTrackingComponent.TutorialAction.Complete,
+							tutorialAction = GameTrackingComponent.TutorialAction.TUTORIAL_COMPLETED,
 							tutorialProgress = GameTrackingComponent.TutorialProgress.SkillTuto1_LoadCastleDefenseLevel
 						});
 						break;
@@ -358,7 +357,7 @@ namespace UserInterface.Tutorials.ALT
 						ShowTapOnBallsEnded();
 						Tracking.TutorialInteraction(new TutorialInteractionArgs
 						{
-							tutorialAction = GameTrackingComponent.TutorialAction.Complete,
+							tutorialAction = GameTrackingComponent.TutorialAction.TUTORIAL_COMPLETED,
 							tutorialProgress = GameTrackingComponent.TutorialProgress.SkillTuto1_TapOnBalls1
 						});
 						break;
@@ -369,7 +368,7 @@ namespace UserInterface.Tutorials.ALT
 						ShowTapOnBallsEnded();
 						Tracking.TutorialInteraction(new TutorialInteractionArgs
 						{
-							tutorialAction = GameTrackingComponent.TutorialAction.Complete,
+							tutorialAction = GameTrackingComponent.TutorialAction.TUTORIAL_COMPLETED,
 							tutorialProgress = GameTrackingComponent.TutorialProgress.SkillTuto1_TapOnBalls2
 						});
 						break;
@@ -391,7 +390,7 @@ namespace UserInterface.Tutorials.ALT
 							ingameHUD.skillDisplay.OnBtnSkillEnabled -= GoToNextStep;
 						Tracking.TutorialInteraction(new TutorialInteractionArgs
 						{
-							tutorialAction = GameTrackingComponent.TutorialAction.Complete,
+							tutorialAction = GameTrackingComponent.TutorialAction.TUTORIAL_COMPLETED,
 							tutorialProgress = GameTrackingComponent.TutorialProgress.SkillTuto1_TapOnBalls3
 						});
 						break;
@@ -406,7 +405,7 @@ namespace UserInterface.Tutorials.ALT
 						Tutorial.RestoreHighlight();
 						Tracking.TutorialInteraction(new TutorialInteractionArgs
 						{
-							tutorialAction = GameTrackingComponent.TutorialAction.Complete,
+							tutorialAction = GameTrackingComponent.TutorialAction.TUTORIAL_COMPLETED,
 							tutorialProgress = GameTrackingComponent.TutorialProgress.SkillTuto1_PressSkillButton
 						});
 						break;
@@ -422,7 +421,7 @@ namespace UserInterface.Tutorials.ALT
 						tapLogic.Enabled = true;
 						Tracking.TutorialInteraction(new TutorialInteractionArgs
 						{
-							tutorialAction = GameTrackingComponent.TutorialAction.Complete,
+							tutorialAction = GameTrackingComponent.TutorialAction.TUTORIAL_COMPLETED,
 							tutorialProgress = GameTrackingComponent.TutorialProgress.SkillTuto1_SkillReady
 						});
 						break;
@@ -438,7 +437,7 @@ namespace UserInterface.Tutorials.ALT
 					{
 						Tracking.TutorialInteraction(new TutorialInteractionArgs
 						{
-							tutorialAction = GameTrackingComponent.TutorialAction.Complete,
+							tutorialAction = GameTrackingComponent.TutorialAction.TUTORIAL_COMPLETED,
 							tutorialProgress = GameTrackingComponent.TutorialProgress.SkillTuto1_Complete
 						});
 			break;
@@ -497,8 +496,8 @@ namespace UserInterface.Tutorials.ALT
 			// The hole is for looks only; with mouse input off, taps reach the tiles underneath.
 			hole.MouseEnabled = false;
 			Root.Instance.AddChild(hole);
-			Tutorial.ShowTutorialHandOnMc(hole, targetTile: targetTile);
-			Tutorial.ShowTutorialSpeechBubble(textID, orientation: VerticalAnchor.TOP, animationName: "idle", showRoundCorner: true);
+			Tutorial.ShowTutorialHandOnMc(hole, followableTile: targetTile);
+			Tutorial.ShowTutorialSpeechBubble(textID, alignPosition: VerticalAnchor.TOP, characterPose: "idle");
 
 			// Only the first guided tap uses a cluster of 3, set at stage transition; every later
 			// call looks for clusters of 4.

@@ -22,7 +22,7 @@ using JetBrains.Annotations;
 using UserInterface;
 using UserInterface.MovieClips;
 using UserInterface.Screens;
-using UserInterface.Screens.Narrative;
+using static UserInterface.Screens.Narrative;
 using UserInterface.Tutorials;
 using UserInterface.Utils;
 using Component = Ixtarex.Engine.Component;
@@ -151,18 +151,18 @@ namespace UserInterface.Tutorials.ALT
                     Tutorial.ShowCover(128); //0x80
 
                     Tutorial.ShowTutorialSpeechBubble(
-                        messageId         : "Tutorial.PopTuto_1",
-                        characterData     : ForcedCharacter,
-                        vAlignment        : VerticalAnchor.Center,
+                        TextId            : "Tutorial.PopTuto_1",
+                        character         : ForcedCharacter,
+                        alignPosition     : VerticalAnchor.Center,
                         characterPosition : Tutorial.CharacterPosition.Left,
-                        characterAnimation: "idle",
-                        bubbleArrowPosition: BubbleArrowPosition.left);
+                        characterPose     : "idle",
+                        arrowPosition     : BubbleArrowPosition.left);
 
                     Tutorial.OnTutorialSpeechBubbleHide += GoToNextStep;
 
                     Tracking.TutorialInteraction(new TutorialInteractionArgs
                     {
-                        tutorialAction = GameTrackingComponent.TutorialAction.Start,
+                        tutorialAction = GameTrackingComponent.TutorialAction.TUTORIAL_STARTED,
                         tutorialProgress = GameTrackingComponent.TutorialProgress.TEX_GamePlayTuto_MakingCombinations,
                     });
                     break;
@@ -189,7 +189,7 @@ namespace UserInterface.Tutorials.ALT
 
                     Tracking.TutorialInteraction(new TutorialInteractionArgs
                     {
-                        tutorialAction = GameTrackingComponent.TutorialAction.Start,
+                        tutorialAction = GameTrackingComponent.TutorialAction.TUTORIAL_STARTED,
                         tutorialProgress = GameTrackingComponent.TutorialProgress.TEX_GamePlayTuto_Tap,
                     });
                     break;
@@ -208,7 +208,7 @@ namespace UserInterface.Tutorials.ALT
 
                     Tracking.TutorialInteraction(new TutorialInteractionArgs
                     {
-                        tutorialAction = GameTrackingComponent.TutorialAction.Start,
+                        tutorialAction = GameTrackingComponent.TutorialAction.TUTORIAL_STARTED,
                         tutorialProgress = GameTrackingComponent.TutorialProgress.TEX_GamePlayTuto_FreeTap,
                     });
                     break;
@@ -251,13 +251,12 @@ namespace UserInterface.Tutorials.ALT
                     tapLogic.LimitTapToTiles.UnionWith(tilesOfInterest);
 
                     Control tutorialBubble = Tutorial.ShowTutorialSpeechBubble(
-                        messageStr        : "",
-                        characterData     : null,
-                        vAlignment        : VerticalAnchor.Top,
+                        TextId            : "",
+                        character         : null,
+                        alignPosition     : VerticalAnchor.Top,
                         characterPosition : Tutorial.CharacterPosition.Hidden,
-                        characterAnimation: "idle",
-                        hasArrow          : true,
-                        bubbleArrowPosition: BubbleArrowPosition.none);
+                        characterPose     : "idle",
+                        arrowPosition     : BubbleArrowPosition.none);
 
                     if (tutorialBubble is InfoBubble info)
                     {
@@ -271,7 +270,7 @@ namespace UserInterface.Tutorials.ALT
 
                     Tracking.TutorialInteraction(new TutorialInteractionArgs
                     {
-                        tutorialAction = GameTrackingComponent.TutorialAction.Start,
+                        tutorialAction = GameTrackingComponent.TutorialAction.TUTORIAL_STARTED,
                         tutorialProgress = GameTrackingComponent.TutorialProgress.TEX_Gameplay_Tuto_ProtectTheTiles,
                     });
                     break;
@@ -286,17 +285,17 @@ namespace UserInterface.Tutorials.ALT
                     IngameHUD ingameHud = Root.Instance.MenuStack.GetMenuByType(typeof(IngameHUD)) as IngameHUD;
                     Tutorial.ShowTutorialHandOnMc(ingameHud.bgRequirements, 0f, true);
                     Tutorial.ShowTutorialSpeechBubble(
-                        messageId         : "Tutorial.PopTuto_2_ALT",
-                        characterData     : null,
-                        vAlignment        : VerticalAnchor.Bottom,
+                        TextId            : "Tutorial.PopTuto_2_ALT",
+                        character         : null,
+                        alignPosition     : VerticalAnchor.Bottom,
                         characterPosition : Tutorial.CharacterPosition.Hidden,
-                        bubbleArrowPosition: BubbleArrowPosition.none);
+                        arrowPosition     : BubbleArrowPosition.none);
 
                     Tutorial.OnTutorialSpeechBubbleHide += GoToNextStep;
 
                     Tracking.TutorialInteraction(new TutorialInteractionArgs
                     {
-                        tutorialAction = GameTrackingComponent.TutorialAction.Start,
+                        tutorialAction = GameTrackingComponent.TutorialAction.TUTORIAL_STARTED,
                         tutorialProgress = GameTrackingComponent.TutorialProgress.TEX_GamePlayTuto_PlayToWin,
                     });
                     break;
@@ -348,7 +347,7 @@ namespace UserInterface.Tutorials.ALT
 
                     Tracking.TutorialInteraction(new TutorialInteractionArgs
                     {
-                        tutorialAction = GameTrackingComponent.TutorialAction.Start,
+                        tutorialAction = GameTrackingComponent.TutorialAction.TUTORIAL_STARTED,
                         tutorialProgress = GameTrackingComponent.TutorialProgress.TEX_GamePlayTuto_RemainingSteps,
                     });
                     break;
@@ -380,7 +379,7 @@ namespace UserInterface.Tutorials.ALT
 
                     Tracking.TutorialInteraction(new TutorialInteractionArgs
                     {
-                        tutorialAction = GameTrackingComponent.TutorialAction.End,
+                        tutorialAction = GameTrackingComponent.TutorialAction.TUTORIAL_COMPLETED,
                         tutorialProgress = GameTrackingComponent.TutorialProgress.TEX_GamePlayTuto_MakingCombinations,
                     });
                     break;
@@ -397,7 +396,7 @@ namespace UserInterface.Tutorials.ALT
 
                     Tracking.TutorialInteraction(new TutorialInteractionArgs
                     {
-                        tutorialAction = GameTrackingComponent.TutorialAction.End,
+                        tutorialAction = GameTrackingComponent.TutorialAction.TUTORIAL_COMPLETED,
                         tutorialProgress = GameTrackingComponent.TutorialProgress.TEX_GamePlayTuto_Tap,
                     });
                     break;
@@ -412,7 +411,7 @@ namespace UserInterface.Tutorials.ALT
 
                     Tracking.TutorialInteraction(new TutorialInteractionArgs
                     {
-                        tutorialAction = GameTrackingComponent.TutorialAction.End,
+                        tutorialAction = GameTrackingComponent.TutorialAction.TUTORIAL_COMPLETED,
                         tutorialProgress = GameTrackingComponent.TutorialProgress.TEX_GamePlayTuto_FreeTap,
                     });
                     break;
@@ -442,7 +441,7 @@ namespace UserInterface.Tutorials.ALT
 
                     Tracking.TutorialInteraction(new TutorialInteractionArgs
                     {
-                        tutorialAction = GameTrackingComponent.TutorialAction.End,
+                        tutorialAction = GameTrackingComponent.TutorialAction.TUTORIAL_COMPLETED,
                         tutorialProgress = GameTrackingComponent.TutorialProgress.TEX_Gameplay_Tuto_ProtectTheTiles,
                     });
                     break;
@@ -458,7 +457,7 @@ namespace UserInterface.Tutorials.ALT
 
                     Tracking.TutorialInteraction(new TutorialInteractionArgs
                     {
-                        tutorialAction = GameTrackingComponent.TutorialAction.End,
+                        tutorialAction = GameTrackingComponent.TutorialAction.TUTORIAL_COMPLETED,
                         tutorialProgress = GameTrackingComponent.TutorialProgress.TEX_GamePlayTuto_PlayToWin,
                     });
                     break;
@@ -505,7 +504,7 @@ namespace UserInterface.Tutorials.ALT
 
                     Tracking.TutorialInteraction(new TutorialInteractionArgs
                     {
-                        tutorialAction = GameTrackingComponent.TutorialAction.End,
+                        tutorialAction = GameTrackingComponent.TutorialAction.TUTORIAL_COMPLETED,
                         tutorialProgress = GameTrackingComponent.TutorialProgress.TEX_GamePlayTuto_RemainingSteps,
                     });
                     break;
@@ -546,14 +545,12 @@ namespace UserInterface.Tutorials.ALT
             Root.Instance.AddChild(hole);
 
             // The hand points at the hole, so it sits over the first highlighted tile.
-            Tutorial.ShowTutorialHandOnMc(hole, 0f, false, force: true);
+            Tutorial.ShowTutorialHandOnMc(hole, 0f, false, forceVisibleCover: true);
             Tutorial.ShowTutorialSpeechBubble(
                 textID,
-                vAlignment               : VerticalAnchor.Top,
+                alignPosition            : VerticalAnchor.Top,
                 characterPosition        : Tutorial.CharacterPosition.Hidden,
-                hasArrow                 : true,
-                bubbleArrowPosition      : BubbleArrowPosition.none,
-                considerTutorialHandInPos: true);
+                arrowPosition            : BubbleArrowPosition.none);
         }
 
         private string GetCharacterName()

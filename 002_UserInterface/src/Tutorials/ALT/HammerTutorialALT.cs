@@ -6,11 +6,11 @@ using Ixtarex.Engine.UI.Layout;
 using Game.Boosters;
 using Game.Scripts;
 using Game.Scripts.Events;
-using UserInterface.Screens.Narrative;
+using static UserInterface.Screens.Narrative;
 using UserInterface.Utils;
 using Game.Tracking;
 using Game.Tracking.DataClasses;
-using Tutorial = UserInterface.Tutorials.Tutorial;
+using Tutorial = UserInterface.Tutorial;
 using Game.Scripts.TapLogic;
 using UserInterface.MovieClips;
 using Game.LevelEnd;
@@ -113,7 +113,7 @@ namespace UserInterface.Tutorials.ALT
                     BtnHammer.MouseEnabled = false;
                     break;
                 case Step.ShowTapOnHammer:
-                    UITutorialUtils.SetBoosterInfinite(BoosterType.blasttwist, BtnHammer, true);
+                    UITutorialUtils.SetBoosterInfinite(BoosterType.BoosterHammer, BtnHammer, true);
                     var handLevelHammerMc = Tutorial.ShowTutorialHandOnMc(BtnHammer);
                     // Setting ScaleX to -1 mirrors the hand, and it is rotated 45 degrees to point
                     // at the button. UseHammer applies the same pose to the hand over the tile.
@@ -130,7 +130,7 @@ namespace UserInterface.Tutorials.ALT
 
                     Tracking.TutorialInteraction(new TutorialInteractionArgs
                     {
-                        tutorialAction = GameTrackingComponent.TutorialAction.Start,
+                        tutorialAction = GameTrackingComponent.TutorialAction.TUTORIAL_STARTED,
                         tutorialProgress = GameTrackingComponent.TutorialProgress.T_1_CollectHammer_1
                     });
 
@@ -166,7 +166,7 @@ namespace UserInterface.Tutorials.ALT
                     Root.GetGlobalComponent<EventManager>().UI_OnHammerDeactivate += OnHammerDeactivate;
                     Tracking.TutorialInteraction(new TutorialInteractionArgs
                     {
-                        tutorialAction = GameTrackingComponent.TutorialAction.Start,
+                        tutorialAction = GameTrackingComponent.TutorialAction.TUTORIAL_STARTED,
                         tutorialProgress = GameTrackingComponent.TutorialProgress.T_1_CollectHammer_2
                     });
 
@@ -182,14 +182,14 @@ namespace UserInterface.Tutorials.ALT
                     var hand2 = Tutorial.ShowTutorialHandOnMc(BtnHammer);
 
                     // Popup
-                    var popup = Tutorial.ShowTutorialSpeechBubble(key: "Tutorial.HammerTuto_2_ALT");
+                    var popup = Tutorial.ShowTutorialSpeechBubble(TextId: "Tutorial.HammerTuto_2_ALT");
                     popup.Y -= 200;
 
                     BtnHammer.TouchTap += GoToNextStep;
 
                     Tracking.TutorialInteraction(new TutorialInteractionArgs
                     {
-                        tutorialAction = GameTrackingComponent.TutorialAction.Start,
+                        tutorialAction = GameTrackingComponent.TutorialAction.TUTORIAL_STARTED,
                         tutorialProgress = GameTrackingComponent.TutorialProgress.T_2_CollectHammer_3
                     });
 
@@ -260,10 +260,10 @@ namespace UserInterface.Tutorials.ALT
                     Root.GetGlobalComponent<EventManager>().OnMovesPurchased -= OnMovesPurchased;
                     // The real hammer count recorded in the first step is only put back here, when
                     // free play ends. While the tutorial runs the booster stays infinite.
-                    UITutorialUtils.SetBoosterInfinite(BoosterType.blasttwist, BtnHammer, false);
+                    UITutorialUtils.SetBoosterInfinite(BoosterType.BoosterHammer, BtnHammer, false);
                     // This runs after infinite mode is turned off, so the restored count is the
                     // one the player ends up with.
-                    UITutorialUtils.RestoreBooster(BoosterType.blasttwist, initialHammerCount);
+                    UITutorialUtils.RestoreBooster(BoosterType.BoosterHammer, initialHammerCount);
                     break;
                 case Step.LevelEndSequence:
                     Root.GetGlobalComponent<EventManager>().OnLevelFinished -= GoToNextStep;
@@ -275,7 +275,7 @@ namespace UserInterface.Tutorials.ALT
         {
             // Buying moves keeps free play going. The booster is made infinite again so the hammer
             // still cannot run out during the tutorial level.
-            UITutorialUtils.SetBoosterInfinite(BoosterType.blasttwist, BtnHammer, true);
+            UITutorialUtils.SetBoosterInfinite(BoosterType.BoosterHammer, BtnHammer, true);
         }
 
         private void OnHammerTime()

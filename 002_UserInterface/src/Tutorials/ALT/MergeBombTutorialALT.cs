@@ -7,7 +7,7 @@ using Game.Tracking;
 using Game.Tracking.DataClasses;
 using Ixtarex.Engine;
 using Ixtarex.Engine.UI.Flash.Display;
-using Ixtarex.Engine.UI.Flash.Events;
+using Stage = Game.Scripts.Stages.Stage;
 using Ixtarex.Engine.UI.Layout;
 using System.Collections.Generic;
 using System.Linq;
@@ -93,42 +93,42 @@ namespace UserInterface.Tutorials.ALT
                 case Step.ShowTapOnBalls:
                     {
                         ShowTapOnBalls(false, "Tutorial.MergeBombTuto_1_ALT");
-                        Tracking.TutorialInteraction(new TutorialInteractionArgs{ tutorialAction = GameTrackingComponent.TutorialAction.StartTutorial, tutorialProgress = GameTrackingComponent.TutorialProgress.SoftT8_292_MergeID });
+                        Tracking.TutorialInteraction(new TutorialInteractionArgs{ tutorialAction = GameTrackingComponent.TutorialAction.TUTORIAL_STARTED, tutorialProgress = GameTrackingComponent.TutorialProgress.SoftT8_292_MergeID });
                     }
                     break;
             
                 case Step.ShowTapOnBallsSecond:
                     {
                         ShowTapOnBalls(false, "Tutorial.MergeBombTuto_3_ALT", VerticalAnchor.Middle);
-                        Tracking.TutorialInteraction(new TutorialInteractionArgs { tutorialAction = GameTrackingComponent.TutorialAction.StartTutorial, tutorialProgress = GameTrackingComponent.TutorialProgress.SoftT9_294_MergeID2 });
+                        Tracking.TutorialInteraction(new TutorialInteractionArgs { tutorialAction = GameTrackingComponent.TutorialAction.TUTORIAL_STARTED, tutorialProgress = GameTrackingComponent.TutorialProgress.SoftT9_294_MergeID2 });
                     }
                     break;
             
                 case Step.ShowTapOnBallsThird:
                     {
                         ShowTapOnBalls(false, "Tutorial.MergeBombTuto_5_ALT");
-                        Tracking.TutorialInteraction(new TutorialInteractionArgs{ tutorialAction = GameTrackingComponent.TutorialAction.StartTutorial, tutorialProgress = GameTrackingComponent.TutorialProgress.SoftT10_296_MergeID3 });
+                        Tracking.TutorialInteraction(new TutorialInteractionArgs{ tutorialAction = GameTrackingComponent.TutorialAction.TUTORIAL_STARTED, tutorialProgress = GameTrackingComponent.TutorialProgress.SoftT10_296_MergeID3 });
                     }
                     break;
                     
                 case Step.ShowTapOnPowerUps:
                     {
                         ShowTapOnBalls(true, "Tutorial.MergeBombTuto_2_ALT");
-                        Tracking.TutorialInteraction(new TutorialInteractionArgs{ tutorialAction = GameTrackingComponent.TutorialAction.StartTutorial, tutorialProgress = GameTrackingComponent.TutorialProgress.SoftT8_293_MergePowerUpID });
+                        Tracking.TutorialInteraction(new TutorialInteractionArgs{ tutorialAction = GameTrackingComponent.TutorialAction.TUTORIAL_STARTED, tutorialProgress = GameTrackingComponent.TutorialProgress.SoftT8_293_MergePowerUpID });
                     }
                     break;
             
                 case Step.ShowTapOnPowerUpsSecond:
                     {
                         ShowTapOnBalls(true, "Tutorial.MergeBombTuto_4_ALT", VerticalAnchor.Middle);
-                        Tracking.TutorialInteraction(new TutorialInteractionArgs { tutorialAction = GameTrackingComponent.TutorialAction.StartTutorial, tutorialProgress = GameTrackingComponent.TutorialProgress.SoftT9_295_MergePowerUpID2 });
+                        Tracking.TutorialInteraction(new TutorialInteractionArgs { tutorialAction = GameTrackingComponent.TutorialAction.TUTORIAL_STARTED, tutorialProgress = GameTrackingComponent.TutorialProgress.SoftT9_295_MergePowerUpID2 });
                     }
                     break;
             
                 case Step.ShowTapOnPowerUpsThird:
                     {
                         ShowTapOnBalls(true, "Tutorial.MergeBombTuto_6_ALT");
-                        Tracking.TutorialInteraction(new TutorialInteractionArgs{ tutorialAction = GameTrackingComponent.TutorialAction.StartTutorial, tutorialProgress = GameTrackingComponent.TutorialProgress.SoftT10_297_MergePowerUpID3 });
+                        Tracking.TutorialInteraction(new TutorialInteractionArgs{ tutorialAction = GameTrackingComponent.TutorialAction.TUTORIAL_STARTED, tutorialProgress = GameTrackingComponent.TutorialProgress.SoftT10_297_MergePowerUpID3 });
                     }
                     break;
             
@@ -189,42 +189,42 @@ namespace UserInterface.Tutorials.ALT
                 case Step.ShowTapOnBalls:
                     {
                         ShowTapOnBallsEnded();
-                        Tracking.TutorialInteraction(new TutorialInteractionArgs { tutorialAction = GameTrackingComponent.TutorialAction.EndTutorial, tutorialProgress = GameTrackingComponent.TutorialProgress.SoftT8_292_MergeID });
+                        Tracking.TutorialInteraction(new TutorialInteractionArgs { tutorialAction = GameTrackingComponent.TutorialAction.TUTORIAL_COMPLETED, tutorialProgress = GameTrackingComponent.TutorialProgress.SoftT8_292_MergeID });
                     }
                     break;
 
                 case Step.ShowTapOnBallsSecond:
                     {
                         ShowTapOnBallsEnded();
-                        Tracking.TutorialInteraction(new TutorialInteractionArgs { tutorialAction = GameTrackingComponent.TutorialAction.EndTutorial, tutorialProgress = GameTrackingComponent.TutorialProgress.SoftT9_294_MergeID2 });
+                        Tracking.TutorialInteraction(new TutorialInteractionArgs { tutorialAction = GameTrackingComponent.TutorialAction.TUTORIAL_COMPLETED, tutorialProgress = GameTrackingComponent.TutorialProgress.SoftT9_294_MergeID2 });
                     }
                     break;
 
                 case Step.ShowTapOnBallsThird:
                     {
                         ShowTapOnBallsEnded();
-                        Tracking.TutorialInteraction(new TutorialInteractionArgs { tutorialAction = GameTrackingComponent.TutorialAction.EndTutorial, tutorialProgress = GameTrackingComponent.TutorialProgress.SoftT10_296_MergeID3 });
+                        Tracking.TutorialInteraction(new TutorialInteractionArgs { tutorialAction = GameTrackingComponent.TutorialAction.TUTORIAL_COMPLETED, tutorialProgress = GameTrackingComponent.TutorialProgress.SoftT10_296_MergeID3 });
                     }
                     break;
 
                 case Step.ShowTapOnPowerUps:
                     {
                         ShowTapOnBallsEnded();
-                        Tracking.TutorialInteraction(new TutorialInteractionArgs { tutorialAction = GameTrackingComponent.TutorialAction.EndTutorial, tutorialProgress = GameTrackingComponent.TutorialProgress.SoftT8_293_MergePowerUpID });
+                        Tracking.TutorialInteraction(new TutorialInteractionArgs { tutorialAction = GameTrackingComponent.TutorialAction.TUTORIAL_COMPLETED, tutorialProgress = GameTrackingComponent.TutorialProgress.SoftT8_293_MergePowerUpID });
                     }
                     break;
 
                 case Step.ShowTapOnPowerUpsSecond:
                     {
                         ShowTapOnBallsEnded();
-                        Tracking.TutorialInteraction(new TutorialInteractionArgs { tutorialAction = GameTrackingComponent.TutorialAction.EndTutorial, tutorialProgress = GameTrackingComponent.TutorialProgress.SoftT9_295_MergePowerUpID2 });
+                        Tracking.TutorialInteraction(new TutorialInteractionArgs { tutorialAction = GameTrackingComponent.TutorialAction.TUTORIAL_COMPLETED, tutorialProgress = GameTrackingComponent.TutorialProgress.SoftT9_295_MergePowerUpID2 });
                     }
                     break;
 
                 case Step.ShowTapOnPowerUpsThird:
                     {
                         ShowTapOnBallsEnded();
-                        Tracking.TutorialInteraction(new TutorialInteractionArgs { tutorialAction = GameTrackingComponent.TutorialAction.EndTutorial, tutorialProgress = GameTrackingComponent.TutorialProgress.SoftT10_297_MergePowerUpID3 });
+                        Tracking.TutorialInteraction(new TutorialInteractionArgs { tutorialAction = GameTrackingComponent.TutorialAction.TUTORIAL_COMPLETED, tutorialProgress = GameTrackingComponent.TutorialProgress.SoftT10_297_MergePowerUpID3 });
                     }
                     break;
             
@@ -289,7 +289,7 @@ namespace UserInterface.Tutorials.ALT
             // The hole must not swallow input so that taps reach the tile underneath.
             hole.MouseEnabled = false;
             Root.Instance.AddChild(hole);
-            Tutorial.ShowTutorialHandOnMc(hole, customScale: false, targetTile:firstHighlightedTile);
+            Tutorial.ShowTutorialHandOnMc(hole, followableTile:firstHighlightedTile);
             Tutorial.ShowTutorialSpeechBubble(textID, alignPosition: alignPosition);
             // Enabled last, once the limit set, highlight, hand and bubble are all in place.
             tapLogic.Enabled = true;

@@ -4,7 +4,7 @@ using System.Reactive.Linq;
 using System.Collections.Generic;
 using Ixtarex.Engine.UI.Flash.Display;
 using UserInterface.Screens;
-using UserInterface.Screens.Narrative;
+using static UserInterface.Screens.Narrative;
 using Game.Scripts.Stages;
 using Game.Scripts;
 using Game.Scripts.Events;
@@ -65,7 +65,7 @@ namespace UserInterface.Tutorials.ALT
 
         private Clusterizer clusterizer;
 
-        private TapLogic.FreeBlastTapLogic tapLogic;
+        private FreeBlastTapLogic tapLogic;
 
         private Sprite hole;
 
@@ -118,7 +118,7 @@ namespace UserInterface.Tutorials.ALT
                     Root.GetGlobalComponent<EventManager>().OnLevelStarted += GoToNextStep;
                     break;
                 case Step.WaitForStageTransition:
-                    tapLogic = Root.GetGlobalComponent<TapLogic.FreeBlastTapLogic>();
+                    tapLogic = Root.GetGlobalComponent<FreeBlastTapLogic>();
                     // Taps stay blocked from here until ShowTapOnBalls enables them. This stops
                     // the player from clearing the board before the first hint.
                     tapLogic.Enabled = false;
@@ -173,7 +173,7 @@ namespace UserInterface.Tutorials.ALT
                     InputManager.WCPInteraction wcpInteractionType = GameApplication.Instance.GetSystem<InputManager>().WCP_GetInteractionType();
                     // On Universal Windows with a hand-held or unknown hand interaction, a
                     // different text is shown for the rocket hint.
-                    if (PlatformInfo.CurrentPlatform == PlatformInfo.PlatformType.UniversalWindows && (wcpInteractionType == InputManager.WCPInteraction.HoldingHand || wcpInteractionType == InputManager.WCPInteraction.UnknownHand))
+                    if (PlatformInfo.CurrentPlatform == PlatformInfo.PlatformType.UWP && (wcpInteractionType == InputManager.WCPInteraction.HoldingHand || wcpInteractionType == InputManager.WCPInteraction.UnknownHand))
                     {
                         ShowTapOnPowerUps("Tutorial.PowerUpTuto_2_UWP");
                     }
@@ -256,7 +256,7 @@ namespace UserInterface.Tutorials.ALT
                     Root.GetGlobalComponent<EventManager>().OnStageTransitionFinished -= GoToNextStep;
                     Tracking.TutorialInteraction(new TutorialInteractionArgs()
                     {
-                        tutorialAction = GameTrackingComponent.TutorialAction.TUT_COMPLETED,
+                        tutorialAction = GameTrackingComponent.TutorialAction.TUTORIAL_COMPLETED,
                         tutorialProgress = GameTrackingComponent.TutorialProgress.TUT_2_STARTED
                     });
                     break;
@@ -267,7 +267,7 @@ namespace UserInterface.Tutorials.ALT
                     ShowTapOnBallsEnded();
                     Tracking.TutorialInteraction(new TutorialInteractionArgs()
                     {
-                        tutorialAction = GameTrackingComponent.TutorialAction.TUT_COMPLETED,
+                        tutorialAction = GameTrackingComponent.TutorialAction.TUTORIAL_COMPLETED,
                         tutorialProgress = GameTrackingComponent.TutorialProgress.TUT_PIECES1_STARTED
                     });
                     break;
@@ -275,7 +275,7 @@ namespace UserInterface.Tutorials.ALT
                     ShowTapOnBallsEnded();
                     Tracking.TutorialInteraction(new TutorialInteractionArgs()
                     {
-                        tutorialAction = GameTrackingComponent.TutorialAction.TUT_COMPLETED,
+                        tutorialAction = GameTrackingComponent.TutorialAction.TUTORIAL_COMPLETED,
                         tutorialProgress = GameTrackingComponent.TutorialProgress.TUT_PIECES3_STARTED
                     });
                     break;
@@ -283,7 +283,7 @@ namespace UserInterface.Tutorials.ALT
                     ShowTapOnBallsEnded();
                     Tracking.TutorialInteraction(new TutorialInteractionArgs()
                     {
-                        tutorialAction = GameTrackingComponent.TutorialAction.TUT_COMPLETED,
+                        tutorialAction = GameTrackingComponent.TutorialAction.TUTORIAL_COMPLETED,
                         tutorialProgress = GameTrackingComponent.TutorialProgress.TUT_PIECES5_STARTED
                     });
                     break;
@@ -294,7 +294,7 @@ namespace UserInterface.Tutorials.ALT
                     ShowTapOnBallsEnded();
                     Tracking.TutorialInteraction(new TutorialInteractionArgs()
                     {
-                        tutorialAction = GameTrackingComponent.TutorialAction.TUT_COMPLETED,
+                        tutorialAction = GameTrackingComponent.TutorialAction.TUTORIAL_COMPLETED,
                         tutorialProgress = GameTrackingComponent.TutorialProgress.TUT_PIECES2_STARTED
                     });
                     break;
@@ -302,7 +302,7 @@ namespace UserInterface.Tutorials.ALT
                     ShowTapOnBallsEnded();
                     Tracking.TutorialInteraction(new TutorialInteractionArgs()
                     {
-                        tutorialAction = GameTrackingComponent.TutorialAction.TUT_COMPLETED,
+                        tutorialAction = GameTrackingComponent.TutorialAction.TUTORIAL_COMPLETED,
                         tutorialProgress = GameTrackingComponent.TutorialProgress.TUT_PIECES4_STARTED
                     });
                     break;
@@ -310,7 +310,7 @@ namespace UserInterface.Tutorials.ALT
                     ShowTapOnBallsEnded();
                     Tracking.TutorialInteraction(new TutorialInteractionArgs()
                     {
-                        tutorialAction = GameTrackingComponent.TutorialAction.TUT_COMPLETED,
+                        tutorialAction = GameTrackingComponent.TutorialAction.TUTORIAL_COMPLETED,
                         tutorialProgress = GameTrackingComponent.TutorialProgress.TUT_PIECES6_STARTED
                     });
                     break;
@@ -332,7 +332,7 @@ namespace UserInterface.Tutorials.ALT
                     characterManager = null;
                     Tracking.TutorialInteraction(new TutorialInteractionArgs()
                     {
-                        tutorialAction = GameTrackingComponent.TutorialAction.TUT_COMPLETED,
+                        tutorialAction = GameTrackingComponent.TutorialAction.TUTORIAL_COMPLETED,
                         tutorialProgress = GameTrackingComponent.TutorialProgress.TUT_PIECES_END_STARTED
                     });
                     break;
@@ -386,9 +386,9 @@ namespace UserInterface.Tutorials.ALT
             hole.MouseEnabled = false;
             Root.Instance.AddChild(hole);
 
-            Tutorial.ShowTutorialHandOnMc(hole, 0, holeToTrack: tileToFocusHandOn);
+            Tutorial.ShowTutorialHandOnMc(hole, 0, followableTile: tileToFocusHandOn);
             
-            Tutorial.ShowTutorialSpeechBubble(textID, null, Layout.VerticalAnchor.Bottom, Tutorial.CharacterPosition.Hidden);
+            Tutorial.ShowTutorialSpeechBubble(textID, null, Ixtarex.Engine.UI.Layout.VerticalAnchor.Bottom, Tutorial.CharacterPosition.Hidden);
 
         }
 
@@ -419,9 +419,9 @@ namespace UserInterface.Tutorials.ALT
             hole.MouseEnabled = false;
             Root.Instance.AddChild(hole);
 
-            Tutorial.ShowTutorialHandOnMc(hole, 0, holeToTrack: tileToFocusHandOn);
+            Tutorial.ShowTutorialHandOnMc(hole, 0, followableTile: tileToFocusHandOn);
 
-            Tutorial.ShowTutorialSpeechBubble(textID, null, Layout.VerticalAnchor.Bottom, Tutorial.CharacterPosition.Hidden);
+            Tutorial.ShowTutorialSpeechBubble(textID, null, Ixtarex.Engine.UI.Layout.VerticalAnchor.Bottom, Tutorial.CharacterPosition.Hidden);
 
         }
 

@@ -35,6 +35,7 @@ namespace Game.Characters.Animators
     public const string EventForceAnimationSequenceNext = "ForceAnimationSequenceNext";
     public const string EventIdleEnd = "IdleEnd";
     public const string EventRandomHappiness = "RandomHappiness";
+    public const string EventSkillCustomAction = "SkillCustomAction";
     public const string EventSkillCustomAction_1 = "SkillCustomAction_1";
     public const string EventSkillCustomAction_2 = "SkillCustomAction_2";
     public const string EventSkillReady = "SkillReady";

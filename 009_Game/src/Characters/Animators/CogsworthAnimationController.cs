@@ -4,6 +4,7 @@ using Game.Scripts.CharacterSkills;
 using Game.Scripts.Events;
 using Game.Scripts.TapLogic;
 using Ixtarex.Aspects;
+using Ixtarex.Engine;
 
 namespace Game.Characters.Animators
 {

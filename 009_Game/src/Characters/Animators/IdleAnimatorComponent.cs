@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using Ixtarex.Engine;
 using Ixtarex.Templates;
-using Type = Ixtarex.Engine.Type;
 using Game.Scripts.TapLogic;
 
 namespace Game.Characters.Animators

@@ -5,6 +5,7 @@ using System.Linq;
 using Game.Utils;
 using Game.Scripts;
 using Game.Scripts.Destructible;
+using Ixtarex.Engine;
 
 namespace Game.Characters.Animators
 {

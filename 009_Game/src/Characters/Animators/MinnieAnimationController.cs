@@ -1,5 +1,6 @@
 using Game.Scripts.TapLogic;
 using System.Linq;
+using Ixtarex.Engine;
 
 namespace Game.Characters.Animators
 {

@@ -4,7 +4,6 @@ using System.Linq;
 using Game.Scripts;
 using Game.Utils;
 using Ixtarex.Engine;
-using static Game.Utils.ShellAssertionsHelper;
 
 namespace Game.Characters.Animators
 {

@@ -36,7 +36,11 @@ namespace Game.Components.CampaignMap
             NONE,
             NARRATIVE,
             PHOTOWALL,
-            TLE
+            TLE,
+            Script,
+            Forced,
+            CINEMATIC,
+            AUTO_CONTROL
         }
 
         public override void OnStop()

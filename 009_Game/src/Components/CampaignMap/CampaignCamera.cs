@@ -501,7 +501,7 @@ namespace Game.Components.CampaignMap
                 {
                     if (!cameraZoomResetAnimating)
                     {
-                        if(PlatformInfo.CurrentPlatform == PlatformInfo.PlatformType.WEBGL)
+                        if(PlatformInfo.CurrentPlatform == PlatformInfo.PlatformType.Unknown)
                         {
                             // On WebGL the wheel value is scaled down a further 100x, and the
                             // overshoot is dropped so that wheel zoom does not bounce back.

@@ -848,7 +848,7 @@ namespace Game.Components.CampaignMap
 
         private void OnPOIUnlocked(Poi poi)
         {
-            if (poi != null && poi.POIData.Type != PoiType.None && poi.POIData.Type!= PoiType.TLEPOI)
+            if (poi != null && poi.POIData.Type!= PoiType.TLEPOI)
             {
                 var characterData = characterDataTable.Characters[poi.POIData.MainCharacter];
 

@@ -204,7 +204,7 @@ namespace Game.Components.Notifications
         bool IsAllowedToScheduleNotification(NotificationData data)
         {
             // A compliance restriction overrides every group preference.
-            if (GameApplication.Instance.GetSystem<CaptainPlanet>().IsRestrictionPresent(CaptainPlanet.CompliancyRestriction.DisableLocalNotifications))
+            if (GameApplication.Instance.GetSystem<CaptainPlanet>().IsRestrictionPresent(CaptainPlanet.CompliancyRestriction.FORBID_LOCAL_NOTIFICATIONS))
             {
                 return false;
             }

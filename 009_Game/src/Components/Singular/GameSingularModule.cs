@@ -1,3 +1,4 @@
+using Game.Components.Notifications;
 using Game.Scripts.Events;
 using Game.Tracking;
 using Game.Tutorials;

@@ -1,3 +1,4 @@
+using Game.Components;
 using Game.DataTables;
 using Game.Rewards;
 using Game.Scripts.Events;

@@ -156,7 +156,7 @@ namespace Game.Scripts.Beaver
         /// </summary>
         private void KillBeaver(Tile removableStubTile = null)
         {
-            (this as IBoardActivity).IsExecuting = true;
+            IsExecuting = true;
 
             var lastPosition = GameObject.WorldPosition;
             CurrentStub.Tile?.Detach(this);

@@ -89,8 +89,8 @@ namespace Game.Scripts.BoardElements
             var flyerParameters = new EventManager.FlyerParameters
             {
                 PathTemplateFilename = this.FlyerPathTemplateFileName,
-                MovementType = string.IsNullOrEmpty(this.FlyerPathTemplateFileName) ? EventManager.FlyerParameters.FlyerMovementType.CurvedBezier :
-                  EventManager.FlyerParameters.FlyerMovementType.ClassicPath,
+                MovementType = string.IsNullOrEmpty(this.FlyerPathTemplateFileName) ? EventManager.FlyerParameters.FlyerMovementType.Linear :
+                  EventManager.FlyerParameters.FlyerMovementType.Path,
                 TemplateFilename = itemData.FlyerTemplate,
                 StartPosition = new FlyerPosition(this.GameObject),
                 TargetPosition = new FlyerPosition(tag),
@@ -136,8 +136,8 @@ namespace Game.Scripts.BoardElements
             var flyerParameters = new EventManager.FlyerParameters
             {
                 PathTemplateFilename = this.BoardFlyerPathTemplateFileName,
-                MovementType = string.IsNullOrEmpty(this.BoardFlyerPathTemplateFileName) ? EventManager.FlyerParameters.FlyerMovementType.CurvedBezier :
-                    EventManager.FlyerParameters.FlyerMovementType.ClassicPath,
+                MovementType = string.IsNullOrEmpty(this.BoardFlyerPathTemplateFileName) ? EventManager.FlyerParameters.FlyerMovementType.Linear :
+                    EventManager.FlyerParameters.FlyerMovementType.Path,
                 TemplateFilename = itemData.FlyerTemplate,
                 StartPosition = new FlyerPosition(startDestination),
                 TargetPosition = new FlyerPosition(targetDestination, diffTargetPosition),

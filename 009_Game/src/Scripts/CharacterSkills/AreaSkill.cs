@@ -1,5 +1,4 @@
 using Game.Scripts.TapLogic;
-using Game.Scripts.Utils;
 using Game.Utils;
 using Ixtarex.Aspects;
 using Ixtarex.CaptainPlanet;

@@ -74,7 +74,7 @@ namespace Game.Scripts.CharacterSkills
 
 					foreach (var candidateTile in tilesToPick)
 					{
-						var cluster = clusterizer.GetTargetCluster(candidateTile, includeCloud: false, ignoreCronometer: false, ignoreConstraints: false);
+						var cluster = clusterizer.GetTargetCluster(candidateTile);
 
 						if (cluster != null)
 						{

@@ -1,6 +1,6 @@
 using Ixtarex.Aspects;
 using Ixtarex.Engine;
-using static Game.Scripts.Utils.LevelEditor;
+using static Game.Utils.LevelEditorHelper;
 
 namespace Game.Scripts.CollectibleEventMechanic
 {

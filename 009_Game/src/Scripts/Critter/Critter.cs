@@ -23,7 +23,8 @@ namespace Game.Scripts.Critter
             Idle,
             JustBecameDizzy,
             Dizzy,
-            Death
+            Death,
+            Jumping
         }
 
         public CritterState State { get; set; }
@@ -325,7 +326,7 @@ namespace Game.Scripts.Critter
             // one jump never leaves a second block active.
             if (jumpCoroutine != null)
             {
-                jumpCoroutine.Cancel(stop: false);
+                jumpCoroutine.Cancel(finalize: false);
                 inputBlock?.Dispose();
             }
             // Setting moved to true here means a move-end arriving before any new OnMoved will not
@@ -449,7 +450,7 @@ namespace Game.Scripts.Critter
 
             jumpCoroutine = GameObject.AddComponent<Coroutine>(
                 GameObject.MoveTowardsGameObject(CurrentTileGameObject, Time.FromMilliseconds(jumpAnimationTimeMs), 
-                    onFinish: () =>
+                    OnComplete: () =>
                     {
                         jumpCoroutine = null;
                         if (!GameObject.IsDisposed())

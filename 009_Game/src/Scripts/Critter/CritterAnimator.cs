@@ -103,7 +103,7 @@ namespace Game.Scripts.Critter
                         // the jump lands, before the follow-up clip is chosen.
                         Critter.State = Critter.State;
                         Animator.CurrentClipName =
-                            Critter.State == Critter.CritterState.Normal ? GetIdleAnimationClipName() : CritterClipName.Dizzy;
+                            Critter.State == Critter.CritterState.Idle ? GetIdleAnimationClipName() : CritterClipName.Dizzy;
                     }
                     else if (Animator.CurrentClipName == CritterClipName.Death)
                     {

@@ -9,6 +9,7 @@ using Game.Flyer;
 using Game.Items;
 using Game.Online;
 using Game.Scripts.Stages;
+using Stage = Game.Scripts.Stages.Stage;
 using Game.Utils;
 using Game.Rewards;
 using System.Runtime.CompilerServices;
@@ -18,7 +19,6 @@ using Ixtarex.Aspects;
 using Ixtarex.CaptainPlanet;
 using Ixtarex.Engine;
 using Game.Scripts.TapLogic;
-using TileInfo = Game.TileInfo;
 using Ixtarex.Engine.UI.Flash.Display;
 using Game.DataTables;
 using Game.Scripts.PaintArea;
@@ -384,7 +384,8 @@ namespace Game.Scripts.Events
 			/// <summary>
 			/// Invoked on normal exit (when the player press home button, not playing in background)
 			/// </summary>
-			NormalExit
+			NormalExit,
+			EndlessEvent
 		}
 	}
 }

@@ -15,6 +15,7 @@ using Ixtarex.Templates;
 using Ixtarex.Util;
 using Time = Ixtarex.Engine.Time;
 using Vector2 = Ixtarex.Engine.Vector2;
+using Directions = Game.Utils.Direction;
 
 namespace Game.Scripts.LightningMechanic
 {

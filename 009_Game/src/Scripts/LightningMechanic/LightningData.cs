@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using Directions = Game.Utils.Direction;
 
 namespace Game.Scripts.LightningMechanic
 {

@@ -19,7 +19,7 @@ namespace Game.Scripts.MagicBookLevelMechanic
         /// <summary>
         /// Returns none when references are missing. An empty colour list still throws here.
         /// </summary>
-        public BallColor Color => Validate() ? SymbolColors[ColorIndex] : BallColor.none;
+        public BallColor Color => Validate() ? SymbolColors[ColorIndex] : BallColor.None;
 
         public int ColorIndex
         {

@@ -57,7 +57,7 @@ namespace Game.Scripts.MarkMechanic
         {
             if (tile.GetComponent<Container>() == null)
             {
-                CreateFlyer(collect: false, FlyerDelayMS, CreateOptions.ReuseStructure);
+                CreateFlyer(destroyOnComplete: false, FlyerDelayMS, CreateOptions.ReuseStructure);
                 base.GameObject.Destroy();
             }
         }

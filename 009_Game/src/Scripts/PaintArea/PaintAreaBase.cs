@@ -2,6 +2,7 @@ using Game.Scripts.Events;
 using Ixtarex.Engine;
 using Ixtarex.Util;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace Game.Scripts.PaintArea
 {

@@ -53,7 +53,7 @@ namespace Game.Scripts.Powerups
             // A null entry is reserved before the await so the next Help pass does not start a
             // second load for the same tile.
             comboTiles[parent] = null;
-            GameObject highlightObject = await World.Root.AddGameObjectFromFileAsync(PowerupComboHighlightTemplateName, token: CancellationToken);
+            GameObject highlightObject = await World.Root.AddGameObjectFromFileAsync(PowerupComboHighlightTemplateName, cancellationToken: CancellationToken);
             highlightObject.Parent = parent.MeshObj;
             highlightObject.LocalPosition = highlightObject.LocalPosition.WithZ(2f);
             // If the tile was destroyed or removed from the map while loading, the object is

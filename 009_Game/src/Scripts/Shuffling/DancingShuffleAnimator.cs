@@ -2,6 +2,7 @@ using System.Collections;
 using System.Collections.Generic;
 using Game.Utils;
 using Ixtarex.Engine;
+using Ixtarex.Aspects;
 
 namespace Game.Scripts.Shuffling
 {

@@ -1,6 +1,7 @@
 using System.Collections;
 using System.Collections.Generic;
 using Ixtarex.Engine;
+using Ixtarex.Aspects;
 
 namespace Game.Scripts.Shuffling
 {

@@ -26,7 +26,7 @@ namespace Game.Scripts.Shuffling
         /// and not yet finished.
         /// </summary>
         public bool IsRunning => ValidChanges != null;
-        private IDictionary<Tile, ShuffleChange> ValidChanges => changes?.Where(IsValidChange).ToDictionary();
+        private IDictionary<Tile, ShuffleChange> ValidChanges => changes?.Where(IsValidChange).ToDictionary(x => x.Key, x => x.Value);
         
         public sealed override void OnStart()
         {

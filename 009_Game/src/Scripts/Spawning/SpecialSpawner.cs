@@ -14,7 +14,7 @@ namespace Game.Scripts.Spawning
 		[Ixtarex.Util.Verb]
 		public void Validate()
 		{
-			bool isValid = new Validator(this).Validate();
+			bool isValid = new SpecialSpawnerSubComponents.Validator(this).Validate();
 			// Validation can only turn the component off, never back on.
 			Enabled &= isValid;
 		}

@@ -269,7 +269,7 @@ namespace Game.Scripts.Spawning
                 Vector2 directionVector = spawningPoint.Direction.ToVector2();
                 Vector2 forceVector = directionVector * spawningPoint.InitialForce;
                 RigidBody2D rigitBody2D = spawningObject.GetComponent<RigidBody2D>();
-                rigitBody2D.AddForce(forceVector, ForceMode2D.IMPULSE);
+                rigitBody2D.AddForce(forceVector, ForceMode2D.Impulse);
             }
             Tile tileSpawnedFromSpawningPoint = spawningObject.GetComponent<Tile>();
             if (tileSpawnedFromSpawningPoint != null)

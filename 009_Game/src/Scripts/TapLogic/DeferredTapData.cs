@@ -1,6 +1,5 @@
 using Game.Components;
 using Ixtarex.Engine;
-using Input = Game.Components.Input;
 
 namespace Game.Scripts.TapLogic
 {

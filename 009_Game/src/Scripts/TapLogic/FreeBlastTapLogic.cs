@@ -721,7 +721,7 @@ namespace Game.Scripts.TapLogic
             OnPointerUp(new Vector2(tile.GameObject.WorldPosition), countAsMove, triggerTimedPowerupCollection, tile);
         }
 
-        public void DeferredTap(Tile tile, bool triggerTimedCollectionOnPowerups)
+        public void DeferredTap(Tile tile, bool triggerTimedCollectionOnPowerups = false)
         {
             var deferredTap = new DeferredTapData
             {

@@ -11,7 +11,6 @@ using Game.Scripts.TapLogic;
 using Game.Utils;
 using Ixtarex.Util;
 using Ixtarex.VSS;
-using static Game.Scripts.TileActions.CustomAnimationsPicker;
 using static Game.Scripts.Events.EventManager;
 using Game.CharacterSkills;
 using Ixtarex.Logs;

@@ -75,7 +75,7 @@ namespace Game.Scripts.TileActions
     public class TileDiscardingSettings
     {
         public Ixtarex.Engine.Time Delay { get; set; } = Ixtarex.Engine.Time.Zero;
-        public Ixtarex.Engine.Time FlyerDuration { get; set; } = Ixtarex.Engine.Time.FromSeconds(valueInSeconds: 0.75f);
+        public Ixtarex.Engine.Time FlyerDuration { get; set; } = Ixtarex.Engine.Time.FromSeconds(seconds: 0.75f);
         public bool UseRandomOffsetCurve { get; set; } = false;
         public ParallaxVector2 FlyerParallaxOffset { get; set; } = new ParallaxVector2();
     }

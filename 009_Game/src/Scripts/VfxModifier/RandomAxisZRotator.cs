@@ -11,7 +11,7 @@ namespace Game.Scripts.VfxModifier
         {
             var rotationQuaternion = CalculateRandomRotationZ();
             // The rotation is applied relative to the current orientation, not as a replacement.
-            gameObject.Rotate(rotationQuaternion, GameObject.Space.Self);
+            gameObject.Rotate(rotationQuaternion, GameObject.Space.Object);
         }
 
         public Quaternion CalculateRandomRotationZ()

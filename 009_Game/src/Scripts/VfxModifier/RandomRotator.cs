@@ -21,6 +21,6 @@ namespace Game.Scripts.VfxModifier
         /// <summary>
         /// Rotates in self space, so the result builds on the existing orientation.
         /// </summary>
-        public void Rotate(GameObject gameObject) => gameObject.Rotate(RandomRotation, GameObject.Space.Self);
+        public void Rotate(GameObject gameObject) => gameObject.Rotate(RandomRotation, GameObject.Space.Object);
     }
 }

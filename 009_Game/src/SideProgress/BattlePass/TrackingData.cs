@@ -131,7 +131,7 @@ namespace Game.SideProgress.BattlePass
                     case DataTables.CurrencyType.Gold:
                         // Overrides the item name parsed from the id, so gold is always reported
                         // under the same name.
-                        this.item_name01 = GameTrackingComponent.ItemName.Gold;
+                        this.item_name01 = GameTrackingComponent.ItemName.GOLD;
                         this.gold_earned = amount;
                         break;
                 }

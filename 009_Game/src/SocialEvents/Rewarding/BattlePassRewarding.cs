@@ -68,13 +68,13 @@ namespace Game.SocialEvents.Rewarding
         [EventTuning("_free_featured_tier", SEMTemplateAttribute.EventTemplateType.Integer, typeof(int))]
         public int FreeFeaturedTier { get; private set; }
 
-        [EventTuning("_free_featured_reward", SEMTemplateAttribute.EventTemplateType.SingleList, typeof(QuantifiedReward), idField: "_free_character_id")]
+        [EventTuning("_free_featured_reward", SEMTemplateAttribute.EventTemplateType.SingleList, typeof(QuantifiedReward), fallbackName: "_free_character_id")]
         public QuantifiedReward FreeFeaturedReward { get; private set; }
 
         [EventTuning("_premium_featured_tier", SEMTemplateAttribute.EventTemplateType.Integer, typeof(int))]
         public int PremiumFeaturedTier { get; private set; }
 
-        [EventTuning("_premium_featured_reward", SEMTemplateAttribute.EventTemplateType.SingleList, typeof(QuantifiedReward), idField: "_extra_character_id")]
+        [EventTuning("_premium_featured_reward", SEMTemplateAttribute.EventTemplateType.SingleList, typeof(QuantifiedReward), fallbackName: "_extra_character_id")]
         public QuantifiedReward PremiumFeaturedReward { get; private set; }
 
         [EventTuning("_icon", SEMTemplateAttribute.EventTemplateType.SingleList, typeof(IrisAssetPath))]
@@ -483,17 +483,17 @@ namespace Game.SocialEvents.Rewarding
 
             // Tracking holds at most six non-currency items. Any further items are dropped, and
             // currencies other than gold are not tracked.
-            itemIncomeArgs.item_name01 = nonCurrencyRewards.Count > 0 ? TrackingHelperFunctions.GetItemName(nonCurrencyRewards[0].Reward.Id) : GameTrackingComponent.ItemName.NA;
+            itemIncomeArgs.item_name01 = nonCurrencyRewards.Count > 0 ? TrackingHelperFunctions.GetItemName(nonCurrencyRewards[0].Reward.Id) : GameTrackingComponent.ItemName.ITEM_INVALID;
             itemIncomeArgs.item_amount01 = nonCurrencyRewards.Count > 0 ? nonCurrencyRewards[0].Amount : 0;
-            itemIncomeArgs.item_name02 = nonCurrencyRewards.Count > 1 ? TrackingHelperFunctions.GetItemName(nonCurrencyRewards[1].Reward.Id) : GameTrackingComponent.ItemName.NA;
+            itemIncomeArgs.item_name02 = nonCurrencyRewards.Count > 1 ? TrackingHelperFunctions.GetItemName(nonCurrencyRewards[1].Reward.Id) : GameTrackingComponent.ItemName.ITEM_INVALID;
             itemIncomeArgs.item_amount02 = nonCurrencyRewards.Count > 1 ? nonCurrencyRewards[1].Amount : 0;
-            itemIncomeArgs.item_name03 = nonCurrencyRewards.Count > 2 ? TrackingHelperFunctions.GetItemName(nonCurrencyRewards[2].Reward.Id) : GameTrackingComponent.ItemName.NA;
+            itemIncomeArgs.item_name03 = nonCurrencyRewards.Count > 2 ? TrackingHelperFunctions.GetItemName(nonCurrencyRewards[2].Reward.Id) : GameTrackingComponent.ItemName.ITEM_INVALID;
             itemIncomeArgs.item_amount03 = nonCurrencyRewards.Count > 2 ? nonCurrencyRewards[2].Amount : 0;
-            itemIncomeArgs.item_name04 = nonCurrencyRewards.Count > 3 ? TrackingHelperFunctions.GetItemName(nonCurrencyRewards[3].Reward.Id) : GameTrackingComponent.ItemName.NA;
+            itemIncomeArgs.item_name04 = nonCurrencyRewards.Count > 3 ? TrackingHelperFunctions.GetItemName(nonCurrencyRewards[3].Reward.Id) : GameTrackingComponent.ItemName.ITEM_INVALID;
             itemIncomeArgs.item_amount04 = nonCurrencyRewards.Count > 3 ? nonCurrencyRewards[3].Amount : 0;
-            itemIncomeArgs.item_name05 = nonCurrencyRewards.Count > 4 ? TrackingHelperFunctions.GetItemName(nonCurrencyRewards[4].Reward.Id) : GameTrackingComponent.ItemName.NA;
+            itemIncomeArgs.item_name05 = nonCurrencyRewards.Count > 4 ? TrackingHelperFunctions.GetItemName(nonCurrencyRewards[4].Reward.Id) : GameTrackingComponent.ItemName.ITEM_INVALID;
             itemIncomeArgs.item_amount05 = nonCurrencyRewards.Count > 4 ? nonCurrencyRewards[4].Amount : 0;
-            itemIncomeArgs.item_name06 = nonCurrencyRewards.Count > 5 ? TrackingHelperFunctions.GetItemName(nonCurrencyRewards[5].Reward.Id) : GameTrackingComponent.ItemName.NA;
+            itemIncomeArgs.item_name06 = nonCurrencyRewards.Count > 5 ? TrackingHelperFunctions.GetItemName(nonCurrencyRewards[5].Reward.Id) : GameTrackingComponent.ItemName.ITEM_INVALID;
             itemIncomeArgs.item_amount06 = nonCurrencyRewards.Count > 5 ? nonCurrencyRewards[5].Amount : 0;
             itemIncomeArgs.gold_earned = goldEarned;
             itemIncomeArgs.progress_index = TrackingHelperFunctions.GetPlayerProgress();

@@ -202,17 +202,17 @@ namespace Game.SocialEvents.Rewarding
             var args = new CurrencyItemIncomeArgs();
             
             // item
-            args.item_name01 = otherQr.Count > 0 ? TrackingHelperFunctions.GetItemName(otherQr[0].Reward.Id) : GameTrackingComponent.ItemName.None;
+            args.item_name01 = otherQr.Count > 0 ? TrackingHelperFunctions.GetItemName(otherQr[0].Reward.Id) : GameTrackingComponent.ItemName.ITEM_INVALID;
             args.item_amount01 = otherQr.Count > 0 ? otherQr[0].Amount : 0;
-            args.item_name02 = otherQr.Count > 1 ? TrackingHelperFunctions.GetItemName(otherQr[1].Reward.Id) : GameTrackingComponent.ItemName.None;
+            args.item_name02 = otherQr.Count > 1 ? TrackingHelperFunctions.GetItemName(otherQr[1].Reward.Id) : GameTrackingComponent.ItemName.ITEM_INVALID;
             args.item_amount02 = otherQr.Count > 1 ? otherQr[1].Amount : 0;
-            args.item_name03 = otherQr.Count > 2 ? TrackingHelperFunctions.GetItemName(otherQr[2].Reward.Id) : GameTrackingComponent.ItemName.None;
+            args.item_name03 = otherQr.Count > 2 ? TrackingHelperFunctions.GetItemName(otherQr[2].Reward.Id) : GameTrackingComponent.ItemName.ITEM_INVALID;
             args.item_amount03 = otherQr.Count > 2 ? otherQr[2].Amount : 0;
-            args.item_name04 = otherQr.Count > 3 ? TrackingHelperFunctions.GetItemName(otherQr[3].Reward.Id) : GameTrackingComponent.ItemName.None;
+            args.item_name04 = otherQr.Count > 3 ? TrackingHelperFunctions.GetItemName(otherQr[3].Reward.Id) : GameTrackingComponent.ItemName.ITEM_INVALID;
             args.item_amount04 = otherQr.Count > 3 ? otherQr[3].Amount : 0;
-            args.item_name05 = otherQr.Count > 4 ? TrackingHelperFunctions.GetItemName(otherQr[4].Reward.Id) : GameTrackingComponent.ItemName.None;
+            args.item_name05 = otherQr.Count > 4 ? TrackingHelperFunctions.GetItemName(otherQr[4].Reward.Id) : GameTrackingComponent.ItemName.ITEM_INVALID;
             args.item_amount05 = otherQr.Count > 4 ? otherQr[4].Amount : 0;
-            args.item_name06 = otherQr.Count > 5 ? TrackingHelperFunctions.GetItemName(otherQr[5].Reward.Id) : GameTrackingComponent.ItemName.None;
+            args.item_name06 = otherQr.Count > 5 ? TrackingHelperFunctions.GetItemName(otherQr[5].Reward.Id) : GameTrackingComponent.ItemName.ITEM_INVALID;
             args.item_amount06 = otherQr.Count > 5 ? otherQr[5].Amount : 0;
 
             args.gold_earned = goldCount;

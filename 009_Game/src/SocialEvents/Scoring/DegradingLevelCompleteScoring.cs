@@ -7,7 +7,7 @@ namespace Game.SocialEvents.Scoring
 	{
 		protected override void OnLevelLost()
 		{
-			SubtractScore(1, notify: true);
+			SubtractScore(1);
 		}
 	}
 }

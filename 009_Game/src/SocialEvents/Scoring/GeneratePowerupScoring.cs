@@ -67,7 +67,7 @@ namespace Game.SocialEvents.Scoring
 		{
 			// On a failed level the pending count is dropped; score gets 0 but milestones and
 			// notifications still run.
-			AddScore(args.Success ? UnaccountedScore : 0, notify: true, storeMilestone: true);
+			AddScore(args.Success ? UnaccountedScore : 0);
 			UnaccountedScore = 0;
 		}
 	}

@@ -37,14 +37,14 @@ namespace Game.SocialEvents.Scoring
 		/// </summary>
 		protected virtual void OnLevelWon()
 		{
-			AddScore(1, notify: true, storeMilestone: true);
+			AddScore(1);
 		}
 
 		protected virtual void OnLevelLost()
 		{
 			// Adding zero still runs notify and milestone storage, so a loss is reported without
 			// changing the score.
-			AddScore(0, notify: true, storeMilestone: true);
+			AddScore(0);
 		}
 
 		/// <summary>

@@ -7,7 +7,7 @@ namespace Game.SocialEvents.Scoring
 	{
 		protected override void OnLevelLost()
 		{
-			SetScore(0, notify: true);
+			SetScore(0);
 		}
 	}
 }

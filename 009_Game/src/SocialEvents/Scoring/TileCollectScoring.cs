@@ -57,7 +57,7 @@ namespace Game.SocialEvents.Scoring
 		{
 			// On a loss the pending tokens are discarded; AddScore(0) still notifies and stores
 			// milestones.
-			AddScore(success ? UnaccountedTokens : 0, notify: true, storeMilestone: true);
+			AddScore(success ? UnaccountedTokens : 0);
 			UnaccountedTokens = 0;
 
 			// Saved right away so the banked score and the cleared counter are persisted together.

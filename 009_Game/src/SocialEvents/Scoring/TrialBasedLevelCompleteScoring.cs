@@ -79,7 +79,7 @@ namespace Game.SocialEvents.Scoring
 			// Only successful challenge-level finishes score, and each adds one point.
 			var whenSucceededLevelFinished = WhenEventLevelFinished()
 									.Where(a => a.Success)
-									.Subscribe(a => AddScore(1, notify: true, storeMilestone: true));
+									.Subscribe(a => AddScore(1));
 
 			yield return whenSucceededLevelFinished;
 
@@ -145,7 +145,7 @@ namespace Game.SocialEvents.Scoring
 		private void StartCooldown()
 		{
 			// Running out of tries wipes the score before the cooldown starts.
-			SetScore(0, notify: true);
+			SetScore(0);
 
 			LifeCooldown = new Cooldown(TimeManager.ServerNow, ResetTime);
 			// Saved at once so the cooldown survives a restart.

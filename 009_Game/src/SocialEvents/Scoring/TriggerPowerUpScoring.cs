@@ -73,7 +73,7 @@ namespace Game.SocialEvents.Scoring
 		private void OnConsecutiveChanged(bool success)
 		{
 			// Pending points are only banked on a win and are always cleared afterwards.
-			AddScore(success ? UnaccountedScores : 0, notify: true, storeMilestone: true);
+			AddScore(success ? UnaccountedScores : 0);
 			UnaccountedScores = 0;
 		}
 

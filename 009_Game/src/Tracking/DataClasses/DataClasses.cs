@@ -218,7 +218,7 @@ namespace Game.Tracking.DataClasses
         /// <summary>
         /// The action category for what caused the currency/item spent. For example, if you’re spending currency in order to continue the story you are in, that would be part of the “narrative” action category.
         /// </summary>
-        public SpendAction spend_action = SpendAction.NARRATIVE;
+        public SpendAction spend_action = SpendAction.NARRATIVE_PROGRESS;
 
         /// <summary>
         /// This is the narrative id that triggered the propmt. Ids can be found in section 10.

@@ -6,6 +6,7 @@ namespace Ixtarex.Engine
 	public readonly struct Culture
 	{
 		public LanguageInfo Language { get; }
+		public string CultureCode => Language?.LanguageCode;
 
 		public Culture(LanguageInfo language) { Language = language ?? LanguageInfo.English; }
 		public Culture(string languageCode) : this(LanguageInfo.FindLanguage(languageCode, LanguageInfo.English)) { }

@@ -37,6 +37,7 @@ namespace Ixtarex.Engine
         }
 
         public float Length => (float)Math.Sqrt(X * X + Y * Y + Z * Z);
+        public float Magnitude => Length;
         public float LengthSq => X * X + Y * Y + Z * Z;
         public bool IsNaN => float.IsNaN(X) || float.IsNaN(Y) || float.IsNaN(Z);
         public bool IsValid => float.IsFinite(X) && float.IsFinite(Y) && float.IsFinite(Z);

@@ -1,4 +1,4 @@
-// Stand-in for the Ixtarex engine's vector averaging extensions (native engine library absent).
+// Stand-in for the Ixtarex engine's vector sum/average extensions (native engine library absent).
 using System;
 using System.Collections.Generic;
 
@@ -6,6 +6,13 @@ namespace Ixtarex.Engine
 {
     public static class VectorEnumerableExtensions
     {
+        public static Vector2 Sum(this IEnumerable<Vector2> source)
+        {
+            Vector2 sum = Vector2.Zero;
+            foreach (var v in source) sum += v;
+            return sum;
+        }
+
         public static Vector2 Average(this IEnumerable<Vector2> source)
         {
             Vector2 sum = Vector2.Zero;

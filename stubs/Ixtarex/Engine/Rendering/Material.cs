@@ -54,7 +54,7 @@ namespace Ixtarex.Engine
             return p;
         }
 
-        public IEnumerable<IMaterialParameter> GetParameters() => parameters.Values;
+        public IEnumerable<string> GetParameters() => parameters.Keys;
 
         public static IMaterialParameter GetGlobalParameter(string name)
         {

@@ -58,7 +58,7 @@ namespace Ixtarex.Engine
         public IEnumerable<Material> Materials => materials.Concat(parts.Select(p => p.Material)).Where(m => m != null).Distinct();
         public AxisBox3 LocalBoundingBox { get; private set; }
 
-        public AxisBox3 WorldBoundingBox
+        public override AxisBox3 WorldBoundingBox
         {
             get
             {
@@ -72,7 +72,6 @@ namespace Ixtarex.Engine
             }
         }
 
-        public void SetName(string name) => Name = name;
 
         public MeshPart<T> AddPart<T>(PrimitiveType primitiveType, int vertexCount, int indexCount, Material material) where T : struct
         {

@@ -95,7 +95,7 @@ namespace Ixtarex.Engine
     {
         public bool Enabled;
         public CompareFunction TestFunction;
-        public int Value;
+        public uint Value;
         public uint TestMask;
         public uint WriteMask;
         public StencilOperation TestFailOperation;

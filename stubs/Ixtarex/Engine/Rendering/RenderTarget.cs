@@ -62,7 +62,7 @@ namespace Ixtarex.Engine
         public void BlitTexture(Texture texture, Material material, BlitTextureOptions options = BlitTextureOptions.None) { }
         public void BlitTexture(Texture texture, Texture texture2, Material material, BlitTextureOptions options = BlitTextureOptions.None) { }
         public void Clear(Color color) { }
-        public void SaveToFile(string fileName, PixelFormat format) { }
+        public void SaveToFile(string fileName, PixelFormat format = PixelFormat.RGBA8888) { }
 
         public static RenderTarget GetPooledTarget(int width, int height, PixelFormat format = PixelFormat.R8G8B8A8, DepthFormat depthFormat = DepthFormat.None, RenderTargetOptions options = RenderTargetOptions.None) =>
             new RenderTarget(width, height, format, depthFormat, options, "Pooled");

@@ -71,9 +71,13 @@ namespace Ixtarex.Engine.TableLoader
 		}
 	}
 
-	public class GenericListTable<T> : TableBase
+	public class GenericListTable<T> : TableBase, IEnumerable<T>
 	{
 		public List<T> Table { get; } = new List<T>();
+
+		public IEnumerator<T> GetEnumerator() => Table.GetEnumerator();
+
+		System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => GetEnumerator();
 
 		public override Type GetElementType(string typeName) => typeof(T);
 

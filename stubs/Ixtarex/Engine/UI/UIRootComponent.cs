@@ -9,7 +9,7 @@ namespace Ixtarex.Engine
 		private bool rootCreated;
 
 		/// <summary>Assembly-qualified name of the root MovieClip class, e.g. "UserInterface.Root, UserInterface".</summary>
-		public static string DefaultRootClassName { get; set; }
+		public static string DefaultRootClassName { get; set; } = "UserInterface.Root, UserInterface";
 
 		public string RootClassName { get; set; }
 

@@ -6,7 +6,7 @@ using Ixtarex.Util;
 
 namespace Game.Characters.Animators.Decoration
 {
-    [Component("Animations/CharacterAnimationControllerDecorators/TargetDestinationUpdaterBySkillArea")]
+    [Component("Animations/CharacterAnimationControllerDecorators/TargetDestinationUpdaterByCluster")]
     public class TargetDestinationUpdaterByCluster : Decorator
     {
         public bool IsBallFilterEnabled { get; set; }

@@ -65,7 +65,7 @@ namespace Game.Characters.Animators.Randall
 			{
 				// Lerp grows by the frame's share of the transition time; with a 0.5 s time and
 				// 0.1 s frames it reaches 1 after five frames.
-				lerp += MaterialComponent.World.DeltaTime / (float) ColorTransitionTime;
+				lerp += MaterialComponent.World.DeltaTime / ColorTransitionTime;
 				var interpolation = GameMathExtension.InvLerpClamped(startMixColor, targetColorMixAmount, lerp);
 				colorMixAmount.Value = (interpolation * colorMixAmountDif);
 				yield return null;

@@ -12,7 +12,7 @@ namespace Game.Components.Notifications.Builders
         public NotificationData GetProperNotificationData(NotificationData data, NotificationController controller)
         {
             // Any id containing "TLE" is driven by side-progress action points instead of lives.
-            var currencyType = data.Id.Contains("TLE") ? CurrencyType.SideProgressActionPoint : CurrencyType.Lives;
+            var currencyType = data.Id.Contains("TLE") ? CurrencyType.SideProgressActionPoint : CurrencyType.Life;
             
             if (currencyType == CurrencyType.SideProgressActionPoint && !controller.BattlePassData.CanScheduleNotifications())
             {

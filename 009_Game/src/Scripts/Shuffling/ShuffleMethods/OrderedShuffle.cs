@@ -29,7 +29,7 @@ namespace Game.Scripts.Shuffling.ShuffleMethods
 			Tile[] listDest = ScarceToAbundant(list).ToArray(),
 				   listSource = TileOrder(list, firstTile).ToArray();
 			var changes = new Dictionary<Tile, ShuffleChange>();
-			var zippedList = listDest.Zip(listSource, (s, d) => new z<Tile, Tile>(s, d));
+			var zippedList = listDest.Zip(listSource, (s, d) => new { Source = s, Destination = d });
 			foreach (var tiles in zippedList)
 			{
 				changes[tiles.Source] = new ShuffleChange(tiles.Source, tiles.Destination);

@@ -41,7 +41,7 @@ namespace Game.Scripts.Shuffling.ShuffleMethods
 					// final Zip covers every remaining tile.
 					indexByleastCollectorBySimilarTags.ExceptWith(tilesThatCanCreateChangesForSimilarTags);
 					leastCollectorByNeighbours.ExceptWith(tilesThatCanCreateChangesForNeighbours);
-                    var zippedList = tilesThatCanCreateChangesForSimilarTags.Zip(tilesThatCanCreateChangesForNeighbours, (s, d) => new z<Tile, Tile>(s, d));
+                    var zippedList = tilesThatCanCreateChangesForSimilarTags.Zip(tilesThatCanCreateChangesForNeighbours, (s, d) => new { Source = s, Destination = d });
                     foreach (var tiles1 in zippedList)
 					{
 						changes[tiles1.Source] = new ShuffleChange(tiles1.Source, tiles1.Destination);
@@ -52,7 +52,7 @@ namespace Game.Scripts.Shuffling.ShuffleMethods
 
 			if (canCreateChangesForNeighbours)
 			{
-				var zippedList = indexByleastCollectorBySimilarTags.Zip(leastCollectorByNeighbours, (s, d) => new z<Tile, Tile>(s, d));
+				var zippedList = indexByleastCollectorBySimilarTags.Zip(leastCollectorByNeighbours, (s, d) => new { Source = s, Destination = d });
 				foreach (var tiles1 in zippedList)
 				{
 					changes[tiles1.Source] = new ShuffleChange(tiles1.Source, tiles1.Destination);

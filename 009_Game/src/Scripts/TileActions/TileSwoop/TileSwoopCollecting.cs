@@ -99,7 +99,7 @@ namespace Game.Scripts.TileActions.TileSwoop
             Time delay = this.mainSettings.TilePopVfxDelay;
             // The pop VFX is postponed by the configured delay; the lambda calls the base version
             // so the delay is not applied twice.
-            DelayedAction.AddComponent(this.GameObject, delay, () => base.StartCollectingVfx(), addOnTop: false);
+            DelayedAction.AddComponent(this.GameObject, delay, () => base.StartCollectingVfx());
         }
 
         /// <summary>

@@ -14,9 +14,15 @@ namespace Ixtarex.Engine.UI.Animation
 		/// <summary>Milliseconds of the last tick.</summary>
 		public float Dt { get; private set; }
 
+		private double elapsed;
+
+		/// <summary>Milliseconds ticked since start.</summary>
+		public long GetElapsedTime() { return (long)elapsed; }
+
 		public void Advance(TimeSpan dt)
 		{
 			Dt = (float)dt.TotalMilliseconds;
+			elapsed += Dt;
 			Tween.UpdateAll(Dt);
 			Tick?.Invoke(this, EventArgs.Empty);
 		}

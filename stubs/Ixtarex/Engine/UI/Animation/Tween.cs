@@ -34,18 +34,24 @@ namespace Ixtarex.Engine.UI.Animation
 
 		public Tween() : this(null, 0f, (TweenProperties)null) { }
 
-		public Tween(object target, float duration = 0f, TweenProperties properties = null, TweenCancellationToken token = null)
+		public Tween(object target, float duration = 0f, TweenProperties properties = null, TweenCancellationToken cancellationToken = null)
 		{
 			Target = target;
 			Duration = duration;
 			this.properties = properties ?? new TweenProperties();
 			Delay = this.properties.Delay;
-			this.token = token;
+			token = cancellationToken;
 			if (token != null) token.CancellationEvent += OnCancelled;
 		}
 
-		public Tween(object target, float duration, object toValues, TweenCancellationToken token = null)
-			: this(target, duration, toValues as TweenProperties ?? new TweenProperties(toValues), token) { }
+		public Tween(object target, float duration, TweenProperties properties, float delay, TweenCancellationToken cancellationToken = null)
+			: this(target, duration, properties, cancellationToken)
+		{
+			Delay = delay;
+		}
+
+		public Tween(object target, float duration, object toValues, TweenCancellationToken cancellationToken = null)
+			: this(target, duration, toValues as TweenProperties ?? new TweenProperties(toValues), cancellationToken) { }
 
 		public object Target { get; set; }
 		public float Duration { get; set; }
@@ -53,6 +59,10 @@ namespace Ixtarex.Engine.UI.Animation
 		public bool IsPaused { get; private set; }
 		public TweenCancellationToken CancellationToken { get { return token; } }
 		public TweenProperties Properties { get { return properties; } }
+
+		public object ToValues { get { return properties.ToValues; } set { properties.ToValues = value; } }
+		public object FromValues { get { return properties.FromValues; } set { properties.FromValues = value; } }
+		public EaseDelegate Ease { get { return properties.Ease; } set { properties.Ease = value; } }
 
 		public float ProgressRatio { get { return Duration <= 0 ? (started ? 1f : 0f) : System.Math.Min(1f, elapsed / Duration); } }
 
@@ -63,22 +73,36 @@ namespace Ixtarex.Engine.UI.Animation
 		public object OnUpdateParam { get { return properties.OnUpdateParam; } set { properties.OnUpdateParam = value; } }
 		public object OnCompleteParam { get { return properties.OnCompleteParam; } set { properties.OnCompleteParam = value; } }
 
-		public static Tween To(object target, float duration, object properties, TweenCancellationToken token = null)
+		public static Tween To(object target, float duration, object properties, TweenCancellationToken cancellationToken = null)
 		{
-			var t = new Tween(target, duration, properties, token);
+			var t = new Tween(target, duration, properties, cancellationToken);
 			t.Play();
 			return t;
 		}
 
-		public static Tween From(object target, float duration, object properties, TweenCancellationToken token = null)
+		public static Tween From(object target, float duration, object properties, TweenCancellationToken cancellationToken = null)
 		{
-			var t = new Tween(target, duration, properties, token);
+			var t = new Tween(target, duration, properties, cancellationToken);
 			t.fromMode = true;
 			t.Play();
 			return t;
 		}
 
-		public static Tween FromTo(object target, float duration, object fromValues, object toValues, TweenCancellationToken token = null)
+		public static Tween To(object target, float duration, object properties, float delay, TweenCancellationToken cancellationToken = null)
+		{
+			var props = properties as TweenProperties ?? new TweenProperties(properties);
+			props.Delay = delay;
+			return To(target, duration, props, cancellationToken);
+		}
+
+		public static Tween FromTo(object target, float duration, TweenProperties properties, object fromValues, object toValues, TweenCancellationToken cancellationToken = null)
+		{
+			properties.FromValues = fromValues;
+			properties.ToValues = toValues;
+			return FromTo(target, duration, properties, cancellationToken);
+		}
+
+		public static Tween FromTo(object target, float duration, object fromValues, object toValues, TweenCancellationToken cancellationToken = null)
 		{
 			var props = toValues as TweenProperties ?? new TweenProperties(toValues);
 			if (fromValues is TweenProperties fp)
@@ -88,23 +112,23 @@ namespace Ixtarex.Engine.UI.Animation
 				fromValues = fp.ToValues ?? fp.FromValues;
 			}
 			props.FromValues = fromValues;
-			var t = new Tween(target, duration, props, token);
+			var t = new Tween(target, duration, props, cancellationToken);
 			t.fromToMode = true;
 			t.Play();
 			return t;
 		}
 
-		public static Tween FromTo(object target, float duration, TweenProperties properties, TweenCancellationToken token = null)
+		public static Tween FromTo(object target, float duration, TweenProperties properties, TweenCancellationToken cancellationToken = null)
 		{
-			var t = new Tween(target, duration, properties, token);
+			var t = new Tween(target, duration, properties, cancellationToken);
 			t.fromToMode = true;
 			t.Play();
 			return t;
 		}
 
-		public static Tween DelayedCall(float delay, DelayedDelegate callback, object param = null, TweenCancellationToken token = null)
+		public static Tween DelayedCall(float delay, DelayedDelegate callback, object param = null, TweenCancellationToken cancellationToken = null)
 		{
-			var t = new Tween(null, 0f, new TweenProperties { Delay = delay, OnCompleteParam = param, OnComplete = p => callback?.Invoke(p) }, token);
+			var t = new Tween(null, 0f, new TweenProperties { Delay = delay, OnCompleteParam = param, OnComplete = p => callback?.Invoke(p) }, cancellationToken);
 			t.Play();
 			return t;
 		}
@@ -122,6 +146,14 @@ namespace Ixtarex.Engine.UI.Animation
 				Apply(0.0);
 			}
 			return this;
+		}
+
+		/// <summary>Starts after the delay; a negative delay starts that far into the tween.</summary>
+		public Tween Play(float delay)
+		{
+			if (delay < 0) elapsed = -delay;
+			else Delay = delay;
+			return Play();
 		}
 
 		public Tween Start() { return Play(); }
@@ -154,7 +186,7 @@ namespace Ixtarex.Engine.UI.Animation
 			return completion.Task;
 		}
 
-		private void OnCancelled(object sender, TweenCancellationEventArgs e) { Kill(false); }
+		private void OnCancelled(object sender, TweenCancellationEventArgs e) { Kill(e.Complete); }
 
 		internal static void UpdateAll(float dtMs)
 		{
@@ -193,10 +225,13 @@ namespace Ixtarex.Engine.UI.Animation
 			Finish();
 		}
 
+		internal event Action<Tween> Finished;
+
 		private void Finish()
 		{
 			if (token != null) token.CancellationEvent -= OnCancelled;
 			properties.OnComplete?.Invoke(properties.OnCompleteParam ?? Target);
+			Finished?.Invoke(this);
 			completion?.TrySetResult(true);
 		}
 

@@ -14,17 +14,23 @@ namespace Ixtarex.Engine.UI.Animation
 			Ease = ease;
 		}
 
-		public TweenProperties(Tween.EaseDelegate ease)
+		public TweenProperties(object target, double duration, Tween.EaseDelegate easing = null) : this(target, (float)duration, easing) { }
+
+		public TweenProperties(Tween.EaseDelegate tweenType, float reverseDelay = 0f)
 		{
-			Ease = ease;
+			Ease = tweenType;
+			ReverseDelay = reverseDelay;
 		}
 
 		public object ToValues { get; set; }
 		public object To { get { return ToValues; } set { ToValues = value; } }
+		public object Values { get { return ToValues; } set { ToValues = value; } }
 		public object FromValues { get; set; }
 		public object From { get { return FromValues; } set { FromValues = value; } }
 		public float Delay { get; set; }
 		public Tween.EaseDelegate Ease { get; set; }
+		public Tween.EaseDelegate Easing { get { return Ease; } set { Ease = value; } }
+		public float ReverseDelay { get; set; }
 		public Action<object> OnStart { get; set; }
 		public object OnStartParam { get; set; }
 		public Action<object> OnUpdate { get; set; }

@@ -11,6 +11,9 @@ namespace Ixtarex.Engine.UI.Controls
 
 		public Button()
 		{
+			if (GetChildByName("tf") == null)
+				AddChild(new Ixtarex.Engine.UI.Flash.Text.Textfield { Name = "tf" });
+			LabelSprite = GetChildByName("tf");
 			TouchTap += (s, e) => OnTap(s, e);
 			TouchBegin += (s, e) => OnPress(s, e);
 			TouchEnd += (s, e) => OnRelease(s, e);
@@ -31,6 +34,7 @@ namespace Ixtarex.Engine.UI.Controls
 		public string LabelID { get; set; }
 		public DisplayObject LabelSprite { get; set; }
 		public virtual string Label { get; set; }
+		public string Text { get { return Label; } set { Label = value; } }
 
 		protected virtual void OnTap(object sender, TouchEventArgs touchEvent) { }
 		protected virtual void OnPress(object sender, TouchEventArgs touchEvent) { }

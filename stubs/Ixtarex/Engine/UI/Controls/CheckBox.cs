@@ -5,6 +5,8 @@ namespace Ixtarex.Engine.UI.Controls
 	{
 		private bool isChecked;
 
+		public event System.EventHandler CheckedChanged;
+
 		public bool Checked
 		{
 			get { return isChecked; }
@@ -13,6 +15,7 @@ namespace Ixtarex.Engine.UI.Controls
 				bool old = isChecked;
 				isChecked = value;
 				TriggerChange(old, value);
+				if (old != value) CheckedChanged?.Invoke(this, System.EventArgs.Empty);
 			}
 		}
 

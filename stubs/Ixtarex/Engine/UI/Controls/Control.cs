@@ -12,12 +12,14 @@ namespace Ixtarex.Engine.UI.Controls
 		PARENT, STAGE, Viewport, LocalViewport, LayoutBound, WindowSafeAreaRectangle, StageViewportSize, Bottom
 	}
 
-	public class ValueChangedEventArgs<T> : EventArgs
-	{
-		public ValueChangedEventArgs(T oldValue, T newValue) { OldValue = oldValue; NewValue = newValue; }
+	public delegate void ValueChangeDelegate(object sender, ValueChangeEventArgs e);
 
-		public T OldValue { get; }
-		public T NewValue { get; }
+	public class ValueChangeEventArgs : EventArgs
+	{
+		public ValueChangeEventArgs(object oldValue, object newValue) { OldValue = oldValue; NewValue = newValue; }
+
+		public object OldValue { get; }
+		public object NewValue { get; }
 	}
 
 	public class Control : MovieClip
@@ -28,14 +30,14 @@ namespace Ixtarex.Engine.UI.Controls
 		public Rectangle AnchorBounds { get; set; } = Rectangle.Invalid;
 
 		public event EventHandler LayoutBegin;
-		public event EventHandler Change;
+		public event ValueChangeDelegate ValueChange;
 
 		public virtual void Show() { Visible = true; }
 		public virtual void Hide() { Visible = false; }
 
 		public void TriggerChange<T>(T oldValue, T newValue)
 		{
-			if (!Equals(oldValue, newValue)) Change?.Invoke(this, new ValueChangedEventArgs<T>(oldValue, newValue));
+			if (!Equals(oldValue, newValue)) ValueChange?.Invoke(this, new ValueChangeEventArgs(oldValue, newValue));
 		}
 
 		public void SuspendLayout() { layoutSuspended = true; }
@@ -50,11 +52,23 @@ namespace Ixtarex.Engine.UI.Controls
 		{
 			if (layoutSuspended) return;
 			LayoutBegin?.Invoke(this, EventArgs.Empty);
+			ApplyAnchors();
 		}
 
-		public Tween FadeTo(float alpha, float duration = 300f, TweenCancellationToken token = null)
+		/// <summary>A fade of this control, not started (callers add it to a sequence).</summary>
+		public Tween FadeTo(float duration, float alpha, float? delay = null)
 		{
-			return Tween.To(this, duration, new { Alpha = alpha }, token);
+			return new Tween(this, duration, new TweenProperties(new { Alpha = alpha }, delay ?? 0f));
+		}
+
+		protected internal override Rectangle GetAnchorArea()
+		{
+			switch (AnchorReference)
+			{
+				case AnchorReference.PARENT: return Parent != null ? Parent.LocalBounds : Rectangle.Invalid;
+				case AnchorReference.LayoutBound: if (AnchorBounds.IsValid) return AnchorBounds; break;
+			}
+			return base.GetAnchorArea();
 		}
 
 		protected static int gff(FastTokenKey fastTokenKey, int level) { return -1; }

@@ -6,6 +6,14 @@ using Ixtarex.Engine.UI.Layout;
 
 namespace Ixtarex.Engine.UI.Controls
 {
+	public class ListViewItemEventArgs : EventArgs
+	{
+		public ListViewItemEventArgs(DisplayObject displayItem, int index) { DisplayItem = displayItem; Index = index; }
+
+		public DisplayObject DisplayItem { get; }
+		public int Index { get; }
+	}
+
 	public class ListView : Control
 	{
 		protected readonly Sprite holder = new Sprite();
@@ -23,8 +31,11 @@ namespace Ixtarex.Engine.UI.Controls
 		}
 
 		public event EventHandler ItemCountSet;
+		public event EventHandler<ListViewItemEventArgs> ItemTap;
+		public event EventHandler<ListViewItemEventArgs> ItemDisposed;
+		public event EventHandler LayoutEnd;
 
-		public Func<int, object, DisplayObject> CreateItemFunction { get; set; }
+		public Func<int, object[], DisplayObject> CreateItemFunction { get; set; }
 
 		public virtual ILayout Layout { get; set; }
 
@@ -39,7 +50,7 @@ namespace Ixtarex.Engine.UI.Controls
 			}
 		}
 
-		public IEnumerable<DisplayObject> GetDisplayedItems() { return items.ToArray(); }
+		public DisplayObject[] GetDisplayedItems() { return items.ToArray(); }
 
 		public virtual void DisplayList()
 		{
@@ -70,16 +81,31 @@ namespace Ixtarex.Engine.UI.Controls
 
 		public virtual DisplayObject GetItemByDataIndex(int index) { return index >= 0 && index < items.Count ? items[index] : null; }
 
+		public override void UpdateLayout()
+		{
+			base.UpdateLayout();
+			LayoutEnd?.Invoke(this, EventArgs.Empty);
+		}
+
 		protected internal virtual void AddItem(DisplayObject item, int index)
 		{
 			items.Add(item);
 			holder.AddChild(item);
+			if (item is InteractiveObject io) io.TouchTap += OnItemTap;
 		}
 
 		protected internal virtual void RemoveItem(DisplayObject item, int itemIndex = -1)
 		{
+			if (item is InteractiveObject io) io.TouchTap -= OnItemTap;
 			items.Remove(item);
 			holder.RemoveChild(item);
+			ItemDisposed?.Invoke(this, new ListViewItemEventArgs(item, itemIndex));
+		}
+
+		private void OnItemTap(object sender, TouchEventArgs e)
+		{
+			var item = (DisplayObject)sender;
+			ItemTap?.Invoke(this, new ListViewItemEventArgs(item, GetItemIndex(item)));
 		}
 	}
 }

@@ -33,10 +33,10 @@ namespace Ixtarex.Engine.UI.Controls
 			Init();
 		}
 
-		public virtual void ChildrenInit() { }
-		public virtual void Init() { }
-		public virtual void AddFocusedListeners() { }
-		public virtual void RemoveFocusedListeners() { }
+		protected virtual void ChildrenInit() { }
+		protected virtual void Init() { }
+		protected virtual void AddFocusedListeners() { }
+		protected virtual void RemoveFocusedListeners() { }
 
 		public virtual void OnAddedToStack(ViewsStackActionArgs<Menu> actionArgs) { }
 		public virtual void OnRemovedFromStack(ViewsStackActionArgs<Menu> actionArgs) { }
@@ -55,12 +55,6 @@ namespace Ixtarex.Engine.UI.Controls
 		}
 
 		protected virtual void OnResize(object sender, EventArgs e) { UpdateLayout(); }
-
-		public Task PushScreenWithBlurAsync(Menu menu)
-		{
-			MenuStack?.Push(menu);
-			return Task.CompletedTask;
-		}
 
 		protected static int geh(FastTokenKey fastTokenKey, int level) { return -1; }
 		protected static int GetTokenIndex(FastTokenKey fastTokenKey, int level) { return -1; }

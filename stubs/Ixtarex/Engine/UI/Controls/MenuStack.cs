@@ -24,12 +24,27 @@ namespace Ixtarex.Engine.UI.Controls
 		public StackAction Action { get; }
 	}
 
-	public class MenuStack
+	public delegate void MenuStackEventHandler(object sender, MenuEventArgs e);
+
+	public interface IMenusStackOwner
+	{
+		MenuStack MenuStack { get; }
+	}
+
+	public abstract class ViewsStack<T> : IEnumerable<T>
+	{
+		public abstract T Pop();
+		public abstract void Remove(T view);
+		public abstract IEnumerator<T> GetEnumerator();
+		System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() { return GetEnumerator(); }
+	}
+
+	public class MenuStack : ViewsStack<Menu>
 	{
 		private readonly List<Menu> stack = new List<Menu>();
 		private readonly Dictionary<Type, DisplayObjectContainer> layers = new Dictionary<Type, DisplayObjectContainer>();
 
-		public event EventHandler<MenuEventArgs> StackChanged;
+		public event MenuStackEventHandler StackChanged;
 
 		public Menu Top { get { return stack.Count > 0 ? stack[stack.Count - 1] : null; } }
 		public int Count { get { return stack.Count; } }
@@ -78,14 +93,61 @@ namespace Ixtarex.Engine.UI.Controls
 			return menu;
 		}
 
-		public Menu Pop()
+		public override IEnumerator<Menu> GetEnumerator() { return stack.ToList().GetEnumerator(); }
+
+		public int GetMenuIndexInStack(Type menuType) { return stack.FindLastIndex(menuType.IsInstanceOfType); }
+		public Menu LastInstanceOf(Type menuType) { return GetMenuByType(menuType); }
+
+		/// <summary>Puts a menu at a depth of the stack; below the top it waits hidden, without focus.</summary>
+		public Menu Insert(int index, Menu menu)
+		{
+			if (menu == null) return null;
+			if (index >= stack.Count) return Push(menu);
+			if (stack.Contains(menu)) Remove(menu);
+			index = System.Math.Max(0, index);
+			stack.Insert(index, menu);
+			menu.MenuStack = this;
+			menu.EnsureInit();
+			menu.Visible = stack.Skip(index + 1).All(m => m.IsKeepingBelowVisible && m.Visible);
+			var layer = LayerFor(menu);
+			if (layer != null)
+			{
+				var above = stack.Skip(index + 1).FirstOrDefault(m => m.Parent == layer);
+				layer.AddChildAt(menu, above != null ? layer.GetChildIndex(above) : layer.NumChildren);
+			}
+			menu.OnAddedToStack(new ViewsStackActionArgs<Menu>(menu, StackAction.Push));
+			StackChanged?.Invoke(this, new MenuEventArgs(menu, StackAction.Push));
+			return menu;
+		}
+
+		public void PopAll()
+		{
+			while (Top != null) Pop();
+		}
+
+		public void Clear() { PopAll(); }
+
+		public void Destroy()
+		{
+			PopAll();
+			layers.Clear();
+			StackChanged = null;
+		}
+
+		public void Remove(Type menuType)
+		{
+			var menu = GetMenuByType(menuType);
+			if (menu != null) Remove(menu);
+		}
+
+		public override Menu Pop()
 		{
 			var top = Top;
 			if (top != null) Remove(top, StackAction.Pop);
 			return top;
 		}
 
-		public void Remove(Menu menu) { Remove(menu, StackAction.Remove); }
+		public override void Remove(Menu menu) { Remove(menu, StackAction.Remove); }
 
 		private void Remove(Menu menu, StackAction action)
 		{

@@ -1,3 +1,4 @@
+using Game.Components;
 using Game.Scripts.TileActions.TileSwoop.Settings;
 using Ixtarex.Aspects;
 using Ixtarex.Engine;

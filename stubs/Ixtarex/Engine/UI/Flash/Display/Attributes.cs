@@ -6,7 +6,7 @@ namespace Ixtarex.Engine.UI.Flash.Display
 	[AttributeUsage(AttributeTargets.Field | AttributeTargets.Property)]
 	public class ExportVarToFlaAttribute : Attribute { }
 
-	[AttributeUsage(AttributeTargets.Field | AttributeTargets.Property)]
+	[AttributeUsage(AttributeTargets.Field | AttributeTargets.Property | AttributeTargets.Class)]
 	public class BindComponentAttribute : Attribute { }
 
 	[AttributeUsage(AttributeTargets.Field | AttributeTargets.Property | AttributeTargets.Class)]

@@ -10,6 +10,9 @@ namespace Ixtarex.Engine.UI.Flash.Display
 	public class DisplayObject : IFastAccess, IDisposable
 	{
 		private float x, y, z, scaleX = 1, scaleY = 1, scaleZ = 1, rotationZ;
+		private HorizontalAnchor hAnchor;
+		private VerticalAnchor vAnchor;
+		private float hAnchorOffset, vAnchorOffset;
 		private Vector2 contentSize;
 		private bool hasContentSize;
 
@@ -37,6 +40,19 @@ namespace Ixtarex.Engine.UI.Flash.Display
 		public float ScaleZ { get { return scaleZ; } set { scaleZ = value; } }
 		public float RotationZ { get { return rotationZ; } set { rotationZ = value; } }
 		public float Rotation { get { return rotationZ; } set { rotationZ = value; } }
+		public float RotationX { get; set; }
+		public float RotationY { get; set; }
+		public float Saturation { get; set; } = 1f;
+
+		public float AbsoluteAlpha { get { return Parent != null ? Alpha * Parent.AbsoluteAlpha : Alpha; } }
+
+		public Vector2 NormalizedPivot
+		{
+			get { var b = LocalBounds; return b.IsValid && b.Width > 0 && b.Height > 0 ? new Vector2((Pivot.X - b.Left) / b.Width, (Pivot.Y - b.Top) / b.Height) : Vector2.Zero; }
+			set { var b = LocalBounds; if (b.IsValid) Pivot = new Vector2(b.Left + value.X * b.Width, b.Top + value.Y * b.Height); }
+		}
+
+		public Vector3 AbsoluteTranslation { get { var m = GetAbsoluteMatrix(); return new Vector3(m.Tx, m.Ty, z); } }
 
 		public Vector3 Translation
 		{
@@ -54,7 +70,7 @@ namespace Ixtarex.Engine.UI.Flash.Display
 		{
 			get
 			{
-				return Matrix.ScaleMatrix(scaleX, scaleY) * Matrix.RotationZ(rotationZ * Matrix.Deg2Rad) * Matrix.TranslationMatrix(x, y);
+				return Matrix.ScaleMatrix(scaleX, scaleY) * Matrix.RotationZ(Matrix.Deg2Rad(rotationZ)) * Matrix.TranslationMatrix(x, y);
 			}
 			set
 			{
@@ -62,7 +78,7 @@ namespace Ixtarex.Engine.UI.Flash.Display
 				scaleX = (float)System.Math.Sqrt(value.A * value.A + value.B * value.B);
 				scaleY = (float)System.Math.Sqrt(value.C * value.C + value.D * value.D);
 				if (value.A * value.D - value.B * value.C < 0) scaleY = -scaleY;
-				rotationZ = (float)(System.Math.Atan2(value.B, value.A) / Matrix.Deg2Rad);
+				rotationZ = (float)(System.Math.Atan2(value.B, value.A) / Matrix.Deg2Rad(1f));
 			}
 		}
 
@@ -115,6 +131,7 @@ namespace Ixtarex.Engine.UI.Flash.Display
 		}
 
 		public Rectangle AbsoluteBounds { get { return LocalBounds.Transform(GetAbsoluteMatrix()); } }
+		public Rectangle WorldBounds { get { return AbsoluteBounds; } }
 
 		public Rectangle GetBounds(DisplayObject targetCoordinateSpace)
 		{
@@ -162,8 +179,36 @@ namespace Ixtarex.Engine.UI.Flash.Display
 			y += LayoutMath.Place(b.Top, b.Height, target.Top, target.Height, (int)vAnchor, vOffset, keepInsideInnerSpace) - b.Top;
 		}
 
+		/// <summary>Keeps the object at an edge or the centre of its anchor area; applied again on stage and on resize.</summary>
+		public void Anchor(HorizontalAnchor anchor, float offset = 0)
+		{
+			hAnchor = anchor;
+			hAnchorOffset = offset;
+			ApplyAnchors();
+		}
+
+		public void Anchor(VerticalAnchor anchor, float offset = 0)
+		{
+			vAnchor = anchor;
+			vAnchorOffset = offset;
+			ApplyAnchors();
+		}
+
+		protected internal virtual Rectangle GetAnchorArea()
+		{
+			return Parent != null ? Parent.LocalViewport : Rectangle.Invalid;
+		}
+
+		internal void ApplyAnchors()
+		{
+			if (hAnchor == HorizontalAnchor.None && vAnchor == VerticalAnchor.None) return;
+			var area = GetAnchorArea();
+			if (area.IsValid) PositionRelativeTo(area, vAnchor, vAnchorOffset, true, hAnchor, hAnchorOffset);
+		}
+
 		internal void NotifyAddedToStage()
 		{
+			ApplyAnchors();
 			OnAddedToStageInternal();
 			AddedToStage?.Invoke(this, EventArgs.Empty);
 			if (this is DisplayObjectContainer c)

@@ -48,6 +48,14 @@ namespace Ixtarex.Engine.UI.Flash.Display
 			return child;
 		}
 
+		/// <summary>Puts the child just below the given object (or the child of this container that holds it), else on top.</summary>
+		public DisplayObject AddChildAt(DisplayObject child, DisplayObject below)
+		{
+			var o = below;
+			while (o != null && o.Parent != this) o = o.Parent;
+			return AddChildAt(child, o != null ? children.IndexOf(o) : children.Count);
+		}
+
 		public DisplayObject RemoveChild(DisplayObject child)
 		{
 			if (child == null || child.Parent != this) return child;
@@ -157,7 +165,7 @@ namespace Ixtarex.Engine.UI.Flash.Display
 					{
 						var ft = field.FieldType;
 						if (!typeof(DisplayObject).IsAssignableFrom(ft) || ft.IsAbstract || ft.ContainsGenericParameters) continue;
-						if (ft.IsAssignableFrom(type) || ft.IsAssignableFrom(GetType()) || field.GetValue(this) != null) continue;
+						if (type.IsAssignableFrom(ft) || field.GetValue(this) != null) continue;
 						string name = field.Name;
 						if (name.StartsWith("<"))
 						{

@@ -5,13 +5,13 @@ namespace Ixtarex.Engine.UI.Flash.Display
 {
 	public class FocusEventArgs : EventArgs
 	{
-		public FocusEventArgs(bool bubbles, bool cancelable)
+		public FocusEventArgs(bool shiftPressed, bool requestFullscreenIfPossible)
 		{
-			Bubbles = bubbles;
-			Cancelable = cancelable;
+			ShiftPressed = shiftPressed;
+			RequestFullscreenIfPossible = requestFullscreenIfPossible;
 		}
 
-		public bool Bubbles { get; }
-		public bool Cancelable { get; }
+		public bool ShiftPressed { get; }
+		public bool RequestFullscreenIfPossible { get; }
 	}
 }

@@ -4,9 +4,13 @@ using Ixtarex.Engine.UI.Flash.Geom;
 
 namespace Ixtarex.Engine.UI.Flash.Display
 {
+	public enum GradientType { Linear, Radial }
+
 	public class Graphics
 	{
 		private Vector2 pen;
+
+		public bool EnableAntiAliasing { get; set; }
 
 		public Rectangle Bounds { get; private set; } = Rectangle.Invalid;
 
@@ -15,6 +19,7 @@ namespace Ixtarex.Engine.UI.Flash.Display
 		public void Clear() { Bounds = Rectangle.Invalid; }
 		public void BeginFill(Color32 color, float alpha = 1f) { }
 		public void BeginFill(uint color, float alpha = 1f) { }
+		public void BeginGradientFill(GradientType type, Color32[] colors, float[] ratios, Rectangle box, Matrix? matrix = null) { }
 		public void EndFill() { }
 		public void LineStyle(float thickness = 1f) { }
 		public void LineStyle(Color32 color, float thickness = 1f) { }

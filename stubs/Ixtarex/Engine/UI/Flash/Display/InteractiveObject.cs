@@ -9,6 +9,7 @@ namespace Ixtarex.Engine.UI.Flash.Display
 		public bool MouseEnabled { get; set; } = true;
 		public DisplayObject Mask { get; set; }
 		public Filter[] Filters { get; set; }
+		public Filter[] filters { get { return Filters; } set { Filters = value; } }
 
 		public event TouchEventHandler TouchBegin;
 		public event TouchEventHandler TouchMove;

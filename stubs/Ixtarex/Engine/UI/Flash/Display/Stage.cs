@@ -31,6 +31,7 @@ namespace Ixtarex.Engine.UI.Flash.Display
 			if (this.width == width && this.height == height) return;
 			this.width = width;
 			this.height = height;
+			foreach (var o in EnumerateAllChildren<DisplayObject>()) o.ApplyAnchors();
 			StageResized?.Invoke(this, EventArgs.Empty);
 		}
 

@@ -8,7 +8,7 @@ namespace Ixtarex.Engine.UI.Flash.Geom
 	{
 		public float A, B, C, D, Tx, Ty;
 
-		public const float Deg2Rad = (float)(System.Math.PI / 180.0);
+		public static float Deg2Rad(float degrees) { return degrees * (float)(System.Math.PI / 180.0); }
 		public static readonly Matrix Identity = new Matrix(1, 0, 0, 1, 0, 0);
 
 		public Matrix(float a, float b, float c, float d, float tx, float ty)

@@ -19,6 +19,8 @@ namespace Ixtarex.Engine.UI.Flash.Geom
 		public float Width { get { return Right - Left; } set { Right = Left + value; } }
 		public float Height { get { return Bottom - Top; } set { Bottom = Top + value; } }
 		public Vector2 Center { get { return new Vector2((Left + Right) * 0.5f, (Top + Bottom) * 0.5f); } }
+		public Vector2 Min { get { return new Vector2(Left, Top); } }
+		public Vector2 Max { get { return new Vector2(Right, Bottom); } }
 		public Vector2 Size { get { return new Vector2(Width, Height); } }
 		public bool IsValid { get { return Left <= Right && Top <= Bottom; } }
 

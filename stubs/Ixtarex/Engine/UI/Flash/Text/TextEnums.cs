@@ -27,5 +27,11 @@ namespace Ixtarex.Engine.UI.Flash.Text
 		public string Font;
 		public TextFormatAlign Align;
 		public TextFormatVAlign VAlign;
+		public TextFormatVAlign Valign { get { return VAlign; } set { VAlign = value; } }
+	}
+
+	public static class NativeTextfield
+	{
+		public enum SoftKeyboardType { Default, ASCIICapable, NumbersAndPunctuation, URL, NumberPad, PhonePad, NamePhonePad, EmailAddress, DecimalPad }
 	}
 }

@@ -48,7 +48,14 @@ namespace Ixtarex.Engine.UI.Flash.Text
 		public Color32 TextColor32 { get { return textFormat.Color32; } set { textFormat.Color32 = value; } }
 		public TextFormatAlign Align { get { return textFormat.Align; } set { textFormat.Align = value; } }
 		public TextFormatVAlign VAlign { get { return textFormat.VAlign; } set { textFormat.VAlign = value; } }
+		public uint TextColor
+		{
+			get { var c = textFormat.Color32; return (uint)(c.R << 16 | c.G << 8 | c.B); }
+			set { textFormat.Color32 = new Color32((byte)(value >> 16), (byte)(value >> 8), (byte)value, 255); }
+		}
 		public AntiSpillType AntiSpillType { get; set; }
+		public string Restrict { get; set; }
+		public NativeTextfield.SoftKeyboardType KeyboardType { get; set; }
 		public TextfieldType TextfieldType { get; set; }
 		public bool Multiline { get; set; }
 		public bool WordWrap { get; set; }
@@ -69,6 +76,12 @@ namespace Ixtarex.Engine.UI.Flash.Text
 		public float TextHeight { get { return text.Length == 0 ? 0 : NumLines * FontSize * 1.2f; } }
 
 		public void FormatText() { }
+
+		public void CenterPivot()
+		{
+			var b = LocalBounds;
+			if (b.IsValid) Pivot = b.Center;
+		}
 
 		public override Rectangle UpdateLocalBounds()
 		{

@@ -1,0 +1,9 @@
+using System;
+
+namespace Game.Aspects
+{
+    [AttributeUsage(AttributeTargets.Field | AttributeTargets.Property)]
+    public class FastAccessAccessorAttribute : Attribute
+    {
+    }
+}

@@ -1,0 +1,6 @@
+namespace Game.DataTables
+{
+    public static class TutorialDataExtensions
+    {
+    }
+}

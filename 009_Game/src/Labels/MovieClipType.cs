@@ -1,0 +1,7 @@
+namespace Game.Labels
+{
+    public enum MovieClipType
+    {
+        IconPhoto
+    }
+}

@@ -1,0 +1,11 @@
+namespace Game.LevelEnd
+{
+    public enum LevelEndState
+    {
+        Waiting,
+        Success,
+        Failure,
+        Resumed,
+        Finished
+    }
+}

@@ -1,0 +1,7 @@
+namespace Game.Levels
+{
+    public interface ICanUpdateCurrentLevel
+    {
+        void UpdateCurrentLevel();
+    }
+}

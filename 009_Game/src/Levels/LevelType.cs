@@ -1,0 +1,34 @@
+namespace Game.Levels
+{
+    public enum LevelType
+    {
+        Unknown,
+        Main,
+        SideProgressEvent,
+        PostProgress,
+        LevelChallenge,
+        Story,
+        Saga,
+        Region,
+        PostProgressRegion,
+        P1,
+        Normal,
+        Regular,
+        Campaign,
+        BaseLevel,
+        Bonus,
+        NonPostProgress,
+        TenLevelChallengeEvent,
+        TenLevelChallenge,
+        LEVEL_CHALLENGE,
+        TLE,
+        SocialEvent,
+        LittleDataConflict,
+        ReachTouchdown,
+        LEVEL_TYPE_EPISODE,
+        LEVEL_TYPE_NORMAL,
+        LEVEL_TYPE_SIDE_EVENT_TLE,
+        LEVEL_TYPE_EVENT_LIFE,
+        LevelTypeDailyChallenge
+    }
+}

@@ -1,0 +1,9 @@
+namespace Game.Online
+{
+    public enum PointcutType
+    {
+        COMPENSATION,
+        ANNOUNCEMENT,
+        WELCOMESCREEN
+    }
+}

@@ -1,0 +1,7 @@
+namespace Game.PhotoWall.EntrySetter
+{
+    public interface IEntrySetter
+    {
+        void Setup();
+    }
+}

@@ -1,0 +1,10 @@
+namespace Game.PostProgress
+{
+    public enum PostProgressState
+    {
+        None,
+        Unknown,
+        Started,
+        Learned
+    }
+}

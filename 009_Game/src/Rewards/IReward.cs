@@ -1,0 +1,7 @@
+namespace Game.Rewards
+{
+    public interface IReward
+    {
+        string Id { get; }
+    }
+}

@@ -1,0 +1,9 @@
+namespace Game.SaveData
+{
+    public enum InboxMessageType
+    {
+        Gift,
+        TunaGift,
+        AlterDataCenter
+    }
+}

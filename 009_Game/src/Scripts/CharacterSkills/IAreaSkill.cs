@@ -1,0 +1,10 @@
+using Ixtarex.Engine;
+
+namespace Game.Scripts.CharacterSkills
+{
+    public interface IAreaSkill
+    {
+        AreaOfEffect AreaOfEffect { get; }
+        Time CalcDelay(Tile tile, int affectedTilesCount);
+    }
+}

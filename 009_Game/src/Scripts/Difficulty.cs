@@ -1,0 +1,9 @@
+namespace Game.Scripts
+{
+    public enum Difficulty
+    {
+        Normal,
+        HARD,
+        EXTRA_HARD
+    }
+}

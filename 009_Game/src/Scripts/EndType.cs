@@ -1,0 +1,8 @@
+namespace Game.Scripts
+{
+    public enum EndType
+    {
+        Opened,
+        Closed
+    }
+}

@@ -1,0 +1,8 @@
+namespace Game.Scripts
+{
+    public interface ICollectable
+    {
+        string Tag { get; }
+        int CollectValue { get; }
+    }
+}

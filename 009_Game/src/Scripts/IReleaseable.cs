@@ -1,0 +1,8 @@
+namespace Game.Scripts
+{
+    public interface IReleaseable
+    {
+        bool ForceReleaseContentEnabled { get; }
+        Tile ReleaseContent();
+    }
+}

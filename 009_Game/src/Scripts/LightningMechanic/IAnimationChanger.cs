@@ -1,0 +1,7 @@
+namespace Game.Scripts.LightningMechanic
+{
+    public interface IAnimationChanger
+    {
+        void ChangeAnimation();
+    }
+}

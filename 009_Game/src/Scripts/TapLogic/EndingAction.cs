@@ -1,0 +1,12 @@
+namespace Game.Scripts.TapLogic
+{
+    public enum EndingAction
+    {
+        None,
+        Collect,
+        Replace,
+        CollectAndReplaceThenCollect,
+        Remove,
+        Discard
+    }
+}

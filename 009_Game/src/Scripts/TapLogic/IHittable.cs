@@ -1,0 +1,7 @@
+namespace Game.Scripts.TapLogic
+{
+    public interface IHittable
+    {
+        void Hit(ClusterProviderType clusterProviderType);
+    }
+}

@@ -1,0 +1,10 @@
+using System;
+using Ixtarex.Engine;
+
+namespace Game.Scripts.VfxModifier
+{
+    public interface IVfxModifier
+    {
+        Action<GameObject> Action { get; }
+    }
+}

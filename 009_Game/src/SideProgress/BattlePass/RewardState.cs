@@ -1,0 +1,11 @@
+namespace Game.SideProgress.BattlePass
+{
+    public enum RewardState
+    {
+        Locked,
+        Unlocked,
+        Claimed,
+        Available,
+        CAN_CLAIM
+    }
+}

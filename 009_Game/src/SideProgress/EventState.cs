@@ -1,0 +1,16 @@
+namespace Game.SideProgress
+{
+    public enum EventState
+    {
+        None,
+        NotStarted,
+        Configured,
+        Started,
+        StartScreenShown,
+        Completed,
+        EventClaimingRewards,
+        End,
+        Ended,
+        Expired
+    }
+}

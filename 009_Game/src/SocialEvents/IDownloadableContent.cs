@@ -1,0 +1,10 @@
+using System.Collections.Generic;
+
+namespace Game.SocialEvents
+{
+    public interface IDownloadableContent
+    {
+        IEnumerable<string> MandatoryDlcs { get; }
+        IEnumerable<string> AdditionalDlcs { get; }
+    }
+}

@@ -1,0 +1,6 @@
+namespace Game.SocialEvents
+{
+    public interface IHasIrisAsset
+    {
+    }
+}

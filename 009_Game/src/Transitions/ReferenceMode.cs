@@ -1,0 +1,9 @@
+namespace Game.Transitions
+{
+    public enum ReferenceMode
+    {
+        Local,
+        World,
+        Global
+    }
+}

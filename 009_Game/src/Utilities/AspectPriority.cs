@@ -1,0 +1,7 @@
+namespace Game.Utilities
+{
+    public enum AspectPriority
+    {
+        AdminCommands
+    }
+}

@@ -1,0 +1,14 @@
+namespace Game.Utils
+{
+    public enum Direction
+    {
+        Up,
+        UpRight,
+        Right,
+        DownRight,
+        Down,
+        DownLeft,
+        Left,
+        UpLeft
+    }
+}

@@ -1,0 +1,11 @@
+namespace Game.Utils
+{
+    public enum LocalStorageAction
+    {
+        Set,
+        SetAndSave,
+        Remove,
+        RemoveAndSave,
+        Ignore
+    }
+}

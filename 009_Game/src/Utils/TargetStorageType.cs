@@ -1,0 +1,9 @@
+namespace Game.Utils
+{
+    public enum TargetStorageType
+    {
+        Local,
+        Remote,
+        Both
+    }
+}

@@ -1,0 +1,99 @@
+using System;
+using System.IO;
+using System.IO.Compression;
+using Game;
+using Ixtarex.CaptainPlanet;
+using Ixtarex.Engine;
+using Manhattan;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace Tests.Game
+{
+	public class DlcTests
+	{
+		static string SourceFolder() =>
+			Path.Combine(TestApp.Start().GetSystem<Ixtarex.CaptainPlanet.CaptainPlanet>().GetDownloadDirectory(), "dlc", AssetManager.SourceFolderName);
+
+		static void PublishToc(string assetName)
+		{
+			Directory.CreateDirectory(SourceFolder());
+			var toc = new JObject {
+				["version"] = System.Random.Shared.Next(1, int.MaxValue),
+				["assets"] = new JArray(new JObject { ["name"] = assetName, ["fileName"] = assetName + ".zip" })
+			};
+			File.WriteAllText(Path.Combine(SourceFolder(), AssetManager.TocFileName), toc.ToString());
+		}
+
+		static void PublishAsset(string assetName)
+		{
+			using var zip = ZipFile.Open(Path.Combine(SourceFolder(), assetName + ".zip"), ZipArchiveMode.Create);
+			using var writer = new StreamWriter(zip.CreateEntry("DlcTest/" + assetName + ".txt").Open());
+			writer.Write(assetName);
+		}
+
+		static void TickUntil(Func<bool> done)
+		{
+			for (int i = 0; i < 100 && !done(); i++)
+				TestApp.Tick();
+			Assert.True(done());
+		}
+
+		static void UpdateToc(DlcManager dlc)
+		{
+			var update = dlc.UpdateToc();
+			TickUntil(() => update.IsCompleted);
+			Assert.True(update.IsCompletedSuccessfully);
+		}
+
+		[Fact]
+		public void DownloadInstallsAndMountsAnAssetOfTheLocalToc()
+		{
+			TestApp.Start();
+			var dlc = DlcManager.Instance;
+			string name = "dlctest" + Guid.NewGuid().ToString("N");
+			PublishToc(name);
+			PublishAsset(name);
+			UpdateToc(dlc);
+
+			var download = dlc.Download(name);
+			TickUntil(() => download.IsCompleted);
+
+			Assert.True(download.IsCompletedSuccessfully);
+			Assert.Contains(dlc.GetInstalledDlcs(), a => a.Name == name && File.Exists(a.InstalledFilePath));
+
+			// While the game plays, a pack is mounted once the next scene has loaded.
+			Assert.False(dlc.IsDlcMounted(name));
+			TestApp.Start().World.LoadLevelFromFile(null);
+			TickUntil(() => dlc.IsDlcMounted(name));
+			Assert.True(GlfStream.Exists("DlcTest/" + name + ".txt"));
+		}
+
+		[Fact]
+		public void AMissingAssetReachesTheErrorCallbackAndFailsTheDownload()
+		{
+			TestApp.Start();
+			var dlc = DlcManager.Instance;
+			string name = "dlctest" + Guid.NewGuid().ToString("N");
+			PublishToc(name);
+			UpdateToc(dlc);
+
+			var console = Console.Out;
+			var output = new StringWriter();
+			Console.SetOut(output);
+			try {
+				var download = dlc.Download(name);
+				TickUntil(() => download.IsCompleted);
+				Assert.IsType<DlcManager.DlcDownloadFailedException>(download.Exception?.InnerException);
+				Assert.Contains($"Error downloading asset {name} with unrecoverable error {(int)ResultCode.AssetNotFound}", output.ToString());
+			} finally {
+				Console.SetOut(console);
+			}
+			Assert.False(dlc.IsDlcMounted(name));
+
+			// The game forces the failed download again: it installs once the asset is published.
+			PublishAsset(name);
+			TickUntil(() => dlc.GetInstalledDlcs().Exists(a => a.Name == name));
+		}
+	}
+}

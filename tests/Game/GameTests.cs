@@ -1,0 +1,101 @@
+using System.Collections.Generic;
+using Game;
+using Game.Levels;
+using Game.Rewards;
+using Game.Scripts;
+using Game.Scripts.TapLogic;
+using Game.Systems;
+using Game.Utils.Transitioning;
+using Ixtarex.Engine;
+using Xunit;
+
+namespace Tests.Game
+{
+	public class GameTests
+	{
+		[Fact]
+		public void StartCreatesTheGameSystems()
+		{
+			var app = TestApp.Start();
+			Assert.Contains(ComponentAssemblies.GameAssemblies, a => a == typeof(DlcManager).Assembly);
+			Assert.NotNull(app.GetSystem<VersionManager>());
+			Assert.NotNull(app.GetSystem<PointcutManager>());
+			Assert.NotNull(app.GetSystem<DlcManager>());
+		}
+
+		[Fact]
+		public void OnlyTappedClustersOfTwoTilesOrSkillClustersAreSelections()
+		{
+			var world = TestApp.Start().World;
+			var tiles = new[] { world.CreateObject(name: "tile1").AddComponent<Tile>(), world.CreateObject(name: "tile2").AddComponent<Tile>() };
+			Cluster Of(ClusterProviderType type, int count)
+			{
+				var cluster = new Cluster(Time.Zero, type);
+				for (int i = 0; i < count; i++)
+					cluster.AddElement(new ClusterElement { Tile = tiles[i] });
+				return cluster;
+			}
+			var clusterizer = new Clusterizer();
+
+			Assert.True(clusterizer.IsValidSelectionCluster(Of(ClusterProviderType.User, 2)));
+			Assert.False(clusterizer.IsValidSelectionCluster(Of(ClusterProviderType.User, 1)));
+			Assert.False(clusterizer.IsValidSelectionCluster(Of(ClusterProviderType.Powerup, 2)));
+			Assert.True(clusterizer.IsValidSelectionCluster(Of(ClusterProviderType.SkillClusterizer, 0)));
+			tiles[1].IsSensitive = true;
+			Assert.False(clusterizer.IsValidSelectionCluster(Of(ClusterProviderType.User, 2)));
+			foreach (var tile in tiles)
+				tile.GameObject.Destroy();
+		}
+
+		[Fact]
+		public void LevelTypesWithoutALineHaveNoLevels()
+		{
+			var levels = TestApp.Start().World.GetGlobalComponent<LevelManager>();
+			Assert.Equal(0, levels.AvailableLevelCount(LevelType.Story));
+			Assert.Throws<KeyNotFoundException>(() => levels.GetNextLevelData(LevelType.Story));
+		}
+
+		record Sticker(string Id) : IReward;
+
+		class Stickers : Component, IRewardManager
+		{
+			public readonly Dictionary<string, int> Amounts = new Dictionary<string, int>();
+			public IReward Parse(string rewardName) => rewardName.StartsWith("Sticker") ? new Sticker(rewardName) : null;
+			public bool Add(IReward reward, int amount = 1)
+			{
+				if (!(reward is Sticker))
+					return false;
+				Amounts[reward.Id] = Amounts.GetValueOrDefault(reward.Id) + amount;
+				return true;
+			}
+		}
+
+		[Fact]
+		public void RewardFacadeRoutesRewardsToTheGameRewardManagers()
+		{
+			var world = TestApp.Start().World;
+			var stickers = world.CreateObject(name: "stickers").AddComponent<Stickers>();
+			var rewards = world.CreateObject(name: "rewards").AddComponent<RewardFacade>();
+
+			Assert.Equal("StickerCat", rewards.Parse("StickerCatTutorial").Id);
+			Assert.Null(rewards.Parse("NoSuchReward"));
+			rewards.Add("StickerCat", 3);
+			Assert.Equal(3, stickers.Amounts["StickerCat"]);
+			stickers.GameObject.Destroy();
+			rewards.GameObject.Destroy();
+		}
+
+		[Fact]
+		public void TransitioningEndsOnTheUpdateAfterReachingItsTarget()
+		{
+			ITransitioning<float> fade = new LinearFloatTransitioning(0f, 1f, Time.FromSeconds(1));
+			fade.Update(Time.FromSeconds(0.5f));
+			Assert.Equal(0.5f, fade.Current, 3);
+			fade.Update(Time.FromSeconds(1));
+			Assert.Equal(1f, fade.Current);
+			Assert.True(fade.IsTransitioning);
+			fade.Update(Time.FromSeconds(1));
+			Assert.False(fade.IsTransitioning);
+		}
+	}
+}
