@@ -28,6 +28,9 @@ namespace Tests
 					Directory.CreateDirectory(DataPath);
 					GameApplication.Create(GameApplication.Arguments.FromString("--DataPaths " + DataPath));
 				}
+				// xunit may run each test on another thread: the calling thread becomes the application's thread, as the host's
+				// one thread is, so that a Send to the application's context runs inline instead of waiting for a frame.
+				GameApplication.Instance.Context.ExecuteItems();
 				return GameApplication.Instance;
 			}
 		}

@@ -57,6 +57,8 @@ namespace Host
 			for (int i = 0; i < app.Worlds.Count; i++) {
 				var world = app.Worlds[i];
 				Console.WriteLine($"  #{i} {world.PlayMode}{(world == app.World ? " (active)" : "")}, time {world.TotalTime.Seconds:0.###} s, global components: {string.Join(", ", world.WorldComponents.Components.Select(c => c.GetType().Name))}");
+				foreach (var ui in world.WorldComponents.Components.OfType<SWFComponent>())
+					Console.WriteLine($"     UI root {ui.Root?.GetType().FullName}, menus shown: {string.Join(", ", ui.Stage.EnumerateAllChildren<Ixtarex.Engine.UI.Controls.Menu>().Where(m => m.Visible).Select(m => m.GetType().Name))}");
 			}
 			Console.WriteLine($"Frames: {run} (native frame counter {app.FrameCounter}, {failed} ended by an exception), application time {app.ApplicationTime}");
 			if (NativeHost_QuitRequested())

@@ -1,4 +1,5 @@
 using System;
+using System.Threading;
 using System.IO;
 using System.Threading.Tasks;
 using Ixtarex.CaptainPlanet;
@@ -94,6 +95,9 @@ namespace Tests.CaptainPlanet
 			Ixtarex.CaptainPlanet.CaptainPlanet.ConnectionStatus? status = null;
 			Action<Ixtarex.CaptainPlanet.CaptainPlanet.ConnectionStatus, string> onInitialized = (s, banMessage) => status = s;
 			cp.OnGaiaInitialized += onInitialized;
+			// The game's async handlers of this event continue on the application's context (run by frames), as under the host.
+			var testContext = SynchronizationContext.Current;
+			SynchronizationContext.SetSynchronizationContext(app.Context);
 			try
 			{
 				cp.Init();
@@ -102,6 +106,7 @@ namespace Tests.CaptainPlanet
 			finally
 			{
 				cp.OnGaiaInitialized -= onInitialized;
+				SynchronizationContext.SetSynchronizationContext(testContext);
 			}
 			Assert.Equal(Ixtarex.CaptainPlanet.CaptainPlanet.ConnectionStatus.Error, status);
 			Assert.False(cp.Gaia_IsInitializing());

@@ -32,12 +32,13 @@ namespace Tests.Vss
 				File.WriteAllText(Path.Combine(audio, "setup.vssbnk"), SetupBank);
 				File.WriteAllText(Path.Combine(audio, "level.vssbnk"), SetupBank);
 				var app = TestApp.Start();
-				if (app.Settings.GetComponent<AudioSettingsComponent>() == null)
-					app.Settings.AddComponent<AudioSettingsComponent>();
+				var settings = app.Settings.GetComponent<AudioSettingsComponent>() ?? app.Settings.AddComponent<AudioSettingsComponent>();
+				// Another test may have started the application before the banks were written: the setup bank is read again.
+				settings.ApplyPerformanceOption("vss_setup_bank_path", "Audio/setup.vssbnk");
 				app.World.GetGlobalComponent<AudioContextComponent>();
 				s_globalActor = app.World.GetGlobalComponent<AudioGlobalActorComponent>();
 			}
-			return GameApplication.Instance.World;
+			return TestApp.Start().World;
 		}
 
 		[Fact]
