@@ -37,7 +37,9 @@ namespace Host
 			bool stop = false;
 			Console.CancelKeyPress += (s, e) => { e.Cancel = true; stop = true; };
 
+			using var server = ServerProcess.Start(appArgs);
 			var app = GameApplication.Create(GameApplication.Arguments.FromString(string.Join(" ", appArgs)));
+			server.Watch(app);
 
 			var systems = (IEnumerable<ISystem>)typeof(GameApplication).GetField("systems", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(app);
 			Console.WriteLine("Systems:");

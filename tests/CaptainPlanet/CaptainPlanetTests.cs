@@ -86,7 +86,7 @@ namespace Tests.CaptainPlanet
 		}
 
 		[Fact]
-		public void GaiaInitialisationWithoutServerEndsInError()
+		public void GaiaInitialisationFastInitialisesTowardsTheLoopbackServer()
 		{
 			var app = Start();
 			var cp = app.GetSystem<Ixtarex.CaptainPlanet.CaptainPlanet>();
@@ -95,20 +95,25 @@ namespace Tests.CaptainPlanet
 			Ixtarex.CaptainPlanet.CaptainPlanet.ConnectionStatus? status = null;
 			Action<Ixtarex.CaptainPlanet.CaptainPlanet.ConnectionStatus, string> onInitialized = (s, banMessage) => status = s;
 			cp.OnGaiaInitialized += onInitialized;
+			string federationUrl = null;
+			Action<string> onFastInitialized = url => federationUrl = url;
+			cp.OnGaiaFastInitialized += onFastInitialized;
 			// The game's async handlers of this event continue on the application's context (run by frames), as under the host.
 			var testContext = SynchronizationContext.Current;
 			SynchronizationContext.SetSynchronizationContext(app.Context);
 			try
 			{
-				cp.Init();
+				cp.ReInitGaia();
 				((ISystem)cp).OnUpdate(1.0 / 60.0);
 			}
 			finally
 			{
 				cp.OnGaiaInitialized -= onInitialized;
+				cp.OnGaiaFastInitialized -= onFastInitialized;
 				SynchronizationContext.SetSynchronizationContext(testContext);
 			}
-			Assert.Equal(Ixtarex.CaptainPlanet.CaptainPlanet.ConnectionStatus.Error, status);
+			Assert.Equal(Ixtarex.CaptainPlanet.CaptainPlanet.ConnectionStatus.Success, status);
+			Assert.Equal("http://127.0.0.1", federationUrl);
 			Assert.False(cp.Gaia_IsInitializing());
 		}
 

@@ -1,5 +1,5 @@
 /* Stand-in for the online services library (NativeCaptainPlanet): billing answers unpaid, ads have no fill, social is not signed in,
-   tracking events go to <data>/tracking.log, online requests fail without a server, Hestia storage and game options are kept locally. */
+   tracking events go to <data>/tracking.log, Gaia initialises towards the loopback server stand-in, other online requests fail without a server, Hestia storage and game options are kept locally. */
 #include <stdarg.h>
 #include <stdint.h>
 #include <stdio.h>
@@ -78,13 +78,16 @@ EXPORT void CaptainPlanet_OnCreate_private(P self, const char *clientID, const c
 }
 NOOP(CaptainPlanet_OnDestroy_private, P self)
 
-/* no server: Gaia initialisation ends with ConnectionStatus.Error on the next update */
+/* Gaia initialisation on the next update: a fast init with a loopback federation URL (the game's server stand-in), then
+   ConnectionStatus.Success */
+#define GAIA_FEDERATION_URL "http://127.0.0.1"
 EXPORT B1 CaptainPlanet_Init_Gaia_private(P self) { ((CaptainPlanet *)self)->gaiaPending = 1; return 1; }
 EXPORT void CaptainPlanet_OnUpdate_private(P self, double dt) {
 	CaptainPlanet *cp = self;
-	if (cp->gaiaPending && cp->cb[CB_GAIA_INIT]) {
+	if (cp->gaiaPending) {
 		cp->gaiaPending = 0;
-		((void (*)(int, const char *))cp->cb[CB_GAIA_INIT])(1, "");
+		if (cp->cb[CB_GAIA_FAST]) ((void (*)(const char *))cp->cb[CB_GAIA_FAST])(GAIA_FEDERATION_URL);
+		if (cp->cb[CB_GAIA_INIT]) ((void (*)(int, const char *))cp->cb[CB_GAIA_INIT])(0, "");
 	}
 }
 EXPORT B1 CaptainPlanet_Gaia_IsInitializing(P self) { return ((CaptainPlanet *)self)->gaiaPending != 0; }

@@ -1,0 +1,167 @@
+extern alias server;
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Threading;
+using System.Threading.Tasks;
+using Game.Components;
+using Game.Online;
+using Ixtarex.Engine;
+using Newtonsoft.Json.Linq;
+using Xunit;
+using GameServer = server::Server.GameServer;
+using static Game.Online.EasyOnlineComponent;
+
+namespace Tests.Online
+{
+	// The game's own online code (EasyOnlineComponent, MessageDispatcherComponent) against the server stand-in, started here on a free port.
+	public class ServerTests : IDisposable
+	{
+		readonly string dataPath = Path.Combine(Path.GetTempPath(), "server-tests-" + Guid.NewGuid().ToString("N"));
+		readonly GameServer gameServer;
+		readonly World world;
+		readonly EasyOnlineComponent online;
+		readonly PlayerSaveStorage storage;
+		readonly PlayerSave save;
+		SynchronizationContext testContext;
+
+		public ServerTests()
+		{
+			gameServer = new GameServer(dataPath, 0) { Log = _ => { } };
+			gameServer.Start();
+			world = TestApp.Start().World;
+			online = world.GetGlobalComponent<EasyOnlineComponent>();
+			storage = world.GetGlobalComponent<PlayerSaveStorage>();
+			save = world.GetGlobalComponent<PlayerSave>();
+			online.LocalHost = "127.0.0.1";
+			online.LocalPort = gameServer.Port;
+			online.OverrideCredential = "anonymous:" + Guid.NewGuid().ToString("N");
+		}
+
+		public void Dispose()
+		{
+			gameServer.Dispose();
+			TickUntil(() => online.ConnectionStatus == EConnectionStatus.OFFLINE);
+			if (testContext != null)
+				SynchronizationContext.SetSynchronizationContext(testContext);
+			Directory.Delete(dataPath, true);
+		}
+
+		static bool TickUntil(Func<bool> done, double seconds = 20)
+		{
+			var clock = Stopwatch.StartNew();
+			while (!done())
+			{
+				if (clock.Elapsed.TotalSeconds > seconds)
+					return false;
+				TestApp.Tick();
+				Thread.Sleep(2);
+			}
+			return true;
+		}
+
+		T Run<T>(Task<T> task)
+		{
+			Assert.True(TickUntil(() => task.IsCompleted));
+			return task.Result;
+		}
+
+		// A profile as on first launch: no save, so the save's version check fails and play waits for the server.
+		void FreshProfile()
+		{
+			// The game's async work continues on the application's context (run by frames), as under the host.
+			testContext ??= SynchronizationContext.Current;
+			SynchronizationContext.SetSynchronizationContext(TestApp.Start().Context);
+			storage.DeleteProgress(false);
+			storage.OnSaveLoaded.Invoke();
+			save.SaveData.ClientId = null;
+			Assert.True(save.ShouldStopUserFromPlaying());
+		}
+
+		JObject ServerSave()
+		{
+			lock (gameServer.Sync)
+				return gameServer.LoadProfile(online.Credential, out _).Save;
+		}
+
+		void LogIn()
+		{
+			online.EasyConnect();
+			Assert.True(TickUntil(() => online.ConnectionStatus == EConnectionStatus.ONLINE));
+		}
+
+		[Fact]
+		public void AFreshProfileLogsInAndGetsASaveThatPassesTheVersionCheck()
+		{
+			FreshProfile();
+			var statuses = new System.Collections.Generic.List<EConnectionStatus>();
+			online.OnConnectionStatusChanged += statuses.Add;
+
+			LogIn();
+
+			Assert.Equal(new[] { EConnectionStatus.CONNECTING, EConnectionStatus.ONLINE }, statuses.GetRange(0, 2));
+			Assert.True(TickUntil(() => ServerSave() != null));
+			Assert.True(save.IsVersionMatch);
+			Assert.False(save.ShouldStopUserFromPlaying());
+			Assert.Equal(save.SaveData.UUID, ServerSave()["PlayerSave"].Value<string>("uuid"));
+			online.OnConnectionStatusChanged -= statuses.Add;
+		}
+
+		[Fact]
+		public void ASaveChangedOnTheClientIsUploadedAndComesBackOnTheNextLogin()
+		{
+			FreshProfile();
+			LogIn();
+			Assert.True(TickUntil(() => ServerSave() != null));
+
+			save.SaveData.LevelsStarted = 42;
+			Assert.NotNull(Run(TypedNetworkMessage<JToken>.SendRPC(ENetworkMessageType.LEVEL_END, new JObject { ["level"] = -1, ["remainingSteps"] = 0 }, 5000)));
+			Assert.True(TickUntil(() => ServerSave()["PlayerSave"].Value<int>("levelsStarted") == 42));
+
+			bool offline = false;
+			online.OnConnectionStatusChanged += status => offline |= status == EConnectionStatus.OFFLINE;
+			online.Disconnect();
+			Assert.True(TickUntil(() => offline));
+			FreshProfile();
+			bool received = false;
+			storage.OnServerSaveReceived += () => received = true;
+			online.EasyConnect();
+
+			Assert.True(TickUntil(() => received));
+			Assert.Equal(42, storage.GetToken("PlayerSave.levelsStarted").Value<int>());
+		}
+
+		[Fact]
+		public void TheLeaderboardCountsTheLevelsWonThatTheServerWasTold()
+		{
+			FreshProfile();
+			LogIn();
+
+			var ack = Run(TypedNetworkMessage<JToken>.SendRPC(ENetworkMessageType.LEVEL_END, new JObject { ["level"] = 3, ["remainingSteps"] = 5 }, 5000));
+			Assert.Equal(ENetworkMessageType.LEVEL_END_ACK, (ENetworkMessageType)ack.Id);
+			var board = (MessageJsonParam)Run(TypedNetworkMessage<JToken>.SendRPC(ENetworkMessageType.GET_TOP_LEADERBOARD, new JObject { ["name"] = "weekly", ["order"] = "desc" }, 5000));
+
+			Assert.Equal("weekly", board.Value.Value<string>("id"));
+			Assert.Equal(1, board.Value["my_entry"].Value<int>("score"));
+			Assert.Equal(1, board.Value["my_entry"].Value<int>("rank"));
+			Assert.Contains(board.Value["data"], entry => entry.Value<string>("id") == online.Credential && entry.Value<int>("score") == 1);
+		}
+
+		[Fact]
+		public void WithTheServerGoneTheGameGoesOfflineAndItsRequestsGetNoAnswer()
+		{
+			FreshProfile();
+			LogIn();
+
+			bool offline = false;
+			online.OnConnectionStatusChanged += status => offline |= status == EConnectionStatus.OFFLINE;
+			gameServer.Dispose();
+
+			Assert.True(TickUntil(() => offline));
+			Assert.Null(Run(TypedNetworkMessage<JToken>.SendRPC(ENetworkMessageType.LEVEL_END, new JObject { ["level"] = 1, ["remainingSteps"] = 0 }, 5000)));
+			online.EasyConnect();
+			Assert.True(TickUntil(() => online.LastConnectionError != ""));
+			Assert.Equal(EConnectionStatus.OFFLINE, online.ConnectionStatus);
+		}
+	}
+}
