@@ -1,4 +1,5 @@
-// Stand-in for the Ixtarex engine's workbook Database (native engine library absent; no .xls reader is served here).
+// Stand-in for the Ixtarex engine's workbook Database (native engine library absent): reads .xls workbooks through ExcelDataReader,
+// one Table a sheet, the first row naming the columns.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -52,11 +53,48 @@ namespace Ixtarex.Engine
 
 		private void Load()
 		{
-			if (!GlfStream.Exists(File))
-				Ixtarex.Log.AddEntry(Ixtarex.Logs.LogLevel.Warning, $"Database \"{File}\" not found; its tables stay empty.", "Engine");
-			else
-				Ixtarex.Log.AddEntry(Ixtarex.Logs.LogLevel.Warning, $"No workbook reader for \"{Path.GetExtension(File)}\"; tables of \"{File}\" stay empty.", "Engine");
+			using (var stream = AssetStream.OpenRead(File, false))
+			{
+				if (!stream.IsOpen)
+					Ixtarex.Log.AddEntry(Ixtarex.Logs.LogLevel.Warning, $"Database \"{File}\" not found; its tables stay empty.", "Engine");
+				else
+					Read(stream);
+			}
 			TablesLoaded?.Invoke(this, EventArgs.Empty);
+		}
+
+		private void Read(Stream stream)
+		{
+			System.Text.Encoding.RegisterProvider(System.Text.CodePagesEncodingProvider.Instance);
+			using (var reader = ExcelDataReader.ExcelReaderFactory.CreateReader(stream))
+			{
+				do
+				{
+					List<string> columns = null;
+					var rows = new List<object[]>();
+					while (reader.Read())
+					{
+						if (columns == null)
+						{
+							columns = new List<string>();
+							for (int i = 0; i < reader.FieldCount; i++)
+								columns.Add(reader.GetValue(i)?.ToString());
+							continue;
+						}
+						var row = new object[columns.Count];
+						var blank = true;
+						for (int i = 0; i < row.Length && i < reader.FieldCount; i++)
+						{
+							row[i] = reader.GetValue(i);
+							blank &= row[i] == null;
+						}
+						if (!blank)
+							rows.Add(row);
+					}
+					Tables[reader.Name] = new Table(reader.Name, columns ?? new List<string>(), rows);
+				}
+				while (reader.NextResult());
+			}
 		}
 	}
 

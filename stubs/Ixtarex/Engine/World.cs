@@ -76,6 +76,7 @@ namespace Ixtarex.Engine
 		{
 			Headless = headless;
 			Server = server;
+			IsMainWorld = isMainWorld;
 			self = Marshal.AllocHGlobal(16);
 			Root = GameObject.Create(this, null, default(IntPtr), null, "Root", null, null, CreateOptions.SuspendCreate);
 			Root.IsSceneRoot = true;
@@ -105,6 +106,7 @@ namespace Ixtarex.Engine
 		}
 
 		public bool Headless { get; }
+		public bool IsMainWorld { get; }
 		public bool Server { get; }
 		public bool Started { get; private set; }
 		public bool Disposed { get; private set; }
@@ -211,10 +213,23 @@ namespace Ixtarex.Engine
 			globalComponents.Remove(type);
 			var found = Root.AllComponents.FirstOrDefault(c => type.IsInstanceOfType(c) && !c.Destroyed);
 			if (found == null && typeof(Component).IsAssignableFrom(type) && !type.IsAbstract && !type.ContainsGenericParameters && !Disposed && !IsLevelScript(type))
+			{
 				found = WorldComponents.AddComponent(type);
+				if (IsMainWorld && found != null)
+					ApplySerializedValues(found);
+			}
 			if (found != null)
 				globalComponents[type] = found;
 			return found;
+		}
+
+		// The main scene (absent) holds the global components' serialized values; Config/WorldComponents.json stands in for
+		// them: component type name -> { property: value }.
+		private static void ApplySerializedValues(Component component)
+		{
+			var text = AssetStream.ReadAllText("Config/WorldComponents.json", false);
+			if (text != null && Newtonsoft.Json.Linq.JObject.Parse(text)[component.GetType().Name] is Newtonsoft.Json.Linq.JObject values)
+				Newtonsoft.Json.JsonConvert.PopulateObject(values.ToString(), component);
 		}
 
 		// A game level's own script ("Scripts/Level") comes only with a loaded level, never made on demand.

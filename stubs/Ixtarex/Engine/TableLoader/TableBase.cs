@@ -2,6 +2,7 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using System.Linq;
 using System.Reflection;
 
 namespace Ixtarex.Engine.TableLoader
@@ -42,8 +43,11 @@ namespace Ixtarex.Engine.TableLoader
 			}
 		}
 
+		// A blank cell or a column without header leaves the member at its initializer.
 		private static void SetMember(object element, string name, object value)
 		{
+			if (string.IsNullOrEmpty(name) || value == null || value is string text && text.Length == 0)
+				return;
 			const BindingFlags flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.IgnoreCase;
 			var type = element.GetType();
 			var property = type.GetProperty(name, flags);
@@ -56,17 +60,24 @@ namespace Ixtarex.Engine.TableLoader
 			field?.SetValue(element, ConvertValue(value, field.FieldType));
 		}
 
+		// List cells are comma-separated with entries trimmed; date cells become Unix seconds for number members;
+		// TimeSpan cells are "d.hh:mm:ss" text or Excel's time (a fraction of a day).
 		private static object ConvertValue(object value, Type type)
 		{
 			var target = Nullable.GetUnderlyingType(type) ?? type;
-			if (value == null || value is string s && s.Length == 0 && target != typeof(string))
-				return type.IsValueType && Nullable.GetUnderlyingType(type) == null ? Activator.CreateInstance(type) : null;
 			if (target.IsInstanceOfType(value))
 				return value;
+			var text = Convert.ToString(value, CultureInfo.InvariantCulture);
+			if (target == typeof(List<string>))
+				return text.Split(',').Select(entry => entry.Trim()).ToList();
 			if (target.IsEnum)
-				return Enum.Parse(target, value.ToString(), true);
-			if (target == typeof(bool) && value is string b)
-				return b == "1" || b.Equals("true", StringComparison.OrdinalIgnoreCase);
+				return Enum.Parse(target, text, true);
+			if (target == typeof(bool) && value is string)
+				return text == "1" || text.Equals("true", StringComparison.OrdinalIgnoreCase);
+			if (target == typeof(TimeSpan))
+				return value is DateTime time ? TimeSpan.FromDays(time.ToOADate()) : value is double days ? TimeSpan.FromDays(days) : TimeSpan.Parse(text, CultureInfo.InvariantCulture);
+			if (value is DateTime date)
+				value = new DateTimeOffset(DateTime.SpecifyKind(date, DateTimeKind.Utc)).ToUnixTimeSeconds();
 			return Convert.ChangeType(value, target, CultureInfo.InvariantCulture);
 		}
 	}
