@@ -43,21 +43,27 @@ namespace Ixtarex.Engine.TableLoader
 			}
 		}
 
-		// A blank cell or a column without header leaves the member at its initializer.
+		// A blank cell or a column without header leaves the member at its initializer; a list member without one gets an
+		// empty list (the callers enumerate it, e.g. PoiData.UnlockBy).
 		private static void SetMember(object element, string name, object value)
 		{
-			if (string.IsNullOrEmpty(name) || value == null || value is string text && text.Length == 0)
+			if (string.IsNullOrEmpty(name))
 				return;
+			var blank = value == null || value is string text && text.Length == 0;
 			const BindingFlags flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.IgnoreCase;
 			var type = element.GetType();
 			var property = type.GetProperty(name, flags);
 			if (property != null && property.CanWrite)
 			{
-				property.SetValue(element, ConvertValue(value, property.PropertyType));
+				if (!blank)
+					property.SetValue(element, ConvertValue(value, property.PropertyType));
+				else if (property.PropertyType == typeof(List<string>) && property.CanRead && property.GetValue(element) == null)
+					property.SetValue(element, new List<string>());
 				return;
 			}
 			var field = type.GetField(name, flags);
-			field?.SetValue(element, ConvertValue(value, field.FieldType));
+			if (field != null && !blank)
+				field.SetValue(element, ConvertValue(value, field.FieldType));
 		}
 
 		// List cells are comma-separated with entries trimmed; date cells become Unix seconds for number members;
