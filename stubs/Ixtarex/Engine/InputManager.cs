@@ -120,8 +120,18 @@ namespace Ixtarex.Engine
 			return false;
 		}
 
+		[System.Runtime.InteropServices.DllImport("nativeengine", CallingConvention = System.Runtime.InteropServices.CallingConvention.Cdecl)]
+		[return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
+		private static extern bool InputManager_PollTouch(out int type, out ulong id, out float x, out float y, out long ms);
+
 		void ISystem.OnCreate() { }
-		void ISystem.OnUpdate(double dt) { }
+
+		void ISystem.OnUpdate(double dt)
+		{
+			while (InputManager_PollTouch(out int type, out ulong id, out float x, out float y, out long ms))
+				Dispatch(new TouchPadEvent { type = (InputEventType)type, touchId = id, pointX = x, pointY = y, timestampMS = ms });
+		}
+
 		void ISystem.OnDestroy() { }
 	}
 

@@ -5,6 +5,7 @@
 #include <cstdlib>
 #include <cstring>
 #include <ctime>
+#include <deque>
 #include <map>
 #include <mutex>
 #include <string>
@@ -330,6 +331,23 @@ API B NativeHost_Tick(double frameTime, double dt) {
 	if (g_app == a) a->frameCounter++;
 	return ok;
 }
+// Touch screen: the host hands touches in at screen pixels; the engine's InputManager takes them at its next update.
+struct Touch { int type; uint64_t id; float x, y; int64_t ms; };
+static std::deque<Touch> g_touches;
+static std::mutex g_touchLock;
+API int64_t PlatformInfo_GetTimeMS();
+API void NativeHost_Touch(int type, uint64_t id, float x, float y) {
+	std::lock_guard<std::mutex> l(g_touchLock);
+	g_touches.push_back({type, id, x, y, PlatformInfo_GetTimeMS()});
+}
+API B InputManager_PollTouch(int *type, uint64_t *id, float *x, float *y, int64_t *ms) {
+	std::lock_guard<std::mutex> l(g_touchLock);
+	if (g_touches.empty()) return 0;
+	Touch t = g_touches.front();
+	g_touches.pop_front();
+	*type = t.type; *id = t.id; *x = t.x; *y = t.y; *ms = t.ms;
+	return 1;
+}
 API void NativeHost_AppEvent(int which) { if (g_app && which >= 0 && which < 7) g_app->events[which](); }
 API B NativeHost_QuitRequested() { return g_quit; }
 
@@ -431,7 +449,7 @@ RET(B, 0, PlatformInfo_IsDeviceSupportASTC)
 RET(B, 1, PlatformInfo_GetIdfaOptout)
 RET(B, 0, PlatformInfo_GetSafeAreaInsets_private, P)
 RET(S, "Linux", PlatformInfo_GetDeviceName)
-RET(S, "US", PlatformInfo_GetDeviceRegion)
+RET(S, "en-US", PlatformInfo_GetDeviceRegion)
 RET(S, "desktop", PlatformInfo_GetDeviceType)
 RET(S, "", PlatformInfo_GetAndroidID)
 RET(S, "", PlatformInfo_GetHDIDFV)

@@ -19,14 +19,16 @@ namespace Ixtarex.Engine.UI.Controls
 			TouchEnd += (s, e) => OnRelease(s, e);
 			TouchOver += (s, e) => OnOver(s, e);
 			TouchOut += (s, e) => OnOut(s, e);
-			EnterFrame += (s, e) =>
+		}
+
+		public override void Advance(ref TimeSpan dt)
+		{
+			base.Advance(ref dt);
+			if (Visible != lastVisible)
 			{
-				if (Visible != lastVisible)
-				{
-					lastVisible = Visible;
-					VisibilityChanged?.Invoke(this, EventArgs.Empty);
-				}
-			};
+				lastVisible = Visible;
+				VisibilityChanged?.Invoke(this, EventArgs.Empty);
+			}
 		}
 
 		public event EventHandler VisibilityChanged;

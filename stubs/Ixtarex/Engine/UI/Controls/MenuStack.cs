@@ -149,7 +149,7 @@ namespace Ixtarex.Engine.UI.Controls
 
 		public override void Remove(Menu menu) { Remove(menu, StackAction.Remove); }
 
-		private void Remove(Menu menu, StackAction action)
+		private void Remove(Menu menu, StackAction action, bool notify = true)
 		{
 			int index = stack.IndexOf(menu);
 			if (index < 0) return;
@@ -169,20 +169,20 @@ namespace Ixtarex.Engine.UI.Controls
 				}
 				Top.OnFocusIn(args);
 			}
-			StackChanged?.Invoke(this, new MenuEventArgs(menu, action));
+			if (notify) StackChanged?.Invoke(this, new MenuEventArgs(menu, action));
 		}
 
 		public Menu Switch(Menu menu)
 		{
 			var top = Top;
-			if (top != null) Remove(top, StackAction.Switch);
+			if (top != null) Remove(top, StackAction.Switch, false);
 			return Push(menu);
 		}
 
 		public Menu Switch(Type menuType)
 		{
 			var top = Top;
-			if (top != null) Remove(top, StackAction.Switch);
+			if (top != null) Remove(top, StackAction.Switch, false);
 			return Push(menuType);
 		}
 

@@ -122,6 +122,7 @@ namespace Ixtarex.Engine.UI.Flash.Display
 		internal void AdvanceTree(ref TimeSpan dt)
 		{
 			Advance(ref dt);
+			if (!Visible) return;
 			EnterFrame?.Invoke(this, EventArgs.Empty);
 			foreach (var c in children.ToArray())
 			{
