@@ -1,7 +1,9 @@
 using System.Linq;
+using Game.Components;
 using Game.DataTables;
 using Game.Levels;
 using Game.Online;
+using Game.Tutorials;
 using Xunit;
 
 namespace Tests.Game
@@ -12,6 +14,9 @@ namespace Tests.Game
 		public void LevelsWorkbookBuildsTheMainLineInLevelOrderWithTutorialRows()
 		{
 			var world = TestApp.Start().World;
+			// The tutorial rows follow the saved A/B version (the save storage is there from the start).
+			world.GetGlobalComponent<PlayerSaveStorage>();
+			world.GetGlobalComponent<TutorialManager>().SaveData.ABVersion = TutorialABTestVersion.A;
 			world.GetGlobalComponent<LevelDataTable>().Reload();
 			var line = world.GetGlobalComponent<LevelManager>().MainLevelLine;
 
@@ -23,12 +28,13 @@ namespace Tests.Game
 		{
 			var world = TestApp.Start().World;
 			var currencies = world.GetGlobalComponent<EconomyDataTable>().CurrenciesData;
-			var config = world.GetGlobalComponent<ConfigDataTable>().Config;
+			var pois = world.GetGlobalComponent<CampaignDataTable>().POIs;
 
 			Assert.Equal(long.MaxValue, currencies[CurrencyType.Gold].MaxLimit);
 			Assert.Equal(5, currencies[CurrencyType.Life].MaxLimit);
 			Assert.Equal(1800, currencies[CurrencyType.Life].GenerationTime);
-			Assert.Equal(new[] { "C_Minnie", "C_Mickey" }, config.NotificationPopUpAfterCharacterUnlock);
+			Assert.Equal(new[] { "Loc1_Building1", "Loc1_Building2" }, pois["Loc2_Building1"].UnlockBy);
+			Assert.Empty(pois["Loc1_Building1"].UnlockBy);
 		}
 
 		[Fact]
