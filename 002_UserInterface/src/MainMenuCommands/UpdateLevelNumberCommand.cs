@@ -54,7 +54,7 @@ namespace UserInterface.MainMenuCommands
 					await Task.Delay(TimeSpan.FromMilliseconds(100));
 				}
 
-				if (levelManager.HasNextLevel(LevelType.Story))
+				if (levelManager.HasNextLevel(LevelType.Main))
 				{
 					// Shows the next story level, one past the completed count: 12 completed shows
 					// "12" replaced by "13".
@@ -86,7 +86,7 @@ namespace UserInterface.MainMenuCommands
 		{
 			// Once the story line is exhausted and a post-progress count is saved, that count
 			// drives change detection; otherwise the overall completed count does.
-			return !levelManager.HasNextLevel(LevelType.Story) &&
+			return !levelManager.HasNextLevel(LevelType.Main) &&
 				   Root.GetGlobalComponent<Game.Components.PlayerSave>().SaveData.LevelsCompleted.ContainsKey(LevelType.PostProgress) ?
 				(int)Root.GetGlobalComponent<Game.Components.PlayerSave>().SaveData.LevelsCompleted[LevelType.PostProgress] :
 				Root.GetGlobalComponent<Game.Components.PlayerSave>().LevelsCompleted;

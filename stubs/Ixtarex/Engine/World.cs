@@ -91,6 +91,7 @@ namespace Ixtarex.Engine
 				// The game's world template (absent) holds the SWF component whose root is the game's UI root class.
 				if (!headless && Type.GetType(UIRootComponent.DefaultRootClassName ?? "", false) != null)
 					Context.Post(_ => WorldComponents.AddComponent<SWFComponent>(), null);
+				StartMainScene();
 			}
 		}
 
@@ -340,6 +341,56 @@ namespace Ixtarex.Engine
 			PlayMode = previousMode;
 			LoadedScene?.Invoke(this, new LoadingEventArgs(path));
 			return Task.CompletedTask;
+		}
+		#endregion
+
+		#region Main scene
+		private const string MainSceneLevelPath = "Levels/MainMenu.level";
+
+		private static Type GameType(string name) => ComponentAssemblies.ComponentTypes.FirstOrDefault(t => t.FullName == "Game." + name);
+
+		// The main scene's store manager is there before the online services start, which hand it the stored offline store.
+		private void StartMainScene()
+		{
+			if (GameType("Store.StoreManager") is Type storeManager)
+				GetGlobalComponent(storeManager);
+			LoadedScene += (s, e) => Context.Post(_ => CreateMainSceneObjects(e.Path), null);
+		}
+
+		// The main-menu scene (absent) holds the map with its parent and bounding box, the campaign camera, the camera brain,
+		// and the narrative mode (disabled until a story starts); MainMenuLogic refers to them.
+		private void CreateMainSceneObjects(string path)
+		{
+			if (!string.IsNullOrEmpty(path) && path != MainSceneLevelPath || path != CurrentLevelPath || LevelComponents.ComponentsCount > 0 || LevelComponents.ChildrenCount > 0)
+				return;
+			var types = new[] { "Components.CampaignMap.Map", "Components.CampaignMap.CampaignCamera", "Components.CampaignMap.CameraBrain", "Narrative.NarrativeMode",
+				"Scripts.MainMenuLogic" }.ToDictionary(n => n.Substring(n.LastIndexOf('.') + 1), GameType);
+			if (types.Values.Contains(null))
+				return;
+
+			var mapParent = LevelComponents.AddGameObject(null, "MapParent");
+			mapParent.AddGameObject(null, "BoundingBox").AddComponent<BoxCollider2D>();
+
+			var camera = LevelComponents.AddGameObject(null, "CampaignCamera", options: CreateOptions.SuspendCreate);
+			camera.AddComponent<CameraComponent>();
+			var campaignCamera = camera.AddComponent(types["CampaignCamera"]);
+			var cameraBrain = camera.AddComponent(types["CameraBrain"]);
+			camera.FinishCreate();
+			MainCamera = camera.GetComponent<CameraComponent>();
+
+			var mapObject = LevelComponents.AddGameObject(null, "Map", options: CreateOptions.SuspendCreate);
+			var map = mapObject.AddComponent(types["Map"]);
+			types["Map"].GetProperty("MapParent").SetValue(map, mapParent);
+
+			var narrative = LevelComponents.AddGameObject(null, "NarrativeMode", options: CreateOptions.SuspendCreate);
+			narrative.AddComponent(types["NarrativeMode"]).Enabled = false;
+
+			var mainMenuLogic = GetGlobalComponent(types["MainMenuLogic"]);
+			types["MainMenuLogic"].GetProperty("Map").SetValue(mainMenuLogic, map);
+			types["MainMenuLogic"].GetProperty("CampaignCamera").SetValue(mainMenuLogic, campaignCamera);
+			types["MainMenuLogic"].GetProperty("CameraBrain").SetValue(mainMenuLogic, cameraBrain);
+			mapObject.FinishCreate();
+			narrative.FinishCreate();
 		}
 		#endregion
 

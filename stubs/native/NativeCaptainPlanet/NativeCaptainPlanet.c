@@ -96,15 +96,22 @@ RET(B1, 1, CaptainPlanet_Init_PopUps_private0, P self, Insets insets)
 RET(B1, 1, CaptainPlanet_Init_CRM_private, P self)
 RET(B1, 1, CaptainPlanet_Init_InGameBrowser_private, P self)
 
-/* compliancy is decided locally: the age gate is asked for until an age is registered */
+/* compliancy is decided locally: the age gate is asked for until an age is registered; the age given is kept in <data>/compliancy */
 static void compliancy(CaptainPlanet *cp, int ageGateNeeded) {
 	if (cp->cb[CB_COMPLIANCY]) ((void (*)(int, B1))cp->cb[CB_COMPLIANCY])(0, (B1)ageGateNeeded);
 }
-EXPORT void CaptainPlanet_InitCompliancy_private(P self) { CaptainPlanet *cp = self; compliancy(cp, cp->age <= 0); }
+EXPORT void CaptainPlanet_InitCompliancy_private(P self) {
+	CaptainPlanet *cp = self;
+	FILE *f = open_data("compliancy", "r");
+	if (f) { if (fscanf(f, "%d %d", &cp->age, &cp->gender) != 2) cp->age = 0; fclose(f); }
+	compliancy(cp, cp->age <= 0);
+}
 EXPORT void CaptainPlanet_RegisterCompliancy_private(P self, int age, int gender) {
 	CaptainPlanet *cp = self;
 	cp->age = age;
 	cp->gender = gender;
+	FILE *f = open_data("compliancy", "w");
+	if (f) { fprintf(f, "%d %d\n", age, gender); fclose(f); }
 	compliancy(cp, age <= 0);
 }
 EXPORT void CaptainPlanet_SetGender(P self, int gender) { ((CaptainPlanet *)self)->gender = gender; }
