@@ -76,6 +76,7 @@ namespace Ixtarex.Engine
 		{
 			Headless = headless;
 			Server = server;
+			IsMainWorld = isMainWorld;
 			self = Marshal.AllocHGlobal(16);
 			Root = GameObject.Create(this, null, default(IntPtr), null, "Root", null, null, CreateOptions.SuspendCreate);
 			Root.IsSceneRoot = true;
@@ -91,6 +92,7 @@ namespace Ixtarex.Engine
 				// The game's world template (absent) holds the SWF component whose root is the game's UI root class.
 				if (!headless && Type.GetType(UIRootComponent.DefaultRootClassName ?? "", false) != null)
 					Context.Post(_ => WorldComponents.AddComponent<SWFComponent>(), null);
+				StartMainScene();
 			}
 		}
 
@@ -105,6 +107,7 @@ namespace Ixtarex.Engine
 		}
 
 		public bool Headless { get; }
+		public bool IsMainWorld { get; }
 		public bool Server { get; }
 		public bool Started { get; private set; }
 		public bool Disposed { get; private set; }
@@ -211,10 +214,23 @@ namespace Ixtarex.Engine
 			globalComponents.Remove(type);
 			var found = Root.AllComponents.FirstOrDefault(c => type.IsInstanceOfType(c) && !c.Destroyed);
 			if (found == null && typeof(Component).IsAssignableFrom(type) && !type.IsAbstract && !type.ContainsGenericParameters && !Disposed && !IsLevelScript(type))
+			{
 				found = WorldComponents.AddComponent(type);
+				if (IsMainWorld && found != null)
+					ApplySerializedValues(found);
+			}
 			if (found != null)
 				globalComponents[type] = found;
 			return found;
+		}
+
+		// The main scene (absent) holds the global components' serialized values; Config/WorldComponents.json stands in for
+		// them: component type name -> { property: value }.
+		private static void ApplySerializedValues(Component component)
+		{
+			var text = AssetStream.ReadAllText("Config/WorldComponents.json", false);
+			if (text != null && Newtonsoft.Json.Linq.JObject.Parse(text)[component.GetType().Name] is Newtonsoft.Json.Linq.JObject values)
+				Newtonsoft.Json.JsonConvert.PopulateObject(values.ToString(), component);
 		}
 
 		// A game level's own script ("Scripts/Level") comes only with a loaded level, never made on demand.
@@ -340,6 +356,56 @@ namespace Ixtarex.Engine
 			PlayMode = previousMode;
 			LoadedScene?.Invoke(this, new LoadingEventArgs(path));
 			return Task.CompletedTask;
+		}
+		#endregion
+
+		#region Main scene
+		private const string MainSceneLevelPath = "Levels/MainMenu.level";
+
+		private static Type GameType(string name) => ComponentAssemblies.ComponentTypes.FirstOrDefault(t => t.FullName == "Game." + name);
+
+		// The main scene's store manager is there before the online services start, which hand it the stored offline store.
+		private void StartMainScene()
+		{
+			if (GameType("Store.StoreManager") is Type storeManager)
+				GetGlobalComponent(storeManager);
+			LoadedScene += (s, e) => Context.Post(_ => CreateMainSceneObjects(e.Path), null);
+		}
+
+		// The main-menu scene (absent) holds the map with its parent and bounding box, the campaign camera, the camera brain,
+		// and the narrative mode (disabled until a story starts); MainMenuLogic refers to them.
+		private void CreateMainSceneObjects(string path)
+		{
+			if (!string.IsNullOrEmpty(path) && path != MainSceneLevelPath || path != CurrentLevelPath || LevelComponents.ComponentsCount > 0 || LevelComponents.ChildrenCount > 0)
+				return;
+			var types = new[] { "Components.CampaignMap.Map", "Components.CampaignMap.CampaignCamera", "Components.CampaignMap.CameraBrain", "Narrative.NarrativeMode",
+				"Scripts.MainMenuLogic" }.ToDictionary(n => n.Substring(n.LastIndexOf('.') + 1), GameType);
+			if (types.Values.Contains(null))
+				return;
+
+			var mapParent = LevelComponents.AddGameObject(null, "MapParent");
+			mapParent.AddGameObject(null, "BoundingBox").AddComponent<BoxCollider2D>();
+
+			var camera = LevelComponents.AddGameObject(null, "CampaignCamera", options: CreateOptions.SuspendCreate);
+			camera.AddComponent<CameraComponent>();
+			var campaignCamera = camera.AddComponent(types["CampaignCamera"]);
+			var cameraBrain = camera.AddComponent(types["CameraBrain"]);
+			camera.FinishCreate();
+			MainCamera = camera.GetComponent<CameraComponent>();
+
+			var mapObject = LevelComponents.AddGameObject(null, "Map", options: CreateOptions.SuspendCreate);
+			var map = mapObject.AddComponent(types["Map"]);
+			types["Map"].GetProperty("MapParent").SetValue(map, mapParent);
+
+			var narrative = LevelComponents.AddGameObject(null, "NarrativeMode", options: CreateOptions.SuspendCreate);
+			narrative.AddComponent(types["NarrativeMode"]).Enabled = false;
+
+			var mainMenuLogic = GetGlobalComponent(types["MainMenuLogic"]);
+			types["MainMenuLogic"].GetProperty("Map").SetValue(mainMenuLogic, map);
+			types["MainMenuLogic"].GetProperty("CampaignCamera").SetValue(mainMenuLogic, campaignCamera);
+			types["MainMenuLogic"].GetProperty("CameraBrain").SetValue(mainMenuLogic, cameraBrain);
+			mapObject.FinishCreate();
+			narrative.FinishCreate();
 		}
 		#endregion
 
