@@ -2,6 +2,7 @@ global using Assert = Xunit.Assert;
 using System;
 using System.IO;
 using System.Runtime.InteropServices;
+using System.Threading;
 using Ixtarex.Engine;
 using Xunit;
 
@@ -35,11 +36,22 @@ namespace Tests
 			}
 		}
 
+		// Frames run on the application's context, as the host's thread does: the game's async work started by a frame
+		// continues there (on a later frame), not on the test framework's context, which waits for it at the test's end.
 		public static void Tick(int frames = 1)
 		{
-			Start();
-			for (int i = 0; i < frames; i++, frame++)
-				NativeHost_Tick(frame * kDeltaTime, kDeltaTime);
+			var app = Start();
+			var testContext = SynchronizationContext.Current;
+			SynchronizationContext.SetSynchronizationContext(app.Context);
+			try
+			{
+				for (int i = 0; i < frames; i++, frame++)
+					NativeHost_Tick(frame * kDeltaTime, kDeltaTime);
+			}
+			finally
+			{
+				SynchronizationContext.SetSynchronizationContext(testContext);
+			}
 		}
 	}
 }

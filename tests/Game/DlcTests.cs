@@ -34,8 +34,12 @@ namespace Tests.Game
 
 		static void TickUntil(Func<bool> done)
 		{
-			for (int i = 0; i < 100 && !done(); i++)
+			// The download's file work runs off the frames: frames go on (for its continuations) until it is done.
+			for (var clock = System.Diagnostics.Stopwatch.StartNew(); !done() && clock.Elapsed.TotalSeconds < 10;)
+			{
 				TestApp.Tick();
+				System.Threading.Thread.Sleep(1);
+			}
 			Assert.True(done());
 		}
 
