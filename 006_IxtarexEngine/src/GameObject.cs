@@ -1201,7 +1201,7 @@ namespace Ixtarex.Engine
 			for (int i = 0, count = components.Count; i < count; ++i)
 				if (components[i] is T)
 					return components[i] as T;
-			return null;
+			return PlaceholderComponent(typeof(T)) as T;
 		}
 
 		/// <summary>
@@ -1341,7 +1341,7 @@ namespace Ixtarex.Engine
 				for (var current = this; current != null; current = GetNext(current, this))
 					if (string.Compare(current.Name, name, StringComparison.Ordinal) == 0)
 						return current;
-				return null;
+				return PlaceholderChild(name);
 			}
 			for (var i = 0; i < children.Count; i++)
 			{
@@ -1349,7 +1349,7 @@ namespace Ixtarex.Engine
 				if (child.Name == name)
 					return child;
 			}
-			return null;
+			return PlaceholderChild(name);
 		}
 
 		/// <summary>

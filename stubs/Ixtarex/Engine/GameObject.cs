@@ -12,7 +12,7 @@ namespace Ixtarex.Engine
 		public static GameObject CreateFromFile(World world, string path, GameObject parent = null, string name = null, Vector3? position = null,
 			Quaternion? rotation = null, CreateOptions options = CreateOptions.None)
 		{
-			if (string.IsNullOrEmpty(path) || !GlfStream.Exists(path))
+			if (string.IsNullOrEmpty(path))
 			{
 				Ixtarex.Log.AddEntry(Ixtarex.Logs.LogLevel.Warning, $"File \"{path}\" not found, no object created.", "Engine");
 				return null;
@@ -37,6 +37,31 @@ namespace Ixtarex.Engine
 		{
 			return Create(World, template, default(IntPtr), this, name, position, rotation, options, progress);
 		}
+
+		// A placeholder for missing art has the named children and the components that lookups on it ask for.
+		private bool IsPlaceholder
+		{
+			get
+			{
+				for (int i = 0; i < components.Count; ++i)
+					if (components[i] is PlaceholderMeshComponent)
+						return true;
+				return false;
+			}
+		}
+
+		private GameObject PlaceholderChild(string name)
+		{
+			if (!IsPlaceholder)
+				return null;
+			var child = AddGameObject(null, name);
+			child.AddComponent<PlaceholderMeshComponent>();
+			return child;
+		}
+
+		// The engine's own components (meshes, animators) stay absent: only the game's scripts the art would carry are found.
+		private object PlaceholderComponent(Type type) =>
+			typeof(Component).IsAssignableFrom(type) && !type.IsAbstract && type.Assembly != typeof(GameObject).Assembly && IsPlaceholder ? AddComponent(type) : null;
 
 		public TObject CreateOverrideTemplate(TemplateContext context = null) => TemplatableExtensions.CreateOverrideTemplate(this, context);
 

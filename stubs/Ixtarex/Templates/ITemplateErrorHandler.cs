@@ -22,10 +22,15 @@ namespace Ixtarex.Templates
         public void OnPropertyNotFound(object instance, TName name) =>
             Log.AddEntry(LogLevel.Warning, "Template property '" + name.Name + "' not found on " + instance?.GetType().FullName);
 
+        // Missing art (a template or mesh; not a scene) reads as a blank placeholder: a unit-sized mesh and the height-map
+        // child that map meshes hold; other named children are found on lookup (GameObject.GetChildByName).
         public TObject OnTemplateFileNotFound(string fileName)
         {
             Log.AddEntry(LogLevel.Warning, "Template file '" + fileName + "' not found.");
-            return null;
+            if (fileName.EndsWith(".level", StringComparison.OrdinalIgnoreCase))
+                return null;
+            return TemplateReader.Parse("{ \"@type\": \"Ixtarex.Engine.GameObject\", \"/Mesh\": { \"@type\": \"Ixtarex.Engine.PlaceholderMeshComponent\" }, " +
+                "\"/mesh_height\": { \"@type\": \"Ixtarex.Engine.GameObject\" } }", fileName);
         }
 
         public void OnReferenceNotFound(string referencePath) =>

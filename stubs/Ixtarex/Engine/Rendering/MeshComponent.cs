@@ -56,7 +56,7 @@ namespace Ixtarex.Engine
         public SceneNodeCullMode CullMode { get; set; }
         public IReadOnlyList<MeshPart> Parts => parts;
         public IEnumerable<Material> Materials => materials.Concat(parts.Select(p => p.Material)).Where(m => m != null).Distinct();
-        public AxisBox3 LocalBoundingBox { get; private set; }
+        public AxisBox3 LocalBoundingBox { get; protected set; }
 
         public override AxisBox3 WorldBoundingBox
         {

@@ -75,7 +75,7 @@ namespace Ixtarex.Engine.UI.Flash.Display
 			for (int i = children.Count - 1; i >= 0; i--) RemoveChildAt(i);
 		}
 
-		public DisplayObject GetChildAt(int index) { return children[index]; }
+		public DisplayObject GetChildAt(int index) { return index == children.Count ? SymbolPlaceholder.Create(this, null) ?? children[index] : children[index]; }
 		public int GetChildIndex(DisplayObject child) { return children.IndexOf(child); }
 		public bool Contains(DisplayObject child)
 		{
@@ -91,10 +91,14 @@ namespace Ixtarex.Engine.UI.Flash.Display
 		public DisplayObject GetChildByName(string name)
 		{
 			foreach (var c in children) if (c.Name == name) return c;
-			return null;
+			return SymbolPlaceholder.Create(this, name);
 		}
 
-		public T GetChildByName<T>(string name) where T : DisplayObject { return GetChildByName(name) as T; }
+		public T GetChildByName<T>(string name) where T : DisplayObject
+		{
+			foreach (var c in children) if (c.Name == name) return c as T;
+			return SymbolPlaceholder.Create(this, name, typeof(T)) as T;
+		}
 
 		public IEnumerable<T> EnumerateAllChildren<T>() where T : DisplayObject
 		{
@@ -192,7 +196,7 @@ namespace Ixtarex.Engine.UI.Flash.Display
 			}
 		}
 
-		private static DisplayObject CreateBlank(Type type)
+		internal static DisplayObject CreateBlank(Type type)
 		{
 			try
 			{

@@ -1,0 +1,56 @@
+// Stand-in for missing SWF symbols (the movie's art is absent): a child that the game's code looks up by name or index and
+// that the movie would hold is a blank placeholder of the type the code takes it as (its cast after the lookup), else a MovieClip.
+using System;
+using System.Diagnostics;
+using System.Reflection;
+
+namespace Ixtarex.Engine.UI.Flash.Display
+{
+	internal static class SymbolPlaceholder
+	{
+		const byte kCall = 0x28, kCallVirt = 0x6F, kIsInst = 0x75, kCastClass = 0x74;
+
+		/// <summary>The blank child for a lookup from the game's code; null for the engine's own lookups.</summary>
+		public static DisplayObject Create(DisplayObjectContainer parent, string name, Type requested = null)
+		{
+			var engine = typeof(DisplayObject).Assembly;
+			foreach (var frame in new StackTrace(1, false).GetFrames())
+			{
+				var method = frame.GetMethod();
+				if (method == null || method.DeclaringType?.Assembly == engine)
+					continue;
+				if (method.DeclaringType?.Assembly.GetName().Name.StartsWith("System") == true)
+					return null;
+				var type = requested ?? CastAfterCall(method, frame.GetILOffset()) ?? typeof(MovieClip);
+				if (!typeof(DisplayObject).IsAssignableFrom(type) || type.IsAbstract || type.IsInterface)
+					type = typeof(MovieClip);
+				var child = DisplayObjectContainer.CreateBlank(type) ?? new MovieClip();
+				child.Name = name;
+				parent.AddChild(child);
+				return child;
+			}
+			return null;
+		}
+
+		static Type CastAfterCall(MethodBase method, int offset)
+		{
+			try
+			{
+				var il = method.GetMethodBody()?.GetILAsByteArray();
+				if (il == null || offset < 0 || offset >= il.Length)
+					return null;
+				if (il[offset] == kCall || il[offset] == kCallVirt)
+					offset += 5;
+				if (offset + 5 > il.Length || (il[offset] != kIsInst && il[offset] != kCastClass))
+					return null;
+				var generic = method.IsGenericMethod ? method.GetGenericArguments() : null;
+				var typeArgs = method.DeclaringType?.IsGenericType == true ? method.DeclaringType.GetGenericArguments() : null;
+				return method.Module.ResolveType(BitConverter.ToInt32(il, offset + 1), typeArgs, generic);
+			}
+			catch (ArgumentException)
+			{
+				return null;
+			}
+		}
+	}
+}
