@@ -978,7 +978,7 @@ namespace UserInterface.Screens
                 return;
             }
 
-            if (ageGate == null)
+            if (ageGate == null || Instance.MenuStack.GetMenuByType<AgeGate>() == null)
             {
                 ageGate = new AgeGate(false);
                 Instance.MenuStack.Push(ageGate);

@@ -32,7 +32,7 @@ namespace Ixtarex.Engine
 		}
 
 		public string File { get; }
-		public Dictionary<string, Table> Tables { get; } = new Dictionary<string, Table>();
+		public Dictionary<string, Table> Tables { get; } = new Dictionary<string, Table>(new SheetNameComparer());
 		public CRMDatabaseChanger Changer { get; set; }
 
 		public event EventHandler TablesLoaded;
@@ -96,6 +96,14 @@ namespace Ixtarex.Engine
 				while (reader.NextResult());
 			}
 		}
+	}
+
+	// A workbook sheet name holds at most 31 characters: a longer table name reads the sheet named by its first 31.
+	internal class SheetNameComparer : IEqualityComparer<string>
+	{
+		private static string Key(string name) => name != null && name.Length > 31 ? name.Substring(0, 31) : name;
+		public bool Equals(string a, string b) => string.Equals(Key(a), Key(b));
+		public int GetHashCode(string name) => Key(name)?.GetHashCode() ?? 0;
 	}
 
 	public class GameParameterSelectorNotFoundException : Exception

@@ -373,13 +373,13 @@ namespace Ixtarex.Engine
 		}
 
 		// The main-menu scene (absent) holds the map with its parent and bounding box, the campaign camera, the camera brain,
-		// and the narrative mode (disabled until a story starts); MainMenuLogic refers to them.
+		// the narrative mode (disabled until a story starts) and the photo recreation; MainMenuLogic refers to them.
 		private void CreateMainSceneObjects(string path)
 		{
 			if (!string.IsNullOrEmpty(path) && path != MainSceneLevelPath || path != CurrentLevelPath || LevelComponents.ComponentsCount > 0 || LevelComponents.ChildrenCount > 0)
 				return;
 			var types = new[] { "Components.CampaignMap.Map", "Components.CampaignMap.CampaignCamera", "Components.CampaignMap.CameraBrain", "Narrative.NarrativeMode",
-				"Scripts.MainMenuLogic" }.ToDictionary(n => n.Substring(n.LastIndexOf('.') + 1), GameType);
+				"Scripts.MainMenuLogic", "Narrative.RecreateNarrativePhoto" }.ToDictionary(n => n.Substring(n.LastIndexOf('.') + 1), GameType);
 			if (types.Values.Contains(null))
 				return;
 
@@ -406,6 +406,8 @@ namespace Ixtarex.Engine
 			types["MainMenuLogic"].GetProperty("CameraBrain").SetValue(mainMenuLogic, cameraBrain);
 			mapObject.FinishCreate();
 			narrative.FinishCreate();
+			Root.GetChildByName("RecreateMissingPhotos")?.Destroy();
+			Root.AddGameObject(null, "RecreateMissingPhotos").AddComponent(types["RecreateNarrativePhoto"]);
 		}
 		#endregion
 
