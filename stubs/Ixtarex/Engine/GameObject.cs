@@ -3,6 +3,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;
+using System.Reflection;
 using Ixtarex.Templates;
 
 namespace Ixtarex.Engine
@@ -59,9 +60,16 @@ namespace Ixtarex.Engine
 			return child;
 		}
 
-		// The engine's own components (meshes, animators) stay absent: only the game's scripts the art would carry are found.
-		private object PlaceholderComponent(Type type) =>
-			typeof(Component).IsAssignableFrom(type) && !type.IsAbstract && type.Assembly != typeof(GameObject).Assembly && IsPlaceholder ? AddComponent(type) : null;
+		// A component made on a native node (an animator) is made on none.
+		private object PlaceholderComponent(Type type)
+		{
+			if (!typeof(Component).IsAssignableFrom(type) || type.IsAbstract || !IsPlaceholder)
+				return null;
+			const BindingFlags flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
+			if (type.GetConstructor(flags, null, Type.EmptyTypes, null) != null)
+				return AddComponent(type);
+			return type.GetConstructor(flags, null, new[] { typeof(IntPtr) }, null) != null ? AddComponent(type, IntPtr.Zero) : null;
+		}
 
 		public TObject CreateOverrideTemplate(TemplateContext context = null) => TemplatableExtensions.CreateOverrideTemplate(this, context);
 

@@ -13,13 +13,13 @@ namespace Ixtarex.Engine.UI.Flash.Display
 		/// <summary>The blank child for a lookup from the game's code; null for the engine's own lookups.</summary>
 		public static DisplayObject Create(DisplayObjectContainer parent, string name, Type requested = null)
 		{
-			var engine = typeof(DisplayObject).Assembly;
+			// The first frame outside the lookup methods is the caller.
 			foreach (var frame in new StackTrace(1, false).GetFrames())
 			{
 				var method = frame.GetMethod();
-				if (method == null || method.DeclaringType?.Assembly == engine)
+				if (method == null || method.DeclaringType == typeof(DisplayObjectContainer))
 					continue;
-				if (method.DeclaringType?.Assembly.GetName().Name.StartsWith("System") == true)
+				if (method.DeclaringType?.Assembly == typeof(DisplayObject).Assembly)
 					return null;
 				var type = requested ?? CastAfterCall(method, frame.GetILOffset()) ?? typeof(MovieClip);
 				if (!typeof(DisplayObject).IsAssignableFrom(type) || type.IsAbstract || type.IsInterface)
@@ -32,25 +32,32 @@ namespace Ixtarex.Engine.UI.Flash.Display
 			return null;
 		}
 
+		// The frame's offset may be its statement's start: the lookup call is the first call at or after it.
 		static Type CastAfterCall(MethodBase method, int offset)
 		{
-			try
-			{
-				var il = method.GetMethodBody()?.GetILAsByteArray();
-				if (il == null || offset < 0 || offset >= il.Length)
-					return null;
-				if (il[offset] == kCall || il[offset] == kCallVirt)
-					offset += 5;
-				if (offset + 5 > il.Length || (il[offset] != kIsInst && il[offset] != kCastClass))
-					return null;
-				var generic = method.IsGenericMethod ? method.GetGenericArguments() : null;
-				var typeArgs = method.DeclaringType?.IsGenericType == true ? method.DeclaringType.GetGenericArguments() : null;
-				return method.Module.ResolveType(BitConverter.ToInt32(il, offset + 1), typeArgs, generic);
-			}
-			catch (ArgumentException)
-			{
+			var il = method.GetMethodBody()?.GetILAsByteArray();
+			if (il == null || offset < 0)
 				return null;
+			var generic = method.IsGenericMethod ? method.GetGenericArguments() : null;
+			var typeArgs = method.DeclaringType?.IsGenericType == true ? method.DeclaringType.GetGenericArguments() : null;
+			for (int i = offset; i + 10 <= il.Length && i < offset + 64; i++)
+			{
+				if (il[i] != kCall && il[i] != kCallVirt)
+					continue;
+				try
+				{
+					var called = method.Module.ResolveMethod(BitConverter.ToInt32(il, i + 1), typeArgs, generic);
+					if (called.DeclaringType != typeof(DisplayObjectContainer) || (called.Name != "GetChildByName" && called.Name != "GetChildAt"))
+						continue;
+					if (il[i + 5] != kIsInst && il[i + 5] != kCastClass)
+						return null;
+					return method.Module.ResolveType(BitConverter.ToInt32(il, i + 6), typeArgs, generic);
+				}
+				catch (ArgumentException)
+				{
+				}
 			}
+			return null;
 		}
 	}
 }
