@@ -2,8 +2,8 @@ namespace Game.SaveData
 {
     public enum InboxMessageType
     {
-        Gift,
         TunaGift,
+        Gift = TunaGift,
         AlterDataCenter
     }
 }

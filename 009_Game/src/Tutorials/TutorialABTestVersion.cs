@@ -2,16 +2,16 @@ namespace Game.Tutorials
 {
     public enum TutorialABTestVersion
     {
+        A,
+        B,
+        ALT,
+        kVersionA = A,
+        kVersionB = B,
+        kVersionC = ALT,
         Default,
         DEFAULT,
         original,
         control,
-        A,
-        B,
-        ALT,
-        kVersionA,
-        kVersionB,
-        kVersionC,
         startWithLevel,
         Mickey,
         Merlin

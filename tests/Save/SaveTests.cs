@@ -1,0 +1,124 @@
+using System.IO;
+using Game.Components;
+using Game.Online;
+using Game.Scripts.Events;
+using Ixtarex.Engine;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace Tests.Save
+{
+	public class SaveTests
+	{
+		static string SaveFile => Path.Combine(GlfStream.SavePath, "PlayerSave");
+
+		// The start loads the save and marks it loaded after every post-start; the server's HESTIA_CONFIG then stamps the
+		// client version, without which nothing is written.
+		internal static (PlayerSaveStorage storage, PlayerSave save) LoadedSave()
+		{
+			var world = TestApp.Start().World;
+			var storage = world.GetGlobalComponent<PlayerSaveStorage>();
+			var save = world.GetGlobalComponent<PlayerSave>();
+			TestApp.Tick(2);
+			if (!storage.IsLoaded)
+				storage.OnSaveLoaded.Invoke();
+			save.UpdateClientId();
+			return (storage, save);
+		}
+
+		internal static void Deliver(ENetworkMessageType type, JToken value, int frames = 3)
+		{
+			var dispatcher = TestApp.Start().World.GetGlobalComponent<MessageDispatcherComponent>();
+			TestApp.Tick();
+			var msg = (MessageJsonParam)dispatcher.CreateMessage(type);
+			msg.Value = value;
+			dispatcher.IncommingMessages.Enqueue(msg);
+			TestApp.Tick(frames);
+		}
+
+		[Fact]
+		public void ProgressSerializedToThePlayerSaveFileIsThereAgainOnTheNextLoad()
+		{
+			var (storage, save) = LoadedSave();
+			save.SaveData.ConsecutiveWins++;
+			int wins = save.SaveData.ConsecutiveWins;
+
+			Assert.True(storage.SerializeAll());
+			Assert.Contains("PlayerSave", File.ReadAllText(SaveFile));
+
+			save.Clear();
+			Assert.True(storage.Load());
+			storage.Deserialize(save);
+			Assert.Equal(wins, save.SaveData.ConsecutiveWins);
+		}
+
+		[Fact]
+		public void ACorruptSaveLoadsAsAnEmptySave()
+		{
+			var (storage, save) = LoadedSave();
+			storage.SerializeAll();
+			File.WriteAllText(SaveFile, "{ not a save");
+
+			// The next start's storage reads the file when it is created.
+			var next = TestApp.Start().World.CreateObject(name: "nextStart").AddComponent<PlayerSaveStorage>();
+			try
+			{
+				Assert.True(next.Empty);
+			}
+			finally
+			{
+				next.GameObject.Destroy();
+			}
+
+			Assert.True(storage.SerializeAll());
+			Assert.True(storage.Load());
+			Assert.False(storage.Empty);
+		}
+
+		[Fact]
+		public void TheServersSaveReplacesTheLocalOneAndRestartsTheProfile()
+		{
+			var (storage, save) = LoadedSave();
+			storage.SerializeAll();
+			var world = TestApp.Start().World;
+			GameRestartEventArgs restart = null;
+			System.Action<GameRestartEventArgs> onRestart = args => restart = args;
+			world.GetGlobalComponent<EventManager>().OnGameRestart += onRestart;
+			try
+			{
+				var remote = new JObject { ["PlayerSave"] = new JObject {
+					["uuid"] = (string)storage.GetToken("PlayerSave.uuid"),
+					["client_id"] = world.GetGlobalComponent<PlayerSave>().SaveData.ClientId,
+					["ConsecutiveWins"] = 42 } };
+				Deliver(ENetworkMessageType.USER_SAVE, remote);
+
+				Assert.Equal(EventManager.GameRestartCause.ProfileReload, restart?.RestartCause);
+				Assert.Equal(42, (int)storage.GetToken("PlayerSave.ConsecutiveWins"));
+				Assert.Contains("42", File.ReadAllText(SaveFile));
+			}
+			finally
+			{
+				world.GetGlobalComponent<EventManager>().OnGameRestart -= onRestart;
+				if (!storage.IsLoaded)
+					storage.OnSaveLoaded.Invoke();
+			}
+		}
+
+		[Fact]
+		public void DeleteProgressRemovesTheFileAndTheDataInMemory()
+		{
+			var (storage, save) = LoadedSave();
+			save.SaveData.ConsecutiveWins++;
+			storage.SerializeAll();
+			Assert.True(File.Exists(SaveFile));
+
+			storage.DeleteProgress();
+
+			Assert.False(File.Exists(SaveFile));
+			Assert.True(storage.Empty);
+			Assert.Equal(0, save.SaveData.ConsecutiveWins);
+			Assert.False(storage.IsLoaded);
+			storage.OnSaveLoaded.Invoke();
+		}
+	}
+}
