@@ -26,6 +26,9 @@ namespace Tests
 			lock (sync) {
 				if (GameApplication.Instance == null) {
 					Directory.CreateDirectory(DataPath);
+					// Each test process starts on a fresh profile, as a first launch does.
+					if (Directory.Exists(Path.Combine(DataPath, "Save")))
+						Directory.Delete(Path.Combine(DataPath, "Save"), true);
 					GameApplication.Create(GameApplication.Arguments.FromString("--DataPaths " + DataPath));
 				}
 				// xunit may run each test on another thread: the calling thread becomes the application's thread, as the host's

@@ -2,16 +2,16 @@ namespace Game.Tutorials
 {
     public enum TutorialABTestVersion
     {
+        Default,
+        DEFAULT,
+        original,
+        control,
         A,
         B,
         ALT,
         kVersionA = A,
         kVersionB = B,
         kVersionC = ALT,
-        Default,
-        DEFAULT,
-        original,
-        control,
         startWithLevel,
         Mickey,
         Merlin

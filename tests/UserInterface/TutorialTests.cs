@@ -1,0 +1,38 @@
+using System.Linq;
+using Game.Components;
+using Game.DataTables;
+using Game.Tutorials;
+using Xunit;
+using Root = UserInterface.Root;
+using UITutorialUtils = UserInterface.Utils.UITutorialUtils;
+
+namespace Tests.UI
+{
+	public class TutorialTests
+	{
+		[Fact]
+		public void TheFirstHardTutorialStartsAndOnceFinishedDoesNotStartAgain()
+		{
+			var world = TestApp.Start().World;
+			world.GetGlobalComponent<PlayerSaveStorage>();
+			world.GetGlobalComponent<LevelDataTable>().Reload();
+			TestApp.Tick(2);
+			var manager = Root.Instance.TutorialManager;
+			Assert.Equal(TutorialABTestVersion.A, manager.SaveData.ABVersion);
+
+			UITutorialUtils.InitAndTryStartTutorials();
+			Assert.Equal("FirstTimeTutorial", manager.CurrentTutorial?.ID);
+
+			// Finishing sends FINISH_TUTORIAL, a message that marks the save as changed.
+			var save = world.GetGlobalComponent<PlayerSave>();
+			long dirtiness = save.SaveData.DirtinessCounter;
+			manager.CurrentTutorial.CancelTutorial();
+			manager.SetTutorialFinished("FirstTimeTutorial");
+			Assert.Equal(dirtiness + 1, save.SaveData.DirtinessCounter);
+
+			// The next start picks the first unfinished hard tutorial (starting it needs the character workbook).
+			Assert.True(manager.IsTutorialFinished("FirstTimeTutorial"));
+			Assert.Equal("PowerupTutorial", manager.HardTutorialBooters.First(b => !manager.IsTutorialFinished(b.TutorialID)).TutorialID);
+		}
+	}
+}
