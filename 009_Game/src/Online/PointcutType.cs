@@ -4,6 +4,6 @@ namespace Game.Online
     {
         COMPENSATION,
         ANNOUNCEMENT,
-        WELCOMESCREEN
+        WELCOMESCREEN = ANNOUNCEMENT
     }
 }
