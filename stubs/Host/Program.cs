@@ -1,5 +1,5 @@
 // Console host: plays the native host's part (creates the application, drives its frames through the nativeengine stand-in, destroys it)
-// and, in real time, the device's touch screen: typed commands on standard input (wait S, tap NAME, touch X Y, menus, quit).
+// and, in real time, the device's touch screen: typed commands on standard input (wait S, tap NAME, touch X Y, menus, minimize, resume, quit).
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -29,6 +29,9 @@ namespace Host
 
 		[DllImport("nativeengine", CallingConvention = CallingConvention.Cdecl)]
 		static extern void NativeHost_Touch(int type, ulong id, float x, float y);
+
+		[DllImport("nativeengine", CallingConvention = CallingConvention.Cdecl)]
+		static extern void NativeHost_AppEvent(int which);
 
 		static readonly PropertyInfo hasTouchListeners = typeof(InteractiveObject).GetProperty("HasTouchListeners", BindingFlags.NonPublic | BindingFlags.Instance);
 
@@ -100,11 +103,17 @@ namespace Host
 						foreach (var menu in ShownMenus(app))
 							Console.WriteLine($"  {menu.GetType().Name}: {string.Join(" ", VisibleButtons(menu))}");
 						break;
+					case "minimize":
+						NativeHost_AppEvent(0);
+						break;
+					case "resume":
+						NativeHost_AppEvent(1);
+						break;
 					case "quit":
 						stop = true;
 						break;
 					default:
-						Console.WriteLine("  commands: wait S | tap NAME | touch X Y | menus | quit");
+						Console.WriteLine("  commands: wait S | tap NAME | touch X Y | menus | minimize | resume | quit");
 						break;
 					}
 				}

@@ -1,0 +1,67 @@
+using System.IO;
+using System.Linq;
+using Game.Components;
+using Game.Online;
+using Game.Scripts.Events;
+using Game.Tracking;
+using Game.Tutorials;
+using Ixtarex.Engine;
+using Tests.Save;
+using Xunit;
+
+namespace Tests.Game
+{
+	public class TrackingTests
+	{
+		static string TrackingLog => Path.Combine(GlfStream.SavePath, "tracking.log");
+
+		static string[] TrackedLines() => File.Exists(TrackingLog) ? File.ReadAllLines(TrackingLog) : new string[0];
+
+		[Fact]
+		public void AGameEventReachesTheTrackingLogThroughGlot()
+		{
+			var world = TestApp.Start().World;
+			world.GetGlobalComponent<EasyOnlineComponent>().InitializeCaptainPlanet();
+			int before = TrackedLines().Length;
+
+			world.GetGlobalComponent<GameTrackingComponent>().UiEvent(GameTrackingComponent.UiAction.TIME_CHEAT_POP_UP_DISPLAYED);
+
+			var line = TrackedLines().Skip(before).Single();
+			Assert.StartsWith("GLOT\t", line);
+			Assert.Contains($"\"ui_action\":{(int)GameTrackingComponent.UiAction.TIME_CHEAT_POP_UP_DISPLAYED}", line);
+		}
+
+		[Fact]
+		public void TheResetPlayerProgressDebugMemberDeletesTheSaveAndReloadsTheProfile()
+		{
+			var (storage, save) = SaveTests.LoadedSave();
+			save.SaveData.ConsecutiveWins++;
+			storage.SerializeAll();
+			var events = TestApp.Start().World.GetGlobalComponent<EventManager>();
+			GameRestartEventArgs restart = null;
+			System.Action<GameRestartEventArgs> onRestart = args => restart = args;
+			events.OnGameRestart += onRestart;
+			try
+			{
+				// The debug surface runs its members from the frame, as the UI does.
+				TestApp.Start().World.Context.Post(_ => PlayerSaveStorage.ResetPlayerProgress(), null);
+				TestApp.Tick(2);
+
+				Assert.False(File.Exists(Path.Combine(GlfStream.SavePath, storage.FileName)));
+				Assert.Null(storage.GetToken("PlayerSave"));
+				Assert.Equal(0, save.SaveData.ConsecutiveWins);
+				Assert.Equal(EventManager.GameRestartCause.ProfileReload, restart?.RestartCause);
+			}
+			finally
+			{
+				events.OnGameRestart -= onRestart;
+				if (!storage.IsLoaded)
+					storage.OnSaveLoaded.Invoke();
+				// The restart's main-menu scene brings a new tutorial manager (a scene component, not a global one); the
+				// world stand-in keeps the one it made on demand, so it goes here.
+				var manager = TestApp.Start().World.GetGlobalComponent<TutorialManager>();
+				manager.GameObject.RemoveComponent(manager);
+			}
+		}
+	}
+}
