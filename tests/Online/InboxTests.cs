@@ -22,7 +22,6 @@ namespace Tests.Online
 		{
 			var (_, save) = SaveTests.LoadedSave();
 			var world = TestApp.Start().World;
-			MainScene.AddNarrativeMode(world);
 			var inbox = world.GetGlobalComponent<Inbox>();
 			var economy = world.GetGlobalComponent<Economy>();
 			string id = "gift-" + System.Guid.NewGuid().ToString("N");

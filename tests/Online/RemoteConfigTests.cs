@@ -17,7 +17,6 @@ namespace Tests.Online
 		{
 			SaveTests.LoadedSave();
 			var world = TestApp.Start().World;
-			MainScene.AddNarrativeMode(world);
 			var economy = world.GetGlobalComponent<Economy>();
 			var command = new ShowSavedPointcuts();
 			long gold = economy.GetBalance(CurrencyType.Gold);
