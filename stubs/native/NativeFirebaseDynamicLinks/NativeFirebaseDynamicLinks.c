@@ -1,5 +1,6 @@
 /* Stand-in for the Firebase Dynamic Links SDK binding (NativeFirebaseDynamicLinks): builds the long link from its
-   parameters; short links need the Dynamic Links server, so they end in the failure the C# side handles (no link). */
+   parameters; short links need the Dynamic Links server, so they end in the failure the C# side handles (no link);
+   a link the host opens the app with is handed on as a pending link. */
 #include <stdint.h>
 #include <stdio.h>
 #include <stdlib.h>
@@ -85,8 +86,41 @@ EXPORT DynamicLinks *FirebaseDynamicLinks_Construct(void *nativeFirebaseApp) {
 EXPORT void FirebaseDynamicLinks_Destruct(DynamicLinks *self) { free(self); }
 EXPORT DynamicLinks *FirebaseDynamicLinks_GetNativeInstance(DynamicLinks *self) { return self; }
 
-/* Pending links arrive only from the service; none ever does here. */
-EXPORT PendingDynamicLink *FirebaseDynamicLinksManager_GetPendingDynamicLink(void) { return NULL; }
+/* Pending links: the host opens the app through a dynamic link (NativeHost_OpenDynamicLink); as the service would, the
+   stand-in resolves it to its deep link (the "link" parameter of a long link, else the URL itself) and keeps it pending. */
+#define MAX_PENDING 8
+static PendingDynamicLink *pending[MAX_PENDING];
+static int pendingCount;
+
+static int hex_value(char c) { return c >= '0' && c <= '9' ? c - '0' : c >= 'a' && c <= 'f' ? c - 'a' + 10 : c >= 'A' && c <= 'F' ? c - 'A' + 10 : -1; }
+
+static char *deep_link(const char *url) {
+	const char *q = strchr(url, '?'), *p = q;
+	while (p && (p = strstr(p + 1, "link=")) && p[-1] != '?' && p[-1] != '&');
+	if (!p) return strdup(url);
+	p += 5;
+	char *out = (char *)malloc(strlen(p) + 1), *o = out;
+	for (; *p && *p != '&'; p++) {
+		if (*p == '%' && hex_value(p[1]) >= 0 && hex_value(p[2]) >= 0) { *o++ = (char)(hex_value(p[1]) * 16 + hex_value(p[2])); p += 2; }
+		else *o++ = *p == '+' ? ' ' : *p;
+	}
+	*o = 0;
+	return out;
+}
+
+EXPORT void NativeHost_OpenDynamicLink(const char *url) {
+	if (!url || pendingCount == MAX_PENDING) return;
+	PendingDynamicLink *link = (PendingDynamicLink *)calloc(1, sizeof(PendingDynamicLink));
+	link->link = deep_link(url);
+	pending[pendingCount++] = link;
+}
+
+EXPORT PendingDynamicLink *FirebaseDynamicLinksManager_GetPendingDynamicLink(void) {
+	if (!pendingCount) return NULL;
+	PendingDynamicLink *link = pending[0];
+	memmove(pending, pending + 1, sizeof(pending[0]) * (size_t)--pendingCount);
+	return link;
+}
 EXPORT void FirebaseDynamicLinksManager_DeletePendingDynamicLink(PendingDynamicLink *link) {
 	if (!link) return;
 	free(link->link);
