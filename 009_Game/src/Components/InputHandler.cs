@@ -35,10 +35,10 @@ namespace Game.Components
         public override void OnPostStart()
         {
             inputHook = new InputHook(new InputHook.OnInputEvent(this.ProcessInput), 40u, this.World);
-            // This subscribes whatever OnInputAvailable holds at this moment; handlers added to
-            // this component's event later are not forwarded.
-            inputBlocker.OnInputAvailable += OnInputAvailable;
+            inputBlocker.OnInputAvailable += RaiseInputAvailable;
         }
+
+        private void RaiseInputAvailable() => OnInputAvailable?.Invoke();
 
         public override void OnStop()
         {
@@ -51,7 +51,7 @@ namespace Game.Components
             }
             
             inputBlocker.Stop();
-            inputBlocker.OnInputAvailable -= OnInputAvailable;
+            inputBlocker.OnInputAvailable -= RaiseInputAvailable;
         }
 
         public InputBlockScope BlockInput([CallerFilePath] string blockerID = null)

@@ -100,6 +100,7 @@ namespace Game.Scripts
             TileSpawner = World.GetGlobalComponent<TileSpawner>();
             gameSettings = World.GetGlobalComponent<GameSettings>();
             var levelManager = World.GetGlobalComponent<LevelManager>();
+            ((ICanUpdateCurrentLevel)levelManager).UpdateCurrentLevel();
             Data = levelManager.CurrentLevel.Data;
             stagedLevel = World.GetGlobalComponent<StagedLevel>();
             World.GetGlobalComponent<OneLinerTracking>()?.OnLevelStart();

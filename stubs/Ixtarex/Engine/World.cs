@@ -82,7 +82,7 @@ namespace Ixtarex.Engine
 			Started = true;
 			Root.FinishCreate();
 			WorldComponents = Root.AddGameObject(null, "WorldComponents");
-			LevelComponents = Root.AddGameObject(null, "LevelComponents");
+			LevelComponents = Root.AddGameObject(null, kLevelRootName);
 			if (isMainWorld)
 			{
 				WorldComponents.AddComponent<PhysicsBox2D>();
@@ -314,6 +314,9 @@ namespace Ixtarex.Engine
 		#endregion
 
 		#region Levels
+		// The game's code looks the level root up by this name (StagedLevel).
+		private const string kLevelRootName = "Level Components";
+
 		public void LoadLevel(LevelArguments arguments)
 		{
 			LoadLevelFromFile(arguments?.Path);
@@ -328,15 +331,25 @@ namespace Ixtarex.Engine
 			levelCancellation = new CancellationTokenSource();
 			oldCancellation.Cancel();
 			LevelComponents?.Destroy();
+			CurrentLevelPath = path;
 			GameObject level = null;
 			if (!string.IsNullOrEmpty(path))
 			{
-				level = CreateObjectFromFile(path, "LevelComponents");
+				level = GameObject.CreateFromFile(this, path, Root, kLevelRootName, options: CreateOptions.SuspendCreate);
 				if (level == null)
 					Ixtarex.Log.AddEntry(Ixtarex.Logs.LogLevel.Error, $"Scene \"{path}\" could not be loaded.", "Engine");
 			}
-			LevelComponents = level ?? Root.AddGameObject(null, "LevelComponents");
-			CurrentLevelPath = path;
+			LevelComponents = level ?? Root.AddGameObject(null, kLevelRootName);
+			try
+			{
+				level?.FinishCreate();
+			}
+			catch (Exception e) when (!(e is OutOfMemoryException))
+			{
+				Ixtarex.Log.AddEntry(Ixtarex.Logs.LogLevel.Error, $"Scene \"{path}\" failed while starting: {e.Message}", "Engine");
+				level.Destroy();
+				LevelComponents = Root.AddGameObject(null, kLevelRootName);
+			}
 			PlayMode = previousMode;
 			LoadedScene?.Invoke(this, new LoadingEventArgs(path));
 			return Task.CompletedTask;

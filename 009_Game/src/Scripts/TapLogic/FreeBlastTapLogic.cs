@@ -409,7 +409,7 @@ namespace Game.Scripts.TapLogic
                         OnPointerMove(worldPositionDown);
                         return true;
                     }
-                    else if (gameLogic.BoardRearrangeBooster.Active)
+                    else if (gameLogic.BoardRearrangeBooster.IsActive)
                     {
                         gameLogic.BoardRearrangeBooster.MoveTo(worldPositionDown);
                     }
@@ -551,7 +551,7 @@ namespace Game.Scripts.TapLogic
                     ClearSelection();
                 }
             }
-            else if (gameLogic.BoardRearrangeBooster.Active)
+            else if (gameLogic.BoardRearrangeBooster.IsActive)
             {
                 gameLogic.BoardRearrangeBooster.MoveTo(position);
             }
@@ -704,7 +704,7 @@ namespace Game.Scripts.TapLogic
                 {
                     ExplosiveBoosterEnding();
                 }
-                else if (gameLogic.BoardRearrangeBooster.Active)
+                else if (gameLogic.BoardRearrangeBooster.IsActive)
                 {
                     gameLogic.BoardRearrangeBooster.Use();
                 }
