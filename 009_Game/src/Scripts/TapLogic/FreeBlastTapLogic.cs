@@ -630,7 +630,7 @@ namespace Game.Scripts.TapLogic
                             // A plain tapped cluster with fewer than two non-sensitive tiles is
                             // not collected and uses no move; powerups and other providers skip
                             // this check.
-                            if (!(CurrentSelectionCluster.ProviderType == ClusterProviderType.Tapped && (!CurrentSelectionCluster.FirstTile.IsPowerup && CurrentSelectionCluster.TilesInCluster.Count(tileInSelection => !tileInSelection.IsSensitive) < 2)))
+                            if (!(CurrentSelectionCluster.ProviderType == ClusterProviderType.User && (!CurrentSelectionCluster.FirstTile.IsPowerup && CurrentSelectionCluster.TilesInCluster.Count(tileInSelection => !tileInSelection.IsSensitive) < 2)))
                             {
                                 bool isValidCluster = true;
 

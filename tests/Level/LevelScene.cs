@@ -1,0 +1,160 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Runtime.InteropServices;
+using Game.BoardEffects;
+using Game.Boosters;
+using Game.Scripts.Powerups;
+using Game.Components;
+using Game.DataTables;
+using Game.Levels;
+using Game.Scripts;
+using Game.Scripts.Conditions;
+using Game.Scripts.Events;
+using Game.Scripts.Shuffling;
+using Game.Scripts.Shuffling.ShuffleMethods;
+using Game.Scripts.Spawning;
+using Game.Scripts.Stages;
+using Game.Scripts.TapLogic;
+using Ixtarex.Engine;
+
+namespace Tests.Level
+{
+	// A level as its (absent) scene joins it: the level's components on one object under the world's level root, its goal
+	// and fail conditions, a stage, the camera rig and the tiles as Box2D bodies; the tables come from the design workbooks.
+	public class LevelScene
+	{
+		const int kTouchBegan = 1, kTouchEnded = 3;
+
+		[DllImport("nativeengine", CallingConvention = CallingConvention.Cdecl)]
+		static extern void NativeHost_Touch(int type, ulong id, float x, float y);
+
+		static ulong touchId = 1000;
+
+		public World World;
+		public global::Game.Scripts.Level Level;
+		public GameLogic Logic;
+		public TileCollectionCondition Goal;
+		public CameraComponent Camera;
+		public List<Tile> Tiles = new List<Tile>();
+
+		public EventManager Events => World.GetGlobalComponent<EventManager>();
+		public InputHandler Input => World.GetGlobalComponent<InputHandler>();
+
+		// Loads the next main level of the workbook (its scene is absent) and joins the level to the emptied level root.
+		public static LevelScene Load(int moves, string goalTag, int goalAmount, params (string Tag, float X, float Y)[] tiles) =>
+			Load(moves, goalTag, goalAmount, null, tiles);
+
+		public static LevelScene Load(int moves, string goalTag, int goalAmount, Action<GameObject> joinTile, params (string Tag, float X, float Y)[] tiles)
+		{
+			var world = TestApp.Start().World;
+			world.GetGlobalComponent<PlayerSaveStorage>();
+			world.GetGlobalComponent<LevelDataTable>().Reload();
+			var load = world.GetGlobalComponent<LevelManager>().LoadNextLevel(LevelType.Main);
+			TestApp.Tick();
+			Assert.True(load.IsCompletedSuccessfully);
+
+			var scene = new LevelScene { World = world };
+			var root = world.LevelComponents;
+			var rig = root.AddGameObject(name: "CameraRig", position: new Vector3(0, 0, -20));
+			rig.AddComponent<StagedCamera>();
+			scene.Camera = rig.AddGameObject(name: "Camera").AddComponent<CameraComponent>();
+			scene.Camera.IsOrthogonal = true;
+			scene.Camera.Magnification = 10;
+			world.MainCamera = scene.Camera;
+			root.AddGameObject(name: "TopScene");
+
+			var victory = root.AddGameObject(name: "Victory", options: CreateOptions.SuspendCreate);
+			var victoryHandler = victory.AddComponent<ConditionHandler>();
+			scene.Goal = victory.AddComponent<TileCollectionCondition>();
+			scene.Goal.TileTypeToCollect = goalTag;
+			scene.Goal.TargetAmount = goalAmount;
+			var fail = root.AddGameObject(name: "Fail", options: CreateOptions.SuspendCreate);
+			var failHandler = fail.AddComponent<ConditionHandler>();
+
+			var floor = root.AddGameObject(name: "Floor", position: new Vector3(0, -1, 0));
+			floor.AddComponent<RigidBody2D>().BodyType = RigidBodyType2D.Static;
+			floor.AddComponent<BoxCollider2D>().Size = new Vector2(60, 1);
+			var safeArea = root.AddGameObject(name: "SafeTileArea");
+			safeArea.AddGameObject(name: "Min", position: new Vector3(-30, -30, 0));
+			safeArea.AddGameObject(name: "Max", position: new Vector3(30, 30, 0));
+			var radialFade = root.AddGameObject(name: "BackgroundRadialFade");
+			radialFade.AddComponent<MaterialComponent>().Material = new Material();
+
+			var levelObject = root.AddGameObject(name: "Level", options: CreateOptions.SuspendCreate);
+			// The board effects and the level's boosters and helpers come with each level's scene.
+			foreach (var type in new[] { typeof(BoardEffectManager), typeof(BoardFader), typeof(TileHighlightManager), typeof(TapHint), typeof(PowerupCombinator),
+				typeof(SkillChargeBooster), typeof(BoardRearrangeBooster), typeof(RowClearerBooster), typeof(ColumnClearerBooster), typeof(CollectibleSpawnHandler),
+				typeof(LevelEdgeMeshGenerator), Type.GetType("Game.Scripts.Stages.StageClearer, Game") })
+				levelObject.AddComponent(type);
+			var fader = levelObject.AddComponent(Type.GetType("Game.BoardEffects.RadialFader, Game"));
+			fader.GetType().GetProperty("BackgroundRadialFade").SetValue(fader, radialFade);
+			var movement = levelObject.AddComponent<TileMovementEffect>();
+			movement.EffectCurve.Add(0, 0);
+			movement.EffectCurve.Add(0.5f, 1);
+			scene.Level = levelObject.AddComponent<global::Game.Scripts.Level>();
+			scene.Level.Moves = moves;
+			scene.Level.SafeTileArea = safeArea;
+			scene.Logic = levelObject.AddComponent<GameLogic>();
+			scene.Logic.VictoryCondition = victoryHandler;
+			scene.Logic.FailCondition = failHandler;
+			// The character carousel stays off: its characters are shown by the intro's art.
+			var selector = levelObject.AddComponent<global::Game.Characters.CharacterSelector>();
+			selector.Enabled = false;
+			selector.Camera = scene.Camera;
+			selector.CameraTarget = selector.CameraLevelEndTarget = root.AddGameObject(name: "CameraLevelEndTarget");
+			scene.Logic.CharacterSelector = selector;
+			levelObject.AddComponent<Clusterizer>();
+			levelObject.AddComponent<FreeBlastTapLogic>();
+			levelObject.AddComponent<TileSpawner>();
+			levelObject.AddComponent<RandomValidShuffle>();
+			levelObject.AddComponent<MarchingShuffleAnimator>();
+			levelObject.AddComponent<FailSafe>();
+			levelObject.AddComponent<Rewarding>();
+			levelObject.AddComponent<StagedLevel>();
+			levelObject.AddGameObject(name: "Stage1").AddComponent<Stage>();
+
+			foreach (var (tag, x, y) in tiles)
+			{
+				var tile = root.AddGameObject(name: tag, position: new Vector3(x, y, 0), options: CreateOptions.SuspendCreate);
+				tile.AddComponent<RigidBody2D>().BodyType = RigidBodyType2D.Dynamic;
+				tile.AddComponent<CircleCollider2D>().Radius = 0.5f;
+				tile.AddComponent<Tag>().TagName = tag;
+				scene.Tiles.Add(tile.AddComponent<Tile>());
+				joinTile?.Invoke(tile);
+			}
+
+			victory.FinishCreate();
+			fail.FinishCreate();
+			levelObject.FinishCreate();
+			foreach (var tile in scene.Tiles)
+				tile.GameObject.FinishCreate();
+			TestApp.Tick(2);
+			return scene;
+		}
+
+		// What the level intro does when its requirements are hidden: the stages are shown and the first one set.
+		public void Start(int frames = 600)
+		{
+			Events.UI_OnLevelRequirementsHidden?.Invoke();
+			for (int i = 0; i < frames && !(Logic.IsLevelStarted && !Input.InputBlocked); i++)
+				TestApp.Tick();
+		}
+
+		// A finger on the board at a world position, through the host's touch screen.
+		public void Tap(Vector3 position, int holdFrames = 2)
+		{
+			var cam = Camera.GameObject.WorldPosition;
+			float width = Math.Max(1, PlatformInfo.ScreenPixelWidth), height = Math.Max(1, PlatformInfo.ScreenPixelHeight);
+			float x = (0.5f + (position.X - cam.X) / (2 * Camera.AspectRatio * Camera.Magnification)) * width;
+			float y = (0.5f - (position.Y - cam.Y) / (2 * Camera.Magnification)) * height;
+			var id = ++touchId;
+			NativeHost_Touch(kTouchBegan, id, x, y);
+			TestApp.Tick(holdFrames);
+			NativeHost_Touch(kTouchEnded, id, x, y);
+			TestApp.Tick();
+		}
+
+		public void Settle(int frames = 240) => TestApp.Tick(frames);
+	}
+}
