@@ -31,6 +31,8 @@ namespace Tests.Level
 
 		static ulong touchId = 1000;
 
+
+
 		public World World;
 		public global::Game.Scripts.Level Level;
 		public GameLogic Logic;
@@ -48,11 +50,17 @@ namespace Tests.Level
 		public static LevelScene Load(int moves, string goalTag, int goalAmount, Action<GameObject> joinTile, params (string Tag, float X, float Y)[] tiles)
 		{
 			var world = TestApp.Start().World;
+			// The level is started from the running game: the UI is up first, as at launch.
+			for (int i = 0; i < 60 && UserInterface.Root.Instance?.Stage == null; i++)
+				TestApp.Tick();
+			// The test's thread is the game's thread: the game's awaits resume on its frames.
+			System.Threading.SynchronizationContext.SetSynchronizationContext(world.Context);
 			world.GetGlobalComponent<PlayerSaveStorage>();
 			world.GetGlobalComponent<LevelDataTable>().Reload();
 			var load = world.GetGlobalComponent<LevelManager>().LoadNextLevel(LevelType.Main);
-			TestApp.Tick();
-			Assert.True(load.IsCompletedSuccessfully);
+			for (int i = 0; i < 600 && !load.IsCompleted; i++)
+				TestApp.Tick();
+			Assert.True(load.IsCompletedSuccessfully, load.Exception?.ToString());
 
 			var scene = new LevelScene { World = world };
 			var root = world.LevelComponents;

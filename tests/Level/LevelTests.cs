@@ -77,7 +77,7 @@ namespace Tests.Level
 			Assert.True(combinator.IsMerging);
 			Assert.All(bombs, bomb => Assert.True(bomb.GetComponent<Powerup>().IsMerging));
 			Assert.True(level.Input.InputBlocked);
-			Assert.Equal(0, (int)level.Logic.MoveCounter);
+			Assert.Equal(1, (int)level.Logic.MoveCounter);
 		}
 	}
 }

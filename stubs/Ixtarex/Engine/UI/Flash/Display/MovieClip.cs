@@ -12,6 +12,7 @@ namespace Ixtarex.Engine.UI.Flash.Display
 		private readonly List<string> frameLabels = new List<string> { null };
 		private readonly Dictionary<int, FrameScript> frameScripts = new Dictionary<int, FrameScript>();
 		private TimeSpan frameTime;
+		private bool frameEntered;
 
 		public MovieClip()
 		{
@@ -77,12 +78,19 @@ namespace Ixtarex.Engine.UI.Flash.Display
 			while (frameLabels.Count <= frame) frameLabels.Add(null);
 			frame = System.Math.Max(0, frame);
 			frameTime = TimeSpan.Zero;
+			frameEntered = true;
 			CurrentFrame = frame;
 			if (frameScripts.TryGetValue(frame, out var script)) script(this);
 		}
 
 		public override void Advance(ref TimeSpan dt)
 		{
+			// As in Flash, the first frame's script runs when the clip first enters it.
+			if (!frameEntered)
+			{
+				frameEntered = true;
+				if (frameScripts.TryGetValue(CurrentFrame, out var first)) first(this);
+			}
 			if (!IsPlaying || TotalFrames <= 1) return;
 			frameTime += dt;
 			var step = TimeSpan.FromSeconds(1.0 / FrameRate);
