@@ -22,7 +22,7 @@ namespace Tests.Level
 {
 	// A level as its (absent) scene joins it: the level's components on one object under the world's level root, its goal
 	// and fail conditions, a stage, the camera rig and the tiles as Box2D bodies; the tables come from the design workbooks.
-	public class LevelScene
+	public class LevelScene : IDisposable
 	{
 		const int kTouchBegan = 1, kTouchEnded = 3;
 
@@ -164,5 +164,13 @@ namespace Tests.Level
 		}
 
 		public void Settle(int frames = 240) => TestApp.Tick(frames);
+
+		// Back to the map, as leaving the level does.
+		public void Dispose()
+		{
+			var load = World.GetGlobalComponent<LevelManager>().LoadMainMenu();
+			for (int i = 0; i < 600 && !load.IsCompleted; i++)
+				TestApp.Tick();
+		}
 	}
 }

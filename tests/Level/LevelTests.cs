@@ -13,7 +13,7 @@ namespace Tests.Level
 		[Fact]
 		public void ATapOnAClusterIsAMoveThatCollectsItAndASingleTileIsNone()
 		{
-			var level = LevelScene.Load(5, "BallRed", 3, ("BallRed", 0, 0), ("BallRed", 1, 0), ("BallRed", 2, 0), ("BallBlue", 6, 0));
+			using var level = LevelScene.Load(5, "BallRed", 3, ("BallRed", 0, 0), ("BallRed", 1, 0), ("BallRed", 2, 0), ("BallBlue", 6, 0));
 			level.Start();
 			Assert.True(level.Logic.IsLevelStarted);
 			var collected = new List<Cluster>();
@@ -49,7 +49,7 @@ namespace Tests.Level
 		[Fact]
 		public void LongChainsEarnPowerupsAndTwoAdjacentPowerupsMergeOnATap()
 		{
-			var level = LevelScene.Load(5, "BallRed", 3, JoinBomb,
+			using var level = LevelScene.Load(5, "BallRed", 3, JoinBomb,
 				("BallRed", 0, 0), ("BallRed", 1, 0), ("BallRed", 2, 0), ("BallRed", 3, 0), ("BallRed", 4, 0), ("BallRed", 5, 0), ("BallRed", 6, 0),
 				("PowerupBomb", 9, 0), ("PowerupBomb", 10, 0));
 			level.Start();
