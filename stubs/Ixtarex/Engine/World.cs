@@ -83,7 +83,7 @@ namespace Ixtarex.Engine
 			Started = true;
 			Root.FinishCreate();
 			WorldComponents = Root.AddGameObject(null, "WorldComponents");
-			LevelComponents = Root.AddGameObject(null, "LevelComponents");
+			LevelComponents = Root.AddGameObject(null, kLevelRootName);
 			if (isMainWorld)
 			{
 				WorldComponents.AddComponent<PhysicsBox2D>();
@@ -233,9 +233,10 @@ namespace Ixtarex.Engine
 				Newtonsoft.Json.JsonConvert.PopulateObject(values.ToString(), component);
 		}
 
-		// A game level's own script ("Scripts/Level") comes only with a loaded level, never made on demand.
+		// A game level's own scripts ("Scripts/Level", and the paint-area logic that GameLogic adds to a level with paint
+		// areas) come only with a loaded level, never made on demand.
 		private static bool IsLevelScript(Type type) =>
-			(Attribute.GetCustomAttribute(type, typeof(ComponentAttribute)) as ComponentAttribute)?.MenuPath == "Scripts/Level";
+			(Attribute.GetCustomAttribute(type, typeof(ComponentAttribute)) as ComponentAttribute)?.MenuPath == "Scripts/Level" || type.FullName == "Game.Scripts.PaintAreaLogic";
 
 		public T GetApplicationSystem<T>() where T : ISystem => GameApplication.Instance != null ? GameApplication.Instance.GetSystem<T>() : default(T);
 
@@ -330,6 +331,9 @@ namespace Ixtarex.Engine
 		#endregion
 
 		#region Levels
+		// The game's code looks the level root up by this name (StagedLevel).
+		private const string kLevelRootName = "Level Components";
+
 		public void LoadLevel(LevelArguments arguments)
 		{
 			LoadLevelFromFile(arguments?.Path);
@@ -344,15 +348,25 @@ namespace Ixtarex.Engine
 			levelCancellation = new CancellationTokenSource();
 			oldCancellation.Cancel();
 			LevelComponents?.Destroy();
+			CurrentLevelPath = path;
 			GameObject level = null;
 			if (!string.IsNullOrEmpty(path))
 			{
-				level = CreateObjectFromFile(path, "LevelComponents");
+				level = GameObject.CreateFromFile(this, path, Root, kLevelRootName, options: CreateOptions.SuspendCreate);
 				if (level == null)
 					Ixtarex.Log.AddEntry(Ixtarex.Logs.LogLevel.Error, $"Scene \"{path}\" could not be loaded.", "Engine");
 			}
-			LevelComponents = level ?? Root.AddGameObject(null, "LevelComponents");
-			CurrentLevelPath = path;
+			LevelComponents = level ?? Root.AddGameObject(null, kLevelRootName);
+			try
+			{
+				level?.FinishCreate();
+			}
+			catch (Exception e) when (!(e is OutOfMemoryException))
+			{
+				Ixtarex.Log.AddEntry(Ixtarex.Logs.LogLevel.Error, $"Scene \"{path}\" failed while starting: {e.Message}", "Engine");
+				level.Destroy();
+				LevelComponents = Root.AddGameObject(null, kLevelRootName);
+			}
 			PlayMode = previousMode;
 			LoadedScene?.Invoke(this, new LoadingEventArgs(path));
 			return Task.CompletedTask;
