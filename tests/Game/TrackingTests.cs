@@ -4,7 +4,6 @@ using Game.Components;
 using Game.Online;
 using Game.Scripts.Events;
 using Game.Tracking;
-using Game.Tutorials;
 using Ixtarex.Engine;
 using Tests.Save;
 using Xunit;
@@ -40,7 +39,9 @@ namespace Tests.Game
 			var events = TestApp.Start().World.GetGlobalComponent<EventManager>();
 			GameRestartEventArgs restart = null;
 			System.Action<GameRestartEventArgs> onRestart = args => restart = args;
-			events.OnGameRestart += onRestart;
+			// Only the request is checked: the UI's restart of the one application would disturb the other tests.
+			var handlers = events.OnGameRestart;
+			events.OnGameRestart = onRestart;
 			try
 			{
 				// The debug surface runs its members from the frame, as the UI does.
@@ -54,13 +55,9 @@ namespace Tests.Game
 			}
 			finally
 			{
-				events.OnGameRestart -= onRestart;
+				events.OnGameRestart = handlers;
 				if (!storage.IsLoaded)
 					storage.OnSaveLoaded.Invoke();
-				// The restart's main-menu scene brings a new tutorial manager (a scene component, not a global one); the
-				// world stand-in keeps the one it made on demand, so it goes here.
-				var manager = TestApp.Start().World.GetGlobalComponent<TutorialManager>();
-				manager.GameObject.RemoveComponent(manager);
 			}
 		}
 	}

@@ -83,7 +83,10 @@ namespace Tests.Save
 			var world = TestApp.Start().World;
 			GameRestartEventArgs restart = null;
 			System.Action<GameRestartEventArgs> onRestart = args => restart = args;
-			world.GetGlobalComponent<EventManager>().OnGameRestart += onRestart;
+			var events = world.GetGlobalComponent<EventManager>();
+			// Only the request is checked: the UI's restart of the one application would disturb the other tests.
+			var handlers = events.OnGameRestart;
+			events.OnGameRestart = onRestart;
 			try
 			{
 				var remote = new JObject { ["PlayerSave"] = new JObject {
@@ -98,7 +101,7 @@ namespace Tests.Save
 			}
 			finally
 			{
-				world.GetGlobalComponent<EventManager>().OnGameRestart -= onRestart;
+				events.OnGameRestart = handlers;
 				if (!storage.IsLoaded)
 					storage.OnSaveLoaded.Invoke();
 			}

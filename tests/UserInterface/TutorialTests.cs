@@ -17,6 +17,10 @@ namespace Tests.UI
 			world.GetGlobalComponent<PlayerSaveStorage>();
 			world.GetGlobalComponent<LevelDataTable>().Reload();
 			TestApp.Tick(2);
+			// The main-menu scene brings its tutorial manager (a scene component, not a global one), started on the loaded
+			// profile; the world stand-in keeps the one it made on demand, whose data an earlier profile reset cleared.
+			var old = Root.Instance.TutorialManager;
+			old.GameObject.RemoveComponent(old);
 			var manager = Root.Instance.TutorialManager;
 			Assert.Equal(TutorialABTestVersion.A, manager.SaveData.ABVersion);
 
