@@ -4,10 +4,13 @@ using System.Threading.Tasks;
 using Game.Components;
 using Game.DataTables;
 using Game.Rewards;
+using Game.Characters;
 using Game.Inventories;
 using Game.Narrative;
 using Game.Scripts.Events;
+using Game.Scripts.Quests;
 using Game.Store;
+using Game.Tutorials;
 using Ixtarex.CaptainPlanet;
 using Ixtarex.Engine;
 using Newtonsoft.Json.Linq;
@@ -26,6 +29,9 @@ namespace Tests.Meta
 		{
 			var world = World;
 			world.GetGlobalComponent<PlayerSaveStorage>();
+			// the start button reloads the level table before the map (Splash.StartGame)
+			if (world.GetGlobalComponent<LevelDataTable>().Levels == null)
+				world.GetGlobalComponent<LevelDataTable>().Reload();
 			if (!world.Root.AllComponents.OfType<NarrativeMode>().Any())
 			{
 				var narrative = world.LevelComponents.AddGameObject(null, "NarrativeMode", options: CreateOptions.SuspendCreate);
@@ -50,7 +56,6 @@ namespace Tests.Meta
 			var lives = Global<LifeManager>();
 			var economy = Global<Economy>();
 			Global<global::Game.Levels.LevelManager>();
-			Global<LevelDataTable>().Reload();
 			economy.TryGetData(CurrencyType.Life, out var life);
 			SetBalance(CurrencyType.Life, life.AbsoluteMaxLimit);
 
@@ -66,7 +71,7 @@ namespace Tests.Meta
 			Assert.InRange(lives.GetRemainingTimeUntilLifeGeneration(CurrencyType.Life).TotalSeconds, life.GenerationTime - 20, life.GenerationTime - 5);
 
 			lives.LoseLife(CurrencyType.Life);
-			Assert.True(Global<RewardFacade>().Add(new LifeManager.InfiniteLivesItemTimeData { Id = "InfiniteLives", Minutes = 30, Type = CurrencyType.Life }, 1));
+			Assert.True(lives.Add(new LifeManager.InfiniteLivesItemTimeData { Id = "InfiniteLives", Minutes = 30, Type = CurrencyType.Life }));
 			Assert.True(lives.CanPlay(CurrencyType.Life));
 			lives.LoseLife(CurrencyType.Life);
 			Assert.Equal(0, lives.NumberOfLives(CurrencyType.Life));
@@ -120,6 +125,55 @@ namespace Tests.Meta
 			Assert.False(economy.Spend(CurrencyType.ActionPoint, 3));
 			Assert.True(economy.Spend(CurrencyType.ActionPoint, 2));
 			Assert.Equal(0, economy.GetBalance(CurrencyType.ActionPoint));
+		}
+
+		static void GainCharacter(string id)
+		{
+			var character = Global<CharacterDataTable>().Characters[id];
+			if (!character.IsUnlockedIn(Global<Inventory>()))
+				Global<Inventory>().AddItem(character, 1);
+		}
+
+		[Fact]
+		public void QuestChainStartsCountsItsEventAndClaimStartsTheNextQuest()
+		{
+			var quests = Global<QuestManager>();
+			var economy = Global<Economy>();
+			Global<TutorialManager>().SetTutorialFinished("QuestsTutorial");
+			// quests come after the first levels (Config QuestUnlockLevel)
+			Global<global::Game.Levels.LevelManager>().MainLevelLine.LevelsCompleted = 3;
+			GainCharacter("C_Mickey");
+			quests.SaveData.FinishedQuests.Remove("C_Mickey");
+			if (quests.OngoingQuests.TryGetValue("C_Mickey", out var old))
+				quests.FinishQuest(old);
+			quests.SaveData.FinishedQuests.Remove("C_Mickey");
+
+			quests.TryToStartQuests();
+			var quest = quests.OngoingQuests["C_Mickey"];
+			Assert.Equal("Q_Mickey_Win1", quest.QuestId);
+			Assert.False(quest.Fulfilled);
+			Assert.Null(quests.TryToStartQuests("C_Mickey"));
+
+			// A win with the character counts only inside a level (the quest checks the character loaded there); the
+			// progress it saves is checked again when the manager starts with the save.
+			((WinLevelsUsingCharacterQuest)quest).WinAmount = 1;
+			TestApp.Tick();
+			Assert.True(Global<PlayerSaveStorage>().SerializeAll());
+			quests.GameObject.RemoveComponent(quests);
+			quests = Global<QuestManager>();
+			quest = quests.OngoingQuests["C_Mickey"];
+			Assert.True(quest.Fulfilled);
+
+			// the task list's claim
+			var gold = economy.GetBalance(CurrencyType.Gold);
+			Global<RewardFacade>().Add(quest.QuestData.Reward, quest.QuestData.RewardAmount);
+			quests.FinishQuest(quest);
+			var next = quests.TryToStartQuests("C_Mickey");
+			Assert.Equal(gold + 50, economy.GetBalance(CurrencyType.Gold));
+			Assert.Equal("Q_Mickey_Skill1", next.QuestId);
+			Assert.Equal(1, quests.FinishedQuests["C_Mickey"]);
+			// a claimed quest is no longer ongoing: it cannot be claimed in its character's place again
+			Assert.NotSame(quest, quests.OngoingQuests["C_Mickey"]);
 		}
 	}
 }

@@ -76,9 +76,9 @@ namespace Game.Utils.JsonConverters
         {
             IInventoryItem item = null;
 
-            // An integer token is also accepted and goes through the same string parser as a
-            // string token.
-            if(reader.TokenType == JsonToken.String || reader.TokenType == JsonToken.Integer)
+            // An integer token, or a property name (an item as a dictionary key), is also accepted
+            // and goes through the same string parser as a string token.
+            if(reader.TokenType == JsonToken.String || reader.TokenType == JsonToken.Integer || reader.TokenType == JsonToken.PropertyName)
             {
                 item = InventoryItemParser.FromStr(reader.Value?.ToString());
             }
