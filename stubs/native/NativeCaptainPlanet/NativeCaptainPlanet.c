@@ -267,14 +267,20 @@ static void enqueue(IAPManager *m, const char *entryId) {
 	m->queue = realloc(m->queue, sizeof(char *) * (size_t)(m->count + 1));
 	m->queue[m->count++] = dup_str(entryId);
 }
+/* Only a test's own call sets the next purchase paid: it then finishes with this transaction id and no error. */
+static char *paidTransactionId;
+EXPORT void StandIn_SetNextPurchasePaid(const char *transactionId) { free(paidTransactionId); paidTransactionId = dup_str(transactionId); }
 EXPORT void IAPManager_OnUpdate_private(P self, double dt) {
 	IAPManager *m = self;
 	while (m->count) {
 		char *entryId = m->queue[0];
 		memmove(m->queue, m->queue + 1, sizeof(char *) * (size_t)--m->count);
-		char *message = native_string_create("Purchase not paid: no billing service.");
-		char *error = native_string_create("BILLING_UNAVAILABLE");
-		if (m->finished) m->finished(entryId, "", ERR_NOT_PAID, message, error);
+		char *paid = paidTransactionId;
+		paidTransactionId = NULL;
+		char *message = native_string_create(paid ? "" : "Purchase not paid: no billing service.");
+		char *error = native_string_create(paid ? "" : "BILLING_UNAVAILABLE");
+		if (m->finished) m->finished(entryId, paid ? paid : "", paid ? 0 : ERR_NOT_PAID, message, error);
+		free(paid);
 		native_string_destroy(message);
 		native_string_destroy(error);
 		free(entryId);
