@@ -9,9 +9,9 @@ namespace Game.Tutorials
         A,
         B,
         ALT,
-        kVersionA,
-        kVersionB,
-        kVersionC,
+        kVersionA = A,
+        kVersionB = B,
+        kVersionC = ALT,
         startWithLevel,
         Mickey,
         Merlin
