@@ -2,7 +2,15 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
+using Game.Components;
+using Game.DailyLogin;
+using Game.DataTables;
+using Game.Leaderboard;
+using Game.Levels;
 using Game.Online;
+using Game.SideProgress;
+using Game.SideProgress.BattlePass;
+using Ixtarex.CaptainPlanet;
 using Game.SocialEvents;
 using Game.SocialEvents.ConcreteEvents;
 using Game.SocialEvents.ConcreteEvents.TenLevelChallengeEvent;
@@ -39,6 +47,85 @@ namespace Tests.Events
 			Assert.Equal("TenLevelChallenge", sem.RunningEvents.OfType<TenLevelChallengeEvent>().Single().LevelsFile);
 			var board = (LeaderboardRewarding)sem.RunningEvents.OfType<TriggerPowerUpLeaderboardEvent>().Single().GetRewarding();
 			Assert.Equal("powerup_leaderboard", board.LeaderboardName);
+		}
+
+		[Fact]
+		public void DailyRewardIsGivenOnceADay()
+		{
+			var world = Scene.Start();
+			var economy = world.GetGlobalComponent<Economy>();
+			var dailyLogin = world.GetGlobalComponent<DailyLoginComponent>();
+			var gold = economy.GetBalance(CurrencyType.Gold);
+
+			dailyLogin.HandleDailyRewardMessage(Scene.Json(ENetworkMessageType.CHECK_DAILY_REWARD_ACK, "{\"week\": 0, \"day\": 1, \"week_type\": 0, \"gifts\": {\"Gold\": 30}}"));
+			Assert.Equal(gold + 30, economy.GetBalance(CurrencyType.Gold));
+			Assert.Equal(7, dailyLogin.RewardData.CurrentWeekRewards.Count);
+			Assert.Equal(("Gold", 30), (dailyLogin.RewardData.CurrentWeekRewards[1].ImageName, dailyLogin.RewardData.CurrentWeekRewards[1].Amount));
+			dailyLogin.ClaimReward();
+
+			// Already claimed today: the server's reply has no gifts.
+			dailyLogin.HandleDailyRewardMessage(Scene.Json(ENetworkMessageType.CHECK_DAILY_REWARD_ACK, "{}"));
+			Assert.Null(dailyLogin.RewardData);
+			Assert.Equal(gold + 30, economy.GetBalance(CurrencyType.Gold));
+		}
+
+		[Fact]
+		public void TimeLimitedEventStartsWithItsLevelLineAndBattlePass()
+		{
+			var world = Scene.Start();
+			var levels = world.GetGlobalComponent<LevelManager>();
+			var economy = world.GetGlobalComponent<Economy>();
+			var sideProgress = world.GetGlobalComponent<SideProgressManager>();
+			world.GetGlobalComponent<LevelDataTable>().RefreshLevelData();
+			TestApp.Tick(2);
+
+			Assert.Equal("Spring", sideProgress.ActiveEvent?.Name);
+			Assert.Equal("Spring", sideProgress.SaveData.ConfiguredEventName);
+			Assert.Equal(new[] { "Levels/Spring_001", "Levels/Spring_002", "Levels/Spring_003" }, levels.LevelLines[LevelType.SideProgressEvent].Levels.Select(l => l.Id));
+
+			sideProgress.BattlePass.UnlockTiersUntil(1);
+			var tier = sideProgress.BattlePass.Tiers.ElementAt(1);
+			Assert.Equal(RewardState.Unlocked, tier.FreeReward.State);
+			Assert.Equal(RewardState.Locked, tier.ExtraReward.State);
+			var gold = economy.GetBalance(CurrencyType.Gold);
+			tier.FreeReward.Claim();
+			Assert.Equal(RewardState.Claimed, tier.FreeReward.State);
+			Assert.Equal(gold + 20, economy.GetBalance(CurrencyType.Gold));
+
+			TestApp.Start().GetSystem<IAPManager>().BuyIapItem("battle_pass_spring", 0);
+			TestApp.Tick(2);
+			Assert.False(sideProgress.BattlePass.IsPurchased);
+		}
+
+		[Fact]
+		public void TenLevelChallengeLoadsItsLineAndReturnsToTheMapWithoutLives()
+		{
+			var world = Scene.Start();
+			var levels = world.GetGlobalComponent<LevelManager>();
+			Receive(ServerEvents());
+
+			var line = levels.LevelLines[LevelType.LevelChallenge];
+			Assert.Equal(10, line.Levels.Count);
+			Assert.Equal("Levels/Challenge_001", line.Levels[0].Id);
+
+			Scene.Await(levels.LoadNextLevel(LevelType.LevelChallenge));
+			Assert.Equal(LevelType.LevelChallenge, levels.CurrentLevel.Type);
+			Assert.True(world.GetGlobalComponent<Economy>().GetBalance(CurrencyType.LevelChallengeLife) <= 1);
+			Scene.Await(levels.ReloadLevel());
+			Assert.True(levels.IsInMainMenu);
+		}
+
+		[Fact]
+		public async Task LeaderboardShowsTheServersBoard()
+		{
+			var world = Scene.Start();
+			var leaderboard = world.GetGlobalComponent<LeaderboardComponent>();
+			leaderboard.OnLeaderboardRefreshed(Scene.Json(ENetworkMessageType.GET_TOP_LEADERBOARD_ACK,
+				"{\"id\": \"powerup_leaderboard\", \"my_entry\": {\"id\": \"me\", \"rank\": 2, \"score\": 5}, \"data\": [{\"id\": \"p1\", \"rank\": 1, \"score\": 9}, {\"id\": \"me\", \"rank\": 2, \"score\": 5}]}"));
+			TestApp.Tick(1);
+
+			var board = await leaderboard.GetLeaderboardData("powerup_leaderboard", "desc");
+			Assert.Equal(new[] { 9, 5 }, board.Leaderboard.Select(u => u.Score));
 		}
 
 		[Fact]

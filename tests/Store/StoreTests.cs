@@ -3,6 +3,8 @@ using System.Runtime.InteropServices;
 using System.Threading.Tasks;
 using Game.Ads;
 using Game.Components;
+using Game.Components.PiggyBank;
+using Game.Levels;
 using Game.Inventories;
 using Game.Rewards;
 using Game.DataTables;
@@ -24,10 +26,21 @@ namespace Tests.Store
 		public static World Start()
 		{
 			var world = TestApp.Start().World;
+			// The test's thread is the game's thread: the game's awaits resume on its frames.
+			System.Threading.SynchronizationContext.SetSynchronizationContext(world.Context);
 			world.GetGlobalComponent<PlayerSaveStorage>();
 			foreach (var manager in new[] { typeof(Economy), typeof(Inventory), typeof(LifeManager), typeof(CharacterRewardManager), typeof(AvatarRewardManager), typeof(RewardFacade) })
 				world.GetGlobalComponent(manager);
 			return world;
+		}
+
+		// Runs frames until the task ends, as the host does while the game waits (scene loads wait on the UI's frames).
+		public static void Await(Task task)
+		{
+			for (int i = 0; i < 600 && !task.IsCompleted; i++)
+				TestApp.Tick();
+			Assert.True(task.IsCompleted, "still waiting after 600 frames");
+			task.GetAwaiter().GetResult();
 		}
 
 		// A message as the game's dispatcher makes it for a payload the server sends.
@@ -82,6 +95,44 @@ namespace Tests.Store
 
 			Assert.False(TestApp.Start().GetSystem<IAPManager>().HasPendingTransaction());
 			Assert.Null(Assert.Single(results).result);
+		}
+
+		// The purchase catalogue as the remote config's "iap" section brings it.
+		const string Catalogue = @"{""prices"": [
+			{""entry_id"": ""piggy_bank"", ""item"": ""PiggyBank"", ""quantity"": 1, ""name"": ""Piggy bank"", ""hidden"": false, ""category"": [""shoptype:PiggyBank""],
+			 ""promotion"": {""end_date"": ""2030-01-01T00:00:00Z""}, ""billing_methods"": [{""type"": ""iap"", ""currency"": ""USD"", ""price"": 2.99, ""display_price"": ""$2.99""}]},
+			{""entry_id"": ""gold_pack_small"", ""item"": ""Gold"", ""quantity"": 100, ""name"": ""Gold"", ""hidden"": false, ""category"": [""index:1""],
+			 ""billing_methods"": [{""type"": ""iap"", ""currency"": ""USD"", ""price"": 0.99, ""display_price"": ""$0.99""}]}]}";
+
+		[Fact]
+		public void WinsFillThePiggyBankWhichOnlyItsPurchaseOpens()
+		{
+			var world = Scene.Start();
+			var results = ListenForTransactions(world);
+			var events = world.GetGlobalComponent<EventManager>();
+			var economy = world.GetGlobalComponent<Economy>();
+			var piggy = world.GetGlobalComponent<PiggyBankManager>();
+			TestApp.Start().GetSystem<IAPManager>().PreLoadItems(Catalogue);
+			events.OnAfterHestiaApplied();
+			Assert.True(piggy.IsEventEnabled);
+
+			world.GetGlobalComponent<LevelDataTable>().RefreshLevelData();
+			Scene.Await(world.GetGlobalComponent<LevelManager>().LoadNextLevel(LevelType.Main));
+			events.OnLevelEndRewardAddedToInventory(new QuantifiedReward(new Currency(CurrencyType.Gold), 60));
+			Scene.Await(world.GetGlobalComponent<LevelManager>().LoadMainMenu());
+			Assert.Equal(30, piggy.CurrentProgress);
+			Assert.True(piggy.CanOpenPiggyBank);
+
+			var gold = economy.GetBalance(CurrencyType.Gold);
+			TestApp.Start().GetSystem<IAPManager>().BuyIapItem(piggy.PiggyBankIapItem.EntryId, 0);
+			TestApp.Tick(2);
+			Assert.Null(Assert.Single(results).result);
+			Assert.Equal(gold, economy.GetBalance(CurrencyType.Gold));
+
+			Assert.Equal(30, Assert.Single(piggy.ClaimReward()).Amount);
+			Assert.Equal(gold + 30, economy.GetBalance(CurrencyType.Gold));
+			Assert.False(piggy.IsEventEnabled);
+			Assert.Empty(piggy.ClaimReward());
 		}
 
 		[Fact]

@@ -118,7 +118,7 @@ namespace Game.SideProgress
                 BattlePass.FillBattlePass(tleLevelDataTable.Levels);
                 // Unlocks tiers up to the saved count of completed event levels, so the pass
                 // matches progress after a table refresh or reload.
-                BattlePass.UnlockTiersUntil((int) PlayerSave.SaveData.LevelsCompleted[LevelType.SideProgressEvent]);
+                BattlePass.UnlockTiersUntil((int) PlayerSave.SaveData.LevelsCompleted.GetValueOrDefault(LevelType.SideProgressEvent));
             }
         }
 
