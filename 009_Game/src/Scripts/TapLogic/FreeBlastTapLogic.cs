@@ -409,7 +409,7 @@ namespace Game.Scripts.TapLogic
                         OnPointerMove(worldPositionDown);
                         return true;
                     }
-                    else if (gameLogic.BoardRearrangeBooster.Active)
+                    else if (gameLogic.BoardRearrangeBooster.IsActive)
                     {
                         gameLogic.BoardRearrangeBooster.MoveTo(worldPositionDown);
                     }
@@ -551,7 +551,7 @@ namespace Game.Scripts.TapLogic
                     ClearSelection();
                 }
             }
-            else if (gameLogic.BoardRearrangeBooster.Active)
+            else if (gameLogic.BoardRearrangeBooster.IsActive)
             {
                 gameLogic.BoardRearrangeBooster.MoveTo(position);
             }
@@ -630,7 +630,7 @@ namespace Game.Scripts.TapLogic
                             // A plain tapped cluster with fewer than two non-sensitive tiles is
                             // not collected and uses no move; powerups and other providers skip
                             // this check.
-                            if (!(CurrentSelectionCluster.ProviderType == ClusterProviderType.Tapped && (!CurrentSelectionCluster.FirstTile.IsPowerup && CurrentSelectionCluster.TilesInCluster.Count(tileInSelection => !tileInSelection.IsSensitive) < 2)))
+                            if (!(CurrentSelectionCluster.ProviderType == ClusterProviderType.User && (!CurrentSelectionCluster.FirstTile.IsPowerup && CurrentSelectionCluster.TilesInCluster.Count(tileInSelection => !tileInSelection.IsSensitive) < 2)))
                             {
                                 bool isValidCluster = true;
 
@@ -704,7 +704,7 @@ namespace Game.Scripts.TapLogic
                 {
                     ExplosiveBoosterEnding();
                 }
-                else if (gameLogic.BoardRearrangeBooster.Active)
+                else if (gameLogic.BoardRearrangeBooster.IsActive)
                 {
                     gameLogic.BoardRearrangeBooster.Use();
                 }
