@@ -33,6 +33,7 @@ namespace Tests.Level
 
 
 
+		System.Threading.SynchronizationContext testContext;
 		public World World;
 		public global::Game.Scripts.Level Level;
 		public GameLogic Logic;
@@ -54,6 +55,7 @@ namespace Tests.Level
 			for (int i = 0; i < 60 && UserInterface.Root.Instance?.Stage == null; i++)
 				TestApp.Tick();
 			// The test's thread is the game's thread: the game's awaits resume on its frames.
+			var testContext = System.Threading.SynchronizationContext.Current;
 			System.Threading.SynchronizationContext.SetSynchronizationContext(world.Context);
 			world.GetGlobalComponent<PlayerSaveStorage>();
 			world.GetGlobalComponent<LevelDataTable>().Reload();
@@ -62,14 +64,24 @@ namespace Tests.Level
 				TestApp.Tick();
 			Assert.True(load.IsCompletedSuccessfully, load.Exception?.ToString());
 
-			var scene = new LevelScene { World = world };
+			var scene = new LevelScene { World = world, testContext = testContext };
 			var root = world.LevelComponents;
 			var rig = root.AddGameObject(name: "CameraRig", position: new Vector3(0, 0, -20));
 			rig.AddComponent<StagedCamera>();
-			scene.Camera = rig.AddGameObject(name: "Camera").AddComponent<CameraComponent>();
+			// The level-end slide moves the camera's great-grandparent, the rig.
+			scene.Camera = rig.AddGameObject(name: "CameraMover").AddGameObject(name: "CameraHolder").AddGameObject(name: "Camera").AddComponent<CameraComponent>();
 			scene.Camera.IsOrthogonal = true;
 			scene.Camera.Magnification = 10;
 			world.MainCamera = scene.Camera;
+			// The board edges fade under the camera: two screen strips and their materials.
+			var edges = scene.Camera.GameObject.AddGameObject(name: "BoardEdgeFade", options: CreateOptions.SuspendCreate);
+			var edgeFade = edges.AddComponent<BoardEdgeFade>();
+			edgeFade.UpperMesh = edges.AddGameObject(name: "Upper").AddComponent<ScreenMesh>();
+			edgeFade.LowerMesh = edges.AddGameObject(name: "Lower").AddComponent<ScreenMesh>();
+			edgeFade.UpperMaterial = edgeFade.UpperMesh.GameObject.AddComponent<MaterialComponent>();
+			edgeFade.LowerMaterial = edgeFade.LowerMesh.GameObject.AddComponent<MaterialComponent>();
+			edgeFade.UpperMaterial.Material = new Material();
+			edgeFade.LowerMaterial.Material = new Material();
 			root.AddGameObject(name: "TopScene");
 
 			var victory = root.AddGameObject(name: "Victory", options: CreateOptions.SuspendCreate);
@@ -95,6 +107,11 @@ namespace Tests.Level
 				typeof(SkillChargeBooster), typeof(BoardRearrangeBooster), typeof(RowClearerBooster), typeof(ColumnClearerBooster), typeof(CollectibleSpawnHandler),
 				typeof(LevelEdgeMeshGenerator), Type.GetType("Game.Scripts.Stages.StageClearer, Game") })
 				levelObject.AddComponent(type);
+			var boosters = levelObject.AddComponent<BoosterGenerator>();
+			boosters.PrelevelBoosterParent = root.AddGameObject(name: "PrelevelBoosters");
+			boosters.PreLevelBoosterSlots = Enumerable.Range(1, 3).Select(i => boosters.PrelevelBoosterParent.AddGameObject(name: "Slot" + i)).ToList();
+			boosters.PreLevelBoosterBlocker = root.AddGameObject(name: "PreLevelBoosterBlocker");
+			boosters.EventCharacterNode = root.AddGameObject(name: "EventCharacter");
 			var fader = levelObject.AddComponent(Type.GetType("Game.BoardEffects.RadialFader, Game"));
 			fader.GetType().GetProperty("BackgroundRadialFade").SetValue(fader, radialFade);
 			var movement = levelObject.AddComponent<TileMovementEffect>();
@@ -135,6 +152,7 @@ namespace Tests.Level
 			victory.FinishCreate();
 			fail.FinishCreate();
 			levelObject.FinishCreate();
+			edges.FinishCreate();
 			foreach (var tile in scene.Tiles)
 				tile.GameObject.FinishCreate();
 			TestApp.Tick(2);
@@ -171,6 +189,7 @@ namespace Tests.Level
 			var load = World.GetGlobalComponent<LevelManager>().LoadMainMenu();
 			for (int i = 0; i < 600 && !load.IsCompleted; i++)
 				TestApp.Tick();
+			System.Threading.SynchronizationContext.SetSynchronizationContext(testContext);
 		}
 	}
 }

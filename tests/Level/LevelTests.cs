@@ -4,6 +4,18 @@ using Game.Scripts;
 using Game.Scripts.Powerups;
 using Game.Scripts.TapLogic;
 using Ixtarex.Engine;
+using Game.Components;
+using Game.DataTables;
+using Game.Online;
+using Game.Store;
+using Newtonsoft.Json.Linq;
+using System;
+using System.Threading.Tasks;
+using Game.Levels;
+using Game.Scripts.Events;
+using Ixtarex.CaptainPlanet;
+using Ixtarex.Engine.UI.Flash.Display;
+using UserInterface.Screens;
 using Xunit;
 
 namespace Tests.Level
@@ -32,7 +44,8 @@ namespace Tests.Level
 			var cluster = Assert.Single(collected);
 			Assert.Equal(ClusterProviderType.User, cluster.ProviderType);
 			Assert.Equal(new[] { blue }, level.Level.AllTiles);
-			Assert.False(level.Input.InputBlocked);
+			Assert.Equal(3, level.Goal.Progress);
+			Assert.True(level.Logic.VictoryCondition.Fulfilled);
 		}
 
 		// A bomb as its (absent) template joins it: the explosive and its blast area.
@@ -78,6 +91,113 @@ namespace Tests.Level
 			Assert.All(bombs, bomb => Assert.True(bomb.GetComponent<Powerup>().IsMerging));
 			Assert.True(level.Input.InputBlocked);
 			Assert.Equal(1, (int)level.Logic.MoveCounter);
+		}
+	
+		// An extra-moves offer of the store, as the server's offline store lists it.
+		static StoreItem Offer(string name, int gold) => new StoreItem(new OfflineStoreItem(JObject.Parse(
+			$"{{ item: '{name}', quantity: 1, billing_methods: [ {{ name: 'offline', type: 'offline', price: [ {{ currency: 'Gold', price: {gold} }} ], replaced_price: [] }} ] }}")));
+
+		static void SetBalance(Economy economy, CurrencyType currency, long amount) => economy.Gain(currency, amount - economy.GetBalance(currency));
+
+		static void Tap(UserInterface.Components.UIButton button) => button.DispatchTouchTap(new TouchEventArgs(TouchEventArgs.TouchType.TAP, true, false));
+
+		[Fact]
+		public void RunningOutOfMovesOffersMovesThatGoldBuysAndLeavingLosesALife()
+		{
+			using var level = LevelScene.Load(1, "BallRed", 10, ("BallRed", 0, 0), ("BallRed", 1, 0), ("BallBlue", 4, 0), ("BallBlue", 5, 0));
+			var economy = level.World.GetGlobalComponent<Economy>();
+			level.World.GetGlobalComponent<LifeManager>();
+			SetBalance(economy, CurrencyType.Gold, 100);
+			SetBalance(economy, CurrencyType.Life, 5);
+			var offers = new List<OutOfMovesEventArgs>();
+			level.Events.OnOutOfMoves += offers.Add;
+			long missing = 0;
+			Action<TaskCompletionSource<bool>, long> showIap = (completion, amount) => { missing = amount; completion.SetResult(false); };
+			level.Events.UI_ShowIAP += showIap;
+			level.Start();
+
+			level.Tap(level.Tiles[0].GameObject.WorldPosition);
+			level.Settle(120);
+			Assert.True(level.Logic.FailCondition.Fulfilled);
+			var offer = Assert.Single(offers);
+			Assert.Equal(0, offer.MovePurchaseCounter);
+			Assert.True(level.Input.InputBlocked);
+
+			// Bought with gold: five more moves and the level goes on.
+			Assert.True(Offer("FiveMoves1", 60).Buy(null).Result);
+			offer.OnBuy();
+			offer.OnClose();
+			level.Settle(30);
+			Assert.Equal(40, economy.GetBalance(CurrencyType.Gold));
+			Assert.Equal(1, level.Logic.MoveCounterCondition.MovePurchaseCounter);
+			Assert.Equal(5, level.Logic.MoveCounterCondition.GetRemaining());
+			Assert.False(level.Logic.FailCondition.Fulfilled);
+			Assert.False(level.Input.InputBlocked);
+
+			// Without enough gold the next offer is refused and the shortfall offered in the shop.
+			Assert.False(Offer("FiveMoves2", 90).Buy(null).Result);
+			Assert.Equal(50, missing);
+			Assert.Equal(40, economy.GetBalance(CurrencyType.Gold));
+
+			// Out of moves again, the player leaves: the level is lost and so is a life.
+			level.Logic.MoveCounterCondition.AddMoves(-5);
+			level.Tap(level.Tiles[2].GameObject.WorldPosition);
+			level.Settle(120);
+			Assert.Equal(2, offers.Count);
+			Assert.Equal(1, offers[1].MovePurchaseCounter);
+			long lives = economy.GetBalance(CurrencyType.Life);
+			offers[1].OnLeave();
+			offers[1].OnClose();
+			level.Settle(30);
+			Assert.Equal(lives - 1, economy.GetBalance(CurrencyType.Life));
+			level.Events.UI_ShowIAP -= showIap;
+		}
+
+		[Fact]
+		public void WinningCompletesTheLevelInTheSaveWithItsRewardsAndGivingUpCostsALife()
+		{
+			Economy economy;
+			LevelManager levels;
+			using (var level = LevelScene.Load(1, "BallRed", 2, ("BallRed", 0, 0), ("BallRed", 1, 0), ("BallBlue", 4, 0)))
+			{
+				var world = level.World;
+				economy = world.GetGlobalComponent<Economy>();
+				levels = world.GetGlobalComponent<LevelManager>();
+				var save = world.GetGlobalComponent<PlayerSave>();
+				int completed = levels.LevelsCompleted;
+				var data = levels.CurrentLevel.Data;
+				int poolGold = world.GetGlobalComponent<LevelDataTable>().RewardPools[data].Single(r => r.Id == "Gold").Amount;
+				SetBalance(economy, CurrencyType.Gold, 0);
+				SetBalance(economy, CurrencyType.Life, 5);
+				level.Start();
+				long lives = economy.GetBalance(CurrencyType.Life);
+				level.Tap(level.Tiles[0].GameObject.WorldPosition);
+				for (int i = 0; i < 300 && !level.Logic.VictoryCondition.Fulfilled; i++)
+					TestApp.Tick();
+				Assert.Equal(2, level.Goal.Progress);
+				Assert.True(level.Logic.VictoryCondition.Fulfilled);
+				// The player taps through the celebration.
+				level.Logic.LevelEndSequence.Skip();
+				level.Settle(300);
+				Assert.Equal(completed + 1, levels.LevelsCompleted);
+				Assert.Equal(completed + 1, (int)save.SaveData.LevelsCompleted[LevelType.Main]);
+				Assert.Equal(poolGold, economy.GetBalance(CurrencyType.Gold));
+				Assert.Equal(lives, economy.GetBalance(CurrencyType.Life));
+				Assert.NotNull(UserInterface.Root.Instance.MenuStack.GetMenuByType<LevelCompleted>());
+			}
+
+			using (var level = LevelScene.Load(5, "BallRed", 2, ("BallRed", 0, 0), ("BallRed", 1, 0)))
+			{
+				int completed = levels.LevelsCompleted;
+				level.Start();
+				long lives = economy.GetBalance(CurrencyType.Life);
+				// What the quit screen's button does (the screen itself shows the character's art, absent here).
+				level.Logic.GiveUp();
+				level.Settle(120);
+				Assert.True(level.Logic.IsLevelEnded);
+				Assert.Equal(lives - 1, economy.GetBalance(CurrencyType.Life));
+				Assert.Equal(completed, levels.LevelsCompleted);
+			}
 		}
 	}
 }

@@ -11,6 +11,9 @@ namespace Ixtarex.Engine.UI.Flash.Display
 	{
 		private readonly List<DisplayObject> children = new List<DisplayObject>();
 
+		// A blank placeholder (its SWF symbol absent) answers the lookups its symbol would: any named or indexed child.
+		private bool isBlank;
+
 		[ThreadStatic] private static int bindDepth;
 		private const int MaxBindDepth = 6;
 
@@ -75,7 +78,11 @@ namespace Ixtarex.Engine.UI.Flash.Display
 			for (int i = children.Count - 1; i >= 0; i--) RemoveChildAt(i);
 		}
 
-		public DisplayObject GetChildAt(int index) { return children[index]; }
+		public DisplayObject GetChildAt(int index)
+		{
+			while (isBlank && index >= children.Count) AddChild(Blank(null));
+			return children[index];
+		}
 		public int GetChildIndex(DisplayObject child) { return children.IndexOf(child); }
 		public bool Contains(DisplayObject child)
 		{
@@ -90,9 +97,16 @@ namespace Ixtarex.Engine.UI.Flash.Display
 
 		public DisplayObject GetChildByName(string name)
 		{
+			return FindChild(name) ?? (isBlank && name != null ? AddChild(Blank(name)) : null);
+		}
+
+		private DisplayObject FindChild(string name)
+		{
 			foreach (var c in children) if (c.Name == name) return c;
 			return null;
 		}
+
+		private static MovieClip Blank(string name) => new MovieClip { Name = name, isBlank = true };
 
 		public T GetChildByName<T>(string name) where T : DisplayObject { return GetChildByName(name) as T; }
 
@@ -174,12 +188,13 @@ namespace Ixtarex.Engine.UI.Flash.Display
 							if (end < 0) continue;
 							name = name.Substring(1, end - 1);
 						}
-						var child = GetChildByName(name);
+						var child = FindChild(name);
 						if (child == null || !ft.IsInstanceOfType(child))
 						{
 							child = CreateBlank(ft);
 							if (child == null) continue;
 							child.Name = name;
+							if (child is DisplayObjectContainer blank) blank.isBlank = true;
 							AddChild(child);
 						}
 						field.SetValue(this, child);
