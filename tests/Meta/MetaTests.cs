@@ -1,15 +1,21 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Game.Components;
 using Game.DataTables;
 using Game.Rewards;
 using Game.Characters;
+using Game.Components.CampaignMap;
+using Game.Scripts;
 using Game.Inventories;
+using Game.Levels;
 using Game.Narrative;
+using Game.PostProgress;
 using Game.Scripts.Events;
 using Game.Scripts.Quests;
 using Game.Store;
+using UserInterface.MainMenuCommands;
 using Game.Tutorials;
 using Ixtarex.CaptainPlanet;
 using Ixtarex.Engine;
@@ -23,8 +29,7 @@ namespace Tests.Meta
 	{
 		static World World => TestApp.Start().World;
 
-		// The main scene holds the save storage that every permanent component loads from, and the narrative mode,
-		// disabled until a story starts.
+		// The main scene holds the save storage that every permanent component loads from.
 		static T Global<T>() where T : class
 		{
 			var world = World;
@@ -32,14 +37,8 @@ namespace Tests.Meta
 			// the start button reloads the level table before the map (Splash.StartGame)
 			if (world.GetGlobalComponent<LevelDataTable>().Levels == null)
 				world.GetGlobalComponent<LevelDataTable>().Reload();
-			if (!world.Root.AllComponents.OfType<NarrativeMode>().Any())
-			{
-				var narrative = world.LevelComponents.AddGameObject(null, "NarrativeMode", options: CreateOptions.SuspendCreate);
-				narrative.AddComponent<NarrativeMode>().Enabled = false;
-				narrative.FinishCreate();
-			}
 			// RewardFacade takes the reward managers active when it starts; the scene has them all.
-			foreach (var manager in new[] { typeof(Economy), typeof(LifeManager), typeof(Inventory), typeof(CharacterRewardManager), typeof(AvatarRewardManager) })
+			foreach (var manager in new[] { typeof(Economy), typeof(LifeManager), typeof(Inventory), typeof(CharacterManager), typeof(CharacterRewardManager), typeof(AvatarRewardManager) })
 				world.GetGlobalComponent(manager);
 			return world.GetGlobalComponent<T>();
 		}
@@ -55,7 +54,7 @@ namespace Tests.Meta
 		{
 			var lives = Global<LifeManager>();
 			var economy = Global<Economy>();
-			Global<global::Game.Levels.LevelManager>();
+			Global<LevelManager>();
 			economy.TryGetData(CurrencyType.Life, out var life);
 			SetBalance(CurrencyType.Life, life.AbsoluteMaxLimit);
 
@@ -127,6 +126,22 @@ namespace Tests.Meta
 			Assert.Equal(0, economy.GetBalance(CurrencyType.ActionPoint));
 		}
 
+		static T Run<T>(Task<T> task)
+		{
+			for (int i = 0; i < 600 && !task.IsCompleted; i++)
+				TestApp.Tick();
+			return task.GetAwaiter().GetResult();
+		}
+
+		// The map shows an island once the main menu is entered.
+		static Map MapOnAnIsland()
+		{
+			var map = Global<MainMenuLogic>().Map;
+			if (map.CurrentLocation == null)
+				Run(map.SwitchToLocation(Global<CampaignDataTable>().Locations[0]));
+			return map;
+		}
+
 		static void GainCharacter(string id)
 		{
 			var character = Global<CharacterDataTable>().Characters[id];
@@ -141,7 +156,7 @@ namespace Tests.Meta
 			var economy = Global<Economy>();
 			Global<TutorialManager>().SetTutorialFinished("QuestsTutorial");
 			// quests come after the first levels (Config QuestUnlockLevel)
-			Global<global::Game.Levels.LevelManager>().MainLevelLine.LevelsCompleted = 3;
+			Global<LevelManager>().MainLevelLine.LevelsCompleted = 3;
 			GainCharacter("C_Mickey");
 			quests.SaveData.FinishedQuests.Remove("C_Mickey");
 			if (quests.OngoingQuests.TryGetValue("C_Mickey", out var old))
@@ -157,6 +172,7 @@ namespace Tests.Meta
 			// A win with the character counts only inside a level (the quest checks the character loaded there); the
 			// progress it saves is checked again when the manager starts with the save.
 			((WinLevelsUsingCharacterQuest)quest).WinAmount = 1;
+			Global<PlayerSave>().UpdateClientId(); // as the login does; the save is written from then on
 			TestApp.Tick();
 			Assert.True(Global<PlayerSaveStorage>().SerializeAll());
 			quests.GameObject.RemoveComponent(quests);
@@ -174,6 +190,84 @@ namespace Tests.Meta
 			Assert.Equal(1, quests.FinishedQuests["C_Mickey"]);
 			// a claimed quest is no longer ongoing: it cannot be claimed in its character's place again
 			Assert.NotSame(quest, quests.OngoingQuests["C_Mickey"]);
+		}
+
+		[Fact]
+		public void AfterTheMainLineTheServersPostProgressIdsAreTheNextLevels()
+		{
+			var levels = Global<LevelManager>();
+			var post = Global<PostProgressManager>();
+			var completed = levels.MainLevelLine.LevelsCompleted;
+			levels.MainLevelLine.LevelsCompleted = levels.AvailableLevelCount(LevelType.Main);
+			try
+			{
+				Assert.False(levels.HasNextLevel(LevelType.Main));
+				// the reply to GET_POST_PROGRESS_LEVELS
+				post.SetNewPostProgressLevels(new List<string> { "Levels/Level_003", "Levels/Level_004" });
+				Assert.True(post.HasNewLevels);
+				Assert.True(levels.HasPlayableLevel());
+				var next = levels.GetNextLevelData(LevelType.PostProgress);
+				Assert.Equal("Levels/Level_003", next.Id);
+				Assert.Equal("Gold", Assert.Single(post.RewardPools[next]).Id);
+				Assert.Equal(new[] { "Levels/Level_003", "Levels/Level_004" }, post.SaveData.CurrentLevels);
+
+				// one unknown id leaves the line as it was
+				post.SetNewPostProgressLevels(new List<string> { "Levels/Level_004", "Levels/NoSuchLevel" });
+				Assert.Equal("Levels/Level_003", levels.GetNextLevelData(LevelType.PostProgress).Id);
+			}
+			finally
+			{
+				levels.MainLevelLine.LevelsCompleted = completed;
+			}
+		}
+
+		[Fact]
+		public void ACharacterUnlockedByProgressIsGrantedOnceStartsItsQuestsAndItsSelectionIsSaved()
+		{
+			TestApp.Tick(2);
+			var levels = Global<LevelManager>();
+			var inventory = Global<Inventory>();
+			var quests = Global<QuestManager>();
+			var minnie = Global<CharacterDataTable>().Characters["C_Minnie"];
+			Global<TutorialManager>().SetTutorialFinished("QuestsTutorial");
+			var completed = levels.MainLevelLine.LevelsCompleted;
+			levels.MainLevelLine.LevelsCompleted = 2;
+			try
+			{
+				inventory.SaveData.Items.Remove(minnie);
+				if (quests.OngoingQuests.TryGetValue("C_Minnie", out var old))
+					quests.FinishQuest(old);
+				quests.SaveData.FinishedQuests.Remove("C_Minnie");
+				var photos = Global<NarrativeMode>().SaveData.NarrativePhotos.Keys;
+
+				MapOnAnIsland();
+				Assert.Same(minnie, HandleNewCharacters.GetUnlockedCharacter(Global<PlayerSave>().LevelsCompleted, photos));
+				// what the command does once GetCharacter has been shown
+				UserInterface.Root.Instance.Inventory.AddItem(minnie, 1);
+				Assert.True(minnie.IsUnlockedIn(inventory));
+				Assert.Null(HandleNewCharacters.GetUnlockedCharacter(Global<PlayerSave>().LevelsCompleted, photos));
+				Assert.Equal("Q_Minnie_Skill1", quests.OngoingQuests["C_Minnie"].QuestId);
+
+				// the selector in the level intro (its per-skill filter needs the level scene)
+				CharacterManager.CharacterFilterDisable();
+				try
+				{
+					Global<CharacterManager>().SelectedCharacter = minnie;
+					Assert.Same(minnie, Global<CharacterManager>().SelectedCharacter);
+				}
+				finally
+				{
+					CharacterManager.CharacterFilterReset();
+				}
+				Global<PlayerSave>().UpdateClientId();
+				TestApp.Tick();
+				Assert.True(Global<PlayerSaveStorage>().SerializeAll());
+				Assert.Equal("C_Minnie", (string)Global<PlayerSaveStorage>().GetToken("CharacterManager.selectedCharacter"));
+			}
+			finally
+			{
+				levels.MainLevelLine.LevelsCompleted = completed;
+			}
 		}
 	}
 }
