@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.Threading;
 using System.Threading.Tasks;
 using Game.Components;
 using Game.DataTables;
@@ -85,7 +87,7 @@ namespace Tests.Meta
 			$"{{ item: '{name}', quantity: 1, billing_methods: [ {{ name: 'offline', type: 'offline', price: [ {{ currency: '{currency}', price: {price} }} ], replaced_price: [] }} ] }}")));
 
 		[Fact]
-		public async Task StoreItemsArePaidInGoldAndRefusedWithoutEnoughGold()
+		public void StoreItemsArePaidInGoldAndRefusedWithoutEnoughGold()
 		{
 			var economy = Global<Economy>();
 			var refill = Item("RefillLives", "Gold", 90);
@@ -97,10 +99,10 @@ namespace Tests.Meta
 			events.UI_ShowIAP += showIap;
 			try
 			{
-				Assert.True(await refill.Buy(null));
+				Assert.True(Run(() => refill.Buy(null)));
 				Assert.Equal(10, economy.GetBalance(CurrencyType.Gold));
 				Assert.False(refill.CanBuy());
-				Assert.False(await refill.Buy(null));
+				Assert.False(Run(() => refill.Buy(null)));
 				Assert.Equal(80, shortfall);
 				Assert.Equal(10, economy.GetBalance(CurrencyType.Gold));
 			}
@@ -126,11 +128,22 @@ namespace Tests.Meta
 			Assert.Equal(0, economy.GetBalance(CurrencyType.ActionPoint));
 		}
 
-		static T Run<T>(Task<T> task)
+		// Runs the game's async code on the application's context, as the host's thread does, ticking until it ends.
+		static T Run<T>(Func<Task<T>> start)
 		{
-			for (int i = 0; i < 600 && !task.IsCompleted; i++)
-				TestApp.Tick();
-			return task.GetAwaiter().GetResult();
+			var previous = SynchronizationContext.Current;
+			SynchronizationContext.SetSynchronizationContext(World.Context);
+			try
+			{
+				var task = start();
+				for (int i = 0; i < 600 && !task.IsCompleted; i++)
+					TestApp.Tick();
+				return task.GetAwaiter().GetResult();
+			}
+			finally
+			{
+				SynchronizationContext.SetSynchronizationContext(previous);
+			}
 		}
 
 		// The map shows an island once the main menu is entered.
@@ -138,7 +151,7 @@ namespace Tests.Meta
 		{
 			var map = Global<MainMenuLogic>().Map;
 			if (map.CurrentLocation == null)
-				Run(map.SwitchToLocation(Global<CampaignDataTable>().Locations[0]));
+				Run(() => map.SwitchToLocation(Global<CampaignDataTable>().Locations[0]));
 			return map;
 		}
 
@@ -267,6 +280,66 @@ namespace Tests.Meta
 			finally
 			{
 				levels.MainLevelLine.LevelsCompleted = completed;
+			}
+		}
+
+		[Fact]
+		public void AStoryAdvancesOnActionPointsAndItsPhotoIsSavedWhereTheNarrativeReadsIt()
+		{
+			const string story = "Loc1_Building2_Narrative";
+			MapOnAnIsland();
+			var narrative = Global<NarrativeMode>();
+			var economy = Global<Economy>();
+			narrative.SaveData.LastNarrativeSteps.Remove(story);
+			narrative.SaveData.NarrativePhotos.Remove(story);
+			var poi = Global<CampaignDataTable>().POIsByNarrativeID[story];
+
+			Assert.True(Run(() => Global<MainMenuLogic>().StartNarrativeOnPOI(poi, null)));
+			// the mesh reveal effect's template is absent art without its animator
+			NarrativeMode.SkipCinematic = true;
+			try
+			{
+				Assert.Equal("01", narrative.CurrentStep.Id);
+				Assert.True(narrative.ToNextStep());
+				Assert.Equal(NarrativeStepType.ActionPrompt, narrative.CurrentStep.Type);
+
+				SetBalance(CurrencyType.ActionPoint, 0);
+				Assert.False(narrative.ToNextStep());
+				Assert.Equal("02", narrative.CurrentStep.Id);
+
+				SetBalance(CurrencyType.ActionPoint, 3);
+				while (narrative.CurrentStep.Type != NarrativeStepType.PhotoShoot)
+					Assert.True(narrative.ToNextStep());
+				Assert.Equal(0, economy.GetBalance(CurrencyType.ActionPoint));
+				Assert.Equal("05", narrative.LastNarrativeSteps[story]);
+				Assert.False(Global<Progression>().IsNarrativeCompleted(story));
+
+				// the narrative screen's photo: the photo camera's picture kept as the story's photo
+				// (the POI art's photo node holds the narrative camera and its dolly; absent art is a blank placeholder)
+				var photoNode = Global<MainMenuLogic>().Map.FindPoiByNarrative(story).PhotoNode;
+				if (!photoNode.AllComponents.OfType<NarrativeCamera>().Any())
+				{
+					photoNode.AddComponent<NarrativeCameraDolly>();
+					photoNode.AddComponent<NarrativeCamera>();
+				}
+				var camera = narrative.ActivateNarrativePhotoCamera();
+				var picture = camera.TakePhoto(400, 300, Vector3.One);
+				picture.SaveToFile(NarrativePhotoData.GetPhotoPathForNarrativeId(story));
+				picture.Dispose();
+				Assert.True(narrative.FinishStory());
+				narrative.AddNarrativePhotoData(new NarrativePhotoData(story));
+				narrative.Completed(true);
+				narrative.LeavePhotoMode();
+
+				Assert.True(narrative.HasPhoto(story));
+				Assert.True(Global<Progression>().IsNarrativeCompleted(story));
+				Assert.DoesNotContain(narrative.FindMissingPhotos(), photo => photo.NarrativeId == story);
+				Assert.Equal(0x89, File.ReadAllBytes(narrative.SaveData.NarrativePhotos[story].PhotoPath)[0]);
+			}
+			finally
+			{
+				NarrativeMode.SkipCinematic = false;
+				narrative.Enabled = false;
 			}
 		}
 	}

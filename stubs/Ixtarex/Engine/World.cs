@@ -398,7 +398,9 @@ namespace Ixtarex.Engine
 			types["Map"].GetProperty("MapParent").SetValue(map, mapParent);
 
 			var narrative = LevelComponents.AddGameObject(null, "NarrativeMode", options: CreateOptions.SuspendCreate);
-			narrative.AddComponent(types["NarrativeMode"]).Enabled = false;
+			var narrativeMode = narrative.AddComponent(types["NarrativeMode"]);
+			narrativeMode.Enabled = false;
+			types["NarrativeMode"].GetProperty("CampaignCamera").SetValue(narrativeMode, campaignCamera);
 
 			var mainMenuLogic = GetGlobalComponent(types["MainMenuLogic"]);
 			types["MainMenuLogic"].GetProperty("Map").SetValue(mainMenuLogic, map);

@@ -62,7 +62,42 @@ namespace Ixtarex.Engine
         public void BlitTexture(Texture texture, Material material, BlitTextureOptions options = BlitTextureOptions.None) { }
         public void BlitTexture(Texture texture, Texture texture2, Material material, BlitTextureOptions options = BlitTextureOptions.None) { }
         public void Clear(Color color) { }
-        public void SaveToFile(string fileName, PixelFormat format = PixelFormat.RGBA8888) { }
+        // Rendering is a no-op, so the saved image is the blank (transparent) picture of the target's size, as a PNG.
+        public void SaveToFile(string fileName, PixelFormat format = PixelFormat.RGBA8888)
+        {
+            int width = System.Math.Max(Width, 1), height = System.Math.Max(Height, 1);
+            var raw = new System.IO.MemoryStream();
+            using (var zlib = new System.IO.Compression.ZLibStream(raw, System.IO.Compression.CompressionLevel.Fastest, true))
+            {
+                var row = new byte[1 + width * 4];
+                for (int y = 0; y < height; y++)
+                    zlib.Write(row, 0, row.Length);
+            }
+            using var file = System.IO.File.Create(fileName);
+            file.Write(new byte[] { 0x89, 0x50, 0x4E, 0x47, 0x0D, 0x0A, 0x1A, 0x0A }, 0, 8);
+            WritePngChunk(file, "IHDR", new byte[] { (byte)(width >> 24), (byte)(width >> 16), (byte)(width >> 8), (byte)width,
+                (byte)(height >> 24), (byte)(height >> 16), (byte)(height >> 8), (byte)height, 8, 6, 0, 0, 0 });
+            WritePngChunk(file, "IDAT", raw.ToArray());
+            WritePngChunk(file, "IEND", new byte[0]);
+        }
+
+        private static void WritePngChunk(System.IO.Stream stream, string type, byte[] data)
+        {
+            var chunk = new byte[4 + data.Length];
+            System.Text.Encoding.ASCII.GetBytes(type, 0, 4, chunk, 0);
+            data.CopyTo(chunk, 4);
+            uint crc = 0xFFFFFFFF;
+            foreach (var b in chunk)
+            {
+                crc ^= b;
+                for (int k = 0; k < 8; k++)
+                    crc = (crc & 1) != 0 ? 0xEDB88320 ^ (crc >> 1) : crc >> 1;
+            }
+            crc ^= 0xFFFFFFFF;
+            stream.Write(new byte[] { (byte)(data.Length >> 24), (byte)(data.Length >> 16), (byte)(data.Length >> 8), (byte)data.Length }, 0, 4);
+            stream.Write(chunk, 0, chunk.Length);
+            stream.Write(new byte[] { (byte)(crc >> 24), (byte)(crc >> 16), (byte)(crc >> 8), (byte)crc }, 0, 4);
+        }
 
         public static RenderTarget GetPooledTarget(int width, int height, PixelFormat format = PixelFormat.R8G8B8A8, DepthFormat depthFormat = DepthFormat.None, RenderTargetOptions options = RenderTargetOptions.None) =>
             new RenderTarget(width, height, format, depthFormat, options, "Pooled");
