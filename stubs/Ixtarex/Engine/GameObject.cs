@@ -3,6 +3,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;
+using System.Reflection;
 using Ixtarex.Templates;
 
 namespace Ixtarex.Engine
@@ -12,7 +13,7 @@ namespace Ixtarex.Engine
 		public static GameObject CreateFromFile(World world, string path, GameObject parent = null, string name = null, Vector3? position = null,
 			Quaternion? rotation = null, CreateOptions options = CreateOptions.None)
 		{
-			if (string.IsNullOrEmpty(path) || !GlfStream.Exists(path))
+			if (string.IsNullOrEmpty(path))
 			{
 				Ixtarex.Log.AddEntry(Ixtarex.Logs.LogLevel.Warning, $"File \"{path}\" not found, no object created.", "Engine");
 				return null;
@@ -36,6 +37,38 @@ namespace Ixtarex.Engine
 			CreateOptions options = CreateOptions.None, IProgress<float> progress = null)
 		{
 			return Create(World, template, default(IntPtr), this, name, position, rotation, options, progress);
+		}
+
+		// A placeholder for missing art has the named children and the components that lookups on it ask for.
+		private bool IsPlaceholder
+		{
+			get
+			{
+				for (int i = 0; i < components.Count; ++i)
+					if (components[i] is PlaceholderMeshComponent)
+						return true;
+				return false;
+			}
+		}
+
+		private GameObject PlaceholderChild(string name)
+		{
+			if (!IsPlaceholder)
+				return null;
+			var child = AddGameObject(null, name);
+			child.AddComponent<PlaceholderMeshComponent>();
+			return child;
+		}
+
+		// A component made on a native node (an animator) is made on none.
+		private object PlaceholderComponent(Type type)
+		{
+			if (!typeof(Component).IsAssignableFrom(type) || type.IsAbstract || !IsPlaceholder)
+				return null;
+			const BindingFlags flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
+			if (type.GetConstructor(flags, null, Type.EmptyTypes, null) != null)
+				return AddComponent(type);
+			return type.GetConstructor(flags, null, new[] { typeof(IntPtr) }, null) != null ? AddComponent(type, IntPtr.Zero) : null;
 		}
 
 		public TObject CreateOverrideTemplate(TemplateContext context = null) => TemplatableExtensions.CreateOverrideTemplate(this, context);

@@ -83,7 +83,7 @@ namespace Ixtarex.Engine
 			Started = true;
 			Root.FinishCreate();
 			WorldComponents = Root.AddGameObject(null, "WorldComponents");
-			LevelComponents = Root.AddGameObject(null, "LevelComponents");
+			LevelComponents = Root.AddGameObject(null, kLevelRootName);
 			if (isMainWorld)
 			{
 				WorldComponents.AddComponent<PhysicsBox2D>();
@@ -233,9 +233,10 @@ namespace Ixtarex.Engine
 				Newtonsoft.Json.JsonConvert.PopulateObject(values.ToString(), component);
 		}
 
-		// A game level's own script ("Scripts/Level") comes only with a loaded level, never made on demand.
+		// A game level's own scripts ("Scripts/Level", and the paint-area logic that GameLogic adds to a level with paint
+		// areas) come only with a loaded level, never made on demand.
 		private static bool IsLevelScript(Type type) =>
-			(Attribute.GetCustomAttribute(type, typeof(ComponentAttribute)) as ComponentAttribute)?.MenuPath == "Scripts/Level";
+			(Attribute.GetCustomAttribute(type, typeof(ComponentAttribute)) as ComponentAttribute)?.MenuPath == "Scripts/Level" || type.FullName == "Game.Scripts.PaintAreaLogic";
 
 		public T GetApplicationSystem<T>() where T : ISystem => GameApplication.Instance != null ? GameApplication.Instance.GetSystem<T>() : default(T);
 
@@ -330,6 +331,9 @@ namespace Ixtarex.Engine
 		#endregion
 
 		#region Levels
+		// The game's code looks the level root up by this name (StagedLevel).
+		private const string kLevelRootName = "Level Components";
+
 		public void LoadLevel(LevelArguments arguments)
 		{
 			LoadLevelFromFile(arguments?.Path);
@@ -344,15 +348,25 @@ namespace Ixtarex.Engine
 			levelCancellation = new CancellationTokenSource();
 			oldCancellation.Cancel();
 			LevelComponents?.Destroy();
+			CurrentLevelPath = path;
 			GameObject level = null;
 			if (!string.IsNullOrEmpty(path))
 			{
-				level = CreateObjectFromFile(path, "LevelComponents");
+				level = GameObject.CreateFromFile(this, path, Root, kLevelRootName, options: CreateOptions.SuspendCreate);
 				if (level == null)
 					Ixtarex.Log.AddEntry(Ixtarex.Logs.LogLevel.Error, $"Scene \"{path}\" could not be loaded.", "Engine");
 			}
-			LevelComponents = level ?? Root.AddGameObject(null, "LevelComponents");
-			CurrentLevelPath = path;
+			LevelComponents = level ?? Root.AddGameObject(null, kLevelRootName);
+			try
+			{
+				level?.FinishCreate();
+			}
+			catch (Exception e) when (!(e is OutOfMemoryException))
+			{
+				Ixtarex.Log.AddEntry(Ixtarex.Logs.LogLevel.Error, $"Scene \"{path}\" failed while starting: {e.Message}", "Engine");
+				level.Destroy();
+				LevelComponents = Root.AddGameObject(null, kLevelRootName);
+			}
 			PlayMode = previousMode;
 			LoadedScene?.Invoke(this, new LoadingEventArgs(path));
 			return Task.CompletedTask;
@@ -373,13 +387,13 @@ namespace Ixtarex.Engine
 		}
 
 		// The main-menu scene (absent) holds the map with its parent and bounding box, the campaign camera, the camera brain,
-		// and the narrative mode (disabled until a story starts); MainMenuLogic refers to them.
+		// the narrative mode (disabled until a story starts) and the photo recreation; MainMenuLogic refers to them.
 		private void CreateMainSceneObjects(string path)
 		{
 			if (!string.IsNullOrEmpty(path) && path != MainSceneLevelPath || path != CurrentLevelPath || LevelComponents.ComponentsCount > 0 || LevelComponents.ChildrenCount > 0)
 				return;
 			var types = new[] { "Components.CampaignMap.Map", "Components.CampaignMap.CampaignCamera", "Components.CampaignMap.CameraBrain", "Narrative.NarrativeMode",
-				"Scripts.MainMenuLogic" }.ToDictionary(n => n.Substring(n.LastIndexOf('.') + 1), GameType);
+				"Scripts.MainMenuLogic", "Narrative.RecreateNarrativePhoto" }.ToDictionary(n => n.Substring(n.LastIndexOf('.') + 1), GameType);
 			if (types.Values.Contains(null))
 				return;
 
@@ -398,7 +412,9 @@ namespace Ixtarex.Engine
 			types["Map"].GetProperty("MapParent").SetValue(map, mapParent);
 
 			var narrative = LevelComponents.AddGameObject(null, "NarrativeMode", options: CreateOptions.SuspendCreate);
-			narrative.AddComponent(types["NarrativeMode"]).Enabled = false;
+			var narrativeMode = narrative.AddComponent(types["NarrativeMode"]);
+			narrativeMode.Enabled = false;
+			types["NarrativeMode"].GetProperty("CampaignCamera").SetValue(narrativeMode, campaignCamera);
 
 			var mainMenuLogic = GetGlobalComponent(types["MainMenuLogic"]);
 			types["MainMenuLogic"].GetProperty("Map").SetValue(mainMenuLogic, map);
@@ -406,6 +422,8 @@ namespace Ixtarex.Engine
 			types["MainMenuLogic"].GetProperty("CameraBrain").SetValue(mainMenuLogic, cameraBrain);
 			mapObject.FinishCreate();
 			narrative.FinishCreate();
+			Root.GetChildByName("RecreateMissingPhotos")?.Destroy();
+			Root.AddGameObject(null, "RecreateMissingPhotos").AddComponent(types["RecreateNarrativePhoto"]);
 		}
 		#endregion
 

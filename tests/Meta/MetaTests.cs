@@ -1,0 +1,346 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using Game.Components;
+using Game.DataTables;
+using Game.Rewards;
+using Game.Characters;
+using Game.Components.CampaignMap;
+using Game.Scripts;
+using Game.Inventories;
+using Game.Levels;
+using Game.Narrative;
+using Game.PostProgress;
+using Game.Scripts.Events;
+using Game.Scripts.Quests;
+using Game.Store;
+using UserInterface.MainMenuCommands;
+using Game.Tutorials;
+using Ixtarex.CaptainPlanet;
+using Ixtarex.Engine;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace Tests.Meta
+{
+	// Economy and meta jobs (15-23) through the global components of the main world, as the start creates them.
+	public class MetaTests
+	{
+		static World World => TestApp.Start().World;
+
+		// The main scene holds the save storage that every permanent component loads from.
+		static T Global<T>() where T : class
+		{
+			var world = World;
+			world.GetGlobalComponent<PlayerSaveStorage>();
+			// the start button reloads the level table before the map (Splash.StartGame)
+			if (world.GetGlobalComponent<LevelDataTable>().Levels == null)
+				world.GetGlobalComponent<LevelDataTable>().Reload();
+			// RewardFacade takes the reward managers active when it starts; the scene has them all.
+			foreach (var manager in new[] { typeof(Economy), typeof(LifeManager), typeof(Inventory), typeof(CharacterManager), typeof(CharacterRewardManager), typeof(AvatarRewardManager) })
+				world.GetGlobalComponent(manager);
+			return world.GetGlobalComponent<T>();
+		}
+
+		static void SetBalance(CurrencyType currency, long amount)
+		{
+			var economy = Global<Economy>();
+			economy.Gain(currency, amount - economy.GetBalance(currency));
+		}
+
+		[Fact]
+		public void LivesRegenerateAfterTheirIntervalAndNoneLeftMeansNoPlay()
+		{
+			var lives = Global<LifeManager>();
+			var economy = Global<Economy>();
+			Global<LevelManager>();
+			economy.TryGetData(CurrencyType.Life, out var life);
+			SetBalance(CurrencyType.Life, life.AbsoluteMaxLimit);
+
+			lives.LoseLife(CurrencyType.Life, life.AbsoluteMaxLimit);
+			Assert.Equal(0, lives.NumberOfLives(CurrencyType.Life));
+			Assert.False(lives.CanPlay(CurrencyType.Life));
+
+			// one interval and a bit ago on the clock the manager reads
+			lives.SaveData.Lives[CurrencyType.Life].PrevLifeGenerationTime -= TimeSpan.FromSeconds(life.GenerationTime + 10);
+			TestApp.Tick();
+			Assert.Equal(1, lives.NumberOfLives(CurrencyType.Life));
+			Assert.True(lives.CanPlay(CurrencyType.Life));
+			Assert.InRange(lives.GetRemainingTimeUntilLifeGeneration(CurrencyType.Life).TotalSeconds, life.GenerationTime - 20, life.GenerationTime - 5);
+
+			lives.LoseLife(CurrencyType.Life);
+			Assert.True(lives.Add(new LifeManager.InfiniteLivesItemTimeData { Id = "InfiniteLives", Minutes = 30, Type = CurrencyType.Life }));
+			Assert.True(lives.CanPlay(CurrencyType.Life));
+			lives.LoseLife(CurrencyType.Life);
+			Assert.Equal(0, lives.NumberOfLives(CurrencyType.Life));
+			lives.SaveData.Lives[CurrencyType.Life].InfiniteLivesEndTime = DateTimeOffset.MinValue;
+			Assert.False(lives.CanPlay(CurrencyType.Life));
+
+			Assert.Equal(life.AbsoluteMaxLimit, lives.RefillLives(CurrencyType.Life));
+			Assert.Equal(life.AbsoluteMaxLimit, lives.NumberOfLives(CurrencyType.Life));
+		}
+
+		static StoreItem Item(string name, string currency, int price) => new StoreItem(new OfflineStoreItem(JObject.Parse(
+			$"{{ item: '{name}', quantity: 1, billing_methods: [ {{ name: 'offline', type: 'offline', price: [ {{ currency: '{currency}', price: {price} }} ], replaced_price: [] }} ] }}")));
+
+		[Fact]
+		public void StoreItemsArePaidInGoldAndRefusedWithoutEnoughGold()
+		{
+			var economy = Global<Economy>();
+			var refill = Item("RefillLives", "Gold", 90);
+			SetBalance(CurrencyType.PurchasedGold, 0);
+			SetBalance(CurrencyType.Gold, 100);
+			long shortfall = -1;
+			Action<TaskCompletionSource<bool>, long> showIap = (completion, missing) => { shortfall = missing; completion.SetResult(false); };
+			var events = Global<EventManager>();
+			events.UI_ShowIAP += showIap;
+			try
+			{
+				Assert.True(Run(() => refill.Buy(null)));
+				Assert.Equal(10, economy.GetBalance(CurrencyType.Gold));
+				Assert.False(refill.CanBuy());
+				Assert.False(Run(() => refill.Buy(null)));
+				Assert.Equal(80, shortfall);
+				Assert.Equal(10, economy.GetBalance(CurrencyType.Gold));
+			}
+			finally
+			{
+				events.UI_ShowIAP -= showIap;
+			}
+		}
+
+		[Fact]
+		public void MixedRewardsGoToTheirManagersAndSpendingNeedsTheBalance()
+		{
+			var economy = Global<Economy>();
+			var rewards = Global<RewardFacade>();
+			SetBalance(CurrencyType.Gold, 0);
+			SetBalance(CurrencyType.ActionPoint, 0);
+			rewards.Add("Gold", 40);
+			rewards.Add("ActionPoint", 2);
+			Assert.Equal(40, economy.GetBalance(CurrencyType.Gold));
+			Assert.Equal(2, economy.GetBalance(CurrencyType.ActionPoint));
+			Assert.False(economy.Spend(CurrencyType.ActionPoint, 3));
+			Assert.True(economy.Spend(CurrencyType.ActionPoint, 2));
+			Assert.Equal(0, economy.GetBalance(CurrencyType.ActionPoint));
+		}
+
+		// Runs the game's async code on the application's context, as the host's thread does, ticking until it ends.
+		static T Run<T>(Func<Task<T>> start)
+		{
+			var previous = SynchronizationContext.Current;
+			SynchronizationContext.SetSynchronizationContext(World.Context);
+			try
+			{
+				var task = start();
+				for (int i = 0; i < 600 && !task.IsCompleted; i++)
+					TestApp.Tick();
+				return task.GetAwaiter().GetResult();
+			}
+			finally
+			{
+				SynchronizationContext.SetSynchronizationContext(previous);
+			}
+		}
+
+		// The map shows an island once the main menu is entered.
+		static Map MapOnAnIsland()
+		{
+			var map = Global<MainMenuLogic>().Map;
+			if (map.CurrentLocation == null)
+				Run(() => map.SwitchToLocation(Global<CampaignDataTable>().Locations[0]));
+			return map;
+		}
+
+		static void GainCharacter(string id)
+		{
+			var character = Global<CharacterDataTable>().Characters[id];
+			if (!character.IsUnlockedIn(Global<Inventory>()))
+				Global<Inventory>().AddItem(character, 1);
+		}
+
+		[Fact]
+		public void QuestChainStartsCountsItsEventAndClaimStartsTheNextQuest()
+		{
+			var quests = Global<QuestManager>();
+			var economy = Global<Economy>();
+			Global<TutorialManager>().SetTutorialFinished("QuestsTutorial");
+			// quests come after the first levels (Config QuestUnlockLevel)
+			Global<LevelManager>().MainLevelLine.LevelsCompleted = 3;
+			GainCharacter("C_Mickey");
+			quests.SaveData.FinishedQuests.Remove("C_Mickey");
+			if (quests.OngoingQuests.TryGetValue("C_Mickey", out var old))
+				quests.FinishQuest(old);
+			quests.SaveData.FinishedQuests.Remove("C_Mickey");
+
+			quests.TryToStartQuests();
+			var quest = quests.OngoingQuests["C_Mickey"];
+			Assert.Equal("Q_Mickey_Win1", quest.QuestId);
+			Assert.False(quest.Fulfilled);
+			Assert.Null(quests.TryToStartQuests("C_Mickey"));
+
+			// A win with the character counts only inside a level (the quest checks the character loaded there); the
+			// progress it saves is checked again when the manager starts with the save.
+			((WinLevelsUsingCharacterQuest)quest).WinAmount = 1;
+			Global<PlayerSave>().UpdateClientId(); // as the login does; the save is written from then on
+			TestApp.Tick();
+			Assert.True(Global<PlayerSaveStorage>().SerializeAll());
+			quests.GameObject.RemoveComponent(quests);
+			quests = Global<QuestManager>();
+			quest = quests.OngoingQuests["C_Mickey"];
+			Assert.True(quest.Fulfilled);
+
+			// the task list's claim
+			var gold = economy.GetBalance(CurrencyType.Gold);
+			Global<RewardFacade>().Add(quest.QuestData.Reward, quest.QuestData.RewardAmount);
+			quests.FinishQuest(quest);
+			var next = quests.TryToStartQuests("C_Mickey");
+			Assert.Equal(gold + 50, economy.GetBalance(CurrencyType.Gold));
+			Assert.Equal("Q_Mickey_Skill1", next.QuestId);
+			Assert.Equal(1, quests.FinishedQuests["C_Mickey"]);
+			// a claimed quest is no longer ongoing: it cannot be claimed in its character's place again
+			Assert.NotSame(quest, quests.OngoingQuests["C_Mickey"]);
+		}
+
+		[Fact]
+		public void AfterTheMainLineTheServersPostProgressIdsAreTheNextLevels()
+		{
+			var levels = Global<LevelManager>();
+			var post = Global<PostProgressManager>();
+			var completed = levels.MainLevelLine.LevelsCompleted;
+			levels.MainLevelLine.LevelsCompleted = levels.AvailableLevelCount(LevelType.Main);
+			try
+			{
+				Assert.False(levels.HasNextLevel(LevelType.Main));
+				// the reply to GET_POST_PROGRESS_LEVELS
+				post.SetNewPostProgressLevels(new List<string> { "Levels/Level_003", "Levels/Level_004" });
+				Assert.True(post.HasNewLevels);
+				Assert.True(levels.HasPlayableLevel());
+				var next = levels.GetNextLevelData(LevelType.PostProgress);
+				Assert.Equal("Levels/Level_003", next.Id);
+				Assert.Equal("Gold", Assert.Single(post.RewardPools[next]).Id);
+				Assert.Equal(new[] { "Levels/Level_003", "Levels/Level_004" }, post.SaveData.CurrentLevels);
+
+				// one unknown id leaves the line as it was
+				post.SetNewPostProgressLevels(new List<string> { "Levels/Level_004", "Levels/NoSuchLevel" });
+				Assert.Equal("Levels/Level_003", levels.GetNextLevelData(LevelType.PostProgress).Id);
+			}
+			finally
+			{
+				levels.MainLevelLine.LevelsCompleted = completed;
+			}
+		}
+
+		[Fact]
+		public void ACharacterUnlockedByProgressIsGrantedOnceStartsItsQuestsAndItsSelectionIsSaved()
+		{
+			TestApp.Tick(2);
+			var levels = Global<LevelManager>();
+			var inventory = Global<Inventory>();
+			var quests = Global<QuestManager>();
+			var minnie = Global<CharacterDataTable>().Characters["C_Minnie"];
+			Global<TutorialManager>().SetTutorialFinished("QuestsTutorial");
+			var completed = levels.MainLevelLine.LevelsCompleted;
+			levels.MainLevelLine.LevelsCompleted = 2;
+			try
+			{
+				inventory.SaveData.Items.Remove(minnie);
+				if (quests.OngoingQuests.TryGetValue("C_Minnie", out var old))
+					quests.FinishQuest(old);
+				quests.SaveData.FinishedQuests.Remove("C_Minnie");
+				var photos = Global<NarrativeMode>().SaveData.NarrativePhotos.Keys;
+
+				MapOnAnIsland();
+				Assert.Same(minnie, HandleNewCharacters.GetUnlockedCharacter(Global<PlayerSave>().LevelsCompleted, photos));
+				// what the command does once GetCharacter has been shown
+				UserInterface.Root.Instance.Inventory.AddItem(minnie, 1);
+				Assert.True(minnie.IsUnlockedIn(inventory));
+				Assert.Null(HandleNewCharacters.GetUnlockedCharacter(Global<PlayerSave>().LevelsCompleted, photos));
+				Assert.Equal("Q_Minnie_Skill1", quests.OngoingQuests["C_Minnie"].QuestId);
+
+				// the selector in the level intro (its per-skill filter needs the level scene)
+				CharacterManager.CharacterFilterDisable();
+				try
+				{
+					Global<CharacterManager>().SelectedCharacter = minnie;
+					Assert.Same(minnie, Global<CharacterManager>().SelectedCharacter);
+				}
+				finally
+				{
+					CharacterManager.CharacterFilterReset();
+				}
+				Global<PlayerSave>().UpdateClientId();
+				TestApp.Tick();
+				Assert.True(Global<PlayerSaveStorage>().SerializeAll());
+				Assert.Equal("C_Minnie", (string)Global<PlayerSaveStorage>().GetToken("CharacterManager.selectedCharacter"));
+			}
+			finally
+			{
+				levels.MainLevelLine.LevelsCompleted = completed;
+			}
+		}
+
+		[Fact]
+		public void AStoryAdvancesOnActionPointsAndItsPhotoIsSavedWhereTheNarrativeReadsIt()
+		{
+			const string story = "Loc1_Building2_Narrative";
+			MapOnAnIsland();
+			var narrative = Global<NarrativeMode>();
+			var economy = Global<Economy>();
+			narrative.SaveData.LastNarrativeSteps.Remove(story);
+			narrative.SaveData.NarrativePhotos.Remove(story);
+			var poi = Global<CampaignDataTable>().POIsByNarrativeID[story];
+
+			Assert.True(Run(() => Global<MainMenuLogic>().StartNarrativeOnPOI(poi, null)));
+			// the mesh reveal effect's template is absent art without its animator
+			NarrativeMode.SkipCinematic = true;
+			try
+			{
+				Assert.Equal("01", narrative.CurrentStep.Id);
+				Assert.True(narrative.ToNextStep());
+				Assert.Equal(NarrativeStepType.ActionPrompt, narrative.CurrentStep.Type);
+
+				SetBalance(CurrencyType.ActionPoint, 0);
+				Assert.False(narrative.ToNextStep());
+				Assert.Equal("02", narrative.CurrentStep.Id);
+
+				SetBalance(CurrencyType.ActionPoint, 3);
+				while (narrative.CurrentStep.Type != NarrativeStepType.PhotoShoot)
+					Assert.True(narrative.ToNextStep());
+				Assert.Equal(0, economy.GetBalance(CurrencyType.ActionPoint));
+				Assert.Equal("05", narrative.LastNarrativeSteps[story]);
+				Assert.False(Global<Progression>().IsNarrativeCompleted(story));
+
+				// the narrative screen's photo: the photo camera's picture kept as the story's photo
+				// (the POI art's photo node holds the narrative camera and its dolly; absent art is a blank placeholder)
+				var photoNode = Global<MainMenuLogic>().Map.FindPoiByNarrative(story).PhotoNode;
+				if (!photoNode.AllComponents.OfType<NarrativeCamera>().Any())
+				{
+					photoNode.AddComponent<NarrativeCameraDolly>();
+					photoNode.AddComponent<NarrativeCamera>();
+				}
+				var camera = narrative.ActivateNarrativePhotoCamera();
+				var picture = camera.TakePhoto(400, 300, Vector3.One);
+				picture.SaveToFile(NarrativePhotoData.GetPhotoPathForNarrativeId(story));
+				picture.Dispose();
+				Assert.True(narrative.FinishStory());
+				narrative.AddNarrativePhotoData(new NarrativePhotoData(story));
+				narrative.Completed(true);
+				narrative.LeavePhotoMode();
+
+				Assert.True(narrative.HasPhoto(story));
+				Assert.True(Global<Progression>().IsNarrativeCompleted(story));
+				Assert.DoesNotContain(narrative.FindMissingPhotos(), photo => photo.NarrativeId == story);
+				Assert.Equal(0x89, File.ReadAllBytes(narrative.SaveData.NarrativePhotos[story].PhotoPath)[0]);
+			}
+			finally
+			{
+				NarrativeMode.SkipCinematic = false;
+				narrative.Enabled = false;
+			}
+		}
+	}
+}
