@@ -39,8 +39,8 @@ namespace Server
 		{
 			try
 			{
-				credential = await ReadCredential().ConfigureAwait(false);
-				if (credential == null)
+				credential = await ReadCredential().ConfigureAwait(false) ?? "";
+				if (credential == "")
 					return;
 				server.Write($"connection from {credential}");
 				Frame frame;
@@ -57,10 +57,13 @@ namespace Server
 			finally
 			{
 				client.Close();
-				server.Write($"{credential} disconnected");
+				if (credential != "")
+					server.Write($"{credential} disconnected");
 			}
 		}
 
+		// The credential line; null at the end of the stream or for the game's internet probe (an HTTP GET of EveUrl),
+		// which is answered 200 as the federation would.
 		async Task<string> ReadCredential()
 		{
 			var bytes = new List<byte>();
@@ -72,6 +75,13 @@ namespace Server
 				if (one[0] == 0)
 					return Encoding.UTF8.GetString(bytes.ToArray());
 				bytes.Add(one[0]);
+				if (bytes.Count >= 4 && Encoding.ASCII.GetString(bytes.ToArray(), 0, 4) == "GET " && Encoding.ASCII.GetString(bytes.ToArray()).EndsWith("\r\n\r\n"))
+				{
+					var answer = Encoding.ASCII.GetBytes("HTTP/1.1 200 OK\r\nContent-Length: 0\r\nConnection: close\r\n\r\n");
+					await stream.WriteAsync(answer, 0, answer.Length).ConfigureAwait(false);
+					server.Write("internet probe answered");
+					return null;
+				}
 			}
 		}
 

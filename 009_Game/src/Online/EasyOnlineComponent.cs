@@ -831,7 +831,7 @@ namespace Game.Online
         {
             try
             {
-                HttpRequestMessage msg = new HttpRequestMessage(HttpMethod.Get, "https://eve.backend.example/");
+                HttpRequestMessage msg = new HttpRequestMessage(HttpMethod.Get, GameApplication.Instance.World.GetGlobalComponent<EasyOnlineComponent>().EveUrl + "/");
                 msg.Content = null;
                 msg.Properties.Add("canAuthorize", false);
                 msg.Properties.Add("maxAttempts", 2);
