@@ -2,9 +2,11 @@ extern alias server;
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using Game.Components;
+using Game.Scripts.Events;
 using Game.Online;
 using Ixtarex.Engine;
 using Newtonsoft.Json.Linq;
@@ -24,6 +26,8 @@ namespace Tests.Online
 		readonly PlayerSaveStorage storage;
 		readonly PlayerSave save;
 		SynchronizationContext testContext;
+		readonly (string credential, int port) given;
+		readonly System.Collections.Generic.List<(IPermanentComponent component, global::Game.SaveData.BaseSaveData data)> kept;
 
 		public ServerTests()
 		{
@@ -33,6 +37,9 @@ namespace Tests.Online
 			online = world.GetGlobalComponent<EasyOnlineComponent>();
 			storage = world.GetGlobalComponent<PlayerSaveStorage>();
 			save = world.GetGlobalComponent<PlayerSave>();
+			given = (online.OverrideCredential, online.LocalPort);
+			// The profile of the one application, given back at the end as the other tests left it.
+			kept = world.Root.AllComponents.OfType<IPermanentComponent>().Select(c => (c, c.PermanentData)).ToList();
 			online.LocalHost = "127.0.0.1";
 			online.LocalPort = gameServer.Port;
 			online.OverrideCredential = "anonymous:" + Guid.NewGuid().ToString("N");
@@ -42,6 +49,13 @@ namespace Tests.Online
 		{
 			gameServer.Dispose();
 			TickUntil(() => online.ConnectionStatus == EConnectionStatus.OFFLINE);
+			(online.OverrideCredential, online.LocalPort) = given;
+			foreach (var (component, data) in kept)
+				component.PermanentData = data;
+			if (!storage.IsLoaded)
+				storage.OnSaveLoaded.Invoke();
+			save.UpdateClientId();
+			storage.SerializeAll();
 			if (testContext != null)
 				SynchronizationContext.SetSynchronizationContext(testContext);
 			Directory.Delete(dataPath, true);
@@ -123,12 +137,23 @@ namespace Tests.Online
 			online.Disconnect();
 			Assert.True(TickUntil(() => offline));
 			FreshProfile();
-			bool received = false;
-			storage.OnServerSaveReceived += () => received = true;
-			online.EasyConnect();
+			var events = world.GetGlobalComponent<EventManager>();
+			// Only the restart request is checked: the UI's restart of the one application would disturb the other tests.
+			var handlers = events.OnGameRestart;
+			GameRestartEventArgs restart = null;
+			events.OnGameRestart = args => restart = args;
+			try
+			{
+				online.EasyConnect();
 
-			Assert.True(TickUntil(() => received));
-			Assert.Equal(42, storage.GetToken("PlayerSave.levelsStarted").Value<int>());
+				Assert.True(TickUntil(() => restart != null));
+				Assert.Equal(EventManager.GameRestartCause.ProfileReload, restart.RestartCause);
+				Assert.Equal(42, storage.GetToken("PlayerSave.levelsStarted").Value<int>());
+			}
+			finally
+			{
+				events.OnGameRestart = handlers;
+			}
 		}
 
 		[Fact]
