@@ -50,9 +50,9 @@ namespace Server
 						Handle(frame);
 				}
 			}
-			catch (Exception e) when (e is IOException || e is ObjectDisposedException || e is InvalidDataException || e is SocketException)
+			catch (Exception e)
 			{
-				server.Write($"{credential}: {e.Message}");
+				server.Write($"{credential}: {e.GetType().Name}: {e.Message}");
 			}
 			finally
 			{

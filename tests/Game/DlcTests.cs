@@ -43,8 +43,10 @@ namespace Tests.Game
 			Assert.True(done());
 		}
 
+		// The start already asked for the table of contents (at Gaia's initialisation), before this test published it.
 		static void UpdateToc(DlcManager dlc)
 		{
+			dlc.RetryToc();
 			var update = dlc.UpdateToc();
 			TickUntil(() => update.IsCompleted);
 			Assert.True(update.IsCompletedSuccessfully);

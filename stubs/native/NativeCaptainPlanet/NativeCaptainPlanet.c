@@ -79,7 +79,7 @@ EXPORT void CaptainPlanet_OnCreate_private(P self, const char *clientID, const c
 NOOP(CaptainPlanet_OnDestroy_private, P self)
 
 /* Gaia initialisation on the next update: a fast init with a loopback federation URL (the game's server stand-in), then
-   ConnectionStatus.Success */
+   ConnectionStatus.Success; the Pandora and federation URLs are that loopback URL */
 #define GAIA_FEDERATION_URL "http://127.0.0.1"
 EXPORT B1 CaptainPlanet_Init_Gaia_private(P self) { ((CaptainPlanet *)self)->gaiaPending = 1; return 1; }
 EXPORT void CaptainPlanet_OnUpdate_private(P self, double dt) {
@@ -158,8 +158,8 @@ HANDLE_STR("", CaptainPlanet_Platform_GetHDIDFV_private, P self)
 NOOP(CaptainPlanet_ShareFile_private, P self, P filePath, P title, P message, P description)
 
 NOOP(CaptainPlanet_Gaia_SetAccessTokenScope, P self, const char *scope)
-HANDLE_STR("", CaptainPlanet_Gaia_GetPandoraURL_private, P self)
-HANDLE_STR("", CaptainPlanet_Gaia_GetFederationURL_private, P self)
+HANDLE_STR(GAIA_FEDERATION_URL, CaptainPlanet_Gaia_GetPandoraURL_private, P self)
+HANDLE_STR(GAIA_FEDERATION_URL, CaptainPlanet_Gaia_GetFederationURL_private, P self)
 HANDLE_STR("", CaptainPlanet_Gaia_GetAnonymousCredential_private, P self)
 HANDLE_STR("", CaptainPlanet_Gaia_GetAnonymousPassword_private, P self)
 HANDLE_STR("", CaptainPlanet_Gaia_GetAccessToken_private, P self)
