@@ -145,6 +145,7 @@ namespace Tests.Level
 				tile.AddComponent<RigidBody2D>().BodyType = RigidBodyType2D.Dynamic;
 				tile.AddComponent<CircleCollider2D>().Radius = 0.5f;
 				tile.AddComponent<Tag>().TagName = tag;
+				tile.AddGameObject(name: "Mesh");
 				scene.Tiles.Add(tile.AddComponent<Tile>());
 				joinTile?.Invoke(tile);
 			}

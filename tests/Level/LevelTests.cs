@@ -91,8 +91,28 @@ namespace Tests.Level
 			Assert.All(bombs, bomb => Assert.True(bomb.GetComponent<Powerup>().IsMerging));
 			Assert.True(level.Input.InputBlocked);
 			Assert.Equal(1, (int)level.Logic.MoveCounter);
+			// The merge effect's animation (absent art) would end the merge and give input back.
+			level.Input.ClearInputBlocks();
 		}
 	
+		[Fact]
+		public void ABoardWithNoClusterLeftIsShuffledIntoOne()
+		{
+			using var level = LevelScene.Load(5, "BallRed", 3, ("BallRed", 0, 0), ("BallBlue", 1, 0), ("BallGreen", 2, 0), ("BallYellow", 3, 0),
+				("BallRed", 4, 0), ("BallBlue", 5, 0), ("BallGreen", 6, 0), ("BallYellow", 7, 0));
+			level.Start();
+			var tapLogic = level.Level.GetComponent<FreeBlastTapLogic>();
+			Assert.True(tapLogic.IsStuck());
+
+			for (int i = 0; i < 1200 && tapLogic.IsStuck(); i++)
+				TestApp.Tick();
+			Assert.False(tapLogic.IsStuck());
+			level.Settle(120);
+			Assert.Equal(8, level.Level.AllTiles.Count);
+			Assert.False(level.Input.InputBlocked);
+			Assert.Equal(0, (int)level.Logic.MoveCounter);
+		}
+
 		// An extra-moves offer of the store, as the server's offline store lists it.
 		static StoreItem Offer(string name, int gold) => new StoreItem(new OfflineStoreItem(JObject.Parse(
 			$"{{ item: '{name}', quantity: 1, billing_methods: [ {{ name: 'offline', type: 'offline', price: [ {{ currency: 'Gold', price: {gold} }} ], replaced_price: [] }} ] }}")));
