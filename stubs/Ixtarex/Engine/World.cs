@@ -233,10 +233,10 @@ namespace Ixtarex.Engine
 				Newtonsoft.Json.JsonConvert.PopulateObject(values.ToString(), component);
 		}
 
-		// A game level's own scripts ("Scripts/Level", and the paint-area logic that GameLogic adds to a level with paint
-		// areas) come only with a loaded level, never made on demand.
+		// A game level's own scripts ("Scripts/Level", "Scripts/GameLogic", and the paint-area logic that GameLogic adds to a
+		// level with paint areas) come only with a loaded level, never made on demand.
 		private static bool IsLevelScript(Type type) =>
-			(Attribute.GetCustomAttribute(type, typeof(ComponentAttribute)) as ComponentAttribute)?.MenuPath == "Scripts/Level" || type.FullName == "Game.Scripts.PaintAreaLogic";
+			(Attribute.GetCustomAttribute(type, typeof(ComponentAttribute)) as ComponentAttribute)?.MenuPath is "Scripts/Level" or "Scripts/GameLogic" || type.FullName == "Game.Scripts.PaintAreaLogic";
 
 		public T GetApplicationSystem<T>() where T : ISystem => GameApplication.Instance != null ? GameApplication.Instance.GetSystem<T>() : default(T);
 
