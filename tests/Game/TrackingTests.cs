@@ -35,7 +35,7 @@ namespace Tests.Game
 		{
 			var (storage, save) = SaveTests.LoadedSave();
 			save.SaveData.ConsecutiveWins++;
-			storage.SerializeAll();
+			var profile = storage.GetSaveSnapshot();
 			var events = TestApp.Start().World.GetGlobalComponent<EventManager>();
 			GameRestartEventArgs restart = null;
 			System.Action<GameRestartEventArgs> onRestart = args => restart = args;
@@ -56,8 +56,7 @@ namespace Tests.Game
 			finally
 			{
 				events.OnGameRestart = handlers;
-				if (!storage.IsLoaded)
-					storage.OnSaveLoaded.Invoke();
+				SaveTests.RestoreProfile(storage, profile);
 			}
 		}
 	}

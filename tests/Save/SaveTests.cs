@@ -1,4 +1,5 @@
 using System.IO;
+using System.Linq;
 using Game.Components;
 using Game.Online;
 using Game.Scripts.Events;
@@ -24,6 +25,17 @@ namespace Tests.Save
 				storage.OnSaveLoaded.Invoke();
 			save.UpdateClientId();
 			return (storage, save);
+		}
+
+		// Tests that clear the profile put it back as the next start would load it, so that the tests after them run on it.
+		internal static void RestoreProfile(PlayerSaveStorage storage, JToken snapshot)
+		{
+			File.WriteAllText(SaveFile, snapshot.ToString());
+			storage.Load();
+			if (!storage.IsLoaded)
+				storage.OnSaveLoaded.Invoke();
+			foreach (var component in TestApp.Start().World.Root.AllComponents.OfType<IPermanentComponent>().ToList())
+				storage.Deserialize(component);
 		}
 
 		internal static void Deliver(ENetworkMessageType type, JToken value, int frames = 3)
@@ -79,7 +91,7 @@ namespace Tests.Save
 		public void TheServersSaveReplacesTheLocalOneAndRestartsTheProfile()
 		{
 			var (storage, save) = LoadedSave();
-			storage.SerializeAll();
+			var profile = storage.GetSaveSnapshot();
 			var world = TestApp.Start().World;
 			GameRestartEventArgs restart = null;
 			System.Action<GameRestartEventArgs> onRestart = args => restart = args;
@@ -102,8 +114,7 @@ namespace Tests.Save
 			finally
 			{
 				events.OnGameRestart = handlers;
-				if (!storage.IsLoaded)
-					storage.OnSaveLoaded.Invoke();
+				RestoreProfile(storage, profile);
 			}
 		}
 
@@ -112,7 +123,7 @@ namespace Tests.Save
 		{
 			var (storage, save) = LoadedSave();
 			save.SaveData.ConsecutiveWins++;
-			storage.SerializeAll();
+			var profile = storage.GetSaveSnapshot();
 			Assert.True(File.Exists(SaveFile));
 
 			storage.DeleteProgress();
@@ -121,7 +132,7 @@ namespace Tests.Save
 			Assert.True(storage.Empty);
 			Assert.Equal(0, save.SaveData.ConsecutiveWins);
 			Assert.False(storage.IsLoaded);
-			storage.OnSaveLoaded.Invoke();
+			RestoreProfile(storage, profile);
 		}
 	}
 }
