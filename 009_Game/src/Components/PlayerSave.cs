@@ -44,9 +44,8 @@ namespace Game.Components
         [TemplateIgnore(true)]
         public int LevelsCompleted
         {
-            // Returns 0 while no level types are tracked, so the indexer is never reached on an
-            // empty map.
-            get => SaveData.LevelsCompleted.Count > 0 ? SaveData.LevelsCompleted[Levels.LevelType.Main].Get() : 0;
+            // Returns 0 while the main line is not tracked (another line, such as an event's, may be).
+            get => SaveData.LevelsCompleted.TryGetValue(Levels.LevelType.Main, out var main) ? main.Get() : 0;
             set
             {
                 // Only ever raises the count; a lower value is ignored.
