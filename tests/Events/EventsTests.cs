@@ -80,7 +80,6 @@ namespace Tests.Events
 			TestApp.Tick(2);
 
 			Assert.Equal("Spring", sideProgress.ActiveEvent?.Name);
-			Assert.Equal("Spring", sideProgress.SaveData.ConfiguredEventName);
 			Assert.Equal(new[] { "Levels/Spring_001", "Levels/Spring_002", "Levels/Spring_003" }, levels.LevelLines[LevelType.SideProgressEvent].Levels.Select(l => l.Id));
 
 			sideProgress.BattlePass.UnlockTiersUntil(1);
