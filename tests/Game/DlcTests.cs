@@ -34,13 +34,19 @@ namespace Tests.Game
 
 		static void TickUntil(Func<bool> done)
 		{
-			for (int i = 0; i < 100 && !done(); i++)
+			// The download's file work runs off the frames: frames go on (for its continuations) until it is done.
+			for (var clock = System.Diagnostics.Stopwatch.StartNew(); !done() && clock.Elapsed.TotalSeconds < 10;)
+			{
 				TestApp.Tick();
+				System.Threading.Thread.Sleep(1);
+			}
 			Assert.True(done());
 		}
 
+		// The start already asked for the table of contents (at Gaia's initialisation), before this test published it.
 		static void UpdateToc(DlcManager dlc)
 		{
+			dlc.RetryToc();
 			var update = dlc.UpdateToc();
 			TickUntil(() => update.IsCompleted);
 			Assert.True(update.IsCompletedSuccessfully);
