@@ -32,6 +32,8 @@ namespace Tests.Meta
 		static World World => TestApp.Start().World;
 
 		// The main scene holds the save storage that every permanent component loads from.
+		static bool inMainMenuLoad;
+
 		static T Global<T>() where T : class
 		{
 			var world = World;
@@ -39,6 +41,21 @@ namespace Tests.Meta
 			// the start button reloads the level table before the map (Splash.StartGame)
 			if (world.GetGlobalComponent<LevelDataTable>().Levels == null)
 				world.GetGlobalComponent<LevelDataTable>().Reload();
+			// back on the main menu's scene if a test left it for a level
+			var map = world.GetGlobalComponent<MainMenuLogic>().Map;
+			if ((map == null || map.Destroyed) && !inMainMenuLoad)
+			{
+				inMainMenuLoad = true;
+				try
+				{
+					Run(async () => { await world.GetGlobalComponent<LevelManager>().LoadMainMenu(); return true; });
+					TestApp.Tick(2);
+				}
+				finally
+				{
+					inMainMenuLoad = false;
+				}
+			}
 			// RewardFacade takes the reward managers active when it starts; the scene has them all.
 			foreach (var manager in new[] { typeof(Economy), typeof(LifeManager), typeof(Inventory), typeof(CharacterManager), typeof(CharacterRewardManager), typeof(AvatarRewardManager) })
 				world.GetGlobalComponent(manager);
@@ -138,6 +155,7 @@ namespace Tests.Meta
 				var task = start();
 				for (int i = 0; i < 600 && !task.IsCompleted; i++)
 					TestApp.Tick();
+				Assert.True(task.IsCompleted, "the game's task did not end");
 				return task.GetAwaiter().GetResult();
 			}
 			finally
@@ -150,6 +168,8 @@ namespace Tests.Meta
 		static Map MapOnAnIsland()
 		{
 			var map = Global<MainMenuLogic>().Map;
+			// the tutorial's A/B version is drawn when the tutorial manager first starts; another test may have reset it
+			Global<TutorialManager>().SaveData.ABVersion ??= TutorialABTestVersion.A;
 			if (map.CurrentLocation == null)
 				Run(() => map.SwitchToLocation(Global<CampaignDataTable>().Locations[0]));
 			return map;
@@ -158,6 +178,7 @@ namespace Tests.Meta
 		static void GainCharacter(string id)
 		{
 			var character = Global<CharacterDataTable>().Characters[id];
+			MapOnAnIsland();
 			if (!character.IsUnlockedIn(Global<Inventory>()))
 				Global<Inventory>().AddItem(character, 1);
 		}
@@ -231,6 +252,7 @@ namespace Tests.Meta
 			finally
 			{
 				levels.MainLevelLine.LevelsCompleted = completed;
+				Global<PlayerSave>().SaveData.LevelsCompleted.Remove(LevelType.PostProgress);
 			}
 		}
 
@@ -254,11 +276,11 @@ namespace Tests.Meta
 				var photos = Global<NarrativeMode>().SaveData.NarrativePhotos.Keys;
 
 				MapOnAnIsland();
-				Assert.Same(minnie, HandleNewCharacters.GetUnlockedCharacter(Global<PlayerSave>().LevelsCompleted, photos));
+				Assert.Same(minnie, HandleNewCharacters.GetUnlockedCharacter(2, photos));
 				// what the command does once GetCharacter has been shown
 				UserInterface.Root.Instance.Inventory.AddItem(minnie, 1);
 				Assert.True(minnie.IsUnlockedIn(inventory));
-				Assert.Null(HandleNewCharacters.GetUnlockedCharacter(Global<PlayerSave>().LevelsCompleted, photos));
+				Assert.Null(HandleNewCharacters.GetUnlockedCharacter(2, photos));
 				Assert.Equal("Q_Minnie_Skill1", quests.OngoingQuests["C_Minnie"].QuestId);
 
 				// the selector in the level intro (its per-skill filter needs the level scene)
