@@ -7,12 +7,14 @@ using System.Threading.Tasks;
 using Game.Components;
 using Game.DataTables;
 using Game.Rewards;
+using Game.Album;
 using Game.Characters;
 using Game.Components.CampaignMap;
 using Game.Scripts;
 using Game.Inventories;
 using Game.Levels;
 using Game.Narrative;
+using Game.PhotoWall;
 using Game.PostProgress;
 using Game.Scripts.Events;
 using Game.Scripts.Quests;
@@ -362,6 +364,89 @@ namespace Tests.Meta
 			{
 				NarrativeMode.SkipCinematic = false;
 				narrative.Enabled = false;
+			}
+		}
+
+		[Fact]
+		public void ABoughtCustomizationIsSetOnTheLandmark()
+		{
+			var map = MapOnAnIsland();
+			var campaign = Global<Campaign>();
+			var poi = map.CurrentLocation.Pois.First(p => p.POIData.POI == "Loc1_Building1");
+			var price = Item(poi.POIData.CustomizationPrice1, "Gold", 30);
+			SetBalance(CurrencyType.PurchasedGold, 0);
+			SetBalance(CurrencyType.Gold, 50);
+
+			// POICustomization's buy, then the chosen style on the map
+			Assert.True(Run(() => price.Buy(null)));
+			map.SetPoiCustomization(poi, 1, new PoiMeshParameters { Unlocked = true }, RevealParameters.None);
+			Assert.Equal(20, Global<Economy>().GetBalance(CurrencyType.Gold));
+			Assert.Equal(1, campaign.GetCustomizationOfPOI(poi.POIData));
+			Assert.Equal(1, campaign.Customizations["Loc1_Building1"]);
+		}
+
+		[Fact]
+		public void AlbumPagesShowEachIslandsCharactersThenTheEventCharactersUnderTheirWorkbookTitle()
+		{
+			GainCharacter("C_MinnieVacation");
+			var album = Global<AlbumPageDataHolder>();
+			album.UpdateAlbumPageData();
+
+			Assert.Equal(new[] { "Loc1", "Loc2" }, album.AlbumPages.Where(page => page.IsIslandPage).Select(page => page.Location.Id));
+			var minniesPage = album.AlbumPages[album.GetCollectionPageForCharacter("C_Minnie")];
+			Assert.Equal("POIs.Loc1", minniesPage.LocalizationId);
+			Assert.Equal(new[] { "C_Mickey", "C_Minnie" }, minniesPage.CharactersOnPage.Select(c => c.Id));
+			var eventPage = album.AlbumPages[album.GetCollectionPageForCharacter("C_MinnieVacation")];
+			Assert.Equal(CharacterType.TLEReward, eventPage.CharacterType);
+			Assert.Equal("UI.Album.EventCharacters", eventPage.LocalizationId);
+			Assert.Equal("Album_Events", eventPage.PhotoId);
+		}
+
+		static void CompleteStory(string narrativeId)
+		{
+			var narrative = Global<NarrativeMode>();
+			narrative.SaveData.LastNarrativeSteps[narrativeId] = "05";
+			narrative.AddNarrativePhotoData(new NarrativePhotoData(narrativeId));
+		}
+
+		[Fact]
+		public void APhotoWallSegmentGivesItsRewardsOnlyOnceAllItsStoriesHavePhotos()
+		{
+			MapOnAnIsland();
+			// the photo wall of the main menu's scene: a collection with its settings
+			var wallObject = World.LevelComponents.AddGameObject(null, "PhotoWall", options: CreateOptions.SuspendCreate);
+			var settings = wallObject.AddComponent<global::Game.Components.Collection.Settings>();
+			settings.Root = wallObject.AddGameObject(null, "Entries");
+			settings.ChildNode = settings.Root.AddGameObject(null, "Next");
+			// its entries (photos, ropes, the reward) are art; only the first is loaded here
+			settings.PreloadRange = settings.ActiveVisibleRange = settings.InactiveVisibleRange = 0;
+			var wall = wallObject.AddComponent<PhotoWallCollection>();
+			wall.CollectionSettings = settings;
+			wall.CollectionParent = settings.Root;
+			wallObject.FinishCreate();
+			try
+			{
+				var narrative = Global<NarrativeMode>();
+				foreach (var story in new[] { "Loc1_Building1_Narrative", "Loc1_Building2_Narrative" })
+				{
+					narrative.SaveData.LastNarrativeSteps.Remove(story);
+					narrative.SaveData.NarrativePhotos.Remove(story);
+				}
+				var economy = Global<Economy>();
+				var gold = economy.GetBalance(CurrencyType.Gold);
+
+				CompleteStory("Loc1_Building1_Narrative");
+				Assert.False(wall.ClaimRewardsIfAny("Loc1_Building1_Narrative", out _));
+				Assert.Equal(gold, economy.GetBalance(CurrencyType.Gold));
+
+				CompleteStory("Loc1_Building2_Narrative");
+				Assert.True(wall.ClaimRewardsIfAny("Loc1_Building2_Narrative", out var reward));
+				Assert.Equal("Gold", Assert.Single(reward.RewardPoolData).Id);
+				Assert.Equal(gold + 100, economy.GetBalance(CurrencyType.Gold));
+			}
+			finally
+			{
+				wallObject.Destroy();
 			}
 		}
 	}
