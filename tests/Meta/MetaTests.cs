@@ -34,8 +34,6 @@ namespace Tests.Meta
 		static World World => TestApp.Start().World;
 
 		// The main scene holds the save storage that every permanent component loads from.
-		static bool inMainMenuLoad;
-
 		static T Global<T>() where T : class
 		{
 			var world = World;
@@ -43,20 +41,12 @@ namespace Tests.Meta
 			// the start button reloads the level table before the map (Splash.StartGame)
 			if (world.GetGlobalComponent<LevelDataTable>().Levels == null)
 				world.GetGlobalComponent<LevelDataTable>().Reload();
-			// back on the main menu's scene if a test left it for a level
-			var map = world.GetGlobalComponent<MainMenuLogic>().Map;
-			if ((map == null || map.Destroyed) && !inMainMenuLoad)
+			// the main scene's narrative mode is disabled until a story starts
+			if (!world.Root.AllComponents.OfType<NarrativeMode>().Any())
 			{
-				inMainMenuLoad = true;
-				try
-				{
-					Run(async () => { await world.GetGlobalComponent<LevelManager>().LoadMainMenu(); return true; });
-					TestApp.Tick(2);
-				}
-				finally
-				{
-					inMainMenuLoad = false;
-				}
+				var narrative = world.LevelComponents.AddGameObject(null, "NarrativeMode", options: CreateOptions.SuspendCreate);
+				narrative.AddComponent<NarrativeMode>().Enabled = false;
+				narrative.FinishCreate();
 			}
 			// RewardFacade takes the reward managers active when it starts; the scene has them all.
 			foreach (var manager in new[] { typeof(Economy), typeof(LifeManager), typeof(Inventory), typeof(CharacterManager), typeof(CharacterRewardManager), typeof(AvatarRewardManager) })
@@ -114,8 +104,10 @@ namespace Tests.Meta
 			SetBalance(CurrencyType.Gold, 100);
 			long shortfall = -1;
 			Action<TaskCompletionSource<bool>, long> showIap = (completion, missing) => { shortfall = missing; completion.SetResult(false); };
+			// the shop the UI would open for the shortfall, answered here as closed without a purchase
 			var events = Global<EventManager>();
-			events.UI_ShowIAP += showIap;
+			var uiShowIap = events.UI_ShowIAP;
+			events.UI_ShowIAP = showIap;
 			try
 			{
 				Assert.True(Run(() => refill.Buy(null)));
@@ -127,7 +119,7 @@ namespace Tests.Meta
 			}
 			finally
 			{
-				events.UI_ShowIAP -= showIap;
+				events.UI_ShowIAP = uiShowIap;
 			}
 		}
 
@@ -166,10 +158,20 @@ namespace Tests.Meta
 			}
 		}
 
+		// Game code that starts async work (placing a character, loading a mesh) continues on the application's context.
+		static void OnApp(Action action) => Run(() => { action(); return Task.FromResult(true); });
+
 		// The map shows an island once the main menu is entered.
 		static Map MapOnAnIsland()
 		{
 			var map = Global<MainMenuLogic>().Map;
+			// back on the main menu's scene if a test left it for a level
+			if (map == null || map.Destroyed)
+			{
+				Run(async () => { await Global<LevelManager>().LoadMainMenu(); return true; });
+				TestApp.Tick(2);
+				map = Global<MainMenuLogic>().Map;
+			}
 			// the tutorial's A/B version is drawn when the tutorial manager first starts; another test may have reset it
 			Global<TutorialManager>().SaveData.ABVersion ??= TutorialABTestVersion.A;
 			if (map.CurrentLocation == null)
@@ -182,7 +184,7 @@ namespace Tests.Meta
 			var character = Global<CharacterDataTable>().Characters[id];
 			MapOnAnIsland();
 			if (!character.IsUnlockedIn(Global<Inventory>()))
-				Global<Inventory>().AddItem(character, 1);
+				OnApp(() => Global<Inventory>().AddItem(character, 1));
 		}
 
 		[Fact]
@@ -192,7 +194,10 @@ namespace Tests.Meta
 			var economy = Global<Economy>();
 			Global<TutorialManager>().SetTutorialFinished("QuestsTutorial");
 			// quests come after the first levels (Config QuestUnlockLevel)
+			var completed = Global<LevelManager>().MainLevelLine.LevelsCompleted;
 			Global<LevelManager>().MainLevelLine.LevelsCompleted = 3;
+			try
+			{
 			GainCharacter("C_Mickey");
 			quests.SaveData.FinishedQuests.Remove("C_Mickey");
 			if (quests.OngoingQuests.TryGetValue("C_Mickey", out var old))
@@ -226,6 +231,11 @@ namespace Tests.Meta
 			Assert.Equal(1, quests.FinishedQuests["C_Mickey"]);
 			// a claimed quest is no longer ongoing: it cannot be claimed in its character's place again
 			Assert.NotSame(quest, quests.OngoingQuests["C_Mickey"]);
+			}
+			finally
+			{
+				Global<LevelManager>().MainLevelLine.LevelsCompleted = completed;
+			}
 		}
 
 		[Fact]
@@ -255,6 +265,8 @@ namespace Tests.Meta
 			{
 				levels.MainLevelLine.LevelsCompleted = completed;
 				Global<PlayerSave>().SaveData.LevelsCompleted.Remove(LevelType.PostProgress);
+				// no new post-progress levels left for the main menu's start-up popups of other tests
+				post.HasNewLevels = false;
 			}
 		}
 
@@ -280,7 +292,7 @@ namespace Tests.Meta
 				MapOnAnIsland();
 				Assert.Same(minnie, HandleNewCharacters.GetUnlockedCharacter(2, photos));
 				// what the command does once GetCharacter has been shown
-				UserInterface.Root.Instance.Inventory.AddItem(minnie, 1);
+				OnApp(() => UserInterface.Root.Instance.Inventory.AddItem(minnie, 1));
 				Assert.True(minnie.IsUnlockedIn(inventory));
 				Assert.Null(HandleNewCharacters.GetUnlockedCharacter(2, photos));
 				Assert.Equal("Q_Minnie_Skill1", quests.OngoingQuests["C_Minnie"].QuestId);
@@ -324,7 +336,7 @@ namespace Tests.Meta
 			try
 			{
 				Assert.Equal("01", narrative.CurrentStep.Id);
-				Assert.True(narrative.ToNextStep());
+				Assert.True(Run(() => Task.FromResult(narrative.ToNextStep())));
 				Assert.Equal(NarrativeStepType.ActionPrompt, narrative.CurrentStep.Type);
 
 				SetBalance(CurrencyType.ActionPoint, 0);
@@ -379,7 +391,7 @@ namespace Tests.Meta
 
 			// POICustomization's buy, then the chosen style on the map
 			Assert.True(Run(() => price.Buy(null)));
-			map.SetPoiCustomization(poi, 1, new PoiMeshParameters { Unlocked = true }, RevealParameters.None);
+			OnApp(() => map.SetPoiCustomization(poi, 1, new PoiMeshParameters { Unlocked = true }, RevealParameters.None));
 			Assert.Equal(20, Global<Economy>().GetBalance(CurrencyType.Gold));
 			Assert.Equal(1, campaign.GetCustomizationOfPOI(poi.POIData));
 			Assert.Equal(1, campaign.Customizations["Loc1_Building1"]);
@@ -423,7 +435,7 @@ namespace Tests.Meta
 			var wall = wallObject.AddComponent<PhotoWallCollection>();
 			wall.CollectionSettings = settings;
 			wall.CollectionParent = settings.Root;
-			wallObject.FinishCreate();
+			OnApp(() => wallObject.FinishCreate());
 			try
 			{
 				var narrative = Global<NarrativeMode>();
