@@ -7,12 +7,14 @@ using System.Threading.Tasks;
 using Game.Components;
 using Game.DataTables;
 using Game.Rewards;
+using Game.Album;
 using Game.Characters;
 using Game.Components.CampaignMap;
 using Game.Scripts;
 using Game.Inventories;
 using Game.Levels;
 using Game.Narrative;
+using Game.PhotoWall;
 using Game.PostProgress;
 using Game.Scripts.Events;
 using Game.Scripts.Quests;
@@ -39,6 +41,13 @@ namespace Tests.Meta
 			// the start button reloads the level table before the map (Splash.StartGame)
 			if (world.GetGlobalComponent<LevelDataTable>().Levels == null)
 				world.GetGlobalComponent<LevelDataTable>().Reload();
+			// the main scene's narrative mode is disabled until a story starts
+			if (!world.Root.AllComponents.OfType<NarrativeMode>().Any())
+			{
+				var narrative = world.LevelComponents.AddGameObject(null, "NarrativeMode", options: CreateOptions.SuspendCreate);
+				narrative.AddComponent<NarrativeMode>().Enabled = false;
+				narrative.FinishCreate();
+			}
 			// RewardFacade takes the reward managers active when it starts; the scene has them all.
 			foreach (var manager in new[] { typeof(Economy), typeof(LifeManager), typeof(Inventory), typeof(CharacterManager), typeof(CharacterRewardManager), typeof(AvatarRewardManager) })
 				world.GetGlobalComponent(manager);
@@ -95,8 +104,10 @@ namespace Tests.Meta
 			SetBalance(CurrencyType.Gold, 100);
 			long shortfall = -1;
 			Action<TaskCompletionSource<bool>, long> showIap = (completion, missing) => { shortfall = missing; completion.SetResult(false); };
+			// the shop the UI would open for the shortfall, answered here as closed without a purchase
 			var events = Global<EventManager>();
-			events.UI_ShowIAP += showIap;
+			var uiShowIap = events.UI_ShowIAP;
+			events.UI_ShowIAP = showIap;
 			try
 			{
 				Assert.True(Run(() => refill.Buy(null)));
@@ -108,7 +119,7 @@ namespace Tests.Meta
 			}
 			finally
 			{
-				events.UI_ShowIAP -= showIap;
+				events.UI_ShowIAP = uiShowIap;
 			}
 		}
 
@@ -138,6 +149,7 @@ namespace Tests.Meta
 				var task = start();
 				for (int i = 0; i < 600 && !task.IsCompleted; i++)
 					TestApp.Tick();
+				Assert.True(task.IsCompleted, "the game's task did not end");
 				return task.GetAwaiter().GetResult();
 			}
 			finally
@@ -146,10 +158,22 @@ namespace Tests.Meta
 			}
 		}
 
+		// Game code that starts async work (placing a character, loading a mesh) continues on the application's context.
+		static void OnApp(Action action) => Run(() => { action(); return Task.FromResult(true); });
+
 		// The map shows an island once the main menu is entered.
 		static Map MapOnAnIsland()
 		{
 			var map = Global<MainMenuLogic>().Map;
+			// back on the main menu's scene if a test left it for a level
+			if (map == null || map.Destroyed)
+			{
+				Run(async () => { await Global<LevelManager>().LoadMainMenu(); return true; });
+				TestApp.Tick(2);
+				map = Global<MainMenuLogic>().Map;
+			}
+			// the tutorial's A/B version is drawn when the tutorial manager first starts; another test may have reset it
+			Global<TutorialManager>().SaveData.ABVersion ??= TutorialABTestVersion.A;
 			if (map.CurrentLocation == null)
 				Run(() => map.SwitchToLocation(Global<CampaignDataTable>().Locations[0]));
 			return map;
@@ -158,8 +182,9 @@ namespace Tests.Meta
 		static void GainCharacter(string id)
 		{
 			var character = Global<CharacterDataTable>().Characters[id];
+			MapOnAnIsland();
 			if (!character.IsUnlockedIn(Global<Inventory>()))
-				Global<Inventory>().AddItem(character, 1);
+				OnApp(() => Global<Inventory>().AddItem(character, 1));
 		}
 
 		[Fact]
@@ -169,7 +194,10 @@ namespace Tests.Meta
 			var economy = Global<Economy>();
 			Global<TutorialManager>().SetTutorialFinished("QuestsTutorial");
 			// quests come after the first levels (Config QuestUnlockLevel)
+			var completed = Global<LevelManager>().MainLevelLine.LevelsCompleted;
 			Global<LevelManager>().MainLevelLine.LevelsCompleted = 3;
+			try
+			{
 			GainCharacter("C_Mickey");
 			quests.SaveData.FinishedQuests.Remove("C_Mickey");
 			if (quests.OngoingQuests.TryGetValue("C_Mickey", out var old))
@@ -203,6 +231,11 @@ namespace Tests.Meta
 			Assert.Equal(1, quests.FinishedQuests["C_Mickey"]);
 			// a claimed quest is no longer ongoing: it cannot be claimed in its character's place again
 			Assert.NotSame(quest, quests.OngoingQuests["C_Mickey"]);
+			}
+			finally
+			{
+				Global<LevelManager>().MainLevelLine.LevelsCompleted = completed;
+			}
 		}
 
 		[Fact]
@@ -231,6 +264,9 @@ namespace Tests.Meta
 			finally
 			{
 				levels.MainLevelLine.LevelsCompleted = completed;
+				Global<PlayerSave>().SaveData.LevelsCompleted.Remove(LevelType.PostProgress);
+				// no new post-progress levels left for the main menu's start-up popups of other tests
+				post.HasNewLevels = false;
 			}
 		}
 
@@ -254,11 +290,11 @@ namespace Tests.Meta
 				var photos = Global<NarrativeMode>().SaveData.NarrativePhotos.Keys;
 
 				MapOnAnIsland();
-				Assert.Same(minnie, HandleNewCharacters.GetUnlockedCharacter(Global<PlayerSave>().LevelsCompleted, photos));
+				Assert.Same(minnie, HandleNewCharacters.GetUnlockedCharacter(2, photos));
 				// what the command does once GetCharacter has been shown
-				UserInterface.Root.Instance.Inventory.AddItem(minnie, 1);
+				OnApp(() => UserInterface.Root.Instance.Inventory.AddItem(minnie, 1));
 				Assert.True(minnie.IsUnlockedIn(inventory));
-				Assert.Null(HandleNewCharacters.GetUnlockedCharacter(Global<PlayerSave>().LevelsCompleted, photos));
+				Assert.Null(HandleNewCharacters.GetUnlockedCharacter(2, photos));
 				Assert.Equal("Q_Minnie_Skill1", quests.OngoingQuests["C_Minnie"].QuestId);
 
 				// the selector in the level intro (its per-skill filter needs the level scene)
@@ -300,7 +336,7 @@ namespace Tests.Meta
 			try
 			{
 				Assert.Equal("01", narrative.CurrentStep.Id);
-				Assert.True(narrative.ToNextStep());
+				Assert.True(Run(() => Task.FromResult(narrative.ToNextStep())));
 				Assert.Equal(NarrativeStepType.ActionPrompt, narrative.CurrentStep.Type);
 
 				SetBalance(CurrencyType.ActionPoint, 0);
@@ -340,6 +376,89 @@ namespace Tests.Meta
 			{
 				NarrativeMode.SkipCinematic = false;
 				narrative.Enabled = false;
+			}
+		}
+
+		[Fact]
+		public void ABoughtCustomizationIsSetOnTheLandmark()
+		{
+			var map = MapOnAnIsland();
+			var campaign = Global<Campaign>();
+			var poi = map.CurrentLocation.Pois.First(p => p.POIData.POI == "Loc1_Building1");
+			var price = Item(poi.POIData.CustomizationPrice1, "Gold", 30);
+			SetBalance(CurrencyType.PurchasedGold, 0);
+			SetBalance(CurrencyType.Gold, 50);
+
+			// POICustomization's buy, then the chosen style on the map
+			Assert.True(Run(() => price.Buy(null)));
+			OnApp(() => map.SetPoiCustomization(poi, 1, new PoiMeshParameters { Unlocked = true }, RevealParameters.None));
+			Assert.Equal(20, Global<Economy>().GetBalance(CurrencyType.Gold));
+			Assert.Equal(1, campaign.GetCustomizationOfPOI(poi.POIData));
+			Assert.Equal(1, campaign.Customizations["Loc1_Building1"]);
+		}
+
+		[Fact]
+		public void AlbumPagesShowEachIslandsCharactersThenTheEventCharactersUnderTheirWorkbookTitle()
+		{
+			GainCharacter("C_MinnieVacation");
+			var album = Global<AlbumPageDataHolder>();
+			album.UpdateAlbumPageData();
+
+			Assert.Equal(new[] { "Loc1", "Loc2" }, album.AlbumPages.Where(page => page.IsIslandPage).Select(page => page.Location.Id));
+			var minniesPage = album.AlbumPages[album.GetCollectionPageForCharacter("C_Minnie")];
+			Assert.Equal("POIs.Loc1", minniesPage.LocalizationId);
+			Assert.Equal(new[] { "C_Mickey", "C_Minnie" }, minniesPage.CharactersOnPage.Select(c => c.Id));
+			var eventPage = album.AlbumPages[album.GetCollectionPageForCharacter("C_MinnieVacation")];
+			Assert.Equal(CharacterType.TLEReward, eventPage.CharacterType);
+			Assert.Equal("UI.Album.EventCharacters", eventPage.LocalizationId);
+			Assert.Equal("Album_Events", eventPage.PhotoId);
+		}
+
+		static void CompleteStory(string narrativeId)
+		{
+			var narrative = Global<NarrativeMode>();
+			narrative.SaveData.LastNarrativeSteps[narrativeId] = "05";
+			narrative.AddNarrativePhotoData(new NarrativePhotoData(narrativeId));
+		}
+
+		[Fact]
+		public void APhotoWallSegmentGivesItsRewardsOnlyOnceAllItsStoriesHavePhotos()
+		{
+			MapOnAnIsland();
+			// the photo wall of the main menu's scene: a collection with its settings
+			var wallObject = World.LevelComponents.AddGameObject(null, "PhotoWall", options: CreateOptions.SuspendCreate);
+			var settings = wallObject.AddComponent<global::Game.Components.Collection.Settings>();
+			settings.Root = wallObject.AddGameObject(null, "Entries");
+			settings.ChildNode = settings.Root.AddGameObject(null, "Next");
+			// its entries (photos, ropes, the reward) are art; only the first is loaded here
+			settings.PreloadRange = settings.ActiveVisibleRange = settings.InactiveVisibleRange = 0;
+			var wall = wallObject.AddComponent<PhotoWallCollection>();
+			wall.CollectionSettings = settings;
+			wall.CollectionParent = settings.Root;
+			OnApp(() => wallObject.FinishCreate());
+			try
+			{
+				var narrative = Global<NarrativeMode>();
+				foreach (var story in new[] { "Loc1_Building1_Narrative", "Loc1_Building2_Narrative" })
+				{
+					narrative.SaveData.LastNarrativeSteps.Remove(story);
+					narrative.SaveData.NarrativePhotos.Remove(story);
+				}
+				var economy = Global<Economy>();
+				var gold = economy.GetBalance(CurrencyType.Gold);
+
+				CompleteStory("Loc1_Building1_Narrative");
+				Assert.False(wall.ClaimRewardsIfAny("Loc1_Building1_Narrative", out _));
+				Assert.Equal(gold, economy.GetBalance(CurrencyType.Gold));
+
+				CompleteStory("Loc1_Building2_Narrative");
+				Assert.True(wall.ClaimRewardsIfAny("Loc1_Building2_Narrative", out var reward));
+				Assert.Equal("Gold", Assert.Single(reward.RewardPoolData).Id);
+				Assert.Equal(gold + 100, economy.GetBalance(CurrencyType.Gold));
+			}
+			finally
+			{
+				wallObject.Destroy();
 			}
 		}
 	}
