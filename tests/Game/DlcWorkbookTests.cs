@@ -12,7 +12,7 @@ namespace Tests.Game
 			TestApp.Start();
 			var dlc = DlcManager.Instance;
 
-			Assert.Equal(new[] { "fonts" }, dlc.MandatoryDlc);
+			Assert.Empty(dlc.MandatoryDlc);
 			Assert.Equal(new[] { "location_2", "characters_1" }, dlc.GetMissingDlcForTemplate("Maps/Loc2/Loc2.tx"));
 			Assert.Equal(new[] { "characters_1" }, dlc.GetMissingDlcForTemplate("Characters\\C_Merlin\\C_Merlin.tx"));
 			Assert.Empty(dlc.GetMissingDlcForTemplate("Templates/NotInAnyPack.tx"));

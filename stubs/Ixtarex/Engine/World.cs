@@ -458,6 +458,17 @@ namespace Ixtarex.Engine
 				foreach (var physics in snapshot.OfType<BasePhysics>())
 					if (physics.Active)
 						RunSafely(() => physics.UpdatePhysics((float)dt));
+			// The main view's render (drawing is a no-op): components get its before- and after-render calls.
+			if (!Headless && !editor)
+			{
+				var view = new RenderInfo { Width = PlatformInfo.ScreenPixelWidth, Height = PlatformInfo.ScreenPixelHeight, Camera = MainCamera };
+				foreach (var component in snapshot)
+					if (component.Active && component.Started)
+						RunSafely(() => component.OnBeforeRender(view));
+				foreach (var component in snapshot)
+					if (component.Active && component.Started)
+						RunSafely(() => component.OnPostRender(view));
+			}
 		}
 
 		private static bool ShouldUpdate(Component component, bool paused, bool loading)
