@@ -1,6 +1,5 @@
 // Console host: plays the native host's part (creates the application, drives its frames through the nativeengine stand-in, destroys it)
-// and, in real time, the device's touch screen: typed commands on standard input (wait S, tap NAME, touch X Y, menus, minimize, resume,
-// link URL: the app opened through a dynamic link, quit).
+// and, in real time, the device's touch screen: typed commands on standard input (wait S, tap NAME, touch X Y, menus, quit).
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -30,12 +29,6 @@ namespace Host
 
 		[DllImport("nativeengine", CallingConvention = CallingConvention.Cdecl)]
 		static extern void NativeHost_Touch(int type, ulong id, float x, float y);
-
-		[DllImport("nativeengine", CallingConvention = CallingConvention.Cdecl)]
-		static extern void NativeHost_AppEvent(int which);
-
-		[DllImport("NativeFirebaseDynamicLinks", CallingConvention = CallingConvention.Cdecl)]
-		static extern void NativeHost_OpenDynamicLink([MarshalAs(UnmanagedType.LPUTF8Str)] string url);
 
 		static readonly PropertyInfo hasTouchListeners = typeof(InteractiveObject).GetProperty("HasTouchListeners", BindingFlags.NonPublic | BindingFlags.Instance);
 
@@ -109,20 +102,11 @@ namespace Host
 						foreach (var menu in ShownMenus(app))
 							Console.WriteLine($"  {menu.GetType().Name}: {string.Join(" ", VisibleButtons(menu))}");
 						break;
-					case "minimize":
-						NativeHost_AppEvent(0);
-						break;
-					case "resume":
-						NativeHost_AppEvent(1);
-						break;
-					case "link" when words.Length == 2:
-						NativeHost_OpenDynamicLink(words[1]);
-						break;
 					case "quit":
 						stop = true;
 						break;
 					default:
-						Console.WriteLine("  commands: wait S | tap NAME | touch X Y | menus | minimize | resume | link URL | quit");
+						Console.WriteLine("  commands: wait S | tap NAME | touch X Y | menus | quit");
 						break;
 					}
 				}
