@@ -34,6 +34,7 @@ namespace Tests.Level
 
 
 		System.Threading.SynchronizationContext testContext;
+		Ixtarex.Engine.UI.Controls.Menu menuBelowLevel;
 		public World World;
 		public global::Game.Scripts.Level Level;
 		public GameLogic Logic;
@@ -59,12 +60,14 @@ namespace Tests.Level
 			System.Threading.SynchronizationContext.SetSynchronizationContext(world.Context);
 			world.GetGlobalComponent<PlayerSaveStorage>();
 			world.GetGlobalComponent<LevelDataTable>().Reload();
+			// The menu the level is entered from: leaving the level returns the stack to it (the map's screen is absent here).
+			var menuBelowLevel = UserInterface.Root.Instance.MenuStack.Top;
 			var load = world.GetGlobalComponent<LevelManager>().LoadNextLevel(LevelType.Main);
 			for (int i = 0; i < 600 && !load.IsCompleted; i++)
 				TestApp.Tick();
 			Assert.True(load.IsCompletedSuccessfully, load.Exception?.ToString());
 
-			var scene = new LevelScene { World = world, testContext = testContext };
+			var scene = new LevelScene { World = world, testContext = testContext, menuBelowLevel = menuBelowLevel };
 			var root = world.LevelComponents;
 			var rig = root.AddGameObject(name: "CameraRig", position: new Vector3(0, 0, -20));
 			rig.AddComponent<StagedCamera>();
@@ -184,12 +187,14 @@ namespace Tests.Level
 
 		public void Settle(int frames = 240) => TestApp.Tick(frames);
 
-		// Back to the map, as leaving the level does.
+		// Back to the map, as leaving the level does: the main menu's scene pops the level's screens (HUD, level end) down
+		// to the map's screen, so the next level pushes a HUD of its own, joined to that level's logic.
 		public void Dispose()
 		{
 			var load = World.GetGlobalComponent<LevelManager>().LoadMainMenu();
 			for (int i = 0; i < 600 && !load.IsCompleted; i++)
 				TestApp.Tick();
+			UserInterface.Root.Instance.MenuStack.PopAllAbove(menuBelowLevel);
 			System.Threading.SynchronizationContext.SetSynchronizationContext(testContext);
 		}
 	}
