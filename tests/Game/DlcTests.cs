@@ -12,6 +12,8 @@ namespace Tests.Game
 {
 	public class DlcTests
 	{
+		static int tocVersion = 1;
+
 		static string SourceFolder() =>
 			Path.Combine(TestApp.Start().GetSystem<Ixtarex.CaptainPlanet.CaptainPlanet>().GetDownloadDirectory(), "dlc", AssetManager.SourceFolderName);
 
@@ -19,7 +21,7 @@ namespace Tests.Game
 		{
 			Directory.CreateDirectory(SourceFolder());
 			var toc = new JObject {
-				["version"] = System.Random.Shared.Next(1, int.MaxValue),
+				["version"] = ++tocVersion,
 				["assets"] = new JArray(new JObject { ["name"] = assetName, ["fileName"] = assetName + ".zip" })
 			};
 			File.WriteAllText(Path.Combine(SourceFolder(), AssetManager.TocFileName), toc.ToString());
@@ -47,6 +49,7 @@ namespace Tests.Game
 		static void UpdateToc(DlcManager dlc)
 		{
 			dlc.RetryToc();
+			TickUntil(() => dlc.TocAvailable.IsCompleted);
 			var update = dlc.UpdateToc();
 			TickUntil(() => update.IsCompleted);
 			Assert.True(update.IsCompletedSuccessfully);
