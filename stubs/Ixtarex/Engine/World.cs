@@ -558,6 +558,9 @@ namespace Ixtarex.Engine
 			if (Disposed)
 				return;
 			levelCancellation.Cancel();
+			// The UI goes first: its removal handlers still reach the world's components.
+			foreach (var ui in Root.AllComponents.OfType<UIRootComponent>().ToArray())
+				ui.GameObject.RemoveComponent(ui);
 			Root.Destroy();
 			Disposed = true;
 			Context.Dispose();

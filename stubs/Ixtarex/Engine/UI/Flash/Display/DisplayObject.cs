@@ -210,9 +210,9 @@ namespace Ixtarex.Engine.UI.Flash.Display
 		{
 			ApplyAnchors();
 			OnAddedToStageInternal();
-			AddedToStage?.Invoke(this, EventArgs.Empty);
 			if (this is DisplayObjectContainer c)
 				foreach (var child in c.Children.ToArray()) child.NotifyAddedToStage();
+			AddedToStage?.Invoke(this, EventArgs.Empty);
 		}
 
 		internal void NotifyRemovedFromStage()
