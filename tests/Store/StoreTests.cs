@@ -98,7 +98,7 @@ namespace Tests.Store
 		}
 
 		// The purchase catalogue as the remote config's "iap" section brings it.
-		const string Catalogue = @"{""prices"": [
+		internal const string Catalogue = @"{""prices"": [
 			{""entry_id"": ""piggy_bank"", ""item"": ""PiggyBank"", ""quantity"": 1, ""name"": ""Piggy bank"", ""hidden"": false, ""category"": [""shoptype:PiggyBank""],
 			 ""promotion"": {""end_date"": ""2030-01-01T00:00:00Z""}, ""billing_methods"": [{""type"": ""iap"", ""currency"": ""USD"", ""price"": 2.99, ""display_price"": ""$2.99""}]},
 			{""entry_id"": ""gold_pack_small"", ""item"": ""Gold"", ""quantity"": 100, ""name"": ""Gold"", ""hidden"": false, ""category"": [""index:1""],

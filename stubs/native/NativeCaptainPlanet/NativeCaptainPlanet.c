@@ -260,7 +260,7 @@ EXPORT B1 HestiaStorage_EncryptAndSaveData_private(P self, const char *filename,
 
 /* ---- IAP: a purchase (or a pending transaction) ends unpaid on the next update ---- */
 typedef void (*TransactionFinishedFn)(const char *entryId, const char *ecommId, int errorCode, char *message, char *error);
-typedef struct { Fn refreshed; TransactionFinishedFn finished; Fn packPurchased; char **queue; int count; } IAPManager;
+typedef struct { Fn refreshed; TransactionFinishedFn finished; Fn packPurchased; char **queue; int count; char *refresh; } IAPManager;
 
 EXPORT P IAPManager_Construct(Fn refreshed, TransactionFinishedFn finished, Fn packPurchased) {
 	IAPManager *m = calloc(1, sizeof *m);
@@ -271,6 +271,7 @@ EXPORT void IAPManager_Destruct(P self) {
 	IAPManager *m = self;
 	for (int i = 0; i < m->count; i++) free(m->queue[i]);
 	free(m->queue);
+	free(m->refresh);
 	free(m);
 }
 static void enqueue(IAPManager *m, const char *entryId) {
@@ -282,6 +283,13 @@ static char *paidTransactionId;
 EXPORT void StandIn_SetNextPurchasePaid(const char *transactionId) { free(paidTransactionId); paidTransactionId = dup_str(transactionId); }
 EXPORT void IAPManager_OnUpdate_private(P self, double dt) {
 	IAPManager *m = self;
+	if (m->refresh) {
+		char *items = native_string_create(m->refresh);
+		free(m->refresh);
+		m->refresh = NULL;
+		if (m->refreshed) ((void (*)(char *))m->refreshed)(items);
+		native_string_destroy(items);
+	}
 	while (m->count) {
 		char *entryId = m->queue[0];
 		memmove(m->queue, m->queue + 1, sizeof(char *) * (size_t)--m->count);
@@ -318,7 +326,15 @@ NOOP(IAPManager_AddIapSignature_private, P self, P version, P key, uint32_t seed
 NOOP(IAPManager_ClearIapSignatures_private, P self)
 NOOP(IAPManager_SetIapKey_private, P self, uint32_t k0, uint32_t k1, uint32_t k2, uint32_t k3)
 NOOP(IAPManager_SetIapGameObject_private, P self, P data, uint32_t seed1, uint32_t seed2)
-NOOP(IAPManager_RefreshStore_internal, P self, P iapConfig)
+/* the store answers its refresh on the next update with the config's catalogue: its "prices" as the "items" on sale */
+EXPORT void IAPManager_RefreshStore_internal(P self, const char *iapConfig) {
+	IAPManager *m = self;
+	const char *key = strstr(iapConfig ? iapConfig : "", "\"prices\"");
+	if (!key) return;
+	free(m->refresh);
+	m->refresh = malloc(strlen(iapConfig) + 1);
+	snprintf(m->refresh, strlen(iapConfig) + 1, "%.*s\"items\"%s", (int)(key - iapConfig), iapConfig, key + 8);
+}
 NOOP(IAPManager_OnReconnect, P self)
 
 /* ---- Ads: callbacks kept, no fill ---- */

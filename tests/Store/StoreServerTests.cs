@@ -1,0 +1,165 @@
+extern alias server;
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Runtime.InteropServices;
+using System.Threading;
+using Game.Components;
+using Game.DailyLogin;
+using Game.DataTables;
+using Game.Inventories;
+using Game.Items.AdTokens;
+using Game.Lottery;
+using Game.Online;
+using Game.Scripts.Events;
+using Ixtarex.CaptainPlanet;
+using Ixtarex.Engine;
+using Newtonsoft.Json.Linq;
+using Xunit;
+using GameServer = server::Server.GameServer;
+
+// A namespace of its own: these tests log the one application in to the server stand-in (own process in tests/run).
+namespace Tests.StoreServer
+{
+	// The server stand-in on a free port, its state in the test profile's Data/Save/Server; the game logged in once.
+	public sealed class LoggedIn : IDisposable
+	{
+		public readonly GameServer Server;
+		public readonly List<string> Log = new List<string>();
+		public readonly World World;
+
+		public LoggedIn()
+		{
+			World = Tests.Store.Scene.Start();
+			Server = new GameServer(TestApp.DataPath, 0) { Log = line => { lock (Log) Log.Add(line); } };
+			Server.Start();
+			var online = World.GetGlobalComponent<EasyOnlineComponent>();
+			online.LocalHost = "127.0.0.1";
+			online.LocalPort = Server.Port;
+			online.EveUrl = "http://127.0.0.1:" + Server.Port;
+			online.EasyConnect();
+			Assert.True(TickUntil(() => online.ConnectionStatus == EasyOnlineComponent.EConnectionStatus.ONLINE));
+		}
+
+		public static bool TickUntil(Func<bool> done, double seconds = 20)
+		{
+			var clock = Stopwatch.StartNew();
+			while (!done())
+			{
+				if (clock.Elapsed.TotalSeconds > seconds)
+					return false;
+				TestApp.Tick();
+				Thread.Sleep(2);
+			}
+			return true;
+		}
+
+		// What the payment and ad backends tell the server: a transaction it then hands out once.
+		public void Record(string id, string source, JObject items)
+		{
+			var path = Path.Combine(Server.StatePath, "transactions.json");
+			var transactions = File.Exists(path) ? JObject.Parse(File.ReadAllText(path)) : new JObject();
+			transactions[id] = new JObject { ["source"] = source, ["items"] = items };
+			Directory.CreateDirectory(Server.StatePath);
+			File.WriteAllText(path, transactions.ToString());
+		}
+
+		public int Count(string logged)
+		{
+			lock (Log)
+				return Log.FindAll(line => line.Contains(logged)).Count;
+		}
+
+		public void Dispose() => Server.Dispose();
+	}
+
+	public class StoreServerTests : IClassFixture<LoggedIn>
+	{
+		[DllImport("NativeCaptainPlanet", CallingConvention = CallingConvention.Cdecl)]
+		static extern void StandIn_SetNextPurchasePaid(string transactionId);
+
+		readonly LoggedIn online;
+		readonly World world;
+		readonly Economy economy;
+
+		public StoreServerTests(LoggedIn online)
+		{
+			this.online = online;
+			world = online.World;
+			economy = world.GetGlobalComponent<Economy>();
+		}
+
+		[Fact]
+		public void PaidPurchaseIsSyncedWithTheServerWhichGivesItsItemsOnce()
+		{
+			var results = new List<SyncTransactionResult>();
+			world.GetGlobalComponent<EventManager>().OnTransactionFinishedWithResult += (result, type, entryId, errorCode, message) => results.Add(result);
+			online.Record("ecomm_paid-1", "ecomm", new JObject { ["Gold"] = 100 });
+			var gold = economy.GetBalance(CurrencyType.Gold);
+			TestApp.Start().GetSystem<IAPManager>().PreLoadItems(Tests.Store.StoreTests.Catalogue);
+
+			StandIn_SetNextPurchasePaid("paid-1");
+			Assert.True(TestApp.Start().GetSystem<IAPManager>().BuyIapItem("gold_pack_small", 0));
+			Assert.True(LoggedIn.TickUntil(() => results.Count == 1));
+
+			Assert.True(results[0].IsSuccessful);
+			Assert.Equal(gold + 100, economy.GetBalance(CurrencyType.Gold));
+			Assert.Contains("ecomm_paid-1", world.GetGlobalComponent<OnlineOnlyComponent>().SaveData.HandledTransactions.Keys);
+			Assert.Empty(world.GetGlobalComponent<PlayerSave>().PendingTransactions);
+			Assert.True(LoggedIn.TickUntil(() => UserInterface.Root.Instance.MenuStack.GetMenuByType<UserInterface.Screens.PurchaseSummary>() != null));
+
+			// The same transaction again: the server gives nothing more.
+			StandIn_SetNextPurchasePaid("paid-1");
+			TestApp.Start().GetSystem<IAPManager>().BuyIapItem("gold_pack_small", 0);
+			Assert.True(LoggedIn.TickUntil(() => results.Count == 2));
+			Assert.Equal(gold + 100, economy.GetBalance(CurrencyType.Gold));
+		}
+
+		[Fact]
+		public void SpinTokenFromAWatchedVideoIsExchangedForTheServersWheelReward()
+		{
+			var inventory = world.GetGlobalComponent<Inventory>();
+			var lottery = world.GetGlobalComponent<LotteryRewardGiver>();
+			online.Record("ads-1", "ads", new JObject { ["lottery_token"] = 1 });
+
+			var synced = world.GetGlobalComponent<TransactionHandler>().SyncAdTransactions();
+			Assert.True(LoggedIn.TickUntil(() => synced.IsCompleted) && synced.Result);
+			Assert.True(inventory.HasItem(new LotteryToken()));
+
+			var spin = lottery.ClaimReward(new LotteryToken());
+			Assert.True(LoggedIn.TickUntil(() => spin.IsCompleted));
+			Assert.NotNull(spin.Result);
+			Assert.Contains(spin.Result.Reward.Id, new[] { "Gold", "BoosterBomb", "BoosterHammer", "Life" });
+			Assert.False(inventory.HasItem(new LotteryToken()));
+			Assert.Equal("Generous", lottery.CurrentSetup.Id.Id);
+		}
+
+		[Fact]
+		public void DailyRewardAfterTheRequiredLevelsComesFromTheServerOnceADay()
+		{
+			var dailyLogin = world.GetGlobalComponent<DailyLoginComponent>();
+			var events = world.GetGlobalComponent<EventManager>();
+			var gold = economy.GetBalance(CurrencyType.Gold);
+
+			events.OnEnterMainMenu?.Invoke(new EnterMainMenuEventArgs(false));
+			Thread.Sleep(500);
+			TestApp.Tick(5);
+			Assert.Equal(0, online.Count("CHECK_DAILY_REWARD"));
+
+			world.GetGlobalComponent<LevelDataTable>().RefreshLevelData();
+			world.GetGlobalComponent<PlayerSave>().SaveData.LevelsCompleted[global::Game.Levels.LevelType.Main] = 2;
+			world.GetGlobalComponent<global::Game.Levels.LevelManager>().MainLevelLine.LevelsCompleted = 2;
+			events.OnEnterMainMenu?.Invoke(new EnterMainMenuEventArgs(false));
+			Assert.True(LoggedIn.TickUntil(() => dailyLogin.RewardData != null));
+			Assert.Equal(gold + 20, economy.GetBalance(CurrencyType.Gold));
+			dailyLogin.ClaimReward();
+
+			events.OnEnterMainMenu?.Invoke(new EnterMainMenuEventArgs(false));
+			Assert.True(LoggedIn.TickUntil(() => online.Count("-> CHECK_DAILY_REWARD_ACK") == 2));
+			TestApp.Tick(2);
+			Assert.Null(dailyLogin.RewardData);
+			Assert.Equal(gold + 20, economy.GetBalance(CurrencyType.Gold));
+		}
+	}
+}
