@@ -6,12 +6,15 @@ using System.IO;
 using System.Runtime.InteropServices;
 using System.Threading;
 using Game.Components;
+using Game.Components.PiggyBank;
 using Game.DailyLogin;
 using Game.DataTables;
 using Game.Inventories;
 using Game.Items.AdTokens;
+using Game.Levels;
 using Game.Lottery;
 using Game.Online;
+using Game.Rewards;
 using Game.Scripts.Events;
 using Ixtarex.CaptainPlanet;
 using Ixtarex.Engine;
@@ -117,6 +120,35 @@ namespace Tests.StoreServer
 		}
 
 		[Fact]
+		public void WinsFillThePiggyBankWhichOpensOnlyOnItsPaidPurchase()
+		{
+			var results = new List<SyncTransactionResult>();
+			var events = world.GetGlobalComponent<EventManager>();
+			events.OnTransactionFinishedWithResult += (result, type, entryId, errorCode, message) => results.Add(result);
+			var piggy = world.GetGlobalComponent<PiggyBankManager>();
+			var levels = world.GetGlobalComponent<LevelManager>();
+			TestApp.Start().GetSystem<IAPManager>().PreLoadItems(Tests.Store.StoreTests.Catalogue);
+			events.OnAfterHestiaApplied();
+			world.GetGlobalComponent<LevelDataTable>().RefreshLevelData();
+			Tests.Store.Scene.Await(levels.LoadNextLevel(LevelType.Main));
+			events.OnLevelEndRewardAddedToInventory(new QuantifiedReward(new Currency(CurrencyType.Gold), 60));
+			Tests.Store.Scene.Await(levels.LoadMainMenu());
+			Assert.True(piggy.CanOpenPiggyBank);
+			var gold = economy.GetBalance(CurrencyType.Gold);
+
+			TestApp.Start().GetSystem<IAPManager>().BuyIapItem("piggy_bank", 0);
+			Assert.True(LoggedIn.TickUntil(() => results.Count == 1));
+			Assert.False(results[0]?.IsSuccessful ?? false);
+			Assert.Equal(gold, economy.GetBalance(CurrencyType.Gold));
+
+			online.Record("ecomm_piggy-1", "ecomm", new JObject { ["PiggyBank"] = 1 });
+			StandIn_SetNextPurchasePaid("piggy-1");
+			TestApp.Start().GetSystem<IAPManager>().BuyIapItem("piggy_bank", 0);
+			Assert.True(LoggedIn.TickUntil(() => economy.GetBalance(CurrencyType.Gold) == gold + 30));
+			Assert.False(piggy.IsEventEnabled);
+		}
+
+		[Fact]
 		public void SpinTokenFromAWatchedVideoIsExchangedForTheServersWheelReward()
 		{
 			var inventory = world.GetGlobalComponent<Inventory>();
@@ -148,11 +180,14 @@ namespace Tests.StoreServer
 			Assert.Equal(0, online.Count("CHECK_DAILY_REWARD"));
 
 			world.GetGlobalComponent<LevelDataTable>().RefreshLevelData();
-			world.GetGlobalComponent<PlayerSave>().SaveData.LevelsCompleted[global::Game.Levels.LevelType.Main] = 2;
-			world.GetGlobalComponent<global::Game.Levels.LevelManager>().MainLevelLine.LevelsCompleted = 2;
+			world.GetGlobalComponent<PlayerSave>().SaveData.LevelsCompleted[LevelType.Main] = 2;
+			world.GetGlobalComponent<LevelManager>().MainLevelLine.LevelsCompleted = 2;
 			events.OnEnterMainMenu?.Invoke(new EnterMainMenuEventArgs(false));
 			Assert.True(LoggedIn.TickUntil(() => dailyLogin.RewardData != null));
 			Assert.Equal(gold + 20, economy.GetBalance(CurrencyType.Gold));
+			// The map's command that shows the DailyLogin screen (its reward popup needs the absent BgReward art).
+			using (var showReward = new UserInterface.MainMenuCommands.HandleDailyLoginCommand(dailyLogin))
+				Assert.True(showReward.CanExecute());
 			dailyLogin.ClaimReward();
 
 			events.OnEnterMainMenu?.Invoke(new EnterMainMenuEventArgs(false));

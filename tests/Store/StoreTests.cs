@@ -97,43 +97,12 @@ namespace Tests.Store
 			Assert.Null(Assert.Single(results).result);
 		}
 
-		// The purchase catalogue as the remote config's "iap" section brings it.
+		// The purchase catalogue as the remote config's "iap" section brings it (tests/Store/StoreServerTests.cs).
 		internal const string Catalogue = @"{""prices"": [
 			{""entry_id"": ""piggy_bank"", ""item"": ""PiggyBank"", ""quantity"": 1, ""name"": ""Piggy bank"", ""hidden"": false, ""category"": [""shoptype:PiggyBank""],
 			 ""promotion"": {""end_date"": ""2030-01-01T00:00:00Z""}, ""billing_methods"": [{""type"": ""iap"", ""currency"": ""USD"", ""price"": 2.99, ""display_price"": ""$2.99""}]},
 			{""entry_id"": ""gold_pack_small"", ""item"": ""Gold"", ""quantity"": 100, ""name"": ""Gold"", ""hidden"": false, ""category"": [""index:1""],
 			 ""billing_methods"": [{""type"": ""iap"", ""currency"": ""USD"", ""price"": 0.99, ""display_price"": ""$0.99""}]}]}";
-
-		[Fact]
-		public void WinsFillThePiggyBankWhichOnlyItsPurchaseOpens()
-		{
-			var world = Scene.Start();
-			var results = ListenForTransactions(world);
-			var events = world.GetGlobalComponent<EventManager>();
-			var economy = world.GetGlobalComponent<Economy>();
-			var piggy = world.GetGlobalComponent<PiggyBankManager>();
-			TestApp.Start().GetSystem<IAPManager>().PreLoadItems(Catalogue);
-			events.OnAfterHestiaApplied();
-			Assert.True(piggy.IsEventEnabled);
-
-			world.GetGlobalComponent<LevelDataTable>().RefreshLevelData();
-			Scene.Await(world.GetGlobalComponent<LevelManager>().LoadNextLevel(LevelType.Main));
-			events.OnLevelEndRewardAddedToInventory(new QuantifiedReward(new Currency(CurrencyType.Gold), 60));
-			Scene.Await(world.GetGlobalComponent<LevelManager>().LoadMainMenu());
-			Assert.Equal(30, piggy.CurrentProgress);
-			Assert.True(piggy.CanOpenPiggyBank);
-
-			var gold = economy.GetBalance(CurrencyType.Gold);
-			TestApp.Start().GetSystem<IAPManager>().BuyIapItem(piggy.PiggyBankIapItem.EntryId, 0);
-			TestApp.Tick(2);
-			Assert.Null(Assert.Single(results).result);
-			Assert.Equal(gold, economy.GetBalance(CurrencyType.Gold));
-
-			Assert.Equal(30, Assert.Single(piggy.ClaimReward()).Amount);
-			Assert.Equal(gold + 30, economy.GetBalance(CurrencyType.Gold));
-			Assert.False(piggy.IsEventEnabled);
-			Assert.Empty(piggy.ClaimReward());
-		}
 
 		[Fact]
 		public async Task LotteryWithoutSpinTokenOrVideoFillGivesNothing()
