@@ -112,7 +112,7 @@ namespace Tests.StoreServer
 			Assert.Empty(world.GetGlobalComponent<PlayerSave>().PendingTransactions);
 			Assert.True(LoggedIn.TickUntil(() => UserInterface.Root.Instance.MenuStack.GetMenuByType<UserInterface.Screens.PurchaseSummary>() != null));
 
-			// The same transaction again: the server gives nothing more.
+			// The same transaction again: already handled, nothing more is given.
 			StandIn_SetNextPurchasePaid("paid-1");
 			TestApp.Start().GetSystem<IAPManager>().BuyIapItem("gold_pack_small", 0);
 			Assert.True(LoggedIn.TickUntil(() => results.Count == 2));
