@@ -57,6 +57,7 @@ static void track(const char *fmt, ...) {
 enum { CB_GAIA_REQUEST, CB_GAIA_INIT, CB_GAIA_FAST, CB_ALIAS, CB_NEWS, CB_COMPLIANCY, CB_DIDOMI, CB_ATT, CB_REDIRECT, CB_IGB_EXIT,
 	CB_IGB_ERR, CB_AUTOMATION, CB_COUNT };
 typedef struct { Fn cb[CB_COUNT]; int gaiaPending, age, gender; char *options; } CaptainPlanet;
+static CaptainPlanet *gaiaOwner;
 
 EXPORT P CaptainPlanet_Construct(void) { return calloc(1, sizeof(CaptainPlanet)); }
 EXPORT void CaptainPlanet_Destruct(P self) { free(((CaptainPlanet *)self)->options); free(self); }
@@ -74,6 +75,7 @@ EXPORT void CaptainPlanet_OnCreate_private(P self, const char *clientID, const c
 	CaptainPlanet *cp = self;
 	free(cp->options);
 	cp->options = dup_str(gameOptionsJson);
+	gaiaOwner = cp;
 	if (glotDataPath && *glotDataPath) snprintf(dataDir, sizeof dataDir, "%s", glotDataPath);
 }
 NOOP(CaptainPlanet_OnDestroy_private, P self)
@@ -225,12 +227,28 @@ EXPORT char *CaptainPlanet_DecryptData(P self, const char *data) {
 	return native_string_create(data && !strncmp(data, STANDIN_MARK, m) ? data + m : "");
 }
 
-/* ---- Gaia requests: no server, every request ends at once with an error code ---- */
+/* ---- Gaia requests: no server, every request ends at once with an error code (asset downloads below) ---- */
 NOOP(GaiaAsync_Destruct, P self)
 RET(int, ERR_NO_SERVER, GaiaAsync_GetBanMessage_private, P request, P errorResponse)
 RET(int, ERR_NO_SERVER, GaiaAsync_GetCredentialList_private, P request)
 RET(int, ERR_NO_SERVER, GaiaAsync_GetSeshatProfile_private, P request)
-RET(int, ERR_NO_SERVER, GaiaAsync_GetAndSaveAsset_private, P request, P assetName, P folder)
+/* an asset download (Iris) is served from the server stand-in's folder <data>/Server/iris/ (the save folder's sibling) into
+   <save>/<folder>/<name>.data, then completed with 0; an asset not there fails as without a server */
+EXPORT int GaiaAsync_GetAndSaveAsset_private(P request, const char *assetName, const char *folder) {
+	char src[2048], dst[2048], buf[4096];
+	snprintf(src, sizeof src, "%s/../Server/iris/%s", dataDir, assetName);
+	FILE *in = gaiaOwner && gaiaOwner->cb[CB_GAIA_REQUEST] ? fopen(src, "rb") : NULL;
+	if (!in) return ERR_NO_SERVER;
+	snprintf(dst, sizeof dst, "%s/%s", dataDir, folder);
+	make_dirs(dst);
+	snprintf(dst, sizeof dst, "%s/%s/%s.data", dataDir, folder, assetName);
+	FILE *out = fopen(dst, "wb");
+	for (size_t n; out && (n = fread(buf, 1, sizeof buf, in)) > 0;) fwrite(buf, 1, n, out);
+	fclose(in);
+	if (!out || fclose(out)) return ERR_NO_SERVER;
+	((void (*)(P, int, const char *))gaiaOwner->cb[CB_GAIA_REQUEST])(request, 0, "");
+	return 0;
+}
 RET(int, ERR_NO_SERVER, GaiaAsync_RequestSecuredMessages_private, P request)
 EXPORT char *GaiaAsync_GetIrisBaseFolder_private(void) { return native_string_create(dataDir); }
 
