@@ -18,6 +18,7 @@ using Game.SocialEvents.Rewarding;
 using Newtonsoft.Json.Linq;
 using Tests.Store;
 using Xunit;
+using Root = UserInterface.Root;
 
 namespace Tests.Events
 {
@@ -47,6 +48,26 @@ namespace Tests.Events
 			Assert.Equal("TenLevelChallenge", sem.RunningEvents.OfType<TenLevelChallengeEvent>().Single().LevelsFile);
 			var board = (LeaderboardRewarding)sem.RunningEvents.OfType<TriggerPowerUpLeaderboardEvent>().Single().GetRewarding();
 			Assert.Equal("powerup_leaderboard", board.LeaderboardName);
+		}
+
+		[Fact]
+		public void ReachedMilestonesAreClaimedOnce()
+		{
+			var sem = Receive(ServerEvents());
+			var economy = Scene.Start().GetGlobalComponent<Economy>();
+			var progress = sem.RunningEvents.OfType<ProgressEvent>().Single();
+			// Three levels won, the server's answer to the level finish confirms the score.
+			progress.Scoring.AddScore(3, true, false);
+			progress.Scoring.ConfirmScore(true);
+			var gold = economy.GetBalance(CurrencyType.Gold);
+
+			progress.Rewarding.ClaimAllUnclaimedRewards();
+			Assert.Equal(gold + 20 + 50, economy.GetBalance(CurrencyType.Gold));
+			Assert.Equal(2, progress.Rewarding.ClaimsCount);
+
+			// Already claimed: nothing more until the next milestone is reached.
+			progress.Rewarding.ClaimAllUnclaimedRewards();
+			Assert.Equal(gold + 20 + 50, economy.GetBalance(CurrencyType.Gold));
 		}
 
 		[Fact]
@@ -125,6 +146,27 @@ namespace Tests.Events
 
 			var board = await leaderboard.GetLeaderboardData("powerup_leaderboard", "desc");
 			Assert.Equal(new[] { 9, 5 }, board.Leaderboard.Select(u => u.Score));
+		}
+
+		[Fact]
+		public async Task LeaderboardScreenListsTheBoardOfThePushedEvent()
+		{
+			var world = Scene.Start();
+			var sem = Receive(ServerEvents());
+			var leaderboardEvent = sem.ValidEvents.OfType<TriggerPowerUpLeaderboardEvent>().Single();
+			// Its icon and background come from Gaia's asset download (the stand-in serves Data/Server/iris).
+			Scene.Await(leaderboardEvent.DownloadIrisAssets());
+			Assert.True(leaderboardEvent.HasAllIrisAsset());
+			var leaderboard = world.GetGlobalComponent<LeaderboardComponent>();
+			leaderboard.OnLeaderboardRefreshed(Scene.Json(ENetworkMessageType.GET_TOP_LEADERBOARD_ACK,
+				"{\"id\": \"powerup_leaderboard\", \"my_entry\": {\"id\": \"me\", \"rank\": 2, \"score\": 5}, \"data\": [{\"id\": \"p1\", \"rank\": 1, \"score\": 9}, {\"id\": \"me\", \"rank\": 2, \"score\": 5}]}"));
+			var board = await leaderboard.GetLeaderboardData("powerup_leaderboard", "desc");
+
+			var screen = new UserInterface.Screens.Leaderboard(board, leaderboardEvent);
+			Root.Instance.MenuStack.Push(screen);
+			TestApp.Tick(2);
+			Assert.Equal(new[] { "9", "5" }, screen.scrollingList.EnumerateAllChildren<UserInterface.MovieClips.LeaderboardLine>().Select(line => line.score.Label));
+			Root.Instance.MenuStack.Remove(screen);
 		}
 
 		[Fact]
