@@ -1,3 +1,4 @@
+extern alias server;
 using System;
 using System.IO;
 using System.Linq;
@@ -19,6 +20,7 @@ using Newtonsoft.Json.Linq;
 using Tests.Store;
 using Xunit;
 using Root = UserInterface.Root;
+using GameServer = server::Server.GameServer;
 
 namespace Tests.Events
 {
@@ -167,6 +169,66 @@ namespace Tests.Events
 			TestApp.Tick(2);
 			Assert.Equal(new[] { "9", "5" }, screen.scrollingList.EnumerateAllChildren<UserInterface.MovieClips.LeaderboardLine>().Select(line => line.score.Label));
 			Root.Instance.MenuStack.Remove(screen);
+		}
+
+		static bool TickUntil(Func<bool> done)
+		{
+			for (var clock = System.Diagnostics.Stopwatch.StartNew(); !done(); System.Threading.Thread.Sleep(2))
+			{
+				if (clock.Elapsed.TotalSeconds > 20)
+					return false;
+				TestApp.Tick();
+			}
+			return true;
+		}
+
+		[Fact]
+		public void LeaderboardEndRewardsAreGivenOnceByTheServer()
+		{
+			var world = Scene.Start();
+			var online = world.GetGlobalComponent<EasyOnlineComponent>();
+			var economy = world.GetGlobalComponent<Economy>();
+			var given = (online.LocalHost, online.LocalPort);
+			var gameServer = new GameServer(TestApp.DataPath, 0) { Log = _ => { } };
+			gameServer.Start();
+			(online.LocalHost, online.LocalPort) = ("127.0.0.1", gameServer.Port);
+			try
+			{
+				online.EasyConnect();
+				Assert.True(TickUntil(() => online.ConnectionStatus == EasyOnlineComponent.EConnectionStatus.ONLINE));
+				TestApp.Tick(10);
+				Receive(ServerEvents());
+				// The leaderboard event as the server pushes it again once it has ended.
+				SocialEvent Ended(int version)
+				{
+					var ended = (JObject)ServerEvents().Single(e => e.Value<string>("id") == "powerup_leaderboard");
+					ended["_version"] = version;
+					ended["end_date"] = DateTimeOffset.UtcNow.AddMinutes(-1).ToString("o");
+					return Receive(new JArray(ended)).FirstExpiredSocialEvent<TriggerPowerUpLeaderboardEvent>();
+				}
+				var sem = world.GetGlobalComponent<SEMComponent>();
+				var gold = economy.GetBalance(CurrencyType.Gold);
+
+				var rewarded = Ended(2);
+				var expiry = sem.ExpireSocialEvent(rewarded);
+				Assert.True(TickUntil(() => expiry.IsCompleted));
+				Assert.Equal(300, expiry.Result.Single().Amount);
+				Assert.Equal(gold + 300, economy.GetBalance(CurrencyType.Gold));
+
+				// Already rewarded: the server answers empty, the event ends without rewards.
+				var again = Ended(3);
+				expiry = sem.ExpireSocialEvent(again);
+				Assert.True(TickUntil(() => expiry.IsCompleted));
+				Assert.Null(expiry.Result);
+				Assert.False(again.IsValid);
+				Assert.Equal(gold + 300, economy.GetBalance(CurrencyType.Gold));
+			}
+			finally
+			{
+				gameServer.Dispose();
+				TickUntil(() => online.ConnectionStatus == EasyOnlineComponent.EConnectionStatus.OFFLINE);
+				(online.LocalHost, online.LocalPort) = given;
+			}
 		}
 
 		[Fact]
