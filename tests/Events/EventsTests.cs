@@ -29,9 +29,11 @@ namespace Tests.Events
 		// The events the server stand-in pushes after login, from its data folder.
 		static JArray ServerEvents() => JArray.Parse(File.ReadAllText(Path.Combine(TestApp.DataPath, "Server", "sem_events.json")));
 
+		// As in the game, the main-menu scene (the ten-level challenge's parts) is there before events are joined.
 		static SEMComponent Receive(JArray events)
 		{
 			var sem = Scene.Start().GetGlobalComponent<SEMComponent>();
+			TestApp.Tick(2);
 			sem.ReceiveEvents(Scene.Json(ENetworkMessageType.SEM_EVENTS, events.ToString()));
 			sem.CanParticipate = true;
 			sem.ApplyAndCleanupEvents();
@@ -124,15 +126,22 @@ namespace Tests.Events
 		{
 			var world = Scene.Start();
 			var levels = world.GetGlobalComponent<LevelManager>();
+			var lives = world.GetGlobalComponent<LifeManager>();
 			Receive(ServerEvents());
 
 			var line = levels.LevelLines[LevelType.LevelChallenge];
 			Assert.Equal(10, line.Levels.Count);
 			Assert.Equal("Levels/Challenge_001", line.Levels[0].Id);
+			// Joining the challenge gave its number of tries.
+			Assert.Equal(3, lives.NumberOfLives(CurrencyType.LevelChallengeLife));
 
 			Scene.Await(levels.LoadNextLevel(LevelType.LevelChallenge));
 			Assert.Equal(LevelType.LevelChallenge, levels.CurrentLevel.Type);
-			Assert.True(world.GetGlobalComponent<Economy>().GetBalance(CurrencyType.LevelChallengeLife) <= 1);
+			Scene.Await(levels.ReloadLevel());
+			Assert.Equal(LevelType.LevelChallenge, levels.CurrentLevel.Type);
+
+			// The last try is not played again: back to the map.
+			lives.LoseLife(CurrencyType.LevelChallengeLife, 2);
 			Scene.Await(levels.ReloadLevel());
 			Assert.True(levels.IsInMainMenu);
 		}
@@ -154,6 +163,7 @@ namespace Tests.Events
 		public async Task LeaderboardScreenListsTheBoardOfThePushedEvent()
 		{
 			var world = Scene.Start();
+			TestApp.Tick(2);
 			var sem = Receive(ServerEvents());
 			var leaderboardEvent = sem.ValidEvents.OfType<TriggerPowerUpLeaderboardEvent>().Single();
 			// Its icon and background come from Gaia's asset download (the stand-in serves Data/Server/iris).
@@ -162,6 +172,7 @@ namespace Tests.Events
 			var leaderboard = world.GetGlobalComponent<LeaderboardComponent>();
 			leaderboard.OnLeaderboardRefreshed(Scene.Json(ENetworkMessageType.GET_TOP_LEADERBOARD_ACK,
 				"{\"id\": \"powerup_leaderboard\", \"my_entry\": {\"id\": \"me\", \"rank\": 2, \"score\": 5}, \"data\": [{\"id\": \"p1\", \"rank\": 1, \"score\": 9}, {\"id\": \"me\", \"rank\": 2, \"score\": 5}]}"));
+			TestApp.Tick(1);
 			var board = await leaderboard.GetLeaderboardData("powerup_leaderboard", "desc");
 
 			var screen = new UserInterface.Screens.Leaderboard(board, leaderboardEvent);

@@ -387,7 +387,8 @@ namespace Ixtarex.Engine
 		}
 
 		// The main-menu scene (absent) holds the map with its parent and bounding box, the campaign camera, the camera brain,
-		// the narrative mode (disabled until a story starts) and the photo recreation; MainMenuLogic refers to them.
+		// the narrative mode (disabled until a story starts), the photo recreation and the ten-level challenge's parts;
+		// MainMenuLogic refers to them.
 		private void CreateMainSceneObjects(string path)
 		{
 			if (!string.IsNullOrEmpty(path) && path != MainSceneLevelPath || path != CurrentLevelPath || LevelComponents.ComponentsCount > 0 || LevelComponents.ChildrenCount > 0)
@@ -424,6 +425,9 @@ namespace Ixtarex.Engine
 			narrative.FinishCreate();
 			Root.GetChildByName("RecreateMissingPhotos")?.Destroy();
 			Root.AddGameObject(null, "RecreateMissingPhotos").AddComponent(types["RecreateNarrativePhoto"]);
+			// The ten-level challenge's parts: lives refilled and its line reset when the challenge is joined.
+			foreach (var part in new[] { "LevelChallengeLifeRefill", "LevelChallengeProgressReset" })
+				GetGlobalComponent(GameType("SocialEvents.ConcreteEvents.TenLevelChallengeEvent." + part));
 		}
 		#endregion
 
