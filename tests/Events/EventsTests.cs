@@ -1,3 +1,4 @@
+extern alias server;
 using System;
 using System.IO;
 using System.Linq;
@@ -18,6 +19,8 @@ using Game.SocialEvents.Rewarding;
 using Newtonsoft.Json.Linq;
 using Tests.Store;
 using Xunit;
+using Root = UserInterface.Root;
+using GameServer = server::Server.GameServer;
 
 namespace Tests.Events
 {
@@ -26,9 +29,11 @@ namespace Tests.Events
 		// The events the server stand-in pushes after login, from its data folder.
 		static JArray ServerEvents() => JArray.Parse(File.ReadAllText(Path.Combine(TestApp.DataPath, "Server", "sem_events.json")));
 
+		// As in the game, the main-menu scene (the ten-level challenge's parts) is there before events are joined.
 		static SEMComponent Receive(JArray events)
 		{
 			var sem = Scene.Start().GetGlobalComponent<SEMComponent>();
+			TestApp.Tick(2);
 			sem.ReceiveEvents(Scene.Json(ENetworkMessageType.SEM_EVENTS, events.ToString()));
 			sem.CanParticipate = true;
 			sem.ApplyAndCleanupEvents();
@@ -47,6 +52,26 @@ namespace Tests.Events
 			Assert.Equal("TenLevelChallenge", sem.RunningEvents.OfType<TenLevelChallengeEvent>().Single().LevelsFile);
 			var board = (LeaderboardRewarding)sem.RunningEvents.OfType<TriggerPowerUpLeaderboardEvent>().Single().GetRewarding();
 			Assert.Equal("powerup_leaderboard", board.LeaderboardName);
+		}
+
+		[Fact]
+		public void ReachedMilestonesAreClaimedOnce()
+		{
+			var sem = Receive(ServerEvents());
+			var economy = Scene.Start().GetGlobalComponent<Economy>();
+			var progress = sem.RunningEvents.OfType<ProgressEvent>().Single();
+			// Three levels won, the server's answer to the level finish confirms the score.
+			progress.Scoring.AddScore(3, true, false);
+			progress.Scoring.ConfirmScore(true);
+			var gold = economy.GetBalance(CurrencyType.Gold);
+
+			progress.Rewarding.ClaimAllUnclaimedRewards();
+			Assert.Equal(gold + 20 + 50, economy.GetBalance(CurrencyType.Gold));
+			Assert.Equal(2, progress.Rewarding.ClaimsCount);
+
+			// Already claimed: nothing more until the next milestone is reached.
+			progress.Rewarding.ClaimAllUnclaimedRewards();
+			Assert.Equal(gold + 20 + 50, economy.GetBalance(CurrencyType.Gold));
 		}
 
 		[Fact]
@@ -101,15 +126,22 @@ namespace Tests.Events
 		{
 			var world = Scene.Start();
 			var levels = world.GetGlobalComponent<LevelManager>();
+			var lives = world.GetGlobalComponent<LifeManager>();
 			Receive(ServerEvents());
 
 			var line = levels.LevelLines[LevelType.LevelChallenge];
 			Assert.Equal(10, line.Levels.Count);
 			Assert.Equal("Levels/Challenge_001", line.Levels[0].Id);
+			// Joining the challenge gave its number of tries.
+			Assert.Equal(3, lives.NumberOfLives(CurrencyType.LevelChallengeLife));
 
 			Scene.Await(levels.LoadNextLevel(LevelType.LevelChallenge));
 			Assert.Equal(LevelType.LevelChallenge, levels.CurrentLevel.Type);
-			Assert.True(world.GetGlobalComponent<Economy>().GetBalance(CurrencyType.LevelChallengeLife) <= 1);
+			Scene.Await(levels.ReloadLevel());
+			Assert.Equal(LevelType.LevelChallenge, levels.CurrentLevel.Type);
+
+			// The last try is not played again: back to the map.
+			lives.LoseLife(CurrencyType.LevelChallengeLife, 2);
 			Scene.Await(levels.ReloadLevel());
 			Assert.True(levels.IsInMainMenu);
 		}
@@ -125,6 +157,89 @@ namespace Tests.Events
 
 			var board = await leaderboard.GetLeaderboardData("powerup_leaderboard", "desc");
 			Assert.Equal(new[] { 9, 5 }, board.Leaderboard.Select(u => u.Score));
+		}
+
+		[Fact]
+		public async Task LeaderboardScreenListsTheBoardOfThePushedEvent()
+		{
+			var world = Scene.Start();
+			TestApp.Tick(2);
+			var sem = Receive(ServerEvents());
+			var leaderboardEvent = sem.ValidEvents.OfType<TriggerPowerUpLeaderboardEvent>().Single();
+			// Its icon and background come from Gaia's asset download (the stand-in serves Data/Server/iris).
+			Scene.Await(leaderboardEvent.DownloadIrisAssets());
+			Assert.True(leaderboardEvent.HasAllIrisAsset());
+			var leaderboard = world.GetGlobalComponent<LeaderboardComponent>();
+			leaderboard.OnLeaderboardRefreshed(Scene.Json(ENetworkMessageType.GET_TOP_LEADERBOARD_ACK,
+				"{\"id\": \"powerup_leaderboard\", \"my_entry\": {\"id\": \"me\", \"rank\": 2, \"score\": 5}, \"data\": [{\"id\": \"p1\", \"rank\": 1, \"score\": 9}, {\"id\": \"me\", \"rank\": 2, \"score\": 5}]}"));
+			TestApp.Tick(1);
+			var board = await leaderboard.GetLeaderboardData("powerup_leaderboard", "desc");
+
+			var screen = new UserInterface.Screens.Leaderboard(board, leaderboardEvent);
+			Root.Instance.MenuStack.Push(screen);
+			TestApp.Tick(2);
+			Assert.Equal(new[] { "9", "5" }, screen.scrollingList.EnumerateAllChildren<UserInterface.MovieClips.LeaderboardLine>().Select(line => line.score.Label));
+			Root.Instance.MenuStack.Remove(screen);
+		}
+
+		static bool TickUntil(Func<bool> done)
+		{
+			for (var clock = System.Diagnostics.Stopwatch.StartNew(); !done(); System.Threading.Thread.Sleep(2))
+			{
+				if (clock.Elapsed.TotalSeconds > 20)
+					return false;
+				TestApp.Tick();
+			}
+			return true;
+		}
+
+		[Fact]
+		public void LeaderboardEndRewardsAreGivenOnceByTheServer()
+		{
+			var world = Scene.Start();
+			var online = world.GetGlobalComponent<EasyOnlineComponent>();
+			var economy = world.GetGlobalComponent<Economy>();
+			var given = (online.LocalHost, online.LocalPort);
+			var gameServer = new GameServer(TestApp.DataPath, 0) { Log = _ => { } };
+			gameServer.Start();
+			(online.LocalHost, online.LocalPort) = ("127.0.0.1", gameServer.Port);
+			try
+			{
+				online.EasyConnect();
+				Assert.True(TickUntil(() => online.ConnectionStatus == EasyOnlineComponent.EConnectionStatus.ONLINE));
+				TestApp.Tick(10);
+				Receive(ServerEvents());
+				// The leaderboard event as the server pushes it again once it has ended.
+				SocialEvent Ended(int version)
+				{
+					var ended = (JObject)ServerEvents().Single(e => e.Value<string>("id") == "powerup_leaderboard");
+					ended["_version"] = version;
+					ended["end_date"] = DateTimeOffset.UtcNow.AddMinutes(-1).ToString("o");
+					return Receive(new JArray(ended)).FirstExpiredSocialEvent<TriggerPowerUpLeaderboardEvent>();
+				}
+				var sem = world.GetGlobalComponent<SEMComponent>();
+				var gold = economy.GetBalance(CurrencyType.Gold);
+
+				var rewarded = Ended(2);
+				var expiry = sem.ExpireSocialEvent(rewarded);
+				Assert.True(TickUntil(() => expiry.IsCompleted));
+				Assert.Equal(300, expiry.Result.Single().Amount);
+				Assert.Equal(gold + 300, economy.GetBalance(CurrencyType.Gold));
+
+				// Already rewarded: the server answers empty, the event ends without rewards.
+				var again = Ended(3);
+				expiry = sem.ExpireSocialEvent(again);
+				Assert.True(TickUntil(() => expiry.IsCompleted));
+				Assert.Null(expiry.Result);
+				Assert.False(again.IsValid);
+				Assert.Equal(gold + 300, economy.GetBalance(CurrencyType.Gold));
+			}
+			finally
+			{
+				gameServer.Dispose();
+				TickUntil(() => online.ConnectionStatus == EasyOnlineComponent.EConnectionStatus.OFFLINE);
+				(online.LocalHost, online.LocalPort) = given;
+			}
 		}
 
 		[Fact]
