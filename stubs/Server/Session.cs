@@ -317,13 +317,13 @@ namespace Server
 			};
 		}
 
-		// For each PostProgressPattern row of Levels.xls, a level of its category off the main line (LevelOrder 0 or past
-		// mainLevelMax), taking the next one of that category on each request.
+		// For each PostProgressPattern row of Levels.xls, a level of its category among the main line's levels the client has
+		// (LevelOrder 1 to mainLevelMax; its post-progress line drops LevelOrder 0), taking the next one on each request.
 		JArray PostProgressLevels(long mainLevelMax)
 		{
 			var workbook = server.Design("Levels.xls");
 			var levels = workbook.Sheet("Levels")
-				.Where(r => Workbook.Number(r, "LevelOrder") <= 0 || Workbook.Number(r, "LevelOrder") > mainLevelMax)
+				.Where(r => Workbook.Number(r, "LevelOrder") > 0 && Workbook.Number(r, "LevelOrder") <= mainLevelMax)
 				.ToList();
 			var ids = new JArray();
 			foreach (var pattern in workbook.Sheet("PostProgressPattern"))

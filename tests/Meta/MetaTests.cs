@@ -1,3 +1,4 @@
+extern alias server;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -19,6 +20,8 @@ using Game.PostProgress;
 using Game.Scripts.Events;
 using Game.Scripts.Quests;
 using Game.Store;
+using Game.Online;
+using GameServer = server::Server.GameServer;
 using UserInterface.MainMenuCommands;
 using Game.Tutorials;
 using Ixtarex.CaptainPlanet;
@@ -158,6 +161,27 @@ namespace Tests.Meta
 			}
 		}
 
+		// The game's network work continues on the application's context, run by frames, as under the host.
+		static bool TickUntil(Func<bool> done)
+		{
+			var previous = SynchronizationContext.Current;
+			SynchronizationContext.SetSynchronizationContext(World.Context);
+			try
+			{
+				var clock = System.Diagnostics.Stopwatch.StartNew();
+				while (!done() && clock.Elapsed.TotalSeconds < 20)
+				{
+					TestApp.Tick();
+					Thread.Sleep(2);
+				}
+				return done();
+			}
+			finally
+			{
+				SynchronizationContext.SetSynchronizationContext(previous);
+			}
+		}
+
 		// Game code that starts async work (placing a character, loading a mesh) continues on the application's context.
 		static void OnApp(Action action) => Run(() => { action(); return Task.FromResult(true); });
 
@@ -243,19 +267,30 @@ namespace Tests.Meta
 		{
 			var levels = Global<LevelManager>();
 			var post = Global<PostProgressManager>();
+			var online = Global<EasyOnlineComponent>();
 			var completed = levels.MainLevelLine.LevelsCompleted;
+			var given = (online.LocalHost, online.LocalPort, online.OverrideCredential);
+			var data = Path.Combine(Path.GetTempPath(), "meta-server-" + Guid.NewGuid().ToString("N"));
+			Directory.CreateDirectory(data);
+			Directory.CreateSymbolicLink(Path.Combine(data, "Design"), Path.Combine(TestApp.DataPath, "Design"));
+			var gameServer = new GameServer(data, 0) { Log = _ => { } };
+			gameServer.Start();
 			levels.MainLevelLine.LevelsCompleted = levels.AvailableLevelCount(LevelType.Main);
 			try
 			{
 				Assert.False(levels.HasNextLevel(LevelType.Main));
-				// the reply to GET_POST_PROGRESS_LEVELS
-				post.SetNewPostProgressLevels(new List<string> { "Levels/Level_003", "Levels/Level_004" });
-				Assert.True(post.HasNewLevels);
+				(online.LocalHost, online.LocalPort, online.OverrideCredential) = ("127.0.0.1", gameServer.Port, "anonymous:" + Guid.NewGuid().ToString("N"));
+				OnApp(() => online.EasyConnect());
+				Assert.True(TickUntil(() => online.ConnectionStatus == EasyOnlineComponent.EConnectionStatus.ONLINE));
+				// the main menu's arrival asks the server (GET_POST_PROGRESS_LEVELS); its PostProgressPattern picks the ids
+				post.HasNewLevels = false;
+				OnApp(() => Global<EventManager>().OnEnterMainMenu(new global::Game.Scripts.Events.EnterMainMenuEventArgs(false)));
+				Assert.True(TickUntil(() => post.HasNewLevels));
 				Assert.True(levels.HasPlayableLevel());
 				var next = levels.GetNextLevelData(LevelType.PostProgress);
 				Assert.Equal("Levels/Level_003", next.Id);
 				Assert.Equal("Gold", Assert.Single(post.RewardPools[next]).Id);
-				Assert.Equal(new[] { "Levels/Level_003", "Levels/Level_004" }, post.SaveData.CurrentLevels);
+				Assert.Equal(new[] { "Levels/Level_003" }, post.SaveData.CurrentLevels);
 
 				// one unknown id leaves the line as it was
 				post.SetNewPostProgressLevels(new List<string> { "Levels/Level_004", "Levels/NoSuchLevel" });
@@ -263,10 +298,13 @@ namespace Tests.Meta
 			}
 			finally
 			{
+				gameServer.Dispose();
+				(online.LocalHost, online.LocalPort, online.OverrideCredential) = given;
 				levels.MainLevelLine.LevelsCompleted = completed;
 				Global<PlayerSave>().SaveData.LevelsCompleted.Remove(LevelType.PostProgress);
 				// no new post-progress levels left for the main menu's start-up popups of other tests
 				post.HasNewLevels = false;
+				try { Directory.Delete(data, true); } catch (IOException) { }
 			}
 		}
 
