@@ -436,7 +436,7 @@ namespace Tests.Meta
 		}
 
 		[Fact]
-		public void AlbumPagesShowEachIslandsCharactersThenTheEventCharactersUnderTheirWorkbookTitle()
+		public void AlbumPagesShowEachIslandsCharactersThenTheEventCharactersAndATappedCharacterOpensItsDetails()
 		{
 			GainCharacter("C_MinnieVacation");
 			var album = Global<AlbumPageDataHolder>();
@@ -450,6 +450,27 @@ namespace Tests.Meta
 			Assert.Equal(CharacterType.TLEReward, eventPage.CharacterType);
 			Assert.Equal("UI.Album.EventCharacters", eventPage.LocalizationId);
 			Assert.Equal("Album_Events", eventPage.PhotoId);
+
+			// the main menu's album button (open once the second character is unlocked): the screen, then a character's details
+			GainCharacter("C_Minnie");
+			Assert.True(Global<Features>().IsAlbumEnabled);
+			var stack = UserInterface.Root.Instance.MenuStack;
+			var screen = new UserInterface.Screens.AlbumScreen();
+			OnApp(() => stack.Push(screen));
+			TestApp.Tick(60);
+			try
+			{
+				var items = screen.collectionPage.EnumerateAllChildren<UserInterface.MovieClips.AlbumScreenCollectionPageItem>().Where(item => item.Visible);
+				Assert.Equal(new[] { "C_Mickey", "C_Minnie" }, items.Select(item => item.characterId));
+				OnApp(() => items.First().DispatchTouchTap(new Ixtarex.Engine.UI.Flash.Display.TouchEventArgs(Ixtarex.Engine.UI.Flash.Display.TouchEventArgs.TouchType.TAP, true, true)));
+				TestApp.Tick(2);
+				Assert.IsType<UserInterface.Screens.CharacterDetails>(stack.Top);
+				OnApp(() => stack.Remove(stack.Top));
+			}
+			finally
+			{
+				OnApp(() => stack.Remove(screen));
+			}
 		}
 
 		static void CompleteStory(string narrativeId)
