@@ -329,8 +329,14 @@ namespace Tests.Meta
 
 				MapOnAnIsland();
 				Assert.Same(minnie, HandleNewCharacters.GetUnlockedCharacter(2, photos));
-				// what the command does once GetCharacter has been shown
+				// the reveal that ShowNewCharacter pushes (the character's art is a blank placeholder), then the grant
+				var stack = UserInterface.Root.Instance.MenuStack;
+				var reveal = new UserInterface.Screens.GetCharacter(minnie);
+				OnApp(() => stack.Push(reveal));
 				OnApp(() => UserInterface.Root.Instance.Inventory.AddItem(minnie, 1));
+				Assert.True(TickUntil(() => reveal.btnClaim.MouseEnabled));
+				Assert.True(reveal.btnClaim.Visible);
+				OnApp(() => stack.Remove(reveal));
 				Assert.True(minnie.IsUnlockedIn(inventory));
 				Assert.Null(HandleNewCharacters.GetUnlockedCharacter(2, photos));
 				Assert.Equal("Q_Minnie_Skill1", quests.OngoingQuests["C_Minnie"].QuestId);

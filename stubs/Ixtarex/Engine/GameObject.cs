@@ -53,7 +53,8 @@ namespace Ixtarex.Engine
 
 		private GameObject PlaceholderChild(string name)
 		{
-			if (!IsPlaceholder)
+			// not under a child of that name, so that a walk over the children asking each for it (a "Materials" child) ends
+			if (!IsPlaceholder || name == Name)
 				return null;
 			var child = AddGameObject(null, name);
 			child.AddComponent<PlaceholderMeshComponent>();
