@@ -386,6 +386,12 @@ namespace Tests.Meta
 				SetBalance(CurrencyType.ActionPoint, 0);
 				Assert.False(narrative.ToNextStep());
 				Assert.Equal("02", narrative.CurrentStep.Id);
+				// the narrative screen then shows the out-of-action-points screen, which gives input back once shown
+				var stack = UserInterface.Root.Instance.MenuStack;
+				var outOfPoints = new UserInterface.Screens.OutOfActionPoints(false);
+				OnApp(() => stack.Push(outOfPoints));
+				Assert.True(TickUntil(() => !UserInterface.Layers.UICover.Visible));
+				OnApp(() => stack.Remove(outOfPoints));
 
 				SetBalance(CurrencyType.ActionPoint, 3);
 				while (narrative.CurrentStep.Type != NarrativeStepType.PhotoShoot)
