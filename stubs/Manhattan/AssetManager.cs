@@ -24,7 +24,7 @@ namespace Manhattan
 		public static DecompressionConfiguration High() => new DecompressionConfiguration();
 	}
 
-	// The source folder (table of contents and asset files) is the folder "source" beside InstallationFolder.
+	// The source folder (table of contents and asset files) stands in for the DLC server: the data folder's Server/dlc.
 	public class Settings
 	{
 		public enum ManhattanPrefix
@@ -60,7 +60,7 @@ namespace Manhattan
 	public class AssetManager : IDisposable
 	{
 		public const string TocFileName = "toc.json";
-		public const string SourceFolderName = "source";
+		public const string SourceFolderName = "dlc";
 
 		private readonly DefaultAssetManagerStrategy strategy;
 		private readonly List<(Installation owner, Action step)> pending = new List<(Installation, Action)>();
@@ -76,7 +76,7 @@ namespace Manhattan
 		}
 
 		internal string SourceFolder =>
-			Path.Combine(Path.GetDirectoryName(Path.TrimEndingDirectorySeparator(Path.GetFullPath(settings.InstallationFolder))), SourceFolderName);
+			Path.Combine(Path.GetDirectoryName(Ixtarex.Engine.GlfStream.SavePath), "Server", SourceFolderName);
 
 		internal string SourcePath(Asset asset) => Path.Combine(SourceFolder, asset.FileName);
 		internal string TempPath(Asset asset) => Path.Combine(settings.TempFolder, asset.FileName);

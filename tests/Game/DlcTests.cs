@@ -10,21 +10,28 @@ using Xunit;
 
 namespace Tests.Game
 {
-	public class DlcTests
+	public class DlcTests : IDisposable
 	{
 		static int tocVersion = 1;
+		static readonly string TocPath = Path.Combine(SourceFolder(), AssetManager.TocFileName);
+		readonly string dataToc = File.ReadAllText(TocPath);
 
-		static string SourceFolder() =>
-			Path.Combine(TestApp.Start().GetSystem<Ixtarex.CaptainPlanet.CaptainPlanet>().GetDownloadDirectory(), "dlc", AssetManager.SourceFolderName);
+		static string SourceFolder() => Path.Combine(TestApp.DataPath, "Server", AssetManager.SourceFolderName);
 
+		// The test's asset joins the data folder's table of contents (the test's copy of it), which is put back afterwards.
 		static void PublishToc(string assetName)
 		{
-			Directory.CreateDirectory(SourceFolder());
-			var toc = new JObject {
-				["version"] = ++tocVersion,
-				["assets"] = new JArray(new JObject { ["name"] = assetName, ["fileName"] = assetName + ".zip" })
-			};
-			File.WriteAllText(Path.Combine(SourceFolder(), AssetManager.TocFileName), toc.ToString());
+			var toc = JObject.Parse(File.ReadAllText(TocPath));
+			toc["version"] = ++tocVersion;
+			((JArray)toc["assets"]).Add(new JObject { ["name"] = assetName, ["fileName"] = assetName + ".zip" });
+			File.WriteAllText(TocPath, toc.ToString());
+		}
+
+		public void Dispose()
+		{
+			File.WriteAllText(TocPath, dataToc);
+			foreach (var file in Directory.GetFiles(SourceFolder(), "dlctest*.zip"))
+				File.Delete(file);
 		}
 
 		static void PublishAsset(string assetName)

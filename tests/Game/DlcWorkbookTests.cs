@@ -13,8 +13,8 @@ namespace Tests.Game
 			var dlc = DlcManager.Instance;
 
 			Assert.Empty(dlc.MandatoryDlc);
-			Assert.Equal(new[] { "location_2", "characters_1" }, dlc.GetMissingDlcForTemplate("Maps/Loc2/Loc2.tx"));
-			Assert.Equal(new[] { "characters_1" }, dlc.GetMissingDlcForTemplate("Characters\\C_Merlin\\C_Merlin.tx"));
+			Assert.Equal(new[] { "location_2", "characters_1" }, dlc.GetMissingDlcForTemplate("Templates/Locations/Loc2.tx"));
+			Assert.Equal(new[] { "characters_1" }, dlc.GetMissingDlcForTemplate("Templates\\Characters\\C_Merlin.tx"));
 			Assert.Empty(dlc.GetMissingDlcForTemplate("Templates/NotInAnyPack.tx"));
 		}
 	}

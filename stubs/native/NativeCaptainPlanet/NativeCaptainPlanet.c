@@ -149,8 +149,9 @@ NOOP(CaptainPlanet_LaunchIGP_private, P self, int languageIndex)
 RET(B1, NO, CaptainPlanet_IsInFreemiumIGP_private, P self)
 EXPORT char *CaptainPlanet_GetPlatformDownloadDirectory_private(P self) { return native_string_create(dataDir); }
 
-RET(B1, NO, CaptainPlanet_Platform_IsNetworkAvailable_private, P self)
-RET(B1, NO, CaptainPlanet_Platform_IsWifiAvailable_private, P self)
+/* the device's network (Wi-Fi) is up: it reaches the server stand-in on loopback */
+RET(B1, 1, CaptainPlanet_Platform_IsNetworkAvailable_private, P self)
+RET(B1, 1, CaptainPlanet_Platform_IsWifiAvailable_private, P self)
 HANDLE_STR("", CaptainPlanet_Platform_GetCountryCode_private, P self)
 HANDLE_STR("en", CaptainPlanet_Platform_GetLanguage_private, P self)
 HANDLE_STR("", CaptainPlanet_Platform_GetGeolocation_private, P self)
