@@ -383,6 +383,8 @@ namespace Ixtarex.Engine
 		{
 			if (GameType("Store.StoreManager") is Type storeManager)
 				GetGlobalComponent(storeManager);
+			if (GameType("Firebase.FirebaseGameComponent") is Type firebase)
+				Context.Post(_ => GetGlobalComponent(firebase), null);
 			LoadedScene += (s, e) => Context.Post(_ => CreateMainSceneObjects(e.Path), null);
 		}
 
