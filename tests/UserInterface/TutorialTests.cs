@@ -34,9 +34,10 @@ namespace Tests.UI
 			manager.SetTutorialFinished("FirstTimeTutorial");
 			Assert.Equal(dirtiness + 1, save.SaveData.DirtinessCounter);
 
-			// The next start picks the first unfinished hard tutorial (starting it needs the character workbook).
+			// The next start does not start the finished tutorial again but the first unfinished hard one.
 			Assert.True(manager.IsTutorialFinished("FirstTimeTutorial"));
-			Assert.Equal("PowerupTutorial", manager.HardTutorialBooters.First(b => !manager.IsTutorialFinished(b.TutorialID)).TutorialID);
+			UITutorialUtils.InitAndTryStartTutorials();
+			Assert.Equal("PowerupTutorial", manager.CurrentTutorial?.ID);
 		}
 	}
 }
