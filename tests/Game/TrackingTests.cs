@@ -5,6 +5,8 @@ using Game.Online;
 using Game.Scripts.Events;
 using Game.Tracking;
 using Ixtarex.Engine;
+using Ixtarex.Templates;
+using Newtonsoft.Json.Linq;
 using Tests.Save;
 using Xunit;
 
@@ -28,6 +30,23 @@ namespace Tests.Game
 			var line = TrackedLines().Skip(before).Single();
 			Assert.StartsWith("GLOT\t", line);
 			Assert.Contains($"\"ui_action\":{(int)GameTrackingComponent.UiAction.TIME_CHEAT_POP_UP_DISPLAYED}", line);
+		}
+
+		// The main scene's Firebase component installs the template error reports the remote config asks for.
+		[Fact]
+		public void WithTheRemoteConfigsErrorHandlerAMissingTemplateReachesTheCrashReports()
+		{
+			var app = TestApp.Start();
+			app.World.GetGlobalComponent<EasyOnlineComponent>().InitializeCaptainPlanet();
+			TestApp.Tick(2);
+			var captainPlanet = app.GetSystem<Ixtarex.CaptainPlanet.CaptainPlanet>();
+			captainPlanet.StashHestiaConfig(new JObject { ["game"] = new JObject { ["CrashlyticsErrorHandler"] = true } });
+			captainPlanet.ApplyStashedHestiaConfig();
+
+			string name = "Templates/Missing" + System.Guid.NewGuid().ToString("N") + ".tx";
+			TemplateManager.Default.Load(name);
+
+			Assert.Contains($"[exception] Template file '{name}' not found.", File.ReadAllText(Path.Combine(TestApp.DataPath, "crashlytics.log")));
 		}
 
 		[Fact]
