@@ -3,6 +3,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 
 namespace Ixtarex.Engine
 {
@@ -33,9 +34,23 @@ namespace Ixtarex.Engine
 
 		public string File { get; }
 		public Dictionary<string, Table> Tables { get; } = new Dictionary<string, Table>(new SheetNameComparer());
-		public CRMDatabaseChanger Changer { get; set; }
+		private CRMDatabaseChanger changer;
+
+		// A changer with other changes than the one before refreshes the tables read from this database.
+		public CRMDatabaseChanger Changer
+		{
+			get => changer;
+			set
+			{
+				bool changed = !Newtonsoft.Json.Linq.JToken.DeepEquals(changer?.Changes, value?.Changes);
+				changer = value;
+				if (changed)
+					ChangerChanged?.Invoke(this, EventArgs.Empty);
+			}
+		}
 
 		public event EventHandler TablesLoaded;
+		public event EventHandler ChangerChanged;
 
 		public static Database GetDatabase(string path)
 		{
@@ -121,6 +136,20 @@ namespace Ixtarex.Engine
 		}
 
 		public Newtonsoft.Json.Linq.JObject Changes { get; }
+
+		// The table as read through the changes: { table: { row's first cell: { column: value } } }.
+		public Database.Table Apply(Database.Table table)
+		{
+			if (!(Changes[table.Name] is Newtonsoft.Json.Linq.JObject rows))
+				return table;
+			var changed = new Database.Table(table.Name, table.Columns, table.Rows.Select(row => (object[])row.Clone()));
+			foreach (var row in changed.Rows)
+				if (row.Length > 0 && rows[Convert.ToString(row[0], System.Globalization.CultureInfo.InvariantCulture)] is Newtonsoft.Json.Linq.JObject cells)
+					foreach (var cell in cells)
+						if (changed.GetFieldIndex(cell.Key) is int at && at >= 0)
+							row[at] = ((Newtonsoft.Json.Linq.JValue)cell.Value).Value;
+			return changed;
+		}
 		public List<TableChanger> TableChangers { get; } = new List<TableChanger>();
 
 		public class TableChanger

@@ -13,7 +13,11 @@ namespace Ixtarex.Engine
 			set
 			{
 				databasePath = value;
+				if (Database != null)
+					Database.ChangerChanged -= Database_ChangerChanged;
 				Database = string.IsNullOrEmpty(value) ? null : Database.GetDatabase(value);
+				if (Database != null)
+					Database.ChangerChanged += Database_ChangerChanged;
 				OnTableRefreshed();
 			}
 		}
@@ -27,10 +31,16 @@ namespace Ixtarex.Engine
 		{
 			var table = new T();
 			if (Database != null && sheet != null && Database.Tables.TryGetValue(sheet, out var source))
-				table.Load(source);
+				table.Load(Database.Changer?.Apply(source) ?? source);
 			return table;
 		}
 
 		protected virtual void OnTableRefreshed() { }
+
+		private void Database_ChangerChanged(object sender, System.EventArgs e)
+		{
+			if (!Destroyed)
+				OnTableRefreshed();
+		}
 	}
 }

@@ -378,11 +378,17 @@ namespace Ixtarex.Engine
 
 		private static Type GameType(string name) => ComponentAssemblies.ComponentTypes.FirstOrDefault(t => t.FullName == "Game." + name);
 
-		// The main scene's store manager is there before the online services start, which hand it the stored offline store.
+		// The main scene's store manager is there before the online services start, which hand it the stored offline store;
+		// so is its anti time-hack guard, which starts on the remote config the login brings, and its local storage, encrypted
+		// (the game reads and writes the same keys through LocalStorageComponent and EncryptableLocalStorageComponent).
 		private void StartMainScene()
 		{
+			if (GameType("Components.EncryptableLocalStorageComponent") is Type localStorage)
+				GetGlobalComponent(localStorage);
 			if (GameType("Store.StoreManager") is Type storeManager)
 				GetGlobalComponent(storeManager);
+			if (GameType("Components.AntiTimeHack") is Type antiTimeHack)
+				GetGlobalComponent(antiTimeHack);
 			LoadedScene += (s, e) => Context.Post(_ => CreateMainSceneObjects(e.Path), null);
 		}
 
