@@ -156,6 +156,31 @@ namespace Tests.Online
 			}
 		}
 
+		// The server's data conflict question (Data/Server/account_conflict.json) is answered as the Splash's and the main
+		// menu's HandleDataConflictCommand answers it: the side with more levels completed; a tie keeps the local save.
+		[Fact]
+		public void ADataConflictWithNoMoreLevelsOnTheServerKeepsTheLocalSave()
+		{
+			FreshProfile();
+			LogIn();
+			Assert.True(TickUntil(() => ServerSave() != null));
+			bool offline = false;
+			online.OnConnectionStatusChanged += status => offline |= status == EConnectionStatus.OFFLINE;
+			online.Disconnect();
+			Assert.True(TickUntil(() => offline));
+			Directory.CreateDirectory(Path.Combine(dataPath, "Server"));
+			File.WriteAllText(Path.Combine(dataPath, "Server", "account_conflict.json"), "{ \"levelsCompleted\": 0 }");
+			save.SaveData.LevelsStarted = 42;
+
+			online.EasyConnect();
+			Assert.True(TickUntil(() => online.ConnectionStatus == EConnectionStatus.CONFLICT));
+			Assert.Equal(EDataConflictAnswer.LOCAL, online.AnswerDataConflict());
+
+			Assert.True(TickUntil(() => online.ConnectionStatus == EConnectionStatus.ONLINE));
+			Assert.True(TickUntil(() => ServerSave()["PlayerSave"].Value<int>("levelsStarted") == 42));
+			Assert.Equal(42, save.SaveData.LevelsStarted);
+		}
+
 		[Fact]
 		public void TheLeaderboardCountsTheLevelsWonThatTheServerWasTold()
 		{
@@ -173,13 +198,14 @@ namespace Tests.Online
 		}
 
 		[Fact]
-		public void WithTheServerGoneTheGameGoesOfflineAndItsRequestsGetNoAnswer()
+		public void WithTheServerGoneTheGameGoesOfflineAndItsRequestsGetNoAnswerUntilItReconnects()
 		{
 			FreshProfile();
 			LogIn();
 
 			bool offline = false;
 			online.OnConnectionStatusChanged += status => offline |= status == EConnectionStatus.OFFLINE;
+			int port = gameServer.Port;
 			gameServer.Dispose();
 
 			Assert.True(TickUntil(() => offline));
@@ -187,6 +213,13 @@ namespace Tests.Online
 			online.EasyConnect();
 			Assert.True(TickUntil(() => online.LastConnectionError != ""));
 			Assert.Equal(EConnectionStatus.OFFLINE, online.ConnectionStatus);
+
+			using (var back = new GameServer(dataPath, port) { Log = _ => { } })
+			{
+				back.Start();
+				LogIn();
+				Assert.NotNull(Run(TypedNetworkMessage<JToken>.SendRPC(ENetworkMessageType.LEVEL_END, new JObject { ["level"] = 1, ["remainingSteps"] = 0 }, 5000)));
+			}
 		}
 	}
 }

@@ -342,7 +342,7 @@ NOOP(AdsManager_HideIncentivizeds, P self) NOOP(AdsManager_HideOfferwalls, P sel
 HANDLE_STR("", AdsManager_GetGLAdsCachedAssetPath, P self, int adType)
 NOOP(AdsManager_EnableTracking, P self) NOOP(AdsManager_DisableTracking, P self)
 
-/* ---- Social: callbacks kept, never signed in; a login ends on the next update ---- */
+/* ---- Social: callbacks kept, never signed in; a login ends on the next update, then its connection is checked ---- */
 typedef struct { Fn connection, avatar; void (*loginFinished)(int); Fn block, unblock; int loginPending, loginType; } SocialManager;
 EXPORT P SocialManager_Construct(Fn connection, Fn avatar, void (*loginFinished)(int)) {
 	SocialManager *s = calloc(1, sizeof *s);
@@ -357,7 +357,7 @@ EXPORT void SocialManager_SetScreenCallbacks_private(P self, Fn block, Fn unbloc
 EXPORT void SocialManager_Login(P self, int type) { SocialManager *s = self; s->loginPending = 1; s->loginType = type; }
 EXPORT void SocialManager_OnUpdate_private(P self) {
 	SocialManager *s = self;
-	if (s->loginPending && s->loginFinished) { s->loginPending = 0; s->loginFinished(s->loginType); }
+	if (s->loginPending && s->loginFinished) { s->loginPending = 0; s->loginFinished(s->loginType); if (s->connection) ((void (*)(int))s->connection)(s->loginType); }
 }
 EXPORT void SocialManager_Reset_private(P self) { ((SocialManager *)self)->loginPending = 0; }
 NOOP(SocialManager_SetSnsConfig_private, P self, P config)
