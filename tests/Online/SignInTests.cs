@@ -19,6 +19,9 @@ namespace Tests.Online
 			events.OnAccountLinkerFinished += onFinished;
 			try
 			{
+				// The Splash asks for the account linker before the login (OnLoginSuccess).
+				app.World.GetGlobalComponent<global::Game.Online.AccountLinker>();
+				TestApp.Tick();
 				social.Login(SocialManager.SNSType.Facebook);
 				for (int i = 0; i < 20 && finished == null; i++)
 					TestApp.Tick();
