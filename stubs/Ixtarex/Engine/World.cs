@@ -385,10 +385,10 @@ namespace Ixtarex.Engine
 		{
 			if (GameType("Components.EncryptableLocalStorageComponent") is Type localStorage)
 				GetGlobalComponent(localStorage);
-			if (GameType("Store.StoreManager") is Type storeManager)
-				GetGlobalComponent(storeManager);
 			if (GameType("Components.AntiTimeHack") is Type antiTimeHack)
 				GetGlobalComponent(antiTimeHack);
+			if (GameType("Store.StoreManager") is Type storeManager)
+				GetGlobalComponent(storeManager);
 			LoadedScene += (s, e) => Context.Post(_ => CreateMainSceneObjects(e.Path), null);
 		}
 
