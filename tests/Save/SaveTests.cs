@@ -110,6 +110,13 @@ namespace Tests.Save
 				Assert.Equal(EventManager.GameRestartCause.ProfileReload, restart?.RestartCause);
 				Assert.Equal(42, (int)storage.GetToken("PlayerSave.ConsecutiveWins"));
 				Assert.Contains("42", File.ReadAllText(SaveFile));
+
+				// The restart loads the main menu, whose start loads the profile again.
+				var load = world.GetGlobalComponent<global::Game.Levels.LevelManager>().LoadMainMenu();
+				for (int i = 0; i < 10 && !(load.IsCompleted && storage.IsLoaded); i++)
+					TestApp.Tick();
+				Assert.True(storage.IsLoaded);
+				Assert.Equal(42, save.SaveData.ConsecutiveWins);
 			}
 			finally
 			{

@@ -430,6 +430,16 @@ namespace Ixtarex.Engine
 			narrative.FinishCreate();
 			Root.GetChildByName("RecreateMissingPhotos")?.Destroy();
 			Root.AddGameObject(null, "RecreateMissingPhotos").AddComponent(types["RecreateNarrativePhoto"]);
+
+			// A profile replaced or reset (its save storage no longer loaded) starts again with the main scene, as the scene's
+			// own objects would: the save storage (loaded after its post-start), then every saved component (read on start).
+			if (GameType("Components.PlayerSaveStorage") is Type storageType && GetGlobalComponent(storageType) is Component storage && !(bool)storageType.GetProperty("IsLoaded").GetValue(storage))
+				foreach (var component in WorldComponents.Components.Where(c => c == storage || c.GetType().GetInterface("IPermanentComponent") != null).OrderBy(c => c != storage).ToList())
+				{
+					component.InvokeStop();
+					component.InvokeStart();
+					component.InvokePostStart();
+				}
 		}
 		#endregion
 
