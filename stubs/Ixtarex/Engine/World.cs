@@ -402,6 +402,15 @@ namespace Ixtarex.Engine
 				"Scripts.MainMenuLogic", "Narrative.RecreateNarrativePhoto" }.ToDictionary(n => n.Substring(n.LastIndexOf('.') + 1), GameType);
 			if (types.Values.Contains(null))
 				return;
+			// A profile replaced or reset (its save storage no longer loaded) starts again with the main scene, as the scene's
+			// own objects would: the save storage (loaded after its post-start), then every saved component (read on start).
+			if (GameType("Components.PlayerSaveStorage") is Type storageType && GetGlobalComponent(storageType) is Component storage && !(bool)storageType.GetProperty("IsLoaded").GetValue(storage))
+				foreach (var component in WorldComponents.Components.Where(c => c == storage || c.GetType().GetInterface("IPermanentComponent") != null).OrderBy(c => c != storage).ToList())
+				{
+					component.InvokeStop();
+					component.InvokeStart();
+					component.InvokePostStart();
+				}
 
 			var mapParent = LevelComponents.AddGameObject(null, "MapParent");
 			mapParent.AddGameObject(null, "BoundingBox").AddComponent<BoxCollider2D>();
@@ -430,16 +439,6 @@ namespace Ixtarex.Engine
 			narrative.FinishCreate();
 			Root.GetChildByName("RecreateMissingPhotos")?.Destroy();
 			Root.AddGameObject(null, "RecreateMissingPhotos").AddComponent(types["RecreateNarrativePhoto"]);
-
-			// A profile replaced or reset (its save storage no longer loaded) starts again with the main scene, as the scene's
-			// own objects would: the save storage (loaded after its post-start), then every saved component (read on start).
-			if (GameType("Components.PlayerSaveStorage") is Type storageType && GetGlobalComponent(storageType) is Component storage && !(bool)storageType.GetProperty("IsLoaded").GetValue(storage))
-				foreach (var component in WorldComponents.Components.Where(c => c == storage || c.GetType().GetInterface("IPermanentComponent") != null).OrderBy(c => c != storage).ToList())
-				{
-					component.InvokeStop();
-					component.InvokeStart();
-					component.InvokePostStart();
-				}
 		}
 		#endregion
 
