@@ -378,9 +378,15 @@ namespace Ixtarex.Engine
 
 		private static Type GameType(string name) => ComponentAssemblies.ComponentTypes.FirstOrDefault(t => t.FullName == "Game." + name);
 
-		// The main scene's store manager is there before the online services start, which hand it the stored offline store.
+		// The main scene's store manager is there before the online services start, which hand it the stored offline store;
+		// so is its anti time-hack guard, which starts on the remote config the login brings, and its local storage, encrypted
+		// (the game reads and writes the same keys through LocalStorageComponent and EncryptableLocalStorageComponent).
 		private void StartMainScene()
 		{
+			if (GameType("Components.EncryptableLocalStorageComponent") is Type localStorage)
+				GetGlobalComponent(localStorage);
+			if (GameType("Components.AntiTimeHack") is Type antiTimeHack)
+				GetGlobalComponent(antiTimeHack);
 			if (GameType("Store.StoreManager") is Type storeManager)
 				GetGlobalComponent(storeManager);
 			if (GameType("Firebase.FirebaseGameComponent") is Type firebase)
@@ -399,6 +405,15 @@ namespace Ixtarex.Engine
 				"Scripts.MainMenuLogic", "Narrative.RecreateNarrativePhoto" }.ToDictionary(n => n.Substring(n.LastIndexOf('.') + 1), GameType);
 			if (types.Values.Contains(null))
 				return;
+			// A profile replaced or reset (its save storage no longer loaded) starts again with the main scene, as the scene's
+			// own objects would: the save storage (loaded after its post-start), then every saved component (read on start).
+			if (GameType("Components.PlayerSaveStorage") is Type storageType && GetGlobalComponent(storageType) is Component storage && !(bool)storageType.GetProperty("IsLoaded").GetValue(storage))
+				foreach (var component in WorldComponents.Components.Where(c => c == storage || c.GetType().GetInterface("IPermanentComponent") != null).OrderBy(c => c != storage).ToList())
+				{
+					component.InvokeStop();
+					component.InvokeStart();
+					component.InvokePostStart();
+				}
 
 			var mapParent = LevelComponents.AddGameObject(null, "MapParent");
 			mapParent.AddGameObject(null, "BoundingBox").AddComponent<BoxCollider2D>();
