@@ -1,0 +1,230 @@
+extern alias server;
+using System;
+using System.Diagnostics;
+using System.Linq;
+using System.IO;
+using System.Threading;
+using System.Threading.Tasks;
+using Game.Components;
+using Game.Components.CampaignMap;
+using Game.Scripts;
+using Game.Online;
+using Game.Components.Notifications;
+using UserInterface.MainMenuCommands;
+using UserInterface.MovieClips;
+using Game.Online;
+using Ixtarex.Engine;
+using Ixtarex.Engine.UI.Controls;
+using Ixtarex.Engine.UI.Flash.Display;
+using UserInterface;
+using UserInterface.Screens;
+using Xunit;
+using Xunit.Abstractions;
+using GameServer = server::Server.GameServer;
+
+namespace Tests.Launch
+{
+	// The launch on a fresh profile as the README start types it, against the server stand-in started here on a free port.
+	public class LaunchFixture : IDisposable
+	{
+		public readonly GameServer Server = new GameServer(TestApp.DataPath, 0) { Log = _ => { } };
+
+		public LaunchFixture()
+		{
+			Server.Start();
+			var online = TestApp.Start().World.GetGlobalComponent<EasyOnlineComponent>();
+			online.LocalPort = Server.Port;
+			online.EveUrl = "http://127.0.0.1:" + Server.Port;
+		}
+
+		public void Dispose() => Server.Dispose();
+	}
+
+	public class LaunchTests : IClassFixture<LaunchFixture>
+	{
+		readonly ITestOutputHelper output;
+		public LaunchTests(ITestOutputHelper output) => this.output = output;
+
+		static bool Shown(DisplayObject o)
+		{
+			for (; o != null; o = o.Parent)
+				if (!o.Visible || o.IsDisposed)
+					return false;
+			return true;
+		}
+
+		static Stage Stage => Root.Instance?.Stage;
+
+		static string Menus() => string.Join(", ", Stage.EnumerateAllChildren<Menu>().Where(Shown).Reverse().Select(m => m.GetType().Name));
+
+		static bool TickUntil(Func<bool> done, double seconds = 20)
+		{
+			var clock = Stopwatch.StartNew();
+			while (!done())
+			{
+				if (clock.Elapsed.TotalSeconds > seconds)
+					return false;
+				try
+				{
+					TestApp.Tick();
+				}
+				catch (Exception e)
+				{
+					// A frame's posted exception ends that frame only, as under the host (which logs it).
+					Console.WriteLine(e);
+				}
+				Thread.Sleep(5);
+			}
+			return true;
+		}
+
+		// Waits for the shown object of that name, top menu first, and taps it as the host's `tap` does.
+		static void Tap(string name)
+		{
+			DisplayObject target = null;
+			Assert.True(TickUntil(() => (target = Stage?.EnumerateAllChildren<Menu>().Where(Shown).Reverse()
+				.SelectMany(m => m.EnumerateAllChildren<DisplayObject>().Reverse()).FirstOrDefault(o => o.Name == name && Shown(o))) != null), "no " + name + " in " + Menus());
+			var interactive = target as InteractiveObject ?? target.Parent;
+			// The handlers' async work continues on the application's context, as under the host.
+			OnApp(() =>
+			{
+				interactive.DispatchBeginTouch(new TouchEventArgs(TouchEventArgs.TouchType.BEGIN, true, true, 0, true));
+				interactive.DispatchTouchEnd(new TouchEventArgs(TouchEventArgs.TouchType.END, true, true, 0, true));
+				interactive.DispatchTouchTap(new TouchEventArgs(TouchEventArgs.TouchType.TAP, true, true, 0, true));
+				return true;
+			});
+		}
+
+		static T OnApp<T>(Func<T> start)
+		{
+			var testContext = SynchronizationContext.Current;
+			SynchronizationContext.SetSynchronizationContext(GameApplication.Instance.Context);
+			try
+			{
+				return start();
+			}
+			finally
+			{
+				SynchronizationContext.SetSynchronizationContext(testContext);
+			}
+		}
+
+		// The README start's taps, once a process: age gate (25, male), disclaimer, start button.
+		static bool launched;
+		static MainMenu Launch()
+		{
+			if (!launched)
+			{
+				launched = true;
+				Assert.True(TickUntil(() => Stage != null && Root.Instance.MenuStack.Top is AgeGate), Menus());
+				foreach (var name in new[] { "btnNumber_2", "btnNumber_5", "btnAccept", "maleButton", "btnAccept", "btnAcceptAndPlay", "btnStart" })
+					Tap(name);
+			}
+			Assert.True(TickUntil(() => Root.Instance.MenuStack.Top is MainMenu main && main.Visible && main.MouseEnabled), Menus());
+			return (MainMenu)Root.Instance.MenuStack.Top;
+		}
+
+		static T Run<T>(Func<Task<T>> start)
+		{
+			var task = OnApp(start);
+			Assert.True(TickUntil(() => task.IsCompleted));
+			return task.Result;
+		}
+
+		static void VisitOptions()
+		{
+			Tap("btnSettings");
+			Assert.True(TickUntil(() => Root.Instance.MenuStack.Top is Options));
+			var shown = Stopwatch.StartNew();
+			TickUntil(() => shown.Elapsed.TotalSeconds > 1);
+			Tap("btnClose");
+			Assert.True(TickUntil(() => !(Root.Instance.MenuStack.Top is Options)));
+		}
+
+		static World World => GameApplication.Instance.World;
+
+		[Fact]
+		public void TheStartReachesTheMainMenuThroughTheGatesAndTheStartButton()
+		{
+			Launch();
+			Assert.Equal("MainMenu", Menus());
+			Assert.True(World.GetGlobalComponent<PlayerSave>().GoogleDisclaimerAccepted);
+		}
+
+		[Fact]
+		public void TheAgeGivenIsKeptAndTheGateRefusesAnAgeOfZero()
+		{
+			Launch();
+			var captainPlanet = GameApplication.Instance.GetSystem<Ixtarex.CaptainPlanet.CaptainPlanet>();
+			Assert.False(Run(() => captainPlanet.InitCompliancy(CancellationToken.None)));
+			Assert.Equal(25, captainPlanet.GetCompliancyAge());
+			Assert.Equal(25, World.GetGlobalComponent<OnlineOnlyComponent>().SaveData.Age);
+
+			var gate = OnApp(() => Root.Instance.MenuStack.Push(new AgeGate(false)) as AgeGate);
+			Tap("btnNumber_0");
+			Tap("btnAccept");
+			Assert.False(gate.genderPanel.Visible);
+			OnApp(() => { Root.Instance.MenuStack.Remove(gate); return true; });
+		}
+
+		[Fact]
+		public void TheMainMenuRunsItsStartUpCommandsOnArrival()
+		{
+			Launch();
+			// On a fresh profile the first-time tutorial holds the commands it does not allow, the forced what's-new screen too.
+			ShowWhatsNewCommand.IsShowWhatsNewScreenForced = true;
+			var tutorials = Root.Instance.TutorialManager;
+			Assert.Equal("FirstTimeTutorial", tutorials.CurrentTutorial?.ID);
+			VisitOptions();
+			Launch();
+			Assert.True(ShowWhatsNewCommand.IsShowWhatsNewScreenForced);
+
+			// Without a tutorial, arriving back at the main menu runs the queue: the screen shows and closes with a tap.
+			OnApp(() => { tutorials.CurrentTutorial.CancelTutorial(); tutorials.SetTutorialFinished("FirstTimeTutorial"); return true; });
+			VisitOptions();
+			Assert.True(TickUntil(() => Root.Instance.MenuStack.Top is WhatsNew), Menus());
+			Tap("btnClose");
+			Launch();
+			// The version shown is saved: the screen does not come again for it.
+			Assert.False(new ShowWhatsNewCommand().CanExecute());
+		}
+
+		[Fact]
+		public void TheMapSwitchesToTheNextLocationAndBack()
+		{
+			Launch();
+			var map = World.GetGlobalComponent<MainMenuLogic>().Map;
+			var locations = World.GetGlobalComponent<Campaign>().Locations;
+			var first = map.CurrentLocation.LocationData;
+
+			var next = Run(() => map.SwitchToNextLocation());
+			Assert.Equal(locations.SkipWhile(l => l.Id != first.Id).ElementAt(1).Id, next.LocationData.Id);
+			Assert.NotEmpty(map.CurrentLocation.Pois);
+			Assert.True(Run(() => map.SwitchLocationWithClouds(first)));
+			Assert.Equal(first.Id, map.CurrentLocation.LocationData.Id);
+		}
+
+		[Fact]
+		public void TheOptionsTurnMusicOffInTheSaveAndAGroupOfNotificationsOff()
+		{
+			Launch();
+			Tap("btnSettings");
+			Tap("btnMusic");
+			var save = World.GetGlobalComponent<PlayerSave>();
+			Assert.False(save.SaveData.IsMusicEnabled);
+			World.GetGlobalComponent<PlayerSaveStorage>().SerializeAll();
+			Assert.Contains("\"IsMusicEnabled\": false", File.ReadAllText(Path.Combine(TestApp.DataPath, "Save", "PlayerSave")));
+
+			Tap("UI.NotificationOptions");
+			var notifications = World.GetGlobalComponent<NotificationController>();
+			var groups = Stage.EnumerateAllChildren<NotificationOptionsLine>().Select(line => line.group).ToList();
+			Assert.All(groups, group => Assert.True(notifications.IsNotificationGroupEnabled(group)));
+			Tap("checkbox");
+			Assert.Single(groups, group => !notifications.IsNotificationGroupEnabled(group));
+			Tap("btnClose");
+			Assert.True(TickUntil(() => Root.Instance.MenuStack.Top is Options));
+			Tap("btnClose");
+			Launch();
+		}
+	}
+}
