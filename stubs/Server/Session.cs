@@ -187,6 +187,9 @@ namespace Server
 					profile.Avatar = (string)value;
 					server.SaveProfile(profile);
 					break;
+				case ENetworkMessageType.CHANGE_LANGUAGE:
+					Send(ENetworkMessageType.CHANGE_LANGUAGE_ACK, Wire.None(), frame.Index);
+					break;
 			}
 		}
 

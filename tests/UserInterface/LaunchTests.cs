@@ -19,7 +19,6 @@ using Ixtarex.Engine.UI.Flash.Display;
 using UserInterface;
 using UserInterface.Screens;
 using Xunit;
-using Xunit.Abstractions;
 using GameServer = server::Server.GameServer;
 
 namespace Tests.Launch
@@ -27,10 +26,12 @@ namespace Tests.Launch
 	// The launch on a fresh profile as the README start types it, against the server stand-in started here on a free port.
 	public class LaunchFixture : IDisposable
 	{
-		public readonly GameServer Server = new GameServer(TestApp.DataPath, 0) { Log = _ => { } };
+		public readonly System.Collections.Concurrent.ConcurrentQueue<string> Received = new System.Collections.Concurrent.ConcurrentQueue<string>();
+		public readonly GameServer Server;
 
 		public LaunchFixture()
 		{
+			Server = new GameServer(TestApp.DataPath, 0) { Log = Received.Enqueue };
 			Server.Start();
 			var online = TestApp.Start().World.GetGlobalComponent<EasyOnlineComponent>();
 			online.LocalPort = Server.Port;
@@ -42,8 +43,8 @@ namespace Tests.Launch
 
 	public class LaunchTests : IClassFixture<LaunchFixture>
 	{
-		readonly ITestOutputHelper output;
-		public LaunchTests(ITestOutputHelper output) => this.output = output;
+		readonly LaunchFixture server;
+		public LaunchTests(LaunchFixture server) => this.server = server;
 
 		static bool Shown(DisplayObject o)
 		{
@@ -214,6 +215,7 @@ namespace Tests.Launch
 			Assert.False(save.SaveData.IsMusicEnabled);
 			World.GetGlobalComponent<PlayerSaveStorage>().SerializeAll();
 			Assert.Contains("\"IsMusicEnabled\": false", File.ReadAllText(Path.Combine(TestApp.DataPath, "Save", "PlayerSave")));
+			Assert.True(TickUntil(() => server.Received.Any(line => line.Contains("<- MUSIC_STATE") && line.EndsWith(" 0"))));
 
 			Tap("UI.NotificationOptions");
 			var notifications = World.GetGlobalComponent<NotificationController>();

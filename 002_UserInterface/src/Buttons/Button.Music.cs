@@ -43,7 +43,7 @@ namespace UserInterface.Buttons
 			Root.Instance.AudioGlobalActor?.StartAction( enabled ? "music_on" : "music_off" );
 			Root.Instance.AudioGlobalActor?.StartAction( kDefaultTouchEndAudio );
 			// Sends 1 when music is now on and 0 when off.
-			Game.Online.TypedNetworkMessage< long >.Send( Game.Online.ENetworkMessageType.OBJ_toggle_music, enabled ? 1 : 0 );
+			Game.Online.TypedNetworkMessage< long >.Send( Game.Online.ENetworkMessageType.MUSIC_STATE, enabled ? 1 : 0 );
 
 			// Persists the toggle right away so it survives a restart.
 			Root.GetGlobalComponent<PlayerSaveStorage>().SerializeAll();

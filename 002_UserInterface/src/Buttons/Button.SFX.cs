@@ -46,7 +46,7 @@ namespace UserInterface.Buttons
 				Root.Instance.AudioGlobalActor?.StartAction( kDefaultTouchEndAudio );
 			}
 			// Sends 1 when sound is now on and 0 when off.
-			Game.Online.TypedNetworkMessage< long >.Send( Game.Online.ENetworkMessageType.OBJ_toggle_sfx, enabled ? 1 : 0 );
+			Game.Online.TypedNetworkMessage< long >.Send( Game.Online.ENetworkMessageType.SFXAMB_STATE, enabled ? 1 : 0 );
 
 			// Persists the toggle right away so it survives a restart.
 			Root.GetGlobalComponent<PlayerSaveStorage>().SerializeAll();

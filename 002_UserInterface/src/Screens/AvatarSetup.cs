@@ -334,7 +334,7 @@ namespace UserInterface.Screens
                 {
                     // The avatar update is sent to the server without awaiting, and the local save
                     // data is updated right away.
-                    TypedNetworkMessage<string>.Send(ENetworkMessageType.UpdateClientAvatar, avatarId);
+                    TypedNetworkMessage<string>.Send(ENetworkMessageType.SET_USER_AVATAR, avatarId);
                     onlineOnlySaveData.UserDisplayInfo.Avatar = avatarId;
                 }
 

@@ -197,7 +197,7 @@ namespace UserInterface.Screens
             // current one. Choosing the avatar already in use just closes the screen.
             if (onlineOnlySaveData.UserDisplayInfo.Avatar != avatar.UIID)
             {
-                Game.Online.TypedNetworkMessage<string>.Send(Game.Online.ENetworkMessageType.MSG_TYPE_SELECT_USER_AVATAR, avatar.UIID, 0);
+                Game.Online.TypedNetworkMessage<string>.Send(Game.Online.ENetworkMessageType.SET_USER_AVATAR, avatar.UIID, 0);
                 // The local copy is updated right after the send and then serialized, so the
                 // profile picture stays in place after a restart.
                 onlineOnlySaveData.UserDisplayInfo.Avatar = avatar.UIID;

@@ -183,7 +183,7 @@ namespace UserInterface.Screens
             if (languageCode != Localization.Culture.Language.LanguageCode)
             {
                 IngameLoading.ShowLoading();
-                await TypedNetworkMessage<string>.SendRPC(ENetworkMessageType.RequestSetLanguage2, Localization.Culture.Language.LanguageCode);
+                await TypedNetworkMessage<string>.SendRPC(ENetworkMessageType.CHANGE_LANGUAGE, Localization.Culture.Language.LanguageCode);
                 IngameLoading.HideLoading();
             }
 
