@@ -51,9 +51,10 @@ namespace Ixtarex.Engine
 			}
 		}
 
+		// A child made on lookup has none of its own name, so a walk that looks the name up at each level ends.
 		private GameObject PlaceholderChild(string name)
 		{
-			if (!IsPlaceholder)
+			if (!IsPlaceholder || Name == name)
 				return null;
 			var child = AddGameObject(null, name);
 			child.AddComponent<PlaceholderMeshComponent>();

@@ -33,6 +33,9 @@ namespace Ixtarex.Engine.UI.Controls
 			Init();
 		}
 
+		// A menu is set up once it is on the stage (its children read the stage's viewport), before its AddedToStage handlers.
+		internal override void OnAddedToStageInternal() => EnsureInit();
+
 		protected virtual void ChildrenInit() { }
 		protected virtual void Init() { }
 		protected virtual void AddFocusedListeners() { }

@@ -84,9 +84,9 @@ namespace Ixtarex.Engine.UI.Controls
 			}
 			stack.Add(menu);
 			menu.MenuStack = this;
-			menu.EnsureInit();
 			menu.Visible = true;
 			LayerFor(menu)?.AddChild(menu);
+			menu.EnsureInit();
 			menu.OnAddedToStack(args);
 			menu.OnFocusIn(args);
 			StackChanged?.Invoke(this, new MenuEventArgs(menu, StackAction.Push));
@@ -107,7 +107,6 @@ namespace Ixtarex.Engine.UI.Controls
 			index = System.Math.Max(0, index);
 			stack.Insert(index, menu);
 			menu.MenuStack = this;
-			menu.EnsureInit();
 			menu.Visible = stack.Skip(index + 1).All(m => m.IsKeepingBelowVisible && m.Visible);
 			var layer = LayerFor(menu);
 			if (layer != null)
@@ -115,6 +114,7 @@ namespace Ixtarex.Engine.UI.Controls
 				var above = stack.Skip(index + 1).FirstOrDefault(m => m.Parent == layer);
 				layer.AddChildAt(menu, above != null ? layer.GetChildIndex(above) : layer.NumChildren);
 			}
+			menu.EnsureInit();
 			menu.OnAddedToStack(new ViewsStackActionArgs<Menu>(menu, StackAction.Push));
 			StackChanged?.Invoke(this, new MenuEventArgs(menu, StackAction.Push));
 			return menu;
