@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using Game.Scripts;
+using Game.Characters;
 using Game.Scripts.Powerups;
 using Game.Scripts.TapLogic;
 using Ixtarex.Engine;
@@ -119,7 +120,7 @@ namespace Tests.Level
 
 		static void SetBalance(Economy economy, CurrencyType currency, long amount) => economy.Gain(currency, amount - economy.GetBalance(currency));
 
-		static void Tap(UserInterface.Components.UIButton button) => button.DispatchTouchTap(new TouchEventArgs(TouchEventArgs.TouchType.TAP, true, false));
+		static void Tap(InteractiveObject button) => button.DispatchTouchTap(new TouchEventArgs(TouchEventArgs.TouchType.TAP, true, false));
 
 		[Fact]
 		public void RunningOutOfMovesOffersMovesThatGoldBuysAndLeavingLosesALife()
@@ -174,7 +175,7 @@ namespace Tests.Level
 		}
 
 		[Fact]
-		public void WinningCompletesTheLevelInTheSaveWithItsRewardsAndGivingUpCostsALife()
+		public void WinningCompletesTheLevelInTheSaveWithItsRewardsAndGivingUpFromThePauseMenuCostsALife()
 		{
 			Economy economy;
 			LevelManager levels;
@@ -211,12 +212,21 @@ namespace Tests.Level
 				int completed = levels.LevelsCompleted;
 				level.Start();
 				long lives = economy.GetBalance(CurrencyType.Life);
-				// What the quit screen's button does (the screen itself shows the character's art, absent here).
-				level.Logic.GiveUp();
+				// Paused from the HUD, the player leaves and confirms on the quit screen (it shows the selected character).
+				var characters = level.World.GetGlobalComponent<CharacterManager>();
+				characters.SaveData.SelectedCharacter = "C_Mickey";
+				var menus = UserInterface.Root.Instance.MenuStack;
+				Tap(menus.GetMenuByType<IngameHUD>().btnPause);
+				level.Settle(60);
+				Tap(menus.GetMenuByType<PauseMenu>().btnLeave);
+				level.Settle(60);
+				Tap(menus.GetMenuByType<QuitLevel>().btnQuit);
 				level.Settle(120);
+				Assert.Null(menus.GetMenuByType<QuitLevel>());
 				Assert.True(level.Logic.IsLevelEnded);
 				Assert.Equal(lives - 1, economy.GetBalance(CurrencyType.Life));
 				Assert.Equal(completed, levels.LevelsCompleted);
+				characters.SaveData.SelectedCharacter = null;
 			}
 		}
 	}
