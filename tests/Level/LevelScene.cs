@@ -49,7 +49,11 @@ namespace Tests.Level
 		public static LevelScene Load(int moves, string goalTag, int goalAmount, params (string Tag, float X, float Y)[] tiles) =>
 			Load(moves, goalTag, goalAmount, null, tiles);
 
-		public static LevelScene Load(int moves, string goalTag, int goalAmount, Action<GameObject> joinTile, params (string Tag, float X, float Y)[] tiles)
+		public static LevelScene Load(int moves, string goalTag, int goalAmount, Action<GameObject> joinTile, params (string Tag, float X, float Y)[] tiles) =>
+			Load(null, moves, goalTag, goalAmount, joinTile, tiles);
+
+		// The same after at least the given number of main levels completed (boosters unlock by level).
+		public static LevelScene Load(int? levelsCompleted, int moves, string goalTag, int goalAmount, Action<GameObject> joinTile, params (string Tag, float X, float Y)[] tiles)
 		{
 			var world = TestApp.Start().World;
 			// The level is started from the running game: the UI is up first, as at launch.
@@ -60,6 +64,8 @@ namespace Tests.Level
 			System.Threading.SynchronizationContext.SetSynchronizationContext(world.Context);
 			world.GetGlobalComponent<PlayerSaveStorage>();
 			world.GetGlobalComponent<LevelDataTable>().Reload();
+			var line = world.GetGlobalComponent<LevelManager>().MainLevelLine;
+			line.LevelsCompleted = Math.Max(line.LevelsCompleted, levelsCompleted ?? 0);
 			// The menu the level is entered from: leaving the level returns the stack to it (the map's screen is absent here).
 			var menuBelowLevel = UserInterface.Root.Instance.MenuStack.Top;
 			var load = world.GetGlobalComponent<LevelManager>().LoadNextLevel(LevelType.Main);

@@ -2,6 +2,10 @@ using System.Collections.Generic;
 using System.Linq;
 using Game.Scripts;
 using Game.Characters;
+using Game.Boosters;
+using Game.Inventories;
+using System.IO;
+using Ixtarex.Templates;
 using Game.Scripts.Powerups;
 using Game.Scripts.TapLogic;
 using Ixtarex.Engine;
@@ -172,6 +176,62 @@ namespace Tests.Level
 			level.Settle(30);
 			Assert.Equal(lives - 1, economy.GetBalance(CurrencyType.Life));
 			level.Events.UI_ShowIAP -= showIap;
+		}
+
+		// The hammer's fake tile as its (absent) template holds it, made of the components a template gives it: a tile held
+		// in place with its strike area. The template names it; the level's template loader reads it.
+		static byte[] HammerBlastTemplate(World world)
+		{
+			var tile = world.CreateObject(name: "HammerBlast", options: CreateOptions.SuspendCreate);
+			tile.AddComponent<RigidBody2D>().BodyType = RigidBodyType2D.Kinematic;
+			var area = tile.AddComponent<CircleCollider2D>();
+			area.Radius = 0.3f;
+			area.IsTrigger = true;
+			tile.AddComponent<Tag>().TagName = "HammerBlast";
+			tile.AddComponent<HammerBlast>();
+			tile.AddComponent<Tile>();
+			tile.AddGameObject(name: "Mesh");
+			var stream = new MemoryStream();
+			using (var writer = TemplateWriter.FromStream(stream, "HammerBlast.tx"))
+				writer.WriteDefaultTemplate(TObject.FromObject(tile), null);
+			tile.Destroy();
+			return stream.ToArray();
+		}
+
+		[Fact]
+		public void TheHammerClearsTheTileItStrikesAndIsSpentAndWithoutOneIsOfferedInTheStore()
+		{
+			// The hammer unlocks at the third level.
+			using var level = LevelScene.Load(2, 5, "BallRed", 10, null, ("BallRed", 0, 0), ("BallBlue", 1, 0), ("BallRed", 2, 0), ("BallGreen", 6, 0));
+			var inventory = level.World.GetGlobalComponent<Inventory>();
+			inventory.AddItem(new BoosterHammer(), 1);
+			var template = HammerBlastTemplate(level.World);
+			var openFile = TemplateManager.Default.OpenFile;
+			TemplateManager.Default.OpenFile = path => path == "Templates/Tiles/HammerBlast.tx" ? new MemoryStream(template) : openFile(path);
+			level.Start();
+			var menus = UserInterface.Root.Instance.MenuStack;
+			var hud = menus.GetMenuByType<IngameHUD>();
+
+			Tap(hud.btnHammer);
+			level.Settle(2);
+			var hammer = level.Logic.HammerSkill;
+			Assert.True(hammer.IsActive);
+			Assert.NotNull(menus.GetMenuByType<HammerHelper>());
+			hammer.FakeTile.GetComponent<HammerBlast>().ExplosionAreaTriggers = new List<Collider2D> { hammer.FakeTileObject.GetComponent<CircleCollider2D>() };
+			var blue = level.Tiles[1];
+			level.Tap(blue.GameObject.WorldPosition);
+			level.Settle();
+			Assert.DoesNotContain(blue, level.Level.AllTiles);
+			Assert.Equal(3, level.Level.AllTiles.Count(t => !t.IsFakeTile));
+			Assert.Equal(0, inventory.GetKeyValuePair("BoosterHammer").Value);
+			Assert.Equal(0, (int)level.Logic.MoveCounter);
+			TemplateManager.Default.OpenFile = openFile;
+
+			// Out of hammers, the button offers one in the store.
+			Tap(hud.btnHammer);
+			level.Settle(30);
+			Assert.False(hammer.IsActive);
+			Assert.Equal(BoosterType.BoosterHammer, menus.GetMenuByType<BuyBooster>().BoosterType);
 		}
 
 		[Fact]

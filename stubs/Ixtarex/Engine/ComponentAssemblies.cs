@@ -103,6 +103,10 @@ namespace Ixtarex.Engine
 			}
 			var previous = currentOwner;
 			currentOwner = owner;
+			// A component the engine makes on its native node (an animator), made from a template, is made on none.
+			if ((args == null || args.Length == 0) && type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) == null
+				&& type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, new[] { typeof(IntPtr) }, null) != null)
+				args = new object[] { IntPtr.Zero };
 			try
 			{
 				return (Component)Activator.CreateInstance(type, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.CreateInstance,

@@ -289,11 +289,12 @@ namespace Ixtarex.Engine
 			return GameObject.Create(this, parentTemplate, default(IntPtr), Root, name, position, rotation, options);
 		}
 
+		// An object made from a file is unrooted (no parent, inactive) until its caller parents it, as the game's callers do.
 		public GameObject CreateObjectFromFile(string path, string name = null, Vector3? position = null, Quaternion? rotation = null, CreateOptions options = CreateOptions.None)
 		{
 			try
 			{
-				return GameObject.CreateFromFile(this, path, Root, name, position, rotation, options);
+				return GameObject.CreateFromFile(this, path, null, name, position, rotation, options);
 			}
 			catch (Exception e) when (!(e is OutOfMemoryException))
 			{
