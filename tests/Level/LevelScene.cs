@@ -6,6 +6,7 @@ using Game.BoardEffects;
 using Game.Boosters;
 using Game.Scripts.Powerups;
 using Game.Components;
+using Game.CharacterSkills;
 using Game.DataTables;
 using Game.Levels;
 using Game.Scripts;
@@ -50,10 +51,11 @@ namespace Tests.Level
 			Load(moves, goalTag, goalAmount, null, tiles);
 
 		public static LevelScene Load(int moves, string goalTag, int goalAmount, Action<GameObject> joinTile, params (string Tag, float X, float Y)[] tiles) =>
-			Load(null, moves, goalTag, goalAmount, joinTile, tiles);
+			Load(null, null, moves, goalTag, goalAmount, joinTile, tiles);
 
-		// The same after at least the given number of main levels completed (boosters unlock by level).
-		public static LevelScene Load(int? levelsCompleted, int moves, string goalTag, int goalAmount, Action<GameObject> joinTile, params (string Tag, float X, float Y)[] tiles)
+		// The same after at least the given number of main levels completed (boosters unlock by level), with the player's
+		// selected character (its skill's template given by the test).
+		public static LevelScene Load(int? levelsCompleted, string character, int moves, string goalTag, int goalAmount, Action<GameObject> joinTile, params (string Tag, float X, float Y)[] tiles)
 		{
 			var world = TestApp.Start().World;
 			// The level is started from the running game: the UI is up first, as at launch.
@@ -66,6 +68,7 @@ namespace Tests.Level
 			world.GetGlobalComponent<LevelDataTable>().Reload();
 			var line = world.GetGlobalComponent<LevelManager>().MainLevelLine;
 			line.LevelsCompleted = Math.Max(line.LevelsCompleted, levelsCompleted ?? 0);
+			world.GetGlobalComponent<global::Game.Characters.CharacterManager>().SaveData.SelectedCharacter = character;
 			// The menu the level is entered from: leaving the level returns the stack to it (the map's screen is absent here).
 			var menuBelowLevel = UserInterface.Root.Instance.MenuStack.Top;
 			var load = world.GetGlobalComponent<LevelManager>().LoadNextLevel(LevelType.Main);
@@ -113,9 +116,11 @@ namespace Tests.Level
 			var levelObject = root.AddGameObject(name: "Level", options: CreateOptions.SuspendCreate);
 			// The board effects and the level's boosters and helpers come with each level's scene.
 			foreach (var type in new[] { typeof(BoardEffectManager), typeof(BoardFader), typeof(TileHighlightManager), typeof(TapHint), typeof(PowerupCombinator),
-				typeof(SkillChargeBooster), typeof(BoardRearrangeBooster), typeof(RowClearerBooster), typeof(ColumnClearerBooster), typeof(CollectibleSpawnHandler),
+				typeof(SkillChargeBooster), typeof(SkillCharge), typeof(BoardRearrangeBooster), typeof(RowClearerBooster), typeof(ColumnClearerBooster), typeof(CollectibleSpawnHandler),
 				typeof(LevelEdgeMeshGenerator), Type.GetType("Game.Scripts.Stages.StageClearer, Game") })
 				levelObject.AddComponent(type);
+			// Where the character stands on the board.
+			levelObject.AddGameObject(name: "character_node");
 			var boosters = levelObject.AddComponent<BoosterGenerator>();
 			boosters.PrelevelBoosterParent = root.AddGameObject(name: "PrelevelBoosters");
 			boosters.PreLevelBoosterSlots = Enumerable.Range(1, 3).Select(i => boosters.PrelevelBoosterParent.AddGameObject(name: "Slot" + i)).ToList();
@@ -129,6 +134,7 @@ namespace Tests.Level
 			scene.Level = levelObject.AddComponent<global::Game.Scripts.Level>();
 			scene.Level.Moves = moves;
 			scene.Level.SafeTileArea = safeArea;
+			scene.Level.SkillBlockerAreas = root.AddGameObject(name: "SkillBlockerAreas");
 			scene.Logic = levelObject.AddComponent<GameLogic>();
 			scene.Logic.VictoryCondition = victoryHandler;
 			scene.Logic.FailCondition = failHandler;
@@ -201,6 +207,7 @@ namespace Tests.Level
 			for (int i = 0; i < 600 && !load.IsCompleted; i++)
 				TestApp.Tick();
 			UserInterface.Root.Instance.MenuStack.PopAllAbove(menuBelowLevel);
+			World.GetGlobalComponent<global::Game.Characters.CharacterManager>().SaveData.SelectedCharacter = null;
 			System.Threading.SynchronizationContext.SetSynchronizationContext(testContext);
 		}
 	}

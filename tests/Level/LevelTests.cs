@@ -6,6 +6,7 @@ using Game.Boosters;
 using Game.Inventories;
 using System.IO;
 using Ixtarex.Templates;
+using Game.Scripts.CharacterSkills;
 using Game.Scripts.Powerups;
 using Game.Scripts.TapLogic;
 using Ixtarex.Engine;
@@ -202,7 +203,7 @@ namespace Tests.Level
 		public void TheHammerClearsTheTileItStrikesAndIsSpentAndWithoutOneIsOfferedInTheStore()
 		{
 			// The hammer unlocks at the third level.
-			using var level = LevelScene.Load(2, 5, "BallRed", 10, null, ("BallRed", 0, 0), ("BallBlue", 1, 0), ("BallRed", 2, 0), ("BallGreen", 6, 0));
+			using var level = LevelScene.Load(2, null, 5, "BallRed", 10, null, ("BallRed", 0, 0), ("BallBlue", 1, 0), ("BallRed", 2, 0), ("BallGreen", 6, 0));
 			var inventory = level.World.GetGlobalComponent<Inventory>();
 			inventory.AddItem(new BoosterHammer(), 1);
 			var template = HammerBlastTemplate(level.World);
@@ -232,6 +233,53 @@ namespace Tests.Level
 			level.Settle(30);
 			Assert.False(hammer.IsActive);
 			Assert.Equal(BoosterType.BoosterHammer, menus.GetMenuByType<BuyBooster>().BoosterType);
+		}
+
+		// A skill's (absent) template, made of the component a template gives it.
+		static byte[] SkillTemplate<TSkill>(World world) where TSkill : Component
+		{
+			var skill = world.CreateObject(name: typeof(TSkill).Name, options: CreateOptions.SuspendCreate);
+			skill.AddComponent<TSkill>();
+			var stream = new MemoryStream();
+			using (var writer = TemplateWriter.FromStream(stream, typeof(TSkill).Name + ".tx"))
+				writer.WriteDefaultTemplate(TObject.FromObject(skill), null);
+			skill.Destroy();
+			return stream.ToArray();
+		}
+
+		// The level with the player's character (C_Mickey) and its skill, whose template the test gives.
+		static LevelScene LoadWithCharacter(int moves, params (string Tag, float X, float Y)[] tiles)
+		{
+			var template = SkillTemplate<GenerateTileSkill>(TestApp.Start().World);
+			var openFile = TemplateManager.Default.OpenFile;
+			TemplateManager.Default.OpenFile = path => path == "Templates/Skills/GenerateTileSkill.tx" ? new MemoryStream(template) : openFile(path);
+			try
+			{
+				return LevelScene.Load(null, "C_Mickey", moves, "BallRed", 10, null, tiles);
+			}
+			finally
+			{
+				TemplateManager.Default.OpenFile = openFile;
+			}
+		}
+
+		[Fact]
+		public void OutOfMovesTheScreenShowsAndGivingUpThereLosesALife()
+		{
+			using var level = LoadWithCharacter(1, ("BallRed", 0, 0), ("BallRed", 1, 0), ("BallBlue", 4, 0), ("BallBlue", 5, 0));
+			var economy = level.World.GetGlobalComponent<Economy>();
+			SetBalance(economy, CurrencyType.Life, 5);
+			level.Start();
+			level.Tap(level.Tiles[0].GameObject.WorldPosition);
+			level.Settle(120);
+			var screen = UserInterface.Root.Instance.MenuStack.GetMenuByType<OutOfMoves>();
+			Assert.NotNull(screen);
+
+			Tap(screen.btnClose);
+			level.Settle(120);
+			Assert.Null(UserInterface.Root.Instance.MenuStack.GetMenuByType<OutOfMoves>());
+			Assert.True(level.Logic.IsLevelEnded);
+			Assert.Equal(4, economy.GetBalance(CurrencyType.Life));
 		}
 
 		[Fact]
@@ -267,14 +315,12 @@ namespace Tests.Level
 				Assert.NotNull(UserInterface.Root.Instance.MenuStack.GetMenuByType<LevelCompleted>());
 			}
 
-			using (var level = LevelScene.Load(5, "BallRed", 2, ("BallRed", 0, 0), ("BallRed", 1, 0)))
+			using (var level = LoadWithCharacter(5, ("BallRed", 0, 0), ("BallRed", 1, 0)))
 			{
 				int completed = levels.LevelsCompleted;
 				level.Start();
 				long lives = economy.GetBalance(CurrencyType.Life);
-				// Paused from the HUD, the player leaves and confirms on the quit screen (it shows the selected character).
-				var characters = level.World.GetGlobalComponent<CharacterManager>();
-				characters.SaveData.SelectedCharacter = "C_Mickey";
+				// Paused from the HUD, the player leaves and confirms on the quit screen (it shows the player's character).
 				var menus = UserInterface.Root.Instance.MenuStack;
 				Tap(menus.GetMenuByType<IngameHUD>().btnPause);
 				level.Settle(60);
@@ -286,7 +332,6 @@ namespace Tests.Level
 				Assert.True(level.Logic.IsLevelEnded);
 				Assert.Equal(lives - 1, economy.GetBalance(CurrencyType.Life));
 				Assert.Equal(completed, levels.LevelsCompleted);
-				characters.SaveData.SelectedCharacter = null;
 			}
 		}
 	}
