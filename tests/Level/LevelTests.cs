@@ -7,6 +7,7 @@ using Game.Inventories;
 using System.IO;
 using Ixtarex.Templates;
 using Game.Scripts.CharacterSkills;
+using Game.CharacterSkills;
 using Game.Scripts.Powerups;
 using Game.Scripts.TapLogic;
 using Ixtarex.Engine;
@@ -280,6 +281,34 @@ namespace Tests.Level
 			Assert.Null(UserInterface.Root.Instance.MenuStack.GetMenuByType<OutOfMoves>());
 			Assert.True(level.Logic.IsLevelEnded);
 			Assert.Equal(4, economy.GetBalance(CurrencyType.Life));
+		}
+
+		[Fact]
+		public void CollectedBallsChargeTheSkillWhichReplacesBallsOnTheBoard()
+		{
+			using var level = LoadWithCharacter(5, ("BallRed", 0, 0), ("BallRed", 1, 0), ("BallBlue", 4, 0), ("BallGreen", 6, 0), ("BallYellow", 8, 0));
+			// The level's charge target (a scene value), scaled by the character's charge speed.
+			level.Level.GetComponent<SkillCharge>().NumTilesToChargeSkillAnyBall = 2;
+			level.Start();
+			var skill = level.World.GetGlobalComponent<CharacterManager>().Character.Skill;
+			level.Tap(level.Tiles[0].GameObject.WorldPosition);
+			level.Settle();
+			Assert.Equal(2, skill.SkillScore);
+			Assert.True(skill.CanActivate());
+
+			// What the skill button does once its (absent) charge animation has revealed it and the board has darkened.
+			skill.Prepare();
+			level.Settle();
+			Assert.Equal(0, skill.SkillScore);
+			// The skill (two rockets for C_Mickey) replaced two of the three balls left.
+			Assert.Single(level.Level.AllTiles.Where(level.Tiles.Contains));
+			Assert.Equal(3, level.Level.AllTiles.Count);
+			// The character's skill animation (absent art) ends the skill and gives input back.
+			level.Events.OnSkillOver();
+			Assert.Equal(CharacterSkill.CharacterSkillState.Idle, skill.State);
+			Assert.False(level.Input.InputBlocked);
+			// The rockets (blank art) sit under the world's root, which the world stand-in keeps after the level: they go with it.
+			level.Level.AllTiles.Where(tile => !level.Tiles.Contains(tile)).ToList().ForEach(tile => tile.GameObject.Destroy());
 		}
 
 		[Fact]

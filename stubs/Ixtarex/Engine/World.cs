@@ -249,6 +249,9 @@ namespace Ixtarex.Engine
 		internal void OnAnyComponentAdded(ComponentListItemArgs args)
 		{
 			args.Component.UpdateActive();
+			// A component moved with its object from one rooted parent to another stays active: it is updated again.
+			if (args.Component.Active)
+				ComponentActivated(args.Component);
 			AnyComponentAdded?.Invoke(args);
 		}
 
