@@ -181,7 +181,7 @@ namespace Tests.Level
 		}
 
 		// The hammer's fake tile as its (absent) template holds it, made of the components a template gives it: a tile held
-		// in place with its strike area. The template names it; the level's template loader reads it.
+		// in place with its strike area, read through the template loader under the name the hammer asks for.
 		static byte[] HammerBlastTemplate(World world)
 		{
 			var tile = world.CreateObject(name: "HammerBlast", options: CreateOptions.SuspendCreate);
@@ -219,6 +219,7 @@ namespace Tests.Level
 			var hammer = level.Logic.HammerSkill;
 			Assert.True(hammer.IsActive);
 			Assert.NotNull(menus.GetMenuByType<HammerHelper>());
+			// The template's reference from the blast to its strike area.
 			hammer.FakeTile.GetComponent<HammerBlast>().ExplosionAreaTriggers = new List<Collider2D> { hammer.FakeTileObject.GetComponent<CircleCollider2D>() };
 			var blue = level.Tiles[1];
 			level.Tap(blue.GameObject.WorldPosition);
