@@ -1,6 +1,13 @@
 using System.Collections.Generic;
 using System.Linq;
 using Game.Scripts;
+using Game.Characters;
+using Game.Boosters;
+using Game.Inventories;
+using System.IO;
+using Ixtarex.Templates;
+using Game.Scripts.CharacterSkills;
+using Game.CharacterSkills;
 using Game.Scripts.Powerups;
 using Game.Scripts.TapLogic;
 using Ixtarex.Engine;
@@ -119,7 +126,7 @@ namespace Tests.Level
 
 		static void SetBalance(Economy economy, CurrencyType currency, long amount) => economy.Gain(currency, amount - economy.GetBalance(currency));
 
-		static void Tap(UserInterface.Components.UIButton button) => button.DispatchTouchTap(new TouchEventArgs(TouchEventArgs.TouchType.TAP, true, false));
+		static void Tap(InteractiveObject button) => button.DispatchTouchTap(new TouchEventArgs(TouchEventArgs.TouchType.TAP, true, false));
 
 		[Fact]
 		public void RunningOutOfMovesOffersMovesThatGoldBuysAndLeavingLosesALife()
@@ -173,8 +180,140 @@ namespace Tests.Level
 			level.Events.UI_ShowIAP -= showIap;
 		}
 
+		// The hammer's fake tile as its (absent) template holds it, made of the components a template gives it: a tile held
+		// in place with its strike area, read through the template loader under the name the hammer asks for.
+		static byte[] HammerBlastTemplate(World world)
+		{
+			var tile = world.CreateObject(name: "HammerBlast", options: CreateOptions.SuspendCreate);
+			tile.AddComponent<RigidBody2D>().BodyType = RigidBodyType2D.Kinematic;
+			var area = tile.AddComponent<CircleCollider2D>();
+			area.Radius = 0.3f;
+			area.IsTrigger = true;
+			tile.AddComponent<Tag>().TagName = "HammerBlast";
+			tile.AddComponent<HammerBlast>();
+			tile.AddComponent<Tile>();
+			tile.AddGameObject(name: "Mesh");
+			var stream = new MemoryStream();
+			using (var writer = TemplateWriter.FromStream(stream, "HammerBlast.tx"))
+				writer.WriteDefaultTemplate(TObject.FromObject(tile), null);
+			tile.Destroy();
+			return stream.ToArray();
+		}
+
 		[Fact]
-		public void WinningCompletesTheLevelInTheSaveWithItsRewardsAndGivingUpCostsALife()
+		public void TheHammerClearsTheTileItStrikesAndIsSpentAndWithoutOneIsOfferedInTheStore()
+		{
+			// The hammer unlocks at the third level.
+			using var level = LevelScene.Load(2, null, 5, "BallRed", 10, null, ("BallRed", 0, 0), ("BallBlue", 1, 0), ("BallRed", 2, 0), ("BallGreen", 6, 0));
+			var inventory = level.World.GetGlobalComponent<Inventory>();
+			inventory.AddItem(new BoosterHammer(), 1);
+			var template = HammerBlastTemplate(level.World);
+			var openFile = TemplateManager.Default.OpenFile;
+			TemplateManager.Default.OpenFile = path => path == "Templates/Tiles/HammerBlast.tx" ? new MemoryStream(template) : openFile(path);
+			level.Start();
+			var menus = UserInterface.Root.Instance.MenuStack;
+			var hud = menus.GetMenuByType<IngameHUD>();
+
+			Tap(hud.btnHammer);
+			level.Settle(2);
+			var hammer = level.Logic.HammerSkill;
+			Assert.True(hammer.IsActive);
+			Assert.NotNull(menus.GetMenuByType<HammerHelper>());
+			// The template's reference from the blast to its strike area.
+			hammer.FakeTile.GetComponent<HammerBlast>().ExplosionAreaTriggers = new List<Collider2D> { hammer.FakeTileObject.GetComponent<CircleCollider2D>() };
+			var blue = level.Tiles[1];
+			level.Tap(blue.GameObject.WorldPosition);
+			level.Settle();
+			Assert.DoesNotContain(blue, level.Level.AllTiles);
+			Assert.Equal(3, level.Level.AllTiles.Count(t => !t.IsFakeTile));
+			Assert.Equal(0, inventory.GetKeyValuePair("BoosterHammer").Value);
+			Assert.Equal(0, (int)level.Logic.MoveCounter);
+			TemplateManager.Default.OpenFile = openFile;
+
+			// Out of hammers, the button offers one in the store.
+			Tap(hud.btnHammer);
+			level.Settle(30);
+			Assert.False(hammer.IsActive);
+			Assert.Equal(BoosterType.BoosterHammer, menus.GetMenuByType<BuyBooster>().BoosterType);
+		}
+
+		// A skill's (absent) template, made of the component a template gives it.
+		static byte[] SkillTemplate<TSkill>(World world) where TSkill : Component
+		{
+			var skill = world.CreateObject(name: typeof(TSkill).Name, options: CreateOptions.SuspendCreate);
+			skill.AddComponent<TSkill>();
+			var stream = new MemoryStream();
+			using (var writer = TemplateWriter.FromStream(stream, typeof(TSkill).Name + ".tx"))
+				writer.WriteDefaultTemplate(TObject.FromObject(skill), null);
+			skill.Destroy();
+			return stream.ToArray();
+		}
+
+		// The level with the player's character (C_Mickey) and its skill, whose template the test gives.
+		static LevelScene LoadWithCharacter(int moves, params (string Tag, float X, float Y)[] tiles)
+		{
+			var template = SkillTemplate<GenerateTileSkill>(TestApp.Start().World);
+			var openFile = TemplateManager.Default.OpenFile;
+			TemplateManager.Default.OpenFile = path => path == "Templates/Skills/GenerateTileSkill.tx" ? new MemoryStream(template) : openFile(path);
+			try
+			{
+				return LevelScene.Load(null, "C_Mickey", moves, "BallRed", 10, null, tiles);
+			}
+			finally
+			{
+				TemplateManager.Default.OpenFile = openFile;
+			}
+		}
+
+		[Fact]
+		public void OutOfMovesTheScreenShowsAndGivingUpThereLosesALife()
+		{
+			using var level = LoadWithCharacter(1, ("BallRed", 0, 0), ("BallRed", 1, 0), ("BallBlue", 4, 0), ("BallBlue", 5, 0));
+			var economy = level.World.GetGlobalComponent<Economy>();
+			SetBalance(economy, CurrencyType.Life, 5);
+			level.Start();
+			level.Tap(level.Tiles[0].GameObject.WorldPosition);
+			level.Settle(120);
+			var screen = UserInterface.Root.Instance.MenuStack.GetMenuByType<OutOfMoves>();
+			Assert.NotNull(screen);
+
+			Tap(screen.btnClose);
+			level.Settle(120);
+			Assert.Null(UserInterface.Root.Instance.MenuStack.GetMenuByType<OutOfMoves>());
+			Assert.True(level.Logic.IsLevelEnded);
+			Assert.Equal(4, economy.GetBalance(CurrencyType.Life));
+		}
+
+		[Fact]
+		public void CollectedBallsChargeTheSkillWhichReplacesBallsOnTheBoard()
+		{
+			using var level = LoadWithCharacter(5, ("BallRed", 0, 0), ("BallRed", 1, 0), ("BallBlue", 4, 0), ("BallGreen", 6, 0), ("BallYellow", 8, 0));
+			// The level's charge target (a scene value), scaled by the character's charge speed.
+			level.Level.GetComponent<SkillCharge>().NumTilesToChargeSkillAnyBall = 2;
+			level.Start();
+			var skill = level.World.GetGlobalComponent<CharacterManager>().Character.Skill;
+			level.Tap(level.Tiles[0].GameObject.WorldPosition);
+			level.Settle();
+			Assert.Equal(2, skill.SkillScore);
+			Assert.True(skill.CanActivate());
+
+			// What the skill button does once its (absent) charge animation has revealed it and the board has darkened.
+			skill.Prepare();
+			level.Settle();
+			Assert.Equal(0, skill.SkillScore);
+			// The skill (two rockets for C_Mickey) replaced two of the three balls left.
+			Assert.Single(level.Level.AllTiles.Where(level.Tiles.Contains));
+			Assert.Equal(3, level.Level.AllTiles.Count);
+			// The character's skill animation (absent art) ends the skill and gives input back.
+			level.Events.OnSkillOver();
+			Assert.Equal(CharacterSkill.CharacterSkillState.Idle, skill.State);
+			Assert.False(level.Input.InputBlocked);
+			// The rockets (blank art) sit under the world's root, which the world stand-in keeps after the level: they go with it.
+			level.Level.AllTiles.Where(tile => !level.Tiles.Contains(tile)).ToList().ForEach(tile => tile.GameObject.Destroy());
+		}
+
+		[Fact]
+		public void WinningCompletesTheLevelInTheSaveWithItsRewardsAndGivingUpFromThePauseMenuCostsALife()
 		{
 			Economy economy;
 			LevelManager levels;
@@ -206,14 +345,20 @@ namespace Tests.Level
 				Assert.NotNull(UserInterface.Root.Instance.MenuStack.GetMenuByType<LevelCompleted>());
 			}
 
-			using (var level = LevelScene.Load(5, "BallRed", 2, ("BallRed", 0, 0), ("BallRed", 1, 0)))
+			using (var level = LoadWithCharacter(5, ("BallRed", 0, 0), ("BallRed", 1, 0)))
 			{
 				int completed = levels.LevelsCompleted;
 				level.Start();
 				long lives = economy.GetBalance(CurrencyType.Life);
-				// What the quit screen's button does (the screen itself shows the character's art, absent here).
-				level.Logic.GiveUp();
+				// Paused from the HUD, the player leaves and confirms on the quit screen (it shows the player's character).
+				var menus = UserInterface.Root.Instance.MenuStack;
+				Tap(menus.GetMenuByType<IngameHUD>().btnPause);
+				level.Settle(60);
+				Tap(menus.GetMenuByType<PauseMenu>().btnLeave);
+				level.Settle(60);
+				Tap(menus.GetMenuByType<QuitLevel>().btnQuit);
 				level.Settle(120);
+				Assert.Null(menus.GetMenuByType<QuitLevel>());
 				Assert.True(level.Logic.IsLevelEnded);
 				Assert.Equal(lives - 1, economy.GetBalance(CurrencyType.Life));
 				Assert.Equal(completed, levels.LevelsCompleted);

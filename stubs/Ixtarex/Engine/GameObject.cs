@@ -51,10 +51,10 @@ namespace Ixtarex.Engine
 			}
 		}
 
+		// A child made on lookup has none of its own name, so a walk that looks the name up at each level ends.
 		private GameObject PlaceholderChild(string name)
 		{
-			// not under a child of that name, so that a walk over the children asking each for it (a "Materials" child) ends
-			if (!IsPlaceholder || name == Name)
+			if (!IsPlaceholder || Name == name)
 				return null;
 			var child = AddGameObject(null, name);
 			child.AddComponent<PlaceholderMeshComponent>();
