@@ -1,10 +1,12 @@
 extern alias server;
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
 using System.IO;
 using System.Threading;
 using System.Threading.Tasks;
+using Game;
 using Game.Components;
 using Game.Components.CampaignMap;
 using Game.Scripts;
@@ -184,24 +186,46 @@ namespace Tests.Launch
 			OnApp(() => { tutorials.CurrentTutorial.CancelTutorial(); tutorials.SetTutorialFinished("FirstTimeTutorial"); return true; });
 			VisitOptions();
 			Assert.True(TickUntil(() => Root.Instance.MenuStack.Top is WhatsNew), Menus());
-			Tap("btnClose");
+			// The queue goes on with the inbox gift and the events pushed at login, each closed with a tap.
+			var shown = new List<string>();
+			for (int i = 0; i < 12; i++)
+			{
+				var settle = Stopwatch.StartNew();
+				TickUntil(() => settle.Elapsed.TotalSeconds > 2);
+				var top = Root.Instance.MenuStack.Top;
+				if (top is MainMenu)
+					break;
+				shown.Add(top.GetType().Name);
+				var close = new[] { "btnAccept", "btnClose", "btnOK", "btnOk", "btnCheck" }.FirstOrDefault(name => top.EnumerateAllChildren<DisplayObject>().Any(o => o.Name == name && Shown(o)));
+				Assert.True(close != null, string.Join(" ", shown));
+				Tap(close);
+			}
+			Assert.Equal("WhatsNew", shown[0]);
+			Assert.Contains("Compensation", shown);
 			Launch();
 			// The version shown is saved: the screen does not come again for it.
 			Assert.False(new ShowWhatsNewCommand().CanExecute());
 		}
 
 		[Fact]
-		public void TheMapSwitchesToTheNextLocationAndBack()
+		public void TheIslandSwitchWaitsForItsPackAndTheSwitchBackBringsTheFirstIsland()
 		{
 			Launch();
 			var map = World.GetGlobalComponent<MainMenuLogic>().Map;
 			var locations = World.GetGlobalComponent<Campaign>().Locations;
 			var first = map.CurrentLocation.LocationData;
 
-			var next = Run(() => map.SwitchToNextLocation());
-			Assert.Equal(locations.SkipWhile(l => l.Id != first.Id).ElementAt(1).Id, next.LocationData.Id);
-			Assert.NotEmpty(map.CurrentLocation.Pois);
+			// The second island is a pack (DLC workbook), not mounted on a fresh profile: its switch waits for the pack;
+			// a switch back with clouds cancels it and brings the first island again.
+			var second = locations.SkipWhile(l => l.Id != first.Id).ElementAt(1);
+			Assert.Equal("location_2", global::Game.DataTables.DLCDataTable.Instance.Templates[second.MapMesh].RequiredDLC);
+			var pending = OnApp(() => map.SwitchToLocation(second));
+			var wait = Stopwatch.StartNew();
+			TickUntil(() => wait.Elapsed.TotalSeconds > 1);
+			Assert.False(pending.IsCompleted);
 			Assert.True(Run(() => map.SwitchLocationWithClouds(first)));
+			Assert.True(pending.IsCanceled);
+			Assert.NotEmpty(map.CurrentLocation.Pois);
 			Assert.Equal(first.Id, map.CurrentLocation.LocationData.Id);
 		}
 
