@@ -56,5 +56,19 @@ namespace Tests
 				SynchronizationContext.SetSynchronizationContext(testContext);
 			}
 		}
+
+		// Runs frames until done, as the host does between typed commands; false when the seconds pass first.
+		public static bool TickUntil(Func<bool> done, double seconds = 20)
+		{
+			var clock = System.Diagnostics.Stopwatch.StartNew();
+			while (!done())
+			{
+				if (clock.Elapsed.TotalSeconds > seconds)
+					return false;
+				Tick();
+				Thread.Sleep(2);
+			}
+			return true;
+		}
 	}
 }

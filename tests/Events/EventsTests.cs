@@ -182,17 +182,6 @@ namespace Tests.Events
 			Root.Instance.MenuStack.Remove(screen);
 		}
 
-		static bool TickUntil(Func<bool> done)
-		{
-			for (var clock = System.Diagnostics.Stopwatch.StartNew(); !done(); System.Threading.Thread.Sleep(2))
-			{
-				if (clock.Elapsed.TotalSeconds > 20)
-					return false;
-				TestApp.Tick();
-			}
-			return true;
-		}
-
 		[Fact]
 		public void LeaderboardEndRewardsAreGivenOnceByTheServer()
 		{
@@ -206,7 +195,7 @@ namespace Tests.Events
 			try
 			{
 				online.EasyConnect();
-				Assert.True(TickUntil(() => online.ConnectionStatus == EasyOnlineComponent.EConnectionStatus.ONLINE));
+				Assert.True(TestApp.TickUntil(() => online.ConnectionStatus == EasyOnlineComponent.EConnectionStatus.ONLINE));
 				TestApp.Tick(10);
 				Receive(ServerEvents());
 				// The leaderboard event as the server pushes it again once it has ended.
@@ -222,14 +211,14 @@ namespace Tests.Events
 
 				var rewarded = Ended(2);
 				var expiry = sem.ExpireSocialEvent(rewarded);
-				Assert.True(TickUntil(() => expiry.IsCompleted));
+				Assert.True(TestApp.TickUntil(() => expiry.IsCompleted));
 				Assert.Equal(300, expiry.Result.Single().Amount);
 				Assert.Equal(gold + 300, economy.GetBalance(CurrencyType.Gold));
 
 				// Already rewarded: the server answers empty, the event ends without rewards.
 				var again = Ended(3);
 				expiry = sem.ExpireSocialEvent(again);
-				Assert.True(TickUntil(() => expiry.IsCompleted));
+				Assert.True(TestApp.TickUntil(() => expiry.IsCompleted));
 				Assert.Null(expiry.Result);
 				Assert.False(again.IsValid);
 				Assert.Equal(gold + 300, economy.GetBalance(CurrencyType.Gold));
@@ -237,7 +226,7 @@ namespace Tests.Events
 			finally
 			{
 				gameServer.Dispose();
-				TickUntil(() => online.ConnectionStatus == EasyOnlineComponent.EConnectionStatus.OFFLINE);
+				TestApp.TickUntil(() => online.ConnectionStatus == EasyOnlineComponent.EConnectionStatus.OFFLINE);
 				(online.LocalHost, online.LocalPort) = given;
 			}
 		}

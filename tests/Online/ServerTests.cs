@@ -48,7 +48,7 @@ namespace Tests.Online
 		public void Dispose()
 		{
 			gameServer.Dispose();
-			TickUntil(() => online.ConnectionStatus == EConnectionStatus.OFFLINE);
+			TestApp.TickUntil(() => online.ConnectionStatus == EConnectionStatus.OFFLINE);
 			(online.OverrideCredential, online.LocalPort) = given;
 			foreach (var (component, data) in kept)
 				component.PermanentData = data;
@@ -61,22 +61,9 @@ namespace Tests.Online
 			Directory.Delete(dataPath, true);
 		}
 
-		static bool TickUntil(Func<bool> done, double seconds = 20)
-		{
-			var clock = Stopwatch.StartNew();
-			while (!done())
-			{
-				if (clock.Elapsed.TotalSeconds > seconds)
-					return false;
-				TestApp.Tick();
-				Thread.Sleep(2);
-			}
-			return true;
-		}
-
 		T Run<T>(Task<T> task)
 		{
-			Assert.True(TickUntil(() => task.IsCompleted));
+			Assert.True(TestApp.TickUntil(() => task.IsCompleted));
 			return task.Result;
 		}
 
@@ -101,7 +88,7 @@ namespace Tests.Online
 		void LogIn()
 		{
 			online.EasyConnect();
-			Assert.True(TickUntil(() => online.ConnectionStatus == EConnectionStatus.ONLINE));
+			Assert.True(TestApp.TickUntil(() => online.ConnectionStatus == EConnectionStatus.ONLINE));
 		}
 
 		[Fact]
@@ -114,7 +101,7 @@ namespace Tests.Online
 			LogIn();
 
 			Assert.Equal(new[] { EConnectionStatus.CONNECTING, EConnectionStatus.ONLINE }, statuses.GetRange(0, 2));
-			Assert.True(TickUntil(() => ServerSave() != null));
+			Assert.True(TestApp.TickUntil(() => ServerSave() != null));
 			Assert.True(save.IsVersionMatch);
 			Assert.False(save.ShouldStopUserFromPlaying());
 			Assert.Equal(save.SaveData.UUID, ServerSave()["PlayerSave"].Value<string>("uuid"));
@@ -126,16 +113,16 @@ namespace Tests.Online
 		{
 			FreshProfile();
 			LogIn();
-			Assert.True(TickUntil(() => ServerSave() != null));
+			Assert.True(TestApp.TickUntil(() => ServerSave() != null));
 
 			save.SaveData.LevelsStarted = 42;
 			Assert.NotNull(Run(TypedNetworkMessage<JToken>.SendRPC(ENetworkMessageType.LEVEL_END, new JObject { ["level"] = -1, ["remainingSteps"] = 0 }, 5000)));
-			Assert.True(TickUntil(() => ServerSave()["PlayerSave"].Value<int>("levelsStarted") == 42));
+			Assert.True(TestApp.TickUntil(() => ServerSave()["PlayerSave"].Value<int>("levelsStarted") == 42));
 
 			bool offline = false;
 			online.OnConnectionStatusChanged += status => offline |= status == EConnectionStatus.OFFLINE;
 			online.Disconnect();
-			Assert.True(TickUntil(() => offline));
+			Assert.True(TestApp.TickUntil(() => offline));
 			FreshProfile();
 			var events = world.GetGlobalComponent<EventManager>();
 			// Only the restart request is checked: the UI's restart of the one application would disturb the other tests.
@@ -146,7 +133,7 @@ namespace Tests.Online
 			{
 				online.EasyConnect();
 
-				Assert.True(TickUntil(() => restart != null));
+				Assert.True(TestApp.TickUntil(() => restart != null));
 				Assert.Equal(EventManager.GameRestartCause.ProfileReload, restart.RestartCause);
 				Assert.Equal(42, storage.GetToken("PlayerSave.levelsStarted").Value<int>());
 			}
@@ -163,21 +150,21 @@ namespace Tests.Online
 		{
 			FreshProfile();
 			LogIn();
-			Assert.True(TickUntil(() => ServerSave() != null));
+			Assert.True(TestApp.TickUntil(() => ServerSave() != null));
 			bool offline = false;
 			online.OnConnectionStatusChanged += status => offline |= status == EConnectionStatus.OFFLINE;
 			online.Disconnect();
-			Assert.True(TickUntil(() => offline));
+			Assert.True(TestApp.TickUntil(() => offline));
 			Directory.CreateDirectory(Path.Combine(dataPath, "Server"));
 			File.WriteAllText(Path.Combine(dataPath, "Server", "account_conflict.json"), "{ \"levelsCompleted\": 0 }");
 			save.SaveData.LevelsStarted = 42;
 
 			online.EasyConnect();
-			Assert.True(TickUntil(() => online.ConnectionStatus == EConnectionStatus.CONFLICT));
+			Assert.True(TestApp.TickUntil(() => online.ConnectionStatus == EConnectionStatus.CONFLICT));
 			Assert.Equal(EDataConflictAnswer.LOCAL, online.AnswerDataConflict());
 
-			Assert.True(TickUntil(() => online.ConnectionStatus == EConnectionStatus.ONLINE));
-			Assert.True(TickUntil(() => ServerSave()["PlayerSave"].Value<int>("levelsStarted") == 42));
+			Assert.True(TestApp.TickUntil(() => online.ConnectionStatus == EConnectionStatus.ONLINE));
+			Assert.True(TestApp.TickUntil(() => ServerSave()["PlayerSave"].Value<int>("levelsStarted") == 42));
 			Assert.Equal(42, save.SaveData.LevelsStarted);
 		}
 
@@ -208,10 +195,10 @@ namespace Tests.Online
 			int port = gameServer.Port;
 			gameServer.Dispose();
 
-			Assert.True(TickUntil(() => offline));
+			Assert.True(TestApp.TickUntil(() => offline));
 			Assert.Null(Run(TypedNetworkMessage<JToken>.SendRPC(ENetworkMessageType.LEVEL_END, new JObject { ["level"] = 1, ["remainingSteps"] = 0 }, 5000)));
 			online.EasyConnect();
-			Assert.True(TickUntil(() => online.LastConnectionError != ""));
+			Assert.True(TestApp.TickUntil(() => online.LastConnectionError != ""));
 			Assert.Equal(EConnectionStatus.OFFLINE, online.ConnectionStatus);
 
 			using (var back = new GameServer(dataPath, port) { Log = _ => { } })

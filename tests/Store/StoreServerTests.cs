@@ -42,20 +42,7 @@ namespace Tests.StoreServer
 			online.LocalPort = Server.Port;
 			online.EveUrl = "http://127.0.0.1:" + Server.Port;
 			online.EasyConnect();
-			Assert.True(TickUntil(() => online.ConnectionStatus == EasyOnlineComponent.EConnectionStatus.ONLINE));
-		}
-
-		public static bool TickUntil(Func<bool> done, double seconds = 20)
-		{
-			var clock = Stopwatch.StartNew();
-			while (!done())
-			{
-				if (clock.Elapsed.TotalSeconds > seconds)
-					return false;
-				TestApp.Tick();
-				Thread.Sleep(2);
-			}
-			return true;
+			Assert.True(TestApp.TickUntil(() => online.ConnectionStatus == EasyOnlineComponent.EConnectionStatus.ONLINE));
 		}
 
 		// What the payment and ad backends tell the server: a transaction it then hands out once.
@@ -104,18 +91,18 @@ namespace Tests.StoreServer
 
 			StandIn_SetNextPurchasePaid("paid-1");
 			Assert.True(TestApp.Start().GetSystem<IAPManager>().BuyIapItem("gold_pack_small", 0));
-			Assert.True(LoggedIn.TickUntil(() => results.Count == 1));
+			Assert.True(TestApp.TickUntil(() => results.Count == 1));
 
 			Assert.True(results[0].IsSuccessful);
 			Assert.Equal(gold + 100, economy.GetBalance(CurrencyType.Gold));
 			Assert.Contains("ecomm_paid-1", world.GetGlobalComponent<OnlineOnlyComponent>().SaveData.HandledTransactions.Keys);
 			Assert.Empty(world.GetGlobalComponent<PlayerSave>().PendingTransactions);
-			Assert.True(LoggedIn.TickUntil(() => UserInterface.Root.Instance.MenuStack.GetMenuByType<UserInterface.Screens.PurchaseSummary>() != null));
+			Assert.True(TestApp.TickUntil(() => UserInterface.Root.Instance.MenuStack.GetMenuByType<UserInterface.Screens.PurchaseSummary>() != null));
 
 			// The same transaction again: already handled, nothing more is given.
 			StandIn_SetNextPurchasePaid("paid-1");
 			TestApp.Start().GetSystem<IAPManager>().BuyIapItem("gold_pack_small", 0);
-			Assert.True(LoggedIn.TickUntil(() => results.Count == 2));
+			Assert.True(TestApp.TickUntil(() => results.Count == 2));
 			Assert.Equal(gold + 100, economy.GetBalance(CurrencyType.Gold));
 		}
 
@@ -137,14 +124,14 @@ namespace Tests.StoreServer
 			var gold = economy.GetBalance(CurrencyType.Gold);
 
 			TestApp.Start().GetSystem<IAPManager>().BuyIapItem("piggy_bank", 0);
-			Assert.True(LoggedIn.TickUntil(() => results.Count == 1));
+			Assert.True(TestApp.TickUntil(() => results.Count == 1));
 			Assert.False(results[0]?.IsSuccessful ?? false);
 			Assert.Equal(gold, economy.GetBalance(CurrencyType.Gold));
 
 			online.Record("ecomm_piggy-1", "ecomm", new JObject { ["PiggyBank"] = 1 });
 			StandIn_SetNextPurchasePaid("piggy-1");
 			TestApp.Start().GetSystem<IAPManager>().BuyIapItem("piggy_bank", 0);
-			Assert.True(LoggedIn.TickUntil(() => economy.GetBalance(CurrencyType.Gold) == gold + 30));
+			Assert.True(TestApp.TickUntil(() => economy.GetBalance(CurrencyType.Gold) == gold + 30));
 			Assert.False(piggy.IsEventEnabled);
 		}
 
@@ -156,11 +143,11 @@ namespace Tests.StoreServer
 			online.Record("ads-1", "ads", new JObject { ["lottery_token"] = 1 });
 
 			var synced = world.GetGlobalComponent<TransactionHandler>().SyncAdTransactions();
-			Assert.True(LoggedIn.TickUntil(() => synced.IsCompleted) && synced.Result);
+			Assert.True(TestApp.TickUntil(() => synced.IsCompleted) && synced.Result);
 			Assert.True(inventory.HasItem(new LotteryToken()));
 
 			var spin = lottery.ClaimReward(new LotteryToken());
-			Assert.True(LoggedIn.TickUntil(() => spin.IsCompleted));
+			Assert.True(TestApp.TickUntil(() => spin.IsCompleted));
 			Assert.NotNull(spin.Result);
 			Assert.Contains(spin.Result.Reward.Id, new[] { "Gold", "BoosterBomb", "BoosterHammer", "Life" });
 			Assert.False(inventory.HasItem(new LotteryToken()));
@@ -183,7 +170,7 @@ namespace Tests.StoreServer
 			world.GetGlobalComponent<PlayerSave>().SaveData.LevelsCompleted[LevelType.Main] = 2;
 			world.GetGlobalComponent<LevelManager>().MainLevelLine.LevelsCompleted = 2;
 			events.OnEnterMainMenu?.Invoke(new EnterMainMenuEventArgs(false));
-			Assert.True(LoggedIn.TickUntil(() => dailyLogin.RewardData != null));
+			Assert.True(TestApp.TickUntil(() => dailyLogin.RewardData != null));
 			Assert.Equal(gold + 20, economy.GetBalance(CurrencyType.Gold));
 			// The map's command that shows the DailyLogin screen (its reward popup needs the absent BgReward art).
 			using (var showReward = new UserInterface.MainMenuCommands.HandleDailyLoginCommand(dailyLogin))
@@ -191,7 +178,7 @@ namespace Tests.StoreServer
 			dailyLogin.ClaimReward();
 
 			events.OnEnterMainMenu?.Invoke(new EnterMainMenuEventArgs(false));
-			Assert.True(LoggedIn.TickUntil(() => online.Count("-> CHECK_DAILY_REWARD_ACK") == 2));
+			Assert.True(TestApp.TickUntil(() => online.Count("-> CHECK_DAILY_REWARD_ACK") == 2));
 			TestApp.Tick(2);
 			Assert.Null(dailyLogin.RewardData);
 			Assert.Equal(gold + 20, economy.GetBalance(CurrencyType.Gold));
