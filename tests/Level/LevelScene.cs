@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.IO;
 using System.Runtime.InteropServices;
+using System.Threading.Tasks;
 using Game.BoardEffects;
 using Game.Boosters;
 using Game.Scripts.Powerups;
@@ -18,6 +20,7 @@ using Game.Scripts.Spawning;
 using Game.Scripts.Stages;
 using Game.Scripts.TapLogic;
 using Ixtarex.Engine;
+using Ixtarex.Templates;
 
 namespace Tests.Level
 {
@@ -51,11 +54,13 @@ namespace Tests.Level
 			Load(moves, goalTag, goalAmount, null, tiles);
 
 		public static LevelScene Load(int moves, string goalTag, int goalAmount, Action<GameObject> joinTile, params (string Tag, float X, float Y)[] tiles) =>
-			Load(null, null, moves, goalTag, goalAmount, joinTile, tiles);
+			Load(null, null, null, moves, goalTag, goalAmount, joinTile, tiles);
 
 		// The same after at least the given number of main levels completed (boosters unlock by level), with the player's
-		// selected character (its skill's template given by the test).
-		public static LevelScene Load(int? levelsCompleted, string character, int moves, string goalTag, int goalAmount, Action<GameObject> joinTile, params (string Tag, float X, float Y)[] tiles)
+		// selected character (its skill's template served by the test), entered as `enter` loads it (the level line's next
+		// main level when null).
+		public static LevelScene Load(int? levelsCompleted, string character, Func<Task> enter, int moves, string goalTag, int goalAmount, Action<GameObject> joinTile,
+			params (string Tag, float X, float Y)[] tiles)
 		{
 			var world = TestApp.Start().World;
 			// The level is started from the running game: the UI is up first, as at launch.
@@ -71,9 +76,8 @@ namespace Tests.Level
 			world.GetGlobalComponent<global::Game.Characters.CharacterManager>().SaveData.SelectedCharacter = character;
 			// The menu the level is entered from: leaving the level returns the stack to it (the map's screen is absent here).
 			var menuBelowLevel = UserInterface.Root.Instance.MenuStack.Top;
-			var load = world.GetGlobalComponent<LevelManager>().LoadNextLevel(LevelType.Main);
-			for (int i = 0; i < 600 && !load.IsCompleted; i++)
-				TestApp.Tick();
+			var load = enter?.Invoke() ?? world.GetGlobalComponent<LevelManager>().LoadNextLevel(LevelType.Main);
+			Assert.True(TestApp.TickUntil(() => load.IsCompleted), "the level did not load");
 			Assert.True(load.IsCompletedSuccessfully, load.Exception?.ToString());
 
 			var scene = new LevelScene { World = world, testContext = testContext, menuBelowLevel = menuBelowLevel };
@@ -138,9 +142,13 @@ namespace Tests.Level
 			scene.Logic = levelObject.AddComponent<GameLogic>();
 			scene.Logic.VictoryCondition = victoryHandler;
 			scene.Logic.FailCondition = failHandler;
-			// The character carousel stays off: its characters are shown by the intro's art.
-			var selector = levelObject.AddComponent<global::Game.Characters.CharacterSelector>();
-			selector.Enabled = false;
+			// The character carousel, off until the level intro shows it: its entries are laid out from its root along its child node.
+			var carousel = levelObject.AddGameObject(name: "CharacterSelector", options: CreateOptions.SuspendCreate);
+			carousel.Enabled = false;
+			var selector = carousel.AddComponent<global::Game.Characters.CharacterSelector>();
+			selector.CollectionSettings = carousel.AddComponent<Collection.Settings>();
+			selector.CollectionSettings.Root = carousel.AddGameObject(name: "Collection");
+			selector.CollectionSettings.ChildNode = selector.CollectionSettings.Root.AddGameObject(name: "ChildNode", position: new Vector3(4, 0, 0));
 			selector.Camera = scene.Camera;
 			selector.CameraTarget = selector.CameraLevelEndTarget = root.AddGameObject(name: "CameraLevelEndTarget");
 			scene.Logic.CharacterSelector = selector;
@@ -168,6 +176,7 @@ namespace Tests.Level
 			victory.FinishCreate();
 			fail.FinishCreate();
 			levelObject.FinishCreate();
+			carousel.FinishCreate();
 			edges.FinishCreate();
 			foreach (var tile in scene.Tiles)
 				tile.GameObject.FinishCreate();
@@ -175,10 +184,30 @@ namespace Tests.Level
 			return scene;
 		}
 
-		// What the level intro does when its requirements are hidden: the stages are shown and the first one set.
+		static readonly Dictionary<string, byte[]> templates = new Dictionary<string, byte[]>();
+
+		// A level template (absent) that the code loads by name: made in code of the components the template gives it and
+		// read through the template loader under that name.
+		public static void Serve(string path, Action<GameObject> build)
+		{
+			var world = TestApp.Start().World;
+			var template = world.CreateObject(name: Path.GetFileNameWithoutExtension(path), options: CreateOptions.SuspendCreate);
+			build(template);
+			var stream = new MemoryStream();
+			using (var writer = TemplateWriter.FromStream(stream, Path.GetFileName(path)))
+				writer.WriteDefaultTemplate(TObject.FromObject(template), null);
+			template.Destroy();
+			if (templates.Count == 0)
+			{
+				var openFile = TemplateManager.Default.OpenFile;
+				TemplateManager.Default.OpenFile = file => templates.TryGetValue(file, out var served) ? new MemoryStream(served) : openFile(file);
+			}
+			templates[path] = stream.ToArray();
+		}
+
+		// The HUD shows the level's requirements and, once they are in place, the stages are shown and the first one set.
 		public void Start(int frames = 600)
 		{
-			Events.UI_OnLevelRequirementsHidden?.Invoke();
 			for (int i = 0; i < frames && !(Logic.IsLevelStarted && !Input.InputBlocked); i++)
 				TestApp.Tick();
 		}

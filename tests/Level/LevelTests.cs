@@ -180,11 +180,10 @@ namespace Tests.Level
 			level.Events.UI_ShowIAP -= showIap;
 		}
 
-		// The hammer's fake tile as its (absent) template holds it, made of the components a template gives it: a tile held
-		// in place with its strike area, read through the template loader under the name the hammer asks for.
-		static byte[] HammerBlastTemplate(World world)
+		// The hammer's fake tile as its (absent) template holds it: a tile held in place with its strike area, under the name
+		// the hammer asks for.
+		static void ServeHammerBlast() => LevelScene.Serve("Templates/Tiles/HammerBlast.tx", tile =>
 		{
-			var tile = world.CreateObject(name: "HammerBlast", options: CreateOptions.SuspendCreate);
 			tile.AddComponent<RigidBody2D>().BodyType = RigidBodyType2D.Kinematic;
 			var area = tile.AddComponent<CircleCollider2D>();
 			area.Radius = 0.3f;
@@ -193,23 +192,16 @@ namespace Tests.Level
 			tile.AddComponent<HammerBlast>();
 			tile.AddComponent<Tile>();
 			tile.AddGameObject(name: "Mesh");
-			var stream = new MemoryStream();
-			using (var writer = TemplateWriter.FromStream(stream, "HammerBlast.tx"))
-				writer.WriteDefaultTemplate(TObject.FromObject(tile), null);
-			tile.Destroy();
-			return stream.ToArray();
-		}
+		});
 
 		[Fact]
 		public void TheHammerClearsTheTileItStrikesAndIsSpentAndWithoutOneIsOfferedInTheStore()
 		{
 			// The hammer unlocks at the third level.
-			using var level = LevelScene.Load(2, null, 5, "BallRed", 10, null, ("BallRed", 0, 0), ("BallBlue", 1, 0), ("BallRed", 2, 0), ("BallGreen", 6, 0));
+			using var level = LevelScene.Load(2, null, null, 5, "BallRed", 10, null, ("BallRed", 0, 0), ("BallBlue", 1, 0), ("BallRed", 2, 0), ("BallGreen", 6, 0));
 			var inventory = level.World.GetGlobalComponent<Inventory>();
 			inventory.AddItem(new BoosterHammer(), 1);
-			var template = HammerBlastTemplate(level.World);
-			var openFile = TemplateManager.Default.OpenFile;
-			TemplateManager.Default.OpenFile = path => path == "Templates/Tiles/HammerBlast.tx" ? new MemoryStream(template) : openFile(path);
+			ServeHammerBlast();
 			level.Start();
 			var menus = UserInterface.Root.Instance.MenuStack;
 			var hud = menus.GetMenuByType<IngameHUD>();
@@ -228,7 +220,6 @@ namespace Tests.Level
 			Assert.Equal(3, level.Level.AllTiles.Count(t => !t.IsFakeTile));
 			Assert.Equal(0, inventory.GetKeyValuePair("BoosterHammer").Value);
 			Assert.Equal(0, (int)level.Logic.MoveCounter);
-			TemplateManager.Default.OpenFile = openFile;
 
 			// Out of hammers, the button offers one in the store.
 			Tap(hud.btnHammer);
@@ -237,32 +228,11 @@ namespace Tests.Level
 			Assert.Equal(BoosterType.BoosterHammer, menus.GetMenuByType<BuyBooster>().BoosterType);
 		}
 
-		// A skill's (absent) template, made of the component a template gives it.
-		static byte[] SkillTemplate<TSkill>(World world) where TSkill : Component
-		{
-			var skill = world.CreateObject(name: typeof(TSkill).Name, options: CreateOptions.SuspendCreate);
-			skill.AddComponent<TSkill>();
-			var stream = new MemoryStream();
-			using (var writer = TemplateWriter.FromStream(stream, typeof(TSkill).Name + ".tx"))
-				writer.WriteDefaultTemplate(TObject.FromObject(skill), null);
-			skill.Destroy();
-			return stream.ToArray();
-		}
-
-		// The level with the player's character (C_Mickey) and its skill, whose template the test gives.
+		// The level with the player's character (C_Mickey) and its skill, whose (absent) template holds the skill's component.
 		static LevelScene LoadWithCharacter(int moves, params (string Tag, float X, float Y)[] tiles)
 		{
-			var template = SkillTemplate<GenerateTileSkill>(TestApp.Start().World);
-			var openFile = TemplateManager.Default.OpenFile;
-			TemplateManager.Default.OpenFile = path => path == "Templates/Skills/GenerateTileSkill.tx" ? new MemoryStream(template) : openFile(path);
-			try
-			{
-				return LevelScene.Load(null, "C_Mickey", moves, "BallRed", 10, null, tiles);
-			}
-			finally
-			{
-				TemplateManager.Default.OpenFile = openFile;
-			}
+			LevelScene.Serve("Templates/Skills/GenerateTileSkill.tx", skill => skill.AddComponent<GenerateTileSkill>());
+			return LevelScene.Load(null, "C_Mickey", null, moves, "BallRed", 10, null, tiles);
 		}
 
 		[Fact]
