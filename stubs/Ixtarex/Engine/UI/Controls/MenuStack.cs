@@ -85,9 +85,9 @@ namespace Ixtarex.Engine.UI.Controls
 			stack.Add(menu);
 			menu.MenuStack = this;
 			menu.Visible = true;
+			menu.OnAddedToStack(args);
 			LayerFor(menu)?.AddChild(menu);
 			menu.EnsureInit();
-			menu.OnAddedToStack(args);
 			menu.OnFocusIn(args);
 			StackChanged?.Invoke(this, new MenuEventArgs(menu, StackAction.Push));
 			return menu;
