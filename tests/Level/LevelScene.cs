@@ -74,13 +74,47 @@ namespace Tests.Level
 			var line = world.GetGlobalComponent<LevelManager>().MainLevelLine;
 			line.LevelsCompleted = Math.Max(line.LevelsCompleted, levelsCompleted ?? 0);
 			world.GetGlobalComponent<global::Game.Characters.CharacterManager>().SaveData.SelectedCharacter = character;
-			// The menu the level is entered from: leaving the level returns the stack to it (the map's screen is absent here).
-			var menuBelowLevel = UserInterface.Root.Instance.MenuStack.Top;
+			var scene = new LevelScene { World = world, testContext = testContext, moves = moves, goalTag = goalTag, goalAmount = goalAmount, joinTile = joinTile, tileSpecs = tiles };
+			scene.JoinOnLoad();
 			var load = enter?.Invoke() ?? world.GetGlobalComponent<LevelManager>().LoadNextLevel(LevelType.Main);
 			Assert.True(TestApp.TickUntil(() => load.IsCompleted), "the level did not load");
 			Assert.True(load.IsCompletedSuccessfully, load.Exception?.ToString());
+			TestApp.Tick(2);
+			return scene;
+		}
 
-			var scene = new LevelScene { World = world, testContext = testContext, menuBelowLevel = menuBelowLevel };
+		int moves, goalAmount;
+		string goalTag;
+		Action<GameObject> joinTile;
+		(string Tag, float X, float Y)[] tileSpecs;
+
+		// The level joins the world's level root when its (absent) scene is loaded, as the scene's objects would.
+		void JoinOnLoad()
+		{
+			EventHandler<World.LoadingEventArgs> join = null;
+			join = (sender, args) =>
+			{
+				World.LoadedScene -= join;
+				// The menu the level is entered from: leaving the level returns the stack to it.
+				menuBelowLevel = UserInterface.Root.Instance.MenuStack.Top;
+				Join();
+			};
+			World.LoadedScene += join;
+		}
+
+		// The same level's scene loaded again, as a retry reloads it: a level of its own, joined the same way.
+		public LevelScene JoinNextLoad()
+		{
+			var scene = (LevelScene)MemberwiseClone();
+			scene.Tiles = new List<Tile>();
+			scene.JoinOnLoad();
+			return scene;
+		}
+
+		void Join()
+		{
+			var scene = this;
+			var world = World;
 			var root = world.LevelComponents;
 			var rig = root.AddGameObject(name: "CameraRig", position: new Vector3(0, 0, -20));
 			rig.AddComponent<StagedCamera>();
@@ -162,7 +196,7 @@ namespace Tests.Level
 			levelObject.AddComponent<StagedLevel>();
 			levelObject.AddGameObject(name: "Stage1").AddComponent<Stage>();
 
-			foreach (var (tag, x, y) in tiles)
+			foreach (var (tag, x, y) in tileSpecs)
 			{
 				var tile = root.AddGameObject(name: tag, position: new Vector3(x, y, 0), options: CreateOptions.SuspendCreate);
 				tile.AddComponent<RigidBody2D>().BodyType = RigidBodyType2D.Dynamic;
@@ -180,8 +214,6 @@ namespace Tests.Level
 			edges.FinishCreate();
 			foreach (var tile in scene.Tiles)
 				tile.GameObject.FinishCreate();
-			TestApp.Tick(2);
-			return scene;
 		}
 
 		static readonly Dictionary<string, byte[]> templates = new Dictionary<string, byte[]>();
@@ -232,10 +264,15 @@ namespace Tests.Level
 		// to the map's screen, so the next level pushes a HUD of its own, joined to that level's logic.
 		public void Dispose()
 		{
+			// A scene load the level started (a retry's reload) ends first.
+			TestApp.TickUntil(() => !global::Game.Scripts.MainMenuLogic.IsLoading);
 			var load = World.GetGlobalComponent<LevelManager>().LoadMainMenu();
 			for (int i = 0; i < 600 && !load.IsCompleted; i++)
 				TestApp.Tick();
-			UserInterface.Root.Instance.MenuStack.PopAllAbove(menuBelowLevel);
+			if (menuBelowLevel != null)
+				UserInterface.Root.Instance.MenuStack.PopAllAbove(menuBelowLevel);
+			else
+				UserInterface.Root.Instance.MenuStack.PopAll();
 			World.GetGlobalComponent<global::Game.Characters.CharacterManager>().SaveData.SelectedCharacter = null;
 			System.Threading.SynchronizationContext.SetSynchronizationContext(testContext);
 		}

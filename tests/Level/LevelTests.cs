@@ -58,8 +58,12 @@ namespace Tests.Level
 		// A bomb as its (absent) template joins it: the explosive and its blast area.
 		static void JoinBomb(GameObject tile)
 		{
-			if (tile.Name != "PowerupBomb")
-				return;
+			if (tile.Name == "PowerupBomb")
+				MakeBomb(tile);
+		}
+
+		static void MakeBomb(GameObject tile)
+		{
 			var area = tile.AddComponent<CircleCollider2D>();
 			area.Radius = 1.5f;
 			area.IsTrigger = true;
@@ -193,6 +197,76 @@ namespace Tests.Level
 			tile.AddComponent<Tile>();
 			tile.AddGameObject(name: "Mesh");
 		});
+
+		// The pre-level bomb's tile as its (absent) template holds it, under the name the booster generator asks for (the
+		// item table has no row for the booster, so its id).
+		static void ServeBoosterBomb() => LevelScene.Serve("BoosterBomb", tile =>
+		{
+			tile.AddComponent<RigidBody2D>().BodyType = RigidBodyType2D.Dynamic;
+			tile.AddComponent<CircleCollider2D>().Radius = 0.5f;
+			tile.AddComponent<Tag>().TagName = "PowerupBomb";
+			tile.AddGameObject(name: "Mesh");
+			tile.AddComponent<Tile>();
+			MakeBomb(tile);
+		});
+
+		// The map's screen as the splash's start button shows it, over the main scene's map.
+		static MainMenu ShowTheMap()
+		{
+			var logic = TestApp.Start().World.GetGlobalComponent<MainMenuLogic>();
+			Assert.True(TestApp.TickUntil(() => logic.Map?.Destroyed == false), "no map");
+			var menus = UserInterface.Root.Instance.MenuStack;
+			menus.PopAllAbove(typeof(Splash));
+			var map = (MainMenu)menus.Switch(new MainMenu { Visible = false });
+			Assert.True(TestApp.TickUntil(() => menus.Top == map && map.Visible && map.MouseEnabled && logic.Map.CurrentLocation != null), "the map's screen is not shown");
+			return map;
+		}
+
+		// The map's start button: the level line's next level loads, done once every reaction to the load has run.
+		static Task TapStart(MainMenu map)
+		{
+			var loaded = new TaskCompletionSource<bool>();
+			var world = TestApp.Start().World;
+			world.GetGlobalComponent<LevelManager>().SceneLoaded += (sender, args) => world.Context.Post(_ => loaded.TrySetResult(args.LevelInfo != null), null);
+			Tap(map.btnStart);
+			return loaded.Task;
+		}
+
+		[Fact]
+		public void TheMapsStartButtonEntersTheNextLevelWhosePreLevelScreenPlacesTheChosenBoosterOnTheBoard()
+		{
+			ServeBoosterBomb();
+			LevelScene.Serve("Templates/Skills/GenerateTileSkill.tx", skill => skill.AddComponent<GenerateTileSkill>());
+			Inventory inventory = null;
+			Task enter()
+			{
+				var map = ShowTheMap();
+				// The player has the first character and holds a bomb.
+				var world = TestApp.Start().World;
+				inventory = world.GetGlobalComponent<Inventory>();
+				inventory.AddItem(world.GetGlobalComponent<CharacterDataTable>().Characters["C_Mickey"], 1);
+				inventory.AddItem(new BoosterBomb(), 1);
+				return TapStart(map);
+			}
+			using (var level = LevelScene.Load(2, "C_Mickey", enter, 5, "BallRed", 10, null, ("BallRed", 0, 0), ("BallRed", 1, 0), ("BallBlue", 4, 0), ("BallGreen", 6, 0)))
+			{
+				var menus = UserInterface.Root.Instance.MenuStack;
+				Assert.Equal("Levels/Level_003", level.World.GetGlobalComponent<LevelManager>().CurrentLevel.Data.Id);
+				Assert.True(TestApp.TickUntil(() => menus.Top is LevelIntro, 5), "no pre-level screen");
+				var intro = (LevelIntro)menus.Top;
+				level.Settle(120);
+				Tap(intro.boosterBomb);
+				Assert.Equal(new[] { BoosterType.BoosterBomb }, level.World.GetGlobalComponent<PlayerSave>().PreLevelBoosters);
+				Tap(intro.btnStart);
+				level.Start();
+				Assert.True(level.Logic.IsLevelStarted);
+				Assert.Null(menus.GetMenuByType<LevelIntro>());
+				Assert.Single(level.Level.AllTiles, tile => tile.Tag == "PowerupBomb");
+				Assert.Equal(0, inventory.GetKeyValuePair("BoosterBomb").Value);
+				Assert.Empty(level.World.GetGlobalComponent<PlayerSave>().PreLevelBoosters);
+			}
+			UserInterface.Root.Instance.MenuStack.Remove(typeof(MainMenu));
+		}
 
 		[Fact]
 		public void TheHammerClearsTheTileItStrikesAndIsSpentAndWithoutOneIsOfferedInTheStore()

@@ -236,6 +236,7 @@ namespace UserInterface.Screens
             btnRight.Y = btnLeft.Y = characterAreaMask.GetBounds(this).Center.Y;
 
             InitBoosterSlots();
+            RefreshBoosterSlots();
             
             adsManager = Root.GetGlobalComponent<GameAdsManager>();
             randomBoosterManager = Root.GetGlobalComponent<RandomBoosterRewardGiver>();
@@ -674,7 +675,7 @@ namespace UserInterface.Screens
             var isDiscoBallUnlocked = !discoBallUnlockLevel.HasValue || levelId >= discoBallUnlockLevel;
 
             boosterRocket.Init(BoosterType.BoosterRocket, !isRocketUnlocked, rocketUnlockLevel);
-            boosterBomb.Init(BoosterType.BoosterHammer, !isBombUnlocked, bombUnlockLevel);
+            boosterBomb.Init(BoosterType.BoosterBomb, !isBombUnlocked, bombUnlockLevel);
             boosterDiscoBall.Init(BoosterType.BoosterDiscoBall, !isDiscoBallUnlocked, discoBallUnlockLevel);
         }
 
