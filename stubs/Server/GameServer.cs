@@ -1,6 +1,6 @@
 // Stand-in for the game's server (LocalServer mode of EasyOnlineComponent): listens on 127.0.0.1 only and answers the
 // game's messages from its own small state. Static data from <data>/Server (sem_events.json, inbox.json,
-// hestia_config.json, account_conflict.json) and <data>/Design (DailyLogin.xls, RandomRewards.xls, Levels.xls);
+// hestia_config.json, account_conflict.json, pointcuts.json) and <data>/Design (DailyLogin.xls, RandomRewards.xls, Levels.xls);
 // runtime state under <data>/Save/Server (profiles, transactions.json, server.log).
 using System;
 using System.Collections.Generic;

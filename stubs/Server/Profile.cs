@@ -20,6 +20,7 @@ namespace Server
 		public HashSet<string> ClaimedInbox { get; set; } = new HashSet<string>();
 		public HashSet<string> RewardedEvents { get; set; } = new HashSet<string>();
 		public HashSet<string> SyncedTransactions { get; set; } = new HashSet<string>();
+		public HashSet<string> Compensations { get; set; } = new HashSet<string>();
 		public List<string> DeepLinks { get; set; } = new List<string>();
 	}
 }

@@ -190,6 +190,10 @@ namespace Server
 				case ENetworkMessageType.CHANGE_LANGUAGE:
 					Send(ENetworkMessageType.CHANGE_LANGUAGE_ACK, Wire.None(), frame.Index);
 					break;
+				case ENetworkMessageType.POINTCUT_TRIGGERED:
+					foreach (var compensation in Compensations((JObject)value))
+						Send(ENetworkMessageType.POINTCUT_TRIGGERED_ACK, Wire.Json(compensation));
+					break;
 			}
 		}
 
@@ -418,6 +422,17 @@ namespace Server
 				return new JObject();
 			server.SaveProfile(profile);
 			return new JObject { ["rewards"] = socialEvent["rewards"] };
+		}
+
+		// The compensations of pointcuts.json whose location the trigger names ({"<location>": {...}}), each once per credential.
+		List<JObject> Compensations(JObject trigger)
+		{
+			var given = ((server.StaticData("pointcuts.json") as JArray)?.OfType<JObject>() ?? Enumerable.Empty<JObject>())
+				.Where(c => trigger[c.Value<string>("location") ?? ""] != null && profile.Compensations.Add(c.Value<string>("id") ?? ""))
+				.ToList();
+			if (given.Count > 0)
+				server.SaveProfile(profile);
+			return given;
 		}
 		#endregion
 	}

@@ -174,7 +174,7 @@ NOOP(CaptainPlanet_Gaia_ResetSavedDataCenter, P self)
 NOOP(CaptainPlanet_Gaia_SetSavedDataCenter, P self, const char *dataCenter)
 NOOP(CaptainPlanet_Gaia_ResetDeviceGLUID, void)
 
-RET(B1, NO, CaptainPlanet_CRM_TriggerPointcut, P self, const char *location, const char *dataJson)
+RET(B1, 1, CaptainPlanet_CRM_TriggerPointcut, P self, const char *location, const char *dataJson)
 NOOP(CaptainPlanet_SetCRMOnlineStatus, P self, B1 connected)
 
 /* game options: value of "name" in the JSON received at OnCreate (first match, any depth) */
