@@ -38,7 +38,7 @@ namespace Ixtarex.Engine.UI.Animation
 		{
 			Target = target;
 			Duration = duration;
-			this.properties = properties ?? new TweenProperties();
+			this.properties = properties?.Copy() ?? new TweenProperties();
 			Delay = this.properties.Delay;
 			token = cancellationToken;
 			if (token != null) token.CancellationEvent += OnCancelled;
@@ -90,21 +90,22 @@ namespace Ixtarex.Engine.UI.Animation
 
 		public static Tween To(object target, float duration, object properties, float delay, TweenCancellationToken cancellationToken = null)
 		{
-			var props = properties as TweenProperties ?? new TweenProperties(properties);
+			var props = (properties as TweenProperties)?.Copy() ?? new TweenProperties(properties);
 			props.Delay = delay;
 			return To(target, duration, props, cancellationToken);
 		}
 
 		public static Tween FromTo(object target, float duration, TweenProperties properties, object fromValues, object toValues, TweenCancellationToken cancellationToken = null)
 		{
-			properties.FromValues = fromValues;
-			properties.ToValues = toValues;
-			return FromTo(target, duration, properties, cancellationToken);
+			var props = properties.Copy();
+			props.FromValues = fromValues;
+			props.ToValues = toValues;
+			return FromTo(target, duration, props, cancellationToken);
 		}
 
 		public static Tween FromTo(object target, float duration, object fromValues, object toValues, TweenCancellationToken cancellationToken = null)
 		{
-			var props = toValues as TweenProperties ?? new TweenProperties(toValues);
+			var props = (toValues as TweenProperties)?.Copy() ?? new TweenProperties(toValues);
 			if (fromValues is TweenProperties fp)
 			{
 				props.Ease = props.Ease ?? fp.Ease;

@@ -39,5 +39,7 @@ namespace Ixtarex.Engine.UI.Animation
 		public object OnCompleteParam { get; set; }
 		public bool Yoyo { get; set; }
 		public int Repeat { get; set; }
+
+		internal TweenProperties Copy() { return (TweenProperties)MemberwiseClone(); }
 	}
 }
