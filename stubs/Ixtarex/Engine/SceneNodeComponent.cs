@@ -46,6 +46,8 @@ namespace Ixtarex.Engine
 
 		protected IntPtr Self => ((INativeReference)this).Self;
 
+		internal IntPtr Handle => self;
+
 		protected static int GetFastAccessToken(FastTokenKey key, int level) => LookupFastToken(key, level);
 
 		public virtual void Dispose()

@@ -593,20 +593,24 @@ RET(float, 0, CameraComponent_GetFrustumWidth, P, P)
 RET(P, 0, CameraComponent_GetRenderCameraSceneNode_private, P)
 
 // ---------------------------------------------------------------------------------------------------------------
-// Animation: no clips, no variables; play settings kept. f: 0 time scale, 1 time (s), 2 transition length; i: 0 clip, 1 loop, 2 interpolation
+// Animation: no clips, no variables; play settings kept. f: 0 time scale, 1 time (s), 2 transition length; i: 0 clip, 1 loop, 2 interpolation,
+// 3 a play started (at creation, activation, a clip set or a rewind to 0)
 #define CLIPS(C)                                                                                  \
-	API P C##_Construct() { Obj *o = newobj(1); o->i[0] = -1; return o; }                          \
+	API P C##_Construct() { Obj *o = newobj(1); o->i[0] = -1; o->i[3] = 1; return o; }             \
 	RET(int, 0, C##_GetClipCount, P) RET(float, 0, C##_GetClipEndTime, P, int)                    \
 	RET(int, -1, C##_GetClipIndex, P, S) RET(float, 0, C##_GetClipLength, P, int)                 \
 	RET(S, "", C##_GetClipName, P, int) RET(float, 0, C##_GetClipStartTime, P, int)               \
 	RET(float, 0, C##_GetCurrentClipLength, P) RET(float, 0, C##_GetTimeMSMin, P)                 \
 	RET(B, 0, C##_HasAnimationTrackOfType, P, int)                                                 \
-	PROP_I(int, C##_SetCurrentClip_private, C##_GetCurrentClip_private, 0)                         \
+	API void C##_SetCurrentClip_private(P s, int v) { O(s)->i[0] = v; O(s)->i[3] = 1; }            \
+	API int C##_GetCurrentClip_private(P s) { return O(s)->i[0]; }                                 \
 	PROP_F(C##_SetTimeScale, C##_GetTimeScale, 0)                                                  \
-	PROP_F(C##_SetTime, C##_GetTime, 1)                                                            \
-	API void C##_SetTimeMS(P s, float v) { O(s)->f[1] = v / 1000; }                                \
+	API void C##_SetTime(P s, float v) { O(s)->f[1] = v; if (v == 0) O(s)->i[3] = 1; }             \
+	API float C##_GetTime(P s) { return O(s)->f[1]; }                                              \
+	API void C##_SetTimeMS(P s, float v) { C##_SetTime(s, v / 1000); }                             \
 	API float C##_GetTimeMS(P s) { return O(s)->f[1] * 1000; }                                     \
-	NOP(C##_Activate_private, P) NOP(C##_Deactivate_private, P)
+	API void C##_Activate_private(P s) { O(s)->i[3] = 1; }                                         \
+	NOP(C##_Deactivate_private, P)
 CLIPS(AnimationBinderComponent)
 CLIPS(EmbeddedAnimatorComponent)
 PROP_I(B, AnimationBinderComponent_SetLoop_private, AnimationBinderComponent_GetLoop_private, 1)
@@ -622,7 +626,20 @@ PROP_I(int, EmbeddedAnimatorComponent_SetInterpolationMode, EmbeddedAnimatorComp
 PROP_F(EmbeddedAnimatorComponent_SetTransitionLength, EmbeddedAnimatorComponent_GetTransitionLength, 2)
 NOP(EmbeddedAnimatorComponent_BindTo_private, P, P, P)
 NOP(EmbeddedAnimatorComponent_FakeUpdate, P, float)
-NOP(EmbeddedAnimatorComponent_UpdateBlending, P, float)
+
+// The art's clips are absent: every clip is blank, of length 0, with the events the game's handlers wait on inside a
+// clip at its start. A play raises them at the animator's next update, then the clip's end unless it loops.
+typedef void (*AnimatorEventFn)(P self, S name);
+static AnimatorEventFn g_animatorEvent;
+API void BaseAnimatorComponent_SetEventHandler_private(AnimatorEventFn fn) { g_animatorEvent = fn; }
+static const S kBlankClipEvents[] = {"RevealButton", "StartImpactFX", "join", "start_vfx"};
+API void EmbeddedAnimatorComponent_UpdateBlending(P s, float dt) {
+	Obj *o = O(s);
+	if (!o->i[3] || !g_animatorEvent) return;
+	o->i[3] = 0;
+	for (S name : kBlankClipEvents) g_animatorEvent(s, name);
+	if (!o->i[1]) g_animatorEvent(s, "clipEnd");
+}
 
 NEW(AnimatorComponent_Construct, 1)
 PROP_F(AnimatorComponent_SetGlobalTimeScale_private, AnimatorComponent_GetGlobalTimeScale_private, 0)
