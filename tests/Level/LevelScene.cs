@@ -75,12 +75,21 @@ namespace Tests.Level
 			line.LevelsCompleted = Math.Max(line.LevelsCompleted, levelsCompleted ?? 0);
 			world.GetGlobalComponent<global::Game.Characters.CharacterManager>().SaveData.SelectedCharacter = character;
 			var scene = new LevelScene { World = world, testContext = testContext, moves = moves, goalTag = goalTag, goalAmount = goalAmount, joinTile = joinTile, tileSpecs = tiles };
+			UserInterface.Root.Instance.MenuStack.StackChanged += scene.MenuPushed;
 			scene.JoinOnLoad();
 			var load = enter?.Invoke() ?? world.GetGlobalComponent<LevelManager>().LoadNextLevel(LevelType.Main);
 			Assert.True(TestApp.TickUntil(() => load.IsCompleted), "the level did not load");
 			Assert.True(load.IsCompletedSuccessfully, load.Exception?.ToString());
 			TestApp.Tick(2);
 			return scene;
+		}
+
+		readonly List<Ixtarex.Engine.UI.Controls.Menu> menusPushed = new List<Ixtarex.Engine.UI.Controls.Menu>();
+
+		void MenuPushed(object sender, Ixtarex.Engine.UI.Controls.MenuEventArgs args)
+		{
+			if (args.Action == Ixtarex.Engine.UI.Controls.StackAction.Push)
+				menusPushed.Add(args.Menu);
 		}
 
 		int moves, goalAmount;
@@ -269,10 +278,16 @@ namespace Tests.Level
 			var load = World.GetGlobalComponent<LevelManager>().LoadMainMenu();
 			for (int i = 0; i < 600 && !load.IsCompleted; i++)
 				TestApp.Tick();
+			var menus = UserInterface.Root.Instance.MenuStack;
 			if (menuBelowLevel != null)
-				UserInterface.Root.Instance.MenuStack.PopAllAbove(menuBelowLevel);
+				menus.PopAllAbove(menuBelowLevel);
 			else
-				UserInterface.Root.Instance.MenuStack.PopAll();
+				menus.PopAll();
+			// The engine's stack disposes the menus it pops (the HUD releases its move and skill handlers then); its
+			// stand-in keeps them, so the level's popped screens are disposed here.
+			menus.StackChanged -= MenuPushed;
+			foreach (var menu in menusPushed.Where(menu => !menus.Contains(menu)))
+				menu.Dispose();
 			World.GetGlobalComponent<global::Game.Characters.CharacterManager>().SaveData.SelectedCharacter = null;
 			System.Threading.SynchronizationContext.SetSynchronizationContext(testContext);
 		}

@@ -19,6 +19,7 @@ using Newtonsoft.Json.Linq;
 using System;
 using System.Threading.Tasks;
 using Game.Levels;
+using Game.LevelEnd;
 using Game.Scripts.Events;
 using Ixtarex.CaptainPlanet;
 using Ixtarex.Engine.UI.Flash.Display;
@@ -124,64 +125,82 @@ namespace Tests.Level
 			Assert.Equal(0, (int)level.Logic.MoveCounter);
 		}
 
-		// An extra-moves offer of the store, as the server's offline store lists it.
-		static StoreItem Offer(string name, int gold) => new StoreItem(new OfflineStoreItem(JObject.Parse(
-			$"{{ item: '{name}', quantity: 1, billing_methods: [ {{ name: 'offline', type: 'offline', price: [ {{ currency: 'Gold', price: {gold} }} ], replaced_price: [] }} ] }}")));
+		// The server's remote config as the login delivers it (Data/Server/hestia_config.json): the offline store's items.
+		static void ApplyServerConfig()
+		{
+			var config = File.ReadAllText(Path.Combine(TestApp.DataPath, "Server", "hestia_config.json"));
+			Tests.Save.SaveTests.Deliver(ENetworkMessageType.HESTIA_CONFIG, new JObject { ["config"] = config, ["slot"] = 0, ["forced"] = true });
+			TestApp.Start().World.GetGlobalComponent<EasyOnlineComponent>().ApplyHestiaConfig(true);
+			TestApp.Tick(3);
+		}
 
 		static void SetBalance(Economy economy, CurrencyType currency, long amount) => economy.Gain(currency, amount - economy.GetBalance(currency));
 
-		static void Tap(InteractiveObject button) => button.DispatchTouchTap(new TouchEventArgs(TouchEventArgs.TouchType.TAP, true, false));
+		// A finger on a control, as the host's `tap` gives it: down, up, tap.
+		static void Tap(InteractiveObject button)
+		{
+			button.DispatchBeginTouch(new TouchEventArgs(TouchEventArgs.TouchType.BEGIN, true, true, 0, true));
+			button.DispatchTouchEnd(new TouchEventArgs(TouchEventArgs.TouchType.END, true, true, 0, true));
+			button.DispatchTouchTap(new TouchEventArgs(TouchEventArgs.TouchType.TAP, true, true, 0, true));
+		}
+
+		// Three columns of two pairs each: every tap on a pair is a move, and the goal's red balls are never there.
+		static readonly (string, float, float)[] Pairs = new[] { -4.5f, 0f, 4.5f }.SelectMany((x, i) => new[] { "BallBlue", "BallBlue", "BallGreen", "BallGreen" }
+			.Select((tag, row) => (i == 1 && tag == "BallBlue" ? "BallYellow" : tag, x, (float)row))).ToArray();
+
+		static T WaitForMenu<T>() where T : class
+		{
+			Assert.True(TestApp.TickUntil(() => UserInterface.Root.Instance.MenuStack.Top is T), typeof(T).Name + " not shown");
+			return UserInterface.Root.Instance.MenuStack.Top as T;
+		}
 
 		[Fact]
-		public void RunningOutOfMovesOffersMovesThatGoldBuysAndLeavingLosesALife()
+		public void OutOfMovesGoldBuysTheStoresFiveMovesAndTheNextOfferWithoutEnoughGoldIsSentToTheShop()
 		{
-			using var level = LevelScene.Load(1, "BallRed", 10, ("BallRed", 0, 0), ("BallRed", 1, 0), ("BallBlue", 4, 0), ("BallBlue", 5, 0));
+			ApplyServerConfig();
+			using var level = LoadWithCharacter(1, Pairs);
 			var economy = level.World.GetGlobalComponent<Economy>();
-			level.World.GetGlobalComponent<LifeManager>();
 			SetBalance(economy, CurrencyType.Gold, 100);
-			SetBalance(economy, CurrencyType.Life, 5);
-			var offers = new List<OutOfMovesEventArgs>();
-			level.Events.OnOutOfMoves += offers.Add;
-			long missing = 0;
-			Action<TaskCompletionSource<bool>, long> showIap = (completion, amount) => { missing = amount; completion.SetResult(false); };
-			level.Events.UI_ShowIAP += showIap;
 			level.Start();
 
 			level.Tap(level.Tiles[0].GameObject.WorldPosition);
-			level.Settle(120);
+			var offer = WaitForMenu<OutOfMoves>();
 			Assert.True(level.Logic.FailCondition.Fulfilled);
-			var offer = Assert.Single(offers);
-			Assert.Equal(0, offer.MovePurchaseCounter);
-			Assert.True(level.Input.InputBlocked);
-
-			// Bought with gold: five more moves and the level goes on.
-			Assert.True(Offer("FiveMoves1", 60).Buy(null).Result);
-			offer.OnBuy();
-			offer.OnClose();
-			level.Settle(30);
-			Assert.Equal(40, economy.GetBalance(CurrencyType.Gold));
+			// The first offer is the store's FiveMoves1: five moves for 90 gold.
+			Tap(offer.btnBuy);
+			level.Settle(60);
+			Assert.Equal(10, economy.GetBalance(CurrencyType.Gold));
 			Assert.Equal(1, level.Logic.MoveCounterCondition.MovePurchaseCounter);
 			Assert.Equal(5, level.Logic.MoveCounterCondition.GetRemaining());
 			Assert.False(level.Logic.FailCondition.Fulfilled);
+			Assert.Null(UserInterface.Root.Instance.MenuStack.GetMenuByType<OutOfMoves>());
 			Assert.False(level.Input.InputBlocked);
 
-			// Without enough gold the next offer is refused and the shortfall offered in the shop.
-			Assert.False(Offer("FiveMoves2", 90).Buy(null).Result);
-			Assert.Equal(50, missing);
-			Assert.Equal(40, economy.GetBalance(CurrencyType.Gold));
-
-			// Out of moves again, the player leaves: the level is lost and so is a life.
-			level.Logic.MoveCounterCondition.AddMoves(-5);
-			level.Tap(level.Tiles[2].GameObject.WorldPosition);
-			level.Settle(120);
-			Assert.Equal(2, offers.Count);
-			Assert.Equal(1, offers[1].MovePurchaseCounter);
-			long lives = economy.GetBalance(CurrencyType.Life);
-			offers[1].OnLeave();
-			offers[1].OnClose();
-			level.Settle(30);
-			Assert.Equal(lives - 1, economy.GetBalance(CurrencyType.Life));
-			level.Events.UI_ShowIAP -= showIap;
+			foreach (var pair in new[] { 4, 8, 2, 6, 10 })
+			{
+				int moves = level.Logic.MoveCounter;
+				Assert.True(TestApp.TickUntil(() => !level.Input.InputBlocked));
+				level.Tap(level.Tiles[pair].GameObject.WorldPosition);
+				Assert.True(TestApp.TickUntil(() => level.Logic.MoveCounter == moves + 1), "no move");
+			}
+			// The next offer (FiveMoves2, 150 gold) is refused: the shop is asked for the 140 gold missing.
+			offer = WaitForMenu<OutOfMoves>();
+			var showShop = level.Events.UI_ShowIAP;
+			long missing = 0;
+			level.Events.UI_ShowIAP = (completion, amount) => { missing = amount; completion.SetResult(false); };
+			try
+			{
+				Tap(offer.btnBuy);
+				level.Settle(30);
+			}
+			finally
+			{
+				level.Events.UI_ShowIAP = showShop;
+			}
+			Assert.Equal(140, missing);
+			Assert.Equal(10, economy.GetBalance(CurrencyType.Gold));
+			Assert.Equal(1, level.Logic.MoveCounterCondition.MovePurchaseCounter);
+			Assert.Same(offer, UserInterface.Root.Instance.MenuStack.Top);
 		}
 
 		// The hammer's fake tile as its (absent) template holds it: a tile held in place with its strike area, under the name
@@ -198,9 +217,8 @@ namespace Tests.Level
 			tile.AddGameObject(name: "Mesh");
 		});
 
-		// The pre-level bomb's tile as its (absent) template holds it, under the name the booster generator asks for (the
-		// item table has no row for the booster, so its id).
-		static void ServeBoosterBomb() => LevelScene.Serve("BoosterBomb", tile =>
+		// The bomb's tile as its (absent) template holds it, under the name the item table gives it.
+		static void ServePowerupBomb() => LevelScene.Serve("Tiles/Powerups/PowerupBomb.tx", tile =>
 		{
 			tile.AddComponent<RigidBody2D>().BodyType = RigidBodyType2D.Dynamic;
 			tile.AddComponent<CircleCollider2D>().Radius = 0.5f;
@@ -235,7 +253,7 @@ namespace Tests.Level
 		[Fact]
 		public void TheMapsStartButtonEntersTheNextLevelWhosePreLevelScreenPlacesTheChosenBoosterOnTheBoard()
 		{
-			ServeBoosterBomb();
+			ServePowerupBomb();
 			LevelScene.Serve("Templates/Skills/GenerateTileSkill.tx", skill => skill.AddComponent<GenerateTileSkill>());
 			Inventory inventory = null;
 			Task enter()
@@ -310,22 +328,28 @@ namespace Tests.Level
 		}
 
 		[Fact]
-		public void OutOfMovesTheScreenShowsAndGivingUpThereLosesALife()
+		public void GivingUpOutOfMovesLosesALifeAndTheLevelIsLoadedAgainForARetry()
 		{
 			using var level = LoadWithCharacter(1, ("BallRed", 0, 0), ("BallRed", 1, 0), ("BallBlue", 4, 0), ("BallBlue", 5, 0));
 			var economy = level.World.GetGlobalComponent<Economy>();
 			SetBalance(economy, CurrencyType.Life, 5);
 			level.Start();
 			level.Tap(level.Tiles[0].GameObject.WorldPosition);
-			level.Settle(120);
-			var screen = UserInterface.Root.Instance.MenuStack.GetMenuByType<OutOfMoves>();
-			Assert.NotNull(screen);
+			var screen = WaitForMenu<OutOfMoves>();
 
+			var path = level.World.CurrentLevelPath;
+			var retry = level.JoinNextLoad();
 			Tap(screen.btnClose);
-			level.Settle(120);
-			Assert.Null(UserInterface.Root.Instance.MenuStack.GetMenuByType<OutOfMoves>());
+			Assert.True(TestApp.TickUntil(() => retry.Level != null), "the level was not loaded again");
 			Assert.True(level.Logic.IsLevelEnded);
-			Assert.Equal(4, economy.GetBalance(CurrencyType.Life));
+			Assert.True(TestApp.TickUntil(() => economy.GetBalance(CurrencyType.Life) == 4), "no life lost");
+			Assert.Equal(path, level.World.CurrentLevelPath);
+			// The reloaded level knows it is a retry; it starts again with its moves.
+			Assert.True(TestApp.TickUntil(() => !MainMenuLogic.IsLoading));
+			Assert.True(retry.Logic.Retrying);
+			retry.Start();
+			Assert.True(retry.Logic.IsLevelStarted);
+			Assert.Equal(1, retry.Logic.MoveCounterCondition.GetRemaining());
 		}
 
 		[Fact]
@@ -356,57 +380,75 @@ namespace Tests.Level
 			level.Level.AllTiles.Where(tile => !level.Tiles.Contains(tile)).ToList().ForEach(tile => tile.GameObject.Destroy());
 		}
 
-		[Fact]
-		public void WinningCompletesTheLevelInTheSaveWithItsRewardsAndGivingUpFromThePauseMenuCostsALife()
+		// The level-end bombing as its (absent) template holds it: a bomb for every three moves left, the rest rockets, each
+		// flown in on the blank flyer.
+		static void ServeLevelEndBombing() => LevelScene.Serve("Templates/LevelEndBombing.tx", bombing =>
 		{
-			Economy economy;
-			LevelManager levels;
-			using (var level = LevelScene.Load(1, "BallRed", 2, ("BallRed", 0, 0), ("BallRed", 1, 0), ("BallBlue", 4, 0)))
-			{
-				var world = level.World;
-				economy = world.GetGlobalComponent<Economy>();
-				levels = world.GetGlobalComponent<LevelManager>();
-				var save = world.GetGlobalComponent<PlayerSave>();
-				int completed = levels.LevelsCompleted;
-				var data = levels.CurrentLevel.Data;
-				int poolGold = world.GetGlobalComponent<LevelDataTable>().RewardPools[data].Single(r => r.Id == "Gold").Amount;
-				SetBalance(economy, CurrencyType.Gold, 0);
-				SetBalance(economy, CurrencyType.Life, 5);
-				level.Start();
-				long lives = economy.GetBalance(CurrencyType.Life);
-				level.Tap(level.Tiles[0].GameObject.WorldPosition);
-				for (int i = 0; i < 300 && !level.Logic.VictoryCondition.Fulfilled; i++)
-					TestApp.Tick();
-				Assert.Equal(2, level.Goal.Progress);
-				Assert.True(level.Logic.VictoryCondition.Fulfilled);
-				// The player taps through the celebration.
-				level.Logic.LevelEndSequence.Skip();
-				level.Settle(300);
-				Assert.Equal(completed + 1, levels.LevelsCompleted);
-				Assert.Equal(completed + 1, (int)save.SaveData.LevelsCompleted[LevelType.Main]);
-				Assert.Equal(poolGold, economy.GetBalance(CurrencyType.Gold));
-				Assert.Equal(lives, economy.GetBalance(CurrencyType.Life));
-				Assert.NotNull(UserInterface.Root.Instance.MenuStack.GetMenuByType<LevelCompleted>());
-			}
+			var component = bombing.AddComponent<LevelEndBombing>();
+			component.BombMoveCost = 3;
+			component.FlyerTemplateName = "Templates/Flyers/Flyer_Blank.tx";
+			component.BombTemplateName = "Tiles/Powerups/PowerupBomb.tx";
+			component.RocketTemplateName = "Tiles/Powerups/PowerupRocket.tx";
+			component.DispenseTimeOffset = component.ExplodeTimeOffset = Time.FromSeconds(0.1f);
+			component.FlyDuration = Time.FromSeconds(0.3f);
+		});
 
-			using (var level = LoadWithCharacter(5, ("BallRed", 0, 0), ("BallRed", 1, 0)))
-			{
-				int completed = levels.LevelsCompleted;
-				level.Start();
-				long lives = economy.GetBalance(CurrencyType.Life);
-				// Paused from the HUD, the player leaves and confirms on the quit screen (it shows the player's character).
-				var menus = UserInterface.Root.Instance.MenuStack;
-				Tap(menus.GetMenuByType<IngameHUD>().btnPause);
-				level.Settle(60);
-				Tap(menus.GetMenuByType<PauseMenu>().btnLeave);
-				level.Settle(60);
-				Tap(menus.GetMenuByType<QuitLevel>().btnQuit);
-				level.Settle(120);
-				Assert.Null(menus.GetMenuByType<QuitLevel>());
-				Assert.True(level.Logic.IsLevelEnded);
-				Assert.Equal(lives - 1, economy.GetBalance(CurrencyType.Life));
-				Assert.Equal(completed, levels.LevelsCompleted);
-			}
+		[Fact]
+		public void WinningRunsTheLevelEndToTheCompletedScreenWithTheLevelAndItsRewardsSaved()
+		{
+			ServeLevelEndBombing();
+			ServePowerupBomb();
+			using var level = LoadWithCharacter(5, ("BallRed", 0, 0), ("BallRed", 1, 0), ("BallBlue", 4, 0));
+			level.Goal.TargetAmount = 2;
+			var world = level.World;
+			var economy = world.GetGlobalComponent<Economy>();
+			var levels = world.GetGlobalComponent<LevelManager>();
+			var save = world.GetGlobalComponent<PlayerSave>();
+			int completed = levels.LevelsCompleted;
+			int poolGold = world.GetGlobalComponent<LevelDataTable>().RewardPools[levels.CurrentLevel.Data].Single(r => r.Id == "Gold").Amount;
+			SetBalance(economy, CurrencyType.Gold, 0);
+			SetBalance(economy, CurrencyType.Life, 5);
+			bool rewardsShown = false;
+			level.Events.OnShowRewardsAnimationCompleted += () => rewardsShown = true;
+			level.Start();
+			level.Tap(level.Tiles[0].GameObject.WorldPosition);
+
+			var screen = WaitForMenu<LevelCompleted>();
+			Assert.True(level.Logic.VictoryCondition.Fulfilled);
+			Assert.True(TestApp.TickUntil(() => levels.LevelsCompleted == completed + 1), "the level is not completed");
+			Assert.Equal(completed + 1, (int)save.SaveData.LevelsCompleted[LevelType.Main]);
+			Assert.Equal(poolGold, economy.GetBalance(CurrencyType.Gold));
+			Assert.Equal(5, economy.GetBalance(CurrencyType.Life));
+			// Of the four moves left, the level-end bombing spent three on a bomb for the one ball left.
+			Assert.Equal(1, level.Logic.MoveCounterCondition.GetRemaining());
+			// Once the rewards are shown, the player taps back to the map.
+			Assert.True(TestApp.TickUntil(() => rewardsShown), "the rewards were not shown");
+			Tap(screen);
+			Assert.True(TestApp.TickUntil(() => levels.IsInMainMenu), "the completed screen did not lead back to the map");
+
+		}
+
+		[Fact]
+		public void GivingUpFromThePauseMenuCostsALife()
+		{
+			using var level = LoadWithCharacter(5, ("BallRed", 0, 0), ("BallRed", 1, 0));
+			var economy = level.World.GetGlobalComponent<Economy>();
+			var levels = level.World.GetGlobalComponent<LevelManager>();
+			int completed = levels.LevelsCompleted;
+			level.Start();
+			long lives = economy.GetBalance(CurrencyType.Life);
+			// Paused from the HUD, the player leaves and confirms on the quit screen (it shows the player's character).
+			var menus = UserInterface.Root.Instance.MenuStack;
+			Tap(menus.GetMenuByType<IngameHUD>().btnPause);
+			level.Settle(60);
+			Tap(menus.GetMenuByType<PauseMenu>().btnLeave);
+			level.Settle(60);
+			Tap(menus.GetMenuByType<QuitLevel>().btnQuit);
+			level.Settle(120);
+			Assert.Null(menus.GetMenuByType<QuitLevel>());
+			Assert.True(level.Logic.IsLevelEnded);
+			Assert.Equal(lives - 1, economy.GetBalance(CurrencyType.Life));
+			Assert.Equal(completed, levels.LevelsCompleted);
 		}
 	}
 }
