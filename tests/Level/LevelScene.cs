@@ -56,7 +56,7 @@ namespace Tests.Level
 		public static LevelScene Load(int moves, string goalTag, int goalAmount, Action<GameObject> joinTile, params (string Tag, float X, float Y)[] tiles) =>
 			Load(null, null, null, moves, goalTag, goalAmount, joinTile, tiles);
 
-		// The same after at least the given number of main levels completed (boosters unlock by level), with the player's
+		// The same after the given number of main levels completed (boosters and characters unlock by level), with the player's
 		// selected character (its skill's template served by the test), entered as `enter` loads it (the level line's next
 		// main level when null).
 		public static LevelScene Load(int? levelsCompleted, string character, Func<Task> enter, int moves, string goalTag, int goalAmount, Action<GameObject> joinTile,
@@ -72,7 +72,7 @@ namespace Tests.Level
 			world.GetGlobalComponent<PlayerSaveStorage>();
 			world.GetGlobalComponent<LevelDataTable>().Reload();
 			var line = world.GetGlobalComponent<LevelManager>().MainLevelLine;
-			line.LevelsCompleted = Math.Max(line.LevelsCompleted, levelsCompleted ?? 0);
+			line.LevelsCompleted = levelsCompleted ?? line.LevelsCompleted;
 			world.GetGlobalComponent<global::Game.Characters.CharacterManager>().SaveData.SelectedCharacter = character;
 			var scene = new LevelScene { World = world, testContext = testContext, moves = moves, goalTag = goalTag, goalAmount = goalAmount, joinTile = joinTile, tileSpecs = tiles };
 			UserInterface.Root.Instance.MenuStack.StackChanged += scene.MenuPushed;
@@ -275,6 +275,10 @@ namespace Tests.Level
 		{
 			// A scene load the level started (a retry's reload) ends first.
 			TestApp.TickUntil(() => !global::Game.Scripts.MainMenuLogic.IsLoading);
+			// The levels' tiles are under the "Tiles" objects they made at the world's root, which the world stand-in keeps
+			// across level loads (a new level would collect them): they go with the level.
+			foreach (var tiles in World.Root.Children.Where(child => child.Name == "Tiles").ToList())
+				tiles.Destroy();
 			var load = World.GetGlobalComponent<LevelManager>().LoadMainMenu();
 			for (int i = 0; i < 600 && !load.IsCompleted; i++)
 				TestApp.Tick();

@@ -46,7 +46,7 @@ namespace Tests.Level
 			Assert.Contains(blue, level.Level.AllTiles);
 
 			level.Tap(level.Tiles[1].GameObject.WorldPosition);
-			level.Settle();
+			Assert.True(TestApp.TickUntil(() => level.Logic.VictoryCondition.Fulfilled), "the goal is not reached");
 			Assert.Equal(1, (int)level.Logic.MoveCounter);
 			Assert.Equal(4, level.Logic.MoveCounterCondition.GetRemaining());
 			var cluster = Assert.Single(collected);
@@ -247,6 +247,14 @@ namespace Tests.Level
 			var world = TestApp.Start().World;
 			world.GetGlobalComponent<LevelManager>().SceneLoaded += (sender, args) => world.Context.Post(_ => loaded.TrySetResult(args.LevelInfo != null), null);
 			Tap(map.btnStart);
+			// Once, the first start reminds of the postponed events' content: the player cancels it and starts again.
+			var menus = UserInterface.Root.Instance.MenuStack;
+			if (TestApp.TickUntil(() => loaded.Task.IsCompleted || menus.Top is DownloadContent, 5) && menus.Top is DownloadContent reminder)
+			{
+				Tap(reminder.panel.btnCancel);
+				Assert.True(TestApp.TickUntil(() => menus.Top == map && map.MouseEnabled), "the reminder did not close");
+				Tap(map.btnStart);
+			}
 			return loaded.Task;
 		}
 
@@ -321,10 +329,12 @@ namespace Tests.Level
 		}
 
 		// The level with the player's character (C_Mickey) and its skill, whose (absent) template holds the skill's component.
-		static LevelScene LoadWithCharacter(int moves, params (string Tag, float X, float Y)[] tiles)
+		static LevelScene LoadWithCharacter(int moves, params (string Tag, float X, float Y)[] tiles) => LoadWithCharacter(null, moves, 10, tiles);
+
+		static LevelScene LoadWithCharacter(int? levelsCompleted, int moves, int reds, params (string Tag, float X, float Y)[] tiles)
 		{
 			LevelScene.Serve("Templates/Skills/GenerateTileSkill.tx", skill => skill.AddComponent<GenerateTileSkill>());
-			return LevelScene.Load(null, "C_Mickey", null, moves, "BallRed", 10, null, tiles);
+			return LevelScene.Load(levelsCompleted, "C_Mickey", null, moves, "BallRed", reds, null, tiles);
 		}
 
 		[Fact]
@@ -376,8 +386,6 @@ namespace Tests.Level
 			level.Events.OnSkillOver();
 			Assert.Equal(CharacterSkill.CharacterSkillState.Idle, skill.State);
 			Assert.False(level.Input.InputBlocked);
-			// The rockets (blank art) sit under the world's root, which the world stand-in keeps after the level: they go with it.
-			level.Level.AllTiles.Where(tile => !level.Tiles.Contains(tile)).ToList().ForEach(tile => tile.GameObject.Destroy());
 		}
 
 		// The level-end bombing as its (absent) template holds it: a bomb for every three moves left, the rest rockets, each
@@ -398,8 +406,8 @@ namespace Tests.Level
 		{
 			ServeLevelEndBombing();
 			ServePowerupBomb();
-			using var level = LoadWithCharacter(5, ("BallRed", 0, 0), ("BallRed", 1, 0), ("BallBlue", 4, 0));
-			level.Goal.TargetAmount = 2;
+			// The second main level, two red balls to collect.
+			using var level = LoadWithCharacter(1, 5, 2, ("BallRed", 0, 0), ("BallRed", 1, 0), ("BallBlue", 4, 0));
 			var world = level.World;
 			var economy = world.GetGlobalComponent<Economy>();
 			var levels = world.GetGlobalComponent<LevelManager>();
