@@ -33,8 +33,15 @@ namespace Tests
 					GameApplication.Create(GameApplication.Arguments.FromString("--DataPaths " + DataPath));
 				}
 				// xunit may run each test on another thread: the calling thread becomes the application's thread, as the host's
-				// one thread is, so that a Send to the application's context runs inline instead of waiting for a frame.
-				GameApplication.Instance.Context.ExecuteItems();
+				// one thread is, so that a Send to the application's context runs inline instead of waiting for a frame. A posted
+				// item's exception is logged and ends that item only, as in a frame.
+				try
+				{
+					GameApplication.Instance.Context.ExecuteItems();
+				}
+				catch (Exception e) when (Ixtarex.Util.ExceptionUtil.CanHandleException(e))
+				{
+				}
 				return GameApplication.Instance;
 			}
 		}
