@@ -163,9 +163,14 @@ namespace Tests.Level
 			var levelObject = root.AddGameObject(name: "Level", options: CreateOptions.SuspendCreate);
 			// The board effects and the level's boosters and helpers come with each level's scene.
 			foreach (var type in new[] { typeof(BoardEffectManager), typeof(BoardFader), typeof(TileHighlightManager), typeof(TapHint), typeof(PowerupCombinator),
-				typeof(SkillChargeBooster), typeof(SkillCharge), typeof(BoardRearrangeBooster), typeof(RowClearerBooster), typeof(ColumnClearerBooster), typeof(CollectibleSpawnHandler),
+				typeof(SkillChargeBooster), typeof(SkillCharge), typeof(RowClearerBooster), typeof(ColumnClearerBooster), typeof(CollectibleSpawnHandler),
 				typeof(LevelEdgeMeshGenerator), Type.GetType("Game.Scripts.Stages.StageClearer, Game") })
 				levelObject.AddComponent(type);
+			// The rearrange booster with the ordered shuffle it reorders the board by and its shuffle animation.
+			var rearrange = levelObject.AddGameObject(name: "BoardRearrangeBooster");
+			rearrange.AddComponent<BoardRearrangeBooster>();
+			rearrange.AddComponent<OrderedShuffle>();
+			rearrange.AddComponent<MarchingShuffleAnimator>();
 			// Where the character stands on the board.
 			levelObject.AddGameObject(name: "character_node");
 			var boosters = levelObject.AddComponent<BoosterGenerator>();
@@ -173,6 +178,8 @@ namespace Tests.Level
 			boosters.PreLevelBoosterSlots = Enumerable.Range(1, 3).Select(i => boosters.PrelevelBoosterParent.AddGameObject(name: "Slot" + i)).ToList();
 			boosters.PreLevelBoosterBlocker = root.AddGameObject(name: "PreLevelBoosterBlocker");
 			boosters.EventCharacterNode = root.AddGameObject(name: "EventCharacter");
+			// The merge effect the scene names: the one the VFX table pools.
+			levelObject.GetComponent<PowerupCombinator>().MergeVfxTemplateFilename = "Templates/FX/fx_powerup_merge.tx";
 			var fader = levelObject.AddComponent(Type.GetType("Game.BoardEffects.RadialFader, Game"));
 			fader.GetType().GetProperty("BackgroundRadialFade").SetValue(fader, radialFade);
 			var movement = levelObject.AddComponent<TileMovementEffect>();

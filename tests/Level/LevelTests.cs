@@ -74,7 +74,9 @@ namespace Tests.Level
 		[Fact]
 		public void LongChainsEarnPowerupsAndTwoAdjacentPowerupsMergeOnATap()
 		{
-			using var level = LevelScene.Load(5, "BallRed", 3, JoinBomb,
+			ServePowerupBomb();
+			ServeTile("Tiles/Powerups/PowerupMegaBomb.tx", "PowerupMegaBomb", MakeBomb);
+			using var level = LevelScene.Load(5, "BallRed", 10, JoinBomb,
 				("BallRed", 0, 0), ("BallRed", 1, 0), ("BallRed", 2, 0), ("BallRed", 3, 0), ("BallRed", 4, 0), ("BallRed", 5, 0), ("BallRed", 6, 0),
 				("PowerupBomb", 9, 0), ("PowerupBomb", 10, 0));
 			level.Start();
@@ -94,17 +96,23 @@ namespace Tests.Level
 			Assert.Null(rewarding.GetChainRewardForTiles(reds));
 			reds.ForEach(red => (red.IsTiedUp, red.IsSensitive) = (false, false));
 
+			// The chain of seven leaves a bomb where it was tapped.
+			level.Tap(reds[3].GameObject.WorldPosition);
+			Assert.True(TestApp.TickUntil(() => reds.All(red => red.Destroyed) && !level.Input.InputBlocked), "the chain was not collected");
+			var earned = Assert.Single(level.Level.AllTiles, tile => !level.Tiles.Contains(tile));
+			Assert.Equal("PowerupBomb", earned.Tag);
+
 			var combinator = level.World.GetGlobalComponent<PowerupCombinator>();
 			var bombs = level.Tiles.Skip(7).ToList();
 			Assert.Equal(("PowerupMegaBomb", 3), (combinator.FindComboData(bombs[0], bombs[1]).Item1.Result, combinator.FindComboData(bombs[1], bombs[0]).Item2));
+			Tile combo = null;
+			level.Events.OnComboSpawned += tile => combo = tile;
 			level.Tap(bombs[0].GameObject.WorldPosition);
-			level.Settle(30);
-			Assert.True(combinator.IsMerging);
-			Assert.All(bombs, bomb => Assert.True(bomb.GetComponent<Powerup>().IsMerging));
-			Assert.True(level.Input.InputBlocked);
-			Assert.Equal(1, (int)level.Logic.MoveCounter);
-			// The merge effect's animation (absent art) would end the merge and give input back.
-			level.Input.ClearInputBlocks();
+			// The merge effect's end puts the combo in their place, which goes off at once.
+			Assert.True(TestApp.TickUntil(() => combo != null && !combinator.IsMerging && !level.Input.InputBlocked), "the merge did not end");
+			Assert.Equal("PowerupMegaBomb", combo?.Tag);
+			Assert.All(bombs, bomb => Assert.DoesNotContain(bomb, level.Level.AllTiles));
+			Assert.Equal(2, (int)level.Logic.MoveCounter);
 		}
 	
 		[Fact]
@@ -217,16 +225,18 @@ namespace Tests.Level
 			tile.AddGameObject(name: "Mesh");
 		});
 
-		// The bomb's tile as its (absent) template holds it, under the name the item table gives it.
-		static void ServePowerupBomb() => LevelScene.Serve("Tiles/Powerups/PowerupBomb.tx", tile =>
+		// A tile as its (absent) template holds it, under the name the item table gives it.
+		static void ServeTile(string path, string tag, Action<GameObject> join) => LevelScene.Serve(path, tile =>
 		{
 			tile.AddComponent<RigidBody2D>().BodyType = RigidBodyType2D.Dynamic;
 			tile.AddComponent<CircleCollider2D>().Radius = 0.5f;
-			tile.AddComponent<Tag>().TagName = "PowerupBomb";
+			tile.AddComponent<Tag>().TagName = tag;
 			tile.AddGameObject(name: "Mesh");
 			tile.AddComponent<Tile>();
-			MakeBomb(tile);
+			join?.Invoke(tile);
 		});
+
+		static void ServePowerupBomb() => ServeTile("Tiles/Powerups/PowerupBomb.tx", "PowerupBomb", MakeBomb);
 
 		// The map's screen as the splash's start button shows it, over the main scene's map.
 		static MainMenu ShowTheMap()
@@ -326,6 +336,33 @@ namespace Tests.Level
 			level.Settle(30);
 			Assert.False(hammer.IsActive);
 			Assert.Equal(BoosterType.BoosterHammer, menus.GetMenuByType<BuyBooster>().BoosterType);
+		}
+
+		[Fact]
+		public void TheRearrangeBoosterFromTheHudReordersTheBoardWhereTheFingerIsAndIsSpent()
+		{
+			// The rearrange booster unlocks at the third level.
+			using var level = LevelScene.Load(2, null, null, 5, "BallRed", 10, null,
+				("BallRed", 0, 0), ("BallBlue", 1, 0), ("BallRed", 2, 0), ("BallBlue", 3, 0), ("BallGreen", 4, 0), ("BallRed", 5, 0));
+			var inventory = level.World.GetGlobalComponent<Inventory>();
+			inventory.AddItem(new BoosterRearrange(), 1);
+			level.Start();
+			var before = level.Tiles.Select(tile => Math.Round(tile.GameObject.WorldPosition.X)).ToList();
+
+			Tap(UserInterface.Root.Instance.MenuStack.GetMenuByType<IngameHUD>().btnBoardRearrange);
+			WaitForMenu<BoardRearrangeHelper>();
+			level.Tap(level.Tiles[2].GameObject.WorldPosition);
+			// The wand's animation (blank art) ends the rearrangement; the tiles march to their new places.
+			Assert.True(TestApp.TickUntil(() => !level.Level.GameObject.GetChildByName("BoardRearrangeBooster").GetComponent<BoardRearrangeBooster>().IsActive && !level.Input.InputBlocked), "the board was not rearranged");
+			level.Settle();
+			Assert.Equal(0, inventory.GetKeyValuePair("BoosterRearrange").Value);
+			Assert.Equal(0, (int)level.Logic.MoveCounter);
+			Assert.Equal(6, level.Level.AllTiles.Count);
+			// The same places, other balls in them.
+			var after = level.Tiles.Select(tile => Math.Round(tile.GameObject.WorldPosition.X)).ToList();
+			Assert.Equal(before.OrderBy(x => x), after.OrderBy(x => x));
+			Assert.NotEqual(before, after);
+			Assert.Null(UserInterface.Root.Instance.MenuStack.GetMenuByType<BoardRearrangeHelper>());
 		}
 
 		// The level with the player's character (C_Mickey) and its skill, whose (absent) template holds the skill's component.
