@@ -127,7 +127,7 @@ namespace UserInterface.MovieClips
 			{
 				ShowFloatingText(touchEvent, "UI.EventFloatingTextPassLocked");
 			}
-			else if (battlePassReward.State == RewardState.Available && !btnClaim.Visible)
+			else if (battlePassReward.State == RewardState.Unlocked && !btnClaim.Visible)
 			{
 				ShowFloatingText(touchEvent, "UI.EventFloatingTextTierLocked");
 			}

@@ -409,14 +409,14 @@ namespace UserInterface.Screens
             {
                 var tier = battlePassData.GetBattlePassTierAt(i);
 
-                if (tier.ExtraReward.State == RewardState.CAN_CLAIM)
+                if (tier.ExtraReward.State == RewardState.Unlocked)
                 {
                     categoryOfFirstClaimableReward = RewardType.Premium;
                     tierOfFirstClaimableReward = i;
                     return;
                 }
 
-                if (tier.FreeReward.State == RewardState.CAN_CLAIM)
+                if (tier.FreeReward.State == RewardState.Unlocked)
                 {
                     categoryOfFirstClaimableReward = RewardType.Free;
                     tierOfFirstClaimableReward = i;

@@ -4,8 +4,6 @@ namespace Game.SideProgress.BattlePass
     {
         Locked,
         Unlocked,
-        Claimed,
-        Available,
-        CAN_CLAIM
+        Claimed
     }
 }
