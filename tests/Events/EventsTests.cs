@@ -122,6 +122,35 @@ namespace Tests.Events
 		}
 
 		[Fact]
+		public void TheBattlePassScreenOffersTheClaimOfTheFirstUnlockedRewardAndGivesItOnce()
+		{
+			var world = Scene.Start();
+			var economy = world.GetGlobalComponent<Economy>();
+			var pass = Receive(ServerEvents()).RunningEvents.OfType<BattlePassProgressEvent>().Single();
+			// Two levels won: the first tier (one token) is unlocked.
+			pass.Scoring.AddScore(2, true, false);
+			pass.Scoring.ConfirmScore(true);
+			var screen = new UserInterface.Screens.BattlePass();
+			Root.Instance.MenuStack.Push(screen);
+			TestApp.Tick(2);
+
+			var offered = Assert.Single(screen.EnumerateAllChildren<UserInterface.MovieClips.BattlePassReward>(), r => r.btnClaim.Visible);
+			Assert.Equal((typeof(FreeReward), 0), (offered.battlePassReward.GetType(), offered.battlePassReward.Order));
+			var gold = economy.GetBalance(CurrencyType.Gold);
+			offered.btnClaim.DispatchTouchTap(new Ixtarex.Engine.UI.Flash.Display.TouchEventArgs(Ixtarex.Engine.UI.Flash.Display.TouchEventArgs.TouchType.TAP, true, false));
+			var given = economy.GetBalance(CurrencyType.Gold) - gold;
+			Assert.True(given > 0);
+			Assert.Equal(1, pass.Rewarding.FreeClaimsCount);
+
+			// Claimed: a second claim gives nothing.
+			offered.battlePassReward.Claim();
+			Assert.Equal(gold + given, economy.GetBalance(CurrencyType.Gold));
+			while (Root.Instance.MenuStack.Top != screen)
+				Root.Instance.MenuStack.Pop();
+			Root.Instance.MenuStack.Remove(screen);
+		}
+
+		[Fact]
 		public void TenLevelChallengeLoadsItsLineAndReturnsToTheMapWithoutLives()
 		{
 			var world = Scene.Start();
