@@ -90,6 +90,34 @@ namespace UserInterface.Screens
             this.tenLevelChallengeEvent = tenLevelChallengeEvent;
         }
 
+        protected override void OnAddedToStage(object sender, EventArgs e) {
+            base.OnAddedToStage(sender, e);
+            state = GetOrAddState();
+            topbarEventLife.Init(Game.DataTables.CurrencyType.LevelChallengeLife);
+            MoreLinq.ForEach(CreateSubscriptions(), disposables.Add);
+            UpdateStartButton();
+            btnHome.TouchTap += BtnHome_TouchTap;
+            btnStart.TouchTap += BtnStart_TouchTap;
+            btnInfo.TouchTap += BtnInfo_TouchTap;
+            RedirectionHandler.SetComplete<Redirection>(_ => { });
+            StartShowAsync().FireAndForgetTask();
+        }
+
+        private async Task StartShowAsync() {
+            InitBackground();
+            InitChests();
+            using (FlashTools.BlockInput(this)) {
+                await Task.WhenAll(StartShowAnimationAsync(), StartButtonAnimationAsync());
+                await StartPianoProgressingAsync();
+                var rewards = Rewarding.AllUnclaimedRewards.SelectMany(r => r).ToList();
+                Rewarding.ClaimAllUnclaimedRewards();
+                await StartProgressBarAnimationAsync();
+                await StartShowRewardsAsync(rewards);
+                await StartLevelNumberProgressingAsync();
+                UpdatePianoCompleted();
+            }
+        }
+
         /// <summary>
         /// The confetti loop may have been started by UpdatePianoCompleted, so it is stopped here
         /// before the subscriptions and the background are disposed.
