@@ -1,5 +1,7 @@
 extern alias server;
 using System;
+using System.Collections.Generic;
+using System.Text;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
@@ -16,6 +18,8 @@ using Game.SocialEvents;
 using Game.SocialEvents.ConcreteEvents;
 using Game.SocialEvents.ConcreteEvents.TenLevelChallengeEvent;
 using Game.SocialEvents.Rewarding;
+using Game.Scripts.TenLevelChallengePianoFeature;
+using Ixtarex.Templates;
 using Newtonsoft.Json.Linq;
 using Tests.Store;
 using Xunit;
@@ -173,6 +177,67 @@ namespace Tests.Events
 			lives.LoseLife(CurrencyType.LevelChallengeLife, 2);
 			Scene.Await(levels.ReloadLevel());
 			Assert.True(levels.IsInMainMenu);
+		}
+
+		// The challenge screen's absent 3D art as its templates would give it: the piano and the progress bar (the score's
+		// animator, the anchors of the three milestones' labels).
+		public class Piano : Ixtarex.Engine.Component, ITenLevelChallengePianoController
+		{
+			public int Score { get; private set; }
+			public void Init(int score) => Score = score;
+			public Task<bool> StartScoringTo(int nextScore) { Score = nextScore; return Task.FromResult(true); }
+			public void WhitenKeys(int keyCount) { }
+			public void ResetKeyWhitening() { }
+			public void SetCompleted() { }
+			public void SetIncompleted() { }
+		}
+
+		static readonly Dictionary<string, string> ChallengeArt = new Dictionary<string, string>
+		{
+			["Templates/TenLevelChallenge/TenLevelChallenge_background.tx"] = @"{""@type"": ""Ixtarex.Engine.GameObject"", ""/Piano"": {""@type"": ""Tests.Events.EventsTests+Piano""}}",
+			["Templates/TenLevelChallenge/TenLevelChallenge_reward.tx"] = @"{""@type"": ""Ixtarex.Engine.GameObject"",
+				""/Score"": {""@type"": ""Game.SocialEvents.ConcreteEvents.TenLevelChallengeEvent.ProgressBar.ScoreController"", ""AnimatorComponent"": {""@type"": ""Ixtarex.Engine.EmbeddedAnimatorComponent""}},
+				""/Milestones"": {""@type"": ""Game.SocialEvents.ConcreteEvents.TenLevelChallengeEvent.ProgressBar.MilestoneController"",
+					""LabelAnchors"": [{""@type"": ""Ixtarex.Engine.GameObject""}, {""@type"": ""Ixtarex.Engine.GameObject""}, {""@type"": ""Ixtarex.Engine.GameObject""}]}}"
+		};
+
+		[Fact]
+		public void TheChallengeScreenStaysAsItsRedirectionsTargetClaimsTheReachedMilestoneAndItsHomeButtonClosesIt()
+		{
+			Scene.Start();
+			var events = ServerEvents();
+			// The screen labels three milestones: a newer version of the event has them.
+			var challengeEvent = events.Single(e => (string)e["id"] == "ten_level_challenge");
+			challengeEvent["_version"] = 2;
+			var template = JObject.Parse((string)challengeEvent["_template"]);
+			var milestones = (JArray)template["milestones"]["value"];
+			milestones.Insert(0, milestones[0].DeepClone());
+			milestones.Insert(0, milestones[0].DeepClone());
+			milestones[0]["_condition"]["value"] = 3;
+			milestones[1]["_condition"]["value"] = 6;
+			challengeEvent["_template"] = template.ToString();
+			var challenge = Receive(events).RunningEvents.OfType<TenLevelChallengeEvent>().Single();
+			// Three levels won: the first milestone is reached.
+			challenge.Scoring.AddScore(3, true, false);
+			challenge.Scoring.ConfirmScore(true);
+			var openFile = TemplateManager.Default.OpenFile;
+			TemplateManager.Default.OpenFile = path => ChallengeArt.TryGetValue(path, out var art) ? new MemoryStream(Encoding.UTF8.GetBytes(art)) : openFile(path);
+			try
+			{
+				var screen = new UserInterface.Screens.TenLevelChallengeEventMain(challenge);
+				Root.Instance.MenuStack.Push(screen);
+				Scene.Await(new UserInterface.Redirections.RedirectionTask().Run(new UserInterface.Screens.TenLevelChallengeEventMain.Redirection()));
+				Assert.Same(screen, Root.Instance.MenuStack.Top);
+				Assert.True(TestApp.TickUntil(() => challenge.Rewarding.ClaimsCount == 1));
+				while (Root.Instance.MenuStack.Top != screen)
+					Root.Instance.MenuStack.Pop();
+				screen.btnHome.DispatchTouchTap(new Ixtarex.Engine.UI.Flash.Display.TouchEventArgs(Ixtarex.Engine.UI.Flash.Display.TouchEventArgs.TouchType.TAP, true, false));
+				Assert.NotSame(screen, Root.Instance.MenuStack.Top);
+			}
+			finally
+			{
+				TemplateManager.Default.OpenFile = openFile;
+			}
 		}
 
 		[Fact]
