@@ -51,8 +51,8 @@ namespace Tests.Game
 		public void LevelTypesWithoutALineHaveNoLevels()
 		{
 			var levels = TestApp.Start().World.GetGlobalComponent<LevelManager>();
-			Assert.Equal(0, levels.AvailableLevelCount(LevelType.Story));
-			Assert.Throws<KeyNotFoundException>(() => levels.GetNextLevelData(LevelType.Story));
+			Assert.Equal(0, levels.AvailableLevelCount(LevelType.Bonus));
+			Assert.Throws<KeyNotFoundException>(() => levels.GetNextLevelData(LevelType.Bonus));
 		}
 
 		record Sticker(string Id) : IReward;

@@ -286,6 +286,9 @@ namespace Tests.Meta
 				post.HasNewLevels = false;
 				OnApp(() => Global<EventManager>().OnEnterMainMenu(new global::Game.Scripts.Events.EnterMainMenuEventArgs(false)));
 				Assert.True(TickUntil(() => post.HasNewLevels));
+				// the main menu's start-up command announces them, to a new player with the end-of-content screen
+				Assert.True(new ShowPostProgressNewLevelsCommand().CanExecute());
+				Assert.Equal(PostProgressState.Unknown, post.PostProgressState);
 				Assert.True(levels.HasPlayableLevel());
 				var next = levels.GetNextLevelData(LevelType.PostProgress);
 				Assert.Equal("Levels/Level_003", next.Id);

@@ -3,7 +3,7 @@ namespace Game.PostProgress
     public enum PostProgressState
     {
         None,
-        Unknown,
+        Unknown = None,
         Started,
         Learned
     }
