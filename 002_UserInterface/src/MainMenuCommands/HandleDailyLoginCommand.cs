@@ -87,6 +87,7 @@ namespace UserInterface.MainMenuCommands
         {
             if (!((Root.Instance.MenuStack.Top is MainMenu mainMenu) && (Root.GetGlobalComponent<SideProgressManager>().ActiveEvent == null)))
                 return;
+            RaiseCanExecuteChanged();
         }
     }
 
