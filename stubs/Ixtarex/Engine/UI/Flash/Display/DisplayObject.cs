@@ -29,6 +29,9 @@ namespace Ixtarex.Engine.UI.Flash.Display
 		public Vector2 Pivot { get; set; }
 		public object Tag { get; set; }
 
+		// A child the movie places (a blank stand-in for its symbol), as opposed to one the code adds.
+		internal bool OnTimeline { get; set; }
+
 		public event EventHandler AddedToStage;
 		public event EventHandler RemovedFromStage;
 

@@ -22,7 +22,7 @@ namespace Ixtarex.Engine.UI.Flash.Display
 			BindFields();
 		}
 
-		public IReadOnlyList<DisplayObject> Children { get { return children; } }
+		public IReadOnlyList<DisplayObject> Children { get { return children.ToArray(); } }
 		public int NumChildren { get { return children.Count; } }
 		public bool MouseChildren { get; set; } = true;
 		public bool NeedsAdvance { get; set; }
@@ -106,7 +106,7 @@ namespace Ixtarex.Engine.UI.Flash.Display
 			return null;
 		}
 
-		private static MovieClip Blank(string name) => new MovieClip { Name = name, isBlank = true };
+		private static MovieClip Blank(string name) => new MovieClip { Name = name, isBlank = true, OnTimeline = true };
 
 		public T GetChildByName<T>(string name) where T : DisplayObject
 		{
@@ -186,19 +186,28 @@ namespace Ixtarex.Engine.UI.Flash.Display
 						if (!typeof(DisplayObject).IsAssignableFrom(ft) || ft.IsAbstract || ft.ContainsGenericParameters) continue;
 						if (type.IsAssignableFrom(ft) || field.GetValue(this) != null) continue;
 						string name = field.Name;
+						MemberInfo member = field;
 						if (name.StartsWith("<"))
 						{
 							int end = name.IndexOf('>');
 							if (end < 0) continue;
 							name = name.Substring(1, end - 1);
+							member = type.GetProperty(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
 						}
+						if (!IsExported(member)) continue;
 						var child = FindChild(name);
 						if (child == null || !ft.IsInstanceOfType(child))
 						{
 							child = CreateBlank(ft);
 							if (child == null) continue;
 							child.Name = name;
-							if (child is DisplayObjectContainer blank) blank.isBlank = true;
+							child.OnTimeline = true;
+							if (child is DisplayObjectContainer blank)
+							{
+								blank.isBlank = true;
+								if (blank is Controls.Control) blank.AddChild(new Text.Textfield { OnTimeline = true });
+								SymbolPlaceholder.CastMembers(field, blank);
+							}
 							AddChild(child);
 						}
 						field.SetValue(this, child);
@@ -209,6 +218,14 @@ namespace Ixtarex.Engine.UI.Flash.Display
 			{
 				bindDepth--;
 			}
+		}
+
+		// The movie fills what the code exports to it: its public members and those marked [ExportVarToFla].
+		private static bool IsExported(MemberInfo member)
+		{
+			if (member == null) return false;
+			if (member.IsDefined(typeof(ExportVarToFlaAttribute), true)) return true;
+			return member is FieldInfo field ? field.IsPublic : ((PropertyInfo)member).GetMethod?.IsPublic == true;
 		}
 
 		internal static DisplayObject CreateBlank(Type type)

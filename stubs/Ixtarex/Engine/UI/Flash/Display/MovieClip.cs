@@ -66,12 +66,21 @@ namespace Ixtarex.Engine.UI.Flash.Display
 		public void Play() { IsPlaying = true; }
 		public void Stop() { IsPlaying = false; }
 
-		public void GotoAndStop(int frame) { IsPlaying = false; GoTo(frame); }
+		public void GotoAndStop(int frame) { IsPlaying = false; Enter(frame); }
 		public void GotoAndStop(string label) { GotoAndStop(GetLabelFrame(label)); }
-		public void GotoAndPlay(int frame) { IsPlaying = true; GoTo(frame); }
+		public void GotoAndPlay(int frame) { IsPlaying = true; Enter(frame); }
 		public void GotoAndPlay(string label) { GotoAndPlay(GetLabelFrame(label)); }
 		public void NextFrame() { GotoAndStop(System.Math.Min(CurrentFrame + 1, TotalFrames - 1)); }
 		public void PrevFrame() { GotoAndStop(System.Math.Max(CurrentFrame - 1, 0)); }
+
+		// Another frame holds the movie's children as it places them: shown, whatever the code did to them on the last one.
+		private void Enter(int frame)
+		{
+			if (frame != CurrentFrame)
+				foreach (var child in Children)
+					if (child.OnTimeline) child.Visible = true;
+			GoTo(frame);
+		}
 
 		private void GoTo(int frame)
 		{
