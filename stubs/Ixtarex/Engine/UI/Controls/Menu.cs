@@ -13,6 +13,7 @@ namespace Ixtarex.Engine.UI.Controls
 		public Menu()
 		{
 			AddedToStage += OnAddedToStage;
+			AddedToStage += LayOutOnStage;
 			RemovedFromStage += OnRemovedFromStage;
 		}
 
@@ -49,7 +50,13 @@ namespace Ixtarex.Engine.UI.Controls
 		protected virtual void OnAddedToStage(object sender, EventArgs e)
 		{
 			Stage.StageResized += OnResize;
-			OnResize(this, EventArgs.Empty);
+			UpdateLayout();
+		}
+
+		// The screen's own resize follows its set-up on the stage.
+		private void LayOutOnStage(object sender, EventArgs e)
+		{
+			if (Stage != null) OnResize(this, EventArgs.Empty);
 		}
 
 		protected virtual void OnRemovedFromStage(object sender, EventArgs e)

@@ -43,6 +43,7 @@ namespace Ixtarex.Engine.UI.Controls
 	{
 		private readonly List<Menu> stack = new List<Menu>();
 		private readonly Dictionary<Type, DisplayObjectContainer> layers = new Dictionary<Type, DisplayObjectContainer>();
+		private Menu focused;
 
 		public event MenuStackEventHandler StackChanged;
 
@@ -79,7 +80,7 @@ namespace Ixtarex.Engine.UI.Controls
 			var args = new ViewsStackActionArgs<Menu>(menu, StackAction.Push);
 			if (previous != null)
 			{
-				previous.OnFocusOut(args);
+				FocusOut(previous, args);
 				if (!menu.IsKeepingBelowVisible) previous.Visible = false;
 			}
 			stack.Add(menu);
@@ -88,7 +89,7 @@ namespace Ixtarex.Engine.UI.Controls
 			LayerFor(menu)?.AddChild(menu);
 			menu.EnsureInit();
 			menu.OnAddedToStack(args);
-			menu.OnFocusIn(args);
+			FocusIn(menu, args);
 			StackChanged?.Invoke(this, new MenuEventArgs(menu, StackAction.Push));
 			return menu;
 		}
@@ -125,7 +126,11 @@ namespace Ixtarex.Engine.UI.Controls
 			while (Top != null) Pop();
 		}
 
-		public void Clear() { PopAll(); }
+		// Every menu leaves, the top first; none below is given the focus on the way.
+		public void Clear()
+		{
+			while (Top != null) Remove(Top, StackAction.Pop, true, false);
+		}
 
 		public void Destroy()
 		{
@@ -149,25 +154,25 @@ namespace Ixtarex.Engine.UI.Controls
 
 		public override void Remove(Menu menu) { Remove(menu, StackAction.Remove); }
 
-		private void Remove(Menu menu, StackAction action, bool notify = true)
+		private void Remove(Menu menu, StackAction action, bool notify = true, bool focusBelow = true)
 		{
 			int index = stack.IndexOf(menu);
 			if (index < 0) return;
 			bool wasTop = menu == Top;
 			var args = new ViewsStackActionArgs<Menu>(menu, action);
-			if (wasTop) menu.OnFocusOut(args);
+			if (wasTop) FocusOut(menu, args);
 			stack.RemoveAt(index);
 			menu.OnRemovedFromStack(args);
 			menu.Parent?.RemoveChild(menu);
 			menu.MenuStack = null;
-			if (wasTop && Top != null)
+			if (wasTop && Top != null && focusBelow)
 			{
 				for (int i = stack.Count - 1; i >= 0; i--)
 				{
 					stack[i].Visible = true;
 					if (!stack[i].IsKeepingBelowVisible) break;
 				}
-				Top.OnFocusIn(args);
+				FocusIn(Top, args);
 			}
 			if (notify) StackChanged?.Invoke(this, new MenuEventArgs(menu, action));
 		}
@@ -195,6 +200,21 @@ namespace Ixtarex.Engine.UI.Controls
 		{
 			var menu = GetMenuByType(menuType);
 			if (menu != null) PopAllAbove(menu);
+		}
+
+		private void FocusIn(Menu menu, ViewsStackActionArgs<Menu> args)
+		{
+			focused = menu;
+			menu.OnFocusIn(args);
+			if (focused == menu) menu.DispatchFocusIn(new FocusEventArgs(false, false));
+		}
+
+		private void FocusOut(Menu menu, ViewsStackActionArgs<Menu> args)
+		{
+			if (menu != focused) return;
+			focused = null;
+			menu.OnFocusOut(args);
+			menu.DispatchFocusOut(new FocusEventArgs(false, false));
 		}
 
 		private DisplayObjectContainer LayerFor(Menu menu)
