@@ -284,10 +284,30 @@ namespace Tests.Level
 			Assert.Equal(4, economy.GetBalance(CurrencyType.Life));
 		}
 
+		// A powerup tile's (absent) template: a tile of its tag, made of the components a template gives it.
+		static byte[] TileTemplate(World world, string tag)
+		{
+			var tile = world.CreateObject(name: tag, options: CreateOptions.SuspendCreate);
+			tile.AddComponent<RigidBody2D>().BodyType = RigidBodyType2D.Dynamic;
+			tile.AddComponent<CircleCollider2D>().Radius = 0.5f;
+			tile.AddComponent<Tag>().TagName = tag;
+			tile.AddComponent<Tile>();
+			tile.AddGameObject(name: "Mesh");
+			var stream = new MemoryStream();
+			using (var writer = TemplateWriter.FromStream(stream, tag + ".tx"))
+				writer.WriteDefaultTemplate(TObject.FromObject(tile), null);
+			tile.Destroy();
+			return stream.ToArray();
+		}
+
 		[Fact]
 		public void CollectedBallsChargeTheSkillWhichReplacesBallsOnTheBoard()
 		{
 			using var level = LoadWithCharacter(5, ("BallRed", 0, 0), ("BallRed", 1, 0), ("BallBlue", 4, 0), ("BallGreen", 6, 0), ("BallYellow", 8, 0));
+			// C_Mickey's skill places the rockets its skill row names.
+			var rockets = new[] { "PowerupRocket", "PowerupRocketHorizontal" }.ToDictionary(tag => tag, tag => TileTemplate(level.World, tag));
+			var openFile = TemplateManager.Default.OpenFile;
+			TemplateManager.Default.OpenFile = path => rockets.TryGetValue(path, out var template) ? new MemoryStream(template) : openFile(path);
 			// The level's charge target (a scene value), scaled by the character's charge speed.
 			level.Level.GetComponent<SkillCharge>().NumTilesToChargeSkillAnyBall = 2;
 			level.Start();
@@ -300,10 +320,11 @@ namespace Tests.Level
 			// What the skill button does once its (absent) charge animation has revealed it and the board has darkened.
 			skill.Prepare();
 			level.Settle();
+			TemplateManager.Default.OpenFile = openFile;
 			Assert.Equal(0, skill.SkillScore);
 			// The skill (two rockets for C_Mickey) replaced two of the three balls left.
 			Assert.Single(level.Level.AllTiles.Where(level.Tiles.Contains));
-			Assert.Equal(3, level.Level.AllTiles.Count);
+			Assert.Equal(rockets.Keys, level.Level.AllTiles.Where(tile => !level.Tiles.Contains(tile)).Select(tile => tile.GetComponent<Tag>().TagName).OrderBy(tag => tag));
 			// The character's skill animation (absent art) ends the skill and gives input back.
 			level.Events.OnSkillOver();
 			Assert.Equal(CharacterSkill.CharacterSkillState.Idle, skill.State);

@@ -61,10 +61,12 @@ namespace Ixtarex.Engine
 			return child;
 		}
 
-		// A component made on a native node (an animator) is made on none.
+		// The missing art's animators are blank ones: the engine's (made on a native node, here on none) and the components
+		// listed under the engine's Animation menu that drive them.
 		private object PlaceholderComponent(Type type)
 		{
-			if (!typeof(Component).IsAssignableFrom(type) || type.IsAbstract || !IsPlaceholder)
+			if (type.IsAbstract || !IsPlaceholder || !typeof(BaseAnimatorComponent).IsAssignableFrom(type)
+				&& !(typeof(Component).IsAssignableFrom(type) && type.GetCustomAttribute<ComponentAttribute>(false)?.MenuPath?.StartsWith("Animation") == true))
 				return null;
 			const BindingFlags flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
 			if (type.GetConstructor(flags, null, Type.EmptyTypes, null) != null)
