@@ -1,5 +1,6 @@
 // Console host: plays the native host's part (creates the application, drives its frames through the nativeengine stand-in, destroys it)
-// and, in real time, the device's touch screen: typed commands on standard input (wait S, tap NAME, touch X Y, menus, quit).
+// and, in real time, the device's touch screen, back key and app events: typed commands on standard input (wait S, tap NAME,
+// touch X Y, menus, minimize, resume, back, link URL, quit).
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -18,6 +19,7 @@ namespace Host
 	{
 		const double kDeltaTime = 1.0 / 60.0;
 		const int kTouchBegan = 1, kTouchEnded = 3;
+		const int kAppMinimized = 0, kAppResumed = 1;
 
 		[DllImport("nativeengine", CallingConvention = CallingConvention.Cdecl)]
 		[return: MarshalAs(UnmanagedType.U1)]
@@ -29,6 +31,12 @@ namespace Host
 
 		[DllImport("nativeengine", CallingConvention = CallingConvention.Cdecl)]
 		static extern void NativeHost_Touch(int type, ulong id, float x, float y);
+
+		[DllImport("nativeengine", CallingConvention = CallingConvention.Cdecl)]
+		static extern void NativeHost_AppEvent(int which);
+
+		[DllImport("NativeFirebaseDynamicLinks", CallingConvention = CallingConvention.Cdecl)]
+		static extern void NativeHost_OpenDynamicLink([MarshalAs(UnmanagedType.LPUTF8Str)] string url);
 
 		static readonly PropertyInfo hasTouchListeners = typeof(InteractiveObject).GetProperty("HasTouchListeners", BindingFlags.NonPublic | BindingFlags.Instance);
 
@@ -102,11 +110,24 @@ namespace Host
 						foreach (var menu in ShownMenus(app))
 							Console.WriteLine($"  {menu.GetType().Name}: {string.Join(" ", VisibleButtons(menu))}");
 						break;
+					case "minimize":
+						NativeHost_AppEvent(kAppMinimized);
+						break;
+					case "resume":
+						NativeHost_AppEvent(kAppResumed);
+						break;
+					case "back":
+						InputManager.Dispatch(new KeyboardEvent { type = InputManager.InputEventType.IET_BUTTON_DOWN, key = InputManager.Key.KEY_BACK });
+						InputManager.Dispatch(new KeyboardEvent { type = InputManager.InputEventType.IET_BUTTON_UP, key = InputManager.Key.KEY_BACK });
+						break;
+					case "link" when words.Length == 2:
+						NativeHost_OpenDynamicLink(words[1]);
+						break;
 					case "quit":
 						stop = true;
 						break;
 					default:
-						Console.WriteLine("  commands: wait S | tap NAME | touch X Y | menus | quit");
+						Console.WriteLine("  commands: wait S | tap NAME | touch X Y | menus | minimize | resume | back | link URL | quit");
 						break;
 					}
 				}

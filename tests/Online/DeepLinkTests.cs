@@ -32,6 +32,18 @@ namespace Tests.Online
 			return world.GetGlobalComponent<FirebaseGameComponent>();
 		}
 
+		// The host opens a link while the game runs: the game's Firebase component takes it on its next frame.
+		[Fact]
+		public void ALinkOpenedWhileTheGameRunsIsTakenOnTheNextFrame()
+		{
+			var firebase = StartOpenedThrough();
+			TestApp.Tick();
+			NativeHost_OpenDynamicLink(BuildLink("https://example.com/gift?templateId=7"));
+			TestApp.Tick();
+
+			Assert.Contains("https://example.com/gift?templateId=7", firebase.DynamicGifts.Keys);
+		}
+
 		[Fact]
 		public void AnEventRedirectLinkIsARedirectionTheMainMenuCommandTakes()
 		{

@@ -79,6 +79,11 @@ namespace Game.Firebase
             }
         }
         
+        public override void OnUpdate()
+        {
+            FirebaseDynamicLinksManager.Instance.ForwardPendingDynamicLinks(true);
+        }
+
         /// <summary>
         /// Unsubscribes in the reverse order of OnStart so no handler fires on a stopped component.
         /// </summary>
