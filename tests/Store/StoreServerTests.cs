@@ -5,6 +5,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Runtime.InteropServices;
 using System.Threading;
+using Game.Ads;
 using Game.Components;
 using Game.Components.PiggyBank;
 using Game.DailyLogin;
@@ -135,18 +136,16 @@ namespace Tests.StoreServer
 			Assert.False(piggy.IsEventEnabled);
 		}
 
+		// The wheel's watch button without a token: the video is watched, the ad backend's transaction gives the spin token.
 		[Fact]
-		public void SpinTokenFromAWatchedVideoIsExchangedForTheServersWheelReward()
+		public void WithoutASpinTokenTheWheelsVideoIsWatchedAndItsTokenExchangedForTheServersWheelReward()
 		{
 			var inventory = world.GetGlobalComponent<Inventory>();
 			var lottery = world.GetGlobalComponent<LotteryRewardGiver>();
+			Assert.True(TestApp.TickUntil(() => world.GetGlobalComponent<GameAdsManager>().IsVideoAvailable("IV_Lottery")));
 			online.Record("ads-1", "ads", new JObject { ["lottery_token"] = 1 });
 
-			var synced = world.GetGlobalComponent<TransactionHandler>().SyncAdTransactions();
-			Assert.True(TestApp.TickUntil(() => synced.IsCompleted) && synced.Result);
-			Assert.True(inventory.HasItem(new LotteryToken()));
-
-			var spin = lottery.ClaimReward(new LotteryToken());
+			var spin = new UserInterface.Utils.LotteryVideoSequence().Start(true);
 			Assert.True(TestApp.TickUntil(() => spin.IsCompleted));
 			Assert.NotNull(spin.Result);
 			Assert.Contains(spin.Result.Reward.Id, new[] { "Gold", "BoosterBomb", "BoosterHammer", "Life" });

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
 using System.Threading.Tasks;
-using Game.Ads;
 using Game.Components;
 using Game.Components.PiggyBank;
 using Game.Levels;
@@ -105,10 +104,9 @@ namespace Tests.Store
 			 ""billing_methods"": [{""type"": ""iap"", ""currency"": ""USD"", ""price"": 0.99, ""display_price"": ""$0.99""}]}]}";
 
 		[Fact]
-		public async Task LotteryWithoutSpinTokenOrVideoFillGivesNothing()
+		public async Task LotteryWithoutSpinTokenGivesNothing()
 		{
 			var world = Scene.Start();
-			Assert.False(await world.GetGlobalComponent<GameAdsManager>().ShowIncentivized("IV_Lottery"));
 			Assert.Null(await world.GetGlobalComponent<LotteryRewardGiver>().ClaimReward(new LotteryToken()));
 		}
 	}

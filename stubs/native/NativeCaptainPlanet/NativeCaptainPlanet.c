@@ -1,4 +1,4 @@
-/* Stand-in for the online services library (NativeCaptainPlanet): billing answers unpaid, ads have no fill, social is not signed in,
+/* Stand-in for the online services library (NativeCaptainPlanet): billing answers unpaid, ads are blank videos watched to their end, social is not signed in,
    tracking events go to <data>/tracking.log, Gaia initialises towards the loopback server stand-in, other online requests fail without a server, Hestia storage and game options are kept locally. */
 #include <stdarg.h>
 #include <stdint.h>
@@ -80,6 +80,8 @@ EXPORT void CaptainPlanet_OnCreate_private(P self, const char *clientID, const c
 }
 NOOP(CaptainPlanet_OnDestroy_private, P self)
 
+static void ads_update(void);
+
 /* Gaia initialisation on the next update: a fast init with a loopback federation URL (the game's server stand-in), then
    ConnectionStatus.Success; the Pandora and federation URLs are that loopback URL */
 #define GAIA_FEDERATION_URL "http://127.0.0.1"
@@ -91,6 +93,7 @@ EXPORT void CaptainPlanet_OnUpdate_private(P self, double dt) {
 		if (cp->cb[CB_GAIA_FAST]) ((void (*)(const char *))cp->cb[CB_GAIA_FAST])(GAIA_FEDERATION_URL);
 		if (cp->cb[CB_GAIA_INIT]) ((void (*)(int, const char *))cp->cb[CB_GAIA_INIT])(0, "");
 	}
+	ads_update();
 }
 EXPORT B1 CaptainPlanet_Gaia_IsInitializing(P self) { return ((CaptainPlanet *)self)->gaiaPending != 0; }
 
@@ -356,9 +359,15 @@ EXPORT void IAPManager_RefreshStore_internal(P self, const char *iapConfig) {
 }
 NOOP(IAPManager_OnReconnect, P self)
 
-/* ---- Ads: callbacks kept, no fill ---- */
+/* ---- Ads: no network; a blank video is ready at each of the game's rewarded placements from the update after its ads
+   manager starts (enables tracking), and a video or interstitial shown is watched to its end at once ---- */
 enum { AD_APPID, AD_AVAILABLE, AD_VIEW, AD_FINISHED, AD_REWARD, AD_ERROR, AD_PAUSE, AD_RESUME, AD_COUNT };
+enum { ADS_INTERSTITIAL = 1, ADS_INCENTIVISED = 3, PROVIDER_GLADS = 2 };
 typedef struct { Fn cb[AD_COUNT]; } AdEvents;
+typedef struct { AdEvents *events; int announce; } Ads;
+typedef void (*AdShownFn)(int adType, int provider, const char *location, const char *uuid, int campaignId, int creativeId);
+static const char *readyPlacements[] = { "enter_section_IV_Lottery", "enter_section_IV_RandomBooster", "enter_section_IV_LifeRefill" };
+static Ads *ads;
 EXPORT P AdEvents_Construct(void) { return calloc(1, sizeof(AdEvents)); }
 EXPORT void AdEvents_Destruct(P self) { free(self); }
 #define AD_CB(name, slot) \
@@ -367,15 +376,33 @@ EXPORT void AdEvents_Destruct(P self) { free(self); }
 AD_CB(GetAppId, AD_APPID) AD_CB(OnAdAvailableChanged, AD_AVAILABLE) AD_CB(OnAdView, AD_VIEW) AD_CB(OnAdFinished, AD_FINISHED)
 AD_CB(OnAdReward, AD_REWARD) AD_CB(OnAdError, AD_ERROR) AD_CB(OnPauseMusic, AD_PAUSE) AD_CB(OnResumeMusic, AD_RESUME)
 
-EXPORT P AdsManager_Construct(P adEvents) { P *m = calloc(1, sizeof(P)); *m = adEvents; return m; }
-EXPORT void AdsManager_Destruct(P self) { free(self); }
-NOOP(AdsManager_ShowBanner, P self, P location) NOOP(AdsManager_ShowInterstitial, P self, P location)
-RET(B1, NO, AdsManager_ShowIncentivized, P self, P location)
+EXPORT P AdsManager_Construct(P adEvents) { Ads *m = calloc(1, sizeof *m); m->events = adEvents; return ads = m; }
+EXPORT void AdsManager_Destruct(P self) { if (ads == self) ads = NULL; free(self); }
+static void ads_update(void) {
+	if (!ads || !ads->announce || !ads->events->cb[AD_AVAILABLE]) return;
+	ads->announce = 0;
+	for (size_t i = 0; i < sizeof readyPlacements / sizeof readyPlacements[0]; i++)
+		((void (*)(const char *, B1))ads->events->cb[AD_AVAILABLE])(readyPlacements[i], 1);
+}
+static void watch(Ads *m, int adType, const char *location) {
+	Fn *cb = m->events->cb;
+	const char *at = location ? location : "";
+	if (cb[AD_PAUSE]) cb[AD_PAUSE]();
+	if (cb[AD_VIEW]) ((AdShownFn)cb[AD_VIEW])(adType, PROVIDER_GLADS, at, "", 0, 0);
+	if (adType == ADS_INCENTIVISED && cb[AD_REWARD])
+		((void (*)(int, int, B1, const char *, const char *, const char *, int, int))cb[AD_REWARD])(adType, PROVIDER_GLADS, 1, "", at, "", 0, 0);
+	if (cb[AD_FINISHED]) ((AdShownFn)cb[AD_FINISHED])(adType, PROVIDER_GLADS, at, "", 0, 0);
+	if (cb[AD_RESUME]) cb[AD_RESUME]();
+}
+NOOP(AdsManager_ShowBanner, P self, P location)
+EXPORT void AdsManager_ShowInterstitial(P self, P location) { watch(self, ADS_INTERSTITIAL, location); }
+EXPORT B1 AdsManager_ShowIncentivized(P self, P location) { watch(self, ADS_INCENTIVISED, location); return 1; }
 NOOP(AdsManager_ShowOfferwall, P self, P location)
 NOOP(AdsManager_HideAds, P self) NOOP(AdsManager_HideBanners, P self) NOOP(AdsManager_HideInterstitials, P self)
 NOOP(AdsManager_HideIncentivizeds, P self) NOOP(AdsManager_HideOfferwalls, P self)
 HANDLE_STR("", AdsManager_GetGLAdsCachedAssetPath, P self, int adType)
-NOOP(AdsManager_EnableTracking, P self) NOOP(AdsManager_DisableTracking, P self)
+EXPORT void AdsManager_EnableTracking(P self) { ((Ads *)self)->announce = 1; }
+NOOP(AdsManager_DisableTracking, P self)
 
 /* ---- Social: callbacks kept, never signed in; a login ends on the next update, then its connection is checked ---- */
 typedef struct { Fn connection, avatar; void (*loginFinished)(int); Fn block, unblock; int loginPending, loginType; } SocialManager;
