@@ -98,7 +98,7 @@ namespace Ixtarex.Engine.UI.Animation
 				current = index;
 				if (index >= steps.Count)
 				{
-					CancellationToken = null;
+					if (cancellationToken != null) cancellationToken.CancellationEvent -= OnCancelled;
 					OnComplete?.Invoke(this);
 					return;
 				}
