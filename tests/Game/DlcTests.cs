@@ -78,10 +78,8 @@ namespace Tests.Game
 			Assert.True(download.IsCompletedSuccessfully);
 			Assert.Contains(dlc.GetInstalledDlcs(), a => a.Name == name && File.Exists(a.InstalledFilePath));
 
-			// While the game plays, a pack is mounted once the next scene has loaded.
-			Assert.False(dlc.IsDlcMounted(name));
-			TestApp.Start().World.LoadLevelFromFile(null);
-			TickUntil(() => dlc.IsDlcMounted(name));
+			// A pack installed during a run is mounted then.
+			Assert.True(dlc.IsDlcMounted(name));
 			Assert.True(GlfStream.Exists("DlcTest/" + name + ".txt"));
 		}
 

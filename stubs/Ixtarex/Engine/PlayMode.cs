@@ -12,7 +12,7 @@ namespace Ixtarex.Engine
 		Editor = NotPlaying,
 		Playing = 1,
 		Play = Playing,
-		Game = Playing,
+		Game = 11, // a level's play, which the stand-in world does not enter
 		Running = Playing,
 		Online = Playing,
 		kLevel = Playing,
