@@ -71,9 +71,13 @@ namespace Tests.Level
 			world.GetGlobalComponent<global::Game.Characters.CharacterManager>().SaveData.SelectedCharacter = character;
 			// The menu the level is entered from: leaving the level returns the stack to it (the map's screen is absent here).
 			var menuBelowLevel = UserInterface.Root.Instance.MenuStack.Top;
+			// The level's scene (absent) is read as an empty one, the level joined to its root below.
+			var openFile = Ixtarex.Templates.TemplateManager.Default.OpenFile;
+			Ixtarex.Templates.TemplateManager.Default.OpenFile = path => path.EndsWith(".level") ? new System.IO.MemoryStream(System.Text.Encoding.UTF8.GetBytes("{ \"@type\": \"Ixtarex.Engine.GameObject\" }")) : openFile(path);
 			var load = world.GetGlobalComponent<LevelManager>().LoadNextLevel(LevelType.Main);
 			for (int i = 0; i < 600 && !load.IsCompleted; i++)
 				TestApp.Tick();
+			Ixtarex.Templates.TemplateManager.Default.OpenFile = openFile;
 			Assert.True(load.IsCompletedSuccessfully, load.Exception?.ToString());
 
 			var scene = new LevelScene { World = world, testContext = testContext, menuBelowLevel = menuBelowLevel };

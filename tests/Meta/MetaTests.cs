@@ -496,41 +496,25 @@ namespace Tests.Meta
 		public void APhotoWallSegmentGivesItsRewardsOnlyOnceAllItsStoriesHavePhotos()
 		{
 			MapOnAnIsland();
-			// the photo wall of the main menu's scene: a collection with its settings
-			var wallObject = World.LevelComponents.AddGameObject(null, "PhotoWall", options: CreateOptions.SuspendCreate);
-			var settings = wallObject.AddComponent<global::Game.Components.Collection.Settings>();
-			settings.Root = wallObject.AddGameObject(null, "Entries");
-			settings.ChildNode = settings.Root.AddGameObject(null, "Next");
-			// its entries (photos, ropes, the reward) are art; only the first is loaded here
-			settings.PreloadRange = settings.ActiveVisibleRange = settings.InactiveVisibleRange = 0;
-			var wall = wallObject.AddComponent<PhotoWallCollection>();
-			wall.CollectionSettings = settings;
-			wall.CollectionParent = settings.Root;
-			OnApp(() => wallObject.FinishCreate());
-			try
+			// the photo wall of the main menu's scene
+			var wall = World.Root.AllComponents.OfType<PhotoWallCollection>().Single();
+			var narrative = Global<NarrativeMode>();
+			foreach (var story in new[] { "Loc1_Building1_Narrative", "Loc1_Building2_Narrative" })
 			{
-				var narrative = Global<NarrativeMode>();
-				foreach (var story in new[] { "Loc1_Building1_Narrative", "Loc1_Building2_Narrative" })
-				{
-					narrative.SaveData.LastNarrativeSteps.Remove(story);
-					narrative.SaveData.NarrativePhotos.Remove(story);
-				}
-				var economy = Global<Economy>();
-				var gold = economy.GetBalance(CurrencyType.Gold);
-
-				CompleteStory("Loc1_Building1_Narrative");
-				Assert.False(wall.ClaimRewardsIfAny("Loc1_Building1_Narrative", out _));
-				Assert.Equal(gold, economy.GetBalance(CurrencyType.Gold));
-
-				CompleteStory("Loc1_Building2_Narrative");
-				Assert.True(wall.ClaimRewardsIfAny("Loc1_Building2_Narrative", out var reward));
-				Assert.Equal("Gold", Assert.Single(reward.RewardPoolData).Id);
-				Assert.Equal(gold + 100, economy.GetBalance(CurrencyType.Gold));
+				narrative.SaveData.LastNarrativeSteps.Remove(story);
+				narrative.SaveData.NarrativePhotos.Remove(story);
 			}
-			finally
-			{
-				wallObject.Destroy();
-			}
+			var economy = Global<Economy>();
+			var gold = economy.GetBalance(CurrencyType.Gold);
+
+			CompleteStory("Loc1_Building1_Narrative");
+			Assert.False(wall.ClaimRewardsIfAny("Loc1_Building1_Narrative", out _));
+			Assert.Equal(gold, economy.GetBalance(CurrencyType.Gold));
+
+			CompleteStory("Loc1_Building2_Narrative");
+			Assert.True(wall.ClaimRewardsIfAny("Loc1_Building2_Narrative", out var reward));
+			Assert.Equal("Gold", Assert.Single(reward.RewardPoolData).Id);
+			Assert.Equal(gold + 100, economy.GetBalance(CurrencyType.Gold));
 		}
 	}
 }

@@ -229,6 +229,30 @@ namespace Tests.Launch
 			Assert.Equal(first.Id, map.CurrentLocation.LocationData.Id);
 		}
 
+		// The main scene's piggy bank takes the login's remote config, whose store item enables it.
+		[Fact]
+		public void TheLoginsConfigEnablesThePiggyBankOnTheMainMenu()
+		{
+			Launch();
+			Assert.True(World.GetGlobalComponent<global::Game.Components.PiggyBank.PiggyBankManager>().IsEventEnabled);
+			Tap("btnPiggyBank");
+			Assert.True(TickUntil(() => Root.Instance.MenuStack.Top is PiggyBank), Menus());
+			Tap("btnClose");
+			Launch();
+		}
+
+		// A level whose scene can't be read leaves the map's scene: back from a screen, the main menu finds its map.
+		[Fact]
+		public void ALevelSceneThatCantBeReadLeavesTheMapsSceneAndTheMainMenuUsable()
+		{
+			Launch();
+			var map = World.GetGlobalComponent<MainMenuLogic>().Map;
+			Run(async () => { await World.GetGlobalComponent<global::Game.Levels.LevelManager>().LoadNextLevel(global::Game.Levels.LevelType.Main); return true; });
+			Assert.False(map.Destroyed);
+			VisitOptions();
+			Launch();
+		}
+
 		[Fact]
 		public void TheOptionsTurnMusicOffInTheSaveAndAGroupOfNotificationsOff()
 		{

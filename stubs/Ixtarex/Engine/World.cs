@@ -348,28 +348,28 @@ namespace Ixtarex.Engine
 			var previousMode = playMode == PlayMode.Loading ? PlayMode.Playing : playMode;
 			PlayMode = PlayMode.Loading;
 			LoadingScene?.Invoke(this, new LoadingEventArgs(path));
-			var oldCancellation = levelCancellation;
-			levelCancellation = new CancellationTokenSource();
-			oldCancellation.Cancel();
-			LevelComponents?.Destroy();
-			CurrentLevelPath = path;
-			GameObject level = null;
-			if (!string.IsNullOrEmpty(path))
+			var level = string.IsNullOrEmpty(path) ? null : GameObject.CreateFromFile(this, path, Root, kLevelRootName, options: CreateOptions.SuspendCreate);
+			// A scene that can't be read leaves the current one as it was; the main scene is made by the main scene stand-in.
+			if (level == null && !string.IsNullOrEmpty(path) && path != MainSceneLevelPath)
+				Ixtarex.Log.AddEntry(Ixtarex.Logs.LogLevel.Error, $"Scene \"{path}\" could not be loaded.", "Engine");
+			else
 			{
-				level = GameObject.CreateFromFile(this, path, Root, kLevelRootName, options: CreateOptions.SuspendCreate);
-				if (level == null)
-					Ixtarex.Log.AddEntry(Ixtarex.Logs.LogLevel.Error, $"Scene \"{path}\" could not be loaded.", "Engine");
-			}
-			LevelComponents = level ?? Root.AddGameObject(null, kLevelRootName);
-			try
-			{
-				level?.FinishCreate();
-			}
-			catch (Exception e) when (!(e is OutOfMemoryException))
-			{
-				Ixtarex.Log.AddEntry(Ixtarex.Logs.LogLevel.Error, $"Scene \"{path}\" failed while starting: {e.Message}", "Engine");
-				level.Destroy();
-				LevelComponents = Root.AddGameObject(null, kLevelRootName);
+				var oldCancellation = levelCancellation;
+				levelCancellation = new CancellationTokenSource();
+				oldCancellation.Cancel();
+				LevelComponents?.Destroy();
+				CurrentLevelPath = path;
+				LevelComponents = level ?? Root.AddGameObject(null, kLevelRootName);
+				try
+				{
+					level?.FinishCreate();
+				}
+				catch (Exception e) when (!(e is OutOfMemoryException))
+				{
+					Ixtarex.Log.AddEntry(Ixtarex.Logs.LogLevel.Error, $"Scene \"{path}\" failed while starting: {e.Message}", "Engine");
+					level.Destroy();
+					LevelComponents = Root.AddGameObject(null, kLevelRootName);
+				}
 			}
 			PlayMode = previousMode;
 			LoadedScene?.Invoke(this, new LoadingEventArgs(path));
@@ -385,6 +385,9 @@ namespace Ixtarex.Engine
 		// The main scene's store manager is there before the online services start, which hand it the stored offline store;
 		// so is its anti time-hack guard, which starts on the remote config the login brings, and its local storage, encrypted
 		// (the game reads and writes the same keys through LocalStorageComponent and EncryptableLocalStorageComponent).
+		// Once the application runs: the save storage, the level table read (the level lines, and the quests that track them,
+		// read it as they start), the game settings (its random generators) and the piggy bank, which takes the remote config
+		// the login applies.
 		private void StartMainScene()
 		{
 			if (GameType("Components.EncryptableLocalStorageComponent") is Type localStorage)
@@ -395,18 +398,28 @@ namespace Ixtarex.Engine
 				GetGlobalComponent(storeManager);
 			if (GameType("Firebase.FirebaseGameComponent") is Type firebase)
 				Context.Post(_ => GetGlobalComponent(firebase), null);
+			Context.Post(_ =>
+			{
+				if (GameType("Components.PlayerSaveStorage") is Type storage)
+					GetGlobalComponent(storage);
+				if (GameType("DataTables.LevelDataTable") is Type levelTable)
+					levelTable.GetMethod("Reload").Invoke(GetGlobalComponent(levelTable), null);
+				foreach (var name in new[] { "Components.GameSettings", "Components.PiggyBank.PiggyBankManager" })
+					if (GameType(name) is Type type)
+						GetGlobalComponent(type);
+			}, null);
 			LoadedScene += (s, e) => Context.Post(_ => CreateMainSceneObjects(e.Path), null);
 		}
 
 		// The main-menu scene (absent) holds the map with its parent and bounding box, the campaign camera, the camera brain,
-		// the narrative mode (disabled until a story starts), the photo recreation and the ten-level challenge's parts;
-		// MainMenuLogic refers to them.
+		// the narrative mode (disabled until a story starts), the photo wall's collection with its blank scene-set objects (disabled
+		// until the photo wall shows), the photo recreation and the ten-level challenge's parts; MainMenuLogic refers to them.
 		private void CreateMainSceneObjects(string path)
 		{
 			if (!string.IsNullOrEmpty(path) && path != MainSceneLevelPath || path != CurrentLevelPath || LevelComponents.ComponentsCount > 0 || LevelComponents.ChildrenCount > 0)
 				return;
 			var types = new[] { "Components.CampaignMap.Map", "Components.CampaignMap.CampaignCamera", "Components.CampaignMap.CameraBrain", "Narrative.NarrativeMode",
-				"Scripts.MainMenuLogic", "Narrative.RecreateNarrativePhoto" }.ToDictionary(n => n.Substring(n.LastIndexOf('.') + 1), GameType);
+				"Scripts.MainMenuLogic", "Narrative.RecreateNarrativePhoto", "PhotoWall.PhotoWallCollection", "Components.Collection+Settings" }.ToDictionary(n => n.Substring(n.LastIndexOf('.') + 1), GameType);
 			if (types.Values.Contains(null))
 				return;
 			// A profile replaced or reset (its save storage no longer loaded) starts again with the main scene, as the scene's
@@ -442,14 +455,29 @@ namespace Ixtarex.Engine
 			types["MainMenuLogic"].GetProperty("Map").SetValue(mainMenuLogic, map);
 			types["MainMenuLogic"].GetProperty("CampaignCamera").SetValue(mainMenuLogic, campaignCamera);
 			types["MainMenuLogic"].GetProperty("CameraBrain").SetValue(mainMenuLogic, cameraBrain);
+			var photoWall = LevelComponents.AddGameObject(null, "PhotoWall", options: CreateOptions.SuspendCreate);
+			var photoWallCollection = photoWall.AddComponent(types["PhotoWallCollection"]);
+			var collectionSettings = photoWall.AddComponent(types["Collection+Settings"]);
+			var collectionParent = photoWall.AddGameObject(null, "CollectionParent");
+			collectionParent.AddComponent<CinematicComponent>();
+			SetProperty(collectionSettings, "Root", collectionParent);
+			SetProperty(collectionSettings, "ChildNode", collectionParent.AddGameObject(null, "ChildNode"));
+			SetProperty(photoWallCollection, "CollectionSettings", collectionSettings);
+			foreach (var name in new[] { "CollectionParent", "RevealParticle", "RewardAnimation", "Background" })
+				SetProperty(photoWallCollection, name, photoWall.GetChildByName(name, false) ?? photoWall.AddGameObject(null, name));
+			photoWall.GetChildByName("Background", false).AddGameObject(null, "Materials").AddComponent<MaterialComponent>().Material = new Material();
+			photoWall.Enabled = false;
 			mapObject.FinishCreate();
 			narrative.FinishCreate();
+			photoWall.FinishCreate();
 			Root.GetChildByName("RecreateMissingPhotos")?.Destroy();
 			Root.AddGameObject(null, "RecreateMissingPhotos").AddComponent(types["RecreateNarrativePhoto"]);
 			// The ten-level challenge's parts: lives refilled and its line reset when the challenge is joined.
 			foreach (var part in new[] { "LevelChallengeLifeRefill", "LevelChallengeProgressReset" })
 				GetGlobalComponent(GameType("SocialEvents.ConcreteEvents.TenLevelChallengeEvent." + part));
 		}
+
+		private static void SetProperty(Component component, string name, object value) => component.GetType().GetProperty(name).SetValue(component, value);
 		#endregion
 
 		#region Frames

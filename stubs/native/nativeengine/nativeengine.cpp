@@ -179,7 +179,8 @@ API void GameObject_SetSceneNodeUserData(P self, P userData) {
 	UserData *src = (UserData *)userData, &dst = N(self)->ud;
 	if (src && src != &dst) { dst.layers = src->layers; dst.cull = src->cull; dst.usage = src->usage; dst.deferred = src->deferred; }
 }
-API P GameObject_GetColladaMaterial_private(P self, S name) { return nullptr; }
+// The meshes are missing art: a material looked up on one is a blank material.
+API P GameObject_GetColladaMaterial_private(P self, S name) { static char blank; return &blank; }
 API B GameObject_SetColladaMaterial_private(P self, S name, P material) { return 0; }
 
 API void GameObject_SetLocalPosition_private(P self, const V3 *v) { LOCK; N(self)->pos = *v; }

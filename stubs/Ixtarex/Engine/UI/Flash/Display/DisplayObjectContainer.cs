@@ -22,7 +22,7 @@ namespace Ixtarex.Engine.UI.Flash.Display
 			BindFields();
 		}
 
-		public IReadOnlyList<DisplayObject> Children { get { return children; } }
+		public IReadOnlyList<DisplayObject> Children { get { return children.ToArray(); } }
 		public int NumChildren { get { return children.Count; } }
 		public bool MouseChildren { get; set; } = true;
 		public bool NeedsAdvance { get; set; }
