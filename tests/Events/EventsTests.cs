@@ -198,7 +198,10 @@ namespace Tests.Events
 			["Templates/TenLevelChallenge/TenLevelChallenge_reward.tx"] = @"{""@type"": ""Ixtarex.Engine.GameObject"",
 				""/Score"": {""@type"": ""Game.SocialEvents.ConcreteEvents.TenLevelChallengeEvent.ProgressBar.ScoreController"", ""AnimatorComponent"": {""@type"": ""Ixtarex.Engine.EmbeddedAnimatorComponent""}},
 				""/Milestones"": {""@type"": ""Game.SocialEvents.ConcreteEvents.TenLevelChallengeEvent.ProgressBar.MilestoneController"",
-					""LabelAnchors"": [{""@type"": ""Ixtarex.Engine.GameObject""}, {""@type"": ""Ixtarex.Engine.GameObject""}, {""@type"": ""Ixtarex.Engine.GameObject""}]}}"
+					""LabelAnchors"": [{""@type"": ""Ixtarex.Engine.GameObject""}, {""@type"": ""Ixtarex.Engine.GameObject""}, {""@type"": ""Ixtarex.Engine.GameObject""}]},
+				""/LevelChallenge_reward_box_1"": {""@type"": ""Ixtarex.Engine.GameObject"", ""/mesh_box1"": {""@type"": ""Ixtarex.Engine.GameObject""}},
+				""/LevelChallenge_reward_box_2"": {""@type"": ""Ixtarex.Engine.GameObject"", ""/mesh_box2"": {""@type"": ""Ixtarex.Engine.GameObject""}},
+				""/LevelChallenge_reward_box_3"": {""@type"": ""Ixtarex.Engine.GameObject"", ""/mesh_box3"": {""@type"": ""Ixtarex.Engine.GameObject""}}}"
 		};
 
 		[Fact]
