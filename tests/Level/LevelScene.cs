@@ -76,6 +76,7 @@ namespace Tests.Level
 			world.GetGlobalComponent<global::Game.Characters.CharacterManager>().SaveData.SelectedCharacter = character;
 			var scene = new LevelScene { World = world, testContext = testContext, moves = moves, goalTag = goalTag, goalAmount = goalAmount, joinTile = joinTile, tileSpecs = tiles };
 			UserInterface.Root.Instance.MenuStack.StackChanged += scene.MenuPushed;
+			ReadTemplates();
 			scene.JoinOnLoad();
 			var load = enter?.Invoke() ?? world.GetGlobalComponent<LevelManager>().LoadNextLevel(LevelType.Main);
 			Assert.True(TestApp.TickUntil(() => load.IsCompleted), "the level did not load");
@@ -245,12 +246,23 @@ namespace Tests.Level
 			using (var writer = TemplateWriter.FromStream(stream, Path.GetFileName(path)))
 				writer.WriteDefaultTemplate(TObject.FromObject(template), null);
 			template.Destroy();
-			if (templates.Count == 0)
-			{
-				var openFile = TemplateManager.Default.OpenFile;
-				TemplateManager.Default.OpenFile = file => templates.TryGetValue(file, out var served) ? new MemoryStream(served) : openFile(file);
-			}
+			ReadTemplates();
 			templates[path] = stream.ToArray();
+		}
+
+		static bool reading;
+
+		// The template loader reads the templates served here, and a level's scene (absent; the main scene is the
+		// stand-in's) as an empty one that the level joins.
+		static void ReadTemplates()
+		{
+			if (reading)
+				return;
+			reading = true;
+			var openFile = TemplateManager.Default.OpenFile;
+			TemplateManager.Default.OpenFile = file => templates.TryGetValue(file, out var served) ? new MemoryStream(served)
+				: file.EndsWith(".level") && file != "Levels/MainMenu.level" ? new MemoryStream(System.Text.Encoding.UTF8.GetBytes("{ \"@type\": \"Ixtarex.Engine.GameObject\" }"))
+				: openFile(file);
 		}
 
 		// The HUD shows the level's requirements and, once they are in place, the stages are shown and the first one set.

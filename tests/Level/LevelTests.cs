@@ -403,6 +403,10 @@ namespace Tests.Level
 		public void CollectedBallsChargeTheSkillWhichReplacesBallsOnTheBoard()
 		{
 			using var level = LoadWithCharacter(5, ("BallRed", 0, 0), ("BallRed", 1, 0), ("BallBlue", 4, 0), ("BallGreen", 6, 0), ("BallYellow", 8, 0));
+			// C_Mickey's skill places the rockets its skill row names, by their ids.
+			var rockets = new[] { "PowerupRocket", "PowerupRocketHorizontal" };
+			foreach (var rocket in rockets)
+				ServeTile(rocket, rocket, null);
 			// The level's charge target (a scene value), scaled by the character's charge speed.
 			level.Level.GetComponent<SkillCharge>().NumTilesToChargeSkillAnyBall = 2;
 			level.Start();
@@ -418,7 +422,7 @@ namespace Tests.Level
 			Assert.Equal(0, skill.SkillScore);
 			// The skill (two rockets for C_Mickey) replaced two of the three balls left.
 			Assert.Single(level.Level.AllTiles.Where(level.Tiles.Contains));
-			Assert.Equal(3, level.Level.AllTiles.Count);
+			Assert.Equal(rockets, level.Level.AllTiles.Where(tile => !level.Tiles.Contains(tile)).Select(tile => tile.GetComponent<Tag>().TagName).OrderBy(tag => tag));
 			// The character's skill animation (absent art) ends the skill and gives input back.
 			level.Events.OnSkillOver();
 			Assert.Equal(CharacterSkill.CharacterSkillState.Idle, skill.State);
