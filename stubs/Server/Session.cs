@@ -424,11 +424,14 @@ namespace Server
 			return new JObject { ["rewards"] = socialEvent["rewards"] };
 		}
 
-		// The compensations of pointcuts.json whose location the trigger names ({"<location>": {...}}), each once per credential.
+		// The compensations of pointcuts.json for the trigger's location ({"<location>": {data}}) whose "data" values the
+		// trigger's data holds, each once per credential.
 		List<JObject> Compensations(JObject trigger)
 		{
 			var given = ((server.StaticData("pointcuts.json") as JArray)?.OfType<JObject>() ?? Enumerable.Empty<JObject>())
-				.Where(c => trigger[c.Value<string>("location") ?? ""] != null && profile.Compensations.Add(c.Value<string>("id") ?? ""))
+				.Where(c => trigger[c.Value<string>("location") ?? ""] is JObject data
+					&& ((c["data"] as JObject)?.Properties().All(p => JToken.DeepEquals(data[p.Name], p.Value)) ?? true)
+					&& profile.Compensations.Add(c.Value<string>("id") ?? ""))
 				.ToList();
 			if (given.Count > 0)
 				server.SaveProfile(profile);
