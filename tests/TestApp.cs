@@ -1,6 +1,7 @@
 global using Assert = Xunit.Assert;
 using System;
 using System.IO;
+using System.Linq;
 using System.Runtime.InteropServices;
 using System.Threading;
 using Ixtarex.Engine;
@@ -69,6 +70,15 @@ namespace Tests
 				Thread.Sleep(2);
 			}
 			return true;
+		}
+
+		// A tap on the menu's child of that name, once its show animation has wired the buttons.
+		public static void Tap(Ixtarex.Engine.UI.Controls.Menu menu, string name)
+		{
+			Tick(300);
+			var target = menu.EnumerateAllChildren<Ixtarex.Engine.UI.Flash.Display.DisplayObject>().First(o => o.Name == name);
+			((Ixtarex.Engine.UI.Flash.Display.InteractiveObject)target).DispatchTouchTap(
+				new Ixtarex.Engine.UI.Flash.Display.TouchEventArgs(Ixtarex.Engine.UI.Flash.Display.TouchEventArgs.TouchType.TAP, true, false));
 		}
 	}
 }

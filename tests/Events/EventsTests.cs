@@ -55,6 +55,22 @@ namespace Tests.Events
 		}
 
 		[Fact]
+		public void WinStreakAndCollectionEventsOpenFromTheMainMenuAndClose()
+		{
+			Scene.Start().GetGlobalComponent<LevelDataTable>().RefreshLevelData();
+			var sem = Receive(ServerEvents());
+			var screens = new UserInterface.Components.UIMenu[] {
+				new UserInterface.Screens.WinStreakEventInfo(sem.RunningEvents.OfType<WinStreakEvent>().Single()),
+				new UserInterface.Screens.MilestoneEventMap(sem.RunningEvents.OfType<CollectionSagaMapEvent>().Single()) };
+			foreach (var screen in screens)
+			{
+				Root.Instance.MenuStack.Push(screen);
+				TestApp.Tap(screen, "btnClose");
+				Assert.True(TestApp.TickUntil(() => !Root.Instance.MenuStack.Contains(screen), 5), screen.GetType().Name + " did not close");
+			}
+		}
+
+		[Fact]
 		public void ReachedMilestonesAreClaimedOnce()
 		{
 			var sem = Receive(ServerEvents());
