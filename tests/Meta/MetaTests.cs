@@ -95,16 +95,39 @@ namespace Tests.Meta
 			Assert.Equal(life.AbsoluteMaxLimit, lives.NumberOfLives(CurrencyType.Life));
 		}
 
-		static StoreItem Item(string name, string currency, int price) => new StoreItem(new OfflineStoreItem(JObject.Parse(
-			$"{{ item: '{name}', quantity: 1, billing_methods: [ {{ name: 'offline', type: 'offline', price: [ {{ currency: '{currency}', price: {price} }} ], replaced_price: [] }} ] }}")));
+		// The server's remote config (Data/Server/hestia_config.json) applied as the main menu applies it after login:
+		// its offline store holds what the screens sell for gold.
+		static StoreManager ShippedStore()
+		{
+			Tests.Save.SaveTests.LoadedSave();
+			Tests.Save.SaveTests.Deliver(ENetworkMessageType.HESTIA_CONFIG, new JObject {
+				["config"] = File.ReadAllText(Path.Combine(TestApp.DataPath, "Server", "hestia_config.json")), ["slot"] = 0, ["forced"] = true });
+			World.GetGlobalComponent<EasyOnlineComponent>().ApplyHestiaConfig(true);
+			return Global<StoreManager>();
+		}
 
 		[Fact]
-		public void StoreItemsArePaidInGoldAndRefusedWithoutEnoughGold()
+		public void EveryGoldPurchaseOfTheScreensIsInTheShippedStore()
+		{
+			var store = ShippedStore();
+			var pois = Global<CampaignDataTable>().Locations.SelectMany(l => l.Pois).ToList();
+			var ids = new[] { "RefillLives", "TLERefillLives" }
+				.Concat(Enumerable.Range(1, 10).SelectMany(i => new[] { "FiveMoves" + i, "TLEFiveMoves" + i }))
+				.Concat(new[] { "BoosterRocket", "BoosterBomb", "BoosterDiscoBall", "BoosterHammer", "BoosterSkillCharge", "BoosterRearrange", "BoosterRowClearer", "BoosterColumnClearer" })
+				.Concat(pois.SelectMany(p => p.CustomizationPrices).Concat(pois.Select(p => p.PhotoPriceTier)).Where(id => !string.IsNullOrEmpty(id)));
+			var items = ids.Distinct().ToDictionary(id => id, store.GetStoreItem);
+			items["the skill charge"] = Global<CharacterManager>().GetSkillChargeItem();
+			foreach (var (id, item) in items)
+				Assert.True(item.IsValid && item.Price.Currency == CurrencyType.Gold && item.Price.Amount > 0, id);
+		}
+
+		[Fact]
+		public void TheLivesRefillIsPaidInGoldAndRefusedWithoutEnoughGold()
 		{
 			var economy = Global<Economy>();
-			var refill = Item("RefillLives", "Gold", 90);
+			var refill = ShippedStore().GetStoreItem("RefillLives");
 			SetBalance(CurrencyType.PurchasedGold, 0);
-			SetBalance(CurrencyType.Gold, 100);
+			SetBalance(CurrencyType.Gold, refill.Price.Amount + 10);
 			long shortfall = -1;
 			Action<TaskCompletionSource<bool>, long> showIap = (completion, missing) => { shortfall = missing; completion.SetResult(false); };
 			// the shop the UI would open for the shortfall, answered here as closed without a purchase
@@ -117,7 +140,7 @@ namespace Tests.Meta
 				Assert.Equal(10, economy.GetBalance(CurrencyType.Gold));
 				Assert.False(refill.CanBuy());
 				Assert.False(Run(() => refill.Buy(null)));
-				Assert.Equal(80, shortfall);
+				Assert.Equal((long)refill.Price.Amount - 10, shortfall);
 				Assert.Equal(10, economy.GetBalance(CurrencyType.Gold));
 			}
 			finally
@@ -435,9 +458,9 @@ namespace Tests.Meta
 			var map = MapOnAnIsland();
 			var campaign = Global<Campaign>();
 			var poi = map.CurrentLocation.Pois.First(p => p.POIData.POI == "Loc1_Building1");
-			var price = Item(poi.POIData.CustomizationPrice1, "Gold", 30);
+			var price = ShippedStore().GetStoreItem(poi.POIData.CustomizationPrice1);
 			SetBalance(CurrencyType.PurchasedGold, 0);
-			SetBalance(CurrencyType.Gold, 50);
+			SetBalance(CurrencyType.Gold, price.Price.Amount + 20);
 
 			// POICustomization's buy, then the chosen style on the map
 			Assert.True(Run(() => price.Buy(null)));

@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Runtime.InteropServices;
 using System.Threading;
 using Game.Components;
@@ -16,6 +17,8 @@ using Game.Lottery;
 using Game.Online;
 using Game.Rewards;
 using Game.Scripts.Events;
+using Game.SideProgress.BattlePass;
+using Game.SocialEvents;
 using Ixtarex.CaptainPlanet;
 using Ixtarex.Engine;
 using Newtonsoft.Json.Linq;
@@ -155,6 +158,53 @@ namespace Tests.StoreServer
 		}
 
 		[Fact]
+		public void TheBattlePassIsOnSaleSoItsPurchaseScreenOpens()
+		{
+			// the screens' async work continues on the game's frames
+			Tests.Store.Scene.Start();
+			world.GetGlobalComponent<EasyOnlineComponent>().ApplyHestiaConfig(true);
+			var sem = world.GetGlobalComponent<SEMComponent>();
+			sem.CanParticipate = true;
+			sem.ApplyAndCleanupEvents();
+			var battlePass = world.GetGlobalComponent<BattlePassDataProvider>();
+			// the billing stand-in answers the store refresh with the config's catalogue on its next update
+			Assert.True(TestApp.TickUntil(() => battlePass.GetIapItem() != null));
+			Assert.Equal("SideProgressBattlePass", battlePass.GetIapItem().ItemType);
+			var menus = UserInterface.Root.Instance.MenuStack;
+
+			UserInterface.Screens.BuyBattlePass.ShowScreen();
+			Assert.True(TestApp.TickUntil(() => menus.Contains(typeof(UserInterface.Screens.BuyBattlePass))));
+			Assert.False(menus.Contains(typeof(UserInterface.Screens.PopupGeneric)));
+			menus.Remove(menus.Menus.OfType<UserInterface.Screens.BuyBattlePass>().Single());
+		}
+
+		[Fact]
+		public void TheFirstLaunchPastTheTutorialsGetsTheServersCompensationOnce()
+		{
+			var handler = world.GetGlobalComponent<PointcutHandler>();
+			var inventory = world.GetGlobalComponent<Inventory>();
+			var save = world.GetGlobalComponent<PlayerSave>();
+			int rockets = inventory.GetKeyValuePair("BoosterRocket").Value;
+			save.SaveData.IsFirstLaunch = true;
+
+			using (var launch = new UserInterface.MainMenuCommands.TriggerLaunchPointcutCommand())
+				launch.Execute();
+			Assert.True(TestApp.TickUntil(handler.HasAnyUncheckedPointcuts));
+			Assert.False(save.SaveData.IsFirstLaunch);
+			var compensation = handler.GetSavedPointcut();
+			Assert.Equal(PointcutType.COMPENSATION, compensation.pointcutType);
+			Assert.Contains("BoosterRocket", compensation.rewards.Select(r => r.Reward.Id));
+			Assert.Equal(rockets + 1, inventory.GetKeyValuePair("BoosterRocket").Value);
+
+			// Given once: the same first launch reported again gets nothing more.
+			Pointcut.Launch(true);
+			Assert.True(TestApp.TickUntil(() => online.Count("<- POINTCUT_TRIGGERED") == 2));
+			TestApp.Tick(10);
+			Assert.False(handler.HasAnyUncheckedPointcuts());
+			Assert.Equal(rockets + 1, inventory.GetKeyValuePair("BoosterRocket").Value);
+		}
+
+		[Fact]
 		public void DailyRewardAfterTheRequiredLevelsComesFromTheServerOnceADay()
 		{
 			var dailyLogin = world.GetGlobalComponent<DailyLoginComponent>();
@@ -172,10 +222,16 @@ namespace Tests.StoreServer
 			events.OnEnterMainMenu?.Invoke(new EnterMainMenuEventArgs(false));
 			Assert.True(TestApp.TickUntil(() => dailyLogin.RewardData != null));
 			Assert.Equal(gold + 20, economy.GetBalance(CurrencyType.Gold));
-			// The map's command that shows the DailyLogin screen (its reward popup needs the absent BgReward art).
+			// The map's command shows DailyLogin and the day's reward over it; the reward is claimed back to DailyLogin.
 			using (var showReward = new UserInterface.MainMenuCommands.HandleDailyLoginCommand(dailyLogin))
-				Assert.True(showReward.CanExecute());
-			dailyLogin.ClaimReward();
+				showReward.Execute();
+			var menus = UserInterface.Root.Instance.MenuStack;
+			Assert.True(TestApp.TickUntil(() => menus.Top is UserInterface.Screens.GetReward));
+			var reward = menus.Top;
+			TestApp.Tap(reward, "btnClaim");
+			Assert.True(TestApp.TickUntil(() => menus.Top is UserInterface.Screens.DailyLogin));
+			Assert.False(menus.Contains(reward));
+			menus.Remove(menus.Top);
 
 			events.OnEnterMainMenu?.Invoke(new EnterMainMenuEventArgs(false));
 			Assert.True(TestApp.TickUntil(() => online.Count("-> CHECK_DAILY_REWARD_ACK") == 2));
