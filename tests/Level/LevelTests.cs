@@ -414,19 +414,17 @@ namespace Tests.Level
 			level.Tap(level.Tiles[0].GameObject.WorldPosition);
 			level.Settle();
 			Assert.Equal(2, skill.SkillScore);
-			Assert.True(skill.CanActivate());
 
-			// What the skill button does once its (absent) charge animation has revealed it and the board has darkened.
-			skill.Prepare();
+			// The HUD's skill button, revealed once charged; the character's skill clip (blank art) prepares the skill and its end
+			// gives input back.
+			var display = UserInterface.Root.Instance.MenuStack.GetMenuByType<IngameHUD>().skillDisplay;
+			Assert.True(TestApp.TickUntil(() => display.Visible && display.btnSkill.Visible), "the skill button is not shown");
+			Tap(display.btnSkill);
+			Assert.True(TestApp.TickUntil(() => skill.SkillScore == 0 && skill.State == CharacterSkill.CharacterSkillState.Idle && !level.Input.InputBlocked), "the skill did not run to its end");
 			level.Settle();
-			Assert.Equal(0, skill.SkillScore);
 			// The skill (two rockets for C_Mickey) replaced two of the three balls left.
 			Assert.Single(level.Level.AllTiles.Where(level.Tiles.Contains));
 			Assert.Equal(rockets, level.Level.AllTiles.Where(tile => !level.Tiles.Contains(tile)).Select(tile => tile.GetComponent<Tag>().TagName).OrderBy(tag => tag));
-			// The character's skill animation (absent art) ends the skill and gives input back.
-			level.Events.OnSkillOver();
-			Assert.Equal(CharacterSkill.CharacterSkillState.Idle, skill.State);
-			Assert.False(level.Input.InputBlocked);
 		}
 
 		// The level-end bombing as its (absent) template holds it: a bomb for every three moves left, the rest rockets, each

@@ -1,4 +1,5 @@
 // Stand-in for the Ixtarex engine's native library (nativeengine): null driver, kept scene-graph and application state.
+#include <cctype>
 #include <cmath>
 #include <cstdint>
 #include <cstdio>
@@ -688,7 +689,6 @@ NOP(AnimatorComponent_SetVector3Value, P, int, P)
 NOP(AnimatorComponent_IgnoreTarget_private, P, S)
 NOP(AnimatorComponent_LoadDatabase_private, P, S)
 NOP(AnimatorComponent_OverrideClips_private, P, S)
-NOP(AnimatorComponent_RaiseEvent, P, S)
 NOP(AnimatorComponent_Reload, P, S)
 NOP(AnimatorComponent_ResetAnimationFilter_private, P)
 NOP(AnimatorComponent_ResetRootContext_private, P)
@@ -697,7 +697,26 @@ NOP(AnimatorComponent_RestoreClips_private, P)
 NOP(AnimatorComponent_SetAnimSystem_private, P, P)
 NOP(AnimatorComponent_SetRetargetingReference, P, S)
 NOP(AnimatorComponent_SetStateMachine_private, P, P)
-NOP(AnimatorComponent_Update_private, P, float)
+// A state machine's graph is absent: a trigger plays the blank clip its name pairs with (SkillUse: skill_use). The
+// animator's next update raises the clip's event of that name, the update after it the clip's end, <Trigger>Ended.
+static std::map<P, std::vector<std::string>> g_triggered, g_playing;
+API void AnimatorComponent_RaiseEvent(P s, S name) { g_triggered[s].push_back(str(name)); }
+API void AnimatorComponent_Update_private(P s, float dt) {
+	if (!g_animatorEvent) return;
+	std::vector<std::string> ended, started;
+	ended.swap(g_playing[s]);
+	started.swap(g_triggered[s]);
+	for (auto &trigger : ended) g_animatorEvent(s, (trigger + "Ended").c_str());
+	for (auto &trigger : started) {
+		std::string clip;
+		for (char c : trigger) {
+			if (isupper(c) && !clip.empty() && islower(clip.back())) clip += '_';
+			clip += (char)tolower(c);
+		}
+		g_animatorEvent(s, clip.c_str());
+	}
+	g_playing[s] = started;
+}
 
 // ---------------------------------------------------------------------------------------------------------------
 // Particles: settings kept, nothing is emitted. f: 0 time scale, 1 birth rate, 2 lifetime; i: 0 schedule, 1 birth enabled, 2 max particles
