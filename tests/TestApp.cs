@@ -79,13 +79,23 @@ namespace Tests
 			return true;
 		}
 
-		// A tap on the menu's child of that name, once its show animation has wired the buttons.
+		// A tap on the menu's child of that name, once its show animation has wired the buttons; handled on the application's
+		// context, as a touch in a frame is (the handlers' async work then runs in frames, not in the test's context).
 		public static void Tap(Ixtarex.Engine.UI.Controls.Menu menu, string name)
 		{
 			Tick(300);
 			var target = menu.EnumerateAllChildren<Ixtarex.Engine.UI.Flash.Display.DisplayObject>().First(o => o.Name == name);
-			((Ixtarex.Engine.UI.Flash.Display.InteractiveObject)target).DispatchTouchTap(
-				new Ixtarex.Engine.UI.Flash.Display.TouchEventArgs(Ixtarex.Engine.UI.Flash.Display.TouchEventArgs.TouchType.TAP, true, false));
+			var testContext = SynchronizationContext.Current;
+			SynchronizationContext.SetSynchronizationContext(Start().Context);
+			try
+			{
+				((Ixtarex.Engine.UI.Flash.Display.InteractiveObject)target).DispatchTouchTap(
+					new Ixtarex.Engine.UI.Flash.Display.TouchEventArgs(Ixtarex.Engine.UI.Flash.Display.TouchEventArgs.TouchType.TAP, true, false));
+			}
+			finally
+			{
+				SynchronizationContext.SetSynchronizationContext(testContext);
+			}
 		}
 	}
 }

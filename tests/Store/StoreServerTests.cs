@@ -230,7 +230,7 @@ namespace Tests.StoreServer
 			TestApp.Tap(reward, "btnClaim");
 			Assert.True(TestApp.TickUntil(() => menus.Top is UserInterface.Screens.DailyLogin));
 			Assert.False(menus.Contains(reward));
-			menus.Remove(menus.Top);
+			TestApp.Tap(menus.Top, "btnClose");
 
 			events.OnEnterMainMenu?.Invoke(new EnterMainMenuEventArgs(false));
 			Assert.True(TestApp.TickUntil(() => online.Count("-> CHECK_DAILY_REWARD_ACK") == 2));
