@@ -224,18 +224,7 @@ namespace Tests.Events
 		public void TheChallengeScreenStaysAsItsRedirectionsTargetClaimsTheReachedMilestoneAndItsHomeButtonClosesIt()
 		{
 			Scene.Start();
-			var events = ServerEvents();
-			// The screen labels three milestones: a newer version of the event has them.
-			var challengeEvent = events.Single(e => (string)e["id"] == "ten_level_challenge");
-			challengeEvent["_version"] = 2;
-			var template = JObject.Parse((string)challengeEvent["_template"]);
-			var milestones = (JArray)template["milestones"]["value"];
-			milestones.Insert(0, milestones[0].DeepClone());
-			milestones.Insert(0, milestones[0].DeepClone());
-			milestones[0]["_condition"]["value"] = 3;
-			milestones[1]["_condition"]["value"] = 6;
-			challengeEvent["_template"] = template.ToString();
-			var challenge = Receive(events).RunningEvents.OfType<TenLevelChallengeEvent>().Single();
+			var challenge = Receive(ServerEvents()).RunningEvents.OfType<TenLevelChallengeEvent>().Single();
 			// Three levels won: the first milestone is reached.
 			challenge.Scoring.AddScore(3, true, false);
 			challenge.Scoring.ConfirmScore(true);

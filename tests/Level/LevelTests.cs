@@ -403,10 +403,10 @@ namespace Tests.Level
 		public void CollectedBallsChargeTheSkillWhichReplacesBallsOnTheBoard()
 		{
 			using var level = LoadWithCharacter(5, ("BallRed", 0, 0), ("BallRed", 1, 0), ("BallBlue", 4, 0), ("BallGreen", 6, 0), ("BallYellow", 8, 0));
-			// C_Mickey's skill places the rockets its skill row names, by their ids.
+			// C_Mickey's skill places the rockets its skill row names.
 			var rockets = new[] { "PowerupRocket", "PowerupRocketHorizontal" };
 			foreach (var rocket in rockets)
-				ServeTile(rocket, rocket, null);
+				ServeTile($"Tiles/Powerups/{rocket}.tx", rocket, null);
 			// The level's charge target (a scene value), scaled by the character's charge speed.
 			level.Level.GetComponent<SkillCharge>().NumTilesToChargeSkillAnyBall = 2;
 			level.Start();
