@@ -106,7 +106,7 @@ namespace Game.PhotoWall
         {
             if (story != null)
             {
-                var photoNode = GameObject.GetChildByName(story.POIAndCustomization.ToString());
+                var photoNode = GameObject.GetChildByName(story.POIAndCustomization.ToString(), true);
                 SetPictureOnPhoto(photoNode, characterNodeName, story);
             }
         }
