@@ -38,6 +38,7 @@ namespace Host
 		[DllImport("NativeFirebaseDynamicLinks", CallingConvention = CallingConvention.Cdecl)]
 		static extern void NativeHost_OpenDynamicLink([MarshalAs(UnmanagedType.LPUTF8Str)] string url);
 
+		static readonly FieldInfo touchTap = typeof(InteractiveObject).GetField("TouchTap", BindingFlags.NonPublic | BindingFlags.Instance);
 		static readonly PropertyInfo hasTouchListeners = typeof(InteractiveObject).GetProperty("HasTouchListeners", BindingFlags.NonPublic | BindingFlags.Instance);
 
 		static int Main(string[] args)
@@ -185,9 +186,13 @@ namespace Host
 		// as the stage delivers a tap (touch begin, end, tap).
 		static void Tap(GameApplication app, string name)
 		{
-			var target = ShownMenus(app).SelectMany(m => m.EnumerateAllChildren<DisplayObject>().Reverse())
-				.Concat(Stages(app).SelectMany(s => s.EnumerateAllChildren<DisplayObject>().Reverse()))
-				.FirstOrDefault(o => o.Name == name && Shown(o));
+			var named = ShownMenus(app).Concat<DisplayObjectContainer>(Stages(app))
+				.Select(c => c.EnumerateAllChildren<DisplayObject>().Reverse().Where(o => o.Name == name && Shown(o)).ToList())
+				.FirstOrDefault(l => l.Count > 0);
+			// Blank art leaves a movie's controls on all its frames (a quest row in progress keeps the claim button of a
+			// fulfilled one): of the top menu's objects of that name, a user taps one the game answers.
+			var target = named?.FirstOrDefault(o => o is InteractiveObject && touchTap.GetValue(o) is Delegate d
+				&& d.GetInvocationList().Any(h => h.Method.DeclaringType?.Assembly != typeof(DisplayObject).Assembly)) ?? named?.FirstOrDefault();
 			var interactive = target as InteractiveObject ?? target?.Parent;
 			if (interactive == null) {
 				Console.WriteLine($"  no shown object named {name}");

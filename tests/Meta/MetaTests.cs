@@ -268,13 +268,17 @@ namespace Tests.Meta
 			quest = quests.OngoingQuests["C_Mickey"];
 			Assert.True(quest.Fulfilled);
 
-			// the task list's claim
+			// the claim on the task list's quests tab, the fulfilled quest's row first
 			var gold = economy.GetBalance(CurrencyType.Gold);
-			Global<RewardFacade>().Add(quest.QuestData.Reward, quest.QuestData.RewardAmount);
-			quests.FinishQuest(quest);
-			var next = quests.TryToStartQuests("C_Mickey");
+			var progression = Global<Progression>();
+			var list = new UserInterface.Screens.StoriesQuests(progression.CreateActiveMainStories().ToList(), progression.CreateComingStories().ToList());
+			OnApp(() => UserInterface.Root.Instance.MenuStack.Push(list));
+			TestApp.Tap(list, "hitzoneQuests");
+			TestApp.Tap(list, "btnClaim");
 			Assert.Equal(gold + 50, economy.GetBalance(CurrencyType.Gold));
-			Assert.Equal("Q_Mickey_Skill1", next.QuestId);
+			Assert.Equal("Q_Mickey_Skill1", quests.OngoingQuests["C_Mickey"].QuestId);
+			TestApp.Tap(list, "btnClose");
+			Assert.True(TickUntil(() => !UserInterface.Root.Instance.MenuStack.Contains(list)));
 			Assert.Equal(1, quests.FinishedQuests["C_Mickey"]);
 			// a claimed quest is no longer ongoing: it cannot be claimed in its character's place again
 			Assert.NotSame(quest, quests.OngoingQuests["C_Mickey"]);
