@@ -1338,10 +1338,15 @@ namespace Ixtarex.Engine
 		{
 			if (recursive)
 			{
+				GameObject blank = null;
 				for (var current = this; current != null; current = GetNext(current, this))
 					if (string.Compare(current.Name, name, StringComparison.Ordinal) == 0)
-						return current;
-				return PlaceholderChild(name);
+					{
+						if (!current.IsPlaceholder)
+							return current;
+						blank ??= current;
+					}
+				return blank ?? PlaceholderChild(name);
 			}
 			for (var i = 0; i < children.Count; i++)
 			{

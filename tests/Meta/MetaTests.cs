@@ -430,14 +430,10 @@ namespace Tests.Meta
 				Assert.Equal("05", narrative.LastNarrativeSteps[story]);
 				Assert.False(Global<Progression>().IsNarrativeCompleted(story));
 
-				// the narrative screen's photo: the photo camera's picture kept as the story's photo
-				// (the POI art's photo node holds the narrative camera and its dolly; absent art is a blank placeholder)
-				var photoNode = Global<MainMenuLogic>().Map.FindPoiByNarrative(story).PhotoNode;
-				if (!photoNode.AllComponents.OfType<NarrativeCamera>().Any())
-				{
-					photoNode.AddComponent<NarrativeCameraDolly>();
-					photoNode.AddComponent<NarrativeCamera>();
-				}
+				// the narrative screen's photo: the photo camera of the step's mesh, its picture kept as the story's photo
+				var photoPoi = Global<MainMenuLogic>().Map.FindPoiByNarrative(story);
+				OnApp(narrative.ToNextMesh);
+				Assert.True(TickUntil(() => photoPoi.PhotoNode.AllComponents.OfType<NarrativeCamera>().Any()));
 				var camera = narrative.ActivateNarrativePhotoCamera();
 				var picture = camera.TakePhoto(400, 300, Vector3.One);
 				picture.SaveToFile(NarrativePhotoData.GetPhotoPathForNarrativeId(story));
