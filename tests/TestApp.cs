@@ -5,6 +5,8 @@ using System.Linq;
 using System.Runtime.InteropServices;
 using System.Threading;
 using Ixtarex.Engine;
+using Ixtarex.Engine.UI.Controls;
+using Ixtarex.Engine.UI.Flash.Display;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -81,16 +83,15 @@ namespace Tests
 
 		// A tap on the menu's child of that name, once its show animation has wired the buttons; handled on the application's
 		// context, as a touch in a frame is (the handlers' async work then runs in frames, not in the test's context).
-		public static void Tap(Ixtarex.Engine.UI.Controls.Menu menu, string name)
+		public static void Tap(Menu menu, string name)
 		{
 			Tick(300);
-			var target = menu.EnumerateAllChildren<Ixtarex.Engine.UI.Flash.Display.DisplayObject>().First(o => o.Name == name);
+			var target = menu.EnumerateAllChildren<DisplayObject>().First(o => o.Name == name);
 			var testContext = SynchronizationContext.Current;
 			SynchronizationContext.SetSynchronizationContext(Start().Context);
 			try
 			{
-				((Ixtarex.Engine.UI.Flash.Display.InteractiveObject)target).DispatchTouchTap(
-					new Ixtarex.Engine.UI.Flash.Display.TouchEventArgs(Ixtarex.Engine.UI.Flash.Display.TouchEventArgs.TouchType.TAP, true, false));
+				((InteractiveObject)target).DispatchTouchTap(new TouchEventArgs(TouchEventArgs.TouchType.TAP, true, false));
 			}
 			finally
 			{

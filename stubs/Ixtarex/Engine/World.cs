@@ -444,17 +444,18 @@ namespace Ixtarex.Engine
 
 			var mapObject = LevelComponents.AddGameObject(null, "Map", options: CreateOptions.SuspendCreate);
 			var map = mapObject.AddComponent(types["Map"]);
-			types["Map"].GetProperty("MapParent").SetValue(map, mapParent);
+			SetProperty(map, "MapParent", mapParent);
 
 			var narrative = LevelComponents.AddGameObject(null, "NarrativeMode", options: CreateOptions.SuspendCreate);
 			var narrativeMode = narrative.AddComponent(types["NarrativeMode"]);
 			narrativeMode.Enabled = false;
-			types["NarrativeMode"].GetProperty("CampaignCamera").SetValue(narrativeMode, campaignCamera);
+			SetProperty(narrativeMode, "CampaignCamera", campaignCamera);
 
 			var mainMenuLogic = GetGlobalComponent(types["MainMenuLogic"]);
-			types["MainMenuLogic"].GetProperty("Map").SetValue(mainMenuLogic, map);
-			types["MainMenuLogic"].GetProperty("CampaignCamera").SetValue(mainMenuLogic, campaignCamera);
-			types["MainMenuLogic"].GetProperty("CameraBrain").SetValue(mainMenuLogic, cameraBrain);
+			SetProperty(mainMenuLogic, "Map", map);
+			SetProperty(mainMenuLogic, "CampaignCamera", campaignCamera);
+			SetProperty(mainMenuLogic, "CameraBrain", cameraBrain);
+
 			var photoWall = LevelComponents.AddGameObject(null, "PhotoWall", options: CreateOptions.SuspendCreate);
 			var photoWallCollection = photoWall.AddComponent(types["PhotoWallCollection"]);
 			var collectionSettings = photoWall.AddComponent(types["Collection+Settings"]);
