@@ -58,7 +58,8 @@ namespace Ixtarex.Firebase.Crashlytics
 				CollectStackFrame(e.InnerException);
 				// Separator frame with empty class and file and line 0, matching the layout of a
 				// .NET inner exception trace.
-				AddStackFrame(new Ixtarex.Firebase.Crashlytics.StackFrame("", "-- - End of inner exception stack trace-- -", "", 0));
+				using (var separator = new Ixtarex.Firebase.Crashlytics.StackFrame("", "-- - End of inner exception stack trace-- -", "", 0))
+					AddStackFrame(separator);
 			}
 
 			// A null StackTrace (an exception never thrown) yields no matches, so the model gets
@@ -99,7 +100,8 @@ namespace Ixtarex.Firebase.Crashlytics
                                     
 				}
 
-				AddStackFrame(new Ixtarex.Firebase.Crashlytics.StackFrame(clasS, function, file, line));
+				using (var frame = new Ixtarex.Firebase.Crashlytics.StackFrame(clasS, function, file, line))
+					AddStackFrame(frame);
 			}
 		}
 

@@ -94,11 +94,18 @@ namespace Ixtarex.Firebase.Crashlytics
 
 		public void RecordException(Exception exception)
 		{
-			// The model created here is never disposed, and its finalizer does not free native
-			// memory.
+			// The model created here is disposed after recording, since its finalizer does not free
+			// native memory.
 			var model = ExceptionModel.FromException(exception);
 
-			RecordException_private((model as INativeReference).Self);
+			try
+			{
+				RecordException_private((model as INativeReference).Self);
+			}
+			finally
+			{
+				(model as IDisposable)?.Dispose();
+			}
 		}
 
 		public void RecordException(ExceptionModel model)
