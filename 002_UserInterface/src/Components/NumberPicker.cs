@@ -180,7 +180,7 @@ namespace UserInterface.Components
                 {
                     inertia = -3;
                 }
-                else if (currentValue == max && centerBounds.Bottom > defaultLineBounds.Top && inertia < 0)
+                else if (currentValue == max && centerBounds.Top < defaultLineBounds.Top && inertia < 0)
                 {
                     inertia = 3;
                 }
