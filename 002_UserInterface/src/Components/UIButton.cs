@@ -190,16 +190,17 @@ namespace UserInterface.Components
 
         protected override void OnPress(object sender, TouchEventArgs touchEvent)
         {
-            // A second press is ignored while any button is pressed or hovered, which allows one
+            // A second press is ignored while another button is pressed or hovered, which allows one
             // active touch at a time.
-            if (CurrentButtonPressed != null)
+            if (CurrentButtonPressed != null && CurrentButtonPressed != this)
                 return;
 
             base.OnPress(sender, touchEvent);
 
-            // The slot is always empty here, because of the early return above.
+            // The slot is empty or already held by this button here, because of the early return above.
             CurrentButtonPressed?.GotoAndPlay("released");
             CurrentButtonPressed = this;
+            afterHover = false;
             
             // The stage is kept so the release handler can be removed from the same stage even if
             // the button has left it by then.
