@@ -110,6 +110,13 @@ namespace UserInterface.Components
 
         private void UIButtonConfirm_Holding(object sender, EventArgs e)
         {
+            // After a completed hold the circle stays full and taps pass without a new hold.
+            if (currentPercent >= 1)
+            {
+                UIButtonConfirm_HoldEnd(sender, null);
+                return;
+            }
+
             // Progress is hold time over 5000 ms, capped at 1; a 2.5 s hold gives 0.5.
             currentPercent = (float)Math.Min(DateTimeOffset.Now.Subtract(holdStartTime).TotalMilliseconds / 5000.0, 1.0);
             DrawCircle();
