@@ -1072,11 +1072,11 @@ namespace UserInterface
                 {
                     case CharacterData character:
                         // LoadCharacter can return null when the template is not ready
-                        // synchronously, so the stencil call below can be reached with null.
+                        // synchronously, so the calls below allow for null.
                         var characterObject = LoadCharacter(icon, character, scale: scale);
                         if (useStencilTest)
                         {
-                            characterObject.UseStencilTest();
+                            characterObject?.UseStencilTest();
                         }
                         var controller = characterObject?.GetComponent<CharacterAnimationController>();
                         controller?.DisableAnimatorWithClip("pose_neutral");
@@ -1367,10 +1367,14 @@ namespace UserInterface
         {
             // In Turkish the dotted and dotless i have their own capitals, so they are swapped in
             // before ToUpper, which would otherwise map both to plain 'I'.
-            if (Root.Instance.Localization.Language.LanguageCode == "tr")
+            string Upper(string text)
             {
-                s = s.Replace('i', 'İ');
-                s = s.Replace('ı', 'I');
+                if (Root.Instance.Localization.Language.LanguageCode == "tr")
+                {
+                    text = text.Replace('i', 'İ');
+                    text = text.Replace('ı', 'I');
+                }
+                return text.ToUpper();
             }
 
             string newText = string.Empty;
@@ -1378,11 +1382,11 @@ namespace UserInterface
 
             if (startingIndex < 0)
             {
-                newText = s.ToUpper();
+                newText = Upper(s);
             }
             else
             {
-                newText = s.Substring(0, startingIndex).ToUpper();
+                newText = Upper(s.Substring(0, startingIndex));
 
                 // Each pass copies one tag verbatim and then uppercases the text up to the next
                 // '<' or to the end of the string.
@@ -1412,11 +1416,11 @@ namespace UserInterface
 
                     if (startingIndex < 0)
                     {
-                        newText += s.Substring(tagEnd + 1).ToUpper();
+                        newText += Upper(s.Substring(tagEnd + 1));
                     }
                     else
                     {
-                        newText += s.Substring(tagEnd + 1, startingIndex - tagEnd - 1).ToUpper();
+                        newText += Upper(s.Substring(tagEnd + 1, startingIndex - tagEnd - 1));
                     }
                 }
             }
