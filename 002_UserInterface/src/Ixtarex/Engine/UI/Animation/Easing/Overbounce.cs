@@ -10,20 +10,20 @@ namespace Ixtarex.Engine.UI.Animation.Easing
         {
             var normalizedT = (float) (t / d);
             // The first quarter eases up by 5% of c, and the second quarter pulls back 15% to b -
-            // 0.1c. The last half then runs from there across c, ending at b + 0.9c.
+            // 0.1c. The last half then runs from there across 1.1c, ending at b + c.
             if (normalizedT < 0.25f)
             {
-                return Quadratic.EaseInOut(normalizedT, b, c * 0.05f, d * 0.25f);
+                return Quadratic.EaseInOut(normalizedT, b, c * 0.05f, 0.25f);
             }
 
             if (normalizedT < 0.5f)
             {
-                return Quadratic.EaseInOut(normalizedT - 0.25f, b + c * 0.05f, -c * 0.15f, d * 0.25f);
+                return Quadratic.EaseInOut(normalizedT - 0.25f, b + c * 0.05f, -c * 0.15f, 0.25f);
             }
 
-            // Segments receive a normalized time rather than t, so each duration is scaled by d.
-            // With d = 1 they line up with the 0.25 and 0.5 breakpoints.
-            return Quadratic.EaseIn(normalizedT - 0.5f, b - c * 0.1f, c, d * 0.5);
+            // Segments receive a normalized time rather than t, so each duration is normalized too.
+            // They line up with the 0.25 and 0.5 breakpoints.
+            return Quadratic.EaseIn(normalizedT - 0.5f, b - c * 0.1f, c * 1.1f, 0.5);
         }
 
         public static double EaseOut(double t, double b, double c, double d)
@@ -33,15 +33,15 @@ namespace Ixtarex.Engine.UI.Animation.Easing
             // 5% onto b + c at the end.
             if (normalizedT < 0.5f)
             {
-                return Quadratic.EaseOut(normalizedT, b, c * 1.1f, d * 0.5);
+                return Quadratic.EaseOut(normalizedT, b, c * 1.1f, 0.5);
             }
 
             if (normalizedT < 0.75)
             {
-                return Quadratic.EaseInOut(normalizedT - 0.5f, b + c * 1.1f, -c * 0.15f, d * 0.25f);
+                return Quadratic.EaseInOut(normalizedT - 0.5f, b + c * 1.1f, -c * 0.15f, 0.25f);
             }
 
-            return Quadratic.EaseInOut(normalizedT - 0.75f, b + c * 0.95f, c * 0.05f, d * 0.25f);
+            return Quadratic.EaseInOut(normalizedT - 0.75f, b + c * 0.95f, c * 0.05f, 0.25f);
         }
     }
 }
