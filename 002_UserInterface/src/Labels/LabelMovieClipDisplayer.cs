@@ -47,9 +47,12 @@ namespace UserInterface.Labels
 		/// </summary>
 		private void LabelMovieClipPropertyChanged(Ixtarex.Engine.Component sender, string propertyName)
 		{
-			// The clip is null for unsupported types, so a property change on one would fail here.
-			movieClip.Translation = CalculateTranslation();
-			movieClip.Scale = CalculateScale();
+			// The clip is null for unsupported types, so there is nothing to reapply for those.
+			if (movieClip != null)
+			{
+				movieClip.Translation = CalculateTranslation();
+				movieClip.Scale = CalculateScale();
+			}
 			InvokeUpdated();
 		}
 	}
