@@ -20,10 +20,10 @@ namespace UserInterface.MainMenuCommands
         public override void Execute()
         {
             var successfullyShown = TryShowScreen();
-            // When the event type has no screen, UI input is disabled.
+            // When the event type has no screen, UI input is restored.
             if (!successfullyShown)
             {
-                FlashTools.DisableUiInput();
+                FlashTools.DisableUiInput(false);
             }
         }
 
