@@ -89,7 +89,7 @@ namespace UserInterface.MainMenuCommands
                 {
                     var ev = sideProgressManager.ActiveEvent;
                     if(ev != null && Campaign != null)
-                        activeEventLocation = Campaign.EventLocations.Single(x => x.Id == ev.NameWithTLEPrefix);
+                        activeEventLocation = Campaign.EventLocations.SingleOrDefault(x => x.Id == ev.NameWithTLEPrefix);
                     state = activeEventLocation != null;
                 }
                 else
