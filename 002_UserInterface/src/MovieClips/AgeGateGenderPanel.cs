@@ -113,9 +113,9 @@ namespace UserInterface.MovieClips
             
             Root.Instance.AudioGlobalActor?.StartAction("sfx_ui_select");
 
-            // Checked is read after the tap has been handled. When it reads false, the other box
+            // Checked is read after the tap has been handled. When it reads true, the other box
             // is cleared, so at most one gender stays checked.
-            if (!checkbox1.Checked)
+            if (checkbox1.Checked)
             {
                 if (sender == maleButton)
                 {
