@@ -57,6 +57,7 @@ namespace UserInterface.MovieClips
         private void ButtonOffers_AddedToStage(object sender, EventArgs e)
         {
             Vector3 scale = new Vector3(0.25f, 0.25f, 0.25f);
+            stars?.Parent?.RemoveChild(stars);
             stars = new Sprite();
             stars.Scale = scale;
             AddChild(stars);
