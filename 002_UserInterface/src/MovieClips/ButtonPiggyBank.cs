@@ -53,6 +53,10 @@ namespace UserInterface.MovieClips
 
         private void ButtonPiggyBank_AddedToStage(object sender, EventArgs e)
         {
+            if (cts.IsCancellationRequested)
+                cts = new CancellationTokenSource();
+            EnterFrame -= ButtonPiggyBank_EnterFrame;
+            EnterFrame += ButtonPiggyBank_EnterFrame;
             UpdateRender();
         }
         
