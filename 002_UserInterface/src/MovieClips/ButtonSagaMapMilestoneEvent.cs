@@ -28,9 +28,13 @@ namespace UserInterface.MovieClips
 
         protected override void UpdateStatus()
         {
-            // The label below reads Event with no null check, so a null Event throws here after
-            // visibility is cleared.
+            // The label below reads Event, so refreshing stops here once visibility is cleared
+            // for a null Event.
             this.AllowVisible = this.Event != null;
+            if (this.Event == null)
+            {
+                return;
+            }
             this.bg.Label = Root.Instance.Localization.FormatString("common.AvailablePerRequired", 
                                                                     this.Event.Rewarding.GetTokenProgressForMilestone(this.Event.Rewarding.Progress),
                                                                     this.Event.Rewarding.GetRequiredTokenCountForMilestone(this.Event.Rewarding.Progress));
@@ -58,11 +62,11 @@ namespace UserInterface.MovieClips
             {
                 await FlashTools.LoadIrisAssetAsync(this.Event.IconName.AssetPath, this.iconContainer, CancellationToken);
 
-                // Keeps only the first child and removes any extra ones, so repeated refreshes do
+                // Keeps only the newest child and removes any older ones, so repeated refreshes do
                 // not pile up icons.
                 while (this.iconContainer.NumChildren > 1)
                 {
-                    this.iconContainer.RemoveChildAt(1);
+                    this.iconContainer.RemoveChildAt(0);
                 }
 
                 var icon = this.iconContainer.EnumerateAllChildren<Bitmap>().FirstOrDefault();
