@@ -17,8 +17,8 @@ namespace UserInterface.MovieClips
     {
         private CharacterData characterData;
         /// <summary>
-        /// One source for the item's whole life: once cancelled it stays cancelled, so a re-added
-        /// item starts its load with a token already cancelled.
+        /// Source for the current load; it is replaced when a cancelled item is added to the stage
+        /// again.
         /// </summary>
         private CancellationTokenSource cancellationTokenSource = new CancellationTokenSource();
 
@@ -39,6 +39,10 @@ namespace UserInterface.MovieClips
 
         private void CompensationCharacter_AddedToStage(object sender, EventArgs e)
         {
+            if (this.cancellationTokenSource.IsCancellationRequested)
+            {
+                this.cancellationTokenSource = new CancellationTokenSource();
+            }
             // The load is started without being awaited, so this handler returns before the model
             // is shown.
             FlashTools.LoadCharacterAsync(this, this.characterData, false, null,
