@@ -44,9 +44,9 @@ namespace UserInterface.MovieClips
             this.isOpen = isOpen;
             if (isOpen)
             {
-                // Open height is title plus description height; closed height ends at the bottom
+                // Open height ends at the bottom of the description; closed height ends at the bottom
                 // of the line.
-                msk.Height = content.textTitle.Height + content.textDesc.Height;
+                msk.Height = content.textDesc.GetBounds(this).Bottom;
             }
             else
             {
@@ -80,7 +80,7 @@ namespace UserInterface.MovieClips
             else
             {
                 Tween.To(content.iconArrow, 200, new { rotation = 180f }, tweenCancellationToken);
-                Tween.To(msk, 200, new TweenProperties(new { height = content.textTitle.Height + content.textDesc.Height }) { OnUpdate = _ => SizeChanged(), OnComplete = _ => SizeChanged() }, tweenCancellationToken);
+                Tween.To(msk, 200, new TweenProperties(new { height = content.textDesc.GetBounds(this).Bottom }) { OnUpdate = _ => SizeChanged(), OnComplete = _ => SizeChanged() }, tweenCancellationToken);
             }
 
             // Flipped at the start of the animation, so a tap during the tween reverses direction.
