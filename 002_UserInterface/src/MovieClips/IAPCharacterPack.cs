@@ -28,8 +28,11 @@ namespace UserInterface.MovieClips
 			// The base card is filled first so the header written below replaces the bundle name.
 			base.OnAddedToStage(sender, e);
 			BundleItem bundleItem = StoreItem.BundleItems.Where((BundleItem b) => b.Item.StartsWith("C_")).FirstOrDefault();
-			// With no "C_" item, bundleItem is null and reading its Item throws here, even though
-			// the next line checks for null.
+			// With no "C_" item there is no character to show, so the card keeps the bundle name.
+			if (bundleItem == null)
+			{
+				return;
+			}
 			FlashTools.ShowReward(bundleItem.Item, characterRender);
 			// The localization key is "Characters." followed by the item id, for example
 			// "Characters.C_x".
