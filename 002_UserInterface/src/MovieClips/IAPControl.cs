@@ -60,7 +60,6 @@ namespace UserInterface.MovieClips
             }
 
             RefreshIcon();
-            FlashTools.DisableUiInput();
         }
 
         public virtual void OnRemovedFromStage(object sender, EventArgs e)
