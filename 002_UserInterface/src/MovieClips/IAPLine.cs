@@ -65,8 +65,9 @@ namespace UserInterface.MovieClips
 			{
 				btnBuy.SetIsoPrice(StoreItem.PriceISO);
 			}
-			// The handler is added each time the line enters the stage. Entering again adds it
-			// again, and each tap then fires once per added copy.
+			// The handler is added each time the line enters the stage. Any earlier copy is
+			// removed first, so each tap fires once.
+			btnBuy.TouchTap -= BtnBuy_TouchTap;
 			btnBuy.TouchTap += BtnBuy_TouchTap;
 		}
 
