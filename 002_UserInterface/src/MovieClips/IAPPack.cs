@@ -92,8 +92,9 @@ namespace UserInterface.MovieClips
 				header.tf.Width = 640f;
 				header.tf.X = -300f;
 			}
-			// The handler is added each time the card enters the stage. Entering again adds it
-			// again, and each tap then fires once per added copy.
+			// The handler is removed before it is added, so entering the stage again keeps a
+			// single copy and each tap fires once.
+			btnBuy.TouchTap -= BtnBuy_TouchTap;
 			btnBuy.TouchTap += BtnBuy_TouchTap;
 		}
 
