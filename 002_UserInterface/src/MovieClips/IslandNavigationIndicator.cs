@@ -25,8 +25,9 @@ namespace UserInterface.MovieClips
         void IslandNavigationIndicator_AddedToStage(object sender, EventArgs e)
         {
             LabelID = IsNext ? "UI.GotoNextIsland" : "UI.GotoPreviousIsland";
-            // Subscribed on every staging with no matching removal, so re-adding the clip adds
-            // another tap handler.
+            // Subscribed on every staging; the previous subscription is removed first, so re-adding
+            // the clip keeps a single tap handler.
+            TouchTap -= IslandNavigationIndicator_TouchTap;
             TouchTap += IslandNavigationIndicator_TouchTap;
             MouseEnabled = true;
         }
