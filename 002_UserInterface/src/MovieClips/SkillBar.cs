@@ -118,9 +118,9 @@ namespace UserInterface.MovieClips
         public void SetInitValue (float value)
         {
             _value = value;
-            // Jumps straight to a frame without animating; the value is used as a frame number
-            // directly, not scaled by 100.
-            GotoAndStop ((int)value);
+            // Jumps straight to a frame without animating; the 0..1 value is scaled by 100 to a
+            // frame number, as Value does.
+            GotoAndStop ((int)(value * 100));
         }
 
         internal void SetSkillIcon (string skillName)
