@@ -88,9 +88,9 @@ namespace UserInterface.MovieClips
         public void SetInitValue (float value)
         {
             _value = value;
-            // Sets the frame immediately with no easing, using the value itself as the frame
-            // number.
-            GotoAndStop ((int)value);
+            // Sets the frame immediately with no easing, scaling the value to a frame number
+            // as Value does.
+            GotoAndStop (Math.Max(1, (int)(value * 100)));
         }
         public void ColorizeBar (Color32 color)
         {
