@@ -174,6 +174,10 @@ namespace UserInterface.MovieClips
 
         protected void OnEnterFrame(object sender, EventArgs e)
         {
+            if (Event == null)
+            {
+                return;
+            }
             var timeManager = Root.GetGlobalComponent<TimeManager>();
             var remainingTime = timeManager.GetRemainingServerTime(Event.EndTime);
             timer.Label = Root.Instance.Localization.FormatDuration(remainingTime, 2);
