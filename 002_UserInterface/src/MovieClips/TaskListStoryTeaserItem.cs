@@ -37,7 +37,7 @@ namespace UserInterface.MovieClips
             RemovedFromStage += (_, __) => cancellationTokenSource.Cancel();
 
             textLocation.VAlign = Ixtarex.Engine.UI.Flash.Text.TextFormatVAlign.Bottom;
-            textLocation.LabelID = Root.Instance.Localization.FormatString(story.POIAndCustomization.POI.NameLocId.FullId + "_StoryName");
+            textLocation.Label = Root.Instance.Localization.FormatString(story.POIAndCustomization.POI.NameLocId.FullId + "_StoryName");
             string character = Root.Instance.Localization.FormatString($"Characters.{poi.MainCharacter}");
             textCharacter.Label = Root.Instance.Localization.FormatString("UI.StoryTeaserCharacter", character);
 
