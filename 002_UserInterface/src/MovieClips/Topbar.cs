@@ -47,7 +47,7 @@ namespace UserInterface.MovieClips
 					topbar.Anchor(HorizontalAnchor.CENTER, 0);
 					Layers.TopLayer.AddChild(topbar);
 
-					Hidden = false;
+					Hidden = true;
 				}
 
 				return topbar;
