@@ -49,6 +49,8 @@ namespace UserInterface.MovieClips
 			{
 				case CurrencyType.SideProgressEventLife:
 					icon.GotoAndStop("TLELife");
+					IsAmountVisible = true;
+					DisableUpdating = false;
 					break;
 				case CurrencyType.LevelChallengeLife:
 					icon.GotoAndStop("LevelChallengeLife");
