@@ -119,10 +119,10 @@ namespace UserInterface.Redirections
     public class RedirectionTask
     {
         /// <summary>
-        /// Starts set so the first Run proceeds; it serializes runs, making a later Run block its
-        /// thread until the earlier one sets it again.
+        /// Starts free so the first Run proceeds; it serializes runs, making a later Run wait
+        /// without blocking its thread until the earlier one releases it.
         /// </summary>
-        static ManualResetEventSlim signal = new ManualResetEventSlim(true);
+        static SemaphoreSlim signal = new SemaphoreSlim(1, 1);
 
         Redirection redirection;
         public Redirection Redirection
@@ -140,56 +140,60 @@ namespace UserInterface.Redirections
 
         public async Task Run(Redirection redirection)
         {
-            signal.Wait();
-            signal.Reset();
+            await signal.WaitAsync();
 
-            Redirection = redirection;
-
-            if (Redirection != null)
+            try
             {
-                var history = new List<UIMenu>();
-                // Assumes the top of the stack is a UIMenu; a non-menu top would give null and the
-                // Invoke call below would throw.
-                var topMenu = Root.Instance.MenuStack.Top as UIMenu;
-                while (Redirection != null)
+                Redirection = redirection;
+
+                if (Redirection != null)
                 {
-                    // Menus already offered this redirection; used to stop when a handler leaves
-                    // an earlier menu on top, which would otherwise loop forever.
-                    history.Add(topMenu);
-                    var status = await topMenu.RedirectionHandler.Invoke(Redirection);
-
-                    topMenu = Root.Instance.MenuStack.Top as UIMenu;
-
-                    if (status == RedirectionStatus.Completed)
+                    var history = new List<UIMenu>();
+                    // Assumes the top of the stack is a UIMenu; a non-menu top would give null and the
+                    // Invoke call below would throw.
+                    var topMenu = Root.Instance.MenuStack.Top as UIMenu;
+                    while (Redirection != null)
                     {
-                        Redirection = null;
-                        break;
-                    }
+                        // Menus already offered this redirection; used to stop when a handler leaves
+                        // an earlier menu on top, which would otherwise loop forever.
+                        history.Add(topMenu);
+                        var status = await topMenu.RedirectionHandler.Invoke(Redirection);
 
-                    if (topMenu is UIMenu finalUiMenu)
-                    {
-                        // The same menu on top again means nothing new can take the request, so it
-                        // is dropped.
-                        if (history.Contains(finalUiMenu))
+                        topMenu = Root.Instance.MenuStack.Top as UIMenu;
+
+                        if (status == RedirectionStatus.Completed)
                         {
                             Redirection = null;
+                            break;
+                        }
+
+                        if (topMenu is UIMenu finalUiMenu)
+                        {
+                            // The same menu on top again means nothing new can take the request, so it
+                            // is dropped.
+                            if (history.Contains(finalUiMenu))
+                            {
+                                Redirection = null;
+                            }
+                            else
+                            {
+                                // A newly exposed menu gets the request only once it reports being
+                                // ready.
+                                await finalUiMenu.WhenRedirectionReady;
+                            }
                         }
                         else
                         {
-                            // A newly exposed menu gets the request only once it reports being
-                            // ready.
-                            await finalUiMenu.WhenRedirectionReady;
+                            Redirection = null;
                         }
-                    }
-                    else
-                    {
-                        Redirection = null;
                     }
                 }
             }
-
-            // Not reached if a handler throws, which would leave every later Run waiting.
-            signal.Set();
+            finally
+            {
+                // Also reached when a handler throws, so later runs are not left waiting.
+                signal.Release();
+            }
         }
     }
 }
