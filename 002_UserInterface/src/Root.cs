@@ -831,6 +831,14 @@ namespace UserInterface
             Stage.StageResized -= StageResizedWindows;
             GetGlobalComponent<InputHandler>().OnBackKeyReleased -= BackKeyReleased;
 
+            LevelManager levelManager = GetGlobalComponent<LevelManager>();
+            levelManager.SceneLoading -= SceneLoading;
+            levelManager.SceneLoaded -= SceneLoaded;
+
+            LeaderboardComponent leaderboardComponent = GetGlobalComponent<LeaderboardComponent>();
+            leaderboardComponent.EventReactor.OnStarted -= QueryStarted;
+            leaderboardComponent.EventReactor.OnEnded -= QueryEnded;
+
             Layers.Kill();
 
             MenuStack.Clear();
