@@ -52,6 +52,7 @@ namespace UserInterface.Screens
 		List<DisplayObject> bottomObjects;
 		List<DisplayObject> buttonObjects;
 		List<object> fadeObjects;
+		Dictionary<int, float> cellBaseX = new Dictionary<int, float>();
 
 		public string LastSelectedAlbumCharacter
 		{
@@ -205,6 +206,8 @@ namespace UserInterface.Screens
 		{
 			this.collectionPage.GotoAndStop("portrait");
 
+			this.collectionPage.btnLeft.TouchTap -= BtnLeft_TouchTap;
+			this.collectionPage.btnRight.TouchTap -= BtnRight_TouchTap;
 			this.collectionPage.btnLeft.TouchTap += BtnLeft_TouchTap;
 			this.collectionPage.btnRight.TouchTap += BtnRight_TouchTap;
 			this.collectionPage.btnLeft.TouchEndAudio = string.Empty;
@@ -251,9 +254,14 @@ namespace UserInterface.Screens
 			for (int i = 0; i < 12; ++i)
 			{
 				var item = this.collectionPage.GetChildByName("item_" + i) as AlbumScreenCollectionPageItem;
+				if (cellBaseX.TryGetValue(i, out var baseX))
+					item.X = baseX;
+				else
+					cellBaseX[i] = item.X;
 				if (i < charactersOnPage.Length)
 				{
 					var character = charactersOnPage[i];
+					item.Visible = true;
 					item.characterId = character.Id;
 
 					if (LastSelectedAlbumCharacter == item.characterId)
@@ -354,8 +362,11 @@ namespace UserInterface.Screens
 
 		private async Task LoadCharacter(AlbumScreenCollectionPageItem item, CharacterData character, bool characterUnlocked)
 		{
+			var pageToken = this.pageCancellationTokenSource.Token;
 			GameObject characterObject = await FlashTools.LoadCharacterAsync(item.render, character);
-			this.pageCancellationTokenSource.Token.ThrowIfCancellationRequested();
+			if (pageToken.IsCancellationRequested)
+				characterObject?.Destroy();
+			pageToken.ThrowIfCancellationRequested();
 
 			this.loadedCollectionCharacters.Add(characterObject);
 			characterObject.GetComponent<CharacterAnimationController>()?.ForceAnimation("pose_neutral", 0f, true, 0, true);
