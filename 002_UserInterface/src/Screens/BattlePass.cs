@@ -839,6 +839,9 @@ namespace UserInterface.Screens
                     a.Loop = false;
                 });
 
+                nextBattlePassTier.rewardFree.btnClaim.Alpha = 1;
+                nextBattlePassTier.rewardPass.btnClaim.Alpha = 1;
+
                 // The claim button is recomputed only if something was claimable before; it is
                 // revealed only if the new first claimable tier is the one just unlocked.
                 if (RewardType.Unknown != categoryOfFirstClaimableReward)
