@@ -92,6 +92,7 @@ namespace UserInterface.Screens
 
         void BtnClose_TouchTap(object sender, TouchEventArgs touchEvent)
         {
+            btnClose.TouchTap -= BtnClose_TouchTap;
             StartHideAnimation();
         }
 
@@ -110,6 +111,7 @@ namespace UserInterface.Screens
         {
             base.OnRemovedFromStage(sender, e);
             EnterFrame -= BuyBattlePassInfo_EnterFrame;
+            btnClose.TouchTap -= BtnClose_TouchTap;
         }
 
         /// <summary>
