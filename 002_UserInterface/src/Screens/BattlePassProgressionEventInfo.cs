@@ -56,8 +56,11 @@ namespace UserInterface.Screens
         {
             base.OnAddedToStage(sender, e);
             cts = new CancellationTokenSource();
-            // Started first so loading overlaps the layout and animation setup. It depends on cts
-            // and eventContent being set.
+            // Created before the load can finish, so the loaded character is faded along with the
+            // rest.
+            fadeObjects = new List<GameObject>();
+            // Started first so loading overlaps the layout and animation setup. It depends on cts,
+            // fadeObjects and eventContent being set.
             MoreAsync.FireAndForgetTask(LoadCharacter());
 
             Anchor(HorizontalAnchor.CENTER);
@@ -112,11 +115,9 @@ namespace UserInterface.Screens
             bottomObjects = new DisplayObject[] { content };
             buttonObjects = new DisplayObject[] { btnClose };
 
-            // Created before the load can finish, so the loaded character is faded along with the
-            // rest.
-            fadeObjects = new List<GameObject>();
             FlashTools.StartShowAnimation(topObjects, bottomObjects, buttonObjects, fadeObjects, () =>
             {
+                btnClose.TouchTap -= BtnClose_TouchTap;
                 btnClose.TouchTap += BtnClose_TouchTap;
 
                 // Re-enables input for this menu after the show animation. The close handler
