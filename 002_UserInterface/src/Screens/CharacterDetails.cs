@@ -326,6 +326,12 @@ namespace UserInterface.Screens
                 charactersDt =
                     Root.GetGlobalComponent<CharacterDataTable>();
 
+            if (currentCharacters == null)
+            {
+                CurrentCharacterIndex = -1;
+                return;
+            }
+
             int charactersCount = currentCharacters.Count();
             // Moving off either end wraps around. For example, with 5 characters, index 5 becomes
             // 0 and index -1 becomes 4.
