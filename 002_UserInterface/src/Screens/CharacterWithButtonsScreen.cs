@@ -57,11 +57,10 @@ namespace UserInterface.Screens
 
             // With an action, the OK button uses the given label. With neither action nor label it
             // is hidden. With only a label it stays visible and just closes the dialog.
+            btnOk.LabelID = OkButtonLabelId;
             if (OkAction != null)
             {
                 btnOk.TouchTap += OkAction;
-
-                btnOk.LabelID = OkButtonLabelId;
             }
             else if (OkButtonLabelId == null)
             {
