@@ -38,7 +38,14 @@ namespace UserInterface.Screens.DegradingWinStreakEventScreen
             ScrollUp(0);
             // A cancelled token throws here, so the downward scroll and the input lock never start
             // after cancellation.
-            await Task.Delay(scrollDelayMs, CancellationToken);
+            try
+            {
+                await Task.Delay(scrollDelayMs, CancellationToken);
+            }
+            catch (OperationCanceledException)
+            {
+                return;
+            }
             ScrollDown(scrollDurationMs);
             // Input stays blocked for half the scroll plus one second, for example 15000 / 2 +
             // 1000 = 8500 ms for 5 items.
