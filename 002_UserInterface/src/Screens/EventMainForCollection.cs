@@ -130,8 +130,7 @@ namespace UserInterface.Screens
             EventMain.btnAlbum.TouchTap += BtnAlbum_TouchTap;
             
             // Handlers are added on every add to stage and removed in OnRemovedFromStage. The
-            // TouchTap handlers are never removed, so adding the screen twice would subscribe them
-            // twice.
+            // TouchTap handlers are removed there as well.
             EventMain.EnterFrame += EventMain_EnterFrame;
             // A fresh source on each add, because the previous one was cancelled on removal.
             cancellationSource = new CancellationTokenSource();
@@ -154,6 +153,13 @@ namespace UserInterface.Screens
         {
             EventMain.EnterFrame -= EventMain_EnterFrame;
             easyOnline.OnConnectionStatusChanged -= EasyOnline_OnConnectionStatusChanged;
+            EventMain.btnHome.TouchTap -= BtnHome_TouchTap;
+            EventMain.btnStart.TouchTap -= BtnStart_TouchTap;
+            EventMain.btnShop.TouchTap -= BtnShop_TouchTap;
+            EventMain.btnPhotoWall.TouchTap -= BtnPhotoWall_TouchTap;
+            EventMain.btnInfo.TouchTap -= BtnInfo_TouchTap;
+            EventMain.btnAlbum.TouchTap -= BtnAlbum_TouchTap;
+            eventManager.MainMenuMapCreated -= UpdateUI;
             cancellationSource.Cancel();
         }
 
@@ -198,7 +204,8 @@ namespace UserInterface.Screens
             }
             else
             {
-                // Adds another subscription on every successful focus-in.
+                // Keeps a single subscription across repeated focus-ins.
+                eventManager.MainMenuMapCreated -= UpdateUI;
                 eventManager.MainMenuMapCreated += UpdateUI;
                 eventManager.OnEventMainOpened?.Invoke();
             }
