@@ -140,6 +140,13 @@ namespace UserInterface.Screens
         {
             eventManager.MainMenuMapCreated -= TryContinueStory;
             eventManager.MainMenuMapCreated -= spn.EnableActivePOI;
+            eventManager.MainMenuMapCreated -= UpdateUI;
+            EventMain.btnHome.TouchTap -= BtnHome_TouchTap;
+            EventMain.btnStart.TouchTap -= BtnStart_TouchTap;
+            EventMain.btnShop.TouchTap -= BtnShop_TouchTap;
+            EventMain.btnPhotoWall.TouchTap -= BtnPhotoWall_TouchTap;
+            EventMain.btnInfo.TouchTap -= BtnInfo_TouchTap;
+            EventMain.btnAlbum.TouchTap -= BtnAlbum_TouchTap;
             EventMain.EnterFrame -= EventMain_EnterFrame;
             easyOnline.OnConnectionStatusChanged -= EasyOnline_OnConnectionStatusChanged;
             // Cancels the no-internet check started from HandleNoInternet.
@@ -206,6 +213,7 @@ namespace UserInterface.Screens
             }
 
             eventManager.MainMenuMapCreated += spn.EnableActivePOI;
+            eventManager.MainMenuMapCreated -= UpdateUI;
             eventManager.MainMenuMapCreated += UpdateUI;
 
             eventManager.OnEventMainOpened?.Invoke();
