@@ -450,41 +450,45 @@ namespace UserInterface.Screens
             // Input stays blocked during the leaderboard fetch so repeated taps cannot start more
             // switches.
             FlashTools.DisableUiInput(true, this.Name);
-
-            if (eventData.LocalizationId == EventLocalizationId.SagaMapCollection)
+            try
             {
-                Root.Instance.MenuStack.Switch(new MilestoneEventMap());
-            }
-            else if (eventData.LocalizationId == EventLocalizationId.Leaderboard)
-            {
-                // A Leaderboard event that does not use leaderboard rewarding does nothing here,
-                // and the screen stays open.
-                if (socialEvent != null && socialEvent.GetRewarding() is Game.SocialEvents.Rewarding.LeaderboardRewarding)
+                if (eventData.LocalizationId == EventLocalizationId.SagaMapCollection)
                 {
-                    var leaderboard = Root.GetGlobalComponent<global::Game.Leaderboard.LeaderboardComponent>();
-                    var rewarding = socialEvent.GetRewarding() as Game.SocialEvents.Rewarding.LeaderboardRewarding;
-                    var leaderboardData = await leaderboard.GetLeaderboardData(rewarding.LeaderboardName, rewarding.LeaderboardOrder, false);
+                    Root.Instance.MenuStack.Switch(new MilestoneEventMap());
+                }
+                else if (eventData.LocalizationId == EventLocalizationId.Leaderboard)
+                {
+                    // A Leaderboard event that does not use leaderboard rewarding does nothing here,
+                    // and the screen stays open.
+                    if (socialEvent != null && socialEvent.GetRewarding() is Game.SocialEvents.Rewarding.LeaderboardRewarding)
+                    {
+                        var leaderboard = Root.GetGlobalComponent<global::Game.Leaderboard.LeaderboardComponent>();
+                        var rewarding = socialEvent.GetRewarding() as Game.SocialEvents.Rewarding.LeaderboardRewarding;
+                        var leaderboardData = await leaderboard.GetLeaderboardData(rewarding.LeaderboardName, rewarding.LeaderboardOrder, false);
 
-                    Root.Instance.MenuStack.Switch(new global::UserInterface.Screens.Leaderboard(leaderboardData, socialEvent));
+                        Root.Instance.MenuStack.Switch(new global::UserInterface.Screens.Leaderboard(leaderboardData, socialEvent));
+                    }
+                }
+                else if (eventData.LocalizationId == EventLocalizationId.TenLevelChallenge && socialEvent is TenLevelChallengeEvent tenLevelEvent)
+                {
+                    Root.Instance.MenuStack.Switch(new TenLevelChallengeEventMain(tenLevelEvent));
+                }
+                else
+                {
+                    StartHideAnimation();
+                }
+
+                // This runs after the switch or hide has started, and after the await on the
+                // leaderboard path.
+                if (initState == EventStatusStates.Start)
+                {
+                    Root.GetGlobalComponent<EventManager>().OnEventStatusStartedClosed?.Invoke();
                 }
             }
-            else if (eventData.LocalizationId == EventLocalizationId.TenLevelChallenge && socialEvent is TenLevelChallengeEvent tenLevelEvent)
+            finally
             {
-                Root.Instance.MenuStack.Switch(new TenLevelChallengeEventMain(tenLevelEvent));
+                FlashTools.DisableUiInput(false);
             }
-            else
-            {
-                StartHideAnimation();
-            }
-
-            // This runs after the switch or hide has started, and after the await on the
-            // leaderboard path.
-            if (initState == EventStatusStates.Start)
-            {
-                Root.GetGlobalComponent<EventManager>().OnEventStatusStartedClosed?.Invoke();
-            }
-
-            FlashTools.DisableUiInput(false);
         }
 
         protected override void OnRemovedFromStage(object sender, EventArgs e)
