@@ -107,6 +107,7 @@ namespace UserInterface.Screens
             // nothing.
             FlashTools.StartShowAnimation(this.topObjects, this.bottomObjects, this.buttonObjects, this.fadeObjects, callback: () =>
             {
+                this.btnOk.TouchTap -= this.BtnOk_TouchTap;
                 this.btnOk.TouchTap += this.BtnOk_TouchTap;
             });
         }
@@ -193,6 +194,8 @@ namespace UserInterface.Screens
         protected override void OnRemovedFromStage(object sender, EventArgs e)
         {
             base.OnRemovedFromStage(sender, e);
+
+            this.btnOk.TouchTap -= this.BtnOk_TouchTap;
 
             // Cancels LoadCharacter if it is still running, so no handler is attached after
             // teardown.
