@@ -177,7 +177,6 @@ namespace UserInterface.Screens
             {
                 btnClaim.TouchTap += GetAvatarClaim;
                 btnApply.TouchTap += GetAvatarApply;
-                OnShown?.Invoke();
                 FlashTools.DisableUiInput(false);
             };
             tweens.Play();
@@ -195,7 +194,7 @@ namespace UserInterface.Screens
             var onlineOnlySaveData = Root.GetGlobalComponent<Game.Online.OnlineOnlyComponent>().SaveData;
             // The message is sent and the save written only when the portrait differs from the
             // current one. Choosing the avatar already in use just closes the screen.
-            if (onlineOnlySaveData.UserDisplayInfo.Avatar != avatar.UIID)
+            if (avatar != null && onlineOnlySaveData.UserDisplayInfo.Avatar != avatar.UIID)
             {
                 Game.Online.TypedNetworkMessage<string>.Send(Game.Online.ENetworkMessageType.SET_USER_AVATAR, avatar.UIID, 0);
                 // The local copy is updated right after the send and then serialized, so the
