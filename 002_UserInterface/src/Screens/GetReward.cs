@@ -226,7 +226,6 @@ namespace UserInterface.Screens
 
             tweens.Play();
             await tweens.WhenCompleteOrCancelled();
-            OnShown?.Invoke();
         }
 
         private void GetReward_TouchTap(object sender, TouchEventArgs touchEvent)
