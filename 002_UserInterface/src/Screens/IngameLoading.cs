@@ -38,7 +38,7 @@ namespace UserInterface.Screens
 			Task task = null;
 
 			// Only the first request pushes the screen and hides ads; later ones just bump the
-			// count and get a null task, so their action is never run.
+			// count and get a null task, and their action is run right away.
 			if (refCount == 0)
 			{
 				Root.GetGlobalComponent<GameAdsManager>().HideAllAds();
@@ -51,6 +51,10 @@ namespace UserInterface.Screens
 			}
 
 			refCount++;
+			if (task == null && action != null)
+			{
+				action(Task.CompletedTask);
+			}
 			return task;
 		}
 
@@ -89,7 +93,10 @@ namespace UserInterface.Screens
 				}
 
 				Root.Instance.MenuStack.Remove(typeof(IngameLoading));
-				refCount = 0;
+				if (!IsLoading)
+				{
+					refCount = 0;
+				}
 			}
 		}
 
