@@ -39,7 +39,7 @@ namespace UserInterface.Screens
 
 			// The list area runs from under the title to the close button, across the width of the
 			// background.
-			Rectangle innerBounds = new Rectangle(bg.X, textInventory.Y + textInventory.Height, bg.Width, btnClose.Y - btnClose.Height);
+			Rectangle innerBounds = new Rectangle(bg.X, textInventory.Y + textInventory.Height, bg.Width, btnClose.Y - (textInventory.Y + textInventory.Height));
 
 			inventoryList = new UIScrollingList(typeof(InventoryCard));
             inventoryList.InnerBounds = innerBounds;
