@@ -154,6 +154,7 @@ namespace UserInterface.Screens
                     // of the container's.
                     bmp.ScaleX = bmp.ScaleY = 1f;
                     topBg.Width = Root.Instance.LocalViewport.Width;
+                    topBg.ScaleY = topBg.ScaleX;
                 }
             }
         }
