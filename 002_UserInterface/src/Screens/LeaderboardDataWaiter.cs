@@ -96,7 +96,7 @@ namespace UserInterface.Screens {
                 LeaderboardRewarding rewarding = leaderboardEvent.GetRewarding() as LeaderboardRewarding;
                 
                 // Close is disabled while the request is in flight and enabled again only after it
-                // returns; if it throws, the catch below leaves Close disabled.
+                // returns; if it throws, the catch below enables Close.
                 btnClose.MouseEnabled = false;
                 // Stops before the request if the screen was already removed.
                 cancellationSource.Token.ThrowIfCancellationRequested();
@@ -115,6 +115,7 @@ namespace UserInterface.Screens {
                     Root.Instance.MenuStack.Switch(screen);
                 }
             } catch (Exception) {
+                btnClose.MouseEnabled = true;
             }
         }
 
