@@ -48,7 +48,7 @@ namespace UserInterface.Screens {
             bool hasMultiplier = leaderboardEvent.GetScoring().HasScoreMultiplier;
             // Without a multiplier an empty argument is passed, so the description's first-try
             // slot stays blank.
-            string firstTryDesc = hasMultiplier ? "UI.FirstTimeScoreMultiplier" : string.Empty;
+            string firstTryDesc = hasMultiplier ? Root.Instance.Localization.FormatString("UI.FirstTimeScoreMultiplier") : string.Empty;
 
             textTitle.HtmlText = title;
             textDesc.HtmlText = Root.Instance.Localization.FormatString("UI.EventInfoTopLeaderboard", scoreIndicator, firstTryDesc);
