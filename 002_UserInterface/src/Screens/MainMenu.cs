@@ -411,6 +411,7 @@ namespace UserInterface.Screens
 
             EventManager em = Root.GetGlobalComponent<EventManager>();
             em.OnNarrativeFinished -= OnNarrativeFinished;
+            em.UI_HandleDeepLinkRedirect -= HandleDeepLinkRedirect;
         }
 
         protected override void OnAddedToStage(System.Object sender, System.EventArgs e)
