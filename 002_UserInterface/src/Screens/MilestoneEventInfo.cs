@@ -84,9 +84,9 @@ namespace UserInterface.Screens
             var scoreIndicatorTextId = Root.Instance.Localization.FormatString($"Items.{scoreIndicator}");
             var character = Root.Instance.Localization.FormatString($"Characters.{this.milestoneEvent.ShowableCharacter}");
             var hasFTM = this.milestoneEvent.GetScoring().HasScoreMultiplier;
-            // The first-try key is passed as a format argument, and the empty string leaves that
+            // The translated first-try wording is passed as a format argument, and the empty string leaves that
             // slot blank when there is no multiplier.
-            var ftm = hasFTM ? "UI.FirstTimeScoreMultiplier" : string.Empty;
+            var ftm = hasFTM ? Root.Instance.Localization.FormatString("UI.FirstTimeScoreMultiplier") : string.Empty;
 
             // With no indicator tag no item is loaded and iconEvent keeps its current content.
             if (!string.IsNullOrEmpty(scoreIndicator))
