@@ -196,6 +196,10 @@ namespace UserInterface.Screens
             touchEvent.StopImmediatePropaggation();
 
             NarrativeTapBefore();
+            if (!DlcManager.Instance.IsTemplateInstalled(narrativeMode.GetNextStepMesh(), out _))
+            {
+                return;
+            }
             ToNextNarrativeStep(true);
         }
 
@@ -753,6 +757,10 @@ namespace UserInterface.Screens
         private void NarrativeTap(object sender, TouchEventArgs touchEvent)
         {
             NarrativeTapBefore();
+            if (!DlcManager.Instance.IsTemplateInstalled(narrativeMode.GetNextStepMesh(), out _))
+            {
+                return;
+            }
             int actionPointCost = narrativeMode.CurrentStep.ActionPointCost;
             var tutorial = Root.Instance.TutorialManager.CurrentTutorial;
             // A step with zero or negative cost, or a tutorial with a faked cost, advances at
