@@ -60,11 +60,14 @@ namespace UserInterface.Screens
             // still points at the same live offer after removal. Example: default index 3 with two
             // expired entries among items 0 to 3 becomes 1. The clamp to zero covers the case
             // where the default offer was itself expired.
-            CurrentIndex = GameMath.Max(0, CurrentIndex - expiredOffersCountBeforeDefaultIndex);
             // This removes from the caller's list, not a copy, so the caller also loses the
-            // expired entries. If every offer is expired the list is empty and
-            // StoreItems[CurrentIndex] later throws.
-            StoreItems.RemoveAll(item => item.IsExpired());
+            // expired entries. If every offer is expired nothing is removed, so there is still an
+            // offer to show and buying stays disabled for it.
+            if (StoreItems.Any(item => !item.IsExpired()))
+            {
+                CurrentIndex = GameMath.Max(0, CurrentIndex - expiredOffersCountBeforeDefaultIndex);
+                StoreItems.RemoveAll(item => item.IsExpired());
+            }
         }
 
         protected override void OnAddedToStage(object sender, EventArgs e)
@@ -184,7 +187,10 @@ namespace UserInterface.Screens
             sequence.Add(new Tween(btnLeft, 150, revealTween));
             sequence.Add(new Tween(btnRight, 150, revealTween));
             // pageDots is null when there are fewer than two offers.
-            sequence.Add(new Tween(pageDots, 150, revealTween));
+            if (pageDots != null)
+            {
+                sequence.Add(new Tween(pageDots, 150, revealTween));
+            }
             revealTween.Delay += 50;
             sequence.Add(new Tween(btnBuy, 150, revealTween));
             revealTween.Delay += 50;
