@@ -844,6 +844,7 @@ namespace UserInterface.Screens
                     var isInternetAvailable = await Game.Online.EasyOnlineComponent.IsInternetAvailable();
                     if (isInternetAvailable)
                     {
+                        Root.GetGlobalComponent<EventManager>().OnAccountLinkerFinished -= OnAccountLinkerFinished;
                         Root.GetGlobalComponent<EventManager>().OnAccountLinkerFinished += OnAccountLinkerFinished;
                         btnConnect.Enabled = true;
                     }
