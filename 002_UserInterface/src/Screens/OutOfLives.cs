@@ -369,6 +369,7 @@ namespace UserInterface.Screens
 		{
 			this.animationController.OnForceAnimationDisabled -= OnAnimationSequenceEnd;
 			this.btnClose.TouchTap -= BtnClose_TouchTap;
+			Ticker.Instance.Tick -= UpdateValues;
 
 			// A notification is only tried when nothing was bought; if one is shown, this screen
 			// hides and waits for focus to come back before popping.
@@ -419,8 +420,8 @@ namespace UserInterface.Screens
 		public override void OnRemovedFromStack(ViewsStackActionArgs<Menu> actionArgs)
 		{
 			base.OnRemovedFromStack(actionArgs);
-			// The tick handler is only removed here, so UpdateValues keeps running until the menu
-			// leaves the stack.
+			// The tick handler is removed here and in Close, so UpdateValues stops once the menu
+			// closes or leaves the stack.
 			Ticker.Instance.Tick -= UpdateValues;
 		}
 
