@@ -305,7 +305,7 @@ namespace UserInterface.Screens
 					}
 				}
 			}
-			return true;
+			return characterPositions != null;
 		}
 
 		private void DestroyCharacters()
@@ -378,10 +378,13 @@ namespace UserInterface.Screens
 			// character.
 			GameObject childByName = characterPositions.GetChildByName($"Pos{selectedIndex}", false);
 			GameObject childByName2 = characterPositions.GetChildByName($"Pos{index}", false);
-			OutlineGlow.HideOutline(childByName);
-			CharacterAnimationController characterAnimationController = childByName.AllComponents.OfType<CharacterAnimationController>().Single();
-			characterAnimationController.PauseAnimation();
-			characterAnimationController.ResetToIdle();
+			if (childByName != null)
+			{
+				OutlineGlow.HideOutline(childByName);
+				CharacterAnimationController characterAnimationController = childByName.AllComponents.OfType<CharacterAnimationController>().Single();
+				characterAnimationController.PauseAnimation();
+				characterAnimationController.ResetToIdle();
+			}
 			OutlineGlow.ShowOutline(childByName2, gameSettings.POISelectedCharacterSilhuetteColor, gameSettings.POISelectedCharacterSilhuetteOutlineWidth, gameSettings.POISelectedCharacterSilhuetteBlurAmount);
 			CharacterAnimationController characterAnimationController2 = childByName2.AllComponents.OfType<CharacterAnimationController>().Single();
 			characterAnimationController2.ResumeAnimation();
