@@ -154,10 +154,8 @@ namespace UserInterface.Screens
 
 			Tween.To(flash, 1000, fadeOutProperties);
 
-			// The delay and completion are changed after the tween has been started with these
-			// properties.
+			// The delay is changed after the tween has been started with these properties.
 			fadeOutProperties.Delay = 1000;
-			fadeOutProperties.OnComplete = null;
 			SlideInButtons();
 		}
 
@@ -247,6 +245,10 @@ namespace UserInterface.Screens
 				if (campaignDataTable.POIsByNarrativeID.TryGetValue(narrativeId, out poi))
 				{
 					mainCharacterId = poi.POI.MainCharacter;
+				}
+				else
+				{
+					return;
 				}
 
 				var narrativeTable = Root.GetGlobalComponent<NarrativeDataTable>().GetNarrativeTable(narrativeId);
