@@ -439,7 +439,7 @@ namespace UserInterface.Screens
                 header.Show();
                 SetBackgroundFade(0f);
                 // Fades the background from 0 back to 1, starting after a DelayAfterClose delay.
-                _ = Tween.To(this, (int)photoWallCollection.DelayAfterClose.Milliseconds, new TweenProperties(target: null, duration: 0f, easing: Ixtarex.Engine.UI.Animation.Easing.Quadratic.EaseOut)
+                _ = Tween.To(this, (int)photoWallCollection.DelayAfterClose.Milliseconds, new TweenProperties(target: null, duration: 450f, easing: Ixtarex.Engine.UI.Animation.Easing.Quadratic.EaseOut)
                 {
                     FromValues = new { alpha = 0f },
                     ToValues = new { alpha = 1f },
