@@ -86,6 +86,12 @@ namespace UserInterface.Screens
 			
 		    cancellationSource.Cancel();
 
+		    if( myTimer != null )
+		    {
+		        myTimer.Stop();
+		        myTimer.Tick -= MyTimer_Tick;
+		    }
+
 		    EventManager eventManager = Root.GetGlobalComponent<EventManager>();
 		    // Removes the transaction handler in case the screen leaves while a purchase is still
 		    // pending.
