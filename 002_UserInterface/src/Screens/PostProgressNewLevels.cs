@@ -28,6 +28,7 @@ namespace UserInterface.Screens
         List<DisplayObject> topObjects;
         List<DisplayObject> bottomObjects;
         List<Ixtarex.Engine.GameObject> fadeObjects;
+        bool closing;
 
         protected override void OnAddedToStage(object sender, EventArgs e)
         {
@@ -59,6 +60,7 @@ namespace UserInterface.Screens
             topObjects = new List<DisplayObject>() { textTitle, render };
             bottomObjects = new List<DisplayObject>() { textDesc, btnPlay, btnClose };
             fadeObjects = new List<Ixtarex.Engine.GameObject>() { bg.gameObject };
+            closing = false;
 
             FlashTools.StartShowAnimation(topObjects, bottomObjects, null, fadeObjects);
         }
@@ -71,6 +73,9 @@ namespace UserInterface.Screens
 
         void BtnClose_TouchTap(object sender, TouchEventArgs touchEvent)
         {
+            if (closing)
+                return;
+            closing = true;
             // The stack is popped only in the completion callback, after the hide animation ends.
             FlashTools.StartHideAnimation(
                 topObjects, bottomObjects,
