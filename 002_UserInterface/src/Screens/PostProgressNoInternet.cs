@@ -175,6 +175,7 @@ namespace UserInterface.Screens
         void BtnClose_TouchTap(object sender, TouchEventArgs touchEvent)
         {
             Close();
+            tcs?.TrySetResult(false);
         }
 
         void Close()
