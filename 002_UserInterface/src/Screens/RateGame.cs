@@ -495,9 +495,11 @@ namespace UserInterface.Screens
                 Menu screen = Root.Instance.MenuStack.GetMenuByType(typeof(GetCharacter));
 
                 // Without a GetCharacter menu on the stack, the darkening overlay is skipped, but
-                // the using block still ends and the buttons still get wired below.
+                // the using block still ends and the buttons still get wired.
                 if (screen == null)
                 {
+                    btnContactUs.TouchTap += BtnContactUs_TouchTap;
+                    btnClose.TouchTap += BtnClose_TouchTap;
                     return;
                 }
 
