@@ -487,7 +487,7 @@ namespace UserInterface.Screens
             Rectangle outerBounds = scrollArea.GetBounds(scrollArea);
             // The scroll area and the outer bounds grow by the mask height so rows can scroll
             // under the bottom mask.
-            scrollArea.Height += bottomMask.Height;
+            scrollArea.Height = outerBounds.Height + bottomMask.Height;
             outerBounds.Height += bottomMask.Height;
 
             itemList.OuterBounds = outerBounds;
@@ -807,8 +807,9 @@ namespace UserInterface.Screens
                     // Informs the server of the claim using the character id.
                     TypedNetworkMessage<string>.Send(ENetworkMessageType.AsyncQuest_Claim, characterId);
 
+                    TaskListCustomizeItem row = item.btnClaim.Parent as TaskListCustomizeItem ?? item;
                     Vector2 globalizedStartPoint =
-                        item.LocalToGlobal(new Vector2(item.iconSC.X, item.iconSC.Y));
+                        row.LocalToGlobal(new Vector2(item.iconSC.X, item.iconSC.Y));
 
                     Task showUpCurrencyFlyerTask = Root.Instance.ShowCurrencyFlyer(quest.QuestData.Reward,
                         globalizedStartPoint, 0.8f, overrideEndSlot: topbarSC.icon);
@@ -816,7 +817,7 @@ namespace UserInterface.Screens
                     // Quests are matched by character, so each character has at most one row to
                     // replace.
                     int questIndex = questsList.FindIndex(x => x.CharacterId == quest.CharacterId);
-                    HideItemAfterClaim(questIndex, item, newQuest);
+                    HideItemAfterClaim(questIndex, row, newQuest);
                 };
             }
 
@@ -866,7 +867,7 @@ namespace UserInterface.Screens
                     var newItem = CreateQuestItem(newQuest);
                     oldItem.RemoveAllChildren();
 
-                    foreach (DisplayObject item in newItem.Children)
+                    foreach (DisplayObject item in newItem.Children.ToList())
                     {
                         oldItem.AddChild(item);
                     }
