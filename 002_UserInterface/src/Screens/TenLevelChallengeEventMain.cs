@@ -322,8 +322,9 @@ namespace UserInterface.Screens
                     if (screenPositionOptional != null) {
                         if (GetChildByName(string.Format("chestHitzone_{0}", i)) is MovieClip movieClip) {
                             movieClip.Translation = (progressPosition + screenPositionOptional.Value).ToVector3();
-                            // This runs on every resize, so each resize adds one more TouchTap
-                            // subscription to the same hitzone.
+                            // This runs on every resize, so the handler is removed before it is
+                            // added to keep a single TouchTap subscription per hitzone.
+                            movieClip.TouchTap -= IconChest_TouchTap;
                             movieClip.TouchTap += IconChest_TouchTap;
                         }
                     }
