@@ -34,8 +34,13 @@ namespace UserInterface.Screens
 
 			BattlePassDataProvider battlePassDataProvider = Root.GetGlobalComponent<BattlePassDataProvider>();
 			// The cast makes currentBattlePass null when no rewarding provider is active, and the
-			// lines below then dereference it.
+			// screen then closes.
 			BattlePassProgressEvent currentBattlePass = (battlePassDataProvider.GetActiveProvider() as BattlePassRewarding)?.SocialEvent as BattlePassProgressEvent;
+			if (currentBattlePass == null)
+			{
+				StartHideAnimation();
+				return;
+			}
 			string characterRewardName = battlePassDataProvider.PremiumFeaturedReward.Reward.Id;
 			string characterName = Root.Instance.Localization.FormatString("Characters." + characterRewardName);
 			string eventTitle = Root.Instance.Localization.FormatString(currentBattlePass.EventTitle);
@@ -146,6 +151,7 @@ namespace UserInterface.Screens
 
 		private void BtnClose_TouchTap(object sender, TouchEventArgs touchEvent)
 		{
+			btnClose.TouchTap -= BtnClose_TouchTap;
 			StartHideAnimation();
 		}
 
