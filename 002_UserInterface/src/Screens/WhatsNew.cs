@@ -186,11 +186,14 @@ namespace UserInterface.Screens
         }
         void Close(bool withoutAnim = false)
         {
-            // Input is disabled under this menu's name and re-enabled with the same name when the
-            // hide sequence finishes.
+            // Input is disabled under this menu's name and re-enabled with the same name once the
+            // menu is removed or the hide sequence finishes.
             FlashTools.DisableUiInput(true, Name);
             if (withoutAnim)
+            {
+                FlashTools.DisableUiInput(false, Name);
                 Root.Instance.MenuStack.Remove(this);
+            }
             else
                 StartHideAnim();
         }
