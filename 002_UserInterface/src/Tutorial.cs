@@ -69,7 +69,7 @@ namespace UserInterface
 			// the right kind is built.
 			if (tutorialBubble != null)
 			{
-                if ((tutorialBubble is InfoBubble && characterPosition == CharacterPosition.Hidden) || (!(tutorialBubble is InfoBubble) && characterPosition != CharacterPosition.Hidden) )
+                if ((tutorialBubble is InfoBubble && characterPosition != CharacterPosition.Hidden) || (!(tutorialBubble is InfoBubble) && characterPosition == CharacterPosition.Hidden) )
                 {
                     tutorialBubble.Parent.RemoveChild(tutorialBubble);
                     tutorialBubble.Dispose();
@@ -490,7 +490,7 @@ namespace UserInterface
 			SetTutorialMc(target);
 
 			Vector2 position = FlashTools.LocalToOtherLocal(target.Parent, Layers.TopLayer, new Vector2(target.X, target.Y));
-			Vector2 center = FlashTools.LocalToOtherLocal(target.Parent, Layers.TopLayer, new Vector2(bounds.Center.X, bounds.Center.Y));
+			Vector2 center = new Vector2(bounds.Center.X, bounds.Center.Y);
 
 			target.X = position.X;
 			target.Y = position.Y;
