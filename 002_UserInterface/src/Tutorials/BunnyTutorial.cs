@@ -180,7 +180,14 @@ namespace UserInterface.Tutorials
 						// only re-armed on that other critter, so the second lesson targets a
 						// different bunny.
 						Critter critter = CurrentCritters.Find(x => x != currentlyHitCritter);
-						critter.OnCritterGotHit += BunnyGotHit;
+						if (critter == null)
+						{
+							GoToStep(Step.FreePlay);
+						}
+						else
+						{
+							critter.OnCritterGotHit += BunnyGotHit;
+						}
 					}
 					break;
 				case Step.WaitForNotHittingSecondBunny:
