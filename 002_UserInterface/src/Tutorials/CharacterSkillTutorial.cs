@@ -325,6 +325,7 @@ namespace UserInterface.Tutorials
 					else
 						btnSkill = ingameHUD.skillDisplay.btnSkill;
 					btnSkill.TouchTap -= GoToNextStep;
+					ingameHUD.RemovedFromStage -= ShowArrowAndWaitForSkillUseIngameHUDRemovedFromStage;
 					Tutorial.HideTutorialHand();
 					Tutorial.RestoreHighlight();
 					Tracking.TutorialInteraction(new TutorialInteractionArgs()

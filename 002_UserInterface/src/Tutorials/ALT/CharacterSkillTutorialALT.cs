@@ -399,6 +399,7 @@ namespace UserInterface.Tutorials.ALT
 				case Step.ShowArrowAndWaitForSkillUse:
 					{
 						Root.GetGlobalComponent<EventManager>().OnSkillOverTotally -= GoToNextStep;
+						ingameHUD.RemovedFromStage -= ShowArrowAndWaitForSkillUseIngameHUDRemovedFromStage;
 
 						Tutorial.HideTutorialHand();
 						Tutorial.HideTutorialSpeechBubble();
