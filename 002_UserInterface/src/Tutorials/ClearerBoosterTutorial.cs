@@ -46,6 +46,7 @@ namespace UserInterface.Tutorials
         private int initialBoosterCount;
         private FreeBlastTapLogic tapLogic;
         private Inventory inventory;
+        private System.Action removeHoleSprite;
 
         public override string ID => string.Empty;
         public virtual ButtonActivateBooster BtnBooster { get; }
@@ -111,7 +112,7 @@ namespace UserInterface.Tutorials
 
                         // The stock read here is written back when FreePlay ends, so whatever the
                         // tutorial hands out while the booster is infinite is not kept afterwards.
-                        initialBoosterCount = Inventory.GetKeyValuePair("BoosterType").Value;
+                        initialBoosterCount = Inventory.GetKeyValuePair(BoosterType.ToString()).Value;
                         BtnBooster.MouseEnabled = false;
                         break;
                     }
@@ -173,6 +174,7 @@ namespace UserInterface.Tutorials
                         holeSprite.MouseEnabled = false;
 
                         Root.Instance.AddChild(holeSprite);
+                        removeHoleSprite = () => Root.Instance.RemoveChild(holeSprite);
 
                         MovieClip tutorialHand = Tutorial.ShowTutorialHandOnMc(holeSprite, 0f, false, false, true, null, false);
 
@@ -285,6 +287,8 @@ namespace UserInterface.Tutorials
                         UnregisterOnActivationEvents();
 
                         Tutorial.HideTutorialHand();
+                        removeHoleSprite?.Invoke();
+                        removeHoleSprite = null;
                         Tutorial.RestoreHighlight();
                         Tutorial.RestoreCharacter();
 
