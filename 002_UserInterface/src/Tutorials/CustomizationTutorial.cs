@@ -268,6 +268,7 @@ namespace UserInterface.Tutorials
 
                 case Step.ShowTapOnDisplay:
                     Tutorial.HideTutorialHand();
+                    this.BtnChoose.TouchTap -= GoToNextStep;
                     break;
 
                 case Step.WaitForNarrativeCompletion:
