@@ -138,6 +138,9 @@ namespace UserInterface.Tutorials {
 					// Taps come back on only here, after the last hint; each Wait step turns them
 					// off again.
 					tapLogic.Enabled = true;
+					hole.Parent.RemoveChild(hole);
+					hole.Dispose();
+					hole = null;
 					Tracking.TutorialInteraction(new TutorialInteractionArgs { tutorialAction = TutorialAction.Tap, tutorialProgress = TutorialProgress.ExtraMovesExplanation});
 					break;
 				case Step.FreePlay:
