@@ -101,6 +101,12 @@ namespace UserInterface.Tutorials
         {
             if (CurrentStep == Step.Victory || CurrentStep == Step.WaitForCameraAnimation)
             {
+                if (CurrentStep == Step.WaitForCameraAnimation)
+                {
+                    ForcedCharacter = null;
+                    characterManager.ForcedCharacter = null;
+                    rewarding.Enabled = true;
+                }
                 GoToStep(Step.Finished);
             }
         }
