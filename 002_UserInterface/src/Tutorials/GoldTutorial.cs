@@ -72,10 +72,15 @@ namespace UserInterface.Tutorials
                     Tutorial.ShowCover();
 
                     // The hand and bubble appear one second after the cover, and the bubble-hide
-                    // handler is added only inside this callback. Leaving the step before it fires
-                    // means the handler is added afterwards.
+                    // handler is added only inside this callback. If the step has been left before
+                    // it fires, the callback does nothing.
                     Tween.DelayedCall(1000,
                         delegate {
+                            if (CurrentStep != Step.ShowGoldReward)
+                            {
+                                return;
+                            }
+
                             Tutorial.ShowTutorialHandOnMc(LevelCompleted.levelCompletedBonusGold);
 
                             Tutorial.ShowTutorialSpeechBubble(
