@@ -139,8 +139,8 @@ namespace UserInterface.Tutorials
                     if (!NoTap)
                     {
                         Tutorial.HideTutorialHand();
-                        hole.Parent.RemoveChild(hole);
-                        hole.Dispose();
+                        hole?.Parent.RemoveChild(hole);
+                        hole?.Dispose();
                         hole = null;
                     }
 
