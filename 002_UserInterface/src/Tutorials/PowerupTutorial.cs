@@ -220,6 +220,7 @@ namespace UserInterface.Tutorials
 					// cleanup and tracking, so both places must stay in step.
 					if (configDataTable.Config.SkipExtraStepInPowerupTuto)
 					{
+						tapLogic.LimitTapToTiles = null;
 						GoToNextStep();
 						break;
 					}
