@@ -362,6 +362,7 @@ namespace UserInterface.Tutorials
                         skillButton = ingameHUD.skillDisplay.btnSkill;
                     }
                     skillButton.TouchTap -= GoToNextStep<object, TouchEventArgs>;
+                    ingameHUD.RemovedFromStage -= ShowArrowAndWaitForSkillUseIngameHUDRemovedFromStage;
                     Tutorial.HideTutorialHand();
 
                     Tracking.TutorialInteraction(new TutorialInteractionArgs()
