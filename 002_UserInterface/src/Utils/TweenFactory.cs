@@ -26,9 +26,9 @@ namespace UserInterface.Utils
 
         public static Tween DelayedCall(float delay, Tween.DelayedDelegate delayed, object param = null, TweenCancellationToken cancellationToken = null)
         {
-            // Unlike the other factories, no cancellation token is passed here and the given one
-            // goes unused.
-            return Tween.DelayedCall(delay, delayed, param, null);
+            // Unlike the other factories, there is no target here, so only the given token
+            // is passed on.
+            return Tween.DelayedCall(delay, delayed, param, cancellationToken);
         }
 
         public static TweenCancellationToken LinkTweenCancellationTokens(object target, TweenCancellationToken token2)
