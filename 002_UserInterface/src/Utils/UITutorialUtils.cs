@@ -488,9 +488,8 @@ namespace UserInterface.Utils
         public static void RestoreBooster(BoosterType boosterType, int initialBoosterCount)
         {
             Inventory globalComponent = Root.GetGlobalComponent<Inventory>();
-            // The count is read under the literal key "boosterType", not under a key derived from
-            // the boosterType parameter.
-            int num1 = globalComponent.GetKeyValuePair("boosterType")
+            // The count is read under a key derived from the boosterType parameter.
+            int num1 = globalComponent.GetKeyValuePair(boosterType.ToString())
                 .Value;
             // An unlisted booster type leaves this null, and null is then passed to the inventory.
             Booster booster = null;
