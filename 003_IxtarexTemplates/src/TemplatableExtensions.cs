@@ -352,7 +352,7 @@ namespace Ixtarex.Templates
                         childInstance.PruneInstance(options);
                     }
                 }
-                else if ((options.ApplyOptions & ApplyOptions.DeleteUntemplatedNodes) != 0) // prune untemplated childs
+                else if (!childInstance.IsTemplated() && (options.ApplyOptions & ApplyOptions.DeleteUntemplatedNodes) != 0) // prune untemplated childs
                 {
                     if (options.DeleteUntemplatedNodes == null || options.DeleteUntemplatedNodes(instance, childInstance, childName)) // check if I have a proxy function
                     {
