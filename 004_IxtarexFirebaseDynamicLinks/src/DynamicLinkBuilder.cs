@@ -235,11 +235,19 @@ namespace Ixtarex.Firebase.DynamicLinks
             string taskGuidString = Guid.NewGuid().ToString();
             // Registered before the native call starts so a fast callback can always find its
             // promise.
-            taskGuidDict[taskGuidString] = promise;
+            lock (taskGuidDict) taskGuidDict[taskGuidString] = promise;
 
-            // The native request runs on a thread-pool task; the returned task completes only
-            // through OnBuildShortLinkCompleted.
-            new Task(() => { BuildNativeShortLink(taskGuidString, pathLength); }).Start();
+            // The native request runs on a thread-pool task; the returned task completes through
+            // OnBuildShortLinkCompleted, or faults if the native call throws.
+            new Task(() =>
+            {
+                try { BuildNativeShortLink(taskGuidString, pathLength); }
+                catch (Exception e)
+                {
+                    lock (taskGuidDict) taskGuidDict.Remove(taskGuidString);
+                    promise.TrySetException(e);
+                }
+            }).Start();
             return promise.Task;
         }
 
@@ -251,8 +259,12 @@ namespace Ixtarex.Firebase.DynamicLinks
         private static void OnBuildShortLinkCompleted(string GuidString, IntPtr nativeShortDynamicLink)
         {
             // An unknown or already handled GUID yields null and the callback does nothing.
-            TaskCompletionSource<ShortDynamicLink> promise = taskGuidDict.ContainsKey(GuidString) ? taskGuidDict[GuidString] : null;
-            taskGuidDict.Remove(GuidString);
+            TaskCompletionSource<ShortDynamicLink> promise;
+            lock (taskGuidDict)
+            {
+                promise = taskGuidDict.ContainsKey(GuidString) ? taskGuidDict[GuidString] : null;
+                taskGuidDict.Remove(GuidString);
+            }
 
             if (promise != null)
             {
