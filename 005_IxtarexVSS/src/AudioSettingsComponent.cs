@@ -194,7 +194,7 @@ namespace Ixtarex.VSS
                 VssUserParameterDefinition paramDefinition = (VssUserParameterDefinition)VoxSoundSystemFramework.GetUserParameterDefinition(paramIndex);
                 string paramValue = VoxSoundSystemFramework.GetUserParameterValue(paramIndex);
 
-                if (paramDefinition == VssUserParameterDefinition.SetupBankPath)
+                if (paramDefinition == VssUserParameterDefinition.SetupBankPath && string.IsNullOrEmpty(paramValue))
                     paramValue = "Audio/setup.vssbnk";
 
                 IVssUserParameter userParameter = VssUserParameterHelper.CreateUserParameter(paramType, paramDefinition, paramValue);
