@@ -976,7 +976,7 @@ namespace Ixtarex.VSS
                 // leaving the local network. Android is skipped.
                 if (PlatformInfo.CurrentPlatform != PlatformInfo.PlatformType.Android)
                 {
-                    listener.Server.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.IpTimeToLive, 1);
+                    listener.Server.Ttl = 1;
                 }
 
                 listener.Start();
