@@ -118,14 +118,22 @@ namespace Ixtarex.VSS
         {
             lock (m_locker)
             {
-                foreach (IVssFileSystemChangeHandler fileSystemChangeHandler in m_fileSystemChangeHandlersList)
+                IVssFileSystemChangeHandler[] handlers = m_fileSystemChangeHandlersList.ToArray();
+                List<FileSystemEventArgs> events = new List<FileSystemEventArgs>(m_eventsDictionary.Values);
+                try
                 {
-                    foreach (KeyValuePair<Tuple<string, WatcherChangeTypes>, FileSystemEventArgs> kv in m_eventsDictionary)
+                    foreach (IVssFileSystemChangeHandler fileSystemChangeHandler in handlers)
                     {
-                        fileSystemChangeHandler.OnChanged(kv.Value);
+                        foreach (FileSystemEventArgs ev in events)
+                        {
+                            fileSystemChangeHandler.OnChanged(ev);
+                        }
                     }
                 }
-                m_eventsDictionary.Clear();
+                finally
+                {
+                    m_eventsDictionary.Clear();
+                }
             }
         }
     }
