@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 
 namespace Ixtarex.VSS
@@ -42,7 +43,7 @@ namespace Ixtarex.VSS
         }
 
         /// <summary>
-        /// The value is converted with Convert.ToSingle and sent as text in the current culture. A
+        /// The value is converted with Convert.ToSingle and sent as text in the invariant culture. A
         /// failed conversion is swallowed and leaves the value unchanged.
         /// </summary>
         public void SetParameterValue(String label, object value)
@@ -50,7 +51,7 @@ namespace Ixtarex.VSS
             try
             {
                 m_floatValue = Convert.ToSingle(value);
-                var sVal = m_floatValue.ToString();
+                var sVal = m_floatValue.ToString(CultureInfo.InvariantCulture);
 
                 VoxSoundSystemFramework.SetUserParameter((int)m_parameterDefinition, (int)m_parameterType, sVal);
             }
