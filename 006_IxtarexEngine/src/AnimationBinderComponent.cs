@@ -189,7 +189,7 @@ public partial class AnimationBinderComponent : BaseAnimatorComponent, IAnimator
 		base.OnStart();
 		if (RandomizeTimeOffset)
 		{
-			Time = (float)random.NextDouble() * CurrentClipLength;
+			TimeMS = (float)random.NextDouble() * CurrentClipLength;
 		}
 	}
 	public AnimationCullerComponent animCullerComp;
@@ -318,11 +318,13 @@ public partial class AnimationBinderComponent : BaseAnimatorComponent, IAnimator
 		{
 			if (GlfStream.Exists(Filename) == false)
 			{
+				OnLoaded?.Invoke(false);
 				return;
 			}
 			IntPtr animationBinderNode = ColladaDatabase.ConstructAnimator(Filename);
 			if (animationBinderNode == IntPtr.Zero)
 			{
+				OnLoaded?.Invoke(false);
 				return;
 			}
 			if(animCullerComp == null && AnimationCullerComponent.AnimationCullerEnabled)
@@ -356,6 +358,10 @@ public partial class AnimationBinderComponent : BaseAnimatorComponent, IAnimator
 				foreach (var file in Filenames)
 				{
 					var importedDatabase = ColladaDatabase.FromFile(file, null);
+					if (importedDatabase == null)
+					{
+						continue;
+					}
 					animationSet.AddAnimationLibrary(importedDatabase);
 					for (int i = 0, count = importedDatabase.GetAnimationClipCount(); i < count; i++)
 					{
@@ -389,6 +395,7 @@ public partial class AnimationBinderComponent : BaseAnimatorComponent, IAnimator
 				IntPtr animationBinderNode = ColladaDatabase.ConstructAnimatorPackacge(AnimationPackageFilename);
 				if (animationBinderNode == IntPtr.Zero)
 				{
+					OnLoaded?.Invoke(false);
 					return;
 				}
 				if (GenerateUniqueID)
