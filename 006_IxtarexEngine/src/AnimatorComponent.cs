@@ -51,17 +51,17 @@ namespace Ixtarex.Engine
         }
 
         /// <summary>
-        /// Character, package, state machine, time scale and pending event name refer to the
-        /// previous database. They are blanked so stale names are not passed to the new root
-        /// context. It runs after the database is loaded, so GlobalTimeScale is written to the new
-        /// native state.
+        /// Character, package, state machine and pending event name refer to the previous
+        /// database. They are blanked so stale names are not passed to the new root context, and
+        /// the time scale is reset to normal speed. It runs after the database is loaded, so
+        /// GlobalTimeScale is written to the new native state.
         /// </summary>
         void OnDatabasePathChanged()
         {
             character = "";
             animationPackage = "";
             rootStateMachine = "";
-            GlobalTimeScale = 0.0f;
+            GlobalTimeScale = 1.0f;
             animEventToRaise = "";
         }
 
