@@ -103,11 +103,10 @@ namespace Ixtarex.Engine
 
             object instance = null;
             object value = null;
-            // Static properties are not read. The value comes from the attribute's default, and
-            // instance stays null.
+            // Static properties are read without an instance, and instance stays null.
             if (property.GetMethod.IsStatic)
             {
-                value = attr.GetDefaultValue();
+                value = property.GetValue(null);
             }
             else
             {
