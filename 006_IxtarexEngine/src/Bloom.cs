@@ -233,7 +233,7 @@ namespace Ixtarex.Engine
                 }
                 else
                 {
-                    var size = Sampling == BloomSampling.DualLinear5 ? 5 : (Sampling == BloomSampling.DualLinear7 ? 13 : 9);
+                    var size = Sampling == BloomSampling.DualLinear5 ? 5 : (Sampling == BloomSampling.DualLinear7 ? 7 : 9);
                     lk = LinearGaussianKernel.FromSigmaSize(Sigma * GameMath.Pow(SigmaScale, i), size);
                 }
 
