@@ -92,9 +92,8 @@ namespace Ixtarex.Engine
 				rotation = Quaternion.FromToRotation( rotation * Vector3.Up, Vector3.Up ) * rotation;
 			}
 			Vector3 displacement = rotation * ( Vector3.Right * right + Vector3.Up * up + Vector3.Front * forward );
-			// The displacement is computed in world axes but added to LocalPosition. The two only
-			// match when the parent has no rotation or scale.
-			GameObject.LocalPosition += displacement;
+			// The displacement is computed in world axes and added to WorldPosition.
+			GameObject.WorldPosition = GameObject.WorldPosition + displacement;
 		}
 
 		public void MoveWorldPosition( Vector3 direction )
