@@ -96,8 +96,8 @@ namespace Ixtarex.Engine
 
                     try
                     {
-                        colorTableMaterial.GetParameter("amount").SetValue(amount);
-                        mixTarget.BlitTexture(mixedTable, colorTables[i].Texture, colorTableMaterial);
+                        mixMaterial.GetParameter("amount").SetValue(amount);
+                        mixTarget.BlitTexture(mixedTable, colorTables[i].Texture, mixMaterial);
                     }
                     finally
                     {
