@@ -187,9 +187,9 @@ namespace Ixtarex.Engine
             get { return this.path; }
             set
             {
-                // The new path does not clear the cached component; a component cached earlier
-                // stays until nothing is cached.
+                // The new path clears the cached component, so the next Get looks it up again.
                 this.path = value;
+                this.obj = null;
                 this.OnPathChanged();
 
                 this.OnChanged();
