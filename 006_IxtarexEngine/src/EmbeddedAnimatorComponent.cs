@@ -210,7 +210,7 @@ namespace Ixtarex.Engine
         {
             if(this.RandomizeTimeOffset)
             {
-                this.Time = (float)random.NextDouble() * CurrentClipLength;
+                this.Time = (float)random.NextDouble() * CurrentClipLength / 1000f;
             }
 
             // case of animator already deactivated from ToolChain
