@@ -295,10 +295,9 @@ namespace Ixtarex.Engine {
 
 			AppPreferences.LoadPreferences();
 
-			// The pool handed to the template system is a new instance built with ThreadPoolSize
-			// and no per-thread action. It replaces the static reference.
-			loadingThreadPool = new Ixtarex.Util.ThreadPool(ThreadPoolSize, (Action)null);
-			GetSystem<TemplateSystem>().SetThreadPool(loadingThreadPool);
+			// The pool handed to the template system is the shared loading pool, which runs the
+			// native per-thread initialization and termination hooks.
+			GetSystem<TemplateSystem>().SetThreadPool(LoadingThreadPool);
 		}
 
 		private void CurrentDomain_UnhandledException(object sender, UnhandledExceptionEventArgs e) {
@@ -1080,6 +1079,7 @@ namespace Ixtarex.Engine {
 							system = (ISystem)SuperActivator.CreateInstance(type);
 						} catch (Exception e) when (ExceptionUtil.CanHandleException(e)) {
 							onCreateOrder.Remove(type);
+							systemsToCreate.Remove(type);
 						}
 						if (system != null) {
 							if (system is INativeReference) {
