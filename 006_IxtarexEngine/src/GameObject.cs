@@ -597,7 +597,7 @@ namespace Ixtarex.Engine
                     throw new OperationCanceledException("Parent has been destroyed");
                 }
 
-                InitGameObject(gameObject, parent, name, position, rotation, options | CreateOptions.SuspendCreate, true);
+                InitGameObject(gameObject, parent, name, position, rotation, options | CreateOptions.SuspendCreate, false);
                 if (!options.HasFlag(CreateOptions.SuspendCreate))
                     gameObject.FinishCreate();
 
@@ -708,7 +708,7 @@ namespace Ixtarex.Engine
             if (templateObject == null)
                 throw new InvalidDataException($@"Error Loaded object, file ""{path}"" bad format or file doesn't exist.");
 
-            return await Task.Run(() => Create(world, templateObject, default(IntPtr), parent, name, position, rotation, options), cancellationToken);
+            return await CreateAsync(world, templateObject, default(IntPtr), parent, name, position, rotation, options, null, cancellationToken);
         }
 
 		/// <summary>
@@ -744,7 +744,7 @@ namespace Ixtarex.Engine
 			if (templateObject == null)
 				throw new InvalidDataException($@"Error Loading object");
 
-			return await Task.Run(() => Create(world, templateObject, default(IntPtr), parent, name, position, rotation, options), cancellationToken);
+			return await CreateAsync(world, templateObject, default(IntPtr), parent, name, position, rotation, options, null, cancellationToken);
 		}
 
         /// <summary>
@@ -1916,7 +1916,7 @@ namespace Ixtarex.Engine
 		{
 			// Object-space rotations are conjugated into world space before being applied on the
 			// left.
-			rotation = space == Space.Object ? WorldRotation * rotation : rotation;
+			rotation = space == Space.Object ? WorldRotation * rotation * WorldRotation.Inverse() : rotation;
 
 			WorldRotation = rotation * WorldRotation;
 		}
