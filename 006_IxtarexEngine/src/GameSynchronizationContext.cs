@@ -3,6 +3,7 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.CompilerServices;
+using System.Runtime.ExceptionServices;
 using System.Threading;
 using System.Threading.Tasks;
 using Ixtarex.Util;
@@ -160,6 +161,7 @@ namespace Ixtarex.Engine
             internal readonly SendOrPostCallback callback;
             internal readonly object state;
             internal readonly ManuelParentSlim reset;
+            internal Exception exception;
             public WorkItem(SendOrPostCallback callback, object state, ManuelParentSlim reset)
             {
                 if (callback == null)
@@ -171,10 +173,20 @@ namespace Ixtarex.Engine
 
             public void Execute()
             {
-                callback.Invoke(state);
-                // Runs only after the callback returns. If the callback throws, the waiting Send
-                // caller is not released.
-                reset?.Set();
+                try
+                {
+                    callback.Invoke(state);
+                }
+                catch (Exception ex) when (reset != null)
+                {
+                    exception = ex;
+                }
+                finally
+                {
+                    // Runs after the callback returns or throws, so the waiting Send caller is
+                    // always released.
+                    reset?.Set();
+                }
             }
         }
 
@@ -201,10 +213,13 @@ namespace Ixtarex.Engine
 
                 using (var resetEvent = new ManuelParentSlim())
                 {
-                    workItems.Enqueue(new WorkItem(callback, state, resetEvent));
+                    var workItem = new WorkItem(callback, state, resetEvent);
+                    workItems.Enqueue(workItem);
                     WorkItemAdded?.Invoke();
                     // Blocks until the owning thread runs this item through ExecuteItems.
                     resetEvent.Wait();
+                    if (workItem.exception != null)
+                        ExceptionDispatchInfo.Capture(workItem.exception).Throw();
                 }
             }
         }
