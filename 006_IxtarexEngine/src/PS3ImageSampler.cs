@@ -37,12 +37,12 @@ namespace Ixtarex.Engine
 			{
 				return false;
 			}
-			return true;
+			return string.Equals(m_imagePath, ((PS3ImageSampler)obj).m_imagePath);
 		}
 
 		public override int GetHashCode()
 		{
-			return base.GetHashCode();
+			return m_imagePath != null ? m_imagePath.GetHashCode() : 0;
 		}
 
 		public string Path
@@ -55,7 +55,10 @@ namespace Ixtarex.Engine
 			set
 			{
 				m_imagePath = value;
-				SetImagePath_private(Handle, m_imagePath);
+				if (Handle != IntPtr.Zero)
+				{
+					SetImagePath_private(Handle, m_imagePath);
+				}
 			}
 		}
 
