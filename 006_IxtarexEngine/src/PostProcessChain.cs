@@ -294,12 +294,13 @@ namespace Ixtarex.Engine
 			}
 
 			// verify all targets
+			bool aaChanged = currentAASetting != PostProcessManager.RenderTargetAntialiasingSetting;
 			for (int i = 0; i < sceneTargets.Count; i++)
 			{
 				if (sceneTargets[i] == null || 
                     sceneTargets[i].Width != targetWidth ||
 					sceneTargets[i].Height != targetHeight || 
-                    currentAASetting != PostProcessManager.RenderTargetAntialiasingSetting)
+                    aaChanged)
                 {
                     sceneTargets[i]?.Dispose();
 					postProcessTargets[i]?.Dispose();
