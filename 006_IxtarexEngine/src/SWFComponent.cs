@@ -643,6 +643,10 @@ namespace Ixtarex.Engine
 
 				if (!component.CanProcessInputs)
 				{
+					if (touchEvent.type == InputManager.InputEventType.Touchpad_Ended)
+					{
+						ReleaseTouch(touchEvent.touchId);
+					}
 					return false;
 				}
 
@@ -658,6 +662,10 @@ namespace Ixtarex.Engine
 					   screenPos.X > component.Stage.GlobalViewport.Width || screenPos.Y > component.Stage.GlobalViewport.Height)
 					{
 						// outside of the swf touch area
+						if (touchEvent.type == InputManager.InputEventType.Touchpad_Ended)
+						{
+							ReleaseTouch(touchEvent.touchId);
+						}
 						return false;
 					}
 
@@ -732,6 +740,16 @@ namespace Ixtarex.Engine
 				return activeController.consumeInput;
 			}
 
+			private void ReleaseTouch(ulong touchId)
+			{
+				activeControllers.Remove(touchId);
+
+				if (hasPrimaryTouch && touchId == primaryTouchId)
+				{
+					hasPrimaryTouch = false;
+				}
+			}
+
 			/// <summary>
 			/// Processes the active controllers and dispatches events
 			/// </summary>
@@ -753,6 +771,7 @@ namespace Ixtarex.Engine
 									activeController.beginLocalPos, activeController.beginStagePos);
 								activeController.topMost.DispatchTouchHold(args);
 								activeController.maxDistanceSq = 100 * HOLD_MAX_DISTANCE_SQ;
+								activeController.lastMoveEventTime = null;
 							}
 						}
 					}
