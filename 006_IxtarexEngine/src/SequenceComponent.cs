@@ -426,6 +426,10 @@ namespace Ixtarex.Engine
         {
             this.UnloadSequence();
             this.LoadSequence(replaceSequenceCache);
+            if (base.Started)
+            {
+                this.LoadHostAndStateMachine();
+            }
             this.LoadExposedParameters(overridenParameters);
         }
 
@@ -443,7 +447,7 @@ namespace Ixtarex.Engine
                 {
                     key = string.Format("{0} ({1})", originalName, num++);
                 }
-                while (this.exposedParameters.ContainsKey(key));
+                while (Enumerable.Any<ExposedParameter>(this.exposedParameters.Values, param => (param.displayedName == key)));
                 return key;
             }
             return originalName;
@@ -458,6 +462,7 @@ namespace Ixtarex.Engine
         protected void CreateHost()
         {
             this.host = this.CreateHostInstance();
+            this.host.CurrentSequenceExecutedChanged += new Ixtarex.Sequences.PropertyChangedEventHandler(this.Host_CurrentSequenceExecutedChanged);
             this.host.Sequence = this.sequence;
             this.sequence.Init(this.host);
             this.host.SetSequence(this.sequence);
