@@ -200,9 +200,10 @@ namespace Ixtarex.Engine
                     return new Color(value, value, value, value);
                 }, PixelFormat.RGBA128F);
 
+                // The replaced texture for this view is disposed here; Dispose releases the
+                // entries still held in the dictionary.
+                exposureEntry?.Item2?.Dispose();
                 exposureEntry = Tuple.Create<float, Texture>(value, exposureTex);
-                // The replaced texture for this view is not disposed here; Dispose releases only
-                // the entries still held in the dictionary.
                 exposureTextures[renderInfo.ViewId] = Tuple.Create<float, Texture>(value, exposureTex);
             }
 
