@@ -138,7 +138,7 @@ namespace Ixtarex.Engine
                 // on every call.
                 if (currentKeyframe != CurrentKeyframe || currentKeyframe.IsClip)
                 {
-                    Property.SetValue(currentKeyframe.Value);
+                    (SubProperty ?? Property).SetValue(currentKeyframe.Value);
                     CurrentKeyframe = currentKeyframe;
                 }
             }
