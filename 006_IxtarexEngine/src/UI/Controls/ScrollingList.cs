@@ -343,6 +343,15 @@ namespace Ixtarex.Engine.UI.Controls
             boundsTracker.CoordinateSpace = this;
 
             RemovedFromStage += OnRemovedFromStage;
+            AddedToStage += OnAddedToStage;
+        }
+
+        private void OnAddedToStage(object sender, EventArgs e)
+        {
+            if (input == null) return;
+
+            Mouse.InputReceived -= MouseScroll;
+            Mouse.InputReceived += MouseScroll;
         }
 
         private void OnRemovedFromStage(object sender, EventArgs e)
@@ -1992,6 +2001,7 @@ namespace Ixtarex.Engine.UI.Controls
             {
                 DispatchScrollEnd(e.LocalPos.X, e.LocalPos.Y);
                 DispatchMoveEnd(e.LocalPos.X, e.LocalPos.Y);
+                isFollowingThrownTouch = false;
             }
 
             scrollTween?.Kill(false);
