@@ -91,11 +91,11 @@ namespace Ixtarex.Engine
 
             // Pinning keeps all three buffers from being moved by the GC while native code reads
             // them through raw pointers.
-            fixed (byte* rawStringsPtr = &rawStringsBuffer[0]) 
+            fixed (byte* rawStringsPtr = rawStringsBuffer) 
             {
-                fixed (IntPtr* lineOffsetsPtr = &lineOffsetsBuffer[0]) 
+                fixed (IntPtr* lineOffsetsPtr = lineOffsetsBuffer) 
                 {
-                    fixed (IntPtr* instructionPointersPtr = &linePointers[0]) 
+                    fixed (IntPtr* instructionPointersPtr = linePointers) 
                     {
                         MainLoop.AbortWithObjectiveC(
                             ex.ToString(),
@@ -137,16 +137,13 @@ namespace Ixtarex.Engine
         {
             var linePointers = new List<IntPtr>();
 
-            // Inner pointers are added first. A zero separator follows only if the inner exception
-            // produced frames.
+            // Inner pointers are added first. A zero separator always follows, matching the
+            // separator line in the text.
             if (ex.InnerException != null) 
             {
                 var innerPointers = this.GetInstructionPointers(ex.InnerException);
                 linePointers.AddRange(innerPointers);
-                if (innerPointers.Count > 0) 
-                {
-                    linePointers.Add(this.EMPTY_LINE_PTR);
-                }
+                linePointers.Add(this.EMPTY_LINE_PTR);
             }
 
             foreach (var frame in this.GetStackFrames(ex)) 
