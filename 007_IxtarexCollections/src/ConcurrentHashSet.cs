@@ -30,9 +30,9 @@ namespace Ixtarex.Collections
         /// </summary>
         public ConcurrentHashSet(IEnumerable<T> range)
         {
-            // The dictionary constructor throws ArgumentException on a duplicate key, so a range
-            // with repeated items throws instead of collapsing them. A null range throws as well.
-            dictionary = new ConcurrentDictionary<T, bool>(range.Select(r => new KeyValuePair<T, bool>(r, true)));
+            // The dictionary constructor throws ArgumentException on a duplicate key, so repeated
+            // items in the range are collapsed first. A null range throws as well.
+            dictionary = new ConcurrentDictionary<T, bool>(range.Distinct().Select(r => new KeyValuePair<T, bool>(r, true)));
         }
 
         /// <summary>
