@@ -185,7 +185,7 @@ namespace Ixtarex.Collections
         /// <param name="item">The item to insert.</param>
         public void Insert(int index, T item)
         {
-            if (index < list.Count)
+            if (index <= list.Count)
             {
                 OnChanging();
             }
@@ -267,12 +267,12 @@ namespace Ixtarex.Collections
             if (list.Any())
             {
                 OnChanging();
-                // Removing from the end means no remaining item shifts, so the map stays right for
-                // the lookups that follow and no entries need rewriting. Clearing [a, b, c]
+                // Removing from the end means no remaining item shifts, so no entries need
+                // rewriting. Clearing [a, b, c]
                 // removes c at 2, b at 1 and a at 0.
-                foreach (var item in list.ToArray().Reverse())
+                for (int i = list.Count - 1; i >= 0; i--)
                 {
-                    RemoveItem(item, true);
+                    RemoveAt(i, true);
                 }
                 // Drops whatever entries remain once the list is empty.
                 indices.Clear();
@@ -314,7 +314,7 @@ namespace Ixtarex.Collections
         /// <remarks>If the item does not exist in the list returns false.</remarks>
         public bool Remove(T item)
         {
-            if (raiseChange && !Contains(item))
+            if (!Contains(item))
             {
                 return false;
             }
