@@ -237,10 +237,7 @@ namespace Ixtarex.Collections
             {
                 list = new List<T>();
             }
-            if (index < list.Count)
-            {
-                OnChanging();
-            }
+            OnChanging();
             // Before-handlers get the target index and see the list still unchanged. After the
             // insert, ItemAdded gets the same index.
             OnBeforeItemAdded(item, index);
@@ -363,9 +360,9 @@ namespace Ixtarex.Collections
                 return false;
             }
             OnChanging();
-            RemoveItem(item);
+            bool removed = RemoveItem(item);
             OnChanged();
-            return true;
+            return removed;
         }
 
         /// <summary>
@@ -745,7 +742,11 @@ namespace Ixtarex.Collections
         int IList.Add(object value)
         {
             // Returns the appended item's index, Count - 1.
-            return AddItem((T)value);
+            var item = (T)value;
+            OnChanging();
+            int index = AddItem(item);
+            OnChanged();
+            return index;
         }
 
         /// <summary>
