@@ -24,7 +24,7 @@ namespace Ixtarex.Engine
 		
 		/// <summary>
 		/// Lists "default" even when the sheet does not define it; GetMaterial for that name then
-		/// still throws unless the sheet has it.
+		/// returns defaultMaterial.
 		/// </summary>
 		public IEnumerable<string> KnownMaterials{ 
 			get{ 			
@@ -49,6 +49,8 @@ namespace Ixtarex.Engine
         {
             // Keys are stored in lowercase, so callers must pass lowercase names; an unknown name
             // throws KeyNotFoundException.
+            if (name == defaultMaterialName && !materialDatabase.ContainsKey(name))
+                return defaultMaterial;
             return materialDatabase[name];
         }
 
