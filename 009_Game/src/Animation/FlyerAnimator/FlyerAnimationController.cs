@@ -41,7 +41,7 @@ namespace Game.Animation.FlyerAnimator
 			flyerAnimator = gameObject.GetComponent<EmbeddedAnimatorComponent>();
 
 			// A zero duration means the flight lasts exactly one play of the clip.
-			if (Parameters.FlyDuration == Time.Zero)
+			if (Parameters.FlyDuration == Time.Zero && flyerAnimator != null)
 			{
 				Parameters.FlyDuration = Time.FromMilliseconds(flyerAnimator.CurrentClipLength);
 			}
