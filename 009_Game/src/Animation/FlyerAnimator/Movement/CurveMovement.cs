@@ -48,10 +48,10 @@ namespace Game.Animation.FlyerAnimator.Movement
                 flyTime = getCurrentFlyTime();
             }
 
-            // After the loop the object is snapped to targetPosition, so an overshoot of the last
+            // After the loop the object is snapped to EndWorldPosition, so an overshoot of the last
             // frame never leaves it off the target.
             flyTime = default(Time);
-            GameObject.WorldPosition = targetPosition;
+            GameObject.WorldPosition = EndWorldPosition;
 
             // Outro time is counted from when the flight time passed duration. With a 1 s duration
             // and 0.5 s OutroTime, finishing comes at about 1.5 s of flight time.
@@ -65,7 +65,7 @@ namespace Game.Animation.FlyerAnimator.Movement
         {
             // endPosition caches the target the curves were built for, so they are rebuilt only
             // when the target changes.
-            if (endPosition == EndWorldPosition)
+            if (curveX != null && endPosition == EndWorldPosition)
             {
                 return;
             }
