@@ -161,29 +161,29 @@ namespace Game.BoardEffects
             }
             else
             {
-                // These values are the stored offsets, but the arithmetic treats them as phase
-                // fractions in the range 0 to 1 and waits until the next matching point in the
-                // cycle.
+                // Each tile's phase at the reset time is a fraction in the range 0 to 1, and the
+                // tile waits until the next matching point in the cycle.
                 foreach (var tile in currentValues)
                 {
+                    float phase = GetPhaseAt(tile.Key, resetTime);
                     if (movementType == MovementTypes.Normal)
                     {
-                        // Time is counted up to the next half-cycle boundary. For example, a value
+                        // Time is counted up to the next half-cycle boundary. For example, a phase
                         // of 0.2 at frequency 2 waits 0.3/2 = 0.15 s before the ramp-down starts.
-                        float frequencyPart = 0.5f - (GameMath.Abs(tile.Value) % 0.5f);
+                        float frequencyPart = 0.5f - (phase % 0.5f);
 
                         stopTimes[tile.Key] = resetTime + Time.FromSeconds((frequencyPart / frequency) + rampDownTime);
                     }
                     else
                     {
                         float diffFrequencyPart = 0;
-                        if (tile.Value < movementCorrectionPhaseOffset)
+                        if (phase < movementCorrectionPhaseOffset)
                         {
-                            diffFrequencyPart = movementCorrectionPhaseOffset - tile.Value;
+                            diffFrequencyPart = movementCorrectionPhaseOffset - phase;
                         }
-                        else if (tile.Value > movementCorrectionPhaseOffset)
+                        else if (phase > movementCorrectionPhaseOffset)
                         {
-                            diffFrequencyPart = 1 + movementCorrectionPhaseOffset - tile.Value;
+                            diffFrequencyPart = 1 + movementCorrectionPhaseOffset - phase;
                         }
 
                         stopTimes[tile.Key] = resetTime + Time.FromSeconds((diffFrequencyPart / frequency) + rampDownTime);
@@ -272,6 +272,14 @@ namespace Game.BoardEffects
             }
 
             return 0;
+        }
+
+        private float GetPhaseAt(Tile tile, Time time)
+        {
+            tilesWithTimeOffset.TryGetValue(tile, out var distanceTimeOffset);
+            float tileLocationTime = (time.Seconds - waveStartTime.Seconds) - distanceTimeOffset;
+            float phase = ((frequency * tileLocationTime) + phaseOffset + movementCorrectionPhaseOffset) % 1;
+            return phase < 0 ? phase + 1 : phase;
         }
 
         private float CalculateDistanceDelay(Tile tile, Vector3 fromPosition, float distanceBasedDelay)
