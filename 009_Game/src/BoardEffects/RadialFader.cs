@@ -40,10 +40,10 @@ namespace Game.BoardEffects
 			radialOpacity = BackgroundRadialFade?.GetComponent<MaterialComponent>()?.Material.GetParameter(kOpacityParameterName);
 
 			// Every lookup above can be null when BackgroundRadialFade or its material component
-			// is absent; these calls need them all set.
-			radialErosionFactor.SetValue(BaseErosionFactor);
-			radialSoftness.SetValue(BaseSoftness);
-			radialOpacity.SetValue(BaseOpacity);
+			// is absent; these calls skip any that are missing.
+			radialErosionFactor?.SetValue(BaseErosionFactor);
+			radialSoftness?.SetValue(BaseSoftness);
+			radialOpacity?.SetValue(BaseOpacity);
 		}
 
 		private bool erosionDarkening = false;
@@ -63,7 +63,7 @@ namespace Game.BoardEffects
 				BackgroundRadialFade.Enabled = true;
 
 				// Pushes the starting value at once so the first frame shows no stale level.
-				radialOpacity.SetValue(radialFading.Current);
+				radialOpacity?.SetValue(radialFading.Current);
 			}
 		}
 
@@ -92,7 +92,7 @@ namespace Game.BoardEffects
 				this.backgroundFadeTarget = backgroundFadeTarget;
 				BackgroundRadialFade.Enabled = true;
 
-				radialErosionFactor.SetValue(radialFading.Current);
+				radialErosionFactor?.SetValue(radialFading.Current);
 			}
 		}
 
@@ -119,11 +119,11 @@ namespace Game.BoardEffects
 				{
 					if (erosionDarkening)
 					{
-						radialErosionFactor.SetValue(radialFading.Current);
+						radialErosionFactor?.SetValue(radialFading.Current);
 					}
 					else
 					{
-						radialOpacity.SetValue(radialFading.Current);
+						radialOpacity?.SetValue(radialFading.Current);
 					}
 				});
 
