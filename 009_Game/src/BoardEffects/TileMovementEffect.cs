@@ -417,7 +417,7 @@ namespace Game.BoardEffects
                             forcePerTile.Add(affectedTile, force);
                         }
 
-                        if (forcePerTile[affectedTile].Length > maximumForce)
+                        if (forcePerTile[affectedTile].Length > maximumForce * effector.ForceMultiplier)
                         {
                             // Rescales the summed vector to a length of maximumForce times this
                             // effector's multiplier. The limit uses the multiplier of whichever
@@ -439,8 +439,8 @@ namespace Game.BoardEffects
             var effectorDistance = Vector3.Distance(effector.EffectorWorldPosition, affectedTile.GameObject.WorldPosition);
             // Dividing by 7.5 turns world units into tiles, the unit that FalloffDistance and
             // DistanceDelay use. With FalloffDistance 4, a tile 30 units away is 4 tiles away and
-            // is excluded. With a FalloffDistance of zero or less, this test excludes every tile.
-            return effectorDistance / 7.5f < FalloffDistance;
+            // is excluded. With a FalloffDistance of zero or less, this test includes every tile.
+            return FalloffDistance <= 0 || effectorDistance / 7.5f < FalloffDistance;
         }
 
         private float CalculateEffectorDelay(Tile affectedTile, ForceEffector effector)
@@ -477,7 +477,7 @@ namespace Game.BoardEffects
             // Before its own delay has passed, timeWithDelay is negative, so keyValue clamps to 0
             // and the tile gets the curve's value at its start.
             var timeWithDelay = startingTime.Seconds - effector.AffectedTilesAndDelays[affectedTile];
-            var keyValue = GameMath.Clamp01(timeWithDelay / effectLength);
+            var keyValue = GameMath.Clamp01(timeWithDelay / effectLength) * effectLength;
 
             //Apply curve dropoff
             return falloffFactor * effector.ForceMultiplier * baseForceDirection * EffectCurve.Evaluate(keyValue);
