@@ -99,8 +99,8 @@ namespace Game.CharacterSkills.Flyer
 		private void StartFlying()
 		{
 			isFlying = true;
-			// Clamp with both bounds set to IntroDelay yields IntroDelay itself.
-			flyTimer = Time.Clamp(flyerParams.IntroDelay, Time.Zero, flyerParams.IntroDelay);
+			// Clamp with both bounds set to IntroDelay yields IntroDelay itself; the timer starts at its negative.
+			flyTimer = Time.Zero - Time.Clamp(flyerParams.IntroDelay, Time.Zero, flyerParams.IntroDelay);
 		}
 
 		protected override void OnReset()
