@@ -32,13 +32,17 @@ namespace Game.Characters.Animators
         public EaseHelper.Direction Direction { get; set; } = EaseHelper.Direction.InOut;
 
         private Vector3 originalPosition = Vector3.Zero;
+        private bool isAway;
         private readonly PositionQueue positions = new PositionQueue();
 
         protected override void OnSkillClusterActivated_Base(Cluster cluster)
         {
-            // Captured on every activation, so the return point is wherever the character stood
-            // when the latest cluster arrived.
-            originalPosition = GameObject.WorldPosition;
+            // Captured only while the character is not away at a target, so the return point is
+            // where it stood before the first cluster of a run arrived.
+            if (!isAway)
+            {
+                originalPosition = GameObject.WorldPosition;
+            }
             HighlightTiles(cluster);
 
             positions.Enqueue(cluster);
@@ -59,6 +63,7 @@ namespace Game.Characters.Animators
             // shorter bar duration.
             if (positions.IsEmpty)
             {
+                isAway = false;
                 MoveTo(originalPosition, MoveToBarDuration);
             }
             else
@@ -71,6 +76,7 @@ namespace Game.Characters.Animators
                 Vector3 offsetPosition = OffsetMovePosition(TargetDestinationAbsolute);
 
                 StartBubbleVFX(offsetPosition);
+                isAway = true;
                 MoveTo(offsetPosition, MoveToTargetDuration);
             }
         }
