@@ -26,7 +26,7 @@ namespace Game.Characters.Animators.Decoration
         {
             // Works on a copy so that removing tiles leaves the caller's cluster untouched.
             var filteredCluster = new Cluster(cluster);
-            var ballsToRemove = filteredCluster.TilesInCluster.Where(tile => !tile.IsBall);
+            var ballsToRemove = filteredCluster.TilesInCluster.Where(tile => !tile.IsBall).ToList();
             ballsToRemove.ForEach(nonBallTile => filteredCluster.RemoveTileFromCluster(nonBallTile));
             return filteredCluster;
         }
