@@ -26,9 +26,8 @@ namespace Game.Characters.Animators.Decoration.TileCollectingFlyerCreatorAdders
         {
             var flyerStartPosition = GetFlyerStartPosition(tile);
             var cameraParallax = ParallaxVector2?.CalculateParallax(flyerStartPosition);
-            // With no parallax set, the sum is null and the target falls back to the world origin
-            // rather than to the tile.
-            return flyerStartPosition + cameraParallax ?? Vector3.Zero;
+            // With no parallax set, the target falls back to the tile's own position.
+            return flyerStartPosition + (cameraParallax ?? Vector3.Zero);
         }
     }
 }
