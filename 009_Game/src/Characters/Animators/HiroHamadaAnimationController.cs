@@ -34,8 +34,11 @@ namespace Game.Characters.Animators
 			// that are not balls.
 			tilesInCluster.ForEach(AddHitVfxToTile);
 
-			// Null when the cluster has no ball tile, in which case BuildRobot would dereference
-			// it.
+			if (!tilesInCluster.Any((tile) => tile.IsBall))
+			{
+				return;
+			}
+			// Only reached when the cluster has at least one ball tile.
 			Tile ballToBuildRobotOn = GetClosestBallToSkillArea(tilesInCluster);
 			BuildRobot(ballToBuildRobotOn);
 			// Delays popping the robot's ball so the robot can play before that tile is collected.
