@@ -39,9 +39,12 @@ namespace Game.Characters.Animators
                     {
                         randomClips = Random.Shuffle(RandomClipNames).GetEnumerator();
                         // If RandomClipNames is empty, Current has no valid value here.
-                        randomClips.MoveNext();
+                        if (!randomClips.MoveNext())
+                        {
+                            randomClips = null;
+                        }
                     }
-                    SetClipName(randomClips.Current);
+                    SetClipName(randomClips != null ? randomClips.Current : IdleClipName);
                 }
                 else
                 {
