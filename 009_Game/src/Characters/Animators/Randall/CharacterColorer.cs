@@ -59,15 +59,13 @@ namespace Game.Characters.Animators.Randall
 		{
 			var lerp = 0f;
 			var startMixColor = colorMixAmount.Value;
-			var colorMixAmountDif = GameMath.Abs(targetColorMixAmount - startMixColor);
 
 			while (colorMixAmount.Value != targetColorMixAmount)
 			{
 				// Lerp grows by the frame's share of the transition time; with a 0.5 s time and
 				// 0.1 s frames it reaches 1 after five frames.
 				lerp += MaterialComponent.World.DeltaTime / ColorTransitionTime;
-				var interpolation = GameMathExtension.InvLerpClamped(startMixColor, targetColorMixAmount, lerp);
-				colorMixAmount.Value = (interpolation * colorMixAmountDif);
+				colorMixAmount.Value = lerp < 1f ? GameMath.Lerp(startMixColor, targetColorMixAmount, lerp) : targetColorMixAmount;
 				yield return null;
 			}
 		}
