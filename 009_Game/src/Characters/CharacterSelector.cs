@@ -383,6 +383,11 @@ namespace Game.Characters
         /// </summary>
         private async void MoveToTopScene(int characterIndex)
         {
+            if (collection == null)
+            {
+                return;
+            }
+
             GameObject characterObject = collection.DetachObject(characterIndex);
             ToggleCharacterSilhuette(characterObject, false);
 
