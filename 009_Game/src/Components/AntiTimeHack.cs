@@ -54,20 +54,20 @@ namespace Game.Components
 
         void ActiveAntiTimeHack()
         {
-            cts = new CancellationTokenSource();
+            var source = cts = new CancellationTokenSource();
             // The lambda is async, so the Task only covers the run up to the first await;
             // cancellation ends the loop through the token and the caught exception.
             NeverEndingTask = new Task(async () => 
             {
                 try
                 {
-                    while (!cts.IsCancellationRequested)
+                    while (!source.IsCancellationRequested)
                     {
                         var timBefore = DateTimeOffset.UtcNow;
                         // The delay throws OperationCanceledException on cancel, which the catch
                         // below swallows to end the loop quietly.
-                        await Task.Delay((int)TimeStepInMillis, cts.Token);
-                        cts.Token.ThrowIfCancellationRequested();
+                        await Task.Delay((int)TimeStepInMillis, source.Token);
+                        source.Token.ThrowIfCancellationRequested();
                         var timeAfter = DateTimeOffset.UtcNow;
 
                         var mismatchDetected = CheckTimeAndDetect(timBefore, timeAfter);
