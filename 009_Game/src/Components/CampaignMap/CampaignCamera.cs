@@ -109,12 +109,12 @@ namespace Game.Components.CampaignMap
             // the difference as a delta.
             UpdateZoom(DefaultZoomFov - Camera.FOV.Degrees);
 
+            cameraDefaultHeight = GameObject.WorldPosition.Y - currentCameraHeightOffset;
+
             if (map != null)
             {
                 UpdateCameraHeightCorrection(0, true);
             }
-
-            cameraDefaultHeight = GameObject.WorldPosition.Y;
         }
 
         public override void OnPostStart()
