@@ -113,6 +113,10 @@ namespace Game.Components.CampaignMap.Locations
         {
             if (Regions.Any())
             {
+                foreach (var region in Regions.Values)
+                {
+                    region.UnlockInstantly();
+                }
                 Regions.Clear();
             }
         }
