@@ -125,7 +125,7 @@ namespace Game.Components.CampaignMap.Locations
         {
             var elapsedTime = Time.Zero;
 
-            while (elapsedTime < unlockDuration)
+            while (!unlocked && elapsedTime < unlockDuration)
             {
                 float ratio = GameMath.SmoothStep(elapsedTime / unlockDuration);
                 float size = GameMath.LerpClamped(cutoutStartSize, cutoutEndSize, ratio);
