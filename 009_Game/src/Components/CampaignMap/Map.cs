@@ -137,13 +137,25 @@ namespace Game.Components.CampaignMap
 
             await InvokeAndWaitForSwitchEvent(OnSwitchStarted, navigateTo);
 
-            await SwitchToLocation(navigateTo);
+            try
+            {
+                await SwitchToLocation(navigateTo);
+            }
+            catch (OperationCanceledException)
+            {
+                // Cancelled by another switch: the clouds end once that switch has loaded its
+                // location, which OnSwitchEnded's handlers use.
+                await World.WaitUntil(() => CurrentLocation != null);
+                throw;
+            }
+            finally
+            {
+                // Runs even if the switch throws, for example on cancellation, so OnSwitchEnded is
+                // always raised and IsCloudLoading is cleared.
+                await InvokeAndWaitForSwitchEvent(OnSwitchEnded, navigateTo);
 
-            // Runs only after SwitchToLocation has returned. If the switch throws, for example on
-            // cancellation, OnSwitchEnded is never raised and IsCloudLoading stays true.
-            await InvokeAndWaitForSwitchEvent(OnSwitchEnded, navigateTo);
-
-            IsCloudLoading = false;
+                IsCloudLoading = false;
+            }
 
             return true;
         }
@@ -385,8 +397,8 @@ namespace Game.Components.CampaignMap
         {
             Poi endedStory = FindPoiByNarrative(narrativeId);
             // FindPoiByNarrative returns null when the narrative has no POI on the current
-            // location, and endedStory is dereferenced here without a check.
-            if (endedStory.POIData.Type == PoiType.Transport)
+            // location, in which case nothing is done.
+            if (endedStory != null && endedStory.POIData.Type == PoiType.Transport)
             {
                 LocationAfterTransportStory = GetNextLocation(campaign.Locations);
             }
@@ -583,10 +595,9 @@ namespace Game.Components.CampaignMap
             }
 
             var targetPosition = CurrentLocation.GameObject.WorldPosition;
-            if (poiToLookAt != null)
+            if (poiToLookAt?.CharacterNode != null)
             {
-                // Uses CharacterNode without a null check. For POIs with no character node, this
-                // throws.
+                // POIs with no character node keep the location position as the target.
                 targetPosition = poiToLookAt.CharacterNode.WorldPosition;
             }
             mainMenuL.CampaignCamera.MoveCameraTo(targetPosition);
