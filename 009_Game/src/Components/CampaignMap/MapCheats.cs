@@ -57,11 +57,15 @@ namespace Game.Components.CampaignMap
             // subscribed once for each cached map.
             var wasCached = !map.IsValueCreated;
 
-            // Reading Value runs FindMap, which throws rather than returning null when no Map
-            // component is active.
+            // Reading Value runs FindMap, which returns null when no Map component is active.
             if (map.Value != null)
             {
                 action(map.Value);
+            }
+            else
+            {
+                map = new System.Lazy<Map>(FindMap);
+                return;
             }
 
             if (wasCached)
@@ -86,12 +90,12 @@ namespace Game.Components.CampaignMap
 
         private static Map FindMap()
         {
-            // First throws if no Map component is active.
+            // FirstOrDefault returns null if no Map component is active.
             return GameApplication
                 .Instance
                 .World
                 .EnumerateActiveComponents<Map>()
-                .First();
+                .FirstOrDefault();
         }
 
         private static System.Lazy<Map> map = new System.Lazy<Map>(FindMap);
