@@ -379,6 +379,7 @@ namespace Game.Components
 
             private System.Threading.Tasks.Task<GameObject> loadingObject;
             private CancellationTokenSource cancellation;
+            private bool templatePending;
 
             public string TemplateName { get; }
             public GameObject GameObject { get; private set; }
@@ -403,20 +404,27 @@ namespace Game.Components
             {
                 cancellation?.Cancel();
                 cancellation = new CancellationTokenSource();
+                templatePending = true;
 
                 var dlcManager = DlcManager.Instance;
                 dlcManager.TemplateRequired(TemplateName, cancellation.Token, async (template, isPlaceholder, cancellation) =>
                 {
+                    templatePending = false;
                     // Clears any earlier object or pending load before the new one starts.
                     Unload();
 
+                    Task<GameObject> loadTask = null;
                     try
                     {
-                        loadingObject = parent.AddGameObjectFromFileAsync(template, cancellationToken: cancellation);
-                        GameObject loadedObject = await loadingObject;
-                        loadingObject = null;
+                        loadTask = parent.AddGameObjectFromFileAsync(template, cancellationToken: cancellation);
+                        loadingObject = loadTask;
+                        GameObject loadedObject = await loadTask;
+                        if (loadingObject == loadTask)
+                            loadingObject = null;
 
                         // A load cancelled while awaited is dropped without raising OnLoaded.
+                        if (cancellation.IsCancellationRequested)
+                            loadedObject?.Destroy();
                         cancellation.ThrowIfCancellationRequested();
 
                         GameObject = loadedObject;
@@ -425,7 +433,8 @@ namespace Game.Components
                     catch (OperationCanceledException) { }
                     finally
                     {
-                        loadingObject = null;
+                        if (loadingObject == loadTask)
+                            loadingObject = null;
                     }
                 });
             }
@@ -446,11 +455,12 @@ namespace Game.Components
                     GameObject.Destroy();
                     GameObject = null;
                 }
-                if (loadingObject != null)
+                if (loadingObject != null || templatePending)
                 {
                     // Cancels the pending load so its continuation stops before assigning
                     // GameObject.
                     cancellation?.Cancel();
+                    templatePending = false;
                     loadingObject = null;
                 }
 
