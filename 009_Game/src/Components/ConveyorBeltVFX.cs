@@ -87,8 +87,9 @@ namespace Game.Components
                 }
             }
 
-            // Highest priority key; priority counting wraps back to zero after passing it.
+            // Highest priority key; priority counting wraps back to the lowest key after passing it.
             maxPriority = svgPrios.Keys.Max();
+            currentPriority = svgPrios.Keys.Min();
         }
 
         public override void OnStop()
@@ -195,9 +196,9 @@ namespace Game.Components
 
         private int GetNextPriority()
         {
-            // Priorities run 0 to maxPriority + 1 before wrapping to 0.
+            // Priorities run from the lowest key to maxPriority + 1 before wrapping to the lowest key.
             if (currentPriority > maxPriority)
-                return 0;
+                return svgPrios.Keys.Min();
             return currentPriority + 1;
         }
     }
