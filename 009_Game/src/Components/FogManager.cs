@@ -56,10 +56,13 @@ namespace Game.Components
             // already raises property events.
             Fogs.ForEach(SubscribeFogEvents);
             // The first fog is left out here and pushed by SetActiveFog so it ends on top and
-            // triggers the shader and mesh update. With no fogs, SetActiveFog gets null and
-            // throws.
+            // triggers the shader and mesh update. With no fogs, the stack starts empty.
             fogStack = new History<Fog>(Fogs.Skip(1));
-            SetActiveFog(Fogs.FirstOrDefault());
+            var firstFog = Fogs.FirstOrDefault();
+            if (firstFog != null)
+            {
+                SetActiveFog(firstFog);
+            }
             World.GetGroup<Fog>().ComponentAdded += FogAdded;
             World.GetGroup<Fog>().ComponentRemoved += FogRemoved;
             World.GetGroup<MeshComponent>().ComponentAdded += MeshComponentAdded;
