@@ -179,7 +179,21 @@ namespace Game.Components
         /// Seed for Tile generation. If the value is less than 0, then a time-dependent seed value will be used.
         /// </summary>
         [Description("Seed for Tile generation. If the value is less than 0, then a time-dependent seed value will be used")]
-        public int TileGeneratorRandomSeed { get; set; } = -1;
+        public int TileGeneratorRandomSeed
+        {
+            get { return tileGeneratorRandomSeed; }
+            set
+            {
+                tileGeneratorRandomSeed = value;
+                // A seed applied after construction still takes effect for tile generation.
+                if ( value >= 0 )
+                {
+                    Random.Init(RandomType.TileGenerator, new Utils.SystemRandom(value));
+                }
+            }
+        }
+
+        private int tileGeneratorRandomSeed = -1;
 
         /// <summary>
         /// Sets up the random generators and purchases when the component is constructed, so it
