@@ -54,6 +54,7 @@ namespace Game.Components
             var containedTag = container?.GetContainedTag();
             if (ReplacableTags.Contains(tile.Tag))
             {
+                tile.OnBeingCollected -= OnKeyBeingCollected;
                 tile.OnBeingCollected += OnKeyBeingCollected;
             }
             else if (container != null && ReplacableTags.Contains(containedTag))
@@ -63,6 +64,7 @@ namespace Game.Components
                     leftoverTileContainers.Add(containedTag, new List<Container>());
                 }
 
+                leftoverTileContainers[containedTag].Remove(container);
                 leftoverTileContainers[containedTag].Add(container);
             }
         }
