@@ -319,7 +319,7 @@ namespace Game.Components
                 // The normal is the normalized mean of the perpendiculars of the incoming and
                 // outgoing segments, so it bisects the corner; for a straight run both
                 // perpendiculars match and the normal equals either one.
-                Vector2 normal = ((outerSegment.Perpendicular + innerSegment.Perpendicular) / 2).GetNormalized();
+                Vector2 normal = ((outerSegment.Perpendicular + innerSegment.Perpendicular) / 2).GetNormalized() * EdgeWidth;
 
                 //form the corresponding edge line segment
                 Vector2 start = antecedentCurrentPoint +
@@ -374,12 +374,12 @@ namespace Game.Components
             {
                 MaterialComponent materialComponent = edge.AddComponent<MaterialComponent>();
                 // The material file is chosen only when the MaterialComponent is first added;
-                // later rebuilds keep the existing component and its texture.
+                // later rebuilds keep the existing component and bind the current edge texture.
                 materialComponent.FileName =
                     PlatformInfo.CurrentPlatform == PlatformInfo.PlatformType.iOS ? meshMaterialFile : boardEdgeShader;
                 edge.SetFadeToColorEnabled(true);
-                materialComponent.Material.GetParameter("DiffuseTexture").SetValue(edgeTexture);
             }
+            edge.GetComponent<MaterialComponent>().Material.GetParameter("DiffuseTexture").SetValue(edgeTexture);
 
             return edge;
         }
@@ -428,7 +428,7 @@ namespace Game.Components
             }
 
             MeshPart<Vertex> meshPart =
-                mesh.AddPart<Vertex>(PrimitiveType.TriangleStrip, vertices.Length, indices.Length, shapeMaterial);
+                mesh.AddPart<Vertex>(PrimitiveType.TriangleList, vertices.Length, indices.Length, shapeMaterial);
             meshPart.SetIndices(indices);
             meshPart.SetVertices(vertices);
             meshPart.PrimitiveCount = indices.Length / 3;
@@ -728,6 +728,7 @@ namespace Game.Components
                     break;
                 case nameof(MeshMaterialFile):
                     LoadMaterial();
+                    LoadTexture();
                     GenerateMeshesAndColliders();
                     break;
                 case nameof(EdgeTextureFile):
@@ -776,7 +777,7 @@ namespace Game.Components
 
                 // The previous edge texture is released only after the new one is bound, so the
                 // material never points at a disposed texture during the swap.
-                oldEdgeTexture?.Dispose();
+                oldEdgeTexture?.DisposeOnRenderThread();
             }
 
             if (!string.IsNullOrEmpty(BgTextureFile))
