@@ -61,9 +61,9 @@ namespace Game.Components
 
 		private void UpdateFade()
 		{
-			// Without a parent nothing is touched; the stored fade is applied on the next set or
-			// start.
-			if (this.GameObject.Parent == null)
+			// Without a parent, or before start, nothing is touched; the stored fade is applied on
+			// the next set or start.
+			if (this.GameObject.Parent == null || materialComponents == null)
 			{
 				return;
 			}
