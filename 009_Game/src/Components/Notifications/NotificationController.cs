@@ -217,7 +217,7 @@ namespace Game.Components.Notifications
 
         void ScheduleLocalNotification(NotificationData properData)
         {
-            NotificationUtil.OffsetNightlyHours(properData.Offset,
+            var offset = NotificationUtil.OffsetNightlyHours(properData.Offset,
                 configData.LocalNotificationStopTime,
                 configData.LocalNotificationStartTime);
 
@@ -227,7 +227,7 @@ namespace Game.Components.Notifications
                 Message = properData.GetLocalizedID(),
                 Offset = NotificationCheats.TriggerAvailableNotificationsAfter10Sec
                     ? TimeSpan.FromSeconds(10)
-                    : properData.Offset,
+                    : offset,
                 SoundName = kDefaultNotificationSound
             };
             
@@ -316,7 +316,7 @@ namespace Game.Components.Notifications
         /// The hours are compared on the local clock, against the quiet window from sleepingHours
         /// to wakingHours.
         /// </summary>
-        public static void OffsetNightlyHours(TimeSpan offset, int sleepingHours, int wakingHours)
+        public static TimeSpan OffsetNightlyHours(TimeSpan offset, int sleepingHours, int wakingHours)
         {
             var timeOffset = 0;
             var nextTime = DateTime.Now.ToLocalTime().TimeOfDay + offset;
@@ -337,6 +337,8 @@ namespace Game.Components.Notifications
             {
                 offset = new TimeSpan(offset.Days, offset.Hours + timeOffset, 0, 0);
             }
+
+            return offset;
         }
     }
 }
