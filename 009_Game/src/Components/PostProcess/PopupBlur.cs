@@ -197,6 +197,13 @@ namespace Game.Components.PostProcess
         /// </summary>
         public async Task Show(IEnumerable<global::Ixtarex.Engine.UI.Flash.Display.DisplayObject> spritesToBlur)
         {
+            if (blurState == BlurState.Stopping)
+            {
+                hideTaskCompletionSource ??= new TaskCompletionSource<bool>(
+                    TaskCreationOptions.RunContinuationsAsynchronously
+                );
+            }
+
             if (IsBlurDisplayed && hideTaskCompletionSource != null)
             {
                 await hideTaskCompletionSource.Task;
@@ -214,7 +221,7 @@ namespace Game.Components.PostProcess
 
         /// <summary>
         /// Only sets the request; the state change happens in the next main-view OnBeforeRender. No
-        /// task is created, so WhenHideComplete only reflects a hide started through HideAsync.
+        /// task is created here, so WhenHideComplete may not reflect this hide.
         /// </summary>
         public void Hide(bool immediate = false)
         {
@@ -278,10 +285,18 @@ namespace Game.Components.PostProcess
                     switch (drawState)
                     {
                         // Hiding before the capture frame was drawn simply drops the capture. The
-                        // blur state stays Stopping with drawState None, so the render targets are
-                        // kept until a later Show or StopImmediate.
+                        // blur stops at once and any pending show or hide task is completed.
                         case DrawState.InitialScreenshot:
+                        case DrawState.None:
+                            blurState = BlurState.Stopped;
                             drawState = DrawState.None;
+                            blurTweenCancellation?.Invoke(false);
+                            blurTweenCancellation = null;
+                            spritesToBlur = null;
+                            showTaskCompletionSource?.SetResult(true);
+                            showTaskCompletionSource = null;
+                            hideTaskCompletionSource?.SetResult(true);
+                            hideTaskCompletionSource = null;
                             break;
                         case DrawState.TweenIn:
                         case DrawState.Frozen:
