@@ -54,9 +54,12 @@ namespace Game.DataTables
 				this.POIs = this.Locations.SelectMany((Game.DataTables.CampaignDataTable.LocationData location) => location.Pois).ToDictionary((Game.DataTables.CampaignDataTable.PoiData poi) => poi.POI);
 				this.POIsByNarrativeID = this.BuildPOIsByNarrativeIDMapping();
 			}
-			// Validation and the refresh event still run when Database is null, so Locations must
-			// already hold a value from an earlier refresh.
-			this.Validate();
+			// The refresh event still runs when Database is null; validation runs only once
+			// Locations holds a value.
+			if (this.Locations != null)
+			{
+				this.Validate();
+			}
 			if (this.OnRefreshed != null)
 			{
 				this.OnRefreshed();
