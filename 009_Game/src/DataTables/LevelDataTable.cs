@@ -195,9 +195,9 @@ namespace Game.DataTables
 
         private TutorialABTestVersion? GetTutorialVersion()
         {
-            // Reads the saved version, not the tutorialVersion field set by InitLevels.
+            // Prefers the tutorialVersion field set by InitLevels, else reads the saved version.
             var tutorialManager = World.GetGlobalComponent<TutorialManager>();
-            return tutorialManager.SaveData.ABVersion;
+            return tutorialVersion ?? tutorialManager.SaveData.ABVersion;
         }
 
         private string GetRewardPoolName(LevelData level)
@@ -263,7 +263,16 @@ namespace Game.DataTables
             this.tutorialVersion = tutorialVersion;
             /* Table is refreshed on startup, so we don't need to do anything if model is not loaded yet. */
             if (Levels != null)
+            {
                 OverrideLevels();
+                foreach (LevelData level in OverriddenLevels)
+                {
+                    if (!string.IsNullOrEmpty(level.RewardPool) && Database.Tables.ContainsKey(level.RewardPool))
+                    {
+                        RewardPools[level] = GetTable<GenericListTable<RewardPoolData>>(GetRewardPoolName(level)).Table;
+                    }
+                }
+            }
         }
 
         /// <summary>
