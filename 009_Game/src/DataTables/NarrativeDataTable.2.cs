@@ -46,7 +46,7 @@ namespace Game.DataTables
                 {
                     narrativeTable = cachedTable;
                 }
-                else if (IsValidTable(narrativeId))
+                else if (Database != null && IsValidTable(narrativeId))
                 {
                     // load new table and cache it
                     var newTable = LoadTable(narrativeId);
