@@ -66,7 +66,7 @@ namespace Game.DataTables
             {
                 // Only pools that exist in the global LevelDataTable database are cached. Levels
                 // with a blank or unknown pool get no entry.
-                if (!string.IsNullOrEmpty(t.RewardPool) && levelGlobalCmp.Database.Tables.ContainsKey(t.RewardPool))
+                if (!string.IsNullOrEmpty(t.RewardPool) && levelGlobalCmp?.Database != null && levelGlobalCmp.Database.Tables.ContainsKey(t.RewardPool))
                     RewardPools[t] = levelGlobalCmp.GetTable<GenericListTable<RewardPoolData>>(t.RewardPool).Table;
             }
 
