@@ -72,6 +72,7 @@ namespace Game.DataTables
             // "Tutorials_DEFAULT".
             var tableName = string.Format("Tutorials_{0}", (tutorialVersion ?? TutorialABTestVersion.DEFAULT));
             OverriddenTutorials = GetTable<GenericListTable<TutorialOverrideData>>(tableName).Table;
+            Tutorials = GetTable<GenericListTable<TutorialData>>("Tutorials").Table;
             // Each override row either updates the tutorial with the same id or adds a new
             // tutorial with that id.
             OverriddenTutorials.ForEach(OverrideTutorial);
