@@ -899,7 +899,10 @@ namespace Game
                         {
                             foreach (Asset asset in e.Context)
                             {
-                                RemountAsset(asset);
+                                if (mountedDLCs.ContainsKey(asset.Name))
+                                {
+                                    RemountAsset(asset);
+                                }
                             }
                         }
                         
