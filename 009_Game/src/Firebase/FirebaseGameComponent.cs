@@ -41,6 +41,7 @@ namespace Game.Firebase
             = new ConcurrentDictionary<string, DynamicLinkHolder>();
 
         public HashSet<string> PendingGifts = new HashSet<string>();
+        private HashSet<string> claimingGifts = new HashSet<string>();
         private CrashlyticsErrorHandler errorHandler;
 
         private CaptainPlanet CaptainPlanet => World.GetApplicationSystem<CaptainPlanet>();
@@ -201,14 +202,22 @@ namespace Game.Firebase
                 foreach (var kv in DynamicGifts.ToArray())
                 {
                     var dynamicLink = kv.Value;
-                    if (easyOnline.ConnectionStatus == EasyOnlineComponent.EConnectionStatus.ONLINE && !dynamicLink.Handled)
+                    if (easyOnline.ConnectionStatus == EasyOnlineComponent.EConnectionStatus.ONLINE && !dynamicLink.Handled
+                        && claimingGifts.Add(kv.Key))
                     {
-                        // Times out after 5000 ms. A null ack leaves the gift unhandled, so the
-                        // next connection change retries it.
-                        var ack = await TypedNetworkMessage<string>.SendRPC(ENetworkMessageType.ADD_DEEP_LINK_PAYLOAD, dynamicLink.Data.link, 5_000);
-                        if (ack != null)
+                        try
                         {
-                            dynamicLink.Handled = true;
+                            // Times out after 5000 ms. A null ack leaves the gift unhandled, so the
+                            // next connection change retries it.
+                            var ack = await TypedNetworkMessage<string>.SendRPC(ENetworkMessageType.ADD_DEEP_LINK_PAYLOAD, dynamicLink.Data.link, 5_000);
+                            if (ack != null)
+                            {
+                                dynamicLink.Handled = true;
+                            }
+                        }
+                        finally
+                        {
+                            claimingGifts.Remove(kv.Key);
                         }
                     }
                 }
