@@ -10,6 +10,12 @@ namespace Game.Labels
     {
 
         private MaterialParameterSelector materialParameterSelector = new MaterialParameterSelector();
+
+        public LabelTarget()
+        {
+            materialParameterSelector.OnValueChanged += TextureParameterSelectorValueChanged;
+        }
+
         /// <summary>
         /// Marked not-null for the editor, though the setter still guards against null.
         /// </summary>
@@ -26,7 +32,10 @@ namespace Game.Labels
                 // subscribing the same selector twice.
                 if (NotifySet(ref materialParameterSelector, value))
                 {
-                    oldMaterialParameterSelector.OnValueChanged -= TextureParameterSelectorValueChanged;
+                    if (oldMaterialParameterSelector != null)
+                    {
+                        oldMaterialParameterSelector.OnValueChanged -= TextureParameterSelectorValueChanged;
+                    }
                     if (materialParameterSelector != null)
                     {
                         materialParameterSelector.OnValueChanged += TextureParameterSelectorValueChanged;
