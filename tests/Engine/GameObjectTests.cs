@@ -49,6 +49,19 @@ namespace Tests.Engine
 		}
 
 		[Fact]
+		public void ObjectSpaceRotationTurnsAboutTheObjectsOwnAxis()
+		{
+			var world = TestApp.Start().World;
+			var obj = world.CreateObject(name: "turned");
+			var start = Quaternion.FromAngleAxis(Angle.FromDegrees(90), Vector3.Up);
+			var turn = Quaternion.FromAngleAxis(Angle.FromDegrees(90), Vector3.Right);
+			obj.LocalRotation = start;
+			obj.Rotate(turn, GameObject.Space.Object);
+			AssertNear(start * (turn * Vector3.Front), obj.WorldRotation * Vector3.Front);
+			obj.Destroy();
+		}
+
+		[Fact]
 		public void ComponentLifecycleRunsOnceInOrder()
 		{
 			var world = TestApp.Start().World;

@@ -47,6 +47,15 @@ namespace Tests.Engine
 		}
 
 		[Fact]
+		public void ASendFromAnotherThreadEndsWithTheCallbacksException()
+		{
+			var app = TestApp.Start();
+			var send = System.Threading.Tasks.Task.Run(() => app.Context.Send(_ => throw new InvalidOperationException("sent"), null));
+			Assert.True(TestApp.TickUntil(() => send.IsCompleted, 5));
+			Assert.IsType<InvalidOperationException>(send.Exception?.InnerException);
+		}
+
+		[Fact]
 		public void CyclicSystemDependenciesAreRejected()
 		{
 			var sort = typeof(GameApplication).GetMethod("TopologicalSort", BindingFlags.NonPublic | BindingFlags.Instance).MakeGenericMethod(typeof(string));

@@ -290,6 +290,21 @@ namespace Tests.Meta
 		}
 
 		[Fact]
+		public void TwoTapsOnCloseOfTheNewLevelsPopupCloseOnlyThePopup()
+		{
+			TestApp.Tick(2);
+			var below = new UserInterface.Screens.PostProgressNewLevels();
+			var popup = new UserInterface.Screens.PostProgressNewLevels();
+			OnApp(() => { UserInterface.Root.Instance.MenuStack.Push(below); UserInterface.Root.Instance.MenuStack.Push(popup); });
+			TestApp.Tap(popup, "btnClose");
+			OnApp(() => popup.btnClose.DispatchTouchTap(new Ixtarex.Engine.UI.Flash.Display.TouchEventArgs(Ixtarex.Engine.UI.Flash.Display.TouchEventArgs.TouchType.TAP, true, false)));
+			Assert.True(TickUntil(() => !UserInterface.Root.Instance.MenuStack.Contains(popup)));
+			TestApp.Tick(60);
+			Assert.True(UserInterface.Root.Instance.MenuStack.Contains(below));
+			OnApp(() => UserInterface.Root.Instance.MenuStack.Remove(below));
+		}
+
+		[Fact]
 		public void AfterTheMainLineTheServersPostProgressIdsAreTheNextLevels()
 		{
 			var levels = Global<LevelManager>();
@@ -508,6 +523,26 @@ namespace Tests.Meta
 			finally
 			{
 				OnApp(() => stack.Remove(screen));
+			}
+		}
+
+		[Fact]
+		public void AComingSoonCharacterDetailsStaysOpenWhenItsArrowIsTapped()
+		{
+			MapOnAnIsland();
+			var stack = UserInterface.Root.Instance.MenuStack;
+			var details = new UserInterface.Screens.CharacterDetails(string.Empty);
+			OnApp(() => stack.Push(details));
+			TestApp.Tick(2);
+			try
+			{
+				OnApp(() => details.btnRight.DispatchTouchTap(new Ixtarex.Engine.UI.Flash.Display.TouchEventArgs(Ixtarex.Engine.UI.Flash.Display.TouchEventArgs.TouchType.TAP, true, true)));
+				TestApp.Tick(2);
+				Assert.Same(details, stack.Top);
+			}
+			finally
+			{
+				OnApp(() => stack.Remove(details));
 			}
 		}
 

@@ -171,6 +171,18 @@ namespace Tests.Launch
 		}
 
 		[Fact]
+		public void TheGenderPanelKeepsOneGenderChecked()
+		{
+			Launch();
+			var gate = OnApp(() => Root.Instance.MenuStack.Push(new AgeGate(false)) as AgeGate);
+			foreach (var name in new[] { "btnNumber_2", "btnNumber_5", "btnAccept", "maleButton", "femaleButton" })
+				Tap(name);
+			Assert.True(gate.genderPanel.femaleButton.Checked);
+			Assert.False(gate.genderPanel.maleButton.Checked);
+			OnApp(() => { Root.Instance.MenuStack.Remove(gate); return true; });
+		}
+
+		[Fact]
 		public void TheMainMenuRunsItsStartUpCommandsOnArrival()
 		{
 			Launch();
@@ -227,6 +239,27 @@ namespace Tests.Launch
 			Assert.True(pending.IsCanceled);
 			Assert.NotEmpty(map.CurrentLocation.Pois);
 			Assert.Equal(first.Id, map.CurrentLocation.LocationData.Id);
+		}
+
+		// A switch with clouds that another switch cancels ends its clouds on the location that switch brings.
+		[Fact]
+		public void ACloudSwitchCancelledByAnotherSwitchEndsItsClouds()
+		{
+			Launch();
+			var map = World.GetGlobalComponent<MainMenuLogic>().Map;
+			var locations = World.GetGlobalComponent<Campaign>().Locations;
+			var first = map.CurrentLocation.LocationData;
+			var second = locations.SkipWhile(l => l.Id != first.Id).ElementAt(1);
+			var pending = OnApp(() => map.SwitchLocationWithClouds(second));
+			var wait = Stopwatch.StartNew();
+			TickUntil(() => wait.Elapsed.TotalSeconds > 1);
+			Assert.False(pending.IsCompleted);
+			Assert.True(map.IsCloudLoading);
+			Run(async () => await map.SwitchToLocation(first) != null);
+			Assert.True(TickUntil(() => pending.IsCompleted));
+			Assert.True(pending.IsCanceled);
+			Assert.False(map.IsCloudLoading);
+			Assert.False(Root.Instance.isInTransitionCover);
 		}
 
 		// The main scene's piggy bank takes the login's remote config, whose store item enables it.
