@@ -380,7 +380,11 @@ namespace Game.Levels
         public bool HasNextLevel(LevelType levelType = LevelType.Main)
         {
             // The main line falls back to the saved count when no main line exists yet. Other
-            // types require their line to exist.
+            // types have no next level while their line does not exist.
+            if (levelType != LevelType.Main && !levelLines.ContainsKey(levelType))
+            {
+                return false;
+            }
             int levelsCompleted = levelType == LevelType.Main ? LevelsCompleted : LevelLines[levelType].LevelsCompleted;
             return levelsCompleted < AvailableLevelCount(levelType);
         }
