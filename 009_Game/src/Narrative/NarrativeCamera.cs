@@ -142,6 +142,7 @@ namespace Game.Narrative
 			defaultCameraOrientation = TargetCamera.GameObject.WorldRotation;
 
 			currentDollyRotationDegrees = 0;
+			DollyPercentage = 50;
 
 			CurrentPanOffset = Vector2.Zero;
 
@@ -168,10 +169,11 @@ namespace Game.Narrative
 
 			// Disposal of the input hook is posted to the world context so it runs there rather
 			// than inside an input callback that may be calling into this method.
+			var oldInputHook = inputHook;
+			inputHook = null;
 			World.Context.Post(x =>
 			{
-				inputHook?.Dispose();
-				inputHook = null;
+				oldInputHook?.Dispose();
 			}, this);
 
 			ResetCamera();
