@@ -112,9 +112,9 @@ namespace Game.Narrative
             if (IsNarrativeTLE(NarrativeId) && !Progression.IsNarrativeCompleted(NarrativeId))
             {
                 // For an event-location story that is not yet completed, progress restarts at the
-                // second step and the first step is skipped. If the table has a single step this
-                // yields null, and the fallback below picks step 0.
-                CurrentStep = narrativeTable.Steps.Skip(1).FirstOrDefault();
+                // second step and the first step is skipped. If the table has a single step,
+                // step 0 is used instead.
+                CurrentStep = narrativeTable.Steps.Skip(1).FirstOrDefault() ?? narrativeTable.Steps.FirstOrDefault();
                 // The step is registered before the mesh is set up, so the saved step and the
                 // server match what gets shown.
                 RegisterStep(CurrentStep);
