@@ -245,28 +245,25 @@ namespace Game.Narrative
 				}
 
 				NarrativeCamera narrativeCamera = narrativeMode.ActivateNarrativePhotoCamera(cameraNode);
-				// Outside the editor a null camera is not checked and SetFromPhotoData would
-				// throw.
-				if (Ixtarex.Engine.MainLoop.IsEditor                   //if in editor
-				    && narrativeCamera == null)                         //and narrative camera is null...
+				// Without a photo node there is no camera, so no photo is taken; the scene is still
+				// restored below.
+				if (narrativeCamera != null)
 				{
-					// do not TakePhoto() it'll throw a null-reference-exception
-					continue;
-				}
-				narrativeCamera.SetFromPhotoData(photoData);
-				yield return null; // give the engine the chance to sync the cameras
-				yield return null;
+					narrativeCamera.SetFromPhotoData(photoData);
+					yield return null; // give the engine the chance to sync the cameras
+					yield return null;
 				
-				RenderTarget screenCaptureTx = narrativeCamera.TakePhoto(photoData.PhotoBoundsWidth, photoData.PhotoBoundsHeight, photoData.UIStageScale);
+					RenderTarget screenCaptureTx = narrativeCamera.TakePhoto(photoData.PhotoBoundsWidth, photoData.PhotoBoundsHeight, photoData.UIStageScale);
 
-				// REALLY IMPORTANT - If we use Async version it will save it in a different thread, meaning that it will break possible later calls if CalculateUVScaleOffset is called at the same time
-				//(It sets a new value only if does not exist, if already exists returns the existing value It's not thread safe, so we cannot use the async version)
-				screenCaptureTx.SaveToFile(photoData.PhotoPath);
-				screenCaptureTx.Dispose();
-				screenCaptureTx = null;
-				// The file was just written, so any cached "exists" result for this path is out of
-				// date.
-				GlfStream.InvalidateExistsCache(photoData.PhotoPath);
+					// REALLY IMPORTANT - If we use Async version it will save it in a different thread, meaning that it will break possible later calls if CalculateUVScaleOffset is called at the same time
+					//(It sets a new value only if does not exist, if already exists returns the existing value It's not thread safe, so we cannot use the async version)
+					screenCaptureTx.SaveToFile(photoData.PhotoPath);
+					screenCaptureTx.Dispose();
+					screenCaptureTx = null;
+					// The file was just written, so any cached "exists" result for this path is out of
+					// date.
+					GlfStream.InvalidateExistsCache(photoData.PhotoPath);
+				}
 
 				narrativeMode.DeactivateNarrativePhotoCamera();
 				if (mainCameraCin != null)
@@ -274,8 +271,11 @@ namespace Game.Narrative
 					mainCameraCin.Enabled = false;
 				}
 
-				// Throws if the POI had no photo node.
-				cameraNode.Enabled = false;
+				// Skipped if the POI had no photo node.
+				if (cameraNode != null)
+				{
+					cameraNode.Enabled = false;
+				}
 				//restore the poi's mesh to what it was before (if not main menu)
 				foreach (var meshPair in prevPoiToMesh)
 				{
