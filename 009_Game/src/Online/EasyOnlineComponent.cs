@@ -642,8 +642,12 @@ namespace Game.Online
             World.GetGlobalComponent<EasyOnlineComponent>().Disconnect(true);
             if (World.PlayMode == PlayMode.EditMode)
             {
+                bool restartHandled = false;
                 World.LoadedScene += (_, e) =>
                 {
+                    if (restartHandled)
+                        return;
+                    restartHandled = true;
                     EClientRestartReason reason = (EClientRestartReason)(int)((msg as MessageIntParam).Value);
                     Scripts.Events.GameRestartEventArgs args = new Scripts.Events.GameRestartEventArgs();
                     if (reason == EClientRestartReason.ProgressReset)
@@ -1116,6 +1120,10 @@ namespace Game.Online
             }
             if (status != ELoginStatus.SUCCESS)
             {
+                if (socket != null && socket.Connected)
+                {
+                    socket.Close();
+                }
                 return status;
             }
             // The dispatcher gets the socket and starts reading only after a successful login
@@ -1247,7 +1255,8 @@ namespace Game.Online
                     serverLoginWatch.Start();
                     // The login is sent only after the dispatcher reports that its handlers are
                     // registered, so the server's login reply has a handler waiting.
-                    World.GetGlobalComponent<MessageDispatcherComponent>().OnMessagesRegistered += () => ServerLogin();
+                    World.GetGlobalComponent<MessageDispatcherComponent>().OnMessagesRegistered -= OnDispatcherMessagesRegistered;
+                    World.GetGlobalComponent<MessageDispatcherComponent>().OnMessagesRegistered += OnDispatcherMessagesRegistered;
                     socket.ClientDisconnected += ClientDisconnected;
                     GameApplication.Instance.GetSystem<CaptainPlanet.CaptainPlanet>().SetCRMOnlineStatus(true);
                     // A successful connection resets the automatch retry sequence, so a later
@@ -1301,6 +1310,11 @@ namespace Game.Online
                 GoOffline();
                 gameTracker.GameServerConnectionStatus(maxSessionIDCount, "");
             }
+        }
+
+        private void OnDispatcherMessagesRegistered()
+        {
+            ServerLogin();
         }
 
         void GoOffline()
@@ -1561,6 +1575,10 @@ namespace Game.Online
                                 await request.Content.CopyToAsync(ms);
                                 ms.Position = 0;
                                 req2.Content = new StreamContent(ms);
+                                foreach (var header in request.Content.Headers)
+                                {
+                                    req2.Content.Headers.TryAddWithoutValidation(header.Key, header.Value);
+                                }
                             }
 
                             UriBuilder ipv6Builder = new UriBuilder(request.RequestUri);
