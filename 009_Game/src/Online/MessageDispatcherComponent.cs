@@ -149,8 +149,11 @@ namespace Game.Online
             Stopwatch sw = new System.Diagnostics.Stopwatch();
             sw.Start();
 
-            // Returns null if the send was refused or failed. No hook is registered in that case.
-            if (await InternalSendMessage(msg, false) == false) return null;
+            // The hook is registered before sending so a reply dispatched early still finds it.
+            var rpcTask = WaitForResult(msg);
+
+            // Returns null if the send was refused or failed. The hook is removed in that case.
+            if (await InternalSendMessage(msg, false) == false) { rpcHooks.Remove(msg.Index); return null; }
 
             sw.Stop();
             sw.Reset();
@@ -159,7 +162,7 @@ namespace Game.Online
             NetworkMessage requestResult = null;
             if (timeoutInMilis > 0)
             {
-                var resultTask = WaitForResult(msg);
+                var resultTask = rpcTask;
                 var delayTask = Task.Delay(timeoutInMilis);
                 await Task.WhenAny(resultTask, delayTask);
 
@@ -176,7 +179,7 @@ namespace Game.Online
             else
             {
                 // With no timeout this waits until a reply arrives or the connection goes offline.
-                requestResult = await WaitForResult(msg);
+                requestResult = await rpcTask;
             }
             sw.Stop();
 
