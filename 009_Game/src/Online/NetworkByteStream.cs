@@ -92,6 +92,10 @@ namespace Game.Online
                             {
                                 return null;
                             }
+                            catch (InvalidDataException)
+                            {
+                                return null;
+                            }
                         }
                     }
                 }
