@@ -25,8 +25,8 @@ namespace Game.PhotoWall.EntrySetter
             // Stored by entry index; a later setup for the same index replaces the earlier bitmap.
             BitmapDatas[Index] = bitmapData; // keep strong reference
             DiffuseParameter.SetValueTexture(bitmapData.TextureHandle);
-            // Requires a non-null opacity parameter, which the material may not provide.
-            OpacityParameter.SetValue(1.0f);
+            // Opacity is set only when the material provides the parameter.
+            OpacityParameter?.SetValue(1.0f);
         }
     }
 }
