@@ -103,10 +103,13 @@ namespace Game.PostProgress
 			List<LevelData> postProgressLevels = new List<LevelData>();
 			foreach (string currentLevel in SaveData.CurrentLevels)
 			{
-				// Levels missing from the table are added as null, so the list stays in saved
+				// Levels missing from the table are skipped; the rest stay in saved
 				// order.
 				LevelData levelData = levelDataTable.Levels.Find(level => level.Id == currentLevel);
-				postProgressLevels.Add(levelData);
+				if (levelData != null)
+				{
+					postProgressLevels.Add(levelData);
+				}
 			}
 
 			PostProgressLevels = postProgressLevels;
