@@ -32,6 +32,13 @@ namespace Game.Rewards
             if(reward != null)
             {
                 bool added = AddReward(reward);
+                if(!added)
+                {
+                    return null;
+                }
+                // The token is removed only after the server replied, the reply parsed and the
+                // reward was added, so a failed claim leaves it in the inventory.
+                inventory.RemoveItem(price);
                 // Saving right after adding the reward writes the removed token and the granted
                 // reward to storage together.
                 base.World.GetGlobalComponent<Components.PlayerSaveStorage>().SerializeAll();
@@ -51,12 +58,6 @@ namespace Game.Rewards
                 if(ack != null)
                 {
                     reward = ParseReward(ack);
-                    if(reward != null)
-                    {
-                        // The token is removed only after the server replied and the reply parsed
-                        // into a reward, so a failed exchange leaves it in the inventory.
-                        inventory.RemoveItem(price);
-                    }
                 }
             }
 
