@@ -138,7 +138,7 @@ namespace Game.Scripts.BrokenHeartMechanic
             // joining; two Left halves never join.
             if (otherHeart != null
                 && this.PieceType != otherHeart.PieceType
-                && !this.IsMatched && !otherHeart.IsMatched)
+                && !this.IsMatched && !otherHeart.IsMatched && !otherHeart.Tile.IsInMagnetic)
             {
                 this.joinedTile = otherHeart.GetComponent<Tile>();
                 // Tiles are disabled and made non-sensitive and non-explodable before the
