@@ -105,7 +105,7 @@ namespace Game.Scripts.CharacterSkills
 		/// </summary>
 		private float CalculatePlacementScore(Cluster tiles)
 		{
-			int differentElementsCount = tiles.Distinct().Count();
+			int differentElementsCount = tiles.TilesInCluster.Select(t => t.Tag).Distinct().Count();
 			int totalItemCount = tiles.Count();
 			int objectiveItemCount =
 				tiles.TilesInCluster.Select(t => t.Tag).Count(IsObjectiveRequiredTile);
