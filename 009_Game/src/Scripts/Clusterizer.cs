@@ -221,8 +221,8 @@ namespace Game.Scripts
 			{
 				if (firstTileOnly)
 				{
-					// Copy holding only the first tile, so the cached cluster is left unmodified.
-					cluster = new Cluster(cluster.ClusterDelay, cluster.ProviderType, cluster.FirstTile);
+					// Copy holding only the requested tile, so the cached cluster is left unmodified.
+					cluster = new Cluster(cluster.ClusterDelay, cluster.ProviderType, tile);
 				}
 				
 				// Remove tile from cluster if not in level.AvailableTiles (i.e. deferred, protected, timed)
