@@ -33,6 +33,10 @@ namespace Game.Scripts.ColorMixerLevelMechanic
             // reserved targets.
             OnStartingRepaint();
             StartFlyers();
+            if (1 > currentRepaintsCount)
+            {
+                OnFinishingRepaint();
+            }
         }
 
         private void StartFlyers() => ballRepainter.TargetBalls.ForEach(StartFlyer);
@@ -60,7 +64,7 @@ namespace Game.Scripts.ColorMixerLevelMechanic
             currentRepaintsCount--;
             RepaintTile(targetTile);
             // With three targets the count goes 3, 2, 1, 0, and only the last landing frees input;
-            // with no targets this never runs, so input stays blocked.
+            // with no targets this never runs, so Repaint frees input itself.
             if (1 > currentRepaintsCount)
             {                
                 OnFinishingRepaint();
