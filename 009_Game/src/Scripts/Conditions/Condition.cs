@@ -526,6 +526,12 @@ namespace Game.Scripts.Conditions
                 // Changes to an item's collect value adjust the target by the difference, so the
                 // target keeps matching what is left to collect in the level.
                 TargetAmount += difference;
+
+                if (!Fulfilled && CheckFulfilledChange())
+                {
+                    TileConditionFulfilled?.Invoke(TileTypeToCollect);
+                    base.World.GetGlobalComponent<Ixtarex.VSS.AudioGlobalActorComponent>()?.StartAction("sfx_ui_collection_complete");
+                }
             }
         }
 
