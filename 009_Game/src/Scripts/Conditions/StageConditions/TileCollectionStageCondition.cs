@@ -10,7 +10,7 @@ using System.Linq;
 
 namespace Game.Scripts.Conditions.StageConditions
 {
-    [Component("Scripts/Conditions/StagedLevel/MoveCounterStageCondition")]
+    [Component("Scripts/Conditions/StagedLevel/TileCollectionStageCondition")]
     public class TileCollectionStageCondition : StageCondition, IFastAccess
     {
         private string tileTypeToCollect;
