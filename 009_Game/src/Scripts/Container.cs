@@ -119,6 +119,7 @@ namespace Game.Scripts
         protected DataTables.ItemDataTable ItemDataTable => World.GetGlobalComponent<DataTables.ItemDataTable>();
 
         private bool inStart = true;
+        private string collectValueTag;
         private DataTables.ItemData containedItemData;
 
         /// <summary>
@@ -147,9 +148,10 @@ namespace Game.Scripts
             // Deferred so the refresh runs after start-up; the inStart flag lets a non-Fixed
             // container generate its content once.
             World.Context.Post(() => RefreshItem(inStart));
-            // Adds this container's collect value under its tag; OnStop subtracts the same amount,
-            // so both must resolve the same Tag.
-            World.GetGlobalComponent<EventManager>().OnCollectValueChanged?.Invoke(Tag, CollectValue);
+            // Adds this container's collect value under its tag; a refresh that changes the tag
+            // moves it, so OnStop subtracts it under the tag it was added to.
+            collectValueTag = Tag;
+            World.GetGlobalComponent<EventManager>().OnCollectValueChanged?.Invoke(collectValueTag, CollectValue);
         }
 
         public override void OnActivate()
@@ -169,6 +171,14 @@ namespace Game.Scripts
             else
             {
                 RefreshMeshBasedItem(inStart);
+            }
+
+            if (collectValueTag != null && collectValueTag != Tag)
+            {
+                var eventManager = World.GetGlobalComponent<EventManager>();
+                eventManager.OnCollectValueChanged?.Invoke(collectValueTag, -CollectValue);
+                collectValueTag = Tag;
+                eventManager.OnCollectValueChanged?.Invoke(collectValueTag, CollectValue);
             }
         }
 
@@ -302,6 +312,8 @@ namespace Game.Scripts
             if (ItemDataTable.Items.TryGetValue(newTileTag, out var itemData))
             {
                 ContainedTemplateName = itemData.TemplateFilename;
+                ContainedTag = itemData.Id;
+                containedItemData = itemData;
                 ItemToShowTemplateName = itemData.MeshTemplate;
                 RefreshItem();
             }
@@ -432,7 +444,8 @@ namespace Game.Scripts
             tile.OnBeingCollected -= BeingCollected;
             tile = null;
 
-            eventManager.OnCollectValueChanged?.Invoke(Tag, -CollectValue);
+            eventManager.OnCollectValueChanged?.Invoke(collectValueTag, -CollectValue);
+            collectValueTag = null;
         }
 
         private void ClusterCollected(Cluster cluster)
