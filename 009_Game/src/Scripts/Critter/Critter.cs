@@ -341,7 +341,6 @@ namespace Game.Scripts.Critter
             // simply stays put.
             if (State == CritterState.Dizzy || State == CritterState.JustBecameDizzy)
             {
-                State = CritterState.Dizzy;
                 var fallBackTile = CritterUtil.TryGetFallBackTile(farTiles);
                 if (fallBackTile != null)
                 {
