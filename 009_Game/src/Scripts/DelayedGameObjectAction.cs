@@ -154,14 +154,14 @@ namespace Game.Scripts
 
 		private object ParseParameter(string parameter)
 		{
-			// Float is tried first, so numeric text such as "3" becomes a float, never an int.
-			if(float.TryParse(parameter, out float floatParameter))
-			{
-				return floatParameter;
-			}
-			else if(int.TryParse(parameter, out int intParameter))
+			// Int is tried first, so whole-number text such as "3" becomes an int; other numeric text becomes a float.
+			if(int.TryParse(parameter, out int intParameter))
 			{
 				return intParameter;
+			}
+			else if(float.TryParse(parameter, out float floatParameter))
+			{
+				return floatParameter;
 			}
 			else if(bool.TryParse(parameter, out bool boolParameter)) 
 			{
