@@ -185,7 +185,7 @@ namespace Game.Scripts
         /// </summary>
         private void Instance_AppResumed()
         {
-            if (gameStarted)
+            if (gameStarted && !levelFinished)
             {
                 using (LocalStorageAccessor<LevelFinishedArgs> args = new LocalStorageAccessor<LevelFinishedArgs>(
                 "LevelTrackingData", null))
@@ -202,7 +202,7 @@ namespace Game.Scripts
         /// </summary>
         private void Instance_AppMinimized()
         {
-            if(gameStarted)
+            if(gameStarted && !levelFinished)
             {
                 List<(int progress, GameTrackingComponent.ObjectiveStatus objectiveStatus)> objProgressAndState = 
                     TrackingHelperFunctions.GetObjectiveProgressAndState();
