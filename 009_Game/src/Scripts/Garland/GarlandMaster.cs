@@ -21,7 +21,17 @@ namespace Game.Scripts.Garland
         private EventManager eventManager;
         private Level level;
         protected EventHandler onExecutingChanged;
-        public bool IsExecuting { get; set; } = false;
+        private bool isExecuting = false;
+        public bool IsExecuting
+        {
+            get { return isExecuting; }
+            set
+            {
+                if (isExecuting == value) return;
+                isExecuting = value;
+                onExecutingChanged?.Invoke(this, EventArgs.Empty);
+            }
+        }
         public List<string> RopeVFXTemplateNames { get; set; }
         public List<GarlandPart> GarlandParts { get; private set; }
 
