@@ -36,13 +36,14 @@ namespace Game.Scripts.Garland
         public void Hit(ClusterProviderType clusterProviderType)
         {
             // Hits while ON or DESTROYED are ignored. A part that is turning on stays OFF until
-            // its clip ends, so it can be hit again and subscribe a second handler.
+            // its clip ends, so it can be hit again; the clip-end handler is kept to one.
             if (State == GarlandState.OFF)
             {
                 Tile.IsInMagnetic = true;
                 Animator.Loop = false;
                 Animator.CurrentClipName = "turn_on";
                 // The clip-end handler removes itself, so it runs once per clip.
+                Animator.EventHandlers -= SwitchEventHandler;
                 Animator.EventHandlers += SwitchEventHandler;
             }
         }
