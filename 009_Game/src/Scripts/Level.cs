@@ -616,10 +616,10 @@ namespace Game.Scripts
                 }
             }
             
-            // Each CollectCluster call takes its own input block, keyed by cluster. When no
-            // cluster with collectable tiles is pending, the block is released here, because no
-            // completion callback will ever run to release it.
-            if (clustersToCollect.Any() == false)
+            // Each CollectCluster call takes its own input block, keyed by cluster. When this
+            // cluster tracks no tiles, the block is released here, because no completion
+            // callback will ever run to release it.
+            if (clusterTiles.Any() == false)
             {
                 collectInputBlocks.Remove(cluster);
                 inputBlock.Dispose();
