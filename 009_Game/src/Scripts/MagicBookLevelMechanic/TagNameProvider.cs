@@ -45,8 +45,8 @@ namespace Game.Scripts.MagicBookLevelMechanic
                     new NullValidateTarget { Target = TagNameByBallColorContainer, TargetName = nameof(TagNameByBallColorContainer) },
                     new ValidateTarget
                     {
-                        Test = TagNameByBallColorContainer.ContainsBallColor(Color),
-                        Text = nameof(TagNameByBallColorContainer.ContainsBallColor) + $" {Color} is false",
+                        Test = ColorProvider == null || TagNameByBallColorContainer == null || TagNameByBallColorContainer.ContainsBallColor(Color),
+                        Text = nameof(TagNameByBallColorContainer.ContainsBallColor) + $" {ColorProvider?.Color} is false",
                     }
                 }
             };
