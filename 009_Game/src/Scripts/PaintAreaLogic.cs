@@ -46,7 +46,7 @@ namespace Game.Scripts
         public bool ShouldAlterCollectionOrder(Cluster cluster, out Tile newFirstTile)
         {
             var affectedAreasBycluster = CollectAffectedAreas(cluster);
-            var shouldAlter = affectedAreasBycluster.Any(pair => pair.Value.Any(affectedArea => affectedArea is PaintAreaCarpet));
+            var shouldAlter = affectedAreasBycluster.Any(pair => pair.Value.Any(affectedArea => affectedArea is PaintAreaCarpet && affectedArea.State == PaintAreaBase.PaintAreaState.Activated));
 
             // If the current first tile already touches an activated area, the collection order is
             // kept.
@@ -168,7 +168,7 @@ namespace Game.Scripts
             // already activated. Otherwise carpets are left out of the result.
             if (canBeAffected | hasActivatedAreas)
             {
-                affectedPaintAreas.ForEach(pair => affected.Add(pair.Key, pair.Value));
+                affectedPaintAreas.ForEach(pair => pair.Value.ForEach(area => AddAffectedArea(ref affected, pair.Key, area)));
             }
 
             return affected;
