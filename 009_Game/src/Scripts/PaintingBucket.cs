@@ -56,7 +56,20 @@ namespace Game.Scripts
 
 		private InputHandler inputHandler => World.GetGlobalComponent<InputHandler>();
 
-		public bool IsExecuting { get; set; } = false;
+		private bool isExecuting = false;
+		public bool IsExecuting
+		{
+			get => isExecuting;
+			set
+			{
+				if (isExecuting == value)
+				{
+					return;
+				}
+				isExecuting = value;
+				onExecutingChanged?.Invoke(this, EventArgs.Empty);
+			}
+		}
 
 		public override void OnStart()
 		{
