@@ -115,7 +115,7 @@ namespace Game.Scripts.PostBox
 				}
 				// Computed before spawning, so the last flyer knows whether landing it completes
 				// the goal.
-				bool fulFillsCondition = (MarksOnLevel + numberOfFlyersToSpawn) >= MarksNeededForCondition;
+				bool fulFillsCondition = (MarksOnLevel + tiles.Count) >= MarksNeededForCondition;
 
 				int i = 0;
 				foreach(var tile in tiles)
@@ -128,7 +128,7 @@ namespace Game.Scripts.PostBox
                     Action additionalOnComplete = null;
                     // The last flyer closes the box when it starts and, if it meets the goal,
                     // triggers removal when it lands.
-                    if (numberOfFlyersToSpawn - 1 == i)
+                    if (tiles.Count - 1 == i)
 					{
 						onFlyerStarted = () => { activator.TriggerEvent("close"); };
 						if (fulFillsCondition)
