@@ -35,8 +35,8 @@ namespace Game.Scripts.Powerups
 
         protected override void OnActivatePowerupFx(Cluster cluster)
         {
-            // Input stays blocked until the animation raises "clipEnd"; if no animator is found,
-            // only the scope held here could release it.
+            // Input stays blocked until the animation raises "clipEnd"; if no animator comes back,
+            // it is released at once.
             InputBlockScope inputBlock = World.GetGlobalComponent<InputHandler>().BlockInput(nameof(ColumnClearBlast));
             Vector3 gameObjectPos = GetCenterCluster(cluster);
             GameObject.WorldPosition = gameObjectPos;
@@ -45,11 +45,13 @@ namespace Game.Scripts.Powerups
 
             // The booster object is placed at the cluster centre before the effect is spawned
             // there.
+            bool animated = false;
             World.GetGlobalComponent<EventManager>().CreateVFX?.Invoke(animationTemplate, gameObjectPos, impactVfxObj =>
             {
                 EmbeddedAnimatorComponent animator = impactVfxObj?.GetComponent<EmbeddedAnimatorComponent>();
                 if (animator != null)
                 {
+                    animated = true;
                     animator.EventHandlers += (sender, e) =>
                     {
                         if (e.Name == "clipEnd")
@@ -62,6 +64,11 @@ namespace Game.Scripts.Powerups
                     };
                 }
             });
+            if (!animated)
+            {
+                inputBlock?.Dispose();
+                inputBlock = null;
+            }
         }
 
         /// <summary>
