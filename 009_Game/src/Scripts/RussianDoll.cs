@@ -73,6 +73,7 @@ namespace Game.Scripts
 			tile.OnBeingCollected += TileBeingCollected;
 
 			InitializeItemToSpawnData();
+			CalculateCollectValue();
 			// This announces CollectValue, and OnStopPowerup takes back the same amount. The
 			// totals only balance if CollectValue does not change in between.
 			World.GetGlobalComponent<EventManager>().OnCollectValueChanged?.Invoke(Tag, CollectValue);
