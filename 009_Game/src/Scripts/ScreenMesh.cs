@@ -189,7 +189,7 @@ namespace Game.Scripts
 			// this object's depth.
 			var intersection = plane.Value.IntersectWithLine(line);
 			// We reset the Z coordinate for prettiness.
-			var localPosition = Camera.GameObject.WorldToObject(intersection).WithZ(0);
+			var localPosition = GameObject.WorldToObject(intersection).WithZ(0);
 
 			return localPosition;
 		}
