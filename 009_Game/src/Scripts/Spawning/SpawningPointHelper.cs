@@ -21,6 +21,7 @@ namespace Game.Scripts.Spawning
 		public static GameObject CreateSpawnableGameObject(GameObject transform)
 		{
 			GameObject gameObject = CreateSpawnableGameObject();
+			if (gameObject == null) return null;
 			gameObject.Parent = World.GetGlobalComponent<Level>().GameObject;
 			// Position and scale are copied from the given object, but it is not used as the
 			// parent; the level is.
@@ -33,6 +34,7 @@ namespace Game.Scripts.Spawning
 		public static GameObject CreateSpawnableGameObject()
 		{
 			ItemData itemData = GetSpawnableItemData();
+			if (itemData == null) return null;
 			string templateFilename = itemData.TemplateFilename;
 
 			GameObject gameObject = World.CreateObjectFromFile(templateFilename);
@@ -54,7 +56,7 @@ namespace Game.Scripts.Spawning
 															 spawningPoint.TileTypesToSpawn.Any())
 				.RandomElement();
 			// Null when no active global spawner lists a tile type; CreateSpawnableGameObject then
-			// dereferences it.
+			// returns null.
 			if (spawningPoint == null) return null;
 
 			// Both the spawner and its tile type are chosen at random, so each call can yield a
