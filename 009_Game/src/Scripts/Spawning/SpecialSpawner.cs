@@ -54,10 +54,11 @@ namespace Game.Scripts.Spawning
 
 		protected override void OnDestroy()
 		{
-			Observer.DirectionChanged -= MeshController.UpdateMeshDirection;
-			// The destroy effect is created whenever the component is destroyed, including when it
-			// is disabled.
-			VfxController.CreateDestroyVfx();
+			if (Observer != null && MeshController != null)
+				Observer.DirectionChanged -= MeshController.UpdateMeshDirection;
+			// The destroy effect is created whenever the component is destroyed with a VFX
+			// controller set, including when it is disabled.
+			VfxController?.CreateDestroyVfx();
 		}
 	}
 }
