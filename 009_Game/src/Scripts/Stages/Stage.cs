@@ -197,12 +197,12 @@ namespace Game.Scripts.Stages
                 RefreshTilesOnStage(tilesToCheck);
             }
 
-            // Saves the full area list in TilesOnWholseStage first, then narrows tilesOnStage to
-            // tiles inside the level's safe area.
+            // Saves the full area list in TilesOnWholseStage first, then returns the tiles inside
+            // the level's safe area, leaving the cached list whole.
             if (currentStage)
             {
                 TilesOnWholseStage = new List<Tile>(tilesOnStage);
-                tilesOnStage = tilesOnStage.Where(t => level.IsInSafeArea(t)).ToList();
+                return returnWholeStageTiles ? TilesOnWholseStage : tilesOnStage.Where(t => level.IsInSafeArea(t)).ToList();
             }
 
             return returnWholeStageTiles ? TilesOnWholseStage : tilesOnStage;
