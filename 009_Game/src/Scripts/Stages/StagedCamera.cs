@@ -41,9 +41,10 @@ namespace Game.Scripts.Stages
 			}
 			set
 			{
+				Vector3 currentPos = GameObject.WorldPosition - posOffset;
 				posOffset = value;
 				// Reapplies the camera position with the new offset.
-				SetNewWorldPosition(Vector3.Zero);
+				SetNewWorldPosition(currentPos);
 			}
 		}
 		public Tile FollowedTile { get; private set; }
@@ -273,7 +274,7 @@ namespace Game.Scripts.Stages
 				moving = (moving && distanceFromTarget > TargetMinFollowDistance) || (!moving && distanceFromTarget > TargetMaxFollowDistance);
 				if (moving)
 				{
-					Vector3 target = new Vector3(GameObject.WorldPosition.X, (HorizontalFollowLock ? GameObject.WorldPosition.Y : tileToFollow.GameObject.WorldPosition.Y), GameObject.WorldPosition.Z);
+					Vector3 target = new Vector3((HorizontalFollowLock ? tileToFollow.GameObject.WorldPosition.X : GameObject.WorldPosition.X), (HorizontalFollowLock ? GameObject.WorldPosition.Y : tileToFollow.GameObject.WorldPosition.Y), GameObject.WorldPosition.Z);
 					// The Lerp factor is frame time times speed, e.g. 0.016 × 3 covers about 5% of
 					// the gap per frame.
 					SetNewWorldPosition(Vector3.Lerp(GameObject.WorldPosition - PositionOffset, target, World.DeltaTime.Seconds * CameraFollowSpeed));
