@@ -142,8 +142,7 @@ namespace Game.Scripts.Stages
         void ShowcaseLevel(Action onComplete = null)
         {
             FirebaseCrashlytics.Instance.Log($"ShowcaseLevel: start");
-            // With no preview stages, onComplete never runs, so SetStage(0) is skipped and the
-            // board is not unfrozen here.
+            // With no preview stages, the board is unfrozen and onComplete runs straight away.
             if (ShowcaseStages.Any())
             {
                 FirebaseCrashlytics.Instance.Log($"ShowcaseLevel: started");
@@ -159,6 +158,12 @@ namespace Game.Scripts.Stages
                     World.GetGlobalComponent<EventManager>().OnLevelTransitionFinished?.Invoke();
                     onComplete?.Invoke();
                 });
+            }
+            else if (Stages != null && Stages.Count > 0)
+            {
+                World.GetGlobalComponent<Level>().UnfreezeBoard();
+                World.GetGlobalComponent<EventManager>().OnLevelTransitionFinished?.Invoke();
+                onComplete?.Invoke();
             }
         }
 
