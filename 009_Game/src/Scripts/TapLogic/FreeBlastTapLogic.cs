@@ -134,7 +134,7 @@ namespace Game.Scripts.TapLogic
 
             // Deferred taps are held back during a stage transition. Only one is dequeued per
             // update, so a burst of queued taps plays out one frame apart.
-            if (!stagedLevel.IsInTransition)
+            if (!(stagedLevel?.IsInTransition ?? false))
             {
                 TriggerClosestDeferredTap();
             }
@@ -189,7 +189,7 @@ namespace Game.Scripts.TapLogic
 
             // During a stage transition only taps on tiles with a RussianDoll component may fire,
             // matching the out-of-stage rule in GetAffectedCluster.
-            return stagedLevel.IsInTransition
+            return (stagedLevel?.IsInTransition ?? false)
                 ? triggerableTaps.Where(timedTapData => IsCollectableFromOutOfStage(timedTapData.Tile))
                 : triggerableTaps;
         }
@@ -824,7 +824,7 @@ namespace Game.Scripts.TapLogic
             // the clusterizer.
             if (!IsCollectableFromOutOfStage(tile) &&
                 !level.TilesOnStageInSafeArea.Contains(tile) &&
-                !(isLastLineOfNextStage = stagedLevel.NextStage?.GetTilesOnStage(new List<Tile> { tile }).Any() ?? false))
+                !(isLastLineOfNextStage = stagedLevel?.NextStage?.GetTilesOnStage(new List<Tile> { tile }).Any() ?? false))
             {
                 return null;
             }
