@@ -57,7 +57,9 @@ namespace Game.Scripts.TileActions
         {
             var itemDataTable = World.GetGlobalComponent<ItemDataTable>();
             // A missing tag entry leaves itemData null, so the template comes back null.
-            itemDataTable.Items.TryGetValue(tileTag, out ItemData itemData);
+            ItemData itemData = null;
+            if (tileTag != null)
+                itemDataTable.Items.TryGetValue(tileTag, out itemData);
             return itemData?.FlyerTemplate;
         }
         Ixtarex.Engine.Vector3 GetFlyerTargetWorldPosition()
