@@ -16,6 +16,7 @@ namespace Game.Scripts.TileActions.TileSwoop.Vfx
         private EventManager EventManager => World.GetGlobalComponent<EventManager>();
 
         private bool isAnimating;
+        private Ixtarex.Engine.GameObject animationParent;
 
         #region Component Life Cycle Methods
 
@@ -42,7 +43,7 @@ namespace Game.Scripts.TileActions.TileSwoop.Vfx
             EventManager.CreateVFX.Invoke(templateName, GameObject.WorldPosition, (Ixtarex.Engine.GameObject animation) =>
             {
                 this.Animation = animation;
-                AddAnimation(this.GameObject);
+                AddAnimation(this.animationParent ?? this.GameObject);
             });
         }
 
@@ -82,6 +83,12 @@ namespace Game.Scripts.TileActions.TileSwoop.Vfx
         {
             // Reparenting the animation moves it onto the new tile, which is then scaled up and
             // down.
+            this.animationParent = gameObject;
+            if (this.Animation == null)
+            {
+                return;
+            }
+
             this.Animation.Parent = gameObject;
             this.Animation.LocalPosition = Ixtarex.Engine.Vector3.Zero.WithZ(kAnimationWorldPositionZ);
         }
