@@ -220,7 +220,7 @@ namespace Game.Scripts.TileGenerators
                 currentOnBoard = CountItemOnBoard(Data[idx].ItemID);
             }
 
-            var belowMinOnBoard = currentOnBoard < Data[idx].MinOnBoard;
+            var belowMinOnBoard = Data[idx].MinOnBoard > 0 && currentOnBoard < Data[idx].MinOnBoard;
             var underMaxOnBoard = currentOnBoard < Data[idx].MaxOnBoard;
 
             // Too few on the board forces a spawn at once; otherwise the countdown must be done
