@@ -76,8 +76,8 @@ namespace Game.Scripts
         }
 
         private bool TileFilter(Tile tile) {
-          // An empty tag list counts every popped tile, tied-up tiles included.
-          if (AffectingTags.Count == 0) {
+          // An empty or missing tag list counts every popped tile, tied-up tiles included.
+          if (AffectingTags == null || AffectingTags.Count == 0) {
             return true;
           } else {
             return AffectingTags.Contains(tile.Tag) && tile.IsTiedUp == false;
