@@ -69,6 +69,7 @@ namespace Game.Scripts.Turtle
         public override void OnStop()
         {
 			inputBlock?.Dispose();
+			hitBlock?.Dispose();
             gameLogic.OnMoveEnded -= OnMoveEnded;
             AnimatorComponent.EventHandlers -= AnimatorEventHandlers;
             eventManager.OnStageTransitionFinished -= OnStageTransitionFinished;
