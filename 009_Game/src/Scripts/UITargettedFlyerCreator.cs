@@ -26,7 +26,17 @@ namespace Game.Scripts
             InitFlyerTargetWorldPosition();
             // Re-reads the UI element's position after each stage transition, since the element
             // can move on screen between stages.
-            EventManager.OnStageTransitionFinished += (Stage _) => InitFlyerTargetWorldPosition();
+            EventManager.OnStageTransitionFinished += HandleStageTransitionFinished;
+        }
+
+        public override void OnStop()
+        {
+            EventManager.OnStageTransitionFinished -= HandleStageTransitionFinished;
+        }
+
+        private void HandleStageTransitionFinished(Stage _)
+        {
+            InitFlyerTargetWorldPosition();
         }
 
         public void CreateFlyer()
