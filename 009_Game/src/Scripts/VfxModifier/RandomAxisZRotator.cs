@@ -18,8 +18,9 @@ namespace Game.Scripts.VfxModifier
         {
             float xValue = 0.0f, yValue = 0.0f;
             // Only Z and W vary; X and Y stay zero, so any rotation is about the Z axis.
-            var zValue = Random.Range(0.0f, 1.0f);
-            var scalar = Random.Range(-1.0f, 1.0f);
+            var halfAngle = Random.Range(0.0f, (float)Math.PI);
+            var zValue = (float)Math.Sin(halfAngle);
+            var scalar = (float)Math.Cos(halfAngle);
             var quaternion = Quaternion.FromBaseValues( xValue, yValue, zValue, scalar);
             return quaternion;
         }
