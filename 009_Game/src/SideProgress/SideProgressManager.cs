@@ -404,6 +404,8 @@ namespace Game.SideProgress
             economy.Spend(CurrencyType.SideProgressActionPoint, balance);
 
             SaveData.ConfiguredEventName = null;
+            SaveData.FreeCharacter = null;
+            SaveData.ExtraCharacter = null;
             SaveData.EventCheckState = EventState.None;
             PlayerSave.SaveData.LevelsCompleted[LevelType.SideProgressEvent] = 0;
             PlayerSaveStorage.SerializeAll();
