@@ -79,6 +79,8 @@ namespace Game.SocialEvents.ConcreteEvents
                 builder.AppendLine(this.Progress);
                 builder.AppendLine(this.IsActiveOnCurrentLevel);
             }
+
+            System.Console.WriteLine(builder.ToString());
         }
 
         private string IsAvailable => $"{nameof(ProgressEvent)} is available = {this.ProgressEvent != null}";
