@@ -101,6 +101,7 @@ namespace Game.Tutorials
             if (args.RestartCause == EventManager.GameRestartCause.ProfileReload)
             {
                 CurrentTutorial?.CancelTutorial();
+                DeactivateTutorialBooters();
                 // Dropping the list leaves the activation, deactivation and end checks as no-ops
                 // until TryToStartNextTutorial supplies new booters.
                 TutorialBooters = null; // Clear to avoid recalling ApplyFlow
