@@ -10,9 +10,8 @@ namespace Game.Utils.Collider
     {
         public static AxisBox2 ToAxisBox(this CircleCollider2D collider)
         {
-            // The radius is passed as the size, so the box is as wide as the radius, not the
-            // diameter.
-            return AxisBox2.FromPointSize(GetCenter(collider), collider.Radius);
+            // The diameter is passed as the size, so the box is as wide as the whole circle.
+            return AxisBox2.FromPointSize(GetCenter(collider), collider.Radius * 2.0f);
         }
 
         public static Vector2 GetCenter(this CircleCollider2D collider)
