@@ -35,8 +35,7 @@ namespace Game.Utils.Collider
                 return false;
             }
 
-            // Polygons are not handled here and throw; the point overload of Intersects does
-            // handle them.
+            // Circles, boxes and polygons are handled here, as in the point overload of Intersects.
             switch (collider)
             {
                 case CircleCollider2D circleCollider2D:
@@ -44,6 +43,9 @@ namespace Game.Utils.Collider
 
                 case BoxCollider2D boxCollider:
                     return boxCollider.Contains(worldSpacePoint);
+
+                case PolygonCollider2D polygonCollider2D:
+                    return polygonCollider2D.Contains(worldSpacePoint);
             }
 
             throw CreateUnsupportedColliderException(collider);
