@@ -166,7 +166,7 @@ namespace Game.Utils
             // A collider is added to each remaining mesh unless one that is not editor-only
             // already sits there; added colliders are marked not to be saved.
             EnumerateActiveMeshComponents(gameObject)
-                .Where(meshComponent => ignoreList.None(ignore => meshComponent.Parents.Contains(ignore)) && meshComponent.GameObject.GetComponent<LegacyMeshColliderComponent>()?.IsEditorOnly() != true)
+                .Where(meshComponent => ignoreList.None(ignore => meshComponent.Parents.Contains(ignore)) && meshComponent.GameObject.GetComponent<LegacyMeshColliderComponent>()?.IsEditorOnly() != false)
                 .ForEach(meshComponent => meshComponent.GameObject.AddComponent<LegacyMeshColliderComponent>().CanSave = false);
         }
 
@@ -365,8 +365,13 @@ namespace Game.Utils
                 timer += GameApplication.Instance.World.DeltaTime;
             }
             go.SetFadeToColorEnabled(true);
+            string originalRimLight = null;
             if (enableRimLight)
             {
+                originalRimLight = go.EnumerateMaterialComponents()
+                .Where(m => m.HasProperty(rimlightTextureParameterName))
+                .FirstOrDefault()
+                ?.GetPropertyValue(rimlightTextureParameterName) as string;
                 go.ChangeRimLightTexture(rimTextureOverride);
             }
             var val = defaultFunc.Invoke(0f);
@@ -384,13 +389,8 @@ namespace Game.Utils
             }
             if (enableRimLight)
             {
-                // Reads the rim texture after the flash to pass back in; with no fromTexture given
+                // Passes back the rim texture read before the flash; with no fromTexture given
                 // it is applied to all rim materials.
-                var originalRimLight = go.EnumerateMaterialComponents()
-                .Where(m => m.HasProperty(rimlightTextureParameterName))
-                .FirstOrDefault()
-                ?.GetPropertyValue(rimlightTextureParameterName) as string;
-
                 go.ChangeRimLightTexture(originalRimLight);
             }
 
