@@ -65,12 +65,11 @@ namespace Game.Utils
         }
 
         /// <summary>
-        /// The untyped enumerator yields key-value pairs, while the typed one yields only the
-        /// values.
+        /// Both the untyped and the typed enumerator yield only the values.
         /// </summary>
         public IEnumerator GetEnumerator()
         {
-            return Dict.GetEnumerator();
+            return Dict.Values.GetEnumerator();
         }
 
         IEnumerator<V> IEnumerable<V>.GetEnumerator()
