@@ -298,9 +298,9 @@ namespace Game.Utils
                 boxCollider.Size = new Vector2(50, 10);
                 boxCollider.SetPropertyOverriden(nameof(boxCollider.Size));
 
-                // Adding half the height, 5, lifts the centre so the box sits against areaFinish
+                // Subtracting half the height, 5, lowers the centre so the box hangs below areaFinish
                 // rather than straddling it.
-                boxCollider.Offset = new Vector2(0, areaFinish + (boxCollider.Size.Y * .5f));
+                boxCollider.Offset = new Vector2(0, areaFinish - (boxCollider.Size.Y * .5f));
                 boxCollider.SetPropertyOverriden(nameof(boxCollider.Offset));
             }
         }
