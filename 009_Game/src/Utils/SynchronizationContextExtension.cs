@@ -18,15 +18,22 @@ namespace Game.Utils
 
         /// <summary>
         /// The result is completed inside the posted delegate. If the delegate throws, the task
-        /// never completes.
+        /// is faulted with that exception.
         /// </summary>
         public static Task<T> PostAsync<T>(this SynchronizationContext context, Func<T>task)
         {
             var tcs = new TaskCompletionSource<T>(TaskCreationOptions.RunContinuationsAsynchronously);
             context.Post(() =>
             {
-                var res = task();
-                tcs.SetResult(res);
+                try
+                {
+                    var res = task();
+                    tcs.SetResult(res);
+                }
+                catch (Exception ex)
+                {
+                    tcs.SetException(ex);
+                }
             });
             return tcs.Task;
         }
@@ -36,8 +43,15 @@ namespace Game.Utils
             var tcs = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
             context.Post(() =>
             {
-                task();
-                tcs.SetResult(true);
+                try
+                {
+                    task();
+                    tcs.SetResult(true);
+                }
+                catch (Exception ex)
+                {
+                    tcs.SetException(ex);
+                }
             });
             return tcs.Task;
         }
