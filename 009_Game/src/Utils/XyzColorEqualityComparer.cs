@@ -14,9 +14,9 @@ namespace Game.Utils
             && GameMath.Abs(left.Z - right.Z) < 0.000001f;
 
         /// <summary>
-        /// The hash is taken from exact values, so two colours that compare equal here can still
-        /// hash differently.
+        /// The hash is constant, since any hash of exact values could differ for colours that
+        /// compare equal here.
         /// </summary>
-        public override int GetHashCode(XyzColor obj) => obj.GetHashCode();
+        public override int GetHashCode(XyzColor obj) => 0;
     }
 }
