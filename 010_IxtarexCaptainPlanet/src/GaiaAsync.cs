@@ -50,8 +50,7 @@ namespace Ixtarex.CaptainPlanet
 		/// </summary>
 		public static Task<GaiaRequest> GetBanMessage(string errorResponse)
 		{
-			// The task is read before the native call, because SetCompleted clears the completion
-			// source and Task would then return null.
+			// The task is read before the native call, which may complete the request at once.
 			GaiaRequest request = new GaiaRequest();
 			Task<GaiaRequest> task = request.Task;
 

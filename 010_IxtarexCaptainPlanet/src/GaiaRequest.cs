@@ -22,8 +22,9 @@ namespace Ixtarex.CaptainPlanet
 		private TaskCompletionSource<GaiaRequest> completion = new TaskCompletionSource<GaiaRequest>(TaskCreationOptions.RunContinuationsAsynchronously);
 		public Task<GaiaRequest> Task
 		{
-			get { return completion?.Task; }
+			get { return completion?.Task ?? completedTask; }
 		}
+		private Task<GaiaRequest> completedTask;
 
 		/// <summary>
 		/// Each call allocates a new GCHandle that keeps this object alive. It is never freed here.
@@ -44,6 +45,7 @@ namespace Ixtarex.CaptainPlanet
 
 			// completed !
 			completion.SetResult(this);
+			completedTask = completion.Task;
 			completion = null;
 		}
 	}
