@@ -95,7 +95,7 @@ namespace Ixtarex.CaptainPlanet
 		{
 			bool result = false;
 
-			if (isStarted)
+			if (isStarted && Stash != null)
 			{
 				result = EncryptAndSaveData_private(BackupFilePath, Stash.ToString());
 				if (result)
