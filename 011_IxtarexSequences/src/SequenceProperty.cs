@@ -142,8 +142,8 @@ namespace Ixtarex.Sequences
         }
 
         /// <summary>
-        /// A disabled connection falls back to the private stored value, not to the reflected
-        /// member read by ImmediateValue.
+        /// A disabled connection falls back to ImmediateValue, which reads the reflected member
+        /// when one is bound.
         /// </summary>
         public object Evaluate(IScriptContext context)
         {
@@ -155,7 +155,7 @@ namespace Ixtarex.Sequences
             }
             else
             {
-                return immediateValue;
+                return ImmediateValue;
             }
         }
         public bool UseConnection { get; set; }
@@ -312,18 +312,18 @@ namespace Ixtarex.Sequences
             if (PropertyType == typeof(string))
             {
                 // The stored default is not consulted for strings.
-                return string.IsNullOrEmpty(immediateValue as string);
+                return string.IsNullOrEmpty(ImmediateValue as string);
             }
-            if (immediateValue == null && DefaultValue == null)
+            if (ImmediateValue == null && DefaultValue == null)
             {
                 return true;                
             }
-            if (immediateValue == null || DefaultValue == null)
+            if (ImmediateValue == null || DefaultValue == null)
             {
                 return false;
             }
             // Uses Equals, so reference types without value equality compare by identity.
-            return immediateValue.Equals(DefaultValue);            
+            return ImmediateValue.Equals(DefaultValue);            
         }
     }
 }
