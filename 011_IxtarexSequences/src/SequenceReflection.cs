@@ -269,9 +269,8 @@ namespace Ixtarex.Sequences
 
                             if (methodScriptable)
                             {
-                                // The name filter is tested against the type name, not the member
-                                // name.
-                                if (mustContain == "" || type.Name.Contains(mustContain))
+                                // The name filter is tested against the member name.
+                                if (mustContain == "" || m.Name.Contains(mustContain))
                                 {
                                     result.Add(m.Name);
                                 }
