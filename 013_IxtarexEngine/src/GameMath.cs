@@ -422,6 +422,7 @@ namespace Ixtarex.Engine
             float maxChange = maxSpeed * smoothTime.Seconds;
 
             change = Clamp(change, -maxChange, maxChange);
+            target = current - change;
 
 
             // temp must use the incoming velocity, so currentVelocity is overwritten only after
@@ -463,6 +464,7 @@ namespace Ixtarex.Engine
 
             // Clamping by length keeps the direction of the offset and shrinks only its size.
             change = Vector2.ClampLength(change, maxChange);
+            target = current - change;
 
 
             var temp = (currentVelocity + omega * change) * deltaTime.Seconds;
@@ -500,6 +502,7 @@ namespace Ixtarex.Engine
 
             // Clamping by length keeps the direction of the offset and shrinks only its size.
             change = Vector3.ClampLength(change, maxChange);
+            target = current - change;
 
 
             var temp = (currentVelocity + omega * change) * deltaTime.Seconds;
