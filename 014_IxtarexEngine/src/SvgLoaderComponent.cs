@@ -128,12 +128,13 @@ namespace Ixtarex.Engine
 						if (shapesCount < proceduralShapesArr.Length)
 						{
 							element = proceduralShapesArr[shapesCount];
+							element.IsNotClosed = IsNotClosed(i);
 						}
 						else
 						{
 							// New objects are named by running index; open paths get a different
-							// name and the open flag, but reused objects keep their earlier flag
-							// and name.
+							// name and the open flag; reused objects take the current flag but
+							// keep their earlier name.
 							var obj = GameObject.AddGameObject(null, $"SvgObj#{shapesCount}");
 							element = obj.AddComponent<SvgComponent>();
 							if (IsNotClosed(i))
