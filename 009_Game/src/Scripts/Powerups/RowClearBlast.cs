@@ -28,20 +28,23 @@ namespace Game.Scripts.Powerups
 
         protected override void OnActivatePowerupFx(Cluster cluster)
         {
-            // Input stays blocked until the effect's "clipEnd" event fires. Clearing the field
-            // afterwards makes any repeat event do nothing.
+            // Input stays blocked until the effect's "clipEnd" event fires, or is released at once
+            // when no animator comes back. Clearing the field afterwards makes any repeat event do
+            // nothing.
             InputBlockScope inputBlock = World.GetGlobalComponent<InputHandler>().BlockInput("RowClearBlast");
 
             Vector3 vfxPosition = GetCenterCluster(cluster);
             GameObject.WorldPosition = vfxPosition;
 
             World.GetGlobalComponent<AudioGlobalActorComponent>()?.StartAction("sfx_bonus_hammer");
+            bool animated = false;
             World.GetGlobalComponent<EventManager>().CreateVFX?.Invoke(animationTemplate, vfxPosition, impactVfxObj =>
             {
                 EmbeddedAnimatorComponent compose = impactVfxObj?.GetComponent<EmbeddedAnimatorComponent>();
 
                 if (compose != null)
                 {
+                    animated = true;
                     compose.EventHandlers += (sender, e) =>
                     {
                         if (e.Name == "clipEnd")
@@ -54,6 +57,11 @@ namespace Game.Scripts.Powerups
                     };
                 }
             });
+            if (!animated)
+            {
+                inputBlock?.Dispose();
+                inputBlock = null;
+            }
         }
 
         /// <summary>
