@@ -73,7 +73,7 @@ namespace Game.Scripts {
             return !level.IsCollecting
                    && gameLogic.IsLevelStarted
                    && !gameLogic.IsLevelEnded
-                   && !stagedLevel.IsInTransition
+                   && !(stagedLevel?.IsInTransition ?? false)
                    && (characterManager.Character == null || characterManager.Character.Skill.State == CharacterSkill.CharacterSkillState.Idle);
         }
 
