@@ -34,6 +34,7 @@ namespace Game.Scripts
         protected override void OnDelayEnded()
         {
             var newTile = CreateSpawnableTile();
+            if (newTile == null) return;
             // Reparent the effect before the old tile is replaced, so it follows the new tile
             // rather than the outgoing one.
             ChildVfxTo(newTile.GameObject);
@@ -42,7 +43,7 @@ namespace Game.Scripts
 
         private Tile CreateSpawnableTile()
         {
-            return SpawningPointHelper.CreateSpawnableGameObject().GetComponent<Tile>();
+            return SpawningPointHelper.CreateSpawnableGameObject()?.GetComponent<Tile>();
         }
 
         private void CreateVfx()
