@@ -136,7 +136,7 @@ namespace Game.Scripts.MagicBookLevelMechanic
         {
             ItemData itemData = SpawningPointHelper.GetSpawnableItemData();
             // The spawnable item's id is read as a tag name to find its ball colour.
-            BallColor ballColor = BallColorUtils.GetBallColorByTagName(itemData.Id);
+            BallColor ballColor = BallColorUtils.GetBallColorByTagName(itemData?.Id);
             return ballColor;
         }
         
