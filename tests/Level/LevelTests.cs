@@ -10,6 +10,7 @@ using Game.Scripts.CharacterSkills;
 using Game.CharacterSkills;
 using Game.Scripts.Powerups;
 using Game.Scripts.TapLogic;
+using Game.Scripts.Stages;
 using Ixtarex.Engine;
 using Game.Components;
 using Game.DataTables;
@@ -18,6 +19,7 @@ using Game.Store;
 using Newtonsoft.Json.Linq;
 using System;
 using System.Threading.Tasks;
+using System.Runtime.InteropServices;
 using Game.Levels;
 using Game.LevelEnd;
 using Game.Scripts.Events;
@@ -115,6 +117,28 @@ namespace Tests.Level
 			Assert.Equal(2, (int)level.Logic.MoveCounter);
 		}
 	
+		[Fact]
+		public void ABombSparesTheTileInAWallsShadowAndClearsTheOneBesideIt()
+		{
+			// The tiles hold their places; the blue wall's shadow from the bomb is as wide as the whole round tile.
+			using var level = LevelScene.Load(5, "BallRed", 10, tile =>
+			{
+				tile.GetComponent<RigidBody2D>().BodyType = RigidBodyType2D.Static;
+				if (tile.Name == "PowerupBomb")
+				{
+					MakeBomb(tile);
+					((CircleCollider2D)tile.GetComponent<Explosive>().ExplosionAreaTriggers[0]).Radius = 3;
+				}
+				tile.GetComponent<Tile>().IsBlockingExplosion = tile.Name == "BallBlue";
+			}, ("PowerupBomb", 0, 0), ("BallBlue", 1, 0), ("BallGreen", 2, 1), ("BallYellow", 0, 2));
+			level.Start();
+			var (shadowed, beside) = (level.Tiles[2], level.Tiles[3]);
+
+			level.Tap(level.Tiles[0].GameObject.WorldPosition);
+			Assert.True(TestApp.TickUntil(() => !level.Level.AllTiles.Contains(beside) && !level.Input.InputBlocked), "the bomb did not go off");
+			Assert.Contains(shadowed, level.Level.AllTiles);
+		}
+
 		[Fact]
 		public void ABoardWithNoClusterLeftIsShuffledIntoOne()
 		{
@@ -496,6 +520,61 @@ namespace Tests.Level
 			Assert.True(level.Logic.IsLevelEnded);
 			Assert.Equal(lives - 1, economy.GetBalance(CurrencyType.Life));
 			Assert.Equal(completed, levels.LevelsCompleted);
+		}
+
+		[DllImport("nativeengine", CallingConvention = CallingConvention.Cdecl)]
+		static extern void NativeHost_AppEvent(int which);
+
+		[Fact]
+		public void AWonLevelLeftForTheBackgroundAndResumedLeavesNoSessionToReportAgain()
+		{
+			ServeLevelEndBombing();
+			ServePowerupBomb();
+			using var level = LoadWithCharacter(1, 5, 2, ("BallRed", 0, 0), ("BallRed", 1, 0), ("BallBlue", 4, 0));
+			var storage = level.World.GetLocalStorage();
+			bool rewardsShown = false;
+			level.Events.OnShowRewardsAnimationCompleted += () => rewardsShown = true;
+			level.Start();
+			level.Tap(level.Tiles[0].GameObject.WorldPosition);
+			var screen = WaitForMenu<LevelCompleted>();
+			Assert.True(TestApp.TickUntil(() => rewardsShown), "the rewards were not shown");
+			// The won level's session was reported and its record removed; on the completed screen the player leaves the app and comes back.
+			Assert.False(storage.HasMember("LevelTrackingData"));
+			foreach (var appEvent in new[] { 0, 1 })
+			{
+				NativeHost_AppEvent(appEvent);
+				TestApp.Tick(2);
+			}
+			Assert.False(storage.HasMember("LevelTrackingData"));
+			Tap(screen);
+			Assert.True(TestApp.TickUntil(() => level.World.GetGlobalComponent<LevelManager>().IsInMainMenu), "the completed screen did not lead back to the map");
+		}
+
+		[Fact]
+		public void ARepaintWithNoBallLeftToRepaintLeavesTheBoardPlayable()
+		{
+			using var level = LevelScene.Load(5, "BallRed", 3, ("BallRed", 0, 0), ("BallRed", 1, 0), ("BallRed", 2, 0));
+			level.Start();
+			// The level's colour mixer repaints balls red, and every ball on the board is red already.
+			var repainter = level.Level.GameObject.AddComponent<global::Game.Scripts.ColorMixerLevelMechanic.Repainter>();
+			repainter.BallColor = global::Game.Utils.BallColorUtils.BallColor.Red;
+			repainter.TargetBallCount = 2;
+			repainter.Repaint();
+			level.Settle(30);
+			Assert.False(level.Input.InputBlocked);
+		}
+
+		[Fact]
+		public void ALevelWhoseStagesAreNotPreviewedStartsAtItsFirstStage()
+		{
+			using var level = LevelScene.Load(5, "BallRed", 3, ("BallRed", 0, 0), ("BallRed", 1, 0), ("BallRed", 2, 0));
+			var staged = level.World.GetGlobalComponent<StagedLevel>();
+			foreach (var stage in staged.Stages)
+				stage.ShowOnPreview = false;
+			level.Start();
+			Assert.True(level.Logic.IsLevelStarted && !level.Input.InputBlocked, "the level did not start");
+			Assert.Same(staged.Stages[0], staged.CurrentStage);
+			Assert.False(level.Level.Frozen);
 		}
 	}
 }

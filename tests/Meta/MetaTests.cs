@@ -354,6 +354,61 @@ namespace Tests.Meta
 		}
 
 		[Fact]
+		public void ASavedPostProgressLevelThatTheTableNoLongerHasIsLeftOutWhenTheLevelsLoad()
+		{
+			var levels = Global<LevelManager>();
+			var post = Global<PostProgressManager>();
+			var saved = post.SaveData.CurrentLevels;
+			// a save from before a data update dropped one of its post-progress levels
+			post.SaveData.CurrentLevels = new HashSet<string> { "Levels/NoSuchLevel", "Levels/Level_003" };
+			try
+			{
+				post.LoadPostProgressLevels();
+				Assert.Equal(new[] { "Levels/Level_003" }, levels.LevelLines[LevelType.PostProgress].Levels.Select(l => l.Id));
+				Assert.Equal("Gold", Assert.Single(post.RewardPools[post.PostProgressLevels[0]]).Id);
+			}
+			finally
+			{
+				post.SaveData.CurrentLevels = saved;
+				post.LoadPostProgressLevels();
+			}
+		}
+
+		[Fact]
+		public void ARetakenPhotoTurnsTheCameraByItsSavedDollyAgain()
+		{
+			const string story = "Loc1_Building1_Narrative";
+			var poi = MapOnAnIsland().FindPoiByNarrative(story);
+			var narrative = Global<NarrativeMode>();
+			// the story's last mesh holds its photo camera
+			Assert.True(Run(async () => { await poi.SetMesh(Global<Campaign>().GetFinalMeshPOI(poi.POIData)); return true; }));
+			Assert.True(TickUntil(() => poi.PhotoNode?.AllComponents.OfType<NarrativeCamera>().Any() == true));
+			// the saved photo, as the narrative's save holds it
+			var photo = Newtonsoft.Json.JsonConvert.DeserializeObject<NarrativePhotoData>("{\"NarrativeId\": \"" + story + "\", \"CameraZoomPercentage\": 50.0, \"CameraDollyPercentage\": 75.0}");
+			NarrativeCamera camera = null;
+			try
+			{
+				// the player's shot: the dolly slider moved to 75%
+				OnApp(() => camera = narrative.ActivateNarrativePhotoCamera(poi.PhotoNode));
+				var facing = camera.TargetCamera.GameObject.WorldRotation;
+				OnApp(() => camera.UpdateDolly(75));
+				var turned = camera.TargetCamera.GameObject.WorldRotation;
+				Assert.NotEqual(facing, turned);
+				OnApp(narrative.DeactivateNarrativePhotoCamera);
+
+				// its retake (RecreateNarrativePhoto) activates the camera again and sets the saved shot
+				OnApp(() => camera = narrative.ActivateNarrativePhotoCamera(poi.PhotoNode));
+				Assert.Equal(facing, camera.TargetCamera.GameObject.WorldRotation);
+				OnApp(() => camera.SetFromPhotoData(photo));
+				Assert.Equal(turned, camera.TargetCamera.GameObject.WorldRotation);
+			}
+			finally
+			{
+				OnApp(narrative.DeactivateNarrativePhotoCamera);
+			}
+		}
+
+		[Fact]
 		public void ACharacterUnlockedByProgressIsGrantedOnceStartsItsQuestsAndItsSelectionIsSaved()
 		{
 			TestApp.Tick(2);
