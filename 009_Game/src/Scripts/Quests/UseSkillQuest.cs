@@ -49,20 +49,20 @@ namespace Game.Scripts.Quests
 
 		public override void OnStart()
 		{
-			EventManager obj = World.GetGlobalComponent<EventManager>();
-			obj.OnSkillActivated = (Action<Cluster>)Delegate.Combine(obj.OnSkillActivated, new Action<Cluster>(SkillActivated));
-			EventManager obj2 = World.GetGlobalComponent<EventManager>();
-			obj2.OnLevelFinished = (EventHandler<LevelFinishedEventArgs>)Delegate.Combine(obj2.OnLevelFinished, new EventHandler<LevelFinishedEventArgs>(LevelFinished));
+			EventManager skillEventManager = World.GetGlobalComponent<EventManager>();
+			skillEventManager.OnSkillActivated = (Action<Cluster>)Delegate.Combine(skillEventManager.OnSkillActivated, new Action<Cluster>(SkillActivated));
+			EventManager levelEventManager = World.GetGlobalComponent<EventManager>();
+			levelEventManager.OnLevelFinished = (EventHandler<LevelFinishedEventArgs>)Delegate.Combine(levelEventManager.OnLevelFinished, new EventHandler<LevelFinishedEventArgs>(LevelFinished));
 		}
 
 		public override void OnStop()
 		{
-			EventManager obj = World.GetGlobalComponent<EventManager>();
+			EventManager skillEventManager = World.GetGlobalComponent<EventManager>();
 			// Delegate.Remove matches on target and method, so a new delegate to the same method
 			// detaches the one added in OnStart.
-			obj.OnSkillActivated = (Action<Cluster>)Delegate.Remove(obj.OnSkillActivated, new Action<Cluster>(SkillActivated));
-			EventManager obj2 = World.GetGlobalComponent<EventManager>();
-			obj2.OnLevelFinished = (EventHandler<LevelFinishedEventArgs>)Delegate.Remove(obj2.OnLevelFinished, new EventHandler<LevelFinishedEventArgs>(LevelFinished));
+			skillEventManager.OnSkillActivated = (Action<Cluster>)Delegate.Remove(skillEventManager.OnSkillActivated, new Action<Cluster>(SkillActivated));
+			EventManager levelEventManager = World.GetGlobalComponent<EventManager>();
+			levelEventManager.OnLevelFinished = (EventHandler<LevelFinishedEventArgs>)Delegate.Remove(levelEventManager.OnLevelFinished, new EventHandler<LevelFinishedEventArgs>(LevelFinished));
 		}
 
 		private void SkillActivated(Cluster cluster)

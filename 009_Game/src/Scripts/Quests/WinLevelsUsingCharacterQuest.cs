@@ -34,15 +34,15 @@ namespace Game.Scripts.Quests
 
 		public override void OnStart()
 		{
-			EventManager obj = World.GetGlobalComponent<EventManager>();
-			obj.OnLevelFinished = (EventHandler<LevelFinishedEventArgs>)Delegate.Combine(obj.OnLevelFinished, new EventHandler<LevelFinishedEventArgs>(LevelFinished));
+			EventManager eventManager = World.GetGlobalComponent<EventManager>();
+			eventManager.OnLevelFinished = (EventHandler<LevelFinishedEventArgs>)Delegate.Combine(eventManager.OnLevelFinished, new EventHandler<LevelFinishedEventArgs>(LevelFinished));
 		}
 
 		public override void OnStop()
 		{
-			EventManager obj = World.GetGlobalComponent<EventManager>();
+			EventManager eventManager = World.GetGlobalComponent<EventManager>();
 			// Removing a fresh delegate to the same method detaches the one combined in OnStart.
-			obj.OnLevelFinished = (EventHandler<LevelFinishedEventArgs>)Delegate.Remove(obj.OnLevelFinished, new EventHandler<LevelFinishedEventArgs>(LevelFinished));
+			eventManager.OnLevelFinished = (EventHandler<LevelFinishedEventArgs>)Delegate.Remove(eventManager.OnLevelFinished, new EventHandler<LevelFinishedEventArgs>(LevelFinished));
 		}
 
 		private void LevelFinished(object sender, LevelFinishedEventArgs args)
