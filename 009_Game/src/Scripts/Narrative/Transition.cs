@@ -30,11 +30,11 @@ namespace Game.Scripts.Narrative
             }
             set
             {
-                float num = fade;
+                float previousFade = fade;
                 fade = value;
                 if (!Canceled)
                 {
-                    if (num <= 0f && value > 0f)
+                    if (previousFade <= 0f && value > 0f)
                     {
                         base.World.GetGlobalComponent<EventManager>().NarrativeTransition?.Invoke(new NarrativeFadeBeginEventArgs
                         {
@@ -46,7 +46,7 @@ namespace Game.Scripts.Narrative
                             }
                         });
                     }
-                    else if (num > 0f && value <= 0f)
+                    else if (previousFade > 0f && value <= 0f)
                     {
                         base.World.GetGlobalComponent<EventManager>().NarrativeTransition?.Invoke(new NarrativeFadeEndEventArgs
                         {

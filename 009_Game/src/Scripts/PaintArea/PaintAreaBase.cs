@@ -152,10 +152,10 @@ namespace Game.Scripts.PaintArea
                 {
                     globalVerts.ForEach(delegate (Vector3 vert2)
                     {
-                        float num = Vector3.Distance(vert1, vert2);
-                        if (num > maxDistance)
+                        float distance = Vector3.Distance(vert1, vert2);
+                        if (distance > maxDistance)
                         {
-                            maxDistance = num;
+                            maxDistance = distance;
                         }
                     });
                 });
