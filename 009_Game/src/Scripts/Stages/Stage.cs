@@ -240,10 +240,10 @@ namespace Game.Scripts.Stages
 
         public static bool IsPointBetweenStages(Stage stage1, Stage stage2, Vector2 point)
         {
-            var box = stage1.stageAreaBoxes.Max();
-            var box1 = stage2.stageAreaBoxes.Min();
+            var stage1Box = stage1.stageAreaBoxes.Max();
+            var stage2Box = stage2.stageAreaBoxes.Min();
 
-            var spawnBox = AxisBox2.FromPoints(box.MinEdge, box1.MaxEdge);
+            var spawnBox = AxisBox2.FromPoints(stage1Box.MinEdge, stage2Box.MaxEdge);
             return IsInRectangle(spawnBox, point);
         }
 

@@ -125,14 +125,14 @@ namespace Game.Scripts.Stages
 
 			float stageSize = 0;
 			if (lastStageSize.HasValue) {
-				var val = lastStageSize.Value;
+				var lastStageArea = lastStageSize.Value;
 				// The camera is placed one stage height past the last stage, e.g. MinEdge.Y -4 and
 				// Extent.Y 6 gives -10.
-				stageSize = val.MinEdge.Y - val.Extent.Y;
+				stageSize = lastStageArea.MinEdge.Y - lastStageArea.Extent.Y;
 			}
 			else {
-				AxisBox3 sa = World.GetGlobalComponent<Level>().SafeArea;
-				stageSize = sa.MinEdge.Y - sa.Extent.Y;
+				AxisBox3 safeArea = World.GetGlobalComponent<Level>().SafeArea;
+				stageSize = safeArea.MinEdge.Y - safeArea.Extent.Y;
 			}
 
 			if (isReversed)

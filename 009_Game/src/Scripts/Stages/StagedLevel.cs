@@ -204,8 +204,8 @@ namespace Game.Scripts.Stages
                 FirebaseCrashlytics.Instance.Log($"SetStage: oncomplete started");
                 if (previousStageIndex >= 0 && previousStageIndex < Stages.Count)
                 {
-                    var item = Stages[previousStageIndex];
-                    stageClearer.HandleStageClear(item);
+                    var previousStage = Stages[previousStageIndex];
+                    stageClearer.HandleStageClear(previousStage);
                 }
 
                 IsInTransition = false;
