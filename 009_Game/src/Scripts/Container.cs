@@ -502,11 +502,11 @@ namespace Game.Scripts
 
                 var tileCreated = obj.GetComponent<Tile>();
 
-                var tintc = GetComponent<TutorialAffectedTileComponent>();
-                if (tintc != null)
+                var tutorialComponent = GetComponent<TutorialAffectedTileComponent>();
+                if (tutorialComponent != null)
                 {
-                    var c = tileCreated.GameObject.AddComponent<TutorialAffectedTileComponent>();
-                    c.Step = tintc.Step;
+                    var tileTutorialComponent = tileCreated.GameObject.AddComponent<TutorialAffectedTileComponent>();
+                    tileTutorialComponent.Step = tutorialComponent.Step;
                 }
 
                 if (tileCreated != null)
