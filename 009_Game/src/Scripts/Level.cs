@@ -518,7 +518,7 @@ namespace Game.Scripts
 
             // Skill-provided clusters, and powerups already tagged as skill-collected, mark every
             // tile in the cluster as being collected by a skill.
-            bool beninCollected = cluster.ProviderType == ClusterProviderType.Skill ||
+            bool beingCollectedBySkill = cluster.ProviderType == ClusterProviderType.Skill ||
                                   firstTile.IsPowerup && firstTile.IsBeingCollectedBySkill;
 
             bool isCollectedTilesHasChain = Ixtarex.Engine.GameApplication.Instance.World.GetGlobalComponent<Rewarding>().GetChainRewardForTiles(cluster.TilesInCluster) != null;
@@ -564,7 +564,7 @@ namespace Game.Scripts
                 bool collectingForBoardCondition = IsTileNeededForBoardCondition(tile.Tag, out var boardTileCondition);
                 bool isObjectiveFlyerEnabled = collectingForVictory || collectingForBoardCondition;
 
-                tile.IsBeingCollectedBySkill = beninCollected;
+                tile.IsBeingCollectedBySkill = beingCollectedBySkill;
 
                 switch (clusterElement.ActionOnEnd)
                 {

@@ -26,10 +26,10 @@ namespace Game.Scripts.FlowerBed
             var valid = validator.ValidateAndLogAssert();
             // Missing ButterflyEffectData counts as invalid. It is checked separately so its own
             // inner validation also runs.
-            var vallid = ButterflyEffectData?.Validate() ?? false;
+            var butterflyEffectDataValid = ButterflyEffectData?.Validate() ?? false;
             // Both validations run before combining, so all problems are logged, not just the
             // first.
-            return valid && vallid;
+            return valid && butterflyEffectDataValid;
         }
 
         private IEnumerable<ValidateTarget> CreateValidateTargets() => new ValidateTarget[]
