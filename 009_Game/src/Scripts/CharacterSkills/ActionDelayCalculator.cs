@@ -202,7 +202,7 @@ namespace Game.Scripts.CharacterSkills
                 : -GameMath.Atan2(tilePositionRelativeToAreaObject.Y, tilePositionRelativeToAreaObject.X) + Angle.Pi * .5f;
 
             // The normalized angle maps onto one full turn of 2π radians.
-            float ratio = GameMathExtension.InvLerpClamped(0f, 6.2831855f, angle.Normalize().Radians);
+            float ratio = GameMathExtension.InvLerpClamped(0f, GameMath.Tau, angle.Normalize().Radians);
 
             return ratio;
         }
