@@ -15,7 +15,7 @@ namespace Game.Scripts
         protected float Cooldown;
         private float cooldownResetTime;
         
-        private float CurrentTime => (float)World.TotalTime.Milliseconds;
+        private float CurrentTime => World.TotalTime.Milliseconds;
         
         public override void OnStart()
         {
