@@ -115,8 +115,7 @@ namespace Game.Scripts
             // Min over nullable ints skips nulls and gives null for an empty sequence.
             Func<TileCollectionCondition, int?> selector = (TileCollectionCondition condition) =>
                 condition?.RemainingNumberOfTilesNeeded(condition.TileTypeToCollect);
-            var toReturn = conditions.Min(selector);
-            return toReturn;
+            return conditions.Min(selector);
         }
 
         public int TileTypeAmountRequiredToCollectWithContainers(string tag)

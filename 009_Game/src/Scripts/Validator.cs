@@ -51,8 +51,7 @@ namespace Game.Scripts
         public bool ValidateAndLogAssert()
         {
             LogAssert();
-            var validateResult = Validate();
-            return validateResult;
+            return Validate();
         }
 
         void LogAssert()

@@ -31,8 +31,7 @@ namespace Game.Scripts.ColorMixerLevelMechanic
 
         public object GetMaterialComponentPropertyValue()
         {
-            object value = MaterialComponent?.GetPropertyValue(MaterialPropertyName);
-            return value;
+            return MaterialComponent?.GetPropertyValue(MaterialPropertyName);
         }
     }
 }

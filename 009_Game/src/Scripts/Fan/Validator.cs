@@ -29,8 +29,7 @@ namespace Game.Scripts.Fan
             
             // False when ConveyorBeltGameObject or AnimationPlayer is null; the fan needs both and
             // is disabled otherwise.
-            var assert = validator.ValidateAndLogAssert();
-            return assert;
+            return validator.ValidateAndLogAssert();
         }
     }
 }

@@ -20,8 +20,7 @@ namespace Game.Scripts.Spawning.SpecialSpawnerSubComponents
                 ValidateTargets = CreateValidateTargets()
             };
 
-            bool validatorResult = validator.ValidateAndLogAssert();
-            return validatorResult;
+            return validator.ValidateAndLogAssert();
         }
         private IEnumerable<ValidateTarget> CreateValidateTargets()
         {
