@@ -152,7 +152,7 @@ namespace Game.Scripts
 
         public override void OnStart()
         {
-            level         = (Level) GetComponent<Level>();
+            level         = GetComponent<Level>();
             HammerSkill   = GetComponent<Hammer>()             ?? GameObject.AddComponent<Hammer>();
             SkillChargeBooster = World.GetGlobalComponent<SkillChargeBooster>();
             BoardRearrangeBooster = World.GetGlobalComponent<BoardRearrangeBooster>();

@@ -180,7 +180,7 @@ namespace Game.Scripts.TapLogic
 
         IEnumerator<IClusterElement> IEnumerable<IClusterElement>.GetEnumerator()
         {
-            return (IEnumerator<IClusterElement>)clusterElements.GetEnumerator();
+            return clusterElements.GetEnumerator();
         }
 
         IEnumerator IEnumerable.GetEnumerator()
