@@ -207,16 +207,16 @@ namespace Game.Scripts.Conditions
         {
             // Inactive conditions are ignored. With All and no active conditions, All() returns
             // true, so the handler counts as fulfilled.
-            bool newConditions = MatchCondition == MatchConditionType.All ? conditions.Where(c => c.Active).All(c => c.Fulfilled) : conditions.Where(c => c.Active).Any(c => c.Fulfilled);
+            bool newFulfilled = MatchCondition == MatchConditionType.All ? conditions.Where(c => c.Active).All(c => c.Fulfilled) : conditions.Where(c => c.Active).Any(c => c.Fulfilled);
 
             // ConditionFulfilled and ConditionFailed fire only when the combined state flips,
             // never twice in a row for the same state.
-            if (!fulfilled & newConditions)
+            if (!fulfilled & newFulfilled)
             {
                 fulfilled = true;
                 ConditionFulfilled?.Invoke();
             }
-            else if (fulfilled && !newConditions)
+            else if (fulfilled && !newFulfilled)
             {
                 fulfilled = false;
                 ConditionFailed?.Invoke();

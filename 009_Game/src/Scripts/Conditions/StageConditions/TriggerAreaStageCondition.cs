@@ -60,11 +60,11 @@ namespace Game.Scripts.Conditions.StageConditions
                 if((tile = collider.GameObject.GetComponent<Tile>()) != null)
                 {
                     // True when the tile has not been counted yet.
-                    bool containsTarget = !collectedTiles.Contains(tile);
+                    bool notYetCollected = !collectedTiles.Contains(tile);
                     // "ANY" accepts every tile except BoosterHammer; otherwise the tag must equal
                     // TargetTag exactly.
                     bool isTargetTag = (TargetTag == kAnyTarget && tile.Tag != "BoosterHammer") || tile.Tag == TargetTag;
-                    if(containsTarget && isTargetTag)
+                    if(notYetCollected && isTargetTag)
                     {
                         collectedTiles.Add(tile);
 
