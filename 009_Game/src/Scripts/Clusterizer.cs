@@ -212,9 +212,9 @@ namespace Game.Scripts
 			if (cluster == null && (clusterForNextStagePowerup || forceUpdate) && tile.IsPowerup)
 			{
 				var powerup = tile.GameObject.GetComponent<Powerup>();
-				var c = FindClusterForProvider(powerup);
-				allClusters[tile] = c;
-				cluster = c;
+				var providerCluster = FindClusterForProvider(powerup);
+				allClusters[tile] = providerCluster;
+				cluster = providerCluster;
 			}
 
 			if (cluster != null)

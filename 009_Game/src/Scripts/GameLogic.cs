@@ -493,7 +493,7 @@ namespace Game.Scripts
 
             int coins = 0;
             int lives = 0;
-            int ap = 0;
+            int actionPoints = 0;
 
             // Currency rewards are summed by type; boosters and infinite-lives time go to the
             // extra items list, and other reward types are not tracked. Only the first three extra
@@ -510,7 +510,7 @@ namespace Game.Scripts
                         {
                             switch (currency.Type)
                             {
-                                case CurrencyType.ActionPoint: ap += reward.Amount; break;
+                                case CurrencyType.ActionPoint: actionPoints += reward.Amount; break;
                                 case CurrencyType.Life: lives += reward.Amount; break;
                                 case CurrencyType.Gold: coins += reward.Amount; break;
                             }
@@ -527,7 +527,7 @@ namespace Game.Scripts
 
                 var currencyItemIncomeArgs = new CurrencyItemIncomeArgs
                 {
-                    action_points_earned = ap,
+                    action_points_earned = actionPoints,
                     gold_earned          = coins,
                     income_criteria      = GameTrackingComponent.IncomeCriteria.LEVEL_COMPLETE_REWARD,
                     income_source        = TrackingHelperFunctions.GetLevelCompletedIncomeSource(),

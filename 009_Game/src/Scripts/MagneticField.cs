@@ -103,10 +103,10 @@ namespace Game.Scripts
             {
                 t.IsInMagnetic = enabled;
 
-                var obs = t.GetComponent<OpenCloseItem>();
+                var openCloseItem = t.GetComponent<OpenCloseItem>();
 
                 // A tile held inside an OpenCloseItem gets the same flag as its holder.
-                if (obs?.ContainedTile is Tile container)
+                if (openCloseItem?.ContainedTile is Tile container)
                 {
                     container.IsInMagnetic = t.IsInMagnetic;
                 }

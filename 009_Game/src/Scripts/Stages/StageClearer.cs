@@ -72,11 +72,11 @@ namespace Game.Scripts.Stages
 
 		private bool IsTileVictoryBrokenHeart(Tile tile)
 		{
-			var bh = tile.GameObject.GetComponent<BrokenHeart>();
-			if (bh != null)
+			var brokenHeart = tile.GameObject.GetComponent<BrokenHeart>();
+			if (brokenHeart != null)
 			{
-				var rem = World.GetGlobalComponent<GameLogic>().VictoryCondition.RemainingNumberOfTilesNeeded(bh.FlyerObjectTag);
-				if (rem > 0)
+				var remainingNeeded = World.GetGlobalComponent<GameLogic>().VictoryCondition.RemainingNumberOfTilesNeeded(brokenHeart.FlyerObjectTag);
+				if (remainingNeeded > 0)
 				    return true;
 			}
 			return false;
