@@ -184,7 +184,7 @@ namespace Game.Scripts
 					lastUpdateFrame = World.TotalFrames;
 					skillClusters.Clear();
 					levelEndBombingCluster = null;
-					CollectTileClusters2();
+					CollectTileClustersIncrementally();
 					CollectSkillClusters();
 					CollectLevelEndBombingCluster();
 				}
@@ -334,7 +334,7 @@ namespace Game.Scripts
 		/// oldest cached clusters by CreatedAt. With the budget of 7, if 3 new tiles are explored,
 		/// the 4 oldest cache entries are refreshed in the same call.
 		/// </summary>
-		private void CollectTileClusters2()
+		private void CollectTileClustersIncrementally()
 		{
 			var shouldRecalculateUniqueClusters = false;
 			var shouldRecalculatePowerupClusters = false;

@@ -17,7 +17,7 @@ namespace Game.Scripts.Powerups.VFX
 		public string ProjectileVfxTemplate { get; set; }
 		public string HitVfxTemplate { get; set; }
 		private bool projectileSpawned = false;
-		private bool glowSpawnedSpawned = false;
+		private bool glowSpawned = false;
 		private bool inited = false;
 		/// <summary>
 		/// startTime is a delay measured from Init, not an absolute time; the projectile fires once
@@ -70,15 +70,15 @@ namespace Game.Scripts.Powerups.VFX
 					World.GetGlobalComponent<EventManager>().CreateVFX?.Invoke(this.ProjectileVfxTemplate, this.GameObject.WorldPosition, ProjectileVfxModifier);
 				}
 
-				if(timer >= startTime + ShowTargetGlowAt && glowSpawnedSpawned == false)
+				if(timer >= startTime + ShowTargetGlowAt && glowSpawned == false)
 				{
-					glowSpawnedSpawned = true;
+					glowSpawned = true;
                     World.GetGlobalComponent<EventManager>().CreateVFX?.Invoke(this.HitVfxTemplate, this.targetTileWorldPosition, null);
 				}
 
 				// The object can be destroyed before the projectile clip ends; the clipEnd glow is
 				// still spawned from the projectile's own animator.
-				if(glowSpawnedSpawned && projectileSpawned)
+				if(glowSpawned && projectileSpawned)
 				{
 					this.GameObject.Destroy();
 				}
