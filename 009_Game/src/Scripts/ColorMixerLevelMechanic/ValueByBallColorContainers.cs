@@ -29,13 +29,13 @@ namespace Game.Scripts.ColorMixerLevelMechanic
 		/// <summary>
 		/// A null list counts as no match.
 		/// </summary>
-		public override bool ContainsBallColor( Game.Utils.BallColorUtils.BallColor ballColor ) => Dictionary != null && Dictionary.Any( textOffsetByBallColorPair => textOffsetByBallColorPair.BallColor == ballColor );
+		public override bool ContainsBallColor( Game.Utils.BallColorUtils.BallColor ballColor ) => Dictionary != null && Dictionary.Any( valueByBallColorPair => valueByBallColorPair.BallColor == ballColor );
 
 		/// <summary>
 		/// Duplicates return the first match; an unknown colour or a null list throws, so check
 		/// ContainsBallColor first.
 		/// </summary>
-		public override object GetValueByBallColor( Game.Utils.BallColorUtils.BallColor ballColor ) => Dictionary.First( textOffsetByBallColorPair => textOffsetByBallColorPair.BallColor == ballColor ).Value;
+		public override object GetValueByBallColor( Game.Utils.BallColorUtils.BallColor ballColor ) => Dictionary.First( valueByBallColorPair => valueByBallColorPair.BallColor == ballColor ).Value;
 	}
 
 	/// <summary>
