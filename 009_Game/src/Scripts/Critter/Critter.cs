@@ -235,7 +235,7 @@ namespace Game.Scripts.Critter
             eventManager.OnTileAddedDisposable -= TryMoveToTileGameObject;
         }
 
-        private void OnMoved(Tile t)
+        private void OnMoved(Tile tile)
         {
             moved = false;
         }

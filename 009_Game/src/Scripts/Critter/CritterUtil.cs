@@ -117,14 +117,14 @@ namespace Game.Scripts.Critter
             return farEnoughFootPrintInfo.Any() ? farEnoughFootPrintInfo : footPrintInfo;
         }
         
-        public static bool ProperCritterTile(Tile x)
+        public static bool ProperCritterTile(Tile tile)
         {
             // A critter may only stand on a live, replaceable, static tile that holds no
             // Container.
-            return !x.GameObject.IsDisposed()
-                   && x.IsReplaceable
-                   && x.RigidBody.BodyType == RigidBodyType2D.Static
-                   && x.GetComponent<Container>() == null;
+            return !tile.GameObject.IsDisposed()
+                   && tile.IsReplaceable
+                   && tile.RigidBody.BodyType == RigidBodyType2D.Static
+                   && tile.GetComponent<Container>() == null;
         }
     }
 }

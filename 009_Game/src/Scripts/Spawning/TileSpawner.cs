@@ -214,9 +214,9 @@ namespace Game.Scripts.Spawning
                 this.requiredBallCount = 0;
             }
         }
-        private void TriggerWhenClusterCollected(Cluster a) => Trigger();
-        private void TriggerWhenStageTransitionFinished(Stage a) => Trigger();
-        private void TriggerWhenColliderLeftSpawningPoint(Collider2D a) => Trigger();
+        private void TriggerWhenClusterCollected(Cluster cluster) => Trigger();
+        private void TriggerWhenStageTransitionFinished(Stage stage) => Trigger();
+        private void TriggerWhenColliderLeftSpawningPoint(Collider2D collider) => Trigger();
         private void TriggerWhenLevelEndSequenceResumed(object sender, LevelEndStateChangedEventArgs args) => Trigger();
         private void Trigger()
         {
