@@ -119,8 +119,8 @@ namespace Game.Scripts
 			EventManager eventManager = World.GetGlobalComponent<EventManager>();
 			eventManager.OnLevelStarted -= OnLevelStarted;
 		    
-			EventManager eventManager1 = World.GetGlobalComponent<EventManager>();
-			eventManager1.OnStageTransitionFinished -= OnStageTransitionFinished;
+			EventManager stageEventManager = World.GetGlobalComponent<EventManager>();
+			stageEventManager.OnStageTransitionFinished -= OnStageTransitionFinished;
 		}
 
 		#endregion

@@ -69,8 +69,8 @@ namespace Game.Scripts.LightningMechanic
         {
             EventManager eventManager = World.GetGlobalComponent<EventManager>();
             eventManager.OnStageTransitionFinished += OnStageTransitionFinished;
-            EventManager eventManager2 = World.GetGlobalComponent<EventManager>();
-            eventManager2.OnLevelStarted += OnLevelStarted;
+            EventManager levelEventManager = World.GetGlobalComponent<EventManager>();
+            levelEventManager.OnLevelStarted += OnLevelStarted;
             tile = GetComponent<Tile>();
             inputHandler = World.GetGlobalComponent<InputHandler>();
             explosive = GetComponent<Explosive>();
@@ -104,8 +104,8 @@ namespace Game.Scripts.LightningMechanic
         {
             EventManager eventManager = World.GetGlobalComponent<EventManager>();
             eventManager.OnStageTransitionFinished -= OnStageTransitionFinished;
-            EventManager eventManager2 = World.GetGlobalComponent<EventManager>();
-            eventManager2.OnLevelStarted -= OnLevelStarted;
+            EventManager levelEventManager = World.GetGlobalComponent<EventManager>();
+            levelEventManager.OnLevelStarted -= OnLevelStarted;
             if (explosive != null)
             {
                 explosive.OnBeforeExploded -= OnExploded;

@@ -57,8 +57,8 @@ namespace Game.Scripts.Quests
       var eventManager = World.GetGlobalComponent<EventManager>();
       eventManager.OnComboSpawned += ComboSpawned;
 
-      var eventManager2 = World.GetGlobalComponent<EventManager>();
-      eventManager2.OnLevelFinished += LevelFinished;
+      var levelEventManager = World.GetGlobalComponent<EventManager>();
+      levelEventManager.OnLevelFinished += LevelFinished;
     }
 
     public override void OnStop()
@@ -66,8 +66,8 @@ namespace Game.Scripts.Quests
       var eventManager = World.GetGlobalComponent<EventManager>();
       eventManager.OnComboSpawned -= ComboSpawned;
 
-      var eventManager2 = World.GetGlobalComponent<EventManager>();
-      eventManager2.OnLevelFinished -= LevelFinished;
+      var levelEventManager = World.GetGlobalComponent<EventManager>();
+      levelEventManager.OnLevelFinished -= LevelFinished;
     }
 
     /// <summary>
