@@ -35,9 +35,9 @@ namespace Game.Scripts.Critter
                 // Iterating backwards lets RemoveAt drop entries without skipping the next tile.
                 for (int i = theList.Count - 1; i >= 0; i--)
                 {
-                    var crit2 = position.ToVector2();
-                    var tile2 = theList[i].GameObject.WorldPosition.ToVector2();
-                    var distanceSqCrit = (crit2 - tile2).LengthSq;
+                    var critterPosition = position.ToVector2();
+                    var tilePosition = theList[i].GameObject.WorldPosition.ToVector2();
+                    var distanceSqCrit = (critterPosition - tilePosition).LengthSq;
 
                     // Strict comparison keeps a tile exactly at the given distance; with the
                     // default radius 18.75 the squared threshold is 351.5625.

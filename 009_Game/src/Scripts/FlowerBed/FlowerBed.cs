@@ -46,8 +46,8 @@ namespace Game.Scripts.FlowerBed
             var valid = validator.ValidateAndLogAssert();
             // A null Data makes the result false, and the validator above also logs that it is
             // null.
-            var vaild2 = Data?.Validate() ?? false;
-            return valid && vaild2;
+            var dataValid = Data?.Validate() ?? false;
+            return valid && dataValid;
         }
 
         private Validator CreateValidator()

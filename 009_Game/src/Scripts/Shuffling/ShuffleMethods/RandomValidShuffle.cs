@@ -42,9 +42,9 @@ namespace Game.Scripts.Shuffling.ShuffleMethods
 					indexByleastCollectorBySimilarTags.ExceptWith(tilesThatCanCreateChangesForSimilarTags);
 					leastCollectorByNeighbours.ExceptWith(tilesThatCanCreateChangesForNeighbours);
                     var zippedList = tilesThatCanCreateChangesForSimilarTags.Zip(tilesThatCanCreateChangesForNeighbours, (s, d) => new { Source = s, Destination = d });
-                    foreach (var tiles1 in zippedList)
+                    foreach (var pair in zippedList)
 					{
-						changes[tiles1.Source] = new ShuffleChange(tiles1.Source, tiles1.Destination);
+						changes[pair.Source] = new ShuffleChange(pair.Source, pair.Destination);
 					}
 					canCreateChangesForNeighbours = true;
 				}
@@ -53,9 +53,9 @@ namespace Game.Scripts.Shuffling.ShuffleMethods
 			if (canCreateChangesForNeighbours)
 			{
 				var zippedList = indexByleastCollectorBySimilarTags.Zip(leastCollectorByNeighbours, (s, d) => new { Source = s, Destination = d });
-				foreach (var tiles1 in zippedList)
+				foreach (var pair in zippedList)
 				{
-					changes[tiles1.Source] = new ShuffleChange(tiles1.Source, tiles1.Destination);
+					changes[pair.Source] = new ShuffleChange(pair.Source, pair.Destination);
 				}
 			}
 
