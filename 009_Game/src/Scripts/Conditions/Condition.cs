@@ -462,16 +462,16 @@ namespace Game.Scripts.Conditions
             if (RemainingNumberOfTilesNeeded(tileTag) < 1)
                 return;
             Progress++;
-            var VSS = base.World.GetGlobalComponent<Ixtarex.VSS.AudioGlobalActorComponent>();
+            var audioGlobalActor = base.World.GetGlobalComponent<Ixtarex.VSS.AudioGlobalActorComponent>();
             if (ShouldPlayCollectSound(tileTag))
             {
-                VSS?.StartAction("sfx_ui_tic_collect");
+                audioGlobalActor?.StartAction("sfx_ui_tic_collect");
             }
 
             if(CheckFulfilledChange())
             {
                 TileConditionFulfilled?.Invoke(TileTypeToCollect);
-                VSS?.StartAction("sfx_ui_collection_complete");
+                audioGlobalActor?.StartAction("sfx_ui_collection_complete");
             }
         }
 
