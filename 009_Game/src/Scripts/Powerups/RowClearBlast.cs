@@ -40,12 +40,12 @@ namespace Game.Scripts.Powerups
             bool animated = false;
             World.GetGlobalComponent<EventManager>().CreateVFX?.Invoke(animationTemplate, vfxPosition, impactVfxObj =>
             {
-                EmbeddedAnimatorComponent compose = impactVfxObj?.GetComponent<EmbeddedAnimatorComponent>();
+                EmbeddedAnimatorComponent animator = impactVfxObj?.GetComponent<EmbeddedAnimatorComponent>();
 
-                if (compose != null)
+                if (animator != null)
                 {
                     animated = true;
-                    compose.EventHandlers += (sender, e) =>
+                    animator.EventHandlers += (sender, e) =>
                     {
                         if (e.Name == "clipEnd")
                         {

@@ -145,14 +145,14 @@ namespace Game.Scripts.Stages
 
         protected override void OnDestroy()
         {
-            EventManager m_EventManager = World.GetGlobalComponent<EventManager>();
+            EventManager eventManager = World.GetGlobalComponent<EventManager>();
 
-            if (m_EventManager != null)
+            if (eventManager != null)
             {
-                m_EventManager.OnClusterCollected -= OnClusterCollected;
-                m_EventManager.OnTileDiscarded -= OnTileDiscarded;
-                m_EventManager.OnTileAdded -= OnTileAdded;
-                m_EventManager.OnTileRemoved -= OnTileRemoved;
+                eventManager.OnClusterCollected -= OnClusterCollected;
+                eventManager.OnTileDiscarded -= OnTileDiscarded;
+                eventManager.OnTileAdded -= OnTileAdded;
+                eventManager.OnTileRemoved -= OnTileRemoved;
             }
 
             stageConditions.ForEach(x =>

@@ -97,9 +97,9 @@ namespace Game.Scripts.Stages
 
 			// A tile is cleared if the stage clears tiles and the tile is marked for it, or the
 			// stage clears obstacles and it is one.
-			bool threeCondition = (stage.ClearTilesAfterLeave && tile.DestroyAfterStageLeave) || (stage.ClearObstaclesAfterLeave && tile.IsObstacle);
+			bool matchesStageClearRule = (stage.ClearTilesAfterLeave && tile.DestroyAfterStageLeave) || (stage.ClearObstaclesAfterLeave && tile.IsObstacle);
 
-			return !isTileUnderCollection && threeCondition;
+			return !isTileUnderCollection && matchesStageClearRule;
 		}
 
 		private bool IsRemovable(Tile tile)

@@ -59,32 +59,32 @@ namespace Game.Scripts.TileActions
 
         private void AddTilePostSkillCollection(IClusterElement clusterElement)
         {
-            TileSkillOverCollecting tileTileCollecting = clusterElement.Tile.GameObject.AddComponent<TileSkillOverCollecting>();
-            tileTileCollecting.Init(clusterElement.CollectionDelay);
+            TileSkillOverCollecting tileCollecting = clusterElement.Tile.GameObject.AddComponent<TileSkillOverCollecting>();
+            tileCollecting.Init(clusterElement.CollectionDelay);
         }
         
 		private void AddTileDelayedCollecting(IClusterElement clusterElement)
 		{
-			TileDelayedCollecting tileTileCollecting = clusterElement.Tile.GameObject.AddComponent<TileDelayedCollecting>();
-			tileTileCollecting.Init(clusterElement.CollectionDelay, OnPowerupTileDelayedActivation, Cluster.ProviderType);
+			TileDelayedCollecting tileCollecting = clusterElement.Tile.GameObject.AddComponent<TileDelayedCollecting>();
+			tileCollecting.Init(clusterElement.CollectionDelay, OnPowerupTileDelayedActivation, Cluster.ProviderType);
 		}
 
 		private void AddTileSwoopCollecting(IClusterElement clusterElement)
 		{
-			TileSwoopCollecting tileTileCollecting = clusterElement.Tile.GameObject.AddComponent<TileSwoopCollecting>();
-			FullyInitTileCollecting(tileTileCollecting, clusterElement.CollectionDelay);
+			TileSwoopCollecting tileCollecting = clusterElement.Tile.GameObject.AddComponent<TileSwoopCollecting>();
+			FullyInitTileCollecting(tileCollecting, clusterElement.CollectionDelay);
 			// Swooping pieces follow the cluster's first tile, so the cluster must have one.
-			tileTileCollecting.FollowTarget = Cluster.FirstTile.GameObject;
+			tileCollecting.FollowTarget = Cluster.FirstTile.GameObject;
 		}
 		
         private void AddTileDefaultCollecting(IClusterElement clusterElement)
         {
-            TileCollecting tileTileCollecting = clusterElement.Tile.GameObject.AddComponent<TileCollecting>();
-            FullyInitTileCollecting(tileTileCollecting, clusterElement.CollectionDelay);
+            TileCollecting tileCollecting = clusterElement.Tile.GameObject.AddComponent<TileCollecting>();
+            FullyInitTileCollecting(tileCollecting, clusterElement.CollectionDelay);
         }
 
-        private void FullyInitTileCollecting(TileCollecting tileTileCollecting, Time? collectionDelay) 
-	        => tileTileCollecting.Init(collectionDelay, OnTileCollected, IsObjectiveFlyerEnabled, 
+        private void FullyInitTileCollecting(TileCollecting tileCollecting, Time? collectionDelay) 
+	        => tileCollecting.Init(collectionDelay, OnTileCollected, IsObjectiveFlyerEnabled, 
 		        OnTileCollectionAnimationComplete, Cluster.ProviderType, BoardConditions);
     }
 }
