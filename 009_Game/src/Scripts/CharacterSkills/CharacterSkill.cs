@@ -168,8 +168,8 @@ namespace Game.Scripts.CharacterSkills
             Level = World.GetGlobalComponent<Level>();
             SkillCharge = World.GetGlobalComponent<SkillCharge>();
 
-            EventManager ev = World.GetGlobalComponent<EventManager>();
-            ev.OnSkillOver += FinishSkill;
+            EventManager eventManager = World.GetGlobalComponent<EventManager>();
+            eventManager.OnSkillOver += FinishSkill;
 
             OnSkillStart();
         }
@@ -178,8 +178,8 @@ namespace Game.Scripts.CharacterSkills
         {
             OnSkillStop();
 
-            EventManager ev = World.GetGlobalComponent<EventManager>();
-            ev.OnSkillOver -= FinishSkill;
+            EventManager eventManager = World.GetGlobalComponent<EventManager>();
+            eventManager.OnSkillOver -= FinishSkill;
         }
 
         protected virtual void OnSkillStart()

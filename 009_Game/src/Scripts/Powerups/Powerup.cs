@@ -87,15 +87,15 @@ namespace Game.Scripts.Powerups
 
         public SpringJoint2D SetupSpringJoint(RigidBody2D target)
         {
-            SpringJoint2D retVal = GameObject.AddComponent<SpringJoint2D>();
+            SpringJoint2D springJoint = GameObject.AddComponent<SpringJoint2D>();
 
-            retVal.EnableCollision = true;
-            retVal.Distance = 7.5f;
-            retVal.DampingRatio = 10f;
-            retVal.Frequency = 60f;
-            retVal.ConnectedBody = target;
+            springJoint.EnableCollision = true;
+            springJoint.Distance = 7.5f;
+            springJoint.DampingRatio = 10f;
+            springJoint.Frequency = 60f;
+            springJoint.ConnectedBody = target;
 
-            return retVal;
+            return springJoint;
         }
 
         protected override void OnCreate()

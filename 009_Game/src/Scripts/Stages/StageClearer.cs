@@ -137,10 +137,10 @@ namespace Game.Scripts.Stages
 
 		private void HandleMagneticClear(Tile tile)
 		{
-			MagneticSwitch mag;
-			if ((mag = tile.GetComponent<MagneticSwitch>())!=null)
+			MagneticSwitch magneticSwitch;
+			if ((magneticSwitch = tile.GetComponent<MagneticSwitch>())!=null)
 			{
-				mag.DestroyFields();
+				magneticSwitch.DestroyFields();
 			}
 		}
 	}
