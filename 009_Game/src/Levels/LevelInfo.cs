@@ -27,6 +27,6 @@ namespace Game.Levels
     /// <summary>
     /// Throws when Data is null.
     /// </summary>
-    public override string ToString() => string.Format("({0}: Data.Id={1} Type={2} Number={3})", (object) nameof (LevelInfo), (object) this.Data.Id, (object) this.Type, (object) this.Number);
+    public override string ToString() => string.Format("({0}: Data.Id={1} Type={2} Number={3})", nameof (LevelInfo), this.Data.Id, this.Type, this.Number);
   }
 }

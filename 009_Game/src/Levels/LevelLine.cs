@@ -47,7 +47,7 @@ namespace Game.Levels
     /// </summary>
     public int LastLevelIndex => this.LevelsCompleted - 1;
 
-    public IObservable<int> LevelsCompletedChanged => (IObservable<int>) this.levelsCompletedChanged;
+    public IObservable<int> LevelsCompletedChanged => this.levelsCompletedChanged;
 
     public LevelLine(
       LevelType levelType,
@@ -55,7 +55,7 @@ namespace Game.Levels
       PlayerSaveData saveData)
     {
       this.LevelType = levelType;
-      this.Levels = (IReadOnlyList<LevelData>) levels.ToList<LevelData>();
+      this.Levels = levels.ToList<LevelData>();
       this.saveData = saveData;
     }
 

@@ -23,7 +23,7 @@ namespace Game.Localization
     /// Null when no world is loaded; otherwise each code maps to itself so the debug menu can show
     /// and pass it.
     /// </summary>
-    public static Dictionary<string, object> LanguageCodesParam => (Dictionary<string, object>) LanguageCheats.GetLanguageCodes()?.ToDictionary<string, string, object>((Func<string, string>) (languageCode => languageCode), (Func<string, object>) (languageCode => (object) languageCode));
+    public static Dictionary<string, object> LanguageCodesParam => LanguageCheats.GetLanguageCodes()?.ToDictionary<string, string, object>(languageCode => languageCode, languageCode => languageCode);
 
     /// <summary>
     /// Throws when no world exists, because the formatter is null and its property is read without
@@ -35,6 +35,6 @@ namespace Game.Localization
 
     private static LocalizationFormatterComponent GetLocalizationFormatter() => LanguageCheats.World?.GetGlobalComponent<LocalizationFormatterComponent>();
 
-    private static World World => (World) GameApplication.Instance?.World;
+    private static World World => GameApplication.Instance?.World;
   }
 }

@@ -70,14 +70,14 @@ namespace Game.Lottery
     /// <summary>
     /// Returns null when no key matches; keys compare by their Id string, not by reference.
     /// </summary>
-    private LotterySetupId TryGetSetupId(string id) => System.Linq.Enumerable.FirstOrDefault<LotterySetupId>(this.setups.Keys, (System.Func<LotterySetupId, bool>) (x => x.Id == id));
+    private LotterySetupId TryGetSetupId(string id) => System.Linq.Enumerable.FirstOrDefault<LotterySetupId>(this.setups.Keys, x => x.Id == id);
 
     /// <summary>
     /// Returns null for a null id, since dictionary lookup with a null key would throw.
     /// </summary>
     private LotterySetup TryGetSetup(LotterySetupId setupId)
     {
-      LotterySetup lotterySetup = (LotterySetup) null;
+      LotterySetup lotterySetup = null;
       if (setupId != null)
         this.setups.TryGetValue(setupId, out lotterySetup);
       return lotterySetup;
@@ -89,7 +89,7 @@ namespace Game.Lottery
     /// </summary>
     private LotterySetup DefaultSetup() => System.Linq.Enumerable.First<LotterySetup>(this.setups.Values);
 
-    protected override System.Threading.Tasks.Task<NetworkMessage> SendUseTokenMessage() => TypedNetworkMessage<object>.SendRPC(ENetworkMessageType.SPIN_THE_WHEEL, (object) 0, 0);
+    protected override System.Threading.Tasks.Task<NetworkMessage> SendUseTokenMessage() => TypedNetworkMessage<object>.SendRPC(ENetworkMessageType.SPIN_THE_WHEEL, 0, 0);
 
     /// <summary>
     /// The unsigned cast means a negative configured level compares as a very large number, so the
@@ -103,17 +103,17 @@ namespace Game.Lottery
     /// </summary>
     protected override QuantifiedReward ParseReward(NetworkMessage message)
     {
-      QuantifiedReward quantifiedReward = (QuantifiedReward) null;
+      QuantifiedReward quantifiedReward = null;
       if (message is MessageJsonParam messageJsonParam)
       {
         Newtonsoft.Json.Linq.JToken jtoken = messageJsonParam.Value;
         // The reply must carry "reward", "amount" and "next_setup"; a missing "amount" makes the
         // int cast throw.
-        string id = (string) jtoken[(object) "reward"];
+        string id = (string) jtoken["reward"];
         IReward reward = this.rewardFacade.Parse(id);
-        int num = (int) jtoken[(object) "amount"];
+        int num = (int) jtoken["amount"];
         quantifiedReward = new QuantifiedReward(reward, num, false);
-        string setupId = (string) jtoken[(object) "next_setup"];
+        string setupId = (string) jtoken["next_setup"];
         // The server picks the next wheel; an unknown or missing name falls back to the first
         // setup.
         LotterySetupId id1 = this.TryGetSetupId(setupId);

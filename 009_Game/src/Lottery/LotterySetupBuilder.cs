@@ -26,8 +26,8 @@ namespace Game.Lottery
     {
       // Rows with a null or empty setup name are dropped; Distinct keeps one key per name, so
       // ToDictionary cannot meet a duplicate.
-      IEnumerable<LotterySetupId> source = ((IEnumerable<LotteryWheelData>) this.lotteryWheelData).Select<LotteryWheelData, string>((Func<LotteryWheelData, string>) (data => data.RewardSetup)).Distinct<string>().Where<string>(new Func<string, bool>(LotterySetupId.IsValid)).Select<string, LotterySetupId>((Func<string, LotterySetupId>) (id => new LotterySetupId(id)));
-      return source.ToDictionary<LotterySetupId, LotterySetupId, LotterySetup>((Func<LotterySetupId, LotterySetupId>) (id => id), (Func<LotterySetupId, LotterySetup>) (id => this.CreateSetup(this.lotteryWheelData, id)));
+      IEnumerable<LotterySetupId> source = this.lotteryWheelData.Select<LotteryWheelData, string>(data => data.RewardSetup).Distinct<string>().Where<string>(new Func<string, bool>(LotterySetupId.IsValid)).Select<string, LotterySetupId>(id => new LotterySetupId(id));
+      return source.ToDictionary<LotterySetupId, LotterySetupId, LotterySetup>(id => id, id => this.CreateSetup(this.lotteryWheelData, id));
     }
 
     private LotterySetup CreateSetup(
@@ -35,9 +35,9 @@ namespace Game.Lottery
       LotterySetupId id)
     {
       // Keeps the table row order, so segment order follows the data table.
-      List<LotteryWheelData> list = ((IEnumerable<LotteryWheelData>) lotteryWheelData).Where<LotteryWheelData>((Func<LotteryWheelData, bool>) (data => data.RewardSetup == id.Id)).ToList<LotteryWheelData>();
-      List<LotterySegment> segments = this.CreateSegments((IEnumerable<LotteryWheelData>) list);
-      return new LotterySetup(id, (IReadOnlyList<LotterySegment>) segments);
+      List<LotteryWheelData> list = lotteryWheelData.Where<LotteryWheelData>(data => data.RewardSetup == id.Id).ToList<LotteryWheelData>();
+      List<LotterySegment> segments = this.CreateSegments(list);
+      return new LotterySetup(id, segments);
     }
 
     private List<LotterySegment> CreateSegments(

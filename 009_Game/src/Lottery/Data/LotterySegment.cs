@@ -26,6 +26,6 @@ namespace Game.Lottery.Data
       this.WheelSegment = wheelSegment;
     }
 
-    public override string ToString() => string.Format("({0}: Reward={1}, Chance={2}, WheelSegment={3})", (object) nameof (LotterySegment), (object) this.Reward, (object) this.Chance, (object) this.WheelSegment);
+    public override string ToString() => string.Format("({0}: Reward={1}, Chance={2}, WheelSegment={3})", nameof (LotterySegment), this.Reward, this.Chance, this.WheelSegment);
   }
 }
