@@ -59,8 +59,8 @@ namespace Game.Lottery
       this.rewardFacade = this.World.GetGlobalComponent<RewardFacade>();
       this.onlineOnly = this.World.GetGlobalComponent<OnlineOnlyComponent>();
       this.configDataTable = this.World.GetGlobalComponent<ConfigDataTable>();
-      RandomRewardsDataTable globalComponent = this.World.GetGlobalComponent<RandomRewardsDataTable>();
-      this.setups = new LotterySetupBuilder(globalComponent.LotteryWheelData, this.rewardFacade).CreateSetups();
+      RandomRewardsDataTable randomRewardsDataTable = this.World.GetGlobalComponent<RandomRewardsDataTable>();
+      this.setups = new LotterySetupBuilder(randomRewardsDataTable.LotteryWheelData, this.rewardFacade).CreateSetups();
       // An unknown, empty or null saved id resolves to null here and falls through to the first
       // setup.
       LotterySetupId id = this.TryGetSetupId(this.CurrentSetupId);
@@ -109,15 +109,15 @@ namespace Game.Lottery
         Newtonsoft.Json.Linq.JToken jtoken = messageJsonParam.Value;
         // The reply must carry "reward", "amount" and "next_setup"; a missing "amount" makes the
         // int cast throw.
-        string id = (string) jtoken["reward"];
-        IReward reward = this.rewardFacade.Parse(id);
-        int num = (int) jtoken["amount"];
-        quantifiedReward = new QuantifiedReward(reward, num, false);
+        string rewardId = (string) jtoken["reward"];
+        IReward reward = this.rewardFacade.Parse(rewardId);
+        int amount = (int) jtoken["amount"];
+        quantifiedReward = new QuantifiedReward(reward, amount, false);
         string setupId = (string) jtoken["next_setup"];
         // The server picks the next wheel; an unknown or missing name falls back to the first
         // setup.
-        LotterySetupId id1 = this.TryGetSetupId(setupId);
-        this.CurrentSetup = this.TryGetSetup(id1) ?? this.DefaultSetup();
+        LotterySetupId nextSetupId = this.TryGetSetupId(setupId);
+        this.CurrentSetup = this.TryGetSetup(nextSetupId) ?? this.DefaultSetup();
       }
       return quantifiedReward;
     }

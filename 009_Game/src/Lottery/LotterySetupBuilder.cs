@@ -26,8 +26,8 @@ namespace Game.Lottery
     {
       // Rows with a null or empty setup name are dropped; Distinct keeps one key per name, so
       // ToDictionary cannot meet a duplicate.
-      IEnumerable<LotterySetupId> source = this.lotteryWheelData.Select<LotteryWheelData, string>(data => data.RewardSetup).Distinct<string>().Where<string>(new Func<string, bool>(LotterySetupId.IsValid)).Select<string, LotterySetupId>(id => new LotterySetupId(id));
-      return source.ToDictionary<LotterySetupId, LotterySetupId, LotterySetup>(id => id, id => this.CreateSetup(this.lotteryWheelData, id));
+      IEnumerable<LotterySetupId> setupIds = this.lotteryWheelData.Select<LotteryWheelData, string>(data => data.RewardSetup).Distinct<string>().Where<string>(new Func<string, bool>(LotterySetupId.IsValid)).Select<string, LotterySetupId>(id => new LotterySetupId(id));
+      return setupIds.ToDictionary<LotterySetupId, LotterySetupId, LotterySetup>(id => id, id => this.CreateSetup(this.lotteryWheelData, id));
     }
 
     private LotterySetup CreateSetup(
