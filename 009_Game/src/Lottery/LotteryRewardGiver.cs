@@ -135,10 +135,8 @@ namespace Game.Lottery
         item_amount01 = reward.Amount,
         progress_index = TrackingHelperFunctions.GetPlayerProgress()
       };
-      GameTrackingComponent.IncomeSource incomeSource = GameTrackingComponent.IncomeSource.AD_REWARD;
-      eventArgs.income_source = incomeSource;
-      GameTrackingComponent.IncomeCriteria incomeCriteria = GameTrackingComponent.IncomeCriteria.AD_REWARD_CLAIMED;
-      eventArgs.income_criteria = incomeCriteria;
+      eventArgs.income_source = GameTrackingComponent.IncomeSource.AD_REWARD;
+      eventArgs.income_criteria = GameTrackingComponent.IncomeCriteria.AD_REWARD_CLAIMED;
       eventArgs.income_step = 0;
       this.World.GetGlobalComponent<GameTrackingComponent>().OnCurrencyItemIncomes(eventArgs);
     }
