@@ -389,10 +389,10 @@ namespace Game.Components
                 var poi = target.Substring(0, colonIndex);
                 var customizationIndex = target.Substring(colonIndex + 1);
                 
-                int num;
-                if (int.TryParse(customizationIndex, out num))
+                int parsedIndex;
+                if (int.TryParse(customizationIndex, out parsedIndex))
                 {
-                    return (poi, num);
+                    return (poi, parsedIndex);
                 }
 
                 return (poi, 0);             

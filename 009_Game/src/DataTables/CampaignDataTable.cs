@@ -85,8 +85,8 @@ namespace Game.DataTables
 			global::System.Collections.Generic.Dictionary<string, Game.POIAndCustomization> result = new global::System.Collections.Generic.Dictionary<string, Game.POIAndCustomization>();
 			global::System.Action<string, Game.POIAndCustomization> action = delegate(string narrativeId, Game.POIAndCustomization poiAndCustomization)
 			{
-				Game.POIAndCustomization poiAndCustomization2;
-				if (result.TryGetValue(narrativeId, out poiAndCustomization2))
+				Game.POIAndCustomization existingEntry;
+				if (result.TryGetValue(narrativeId, out existingEntry))
 				{
 					return;
 				}
@@ -100,11 +100,11 @@ namespace Game.DataTables
 				}
 				// Customization indexes start at 1 because 0 stands for the POI's base narrative.
 				int customizationIndex = 1;
-				foreach (string text in poiData.CustomizationNarratives)
+				foreach (string customizationNarrative in poiData.CustomizationNarratives)
 				{
-					if (!string.IsNullOrEmpty(text))
+					if (!string.IsNullOrEmpty(customizationNarrative))
 					{
-						action(text, new Game.POIAndCustomization(poiData, customizationIndex, false));
+						action(customizationNarrative, new Game.POIAndCustomization(poiData, customizationIndex, false));
 					}
 					// The counter advances even for empty narratives, so the index always matches
 					// the customization slot.

@@ -626,8 +626,8 @@ namespace Game.LevelEnd
             mainCharacter.AnimationController.ForceAnimation("celebration_long", 0f, false, -1);
 
             var celebrationDuration = Time.FromSeconds(1.2f);
-            var startTime2 = World.TotalTime;
-            while (World.TotalTime < startTime2 + celebrationDuration)
+            var celebrationStartTime = World.TotalTime;
+            while (World.TotalTime < celebrationStartTime + celebrationDuration)
             {
                 yield return null;
             }

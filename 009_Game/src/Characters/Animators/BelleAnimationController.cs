@@ -28,8 +28,8 @@ namespace Game.Characters.Animators
                 float graphicsHeight = areaOfEffect.GetFirstAreaBounding().MinEdge.Y;
                 // Keeps the effect's height inside the current safe area's Y range. For example, a
                 // bottom edge of -500 with a range of -300 to 300 gives -300.
-                float graphicsHeight2 = GameMath.Clamp(graphicsHeight, SafeAreaMin.Y, SafeAreaMax.Y);
-                Vector3 fxPosition = FxPositionOffset + new Vector3(0.0f, graphicsHeight2, 0.0f);
+                float clampedGraphicsHeight = GameMath.Clamp(graphicsHeight, SafeAreaMin.Y, SafeAreaMax.Y);
+                Vector3 fxPosition = FxPositionOffset + new Vector3(0.0f, clampedGraphicsHeight, 0.0f);
                 // The flyer and its impact both use the same position, so the impact plays where
                 // the flyer lands.
                 StartFlyerFX(fxPosition, () => StartImpactFX(fxPosition, OnFlyerEnd));

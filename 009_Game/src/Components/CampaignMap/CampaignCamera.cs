@@ -216,8 +216,8 @@ namespace Game.Components.CampaignMap
             // height correction.
             if (map.IsCurrentLocationIsland)
             {
-                var m = World.GetGlobalComponent<MainMenuLogic>();
-                m.CameraBrain.SetBaseCamera(null);
+                var mainMenuLogic = World.GetGlobalComponent<MainMenuLogic>();
+                mainMenuLogic.CameraBrain.SetBaseCamera(null);
             }
 
             UpdateCameraHeightCorrection(0, true);

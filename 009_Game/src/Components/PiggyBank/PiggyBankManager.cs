@@ -210,8 +210,8 @@ namespace Game.Components.PiggyBank
             {
                 // Counts whole days, so the full-bank notification repeats at most once every 24
                 // hours.
-                var h = (now - SaveData.MaximumReachedShownTime).Days;
-                if (h < 1)
+                var days = (now - SaveData.MaximumReachedShownTime).Days;
+                if (days < 1)
                 {
                     return false;
                 }
