@@ -1238,7 +1238,7 @@ namespace Game.Online
                 if (!gaiaInitialized)
                 {
                     GoOffline();
-                    gameTracker.GameServerConnectionStatus((int)11, "");
+                    gameTracker.GameServerConnectionStatus((int)ELoginStatus.NO_FEDERATION_URL, "");
                     return;
                 }
 
@@ -1308,7 +1308,7 @@ namespace Game.Online
                     socket.Close();
                 }
                 GoOffline();
-                gameTracker.GameServerConnectionStatus(maxSessionIDCount, "");
+                gameTracker.GameServerConnectionStatus((int)ELoginStatus.OTHER_FAILURE, "");
             }
         }
 
