@@ -19,7 +19,7 @@ namespace Game.Components
             // The circle collider is added only to read its generated outline and is removed again
             // right after. Joker tiles reuse that outline, shifted to their own position.
             var circleCollider = this.GameObject.AddComponent<CircleCollider2D>();
-            circleCollider.Radius = 3.75f;
+            circleCollider.Radius = Constants.defaultTileRadius;
 
             // ToArray is needed because EnumerateEdges is lazy. Without it, the edges would be
             // read after the collider is removed.

@@ -34,7 +34,7 @@ namespace Game.AI.Extractors
                 var clusterSize = 0f;
 
                 Cluster targetCluster = freeBlastTapLogic.GetAffectedCluster(tile, out var affectedTiles, false, false);
-                if (affectedTiles != null && (affectedTiles.Count >= 2 || tile.GetComponent<Explosive>() != null))
+                if (affectedTiles != null && (affectedTiles.Count >= Constants.minClusterSize || tile.GetComponent<Explosive>() != null))
                 {
                     // Any tap that passes this check but has no cluster records 0.
                     clusterSize = targetCluster != null ? targetCluster.Count() : 0;
