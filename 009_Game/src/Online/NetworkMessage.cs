@@ -92,7 +92,7 @@ namespace Game.Online
         /// </summary>
         public static bool ParseHead(byte[] readBuffer, out byte startByte, out ushort type, out uint payloadSize, out uint timestamp, out uint messageIndex, out uint rpcKey)
         {
-            startByte = readBuffer[0];
+            startByte = readBuffer[k_HeadStartByteOffset];
             if (startByte != k_HeadStartByte)
             {
                 type = 0;
