@@ -149,17 +149,17 @@ namespace Game.DataTables
         private void Validate()
         {
             // Zero is treated as "no reminder level set".
-            bool abc = Config.LastActionPointReminderLevel!=0;
-            bool cde = !string.IsNullOrEmpty(Config.LastActionPointReminderStory);
+            bool hasReminderLevel = Config.LastActionPointReminderLevel!=0;
+            bool hasReminderStory = !string.IsNullOrEmpty(Config.LastActionPointReminderStory);
 
-            if(abc && cde)
+            if(hasReminderLevel && hasReminderStory)
             {
 
             }
 
             // The parse result is discarded and a failed parse does not throw, so an unknown A/B
             // value leaves Config unchanged.
-            System.Enum.TryParse(Config.ABTest_HardTutorial_B.ToString(), out TutorialABTestVersion items);
+            System.Enum.TryParse(Config.ABTest_HardTutorial_B.ToString(), out TutorialABTestVersion abTestVersion);
 
         }
 	}

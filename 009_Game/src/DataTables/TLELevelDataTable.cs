@@ -109,10 +109,10 @@ namespace Game.DataTables
             RewardPools.TryGetValue(tleLevelData, out List<RewardPoolData> rewardPoolData);
             if(rewardPoolData != null)
             {
-                var rms = World.GetGlobalComponent<Game.Rewards.RewardFacade>();
+                var rewardFacade = World.GetGlobalComponent<Game.Rewards.RewardFacade>();
                 return rewardPoolData.Any((RewardPoolData rp) =>
                 {
-                    Rewards.IReward reward = rms.Parse(rp.Id);
+                    Rewards.IReward reward = rewardFacade.Parse(rp.Id);
                     return reward != null && reward.Id == CurrencyType.SideProgressActionPoint.ToString();
                 });
             }
