@@ -127,9 +127,9 @@ namespace Game.BoardEffects
 					}
 				});
 
-				bool isFadingOut = !radialFading.IsTransitioning;
+				bool isFadingFinished = !radialFading.IsTransitioning;
 
-				if (isFadingOut)
+				if (isFadingFinished)
 				{
 					// Disables the fade object only when a finished transition ends at exactly
 					// zero. With the erosion base of 0.95, a restore never hits this.

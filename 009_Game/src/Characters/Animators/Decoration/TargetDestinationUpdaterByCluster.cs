@@ -26,8 +26,8 @@ namespace Game.Characters.Animators.Decoration
         {
             // Works on a copy so that removing tiles leaves the caller's cluster untouched.
             var filteredCluster = new Cluster(cluster);
-            var ballsToRemove = filteredCluster.TilesInCluster.Where(tile => !tile.IsBall).ToList();
-            ballsToRemove.ForEach(nonBallTile => filteredCluster.RemoveTileFromCluster(nonBallTile));
+            var nonBallTiles = filteredCluster.TilesInCluster.Where(tile => !tile.IsBall).ToList();
+            nonBallTiles.ForEach(nonBallTile => filteredCluster.RemoveTileFromCluster(nonBallTile));
             return filteredCluster;
         }
 
