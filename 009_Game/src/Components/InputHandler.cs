@@ -172,8 +172,7 @@ namespace Game.Components
         private Vector2 ProjectTouchPosition(Vector2 touchScreenRatio)
         {
             var ray = World.MainCamera.ScreenRatioToWorld(touchScreenRatio);
-            var result = Plane.XY.IntersectWithLine(ray).ToVector2();
-            return result;
+            return Plane.XY.IntersectWithLine(ray).ToVector2();
         }
 
         [Debug("Debug")]

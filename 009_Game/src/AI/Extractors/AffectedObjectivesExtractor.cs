@@ -88,8 +88,7 @@ namespace Game.AI.Extractors
 
         protected override string FeatureToString()
         {
-            var line = string.Join(",", Features);
-            return line;
+            return string.Join(",", Features);
         }
     }
 }

@@ -47,8 +47,7 @@ namespace Game.AI.Extractors
 
         protected override string FeatureToString()
         {
-            var line = string.Join(",", Features);
-            return line;
+            return string.Join(",", Features);
         }
     }
 }

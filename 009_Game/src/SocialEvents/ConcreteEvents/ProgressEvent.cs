@@ -115,9 +115,7 @@ namespace Game.SocialEvents.ConcreteEvents
             }
 
             var formattedScoreMilestones = collection.Select(element => string.Join(",", element));
-            var result = this.FormatCollection(name, formattedScoreMilestones);
-
-            return result;
+            return this.FormatCollection(name, formattedScoreMilestones);
         }
 
         /// <summary>

@@ -35,14 +35,12 @@ namespace Game.Characters.Animators.Decoration
         {
             // Plain mean of tile world positions; for example, tiles at x 0, 2 and 4 give a centre
             // at x 2.
-            var center = cluster.Average((IClusterElement clusterElement) => GetWorldPosition(clusterElement));
-            return center;
+            return cluster.Average((IClusterElement clusterElement) => GetWorldPosition(clusterElement));
         }
 
         private Vector3 GetWorldPosition(IClusterElement clusterElement)
         {
-            var worldPosition = clusterElement.Tile.GameObject.WorldPosition;
-            return worldPosition;
+            return clusterElement.Tile.GameObject.WorldPosition;
         }
     }
 }

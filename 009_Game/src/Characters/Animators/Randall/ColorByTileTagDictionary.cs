@@ -16,8 +16,7 @@ namespace Game.Characters.Animators.Randall
 		public Color GetColorByTileTag(string tileTag)
 		{
 			var keyValuePair = Dictionary.First(arg => tileTag.ToLower().Contains(arg.Key.ToLower()));
-			var color = keyValuePair.Value;
-			return color;
+			return keyValuePair.Value;
 		}
 	}
 }
