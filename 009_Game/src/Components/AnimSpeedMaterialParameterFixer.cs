@@ -59,7 +59,7 @@ namespace Game.Components
                 {
                     if (mat.GetPropertyValue(matProp) is Vector2 x)
                     {
-                        val = (Vector2)x;
+                        val = x;
                         
                         var valX = FixPrecision(val.X);
                         var valY = FixPrecision(val.Y);

@@ -127,7 +127,7 @@ namespace Game.Components
             // When no TutorialManager exists, the tutorial counts as ended, so the life is queued.
             if (TutorialManager?.IsHardTutorialEnded() ?? true)
             {
-                var lifeType = (CurrencyType)(Level?.Data.LifeType ?? 0);
+                var lifeType = Level?.Data.LifeType ?? 0;
                 // The counter is saved at once so that a life is still charged if the app is
                 // closed mid-level. OnLevelFinish lowers it again. If the two tutorial checks
                 // differ between start and finish, the counter can become unbalanced.
@@ -138,7 +138,7 @@ namespace Game.Components
 
         public void OnLevelFinish(object sender, LevelFinishedEventArgs args)
         {
-            var lifeType = (CurrencyType)(Level?.Data.LifeType ?? 0);
+            var lifeType = Level?.Data.LifeType ?? 0;
             if (TutorialManager?.IsHardTutorialEnded() ?? true)
             {
                 SaveData.GetOrAddLifeSaveData(lifeType).LoseLifeAtFailureQueue--;

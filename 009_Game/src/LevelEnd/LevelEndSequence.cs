@@ -276,7 +276,7 @@ namespace Game.LevelEnd
                 if (mainCharacter != null)
                 {
                     GameObject characterObject = mainCharacter.AnimationController.GameObject;
-                    originalRenderLayers = (string)characterObject.RenderLayers;
+                    originalRenderLayers = characterObject.RenderLayers;
 
                     mainCharacter.AnimationController.ResetToIdle();
                     // One frame passes after resetting to idle so the position and scale read next

@@ -31,7 +31,7 @@ namespace Game.Online
 		{
 			public int MessageType { get; private set; }
 			public MalformedNetworkMessageException() : base($"Head parsing failed!")
-			{ MessageType = (int)-1; }
+			{ MessageType = -1; }
 			public MalformedNetworkMessageException(int messageType) : base($"Unknown message type: {messageType}")
 			{ MessageType = messageType; }
 		}

@@ -27,7 +27,7 @@ namespace Game.PhotoWall
             SegmentId = photoWallLocationData.SegmentId;
             var photowallDataTable = GameApplication.Instance.World.GetGlobalComponent<PhotoWallDataTable>();
             var photoWallSegmentsDataTable = photowallDataTable
-                .GetTable<GenericListTable<PhotoWallSegmentData>>("PhotoWallSegments") as GenericListTable<PhotoWallSegmentData>;
+                .GetTable<GenericListTable<PhotoWallSegmentData>>("PhotoWallSegments");
 
             // Story order follows row order in PhotoWallSegments, and that order sets the pairing
             // on the ropes.

@@ -59,7 +59,7 @@ namespace Game.VFX
             {
                 // Only entries whose category equals the current quality are disabled; there is no
                 // range match.
-                if ((int)disabledVfxData.vfxCategory == vfxQuality)
+                if (disabledVfxData.vfxCategory == vfxQuality)
                 {
                     kvDisabledVfx.Add(disabledVfxData.Id);
                 }

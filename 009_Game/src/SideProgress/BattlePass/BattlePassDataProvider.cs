@@ -38,7 +38,7 @@ namespace Game.SideProgress.BattlePass
         /// <summary>
         /// Falls back to enum value 0 when no battle pass is active.
         /// </summary>
-        public BattlePassType BattlePassType => (BattlePassType)(GetActiveProvider()?.BattlePassType ?? 0);
+        public BattlePassType BattlePassType => GetActiveProvider()?.BattlePassType ?? 0;
         public string ActiveEventName => GetActiveProvider().ActiveEventName;
         public QuantifiedReward FreeFeaturedReward => GetActiveProvider().FreeFeaturedReward;
         public QuantifiedReward PremiumFeaturedReward => GetActiveProvider().PremiumFeaturedReward;
