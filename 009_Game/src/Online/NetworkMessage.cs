@@ -107,8 +107,8 @@ namespace Game.Online
             ushort messageTypeTmp = BitConverter.ToUInt16(readBuffer, NetworkMessage.k_HeadMessageTypeOffset);
             type = (ushort)IPAddress.NetworkToHostOrder((short)messageTypeTmp);
 
-            uint messagecountSizeTmp = BitConverter.ToUInt32(readBuffer, NetworkMessage.k_HeadPayloadLengthOffset);
-            payloadSize = (uint)IPAddress.NetworkToHostOrder((int)messagecountSizeTmp);
+            uint payloadSizeTmp = BitConverter.ToUInt32(readBuffer, NetworkMessage.k_HeadPayloadLengthOffset);
+            payloadSize = (uint)IPAddress.NetworkToHostOrder((int)payloadSizeTmp);
 
             uint timestampTmp = BitConverter.ToUInt32(readBuffer, NetworkMessage.k_HeadTimeStampOffset);
             timestamp = (uint)IPAddress.NetworkToHostOrder((int)timestampTmp);

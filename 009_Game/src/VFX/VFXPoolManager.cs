@@ -46,9 +46,9 @@ namespace Game.VFX
             eventManager.CreateVFX += CreateVFX_FromPool;
         }
 
-        public void ConfigurePopVFX(bool b)
+        public void ConfigurePopVFX(bool forceDisable)
         {
-            forceDisablePopFX = b;
+            forceDisablePopFX = forceDisable;
         }
 
         private void InitDisabledVfxList(int vfxQuality)
