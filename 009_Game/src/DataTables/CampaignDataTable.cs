@@ -83,7 +83,7 @@ namespace Game.DataTables
 		private global::System.Collections.Generic.Dictionary<string, Game.POIAndCustomization> BuildPOIsByNarrativeIDMapping()
 		{
 			global::System.Collections.Generic.Dictionary<string, Game.POIAndCustomization> result = new global::System.Collections.Generic.Dictionary<string, Game.POIAndCustomization>();
-			global::System.Action<string, Game.POIAndCustomization> action = delegate(string narrativeId, Game.POIAndCustomization poiAndCustomization)
+			global::System.Action<string, Game.POIAndCustomization> addIfNew = delegate(string narrativeId, Game.POIAndCustomization poiAndCustomization)
 			{
 				Game.POIAndCustomization existingEntry;
 				if (result.TryGetValue(narrativeId, out existingEntry))
@@ -96,7 +96,7 @@ namespace Game.DataTables
 			{
 				if (!string.IsNullOrEmpty(poiData.Narrative))
 				{
-					action(poiData.Narrative, new Game.POIAndCustomization(poiData, 0, false));
+					addIfNew(poiData.Narrative, new Game.POIAndCustomization(poiData, 0, false));
 				}
 				// Customization indexes start at 1 because 0 stands for the POI's base narrative.
 				int customizationIndex = 1;
@@ -104,7 +104,7 @@ namespace Game.DataTables
 				{
 					if (!string.IsNullOrEmpty(customizationNarrative))
 					{
-						action(customizationNarrative, new Game.POIAndCustomization(poiData, customizationIndex, false));
+						addIfNew(customizationNarrative, new Game.POIAndCustomization(poiData, customizationIndex, false));
 					}
 					// The counter advances even for empty narratives, so the index always matches
 					// the customization slot.
