@@ -105,18 +105,18 @@ namespace Game.Characters.Animators
     {
       get
       {
-        var list = new Dictionary<string, string>();
+        var clipNames = new Dictionary<string, string>();
         EmbeddedAnimatorComponent aniComp;
         if ((aniComp = GetComponent<EmbeddedAnimatorComponent>()) != null)
         {
           for (int i = 0; i < aniComp.ClipCount; i++)
           {
             var clipName = aniComp.GetClipName(i);
-            list.Add(clipName, clipName);
+            clipNames.Add(clipName, clipName);
           }
         }
 
-        return list;
+        return clipNames;
       }
     }
 
