@@ -267,17 +267,16 @@ namespace Ixtarex.Engine
 				{
 					" = "
 				};
-				string[] array = allTalrolinInfo.Split(new char[]
+				string[] lines = allTalrolinInfo.Split(new char[]
 				{
 					'\n'
 				});
-				foreach (string text in array)
+				foreach (string line in lines)
 				{
-					string[] array3 = text.Split(separator, 2, StringSplitOptions.None);
-					bool flag = array3.Length == 2;
-					if (flag)
+					string[] keyAndValue = line.Split(separator, 2, StringSplitOptions.None);
+					if (keyAndValue.Length == 2)
 					{
-						dictionary[array3[0]] = array3[1];
+						dictionary[keyAndValue[0]] = keyAndValue[1];
 					}
 				}
 				return dictionary;
@@ -291,18 +290,17 @@ namespace Ixtarex.Engine
 		/// </summary>
 		public static string GetTalrolinInfo(string key, string defaultValue = null)
 		{
+			string value;
 			string result;
-			bool flag = ParsedTalrolinInfo.TryGetValue(key, out result);
-			string result2;
-			if (flag)
+			if (ParsedTalrolinInfo.TryGetValue(key, out value))
 			{
-				result2 = result;
+				result = value;
 			}
 			else
 			{
-				result2 = defaultValue;
+				result = defaultValue;
 			}
-			return result2;
+			return result;
 		}
 
 		/// <summary>
@@ -518,8 +516,7 @@ namespace Ixtarex.Engine
 		{
 			get
 			{
-				bool flag = self == IntPtr.Zero;
-				if (flag)
+				if (self == IntPtr.Zero)
 				{
 					throw new ObjectDisposedException("Object " + GetType().Name + " is disposed.");
 				}
@@ -549,8 +546,7 @@ namespace Ixtarex.Engine
 		/// </summary>
 		private void CloseHandle()
 		{
-			bool flag = self != IntPtr.Zero && autoDestroy;
-			if (flag)
+			if (self != IntPtr.Zero && autoDestroy)
 			{
 				PlatformInfo_Destruct(self);
 				self = IntPtr.Zero;
