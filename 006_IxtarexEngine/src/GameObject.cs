@@ -496,7 +496,7 @@ namespace Ixtarex.Engine
                 throw new ArgumentNullException("world");
 
             GameObject gameObject = null;
-            bool suppookHeadless = world.Headless || options.HasFlag(CreateOptions.Headless);
+            bool isHeadless = world.Headless || options.HasFlag(CreateOptions.Headless);
             bool forcePool = options.HasFlag(CreateOptions.ForcePooled);
             bool forceCreate = options.HasFlag(CreateOptions.ForceUnpooled);
             bool suspendCreate = options.HasFlag(CreateOptions.SuspendCreate);
@@ -519,7 +519,7 @@ namespace Ixtarex.Engine
                 throw new InvalidOperationException("Can't force pooling on a headless object.");
             if (forceCreate & forcePool)
                 throw new InvalidOperationException("ForcePool and ForceCreate options are mutually exclusive.");
-            if (suppookHeadless == world.Headless && !forceCreate)
+            if (isHeadless == world.Headless && !forceCreate)
             {
                 // Try to use pool
                 var pool = world.TryGetGameObjectPool(template);
@@ -3427,12 +3427,12 @@ namespace Ixtarex.Engine
 				{
 					// Capacity starts at 4 and doubles. Example: growing from 4 to hold 5 items
 					// allocates 8 slots.
-					var num = (list.Length == 0) ? _defaultCapacity : (list.Length * 2);
-					if (num < min)
+					var newCapacity = (list.Length == 0) ? _defaultCapacity : (list.Length * 2);
+					if (newCapacity < min)
                     {
-						num = min;
+						newCapacity = min;
 					}
-					Capacity = num;
+					Capacity = newCapacity;
 				}
 			}
 
