@@ -140,7 +140,7 @@ namespace Ixtarex.Firebase.DynamicLinks
             get
             {
                 IntPtr __ptrCSharp_self__ = (this as Ixtarex.Engine.INativeReference).Self;
-                return (IntPtr)(DynamicLink_GetNativeInstance(__ptrCSharp_self__));
+                return DynamicLink_GetNativeInstance(__ptrCSharp_self__);
             }
         }
     }

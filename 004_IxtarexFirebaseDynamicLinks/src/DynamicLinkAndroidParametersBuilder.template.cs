@@ -61,7 +61,7 @@ namespace Ixtarex.Firebase.DynamicLinks
             IntPtr __ptrCSharp_self__ = (this as Ixtarex.Engine.INativeReference).Self;
             // Writes this builder's current native state into the given native link builder.
             // Values stay in the managed Parameters until applyParameters copies them in.
-            DynamicLinkAndroidParametersBuilder_BuildNative(__ptrCSharp_self__, (IntPtr)nativeDynamicLinkBuilder);
+            DynamicLinkAndroidParametersBuilder_BuildNative(__ptrCSharp_self__, nativeDynamicLinkBuilder);
         }
 
         public void SetFallbackUrl(string fallbackUrl)
@@ -77,7 +77,7 @@ namespace Ixtarex.Firebase.DynamicLinks
         public void SetMinimumVersion(int minimumVersion)
         {
             IntPtr __ptrCSharp_self__ = (this as Ixtarex.Engine.INativeReference).Self;
-            DynamicLinkAndroidParametersBuilder_SetMinimumVersion(__ptrCSharp_self__, (int)minimumVersion);
+            DynamicLinkAndroidParametersBuilder_SetMinimumVersion(__ptrCSharp_self__, minimumVersion);
         }
 
 

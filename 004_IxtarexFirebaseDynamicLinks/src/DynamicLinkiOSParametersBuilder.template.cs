@@ -83,7 +83,7 @@ namespace Ixtarex.Firebase.DynamicLinks
             IntPtr __ptrCSharp_self__ = (this as Ixtarex.Engine.INativeReference).Self;
             // Native state set through the Set methods is what gets written into the link builder.
             // The managed Parameters are not read here.
-            DynamicLinkiOSParametersBuilder_BuildNative(__ptrCSharp_self__, (IntPtr)nativeDynamicLinkBuilder);
+            DynamicLinkiOSParametersBuilder_BuildNative(__ptrCSharp_self__, nativeDynamicLinkBuilder);
         }
 
         public void SetAppStoreId(string appStoreId)

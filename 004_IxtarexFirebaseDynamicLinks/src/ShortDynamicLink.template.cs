@@ -161,7 +161,7 @@ namespace Ixtarex.Firebase.DynamicLinks
             get
             {
                 IntPtr __ptrCSharp_self__ = (this as Ixtarex.Engine.INativeReference).Self;
-                return (IntPtr)(ShortDynamicLink_GetNativeInstance(__ptrCSharp_self__));
+                return ShortDynamicLink_GetNativeInstance(__ptrCSharp_self__);
             }
         }
     }
