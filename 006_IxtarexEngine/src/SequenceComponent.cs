@@ -141,8 +141,7 @@ namespace Ixtarex.Engine
 
         public object[] GetGameObjectComponents()
         {
-            object[] objArray = base.GameObject.Components.ToArray<Component>();
-            return objArray;
+            return base.GameObject.Components.ToArray<Component>();
         }
 
         public object GetGameObjectComponent(string type) => 
