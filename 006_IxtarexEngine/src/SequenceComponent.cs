@@ -440,11 +440,11 @@ namespace Ixtarex.Engine
         {
             if (Enumerable.FirstOrDefault<KeyValuePair<string, ExposedParameter>>(this.exposedParameters, param => (param.Value.displayedName == originalName)).Key != null)
             {
-                int num = 0;
+                int suffix = 0;
                 string key;
                 do
                 {
-                    key = string.Format("{0} ({1})", originalName, num++);
+                    key = string.Format("{0} ({1})", originalName, suffix++);
                 }
                 while (Enumerable.Any<ExposedParameter>(this.exposedParameters.Values, param => (param.displayedName == key)));
                 return key;
