@@ -113,7 +113,7 @@ namespace Ixtarex.Engine
 			// angles are passed.
 			Vector3 offset = GameObject.WorldPosition - aroundPoint;
 			float distance = offset.Length;
-			// Yaw is measured in the XZ plane from +X toward +Z. Lines 106 and 107 rebuild x and z
+			// Yaw is measured in the XZ plane from +X toward +Z. The x and z below are rebuilt
 			// with the same convention, so a yaw of 0 leaves the azimuth unchanged.
 			Angle currentYaw = GameMath.Atan2( offset.Z, offset.X );
 			float planarDistance = GameMath.Sqrt( offset.X * offset.X + offset.Z * offset.Z );
