@@ -160,9 +160,9 @@ namespace Ixtarex.Engine
         {
             internal readonly SendOrPostCallback callback;
             internal readonly object state;
-            internal readonly ManuelParentSlim reset;
+            internal readonly ManualResetEventSlim reset;
             internal Exception exception;
-            public WorkItem(SendOrPostCallback callback, object state, ManuelParentSlim reset)
+            public WorkItem(SendOrPostCallback callback, object state, ManualResetEventSlim reset)
             {
                 if (callback == null)
                     throw new ArgumentNullException(nameof(callback));
@@ -211,7 +211,7 @@ namespace Ixtarex.Engine
                     return;
                 }
 
-                using (var resetEvent = new ManuelParentSlim())
+                using (var resetEvent = new ManualResetEventSlim())
                 {
                     var workItem = new WorkItem(callback, state, resetEvent);
                     workItems.Enqueue(workItem);
