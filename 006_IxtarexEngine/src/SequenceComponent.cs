@@ -370,8 +370,8 @@ namespace Ixtarex.Engine
             {
                 if (!string.IsNullOrEmpty(block.Name))
                 {
-                    EnumBlock block2 = block as EnumBlock;
-                    if ((block2 == null) || (!string.IsNullOrWhiteSpace(block2.EnumType.Value) && (Type.GetType(block2.EnumType.Value) != null)))
+                    EnumBlock enumBlock = block as EnumBlock;
+                    if ((enumBlock == null) || (!string.IsNullOrWhiteSpace(enumBlock.EnumType.Value) && (Type.GetType(enumBlock.EnumType.Value) != null)))
                     {
                         // Each property marked with an exposable BlockPropertyAttribute becomes
                         // its own parameter.
@@ -845,8 +845,8 @@ namespace Ixtarex.Engine
 
             if (block is ComponentBlock)
             {
-                string name2 = ((InstanceField)originalValue).Value;
-                return GameObject.FindComponent(name2);
+                string componentName = ((InstanceField)originalValue).Value;
+                return GameObject.FindComponent(componentName);
             }
 
             if (block is GameObjectBlock)
