@@ -161,9 +161,9 @@ namespace Ixtarex.CaptainPlanet
 			IntPtr self = ((INativeReference)this).Self;
 			// The marshaler is asked for its instance with the cookie "empty" and used for both
 			// the allocation and the cleanup.
-			IntPtr ptr2 = UTF8StringMarshaler.GetInstance("empty").MarshalManagedToNative(path);
-			bool result = QAAutomationFrameworkComponent_AddObjectAtPath(self, ptr2, itemJson);
-			UTF8StringMarshaler.GetInstance("empty").CleanUpNativeData(ptr2);
+			IntPtr nativePath = UTF8StringMarshaler.GetInstance("empty").MarshalManagedToNative(path);
+			bool result = QAAutomationFrameworkComponent_AddObjectAtPath(self, nativePath, itemJson);
+			UTF8StringMarshaler.GetInstance("empty").CleanUpNativeData(nativePath);
 			return result;
 		}
 
@@ -203,9 +203,9 @@ namespace Ixtarex.CaptainPlanet
 		{
 			IntPtr self = ((INativeReference)this).Self;
 			// The message buffer lives only for the duration of the native call.
-			IntPtr ptr2 = UTF8StringMarshaler.GetInstance("empty").MarshalManagedToNative(msg);
-			QAAutomationFrameworkComponent_AddLogMsg(self, ptr2);
-			UTF8StringMarshaler.GetInstance("empty").CleanUpNativeData(ptr2);
+			IntPtr nativeMsg = UTF8StringMarshaler.GetInstance("empty").MarshalManagedToNative(msg);
+			QAAutomationFrameworkComponent_AddLogMsg(self, nativeMsg);
+			UTF8StringMarshaler.GetInstance("empty").CleanUpNativeData(nativeMsg);
 		}
 	}
 }
