@@ -1055,7 +1055,7 @@ namespace Ixtarex.CaptainPlanet
             IsInitialized = true;
         }
 
-        private void CaptainPlanet_OnGaiaInitialized(ConnectionStatus arg1, string arg2)
+        private void CaptainPlanet_OnGaiaInitialized(ConnectionStatus configStatus, string banMessage)
         {
             gaiaInitializedSource.TrySetResult(true);
         }
