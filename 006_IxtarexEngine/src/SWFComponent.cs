@@ -262,13 +262,13 @@ namespace Ixtarex.Engine
 			bool shouldAdvance = (World.IsRunning || UpdateOnLoad) && World.PlayMode != PlayMode.PlayingPaused;
 
 			Time delta = World.DeltaTime;
-			TimeSpan delta2 = TimeSpan.FromMilliseconds(delta.Milliseconds);
+			TimeSpan stageDelta = TimeSpan.FromMilliseconds(delta.Milliseconds);
 
 			if (stage != null)
 			{
 				if (shouldAdvance)
 				{
-					stage.DoAdvance(ref delta2);
+					stage.DoAdvance(ref stageDelta);
 				}
 			}
 
