@@ -323,8 +323,8 @@ namespace Ixtarex.Engine
         protected unsafe void SetPosition_private(Vector2 newPos)
         {
             IntPtr self = ((INativeReference)this).Self;
-            IntPtr newPos2 = new IntPtr((void*)(&newPos));
-            RigidBody2D.RigidBody2D_SetPosition_private(self, newPos2);
+            IntPtr newPosPtr = new IntPtr((void*)(&newPos));
+            RigidBody2D.RigidBody2D_SetPosition_private(self, newPosPtr);
         }
 
         protected float GetRotation_private()
@@ -343,16 +343,16 @@ namespace Ixtarex.Engine
         public unsafe void AddForce(Vector2 force, ForceMode2D mode)
         {
             IntPtr self = ((INativeReference)this).Self;
-            IntPtr force2 = new IntPtr((void*)(&force));
-            RigidBody2D.RigidBody2D_AddForce(self, force2, mode);
+            IntPtr forcePtr = new IntPtr((void*)(&force));
+            RigidBody2D.RigidBody2D_AddForce(self, forcePtr, mode);
         }
 
         public unsafe void AddForceAtPosition(Vector2 force, Vector2 position, ForceMode2D mode)
         {
             IntPtr self = ((INativeReference)this).Self;
-            IntPtr force2 = new IntPtr((void*)(&force));
-            IntPtr position2 = new IntPtr((void*)(&position));
-            RigidBody2D.RigidBody2D_AddForceAtPosition(self, force2, position2, mode);
+            IntPtr forcePtr = new IntPtr((void*)(&force));
+            IntPtr positionPtr = new IntPtr((void*)(&position));
+            RigidBody2D.RigidBody2D_AddForceAtPosition(self, forcePtr, positionPtr, mode);
         }
 
         public void AddTorque(float torque, ForceMode2D mode)
@@ -637,8 +637,8 @@ namespace Ixtarex.Engine
             set
             {
                 IntPtr self = ((INativeReference)this).Self;
-                IntPtr value2 = new IntPtr((void*)(&value));
-                RigidBody2D.RigidBody2D_SetContinuousForce(self, value2);
+                IntPtr valuePtr = new IntPtr((void*)(&value));
+                RigidBody2D.RigidBody2D_SetContinuousForce(self, valuePtr);
             }
         }
 
