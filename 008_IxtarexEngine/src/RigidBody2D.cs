@@ -297,7 +297,7 @@ namespace Ixtarex.Engine
         {
             IntPtr self = ((INativeReference)this).Self;
             Vector2 vector;
-            IntPtr ret = new IntPtr((void*)(&vector));
+            IntPtr ret = new IntPtr(&vector);
             RigidBody2D.RigidBody2D_GetCenterOfMass(self, ret);
             return vector;
         }
@@ -311,7 +311,7 @@ namespace Ixtarex.Engine
         {
             IntPtr self = ((INativeReference)this).Self;
             Vector2 vector;
-            IntPtr ret = new IntPtr((void*)(&vector));
+            IntPtr ret = new IntPtr(&vector);
             RigidBody2D.RigidBody2D_GetPosition_private(self, ret);
             return vector;
         }
@@ -323,7 +323,7 @@ namespace Ixtarex.Engine
         protected unsafe void SetPosition_private(Vector2 newPos)
         {
             IntPtr self = ((INativeReference)this).Self;
-            IntPtr newPosPtr = new IntPtr((void*)(&newPos));
+            IntPtr newPosPtr = new IntPtr(&newPos);
             RigidBody2D.RigidBody2D_SetPosition_private(self, newPosPtr);
         }
 
@@ -343,15 +343,15 @@ namespace Ixtarex.Engine
         public unsafe void AddForce(Vector2 force, ForceMode2D mode)
         {
             IntPtr self = ((INativeReference)this).Self;
-            IntPtr forcePtr = new IntPtr((void*)(&force));
+            IntPtr forcePtr = new IntPtr(&force);
             RigidBody2D.RigidBody2D_AddForce(self, forcePtr, mode);
         }
 
         public unsafe void AddForceAtPosition(Vector2 force, Vector2 position, ForceMode2D mode)
         {
             IntPtr self = ((INativeReference)this).Self;
-            IntPtr forcePtr = new IntPtr((void*)(&force));
-            IntPtr positionPtr = new IntPtr((void*)(&position));
+            IntPtr forcePtr = new IntPtr(&force);
+            IntPtr positionPtr = new IntPtr(&position);
             RigidBody2D.RigidBody2D_AddForceAtPosition(self, forcePtr, positionPtr, mode);
         }
 
@@ -572,14 +572,14 @@ namespace Ixtarex.Engine
             {
                 IntPtr self = ((INativeReference)this).Self;
                 Vector2 vector;
-                IntPtr ret = new IntPtr((void*)(&vector));
+                IntPtr ret = new IntPtr(&vector);
                 RigidBody2D.RigidBody2D_GetLinearVelocity(self, ret);
                 return vector;
             }
             set
             {
                 IntPtr self = ((INativeReference)this).Self;
-                IntPtr velocity = new IntPtr((void*)(&value));
+                IntPtr velocity = new IntPtr(&value);
                 RigidBody2D.RigidBody2D_SetLinearVelocity(self, velocity);
             }
         }
@@ -630,14 +630,14 @@ namespace Ixtarex.Engine
             {
                 IntPtr self = ((INativeReference)this).Self;
                 Vector2 vector;
-                IntPtr ret = new IntPtr((void*)(&vector));
+                IntPtr ret = new IntPtr(&vector);
                 RigidBody2D.RigidBody2D_GetContinuousForce(self, ret);
                 return vector;
             }
             set
             {
                 IntPtr self = ((INativeReference)this).Self;
-                IntPtr valuePtr = new IntPtr((void*)(&value));
+                IntPtr valuePtr = new IntPtr(&value);
                 RigidBody2D.RigidBody2D_SetContinuousForce(self, valuePtr);
             }
         }
