@@ -1242,12 +1242,12 @@ namespace Ixtarex.CaptainPlanet
             var filePathInPtr = MoreMarshal.CreateNativeString(filePath);
             var titleInPtr = MoreMarshal.CreateNativeString(title);
             var messageInPtr = MoreMarshal.CreateNativeString(message);
-            var description1InPtr = MoreMarshal.CreateNativeString(description);
-            ShareFile_private(filePathInPtr, titleInPtr, messageInPtr, description1InPtr);
+            var descriptionInPtr = MoreMarshal.CreateNativeString(description);
+            ShareFile_private(filePathInPtr, titleInPtr, messageInPtr, descriptionInPtr);
             MoreMarshal.DestroyNativeString(filePathInPtr);
             MoreMarshal.DestroyNativeString(titleInPtr);
             MoreMarshal.DestroyNativeString(messageInPtr);
-            MoreMarshal.DestroyNativeString(description1InPtr);
+            MoreMarshal.DestroyNativeString(descriptionInPtr);
         }
 
         /// <summary>
