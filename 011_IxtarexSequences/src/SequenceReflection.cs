@@ -184,36 +184,36 @@ namespace Ixtarex.Sequences
                         if (mustContain == "" || type.Name.Contains(mustContain))
                         {
                             // Check if the class has the method
-                            bool hasValidEvent = true;
+                            bool hasValidMethod = true;
                             if (hasMethod != "")
                             {
-                                hasValidEvent = false;
+                                hasValidMethod = false;
                                 foreach (MemberInfo m in type.GetMethods(BindingFlags.Instance | BindingFlags.Public))
                                 {
                                     if (m.Name == hasMethod && IsScriptableCached(m))
-                                    {
-                                        hasValidEvent = true;
-                                        break;
-                                    }
-                                }
-                            }
-                            // Check if the class has the event
-                            bool hasValidMethod = (hasEvent == "");
-                            if (hasEvent != "")
-                            {
-                                hasValidMethod = false;
-                                foreach (MemberInfo m in type.GetEvents(BindingFlags.Instance | BindingFlags.Public))
-                                {
-                                    if (m.Name == hasEvent && IsScriptableCached(m))
                                     {
                                         hasValidMethod = true;
                                         break;
                                     }
                                 }
                             }
+                            // Check if the class has the event
+                            bool hasValidEvent = (hasEvent == "");
+                            if (hasEvent != "")
+                            {
+                                hasValidEvent = false;
+                                foreach (MemberInfo m in type.GetEvents(BindingFlags.Instance | BindingFlags.Public))
+                                {
+                                    if (m.Name == hasEvent && IsScriptableCached(m))
+                                    {
+                                        hasValidEvent = true;
+                                        break;
+                                    }
+                                }
+                            }
 
                             // Finally
-                            if (hasValidEvent && hasValidMethod)
+                            if (hasValidMethod && hasValidEvent)
                             {
                                 possibleTypes.Add(type.FullName);
                             }
