@@ -112,8 +112,8 @@ namespace Ixtarex.Engine
 				int shapeCount = GetShapeCount();
 				for (int i = 0; i < shapeCount; i++)
 				{
-					int pointsPath = GetPathCount(i);
-					for (int j = 0; j < pointsPath; j++)
+					int pathCount = GetPathCount(i);
+					for (int j = 0; j < pathCount; j++)
 					{
 						int numPoints = 0;
 
