@@ -1790,11 +1790,11 @@ namespace Ixtarex.Engine {
 			get {
 				var __self = ((INativeReference)this).Self;
 				string __ret = null;
-				var nativeCultureProperty = UTF8StringMarshaler.GetInstance("empty").MarshalManagedToNative(__ret);
+				var nativeNullString = UTF8StringMarshaler.GetInstance("empty").MarshalManagedToNative(__ret);
 				// The returned native string is converted to managed; only the buffer marshalled
 				// from null above is cleaned up.
 				__ret = (string)UTF8StringMarshaler.GetInstance("empty").MarshalNativeToManaged(GameApplication_GetCurrentPlatform(__self));
-				UTF8StringMarshaler.GetInstance("empty").CleanUpNativeData(nativeCultureProperty);
+				UTF8StringMarshaler.GetInstance("empty").CleanUpNativeData(nativeNullString);
 				return __ret;
 			}
 		}
@@ -1845,9 +1845,9 @@ namespace Ixtarex.Engine {
 			{
 				var __self = ((INativeReference)this).Self;
 				string __ret = null;
-				var nativeCultureProperty = UTF8StringMarshaler.GetInstance("empty").MarshalManagedToNative(__ret);
+				var nativeNullString = UTF8StringMarshaler.GetInstance("empty").MarshalManagedToNative(__ret);
 				__ret = (string)UTF8StringMarshaler.GetInstance("empty").MarshalNativeToManaged(GameApplication_GetRenderResolution(__self));
-				UTF8StringMarshaler.GetInstance("empty").CleanUpNativeData(nativeCultureProperty);
+				UTF8StringMarshaler.GetInstance("empty").CleanUpNativeData(nativeNullString);
 				return __ret;
 			}
 		}
