@@ -43,24 +43,24 @@ namespace Ixtarex.Firebase.DynamicLinks
         {
             if (nativePendingDynamicLinkData != IntPtr.Zero)
             {
-                IntPtr nativeString;
+                IntPtr fieldAddress;
 
-                nativeString = nativePendingDynamicLinkData + 0;
-                link = StringFromNativeUtf8(Marshal.ReadIntPtr(nativeString));
+                fieldAddress = nativePendingDynamicLinkData + 0;
+                link = StringFromNativeUtf8(Marshal.ReadIntPtr(fieldAddress));
 
                 // Offsets assume no padding between fields; any change to the native layout must
                 // be mirrored here.
-                nativeString = nativeString + Marshal.SizeOf(typeof(System.IntPtr));
-                clickTimestamp = (UInt64)Marshal.ReadInt64(nativeString);
+                fieldAddress = fieldAddress + Marshal.SizeOf(typeof(System.IntPtr));
+                clickTimestamp = (UInt64)Marshal.ReadInt64(fieldAddress);
 
-                nativeString = nativeString + Marshal.SizeOf(typeof(System.Int64));
-                minimumAppVersion = StringFromNativeUtf8(Marshal.ReadIntPtr(nativeString));
+                fieldAddress = fieldAddress + Marshal.SizeOf(typeof(System.Int64));
+                minimumAppVersion = StringFromNativeUtf8(Marshal.ReadIntPtr(fieldAddress));
 
-                nativeString = nativeString + Marshal.SizeOf(typeof(System.IntPtr));
-                matchType = (LinkMatchType)Marshal.ReadInt32(nativeString);
+                fieldAddress = fieldAddress + Marshal.SizeOf(typeof(System.IntPtr));
+                matchType = (LinkMatchType)Marshal.ReadInt32(fieldAddress);
 
-                nativeString = nativeString + Marshal.SizeOf(typeof(System.Int32));
-                exceptionMessage = StringFromNativeUtf8(Marshal.ReadIntPtr(nativeString));
+                fieldAddress = fieldAddress + Marshal.SizeOf(typeof(System.Int32));
+                exceptionMessage = StringFromNativeUtf8(Marshal.ReadIntPtr(fieldAddress));
 
 
                 //clean up native data
