@@ -1589,10 +1589,10 @@ namespace Ixtarex.Engine
 			var count = children.Count;
 			for (int i = 0; i < count; i++)
 			{
-				var obj = children[i];
+				var child = children[i];
 				// Children that cannot be saved are ignored, so EditorOnly children do not block a
 				// name. Components block names whatever their flags.
-				if (obj.CanSave && obj.Name == name && obj != except)
+				if (child.CanSave && child.Name == name && child != except)
 					return true;
 			}
 			count = components.Count;
