@@ -2398,11 +2398,11 @@ namespace Ixtarex.Engine
 
         public Material GetColladaMaterial(string name)
         {
-            IntPtr tmp = GetColladaMaterial_private(name);
+            IntPtr materialHandle = GetColladaMaterial_private(name);
 
-            if (tmp == IntPtr.Zero) return null;
+            if (materialHandle == IntPtr.Zero) return null;
 
-            return Material.FromHandle(tmp, false);
+            return Material.FromHandle(materialHandle, false);
         }
 
         public bool SetColladaMaterial(string name, Material material)
