@@ -31,7 +31,7 @@ using Xunit;
 
 namespace Tests.Meta
 {
-	// Economy and meta jobs (15-23) through the global components of the main world, as the start creates them.
+	// Economy and meta features through the global components of the main world, as the start creates them.
 	public class MetaTests
 	{
 		static World World => TestApp.Start().World;
