@@ -504,7 +504,7 @@ namespace Ixtarex.Engine
 			var snapshot = activeComponents.ToArray();
 			foreach (var component in snapshot)
 				if (ShouldUpdate(component, paused, loading))
-					RunSafely(editor ? (Action)component.OnEditorUpdate : component.OnUpdate);
+					RunSafely(editor ? component.OnEditorUpdate : component.OnUpdate);
 			foreach (var component in snapshot)
 				if (ShouldUpdate(component, paused, loading) && !editor)
 					RunSafely(component.OnPostUpdate);

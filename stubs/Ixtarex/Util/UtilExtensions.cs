@@ -58,7 +58,7 @@ namespace Ixtarex.Util
 				return (DateTime)value;
 			if (value.Type == JTokenType.Integer)
 				return DateTimeOffset.FromUnixTimeSeconds((long)value).UtcDateTime;
-			return DateTime.TryParse(value.ToString(), System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.AdjustToUniversal | System.Globalization.DateTimeStyles.AssumeUniversal, out var date) ? date : (DateTime?)null;
+			return DateTime.TryParse(value.ToString(), System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.AdjustToUniversal | System.Globalization.DateTimeStyles.AssumeUniversal, out var date) ? date : null;
 		}
 
 		public static JToken GetValueOrDefault(this JObject obj, string key, JToken defaultValue) => obj != null && obj.TryGetValue(key, out var value) ? value : defaultValue;

@@ -32,7 +32,7 @@ namespace Ixtarex.Engine.UI.Animation
 		private bool reversed;
 		private bool fromMode, fromToMode;
 
-		public Tween() : this(null, 0f, (TweenProperties)null) { }
+		public Tween() : this(null, 0f, null) { }
 
 		public Tween(object target, float duration = 0f, TweenProperties properties = null, TweenCancellationToken cancellationToken = null)
 		{

@@ -13,9 +13,9 @@ namespace Ixtarex.Engine.UI.Animation
 		private int pending;
 		private bool killed;
 
-		public TweenSequence(params Tween[] tweens) : this((object)tweens, null) { }
+		public TweenSequence(params Tween[] tweens) : this(tweens, null) { }
 
-		public TweenSequence(IEnumerable<Tween> tweens) : this((object)tweens, null) { }
+		public TweenSequence(IEnumerable<Tween> tweens) : this(tweens, null) { }
 
 		/// <summary>tweens: one tween or a list of them.</summary>
 		public TweenSequence(object tweens, TweenCancellationToken cancellationToken)
