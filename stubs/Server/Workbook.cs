@@ -53,7 +53,7 @@ namespace Server
 		public bool HasSheet(string name) => sheets.ContainsKey(name);
 
 		public IReadOnlyList<Dictionary<string, object>> Sheet(string name) =>
-			sheets.TryGetValue(name, out var rows) ? rows : (IReadOnlyList<Dictionary<string, object>>)Array.Empty<Dictionary<string, object>>();
+			sheets.TryGetValue(name, out var rows) ? rows : Array.Empty<Dictionary<string, object>>();
 
 		public static string Text(Dictionary<string, object> row, string column) =>
 			row.TryGetValue(column, out var value) ? Convert.ToString(value, CultureInfo.InvariantCulture) : "";
