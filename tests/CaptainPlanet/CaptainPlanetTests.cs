@@ -104,7 +104,7 @@ namespace Tests.CaptainPlanet
 			try
 			{
 				cp.ReInitGaia();
-				((ISystem)cp).OnUpdate(1.0 / 60.0);
+				((ISystem)cp).OnUpdate(TestApp.kDeltaTime);
 			}
 			finally
 			{
