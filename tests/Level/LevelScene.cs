@@ -123,18 +123,17 @@ namespace Tests.Level
 
 		void Join()
 		{
-			var scene = this;
 			var world = World;
 			var root = world.LevelComponents;
 			var rig = root.AddGameObject(name: "CameraRig", position: new Vector3(0, 0, -20));
 			rig.AddComponent<StagedCamera>();
 			// The level-end slide moves the camera's great-grandparent, the rig.
-			scene.Camera = rig.AddGameObject(name: "CameraMover").AddGameObject(name: "CameraHolder").AddGameObject(name: "Camera").AddComponent<CameraComponent>();
-			scene.Camera.IsOrthogonal = true;
-			scene.Camera.Magnification = 10;
-			world.MainCamera = scene.Camera;
+			Camera = rig.AddGameObject(name: "CameraMover").AddGameObject(name: "CameraHolder").AddGameObject(name: "Camera").AddComponent<CameraComponent>();
+			Camera.IsOrthogonal = true;
+			Camera.Magnification = 10;
+			world.MainCamera = Camera;
 			// The board edges fade under the camera: two screen strips and their materials.
-			var edges = scene.Camera.GameObject.AddGameObject(name: "BoardEdgeFade", options: CreateOptions.SuspendCreate);
+			var edges = Camera.GameObject.AddGameObject(name: "BoardEdgeFade", options: CreateOptions.SuspendCreate);
 			var edgeFade = edges.AddComponent<BoardEdgeFade>();
 			edgeFade.UpperMesh = edges.AddGameObject(name: "Upper").AddComponent<ScreenMesh>();
 			edgeFade.LowerMesh = edges.AddGameObject(name: "Lower").AddComponent<ScreenMesh>();
@@ -146,9 +145,9 @@ namespace Tests.Level
 
 			var victory = root.AddGameObject(name: "Victory", options: CreateOptions.SuspendCreate);
 			var victoryHandler = victory.AddComponent<ConditionHandler>();
-			scene.Goal = victory.AddComponent<TileCollectionCondition>();
-			scene.Goal.TileTypeToCollect = goalTag;
-			scene.Goal.TargetAmount = goalAmount;
+			Goal = victory.AddComponent<TileCollectionCondition>();
+			Goal.TileTypeToCollect = goalTag;
+			Goal.TargetAmount = goalAmount;
 			var fail = root.AddGameObject(name: "Fail", options: CreateOptions.SuspendCreate);
 			var failHandler = fail.AddComponent<ConditionHandler>();
 
@@ -186,13 +185,13 @@ namespace Tests.Level
 			var movement = levelObject.AddComponent<TileMovementEffect>();
 			movement.EffectCurve.Add(0, 0);
 			movement.EffectCurve.Add(0.5f, 1);
-			scene.Level = levelObject.AddComponent<global::Game.Scripts.Level>();
-			scene.Level.Moves = moves;
-			scene.Level.SafeTileArea = safeArea;
-			scene.Level.SkillBlockerAreas = root.AddGameObject(name: "SkillBlockerAreas");
-			scene.Logic = levelObject.AddComponent<GameLogic>();
-			scene.Logic.VictoryCondition = victoryHandler;
-			scene.Logic.FailCondition = failHandler;
+			Level = levelObject.AddComponent<global::Game.Scripts.Level>();
+			Level.Moves = moves;
+			Level.SafeTileArea = safeArea;
+			Level.SkillBlockerAreas = root.AddGameObject(name: "SkillBlockerAreas");
+			Logic = levelObject.AddComponent<GameLogic>();
+			Logic.VictoryCondition = victoryHandler;
+			Logic.FailCondition = failHandler;
 			// The character carousel, off until the level intro shows it: its entries are laid out from its root along its child node.
 			var carousel = levelObject.AddGameObject(name: "CharacterSelector", options: CreateOptions.SuspendCreate);
 			carousel.Enabled = false;
@@ -200,9 +199,9 @@ namespace Tests.Level
 			selector.CollectionSettings = carousel.AddComponent<Collection.Settings>();
 			selector.CollectionSettings.Root = carousel.AddGameObject(name: "Collection");
 			selector.CollectionSettings.ChildNode = selector.CollectionSettings.Root.AddGameObject(name: "ChildNode", position: new Vector3(4, 0, 0));
-			selector.Camera = scene.Camera;
+			selector.Camera = Camera;
 			selector.CameraTarget = selector.CameraLevelEndTarget = root.AddGameObject(name: "CameraLevelEndTarget");
-			scene.Logic.CharacterSelector = selector;
+			Logic.CharacterSelector = selector;
 			levelObject.AddComponent<Clusterizer>();
 			levelObject.AddComponent<FreeBlastTapLogic>();
 			levelObject.AddComponent<TileSpawner>();
@@ -220,7 +219,7 @@ namespace Tests.Level
 				tile.AddComponent<CircleCollider2D>().Radius = 0.5f;
 				tile.AddComponent<Tag>().TagName = tag;
 				tile.AddGameObject(name: "Mesh");
-				scene.Tiles.Add(tile.AddComponent<Tile>());
+				Tiles.Add(tile.AddComponent<Tile>());
 				joinTile?.Invoke(tile);
 			}
 
@@ -229,7 +228,7 @@ namespace Tests.Level
 			levelObject.FinishCreate();
 			carousel.FinishCreate();
 			edges.FinishCreate();
-			foreach (var tile in scene.Tiles)
+			foreach (var tile in Tiles)
 				tile.GameObject.FinishCreate();
 		}
 
