@@ -67,7 +67,7 @@ namespace Tests.Save
 		[Fact]
 		public void ACorruptSaveLoadsAsAnEmptySave()
 		{
-			var (storage, save) = LoadedSave();
+			var (storage, _) = LoadedSave();
 			storage.SerializeAll();
 			File.WriteAllText(SaveFile, "{ not a save");
 
