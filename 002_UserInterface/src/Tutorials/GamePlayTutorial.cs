@@ -183,8 +183,8 @@ namespace UserInterface.Tutorials
                 // Hides the character as soon as it loads. DoMoveCameraBack shows it again and
                 // plays its wave after the camera settles.
                 characterManager.OnCharacterLoaded += HideLoadedCharacter;
-                var eventManagerx = Root.GetGlobalComponent<EventManager>();
-                eventManagerx.OnLevelStarted += GoToNextStep;
+                var eventManager4 = Root.GetGlobalComponent<EventManager>();
+                eventManager4.OnLevelStarted += GoToNextStep;
                 break;
             case Step.WaitForStageTransition:
                 FirebaseCrashlytics.Instance.Log("GameplayTutorial: WaitForStageTransition");
@@ -254,12 +254,12 @@ namespace UserInterface.Tutorials
                 FirebaseCrashlytics.Instance.Log("GameplayTutorial: Before disaster ;)");
                 tapLogic.Enabled = true;
                 var tileCollectionCondition = TutorialUtils.GetTileCollectionCondition();
-                var clusterizeru = Root.GetGlobalComponent<Clusterizer>();
-                FirebaseCrashlytics.Instance.Log("GameplayTutorial cluster: " + clusterizeru.AllClusters.Values?.ToString());
+                var clusterizer = Root.GetGlobalComponent<Clusterizer>();
+                FirebaseCrashlytics.Instance.Log("GameplayTutorial cluster: " + clusterizer.AllClusters.Values?.ToString());
                 // Picks the smallest cluster of at least two tiles of the type the level asks for.
                 // MinBy throws on an empty sequence, so the first level's board must always offer
                 // such a cluster.
-                var cluster = clusterizeru.AllClusters.Values
+                var cluster = clusterizer.AllClusters.Values
                     .Where(c => c.Count >= 2)
                     .Where(c => c.FirstTile.Tag == tileCollectionCondition.TileTypeToCollect)
                     .MinBy(c => c.Count);
@@ -272,8 +272,8 @@ namespace UserInterface.Tutorials
                 // Only the highlighted tiles accept taps. FirstClusterCollected clears this limit
                 // again.
                 tapLogic.LimitTapToTiles = new HashSet<Tile>(cluster.TilesInCluster);
-                var clusterizer = Root.GetGlobalComponent<EventManager>();
-                clusterizer.OnClusterCollected += FirstClusterCollected;
+                var eventManager5 = Root.GetGlobalComponent<EventManager>();
+                eventManager5.OnClusterCollected += FirstClusterCollected;
 
                 // The tile position is mapped into Root's local space, because the hole sprite is
                 // added to Root itself.
@@ -339,8 +339,8 @@ namespace UserInterface.Tutorials
                     bubble.tf.HtmlText = Root.Instance.Localization.FormatString("Tutorial.PopTuto_3", desiredBallsToCollect);
                 }
 
-                var clusterizer11 = Root.GetGlobalComponent<EventManager>();
-                clusterizer11.OnClusterCollected += SecondClusterCollected;
+                var eventManager6 = Root.GetGlobalComponent<EventManager>();
+                eventManager6.OnClusterCollected += SecondClusterCollected;
                 break;
             case Step.FreePlay:
                 var gameLogic = Root.GetGlobalComponent<GameLogic>();
@@ -431,12 +431,12 @@ namespace UserInterface.Tutorials
                 }
                 break;
             case Step.WaitForLevelStart:
-                var x = Root.GetGlobalComponent<EventManager>();
-                x.OnLevelStarted -= GoToNextStep;
+                var eventManager4 = Root.GetGlobalComponent<EventManager>();
+                eventManager4.OnLevelStarted -= GoToNextStep;
                 break;
             case Step.WaitForStageTransition:
-                var eventManager80 = Root.GetGlobalComponent<EventManager>();
-                eventManager80.OnStageTransitionFinished -= GoToNextStep;
+                var eventManager9 = Root.GetGlobalComponent<EventManager>();
+                eventManager9.OnStageTransitionFinished -= GoToNextStep;
                 break;
             case Step.ShowMessage:
                 Tutorial.OnTutorialSpeechBubbleHide -= GoToNextStep;
@@ -522,8 +522,8 @@ namespace UserInterface.Tutorials
             tapLogic.LimitTapToTiles = null;
             Tutorial.RestoreHighlight();
             Tutorial.RestoreCharacter();
-            var clusterizer1 = Root.GetGlobalComponent<EventManager>();
-            clusterizer1.OnClusterCollected -= FirstClusterCollected;
+            var eventManager = Root.GetGlobalComponent<EventManager>();
+            eventManager.OnClusterCollected -= FirstClusterCollected;
             Tutorial.OnTutorialSpeechBubbleHide += GoToNextStep;
             Tutorial.HideTutorialSpeechBubble();
         }
@@ -537,8 +537,8 @@ namespace UserInterface.Tutorials
             tapLogic.LimitTapToTiles = null;
             Tutorial.RestoreHighlight();
             Tutorial.RestoreCharacter();
-            var clusterizer1 = Root.GetGlobalComponent<EventManager>();
-            clusterizer1.OnClusterCollected -= SecondClusterCollected;
+            var eventManager = Root.GetGlobalComponent<EventManager>();
+            eventManager.OnClusterCollected -= SecondClusterCollected;
             Tutorial.HideTutorialSpeechBubble();
             GoToNextStep();
         }
