@@ -104,7 +104,7 @@ namespace UserInterface.Tutorials
                     // turns them back on.
                     tapLogic.Enabled = false;
                     // The coroutine advances the step once waitForNext has elapsed.
-                    Coroutine m0 = Root.Instance.UIComponents.AddComponent<Coroutine>(WaitForSomeAction(waitForNext));
+                    Root.Instance.UIComponents.AddComponent<Coroutine>(WaitForSomeAction(waitForNext));
                     
                     break;
                 case Step.ShowTooltipTwo:

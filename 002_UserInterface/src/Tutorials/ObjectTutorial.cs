@@ -89,7 +89,7 @@ namespace UserInterface.Tutorials
                         // for StartingDelay, so the player cannot change the board before the
                         // tooltip appears.
                         tapLogic.Enabled = false;
-                        Coroutine t = Root.Instance.UIComponents.AddComponent<Coroutine>(WaitForSomeAction(Time.FromSeconds(StartingDelay)));
+                        Root.Instance.UIComponents.AddComponent<Coroutine>(WaitForSomeAction(Time.FromSeconds(StartingDelay)));
                     }
                     else
                     {
