@@ -102,8 +102,8 @@ namespace UserInterface.Tutorials
                     // owned, there is nothing to buy or select, so it jumps straight to Start.
                     if (targetBoosterSlot.Amount == 0)
                     {
-                        EventManager e = Root.GetGlobalComponent<EventManager>();
-                        e.OnBoosterBuyFinished += OnBoosterBuyFinished;
+                        EventManager eventManager = Root.GetGlobalComponent<EventManager>();
+                        eventManager.OnBoosterBuyFinished += OnBoosterBuyFinished;
                     }
                     else
                     {
@@ -157,8 +157,8 @@ namespace UserInterface.Tutorials
                 case Step.BuyBooster:
                     // Removes the purchase listener that was only added when Amount was zero;
                     // removing a handler that was never added does nothing.
-                    EventManager c = Root.GetGlobalComponent<EventManager>();
-                    c.OnBoosterBuyFinished -= OnBoosterBuyFinished;
+                    EventManager eventManager = Root.GetGlobalComponent<EventManager>();
+                    eventManager.OnBoosterBuyFinished -= OnBoosterBuyFinished;
                     break;
                 case Step.SelectBooster:
                     Tutorial.HideTutorialHand();

@@ -29,14 +29,14 @@ namespace UserInterface.Tutorials
         {
             protected override void RegisterEvents()
             {
-                EventManager e = Root.GetGlobalComponent<EventManager>();
-                e.OnEnterMainMenu += EnterMainMenu;
+                EventManager eventManager = Root.GetGlobalComponent<EventManager>();
+                eventManager.OnEnterMainMenu += EnterMainMenu;
             }
 
             protected override void UnregisterEvents()
             {
-                EventManager e = Root.GetGlobalComponent<EventManager>();
-                e.OnEnterMainMenu -= EnterMainMenu;
+                EventManager eventManager = Root.GetGlobalComponent<EventManager>();
+                eventManager.OnEnterMainMenu -= EnterMainMenu;
             }
 
             private void EnterMainMenu(EnterMainMenuEventArgs args)

@@ -35,8 +35,8 @@ namespace UserInterface.Tutorials
                 case Step.EnterMainMenu:
                     // Prevent the narrative from being closed manually
                     NarrativeCloseEnabled = false;
-                    EventManager e = Root.GetGlobalComponent<EventManager>();
-                    e.OnEnterMainMenu += GoToNextStep;
+                    EventManager eventManager = Root.GetGlobalComponent<EventManager>();
+                    eventManager.OnEnterMainMenu += GoToNextStep;
                     break;
                 // WaitForMap's handler is never removed in EndStep, unlike the others.
                 case Step.WaitForMap:
@@ -59,14 +59,14 @@ namespace UserInterface.Tutorials
             switch (CurrentStep)
             {
                 case Step.EnterMainMenu:
-                    EventManager c = Root.GetGlobalComponent<EventManager>();
-                    c.OnEnterMainMenu -= GoToNextStep;
+                    EventManager eventManager = Root.GetGlobalComponent<EventManager>();
+                    eventManager.OnEnterMainMenu -= GoToNextStep;
                     break;
                 case Step.WaitForNarrative:
                     // Restore the ability to manually close the narrative
                     NarrativeCloseEnabled = true;
-                    EventManager m = Root.GetGlobalComponent<EventManager>();
-                    m.OnNarrativeStep -= GoToNextStep;
+                    EventManager eventManager2 = Root.GetGlobalComponent<EventManager>();
+                    eventManager2.OnNarrativeStep -= GoToNextStep;
                     break;
             }
         }
