@@ -181,14 +181,14 @@ namespace UserInterface
                 };
 			}
             var infoBubble2 = tutorialBubble as InfoBubble;
-            var c = Root.Instance.MenuStack.Top;
+            var topMenu = Root.Instance.MenuStack.Top;
             
 			// In the in-game HUD a top-aligned InfoBubble sits just above the target character:
 			// e.g. target at Y 400 and bubble height 120 gives 400 - 60 - 16 = 324, clamped to at
 			// least 60 + 16 = 76 so it stays on screen.
-			if (infoBubble2 != null && alignPosition == VerticalAnchor.Top && c.GetType() == typeof(Screens.IngameHUD))
+			if (infoBubble2 != null && alignPosition == VerticalAnchor.Top && topMenu.GetType() == typeof(Screens.IngameHUD))
             {
-                var h = (c as Screens.IngameHUD);
+                var h = (topMenu as Screens.IngameHUD);
 
                 var targetCharacter = Root.GetGlobalComponent<CharacterManager>().FindTargetNode();
                 var localtargetPos = Layers.TopLayer.WorldToLocal(targetCharacter.WorldPosition);
