@@ -188,8 +188,6 @@ namespace UserInterface
 			// least 60 + 16 = 76 so it stays on screen.
 			if (infoBubble2 != null && alignPosition == VerticalAnchor.Top && topMenu.GetType() == typeof(Screens.IngameHUD))
             {
-                var h = (topMenu as Screens.IngameHUD);
-
                 var targetCharacter = Root.GetGlobalComponent<CharacterManager>().FindTargetNode();
                 var localtargetPos = Layers.TopLayer.WorldToLocal(targetCharacter.WorldPosition);
 
