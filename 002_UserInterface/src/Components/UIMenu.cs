@@ -151,11 +151,11 @@ namespace UserInterface.Components
         protected bool HandleRedirections()
         {
             // Only reports whether a redirection is pending; following it is left to the caller.
-            var x = Root.Instance.Redirection != null;
+            var hasRedirection = Root.Instance.Redirection != null;
             // SetResult throws if the source is already completed, so this may run at most once
             // per focus-in.
             handleRedirectionsCompletionSource.SetResult(true);
-            return x;
+            return hasRedirection;
         }
 
         private void LayoutingDelegate(object sender, EventArgs e)
