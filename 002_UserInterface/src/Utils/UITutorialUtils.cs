@@ -487,9 +487,9 @@ namespace UserInterface.Utils
         /// </summary>
         public static void RestoreBooster(BoosterType boosterType, int initialBoosterCount)
         {
-            Inventory globalComponent = Root.GetGlobalComponent<Inventory>();
+            Inventory inventory = Root.GetGlobalComponent<Inventory>();
             // The count is read under a key derived from the boosterType parameter.
-            int num1 = globalComponent.GetKeyValuePair(boosterType.ToString())
+            int currentBoosterCount = inventory.GetKeyValuePair(boosterType.ToString())
                 .Value;
             // An unlisted booster type leaves this null, and null is then passed to the inventory.
             Booster booster = null;
@@ -513,19 +513,19 @@ namespace UserInterface.Utils
             }
             // Example: a count of 5 with an initial count of 3 removes 2 items; a count of 1 adds
             // 2 items; equal counts do nothing.
-            if (num1 > initialBoosterCount)
+            if (currentBoosterCount > initialBoosterCount)
             {
-                for (int index = 0; index < num1 - initialBoosterCount; ++index)
-                    globalComponent.RemoveItem((IInventoryItem) booster);
+                for (int index = 0; index < currentBoosterCount - initialBoosterCount; ++index)
+                    inventory.RemoveItem((IInventoryItem) booster);
             }
             else
             {
                 // Reached only when the count is less than or equal to the initial count; the
                 // equal case returns here.
-                if (initialBoosterCount <= num1)
+                if (initialBoosterCount <= currentBoosterCount)
                     return;
-                for (int index = 0; index < initialBoosterCount - num1; ++index)
-                    globalComponent.AddItem((IInventoryItem) booster, 1);
+                for (int index = 0; index < initialBoosterCount - currentBoosterCount; ++index)
+                    inventory.AddItem((IInventoryItem) booster, 1);
             }
         }
     }
