@@ -55,7 +55,7 @@ namespace UserInterface.Utils
             {
                 // Each step gets its own line starting with a CRLF, so a tutorial with steps "A"
                 // and "B" where "B" is current reads "[id]", then " A", then "* B".
-                IEnumerable<string> e = from step in currentTutorial.EnumerateStepNames() select string.Format("\r\n{0} {1}", (object) (step == currentTutorial.CurrentStepName ? '*' : ' '), (object) step);
+                IEnumerable<string> e = from step in currentTutorial.EnumerateStepNames() select string.Format("\r\n{0} {1}", (step == currentTutorial.CurrentStepName ? '*' : ' '), step);
                 // Joined with no separator, because every entry already carries its own line
                 // break.
                 string str = string.Join("", e);
@@ -65,7 +65,7 @@ namespace UserInterface.Utils
                 textfield.Text = "[-]";
             // Moves the field down by its own height so that the first line is not clipped at the
             // top of the screen.
-            textfield.Y = (float) textfield.Height;
+            textfield.Y = textfield.Height;
             textfield.TextColor32 = Color32.Blue;
             // The glow is added only once; later refreshes leave the filters that are already set
             // alone, rather than building a new array each time.
@@ -496,19 +496,19 @@ namespace UserInterface.Utils
             switch (boosterType)
             {
                 case BoosterType.BoosterHammer:
-                    booster = (Booster) new BoosterHammer();
+                    booster = new BoosterHammer();
                     break;
                 case BoosterType.BoosterSkillCharge:
-                    booster = (Booster) new BoosterSkillCharge();
+                    booster = new BoosterSkillCharge();
                     break;
                 case BoosterType.BoosterRearrange:
-                    booster = (Booster) new BoosterRearrange();
+                    booster = new BoosterRearrange();
                     break;
                 case BoosterType.BoosterRowClearer:
-                    booster = (Booster) new BoosterRowClearer();
+                    booster = new BoosterRowClearer();
                     break;
                 case BoosterType.BoosterColumnClearer:
-                    booster = (Booster) new BoosterColumnClearer();
+                    booster = new BoosterColumnClearer();
                     break;
             }
             // Example: a count of 5 with an initial count of 3 removes 2 items; a count of 1 adds
@@ -516,7 +516,7 @@ namespace UserInterface.Utils
             if (currentBoosterCount > initialBoosterCount)
             {
                 for (int index = 0; index < currentBoosterCount - initialBoosterCount; ++index)
-                    inventory.RemoveItem((IInventoryItem) booster);
+                    inventory.RemoveItem(booster);
             }
             else
             {
@@ -525,7 +525,7 @@ namespace UserInterface.Utils
                 if (initialBoosterCount <= currentBoosterCount)
                     return;
                 for (int index = 0; index < initialBoosterCount - currentBoosterCount; ++index)
-                    inventory.AddItem((IInventoryItem) booster, 1);
+                    inventory.AddItem(booster, 1);
             }
         }
     }
