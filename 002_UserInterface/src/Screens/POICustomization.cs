@@ -376,17 +376,17 @@ namespace UserInterface.Screens
 			// This looks up the previous selection through selectedIndex before that field is
 			// updated at the end. Moving the assignment earlier would hide and pause the wrong
 			// character.
-			GameObject childByName = characterPositions.GetChildByName($"Pos{selectedIndex}", false);
-			GameObject childByName2 = characterPositions.GetChildByName($"Pos{index}", false);
-			if (childByName != null)
+			GameObject previousCharacterPos = characterPositions.GetChildByName($"Pos{selectedIndex}", false);
+			GameObject selectedCharacterPos = characterPositions.GetChildByName($"Pos{index}", false);
+			if (previousCharacterPos != null)
 			{
-				OutlineGlow.HideOutline(childByName);
-				CharacterAnimationController characterAnimationController = childByName.AllComponents.OfType<CharacterAnimationController>().Single();
+				OutlineGlow.HideOutline(previousCharacterPos);
+				CharacterAnimationController characterAnimationController = previousCharacterPos.AllComponents.OfType<CharacterAnimationController>().Single();
 				characterAnimationController.PauseAnimation();
 				characterAnimationController.ResetToIdle();
 			}
-			OutlineGlow.ShowOutline(childByName2, gameSettings.POISelectedCharacterSilhuetteColor, gameSettings.POISelectedCharacterSilhuetteOutlineWidth, gameSettings.POISelectedCharacterSilhuetteBlurAmount);
-			CharacterAnimationController characterAnimationController2 = childByName2.AllComponents.OfType<CharacterAnimationController>().Single();
+			OutlineGlow.ShowOutline(selectedCharacterPos, gameSettings.POISelectedCharacterSilhuetteColor, gameSettings.POISelectedCharacterSilhuetteOutlineWidth, gameSettings.POISelectedCharacterSilhuetteBlurAmount);
+			CharacterAnimationController characterAnimationController2 = selectedCharacterPos.AllComponents.OfType<CharacterAnimationController>().Single();
 			characterAnimationController2.ResumeAnimation();
 			characterAnimationController2.PlayWave();
 			Campaign item = Root.GetGlobalComponent<Campaign>();
