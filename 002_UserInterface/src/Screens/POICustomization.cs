@@ -438,26 +438,26 @@ namespace UserInterface.Screens
 				IEnumerable<CampaignDataTable.PoiData> poiStoriesUsingCharacter = from poi in Root.GetGlobalComponent<CampaignDataTable>().POIs.Values
 				where poi.Type != CampaignDataTable.PoiType.Epilogue && poi.MainCharacter == story.Character.Id
 				select poi;
-				bool flag4 = poiStoriesUsingCharacter.Any();
-				bool flag5 = Root.GetGlobalComponent<Progression>().IsNarrativeCompleted(story.POIAndCustomization.POI.Narrative);
+				bool characterHasPois = poiStoriesUsingCharacter.Any();
+				bool storyNarrativeCompleted = Root.GetGlobalComponent<Progression>().IsNarrativeCompleted(story.POIAndCustomization.POI.Narrative);
 				// When no POI uses the character, this flag and the next count as satisfied, so no
 				// redirect comes from them.
-				bool flag6 = !flag4 || poiStoriesUsingCharacter.Any((CampaignDataTable.PoiData poi) => Root.GetGlobalComponent<Campaign>().IsPoiNarrativeUnlocked(poi.Narrative));
-				bool flag7 = !flag4 || poiStoriesUsingCharacter.Any((CampaignDataTable.PoiData poi) => Root.GetGlobalComponent<Progression>().IsNarrativeCompleted(poi.Narrative));
+				bool usingPoiUnlocked = !characterHasPois || poiStoriesUsingCharacter.Any((CampaignDataTable.PoiData poi) => Root.GetGlobalComponent<Campaign>().IsPoiNarrativeUnlocked(poi.Narrative));
+				bool usingPoiCompleted = !characterHasPois || poiStoriesUsingCharacter.Any((CampaignDataTable.PoiData poi) => Root.GetGlobalComponent<Progression>().IsNarrativeCompleted(poi.Narrative));
 				CampaignDataTable.PoiData poiData = null;
 				// The redirect target is picked in order: this story's own POI if it is
 				// incomplete, then the first active main story if no using POI is unlocked, then
 				// the using POI with the lowest POI value if none is completed.
-				if (!flag5)
+				if (!storyNarrativeCompleted)
 				{
 					poiData = story.POIAndCustomization.POI;
 				}
-				else if (!flag6)
+				else if (!usingPoiUnlocked)
 				{
 					List<MainStory> list = progression.CreateActiveMainStories().ToList();
 					poiData = ((Story)list.FirstOrDefault())?.POIAndCustomization.POI;
 				}
-				else if (!flag7)
+				else if (!usingPoiCompleted)
 				{
 					poiData = poiStoriesUsingCharacter.OrderBy((CampaignDataTable.PoiData poi) => poi.POI).FirstOrDefault();
 				}
