@@ -168,7 +168,7 @@ namespace UserInterface.Screens
 		private void StartShowAnimation()
 		{
 			FlashTools.DisableUiInput(true);
-			MaterialFade component = bg.gameObject.GetComponent<MaterialFade>();
+			MaterialFade bgFade = bg.gameObject.GetComponent<MaterialFade>();
 			List<DisplayObject> list = Children.ToList();
 			list.Remove(bg);
 			list.Remove(topbarSC);
@@ -176,11 +176,11 @@ namespace UserInterface.Screens
 			{
 				item.Alpha = 0f;
 			}
-			component.Fade = 0f;
+			bgFade.Fade = 0f;
 			TweenSequence tweenSequence = new TweenSequence();
 			float duration = 250f;
 			float delay = 50f;
-			tweenSequence.Add(new Tween(component, 400f, new TweenProperties(new { Fade = 1f }, 100f)));
+			tweenSequence.Add(new Tween(bgFade, 400f, new TweenProperties(new { Fade = 1f }, 100f)));
 			tweenSequence.Add(new Tween(topbarSC, duration, new TweenProperties
 			{
 				FromValues = new { Y = -topbarSC.Height },
@@ -188,9 +188,9 @@ namespace UserInterface.Screens
 			}, 350f));
 			// Each faded item starts 50 ms after the previous one, at 350, 400, 450 ms and so on.
 			TweenProperties tweenProperties = new TweenProperties(new { Alpha = 1f }, 350f);
-			foreach (DisplayObject item2 in list)
+			foreach (DisplayObject item in list)
 			{
-				tweenSequence.Add(new Tween(item2, duration, tweenProperties));
+				tweenSequence.Add(new Tween(item, duration, tweenProperties));
 				tweenProperties.Delay += delay;
 			}
 			tweenSequence.OnComplete = delegate
@@ -248,11 +248,11 @@ namespace UserInterface.Screens
 					// Index 0 is the main character, and index n > 0 maps to
 					// CustomizationCharacters[n - 1]. For example, lastValidIndex 2 tracks
 					// CustomizationCharacters[1].
-					string text = ((lastValidIndex > 0) ? poiData.CustomizationCharacters[lastValidIndex - 1] : poiData.MainCharacter);
+					string characterId = ((lastValidIndex > 0) ? poiData.CustomizationCharacters[lastValidIndex - 1] : poiData.MainCharacter);
 					Root.GetGlobalComponent<GameTrackingComponent>().Customization(new CustomizationArgs
 					{
 						poi_id = TrackingHelperFunctions.GetPoiId(poiData.POI),
-						character = TrackingHelperFunctions.GetItemName(text)
+						character = TrackingHelperFunctions.GetItemName(characterId)
 					});
 				}
 			}
@@ -591,22 +591,22 @@ namespace UserInterface.Screens
 
 		private void StartHideAnimation()
 		{
-			MaterialFade component = bg.gameObject.GetComponent<MaterialFade>();
+			MaterialFade bgFade = bg.gameObject.GetComponent<MaterialFade>();
 			List<DisplayObject> list = Children.ToList();
 			list.Remove(bg);
 			list.Remove(topbarSC);
 			TweenSequence tweenSequence = new TweenSequence();
 			float duration = 150f;
-			float num = 50f;
+			float delay = 50f;
 			tweenSequence.Add(new Tween(topbarSC, 250f, new TweenProperties(new { Y = -topbarSC.Height })));
-			TweenProperties tweenProperties = new TweenProperties(new { Alpha = 0f }, num);
+			TweenProperties tweenProperties = new TweenProperties(new { Alpha = 0f }, delay);
 			foreach (DisplayObject item in list)
 			{
 				tweenSequence.Add(new Tween(item, duration, tweenProperties));
-				tweenProperties.Delay += num;
+				tweenProperties.Delay += delay;
 			}
 			// The background fade starts after the last item's staggered delay.
-			tweenSequence.Add(new Tween(component, 400f, new TweenProperties(new { Fade = 0f }, tweenProperties.Delay)));
+			tweenSequence.Add(new Tween(bgFade, 400f, new TweenProperties(new { Fade = 0f }, tweenProperties.Delay)));
 			tweenSequence.OnComplete = delegate
 			{
 				// The menu is removed from the stack only after the hide animation completes.
