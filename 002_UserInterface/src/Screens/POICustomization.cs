@@ -266,8 +266,7 @@ namespace UserInterface.Screens
 			if (!string.IsNullOrEmpty(templateWithPath))
 			{
 				// A missing template file makes the screen hide itself without showing anything.
-				bool flag = TemplateReader.FileExists(templateWithPath);
-				if (!flag)
+				if (!TemplateReader.FileExists(templateWithPath))
 				{
 					return false;
 				}
