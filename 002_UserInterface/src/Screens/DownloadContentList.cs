@@ -189,13 +189,13 @@ namespace UserInterface.Screens
             // The index is read from the installed list as it is right now, so it has to match the
             // ItemCount set on the list.
             Manhattan.Asset asset = Game.DlcManager.Instance.GetInstalledDlcs()[itemIndex];
-            string text = Root.Instance.Localization.FormatString((LocId)("UI.DLCName_" + asset.Name));
+            string dlcName = Root.Instance.Localization.FormatString((LocId)("UI.DLCName_" + asset.Name));
             // The text after the last underscore in the file name is appended to the name. For
             // example, "pack_a_v3" gives "v3", and a name with no underscore is appended whole.
-            string[] array = asset.FileName.Split(new char[1] { '_' });
-            string v = array[array.Length - 1];
-            string text2 = text + " " + v;
-            Ixtarex.Engine.UI.Flash.Text.Textfield textfield = CreateTextfield(text2, itemIndex.ToString());
+            string[] fileNameParts = asset.FileName.Split(new char[1] { '_' });
+            string fileNameSuffix = fileNameParts[fileNameParts.Length - 1];
+            string label = dlcName + " " + fileNameSuffix;
+            Ixtarex.Engine.UI.Flash.Text.Textfield textfield = CreateTextfield(label, itemIndex.ToString());
             return textfield;
         }
 
