@@ -195,8 +195,7 @@ namespace UserInterface.Screens
             string[] fileNameParts = asset.FileName.Split(new char[1] { '_' });
             string fileNameSuffix = fileNameParts[fileNameParts.Length - 1];
             string label = dlcName + " " + fileNameSuffix;
-            Ixtarex.Engine.UI.Flash.Text.Textfield textfield = CreateTextfield(label, itemIndex.ToString());
-            return textfield;
+            return CreateTextfield(label, itemIndex.ToString());
         }
 
         private Textfield CreateTextfield(string text, string id)
