@@ -201,14 +201,14 @@ namespace UserInterface.Screens
         private Textfield CreateTextfield(string text, string id)
         {
             Textfield textfield = new Textfield();
-            ((DisplayObject)textfield).Name = "line_" + id;
+            textfield.Name = "line_" + id;
             textfield.TextColor32 = Ixtarex.Engine.Color32.White;
             textfield.FontSize = 56;
-            ((DisplayObject)textfield).Width = ((DisplayObject)scrollArea).Width;
+            textfield.Width = scrollArea.Width;
             textfield.Align = TextFormatAlign.CENTER;
             textfield.VAlign = TextFormatVAlign.MIDDLE;
             textfield.HtmlText = text;
-            ((DisplayObject)textfield).Height = (float)textfield.TextHeight;
+            textfield.Height = textfield.TextHeight;
             return textfield;
         }
 
