@@ -31,10 +31,10 @@ namespace UserInterface.MovieClips
             // The text fields sit inside a nested clip that is also named "textAnim", so the name
             // is looked up twice.
             var ecouragement = ((DisplayObjectContainer)GetChildByName("textAnim") as MovieClip)?.GetChildByName("textAnim") as MovieClip;
-            var text1 = ((DisplayObjectContainer)ecouragement)?.GetChildByName("tf") as Textfield;
-            var text2 = ((DisplayObjectContainer)ecouragement)?.GetChildByName("tf2") as Textfield;
+            var tf = ((DisplayObjectContainer)ecouragement)?.GetChildByName("tf") as Textfield;
+            var tf2 = ((DisplayObjectContainer)ecouragement)?.GetChildByName("tf2") as Textfield;
             // Both fields get the same string, so they show the same text.
-            text2.HtmlText = text1.HtmlText = Root.Instance.Localization.FormatString("UI.WinTitle");
+            tf2.HtmlText = tf.HtmlText = Root.Instance.Localization.FormatString("UI.WinTitle");
 
         }
     }
