@@ -35,25 +35,18 @@ namespace UserInterface.MovieClips
 		{
 			base.OnAddedToStage(sender, e);
 			textAmount.HtmlText = Root.Instance.Localization.FormatNumber((long)StoreItem.Amount);
-			bool visible;
 			// The old amount and its strike line are shown or hidden together, only when the store
 			// item has an amount promotion.
 			if (StoreItem.HasAmountPromotion)
 			{
-				Textfield obj = textOldAmount;
-				MovieClip obj2 = amountPromoLine;
-				visible = (obj2.Visible = true);
-				obj.Visible = visible;
+				textOldAmount.Visible = amountPromoLine.Visible = true;
 				// The old amount comes from ReplacedAmount and is formatted without the long cast
 				// used for the current amount.
 				textOldAmount.HtmlText = Root.Instance.Localization.FormatNumber(StoreItem.ReplacedAmount);
 			}
 			else
 			{
-				Textfield obj3 = textOldAmount;
-				MovieClip obj4 = amountPromoLine;
-				visible = (obj4.Visible = false);
-				obj3.Visible = visible;
+				textOldAmount.Visible = amountPromoLine.Visible = false;
 			}
 			// With a price promotion the regular price is passed as well, so the button can show
 			// both prices.
