@@ -118,18 +118,18 @@ namespace UserInterface.MovieClips
 				select b;
 			// Frame 1 is used for more than four items and frame 0 otherwise.
 			items.GotoAndStop((source.Count() > 4) ? 1 : 0);
-			int num = 0;
+			int slotIndex = 0;
 			foreach (BundleItem item in source)
 			{
-				SetItem(num, item);
-				num++;
+				SetItem(slotIndex, item);
+				slotIndex++;
 			}
 			// Unused slots are hidden up to six. Items beyond six would look up child names that
 			// may not exist, and a missing child is skipped.
-			while (num < 6)
+			while (slotIndex < 6)
 			{
-				SetItem(num, null);
-				num++;
+				SetItem(slotIndex, null);
+				slotIndex++;
 			}
 		}
 
