@@ -77,8 +77,8 @@ namespace UserInterface.Tutorials
                     EventManager narrativeEventManager = Root.GetGlobalComponent<EventManager>();
                     narrativeEventManager.OnNarrativeCompleted += this.GoToNextStep;
 
-                    EventManager NarrativeManager = Root.GetGlobalComponent<EventManager>();
-                    NarrativeManager.OnNarrativeStep += OnNarrativeStep;
+                    EventManager narrativeStepEventManager = Root.GetGlobalComponent<EventManager>();
+                    narrativeStepEventManager.OnNarrativeStep += OnNarrativeStep;
 
                     var campaignDataTable = Root.GetGlobalComponent<CampaignDataTable>();
                     var poiData = campaignDataTable.POIs[kTutorialPOI];
@@ -150,8 +150,8 @@ namespace UserInterface.Tutorials
                     EventManager narrativeEventManager = Root.GetGlobalComponent<EventManager>();
                     narrativeEventManager.OnNarrativeCompleted -= this.GoToNextStep;
 
-                    EventManager OnNarrativeStepEventManager = Root.GetGlobalComponent<EventManager>();
-                    OnNarrativeStepEventManager.OnNarrativeStep -= OnNarrativeStep;
+                    EventManager narrativeStepEventManager = Root.GetGlobalComponent<EventManager>();
+                    narrativeStepEventManager.OnNarrativeStep -= OnNarrativeStep;
 
                     // Re-enabled here so later narratives can be closed normally.
                     this.NarrativeCloseEnabled = true;
