@@ -126,7 +126,7 @@ namespace UserInterface.MovieClips
 			}
 			// Unused slots are hidden up to six. Items beyond six would look up child names that
 			// may not exist, and a missing child is skipped.
-			while (slotIndex < 6)
+			while (slotIndex < NumberOfIcons)
 			{
 				SetItem(slotIndex, null);
 				slotIndex++;
