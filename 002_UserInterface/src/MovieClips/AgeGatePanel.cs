@@ -30,17 +30,17 @@ namespace UserInterface.MovieClips
             // panel.
             this.MouseEnabled = this.MouseChildren = false;
             TweenCancellationToken cancellationToken1 = AgeGatePanel.tweenCancellationToken;
-            Tween.To((object)this, AnimTime, new TweenProperties((object)null)
+            Tween.To(this, AnimTime, new TweenProperties((object)null)
             {
-                FromValues = (object)new { Alpha = 0.0f },
-                ToValues = (object)new { Alpha = 1f },
-                OnComplete = (System.Action<object>)(_ =>
+                FromValues = new { Alpha = 0.0f },
+                ToValues = new { Alpha = 1f },
+                OnComplete = _ =>
                 {
                     this.MouseEnabled = this.MouseChildren = true;
                     // Cleared only on completion; a later Show or Hide cancels through this field
                     // first.
                     AgeGatePanel.tweenCancellationToken = null;
-                })
+                }
             }, cancellationToken1);
         }
 
@@ -50,18 +50,18 @@ namespace UserInterface.MovieClips
             if (cancellationToken != null)
                 cancellationToken.Invoke(true);
             AgeGatePanel.tweenCancellationToken = new TweenCancellationToken();
-            ((InteractiveObject)this).MouseEnabled = ((DisplayObjectContainer)this).MouseChildren = false;
-            Tween tween = Tween.To((object)this, AnimTime, new TweenProperties((object)null)
+            this.MouseEnabled = this.MouseChildren = false;
+            Tween tween = Tween.To(this, AnimTime, new TweenProperties((object)null)
             {
-                FromValues = (object)new { Alpha = 1f },
-                ToValues = (object)new { Alpha = 0.0f },
-                OnComplete = (System.Action<object>)(_ =>
+                FromValues = new { Alpha = 1f },
+                ToValues = new { Alpha = 0.0f },
+                OnComplete = _ =>
                 {
                     // Visible becomes false only when the tween completes; a cancelled fade-out
                     // leaves it visible.
                     this.Visible = false;
                     AgeGatePanel.tweenCancellationToken = null;
-                })
+                }
             }, AgeGatePanel.tweenCancellationToken);
             // Waits a fixed 200 ms matching AnimTime, not the tween itself, so a cancelled or late
             // tween still lets the caller continue.
