@@ -29,7 +29,6 @@ namespace UserInterface.MovieClips
             // Input stays off until the fade-in completes, so taps cannot land on a half-visible
             // panel.
             this.MouseEnabled = this.MouseChildren = false;
-            TweenCancellationToken cancellationToken1 = AgeGatePanel.tweenCancellationToken;
             Tween.To(this, AnimTime, new TweenProperties((object)null)
             {
                 FromValues = new { Alpha = 0.0f },
@@ -41,7 +40,7 @@ namespace UserInterface.MovieClips
                     // first.
                     AgeGatePanel.tweenCancellationToken = null;
                 }
-            }, cancellationToken1);
+            }, AgeGatePanel.tweenCancellationToken);
         }
 
         public async Task Hide()
