@@ -66,16 +66,16 @@ namespace UserInterface.Screens
 
             Anchor(HorizontalAnchor.CENTER, 0f);
             bg.BgTemplateName = "Templates/BGRadial/BgFullScreenDarkening.tx";
-            ((InteractiveObject)btnClose).TouchTap += BtnClose_TouchTap;
+            btnClose.TouchTap += BtnClose_TouchTap;
             // The masks span the full viewport width, and the bottom mask sits at the viewport's
             // bottom edge.
             MovieClip mc = topMask;
             float width;
-            ((DisplayObject)bottomMask).Width = width = ((DisplayObject)Root.Instance).LocalViewport.Width;
-            ((DisplayObject)mc).Width = width;
-            ((Ixtarex.Engine.UI.Controls.Control)btnDownloadAll).Anchor(VerticalAnchor.BOTTOM, 228f);
-            ((DisplayObject)bottomMask).Y = ((DisplayObject)Root.Instance).LocalViewport.Height;
-            ((DisplayObject)scrollArea).Height = ((DisplayObject)btnDownloadAll).GetBounds((DisplayObject)this).Top - 16f - ((DisplayObject)scrollArea).Y;
+            bottomMask.Width = width = Root.Instance.LocalViewport.Width;
+            mc.Width = width;
+            btnDownloadAll.Anchor(VerticalAnchor.BOTTOM, 228f);
+            bottomMask.Y = Root.Instance.LocalViewport.Height;
+            scrollArea.Height = btnDownloadAll.GetBounds(this).Top - 16f - scrollArea.Y;
             textTitle.AntiSpillType = AntiSpillType.TRIM;
             textTitle.HtmlText = Root.Instance.Localization.FormatString((LocId)"UI.DLCListTitle", new object[0]);
             btnDownloadAll.LabelID = "UI.DownloadAll";
@@ -98,17 +98,17 @@ namespace UserInterface.Screens
             // shows as 46.
             textProgress.HtmlText = Root.Instance.Localization.FormatString((LocId)"common.Percentage", new object[1] { GameMath.RoundInt(globalDownloadProgress * 100f) });
             itemList = FlashTools.CreateVerticalScrollingList(scrollArea);
-            ((DisplayObject)itemList).X = ((DisplayObject)scrollArea).X;
-            ((DisplayObject)itemList).Y = ((DisplayObject)scrollArea).Y;
+            itemList.X = scrollArea.X;
+            itemList.Y = scrollArea.Y;
             // Bounds are measured in this screen's space, because the list is added as a child of
             // this screen.
-            Rectangle bounds = GetBounds((DisplayObject)scrollArea);
+            Rectangle bounds = GetBounds(scrollArea);
             itemList.OuterBounds = bounds;
-            ((Ixtarex.Engine.UI.Controls.ListView)itemList).CreateItemFunction = CreateItem;
-            ((Ixtarex.Engine.UI.Controls.ListView)itemList).ItemCount = Game.DlcManager.Instance.GetInstalledDlcs().Count;
+            itemList.CreateItemFunction = CreateItem;
+            itemList.ItemCount = Game.DlcManager.Instance.GetInstalledDlcs().Count;
             // Inserted at the close button's index, which puts the list beneath the close button
             // so the button stays on top and tappable.
-            AddChildAt((DisplayObject)itemList, GetChildIndex((DisplayObject)btnClose));
+            AddChildAt(itemList, GetChildIndex(btnClose));
         }
 
         /// <summary>
@@ -120,17 +120,17 @@ namespace UserInterface.Screens
             float globalDownloadProgress = Game.DlcManager.Instance.GetGlobalDownloadProgress();
             progressBar.SetInitValue(globalDownloadProgress);
             textProgress.HtmlText = Root.Instance.Localization.FormatString((LocId)"common.Percentage", new object[1] { GameMath.RoundInt(globalDownloadProgress * 100f) });
-            if (((Ixtarex.Engine.UI.Controls.ListView)itemList).ItemCount != Game.DlcManager.Instance.GetInstalledDlcs().Count)
+            if (itemList.ItemCount != Game.DlcManager.Instance.GetInstalledDlcs().Count)
             {
-                ((Ixtarex.Engine.UI.Controls.ListView)itemList).ItemCount = Game.DlcManager.Instance.GetInstalledDlcs().Count;
+                itemList.ItemCount = Game.DlcManager.Instance.GetInstalledDlcs().Count;
                 // When new content has been installed, the list scrolls to the last item so the
                 // newest entry is visible.
-                itemList.ScrollTo(((Ixtarex.Engine.UI.Controls.ListView)itemList).ItemCount - 1, float.NaN);
+                itemList.ScrollTo(itemList.ItemCount - 1, float.NaN);
             }
             // This uses exact equality, so the button hides only once progress reaches exactly 1.
             if (globalDownloadProgress == 1f)
             {
-                ((DisplayObject)btnDownloadAll).Visible = false;
+                btnDownloadAll.Visible = false;
             }
         }
 
@@ -140,7 +140,7 @@ namespace UserInterface.Screens
         private void BtnDownloadAll_TouchTap(object sender, TouchEventArgs touchEvent)
         {
             Root.GetGlobalComponent<GameTrackingComponent>().UiEvent(GameTrackingComponent.UiAction.OPTIONS_DLC_MENU_DOWNLOAD_ALL_DLC_TAPPED);
-            ((DisplayObject)btnDownloadAll).Visible = false;
+            btnDownloadAll.Visible = false;
             TryToInstallAllDlcs();
         }
 
@@ -163,7 +163,7 @@ namespace UserInterface.Screens
             list.ForEach((Manhattan.Installation installation) => Game.DlcManager.Instance.ForceInstallation(installation));
         }
 
-        private void UpdateBtnDownloadAllVisibility() => ((DisplayObject)btnDownloadAll).Visible = Game.DlcManager.Instance.IsDownloadAvaiable;
+        private void UpdateBtnDownloadAllVisibility() => btnDownloadAll.Visible = Game.DlcManager.Instance.IsDownloadAvaiable;
 
 
         /// <summary>
