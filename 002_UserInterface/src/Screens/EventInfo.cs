@@ -50,16 +50,16 @@ namespace UserInterface.Screens
             base.OnAddedToStage(sender, e);
             Anchor(HorizontalAnchor.CENTER, 0f);
             bg.BgTemplateName = "Templates/BGRadial/BgFullScreenDarkening.tx";
-            ((DisplayObject)textTop).Y = ((DisplayObject)Root.Instance).LocalViewport.Height / 2f - ((DisplayObject)textTop).Height - 16f;
-            ((DisplayObject)top).Y = ((DisplayObject)textTop).Y + 16f;
-            ((DisplayObject)bottom).Y = ((DisplayObject)Root.Instance).LocalViewport.Height / 2f + ((DisplayObject)bottom).Height + 64f;
-            ((DisplayObject)textBottom).Y = ((DisplayObject)bottom).Y + 32f;
+            textTop.Y = Root.Instance.LocalViewport.Height / 2f - textTop.Height - 16f;
+            top.Y = textTop.Y + 16f;
+            bottom.Y = Root.Instance.LocalViewport.Height / 2f + bottom.Height + 64f;
+            textBottom.Y = bottom.Y + 32f;
             textTitle.HtmlText = Root.Instance.Localization.FormatString((LocId)"UI.EventInfoTitle", new object[0]);
             textTop.HtmlText = Root.Instance.Localization.FormatString((LocId)"UI.EventInfoTop", new object[0]);
             textBottom.HtmlText = Root.Instance.Localization.FormatString((LocId)"UI.EventInfoBottom", new object[0]);
             // This needs a child named "render" inside top; if none exists, mc is null when it is
             // passed to LoadCharacter.
-            MovieClip mc = ((DisplayObjectContainer)top).GetChildByName("render") as MovieClip;
+            MovieClip mc = top.GetChildByName("render") as MovieClip;
             CharacterDataTable globalComponent = Root.GetGlobalComponent<CharacterDataTable>();
             string id = Root.GetGlobalComponent<BattlePassDataProvider>().FreeFeaturedReward.Reward.Id;
             // Indexing by id throws if the reward id has no character entry.
@@ -69,7 +69,7 @@ namespace UserInterface.Screens
             // It is held in the neutral pose from time 0.
             characterGameObject.GetComponent<CharacterAnimationController>()?.DisableAnimatorWithClip("pose_neutral", 0f);
             characterGameObject.ChangeRimLightTexture("Textures/Characters/rimlight.tga", "Textures/Characters/rimlight_2.tga");
-            ((InteractiveObject)btnClose).TouchTap += BtnClose_TouchTap;
+            btnClose.TouchTap += BtnClose_TouchTap;
             StartShowAnimation();
         }
 
