@@ -60,10 +60,10 @@ namespace UserInterface.Screens
             // This needs a child named "render" inside top; if none exists, mc is null when it is
             // passed to LoadCharacter.
             MovieClip mc = top.GetChildByName("render") as MovieClip;
-            CharacterDataTable globalComponent = Root.GetGlobalComponent<CharacterDataTable>();
+            CharacterDataTable characterTable = Root.GetGlobalComponent<CharacterDataTable>();
             string id = Root.GetGlobalComponent<BattlePassDataProvider>().FreeFeaturedReward.Reward.Id;
             // Indexing by id throws if the reward id has no character entry.
-            CharacterData data = globalComponent.Characters[id];
+            CharacterData data = characterTable.Characters[id];
             GameObject characterGameObject = FlashTools.LoadCharacter(mc, data, false, (float?)null);
             // The null-conditional skips the pose when the character has no animation controller.
             // It is held in the neutral pose from time 0.
