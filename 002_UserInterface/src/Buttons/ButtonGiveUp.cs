@@ -27,7 +27,7 @@ namespace UserInterface.Buttons
                 case CurrencyType.Life: frame = 1; break;
                 // The Firefly layout moves the first child of textMinus left by 50; calling Init
                 // again with Firefly moves it another 50.
-                case CurrencyType.Firefly: frame = 2; ((DisplayObjectContainer)textMinus).GetChildAt(0).X -= 50; break;
+                case CurrencyType.Firefly: frame = 2; textMinus.GetChildAt(0).X -= 50; break;
             }
             infinity.GotoAndStop(frame);
             icon.GotoAndStop(frame);

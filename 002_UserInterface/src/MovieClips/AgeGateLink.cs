@@ -19,7 +19,7 @@ namespace UserInterface.MovieClips
             // never reaches this handler.
             this.MouseEnabled = true;
             this.MouseChildren = true;
-            ((InteractiveObject)this.tf).MouseEnabled = true;
+            this.tf.MouseEnabled = true;
         }
 
         private void AgeGateLink_TouchTap(object sender, TouchEventArgs touchEvent)

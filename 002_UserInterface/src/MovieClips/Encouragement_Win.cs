@@ -31,8 +31,8 @@ namespace UserInterface.MovieClips
             // The text fields sit inside a nested clip that is also named "textAnim", so the name
             // is looked up twice.
             var ecouragement = ((DisplayObjectContainer)GetChildByName("textAnim") as MovieClip)?.GetChildByName("textAnim") as MovieClip;
-            var tf = ((DisplayObjectContainer)ecouragement)?.GetChildByName("tf") as Textfield;
-            var tf2 = ((DisplayObjectContainer)ecouragement)?.GetChildByName("tf2") as Textfield;
+            var tf = ecouragement?.GetChildByName("tf") as Textfield;
+            var tf2 = ecouragement?.GetChildByName("tf2") as Textfield;
             // Both fields get the same string, so they show the same text.
             tf2.HtmlText = tf.HtmlText = Root.Instance.Localization.FormatString("UI.WinTitle");
 

@@ -314,7 +314,7 @@ namespace UserInterface.Screens
 
         private void LevelIntro_EnterFrame(object sender, EventArgs e)
         {
-            Time time = ((DisplayObject)Root.Instance).Stage.World.DeltaTime;
+            Time time = Root.Instance.Stage.World.DeltaTime;
             TimeSpan timeDelta = TimeSpan.FromMilliseconds(time.Milliseconds);
 
             CollectionController?.Update(time);

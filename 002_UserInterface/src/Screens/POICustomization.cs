@@ -315,7 +315,7 @@ namespace UserInterface.Screens
 
 		private async void POICustomization_TouchTap(object sender, TouchEventArgs args)
 		{
-			Ixtarex.Engine.Line3 ray = ((DisplayObject)this).Stage.World.MainCamera.ScreenToWorld(args.GlobalPos);
+			Ixtarex.Engine.Line3 ray = this.Stage.World.MainCamera.ScreenToWorld(args.GlobalPos);
 			GameObject positionsObject = poi.POINode.GetChildByName("CharacterPositions", false);
 			if (positionsObject.IsNullOrDisposed())
 			{

@@ -42,8 +42,8 @@ namespace UserInterface.Screens
 
             // These casts expect the children "textTop" and "textBottom" to exist as Textfields;
             // if either is missing, the assignment below throws.
-            var topText = ((DisplayObjectContainer)top).GetChildByName("textTop") as Textfield;
-            var bottomText = ((DisplayObjectContainer)bottom).GetChildByName("textBottom") as Textfield;
+            var topText = top.GetChildByName("textTop") as Textfield;
+            var bottomText = bottom.GetChildByName("textBottom") as Textfield;
 
             topText.AntiSpillType = textTitle.AntiSpillType = bottomText.AntiSpillType = AntiSpillType.Shadow;
             textTitle.HtmlText = Root.Instance.Localization.FormatString((string)tenLevelChallengeEvent.Title);
