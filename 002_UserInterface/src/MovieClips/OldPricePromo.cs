@@ -18,7 +18,7 @@ namespace UserInterface.MovieClips
             {
                 base.Label = value;
                 // The line extends 16 units past each side of the text.
-                promoLine.X = (float)tf.X - 16;
+                promoLine.X = tf.X - 16;
                 promoLine.Width = tf.TextWidth + 32;
             }
         }
