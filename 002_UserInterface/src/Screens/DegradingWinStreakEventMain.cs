@@ -336,11 +336,11 @@ namespace UserInterface.Screens
 
 
         /// <summary> get the tree branch index by the tree part index of scrollingList </summary>
-        /// <param name="treeBranchIndex"> the tree part index of scrollingList </param>
-        private int GetTreeBranchIndexOfTreePart(int treeBranchIndex)
+        /// <param name="treePartIndex"> the tree part index of scrollingList </param>
+        private int GetTreeBranchIndexOfTreePart(int treePartIndex)
         {
-            var treefrMate = treePartCount - 1 - treeBranchIndex;
-            var index = treefrMate * treePartPerTreeBranch;
+            var treeFrame = treePartCount - 1 - treePartIndex;
+            var index = treeFrame * treePartPerTreeBranch;
             return index;
         }
 
