@@ -41,8 +41,7 @@ namespace UserInterface.MainMenuCommands
         private static Task PushWhatsNewScreenWithBlurAsync()
         {
             var whatsNewScreen = new WhatsNew();
-            var result = whatsNewScreen.PushScreenWithBlurAsync();
-            return result;
+            return whatsNewScreen.PushScreenWithBlurAsync();
         }
 
         private void SaveCurrentVersion()

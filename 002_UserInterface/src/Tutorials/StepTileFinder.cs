@@ -27,8 +27,7 @@ namespace UserInterface.Tutorials
         {
             IEnumerable<TutorialAffectedTileComponent> tutorialAffectedTileComponents =
                 tile.GetComponents<TutorialAffectedTileComponent>();
-            var targetStepComponents = tutorialAffectedTileComponents.Any(IsTargetStep);
-            return targetStepComponents;
+            return tutorialAffectedTileComponents.Any(IsTargetStep);
         }
 
         private bool IsTargetStep(TutorialAffectedTileComponent tutorialAffectedTileComponent) =>
