@@ -212,7 +212,7 @@ namespace UserInterface.Tutorials
                     break;
 
                 case Step.WaitForSkillUse:
-                    MovieClip hand2 = Tutorial.ShowTutorialHandOnMc(skillChargeHelper.btnSkill, 0, true, false);
+                    Tutorial.ShowTutorialHandOnMc(skillChargeHelper.btnSkill, 0, true, false);
 
                     // Activation leads towards the in-game skill button; deactivation (dialog
                     // closed without use) goes back to ShowTapOnSkillCharge.

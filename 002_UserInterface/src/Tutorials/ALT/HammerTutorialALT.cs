@@ -179,7 +179,7 @@ namespace UserInterface.Tutorials.ALT
                     break;
                 case Step.HighlightHammer:
                     BtnHammer.MouseEnabled = true;
-                    var hand2 = Tutorial.ShowTutorialHandOnMc(BtnHammer);
+                    Tutorial.ShowTutorialHandOnMc(BtnHammer);
 
                     // Popup
                     var popup = Tutorial.ShowTutorialSpeechBubble(TextId: "Tutorial.HammerTuto_2_ALT");
