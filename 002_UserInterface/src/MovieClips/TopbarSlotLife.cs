@@ -125,16 +125,16 @@ namespace UserInterface.MovieClips
 				{
 					// Only the first valid event with trial-based scoring drives the challenge
 					// display; with none, the text is left as it was.
-					var tlbc = Root.GetGlobalComponent<SEMComponent>()
+					var trialScoring = Root.GetGlobalComponent<SEMComponent>()
 						.ValidEvents.Select(e => e.GetScoring())
 						.OfType<TrialBasedLevelCompleteScoring>()
 						.FirstOrDefault();
 
-					if (tlbc != null)
+					if (trialScoring != null)
 					{
-						if (tlbc.LifeCooldown != null)
+						if (trialScoring.LifeCooldown != null)
 						{
-							var timeToBeFullTimeSpan = Root.GetGlobalComponent<TimeManager>().GetRemainingServerTime(tlbc.LifeCooldown.EndTime);
+							var timeToBeFullTimeSpan = Root.GetGlobalComponent<TimeManager>().GetRemainingServerTime(trialScoring.LifeCooldown.EndTime);
 							// While a cooldown runs the slot shows time left; otherwise it shows
 							// the life count as the label.
 							SetTime(Root.Instance.Localization.FormatDuration(timeToBeFullTimeSpan));
