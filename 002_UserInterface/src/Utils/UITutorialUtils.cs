@@ -55,11 +55,11 @@ namespace UserInterface.Utils
             {
                 // Each step gets its own line starting with a CRLF, so a tutorial with steps "A"
                 // and "B" where "B" is current reads "[id]", then " A", then "* B".
-                IEnumerable<string> e = from step in currentTutorial.EnumerateStepNames() select string.Format("\r\n{0} {1}", (step == currentTutorial.CurrentStepName ? '*' : ' '), step);
+                IEnumerable<string> stepLines = from step in currentTutorial.EnumerateStepNames() select string.Format("\r\n{0} {1}", (step == currentTutorial.CurrentStepName ? '*' : ' '), step);
                 // Joined with no separator, because every entry already carries its own line
                 // break.
-                string str = string.Join("", e);
-                textfield.Text = "[" + currentTutorial.ID + "]" + str;
+                string stepsText = string.Join("", stepLines);
+                textfield.Text = "[" + currentTutorial.ID + "]" + stepsText;
             }
             else
                 textfield.Text = "[-]";
