@@ -1452,7 +1452,7 @@ namespace UserInterface
                 var duration = Time.FromMinutes(infItem.Minutes);
                 textAmount.HtmlText = Root.Instance.Localization.FormatDuration(duration, 2);
             }
-            else if (reward is Currency c && c.Type == CurrencyType.Gold)  //Fix for NTJ-56
+            else if (reward is Currency c && c.Type == CurrencyType.Gold)
             {
                 textAmount.HtmlText = Root.Instance.Localization.FormatNumber(amount);
             }
