@@ -62,11 +62,9 @@ namespace UserInterface.Screens
 		public ProgressEventScreen(ProgressEvent progressEvent)
 		{
 			this.progressEvent = progressEvent;
-			//REQ-520007-3
 			btnPlay.Visible = !this.progressEvent.Rewarding.MaxProgressReached() && Root.GetGlobalComponent<LevelManager>()?.HasPlayableLevel() == true;
 		}
 
-		//REQ-520008-4
 		protected override void OnAddedToStage(object sender, EventArgs e)
 		{
 			base.OnAddedToStage(sender, e);
@@ -126,7 +124,6 @@ namespace UserInterface.Screens
 			});
 		}
 
-		//REQ-520008-6
 		private void ShowCharacter()
 		{
 			var	charaDataTable	= Root.GetGlobalComponent<CharacterDataTable>();
@@ -140,7 +137,6 @@ namespace UserInterface.Screens
 			MoreAsync.FireAndForgetTask(chara);
 		}
 		
-		//REQ-520008-5
 		private async Task ShowBags()
 		{
 			bagObject = await FlashTools.LoadTemplateAsync(renderBags, "Templates/UIParticles/ProgressEventBags.tx", null, false, 0f,0f, cts.Token);
@@ -149,7 +145,6 @@ namespace UserInterface.Screens
 			bagObject.GetChildByName("node_fx_text_03", true).Enabled = false;
 		}
 
-		//REQ-520007-1
 		protected override void OnResize(object sender, EventArgs e)
 		{
 			base.OnResize(sender, e);
@@ -229,7 +224,6 @@ namespace UserInterface.Screens
 			}
 		}
 
-		//REQ-520008-11
 		private void ClaimAllUnclaimedRewards()
 		{
 			// This query is deferred. It must be materialised before the claim on the next line
@@ -247,7 +241,6 @@ namespace UserInterface.Screens
 			Root.Instance.MenuStack.Push(rewardScreen);
 		}
 
-		//REQ-520008-9
 		private void Bags_TouchTap(object sender, TouchEventArgs touchEvent)
 		{
 			var top		= hitzoneBags.GetBounds(Stage).Top;
@@ -262,7 +255,6 @@ namespace UserInterface.Screens
 			InitToolTip(index);
 		}
 		
-		//REQ-520008-10
 		private void InitToolTip(int index)
 		{
 			// Only one tooltip exists at a time. The old one is detached and disposed before the
@@ -282,13 +274,11 @@ namespace UserInterface.Screens
 			AddChild(tooltip);
 		}
 
-		// REQ-520007-9 REQ-520008-3
 		private void BtnPlay_TouchTap(object sender, TouchEventArgs touchEvent)
 		{
 			Redirect(new LevelIntro.Redirection());
 		}
 
-		//REQ-520007-2
 		private void ProgressEventScreen_EnterFrame(object sender, EventArgs e)
 		{
 			var timeManager = Root.GetGlobalComponent<TimeManager>();
@@ -325,7 +315,6 @@ namespace UserInterface.Screens
 			return value;
 		}
 
-		//REQ-520008-13
 		private void InitProgress()
 		{
 			var unclaimedRewards	= progressEvent.Rewarding.AllUnclaimedRewards?.Count() > 0;
@@ -372,7 +361,6 @@ namespace UserInterface.Screens
 			cursor.Y = progressBar.msk.GetBounds(this).Top;
 		}
 
-		//REQ-520007-10 REQ-520008-2
 		private void BtnClose_TouchTap(object sender, TouchEventArgs touchEvent)
 		{
 			FlashTools.DisableUiInput(true, Name);
