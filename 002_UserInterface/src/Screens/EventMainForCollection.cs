@@ -383,13 +383,13 @@ namespace UserInterface.Screens
             }
             else
             {
-                var lbe = Root.GetGlobalComponent<BattlePassDataProvider>();
+                var battlePassDataProvider = Root.GetGlobalComponent<BattlePassDataProvider>();
                 var manager = Root.GetGlobalComponent<TimeManager>();
                 // Outside an active event the timer shows zero.
                 TimeSpan remainingServerTime = TimeSpan.Zero;
-                if (lbe.IsEventActive)
+                if (battlePassDataProvider.IsEventActive)
                 {
-                    remainingServerTime = manager.GetRemainingServerTime(lbe.GetEventEndTime());
+                    remainingServerTime = manager.GetRemainingServerTime(battlePassDataProvider.GetEventEndTime());
                 }
 
                 // The 2 passed to FormatDuration is kept as given.
