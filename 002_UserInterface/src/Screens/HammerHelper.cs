@@ -74,10 +74,10 @@ namespace UserInterface.Screens
 
 			textDesc.VAlign = Ixtarex.Engine.UI.Flash.Text.TextFormatVAlign.Bottom;
 
-			Game.Tutorials.ITutorial t = Root.Instance.TutorialManager.CurrentTutorial;
+			Game.Tutorials.ITutorial currentTutorial = Root.Instance.TutorialManager.CurrentTutorial;
 			// During the tutorial step that asks for a tap on the hammer, show the tutorial
 			// wording instead of the normal hint.
-			if (t?.CurrentStepName == HammerTutorial.Step.ShowTapOnHammer.ToString())
+			if (currentTutorial?.CurrentStepName == HammerTutorial.Step.ShowTapOnHammer.ToString())
 			{
 				textDesc.HtmlText = Root.Instance.Localization.FormatString("Tutorial.HammerTuto_1_ALT");
 			}
