@@ -120,7 +120,7 @@ namespace UserInterface.MovieClips
 			LifeManager lifeManager;
 			if (ShouldUpdate && Stage != null && (lifeManager = Root.GetGlobalComponent<LifeManager>()) != null)
 			{
-				int i;
+				int remainingSeconds;
 				if (LifeType == CurrencyType.LevelChallengeLife)
 				{
 					// Only the first valid event with trial-based scoring drives the challenge
@@ -148,9 +148,9 @@ namespace UserInterface.MovieClips
 				}
 				else if (lifeManager.HasInfiniteLives(LifeType))
 				{
-					i = lifeManager.RemainingInfiniteLivesTimeSeconds(LifeType);
+					remainingSeconds = lifeManager.RemainingInfiniteLivesTimeSeconds(LifeType);
 					infinity.Visible = true;
-					Time totalTime = Time.FromSeconds(i);
+					Time totalTime = Time.FromSeconds(remainingSeconds);
 					SetTime(Root.Instance.Localization.FormatDuration(totalTime));
 					bg.GotoAndStop(1);
 					buttonAdd.Visible = false;
@@ -158,9 +158,9 @@ namespace UserInterface.MovieClips
 				else if (lifeManager.MissingLives(LifeType) > 0)
 				{
 					// Seconds are truncated, so 12.9 s left shows as 12 s.
-					i = (int)lifeManager.GetRemainingTimeUntilLifeGeneration(LifeType).TotalSeconds;
+					remainingSeconds = (int)lifeManager.GetRemainingTimeUntilLifeGeneration(LifeType).TotalSeconds;
 					infinity.Visible = false;
-					Time totalTime = Time.FromSeconds(i);
+					Time totalTime = Time.FromSeconds(remainingSeconds);
 					SetTime(Root.Instance.Localization.FormatDuration(totalTime));
 					// The add button and alternate background appear only when no lives remain.
 					if (lifeManager.NumberOfLives(LifeType) > 0)
