@@ -1023,8 +1023,8 @@ namespace UserInterface
         /// <param name="useStencilTest"></param>
         public static object ShowReward(string reward, MovieClip icon, float? scale = null, bool useStencilTest = false)
         {
-            IReward r = Root.GetGlobalComponent<RewardFacade>().Parse(reward);
-            return ShowReward(r, icon, scale, useStencilTest);
+            IReward parsedReward = Root.GetGlobalComponent<RewardFacade>().Parse(reward);
+            return ShowReward(parsedReward, icon, scale, useStencilTest);
         }
 
         /// <summary>
