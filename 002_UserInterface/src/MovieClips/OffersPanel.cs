@@ -71,10 +71,10 @@ namespace UserInterface.MovieClips
             // the same layout is chosen again.
             this.GotoAndStop("empty");
             var itemCount = StoreItem.BundleItems.Count;
-            var isCharacter = GetCharacterBundleItem();
+            var characterBundleItem = GetCharacterBundleItem();
             // Layout choice: a character pack takes priority. Otherwise at most one item uses
             // "coin", 2–5 items use "small", and 6 or more use "large".
-            if(isCharacter != null)
+            if(characterBundleItem != null)
             {
                 this.GotoAndStop("character");
             }
@@ -144,13 +144,13 @@ namespace UserInterface.MovieClips
                 // get the dedicated gold fields and not an icon slot.
                 BundleItem coinItem = bundleItems.FirstOrDefault((b) => b.Item == CurrencyType.Gold.ToString());
 
-                if(isCharacter != null)
+                if(characterBundleItem != null)
                 {
                     // The character entry is removed so it does not also take an icon slot.
-                    bundleItems.Remove(isCharacter);
-                    textCharacter.HtmlText = Root.Instance.Localization.FormatString("Characters." + isCharacter.Item);
+                    bundleItems.Remove(characterBundleItem);
+                    textCharacter.HtmlText = Root.Instance.Localization.FormatString("Characters." + characterBundleItem.Item);
 
-                    FlashTools.ShowReward(isCharacter.Item, this.characterRender);
+                    FlashTools.ShowReward(characterBundleItem.Item, this.characterRender);
 
                     // The IP logo is shown only when the language code is "en". In every other
                     // language it is hidden.
@@ -162,7 +162,7 @@ namespace UserInterface.MovieClips
                     {
                         // The cast can yield null if the parse result is not CharacterData. This
                         // branch assumes it matches, as GetCharacterBundleItem did.
-                        var character = Root.GetGlobalComponent<RewardFacade>().Parse(isCharacter.Item) as CharacterData;
+                        var character = Root.GetGlobalComponent<RewardFacade>().Parse(characterBundleItem.Item) as CharacterData;
                         logo.ShowLogo(character.IPId);
 
                     }
