@@ -135,7 +135,7 @@ namespace UserInterface.MovieClips
                 textLimited.Visible = false;
             }
 
-            int n = 0;
+            int slotIndex = 0;
 
             if (StoreItem.HasBundleItems)
             {
@@ -207,8 +207,8 @@ namespace UserInterface.MovieClips
                 // items would ask for slots that do not exist.
                 foreach (BundleItem item in bundleItems)
                 {
-                    SetItem(n, item);
-                    n++;
+                    SetItem(slotIndex, item);
+                    slotIndex++;
                 }
             }
             else if (this.StoreItem.ItemType == CurrencyType.Gold.ToString())
@@ -234,9 +234,9 @@ namespace UserInterface.MovieClips
             }
 
             // Hides the unused slots so leftover icons from an earlier state are not shown.
-            for (; n < NumberOfIcons; n++)
+            for (; slotIndex < NumberOfIcons; slotIndex++)
             {
-                SetItem(n, null);
+                SetItem(slotIndex, null);
             }
 
             if (StoreItem.HasPricePromotion)
