@@ -171,7 +171,7 @@ namespace UserInterface.Components
 
             if (btnClose != null)
             {
-                btnClose.Anchor(VerticalAnchor.TOP, 42);
+                btnClose.Anchor(VerticalAnchor.TOP, Root.CloseButtonDistance);
                 btnClose.Anchor(HorizontalAnchor.CENTER, 0);
             }
         }

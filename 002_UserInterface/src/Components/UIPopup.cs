@@ -53,7 +53,7 @@ namespace UserInterface.Components
 
             Anchor(HorizontalAnchor.CENTER, 0);
             // Throws if btnClose was never assigned.
-            btnClose.Anchor(VerticalAnchor.TOP, 42);
+            btnClose.Anchor(VerticalAnchor.TOP, Root.CloseButtonDistance);
 
             Tween.From(this, 200, new
             {

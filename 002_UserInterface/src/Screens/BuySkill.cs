@@ -71,7 +71,7 @@ namespace UserInterface.Screens
             // The price comes from the single skill-charge item in CharacterManager and is the
             // same for every character.
             btnBuy.SetPrice(characterManager.GetSkillChargeItem().Price, Root.Instance.Localization.FormatString("UI.Charge"));
-            btnClose.Anchor(VerticalAnchor.TOP, 42);
+            btnClose.Anchor(VerticalAnchor.TOP, Root.CloseButtonDistance);
             HAnchor = Ixtarex.Engine.UI.Layout.HorizontalAnchor.RIGHT;
             // Keeps the slot below the device notch; with a notch of 44 it sits at Y = 76.
             topbarSC.Y = 32 + Root.topNotchSize;
