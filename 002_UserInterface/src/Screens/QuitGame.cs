@@ -38,7 +38,7 @@ namespace UserInterface.Screens
 			base.OnAddedToStage(sender, e);
 			UserInterface.MovieClips.Topbar.Instance.Hide(true);
 			bg.BgTemplateName = "Templates/BGRadial/BgFullScreenDarkening.tx";
-			(this as DisplayObject).Anchor(HorizontalAnchor.CENTER);
+			Anchor(HorizontalAnchor.CENTER);
 			// Shifts the screen so the panel's vertical offset is centred on the viewport, not the
 			// screen's own origin.
 			FlashTools.VerticalCenterScreen(this, (Root.Instance as DisplayObject).LocalViewport.Height / 2f - (bgPanel as DisplayObject).Y);

@@ -58,7 +58,7 @@ namespace UserInterface.Screens
 		protected override void OnAddedToStage(object sender, EventArgs e)
 		{
 			bg.BgTemplateName = "Templates/BGRadial/BgWarning.tx";
-			(this as DisplayObject).Anchor(HorizontalAnchor.CENTER);
+			Anchor(HorizontalAnchor.CENTER);
 			btnQuit.Init(Root.Instance.Level.Data.LifeType);
 			btnQuit.Anchor(VerticalAnchor.TOP, 42f);
 			btnResume.Anchor(VerticalAnchor.TOP, 228f);
@@ -177,7 +177,7 @@ namespace UserInterface.Screens
 		protected override void OnResize(object sender, EventArgs e)
 		{
 			base.OnResize(sender, e);
-			(this as DisplayObject).Anchor(HorizontalAnchor.CENTER);
+			Anchor(HorizontalAnchor.CENTER);
 		}
 
 		private void BtnQuit_TouchTap(object sender, TouchEventArgs touchEvent)
