@@ -511,7 +511,7 @@ namespace UserInterface
             if (!popupBlur.IsBlurDisplayed)
             {
                 await popupBlur.Show(spritesToBlur);
-                (menu as DisplayObject).RemovedFromStage += OnScreenWithBlurRemoved;
+                menu.RemovedFromStage += OnScreenWithBlurRemoved;
             }
             Root.Instance.MenuStack.Push(menu);
 
@@ -545,7 +545,7 @@ namespace UserInterface
             // The blur then lasts until the new screen leaves.
             if (IsBlurDisplayed)
             {
-                (Root.Instance.MenuStack.Top as DisplayObject).RemovedFromStage -= OnScreenWithBlurRemoved;
+                Root.Instance.MenuStack.Top.RemovedFromStage -= OnScreenWithBlurRemoved;
             }
             else
             {
@@ -553,7 +553,7 @@ namespace UserInterface
                 await popupBlur.Show(spritesToBlur);
             }
 
-            (menu as DisplayObject).RemovedFromStage += OnScreenWithBlurRemoved;
+            menu.RemovedFromStage += OnScreenWithBlurRemoved;
 
             Root.Instance.MenuStack.Switch(menu);
         }

@@ -349,7 +349,7 @@ namespace UserInterface.Screens
             if (nextLineWasAlreadyOnScreen == false)
                 nextLine = scrollingList.GetItemByDataIndex(GameMath.Max(0, newRankIndex - 1)) as LeaderboardLine;
 
-            Rectangle targetPos = (nextLine as DisplayObject).GetBounds(scrollingList);
+            Rectangle targetPos = nextLine.GetBounds(scrollingList);
             Tween.To(animationLine, 500f,
                 new TweenProperties(new { Y = targetPos.Top + animationLine.hitzone.Height / 2f }));
 

@@ -41,7 +41,7 @@ namespace UserInterface.Screens
 			Anchor(HorizontalAnchor.CENTER);
 			// Shifts the screen so the panel's vertical offset is centred on the viewport, not the
 			// screen's own origin.
-			FlashTools.VerticalCenterScreen(this, (Root.Instance as DisplayObject).LocalViewport.Height / 2f - (bgPanel as DisplayObject).Y);
+			FlashTools.VerticalCenterScreen(this, Root.Instance.LocalViewport.Height / 2f - bgPanel.Y);
 			textTitle.HtmlText = Root.Instance.Localization.FormatString("UI.ExitConfirmationTitle");
 			textDesc.HtmlText = Root.Instance.Localization.FormatString("UI.ExitConfirmationDesc");
 			btnQuit.LabelID = "UI.Quit";
