@@ -52,7 +52,7 @@ namespace UserInterface.MainMenuCommands
                     }
                     // Waits, polling every 100 ms, until the stage no longer holds the transition
                     // cover, so the flight is not hidden behind a screen change.
-                    while (((DisplayObjectContainer) Root.Instance.Stage).GetChildByName("transitionCover") != null)
+                    while (Root.Instance.Stage.GetChildByName("transitionCover") != null)
                     {
                         await Task.Delay(100);
                     }

@@ -277,13 +277,13 @@ namespace UserInterface.Tutorials
 
                 // The tile position is mapped into Root's local space, because the hole sprite is
                 // added to Root itself.
-                var tilePosition = ((Root)Root.Instance).WorldToLocal(startingTile.GameObject.WorldPosition);
+                var tilePosition = Root.Instance.WorldToLocal(startingTile.GameObject.WorldPosition);
                 var holeSize = 75;
                 hole = UITutorialUtils.CreateHoleSprite(tilePosition, holeSize);
                 // The hole only marks the spot. With mouse input off, taps go through it to the
                 // tile below.
                 hole.MouseEnabled = false;
-                ((Root) Root.Instance).AddChild(hole);
+                Root.Instance.AddChild(hole);
                 Tutorial.ShowTutorialHandOnMc(hole);
                 var inputMan = GameApplication.Instance.GetSystem<InputManager>();
                 var interactionType = inputMan.WCP_GetInteractionType();
