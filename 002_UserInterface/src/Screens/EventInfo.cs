@@ -64,7 +64,7 @@ namespace UserInterface.Screens
             string id = Root.GetGlobalComponent<BattlePassDataProvider>().FreeFeaturedReward.Reward.Id;
             // Indexing by id throws if the reward id has no character entry.
             CharacterData data = characterTable.Characters[id];
-            GameObject characterGameObject = FlashTools.LoadCharacter(mc, data, false, (float?)null);
+            GameObject characterGameObject = FlashTools.LoadCharacter(mc, data, false, null);
             // The null-conditional skips the pose when the character has no animation controller.
             // It is held in the neutral pose from time 0.
             characterGameObject.GetComponent<CharacterAnimationController>()?.DisableAnimatorWithClip("pose_neutral", 0f);
