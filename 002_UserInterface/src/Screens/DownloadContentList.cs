@@ -69,10 +69,7 @@ namespace UserInterface.Screens
             btnClose.TouchTap += BtnClose_TouchTap;
             // The masks span the full viewport width, and the bottom mask sits at the viewport's
             // bottom edge.
-            MovieClip mc = topMask;
-            float width;
-            bottomMask.Width = width = Root.Instance.LocalViewport.Width;
-            mc.Width = width;
+            topMask.Width = bottomMask.Width = Root.Instance.LocalViewport.Width;
             btnDownloadAll.Anchor(VerticalAnchor.BOTTOM, 228f);
             bottomMask.Y = Root.Instance.LocalViewport.Height;
             scrollArea.Height = btnDownloadAll.GetBounds(this).Top - 16f - scrollArea.Y;
