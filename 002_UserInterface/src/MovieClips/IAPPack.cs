@@ -153,8 +153,8 @@ namespace UserInterface.MovieClips
 					// FormatDuration with 2. All other items show their quantity.
 					if ((itemTimeData = (Root.GetGlobalComponent<LifeManager>()?.Parse(bundleItem.Item) as Game.Components.LifeManager.InfiniteLivesItemTimeData)) != null)
 					{
-						Ixtarex.Engine.Time t = Ixtarex.Engine.Time.FromMinutes(itemTimeData.Minutes);
-						textfield.HtmlText = Root.Instance.Localization.FormatDuration(t, 2);
+						Ixtarex.Engine.Time duration = Ixtarex.Engine.Time.FromMinutes(itemTimeData.Minutes);
+						textfield.HtmlText = Root.Instance.Localization.FormatDuration(duration, 2);
 					}
 					else
 					{
