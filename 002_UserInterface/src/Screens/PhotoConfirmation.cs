@@ -204,8 +204,7 @@ namespace UserInterface.Screens
 				return;
 			}
 
-			BitmapData _bitmapTmp = bitmapData;
-			Bitmap b = new Bitmap(_bitmapTmp, true);
+			Bitmap b = new Bitmap(bitmapData, true);
 
 			Rectangle bounds = render.WorldBounds;
 			// The bitmap is placed at the render area's world position, so the layout must be
@@ -213,10 +212,9 @@ namespace UserInterface.Screens
 			b.Translation = new Vector3(bounds.X, bounds.Y, 0);
 			// Uniform scale that fits the whole photo inside the render area, e.g. a 2000x1000
 			// image in a 500x400 area scales by min(0.25, 0.4) = 0.25, giving 500x250.
-			b.Scale = Vector3.One * GameMath.Min(render.Width / _bitmapTmp.Width, render.Height / _bitmapTmp.Height);
+			b.Scale = Vector3.One * GameMath.Min(render.Width / bitmapData.Width, render.Height / bitmapData.Height);
 
-			Bitmap r = b;
-			this.photo.AddChild(r);
+			this.photo.AddChild(b);
 		}
 
 		private async Task RestoreMeshesAfterPhoto()
