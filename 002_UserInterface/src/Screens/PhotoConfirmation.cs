@@ -204,17 +204,17 @@ namespace UserInterface.Screens
 				return;
 			}
 
-			Bitmap b = new Bitmap(bitmapData, true);
+			Bitmap bitmap = new Bitmap(bitmapData, true);
 
 			Rectangle bounds = render.WorldBounds;
 			// The bitmap is placed at the render area's world position, so the layout must be
 			// settled (OnResize runs first) before a photo is set.
-			b.Translation = new Vector3(bounds.X, bounds.Y, 0);
+			bitmap.Translation = new Vector3(bounds.X, bounds.Y, 0);
 			// Uniform scale that fits the whole photo inside the render area, e.g. a 2000x1000
 			// image in a 500x400 area scales by min(0.25, 0.4) = 0.25, giving 500x250.
-			b.Scale = Vector3.One * GameMath.Min(render.Width / bitmapData.Width, render.Height / bitmapData.Height);
+			bitmap.Scale = Vector3.One * GameMath.Min(render.Width / bitmapData.Width, render.Height / bitmapData.Height);
 
-			this.photo.AddChild(b);
+			this.photo.AddChild(bitmap);
 		}
 
 		private async Task RestoreMeshesAfterPhoto()
