@@ -202,13 +202,11 @@ namespace UserInterface.Screens
 				this.extraLivesPanel.textTitle.HtmlText = Root.Instance.Localization.FormatString("UI.OutOfLivesExtraLives", battlePassTheme, battlePassRewarding.PassiveLifeReward);
 				this.extraLivesPanel.GetChildByName("arrow").RotationX = 180;
 				this.extraLivesPanel.btnBattlePass.tier.Visible = false;
-				MovieClip li = this.extraLivesPanel.btnBattlePass.render;
-				li.X += 20;
+				this.extraLivesPanel.btnBattlePass.render.X += 20;
 				// The character render and the zero counter are both shifted left by half the
 				// render width to make room for the panel.
 				this.textZero.X -= this.render.Width / 2f;
-				MovieClip rnd = this.render;
-				rnd.X -= this.render.Width / 2f;
+				this.render.X -= this.render.Width / 2f;
 			}
 			else
 			{
