@@ -138,8 +138,7 @@ namespace UserInterface.Screens
             scrollingList = FlashTools.CreateVerticalScrollingList(scrollArea);
             scrollingList.Y = scrollArea.Y;
 
-            Rectangle b = scrollArea.GetBounds(scrollArea);
-            scrollingList.OuterBounds = b;
+            scrollingList.OuterBounds = scrollArea.GetBounds(scrollArea);
 
             Rectangle rect = scrollArea.GetBounds(scrollArea);
             // The inner bounds are the outer area minus the top and bottom mask heights. Items
