@@ -89,10 +89,10 @@ namespace UserInterface.Screens
             var lastPlayedLevel = Root.GetGlobalComponent<PlayerSave>().LevelsCompleted;
             var nextUnlockedCharacter = HandleNewCharacters.GetNextLockedCharacter(lastPlayedLevel);
 
-            var t = token.render;
+            var tokenRender = token.render;
             // The token render is mirrored horizontally whether or not a character gets loaded
             // into it.
-            t.ScaleX = t.ScaleX * -1;
+            tokenRender.ScaleX = tokenRender.ScaleX * -1;
 
             if (nextUnlockedCharacter != null)
             {
