@@ -36,8 +36,8 @@ namespace UserInterface.Screens.RewardSummaries
             // The progress value picks the template, so each progress level needs its own
             // "ProgressEventBag_{progress}.tx" asset.
             int progress = SEMComponent.RunningEvent<ProgressEvent>().Rewarding.Progress;
-            GameObject g = await FlashTools.LoadTemplateAsync(screen.render, $"Templates/UIParticles/ProgressEventBag_{progress}.tx", 7, false, 20, 0, SEMComponent.CancellationToken);
-            animator = g.GetComponent<EmbeddedAnimatorComponent>();
+            GameObject bag = await FlashTools.LoadTemplateAsync(screen.render, $"Templates/UIParticles/ProgressEventBag_{progress}.tx", 7, false, 20, 0, SEMComponent.CancellationToken);
+            animator = bag.GetComponent<EmbeddedAnimatorComponent>();
             animator.Loop = false;
             // Subscribed on each call and never removed, so calling LoadAsset twice adds a second
             // handler.
