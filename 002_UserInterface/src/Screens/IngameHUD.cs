@@ -567,8 +567,8 @@ namespace UserInterface.Screens
 
         private void RemoveOverlay(object overlay)
         {
-            DisplayObject d = overlay as DisplayObject;
-            d.Parent.RemoveChild(d);
+            DisplayObject overlayObject = overlay as DisplayObject;
+            overlayObject.Parent.RemoveChild(overlayObject);
         }
 
         /// <summary>
