@@ -321,7 +321,7 @@ namespace UserInterface.Screens
             }
         }
 
-        private void HandleNoInternet(Map m)
+        private void HandleNoInternet(Map map)
         {
             NoInternetHandler.HandleNoInternet(
                 onSuccess: () => { EventMain.btnHome.MouseEnabled = true; },

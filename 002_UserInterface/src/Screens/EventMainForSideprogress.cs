@@ -367,14 +367,14 @@ namespace UserInterface.Screens
             }
         }
 
-        public void BlockTLE(Map m)
+        public void BlockTLE(Map createdMap)
         {
             eventManager.MainMenuMapCreated -= BlockTLE;
-            m.Show();
-            HandleNoInternet(m);
+            createdMap.Show();
+            HandleNoInternet(createdMap);
         }
 
-        private void HandleNoInternet(Map m)
+        private void HandleNoInternet(Map map)
         {
             NoInternetHandler.HandleNoInternet(
                 onSuccess: () =>
@@ -386,17 +386,17 @@ namespace UserInterface.Screens
                     // A failed check closes the event and stops later focus events from reopening
                     // it.
                     canFocusIn = false;
-                    spn.EnableActivePOI(m);
+                    spn.EnableActivePOI(map);
                     StartHideAnimation().FireAndForgetTask();
                     EventMain.btnHome.MouseEnabled = true;
                 }, cancellationToken: cancellationSource.Token).FireAndForgetTask();
         }
 
-        public void TryContinueStory(Map m)
+        public void TryContinueStory(Map createdMap)
         {
             var battlePassData = Root.GetGlobalComponent<BattlePassDataProvider>();
             eventManager.MainMenuMapCreated -= TryContinueStory;
-            m.Show();
+            createdMap.Show();
 
             // If the map shows a location other than the active event's, the player is sent back
             // to the regular map.
@@ -419,7 +419,7 @@ namespace UserInterface.Screens
                 return;
             }
 
-            if (spn.AllNarrativesCompleted(m.CurrentLocation.LocationData))
+            if (spn.AllNarrativesCompleted(createdMap.CurrentLocation.LocationData))
             {
                 ShowEndSceneAsync();
             }
