@@ -1740,20 +1740,20 @@ namespace UserInterface.Screens
         /// Shows or hides the HUD in one place while respecting the tutorial's skill, pause and
         /// booster flags. Only the active skill display variant is shown.
         /// </summary>
-        private void ShowHideHUDElements(bool b)
+        private void ShowHideHUDElements(bool visible)
         {
             ITutorial tutorial = Root.Instance.TutorialManager.CurrentTutorial;
-            this.textMovesTitle.Visible = this.bgMoves.Visible = this.textMovesAmount.Visible = b;
-            this.skillDisplay.SetVisible(b && !UseOriginalSkillDisplay && (tutorial?.SkillEnabled ?? true));
-            this.skillDisplayOriginal.SetVisible(b &&  UseOriginalSkillDisplay && (tutorial?.SkillEnabled ?? true));
-            this.btnPause.Visible = b && (tutorial?.PauseEnabled ?? true);
-            this.boosterButtons.ForEach(btn => btn.Visible = b && (tutorial?.BoostersEnabled ?? true));
-            this.bgRequirements.Visible = b;
+            this.textMovesTitle.Visible = this.bgMoves.Visible = this.textMovesAmount.Visible = visible;
+            this.skillDisplay.SetVisible(visible && !UseOriginalSkillDisplay && (tutorial?.SkillEnabled ?? true));
+            this.skillDisplayOriginal.SetVisible(visible &&  UseOriginalSkillDisplay && (tutorial?.SkillEnabled ?? true));
+            this.btnPause.Visible = visible && (tutorial?.PauseEnabled ?? true);
+            this.boosterButtons.ForEach(btn => btn.Visible = visible && (tutorial?.BoostersEnabled ?? true));
+            this.bgRequirements.Visible = visible;
             foreach(var req in requirementIcons)
             {
-                req.Visible = b;
+                req.Visible = visible;
             }
-            this.btnSoftTutorial.Visible = b && isSoftTutorialActive;
+            this.btnSoftTutorial.Visible = visible && isSoftTutorialActive;
         }
 
         /// <summary>

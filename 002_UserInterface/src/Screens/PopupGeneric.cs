@@ -124,9 +124,9 @@ namespace UserInterface.Screens
             bgText.Visible = scrollingText.IsScrollable;
         }
 
-        public void ShowCloseButton(bool b)
+        public void ShowCloseButton(bool visible)
         {
-            btnClose.Visible         = b;
+            btnClose.Visible         = visible;
         }
 
         public void AddButtons(UIButtonDescriptor[] descriptors)
