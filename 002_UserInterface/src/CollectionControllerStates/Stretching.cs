@@ -89,7 +89,7 @@ namespace UserInterface.CollectionControllerStates
             context.ChangeState(state);
         }
 
-        public void MouseScroll(object sender, EventArgs ags)
+        public void MouseScroll(object sender, EventArgs args)
         {
         }
 
