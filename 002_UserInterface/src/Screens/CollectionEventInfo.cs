@@ -89,10 +89,10 @@ namespace UserInterface.Screens
 
             // The last line has no tick icon and no item name argument, so it is placed outside
             // the loop.
-            Textfield value = content.GetChildByName("textDesc_6") as Textfield;
+            Textfield lastTextField = content.GetChildByName("textDesc_6") as Textfield;
 
-            value.Y = baseY;
-            value.HtmlText = Root.Instance.Localization.FormatString("UI.CollectionEventInfoDesc_6");
+            lastTextField.Y = baseY;
+            lastTextField.HtmlText = Root.Instance.Localization.FormatString("UI.CollectionEventInfoDesc_6");
 
             // Centering is done after stacking so it uses the final content height.
             FlashTools.VerticalCenterDisplayObject(content, progressBar, btnClose);
