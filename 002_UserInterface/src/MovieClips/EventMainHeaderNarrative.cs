@@ -53,8 +53,8 @@ namespace UserInterface.MovieClips
                 header.textEventCompletedTitle.HtmlText = Root.Instance.Localization.FormatString("UI.EventCompletedTitle");
 
                 var id = bpDataProvider.PremiumFeaturedReward.Reward.Id;
-                var data = Root.Instance.Localization.FormatString("Characters." + id);
-                header.textEventCompletedDesc.HtmlText = Root.Instance.Localization.FormatString("UI.EventCompletedBottom", data);
+                var characterName = Root.Instance.Localization.FormatString("Characters." + id);
+                header.textEventCompletedDesc.HtmlText = Root.Instance.Localization.FormatString("UI.EventCompletedBottom", characterName);
 
                 header.iconNotification.Visible = !GameApplication.Instance.GetSystem<CaptainPlanet>().IsRestrictionPresent(CaptainPlanet.CompliancyRestriction.BattlePass_Notifications);
             }
@@ -108,8 +108,8 @@ namespace UserInterface.MovieClips
                 header.textEventCompletedTitle.HtmlText = Root.Instance.Localization.FormatString("UI.EventCompletedTitle");
 
                 var id = sideProgressManager.PremiumFeaturedReward.Reward.Id;
-                var data = Root.Instance.Localization.FormatString("Characters." + id);
-                header.textEventCompletedDesc.HtmlText = Root.Instance.Localization.FormatString("UI.EventCompletedBottom", data);
+                var characterName = Root.Instance.Localization.FormatString("Characters." + id);
+                header.textEventCompletedDesc.HtmlText = Root.Instance.Localization.FormatString("UI.EventCompletedBottom", characterName);
 
                 header.iconNotification.Visible = !GameApplication.Instance.GetSystem<CaptainPlanet>().IsRestrictionPresent(CaptainPlanet.CompliancyRestriction.BattlePass_Notifications);
             }
