@@ -113,13 +113,13 @@ namespace UserInterface.MovieClips
 				// Without gold, both the main amount text and its icon are hidden.
 				textMainAmount.Visible = (iconMain.Visible = false);
 			}
-			IEnumerable<BundleItem> source = from b in StoreItem.BundleItems
+			IEnumerable<BundleItem> slotItems = from b in StoreItem.BundleItems
 				where b != goldItem && !b.Item.StartsWith("C_")
 				select b;
 			// Frame 1 is used for more than four items and frame 0 otherwise.
-			items.GotoAndStop((source.Count() > 4) ? 1 : 0);
+			items.GotoAndStop((slotItems.Count() > 4) ? 1 : 0);
 			int slotIndex = 0;
-			foreach (BundleItem item in source)
+			foreach (BundleItem item in slotItems)
 			{
 				SetItem(slotIndex, item);
 				slotIndex++;
@@ -138,49 +138,49 @@ namespace UserInterface.MovieClips
 			BuyIapItem(Game.Tracking.GameTrackingComponent.Screen.IAP_STORE);
 		}
 
-		protected void SetItem(int i, BundleItem bundleItem)
+		protected void SetItem(int slotIndex, BundleItem bundleItem)
 		{
-			Textfield textfield = items.GetChildByName("textAmount_" + i) as Textfield;
-			MovieClip movieClip = items.GetChildByName("icon_" + i) as MovieClip;
+			Textfield amountText = items.GetChildByName("textAmount_" + slotIndex) as Textfield;
+			MovieClip icon = items.GetChildByName("icon_" + slotIndex) as MovieClip;
 			if (bundleItem != null)
 			{
-				if (textfield != null)
+				if (amountText != null)
 				{
-					textfield.AntiSpillType = AntiSpillType.Align;
-					textfield.VAlign = TextFormatVAlign.Middle;
+					amountText.AntiSpillType = AntiSpillType.Align;
+					amountText.VAlign = TextFormatVAlign.Middle;
 					Game.Components.LifeManager.InfiniteLivesItemTimeData itemTimeData;
 					// Infinite-lives items show a duration, for example 120 minutes through
 					// FormatDuration with 2. All other items show their quantity.
 					if ((itemTimeData = (Root.GetGlobalComponent<LifeManager>()?.Parse(bundleItem.Item) as Game.Components.LifeManager.InfiniteLivesItemTimeData)) != null)
 					{
 						Ixtarex.Engine.Time duration = Ixtarex.Engine.Time.FromMinutes(itemTimeData.Minutes);
-						textfield.HtmlText = Root.Instance.Localization.FormatDuration(duration, 2);
+						amountText.HtmlText = Root.Instance.Localization.FormatDuration(duration, 2);
 					}
 					else
 					{
-						textfield.HtmlText = Root.Instance.Localization.FormatString((LocId)"common.MultiplyAmount", new object[1]
+						amountText.HtmlText = Root.Instance.Localization.FormatString((LocId)"common.MultiplyAmount", new object[1]
 						{
 							bundleItem.Quantity
 						});
 					}
 				}
-				if (movieClip != null)
+				if (icon != null)
 				{
 					// The height limit caps the icon size for grid slots.
 					float? maxHeight = 1.6f;
 					IReward reward = Root.GetGlobalComponent<RewardFacade>().Parse(bundleItem.Item);
-					FlashTools.ShowReward(reward, movieClip, maxHeight);
+					FlashTools.ShowReward(reward, icon, maxHeight);
 				}
 			}
 			else
 			{
-				if (textfield != null)
+				if (amountText != null)
 				{
-					textfield.Visible = false;
+					amountText.Visible = false;
 				}
-				if (movieClip != null)
+				if (icon != null)
 				{
-					movieClip.Visible = false;
+					icon.Visible = false;
 				}
 			}
 		}
