@@ -339,14 +339,14 @@ namespace UserInterface.Screens
         /// </summary>
         private TenLevelChallengeState GetOrAddState() {
             var worldObject = Stage.World.WorldComponents;
-            var component = worldObject.GetComponent<TenLevelChallengeState>();
-            if (component == null) {
-                component = worldObject.AddComponent<TenLevelChallengeState>();
-                component.Score = tenLevelChallengeEvent.Scoring.Score;
-                component.LevelsCompleted = LevelLine.LevelsCompleted;
+            var tenLevelChallengeState = worldObject.GetComponent<TenLevelChallengeState>();
+            if (tenLevelChallengeState == null) {
+                tenLevelChallengeState = worldObject.AddComponent<TenLevelChallengeState>();
+                tenLevelChallengeState.Score = tenLevelChallengeEvent.Scoring.Score;
+                tenLevelChallengeState.LevelsCompleted = LevelLine.LevelsCompleted;
             }
 
-            return component;
+            return tenLevelChallengeState;
         }
 
         private void IconChest_TouchTap(object sender, TouchEventArgs touchEvent) {
