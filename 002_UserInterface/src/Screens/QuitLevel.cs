@@ -85,10 +85,7 @@ namespace UserInterface.Screens
 				textQuitLevel,
 				textLoseProgressDesc
 			};
-			QuitLevel quitLevel = this;
-			// The local copy shadows the field, so the field is set through quitLevel.
-			DisplayObject[] bottomObjects = progressPanels.ToArray();
-			quitLevel.bottomObjects = bottomObjects;
+			bottomObjects = progressPanels.ToArray();
 			buttonObjects = new DisplayObject[2]
 			{
 				btnResume,
