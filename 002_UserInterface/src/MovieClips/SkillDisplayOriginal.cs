@@ -364,11 +364,10 @@ namespace UserInterface.MovieClips
 
         private void BtnSkill_EnterFrame(object sender, EventArgs e)
         {
-            IngameHUDSkillButtonOriginal btn = this.btnSkill;
             // The button is fully hidden while a crab is fulfilled or a staged level is in
             // transition. With no StagedLevel, the null comparison is not equal to false, so it
             // stays hidden.
-            btn.Alpha = (Root.Instance.Stage.World.EnumerateActiveComponents<CrabAnimationController>().None(crab => crab.IsFulfilled) && Root.GetGlobalComponent<Game.Scripts.Stages.StagedLevel>()?.IsInTransition == false) ? 1f : 0f;
+            this.btnSkill.Alpha = (Root.Instance.Stage.World.EnumerateActiveComponents<CrabAnimationController>().None(crab => crab.IsFulfilled) && Root.GetGlobalComponent<Game.Scripts.Stages.StagedLevel>()?.IsInTransition == false) ? 1f : 0f;
         }
 
         private void Skill_PropertyChanged(Ixtarex.Engine.Component sender, string propertyName)
