@@ -543,7 +543,7 @@ namespace UserInterface.Screens
 
     void InitProgressBar()
     {
-      var eventInfo = (CollectionSagaMapEvent)collectionSagaMapEvent;
+      var eventInfo = collectionSagaMapEvent;
 
       if (!string.IsNullOrEmpty(eventInfo.Scoring.ScoreIndicatorTag))
       {

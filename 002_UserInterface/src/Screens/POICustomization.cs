@@ -454,7 +454,7 @@ namespace UserInterface.Screens
 				else if (!usingPoiUnlocked)
 				{
 					List<MainStory> list = progression.CreateActiveMainStories().ToList();
-					poiData = ((Story)list.FirstOrDefault())?.POIAndCustomization.POI;
+					poiData = list.FirstOrDefault()?.POIAndCustomization.POI;
 				}
 				else if (!usingPoiCompleted)
 				{

@@ -73,7 +73,7 @@ namespace UserInterface.Utils
                 return;
             textfield.Filters = new Filter[1]
             {
-                (Filter) new GlowFilter(Color32.Black, 6f, 6f, 2f, false)
+                new GlowFilter(Color32.Black, 6f, 6f, 2f, false)
             };
         }
 
