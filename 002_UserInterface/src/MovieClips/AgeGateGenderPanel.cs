@@ -109,13 +109,13 @@ namespace UserInterface.MovieClips
         /// </summary>
         private void GenderButton_TouchTap(object sender, TouchEventArgs touchEvent)
         {
-            AgeGateCheckBox checkbox1 = (AgeGateCheckBox)sender;
+            AgeGateCheckBox checkBox = (AgeGateCheckBox)sender;
             
             Root.Instance.AudioGlobalActor?.StartAction("sfx_ui_select");
 
             // Checked is read after the tap has been handled. When it reads true, the other box
             // is cleared, so at most one gender stays checked.
-            if (checkbox1.Checked)
+            if (checkBox.Checked)
             {
                 if (sender == maleButton)
                 {
