@@ -79,7 +79,7 @@ namespace UserInterface.MovieClips
 			}
 			// The badge is hidden when this compliance restriction is active or the badge key is
 			// null or empty.
-			if (GameApplication.Instance.GetSystem<CaptainPlanet>().IsRestrictionPresent((CaptainPlanet.CompliancyRestriction)50) || StoreItem.Badge == null || StoreItem.Badge == string.Empty)
+			if (GameApplication.Instance.GetSystem<CaptainPlanet>().IsRestrictionPresent(CaptainPlanet.CompliancyRestriction.FORBID_PROMO_TAGS) || StoreItem.Badge == null || StoreItem.Badge == string.Empty)
 			{
 				badge.Visible = false;
 			}

@@ -251,7 +251,7 @@ namespace UserInterface.Screens
 
 			// The page has 12 fixed cells named item_0 to item_11, laid out 4 per row. Cells
 			// beyond the page's characters are hidden and made untappable.
-			for (int i = 0; i < 12; ++i)
+			for (int i = 0; i < AlbumPageData.maxCharactersOnPage; ++i)
 			{
 				var item = this.collectionPage.GetChildByName("item_" + i) as AlbumScreenCollectionPageItem;
 				if (cellBaseX.TryGetValue(i, out var baseX))
@@ -337,7 +337,7 @@ namespace UserInterface.Screens
 
 			// The first empty cell is found only when the page has fewer than 12 characters. A
 			// full page leaves it at -1, and the final row is not shifted.
-			if (firstEmptyCell >= 0 && firstEmptyCell < 12)
+			if (firstEmptyCell >= 0 && firstEmptyCell < AlbumPageData.maxCharactersOnPage)
 			{
 				int usedCellsInFinalRow = firstEmptyCell % TotalCellPerRow;
 				// Final row is only missing > 0 and < 4 cells

@@ -1038,7 +1038,7 @@ namespace UserInterface.Screens
             EncryptableLocalStorageComponent lst = GetGlobalComponent<EncryptableLocalStorageComponent>();
             var captainPlanet = GameApplication.Instance.GetSystem<CaptainPlanet.CaptainPlanet>();
             // Compliance restriction 44 - Parenetal settings activated through OFT
-            if (!lst.IsParentalInfoShown && captainPlanet.IsRestrictionPresent((CaptainPlanet.CaptainPlanet.CompliancyRestriction)44))
+            if (!lst.IsParentalInfoShown && captainPlanet.IsRestrictionPresent(CaptainPlanet.CaptainPlanet.CompliancyRestriction.SPECIFIC_PARENTAL_INFO))
             {
                 string IAPLimitationText = GameApplication.Instance.GetSystem<CaptainPlanet.IAPManager>().CheckIfLimitationsActive()
                     ? Root.Instance.Localization.FormatString("ParentInfo.IAPLimitation")
