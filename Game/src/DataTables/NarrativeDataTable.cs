@@ -1,94 +1,118 @@
-using System.Linq;
 using System.Collections.Generic;
+using System.Linq;
+using Ixtarex.Aspects;
 using Ixtarex.CaptainPlanet;
+using Ixtarex.Engine;
 using Ixtarex.Engine.TableLoader;
 
 namespace Game.DataTables
 {
-    public class NarrativeStep : GenericElement<string>
+    /// <summary>
+    /// Loads narrative step tables on demand by id and keeps them cached until the database
+    /// refreshes.
+    /// </summary>
+    [Component("DataTables/NarrativeDataTable", true)]
+    public class NarrativeDataTable : CrmTableComponent, IFastAccess
     {
-        public string Id { get; set; } // 01, 02
-        public NarrativeStepType Type { get; set; } // Skip, Pause, CameraSwitch, TransitionAssets
-        public string Cinematic { get; set; } // "Intro", "Loop1", "SeasonalContent"
-        public string Clip { get; set; } // "cn_C_intro_001"
-        public bool StartTransition { get; set; }
-        public bool Transition { get; set; }
-        public bool HidePOI { get; set; }
+        //
+        // Public
+        //
 
-        public string Speaker { get; set; } // Character name
-        public string CharacterPose { get; set; } // Idle, Talking, Reaction, Sad, Calm, Confident etc
-
-        public int ActionPointCost { get; set; }
-        public string Mesh { get; set; }
-        public float? MeshChangeTime { get; set; }
-        public CharacterSlot CharacterSlot { get; set; }
-        public string CameraPosition { get; set; } // "", "POI_Tick_left_temple", "Tick_Focus"
-        public string CameraZoom { get; set; } // "Zoom_out", "Zoom_temple", 
-        public float RevealEffectScale { get; set; }
-        public bool CanRevert { get; set; }
-    }
-
-    public class NarrativeTable
-    {
-        public string NarrativeId { get; }
-        public IReadOnlyList<NarrativeStep> Steps { get; }
-        public IReadOnlyDictionary<string, NarrativeStep> StepsByID { get; }
-
-        /// <summary>
-        /// Mesh of the last step that sets one, or null when no step does.
-        /// </summary>
-        public string FinalMesh => Steps.Select(step => step.Mesh).Where(mesh => !string.IsNullOrEmpty(mesh)).LastOrDefault();
-
-        public NarrativeTable(string narrativeId, IReadOnlyList<NarrativeStep> steps)
+        public NarrativeTable GetNarrativeTable(string narrativeId)
         {
-            NarrativeId = narrativeId;
-            Steps = steps;
-            // Throws on duplicate step ids, so ids must be unique within a narrative.
-            StepsByID = steps.ToDictionary(step => step.Id, step => step);
-        }
+            NarrativeTable narrativeTable = null;
 
-        /// <summary>
-        /// Matches by reference; for a step not in this list, or the last step, returns null.
-        /// </summary>
-        public NarrativeStep NextStep(NarrativeStep currentStep)
-        {
-            return Steps
-                .SkipWhile((step) => step != currentStep)
-                .Skip(1)
-                .FirstOrDefault();
-        }
-
-        /// <summary>
-        /// Skips mesh-less Normal steps and thought bubbles, stopping at the next step that changes
-        /// the scene or needs showing.
-        /// </summary>
-        public NarrativeStep NextSafeSkipStep(NarrativeStep currentStep)
-        {
-            return Steps
-                .SkipWhile((step) => step != currentStep)
-                .Skip(1)
-                .SkipWhile((step) => (string.IsNullOrEmpty(step.Mesh) && step.Type == NarrativeStepType.SpeechBubble) || step.Type == NarrativeStepType.ThoughtBubble)
-                .FirstOrDefault();
-        }
-
-        /// <summary>
-        /// Includes the matching step itself; with an unknown id it yields every step.
-        /// </summary>
-        public IEnumerable<NarrativeStep> EnumerateStepsUpTo(string stepId)
-        {
-            foreach (NarrativeStep step in Steps)
+            if (narrativeId != null)
             {
-                yield return step;
+                narrativeTable = TryGetNarrativeTable(narrativeId);
+            }
 
-                if (step.Id == stepId)
-                    break;
+            return narrativeTable;
+        }
+
+        /// <summary>
+        /// Returns null for a null or empty id or an id with no table in the database; a miss on an
+        /// unknown id is not cached, so it is looked up again next time.
+        /// </summary>
+        public NarrativeTable TryGetNarrativeTable(string narrativeId)
+        {
+            NarrativeTable narrativeTable = null;
+
+            if (!string.IsNullOrEmpty(narrativeId))
+            {
+                // try fetching from cache
+                NarrativeTable cachedTable;
+                if (tables.TryGetValue(narrativeId, out cachedTable))
+                {
+                    narrativeTable = cachedTable;
+                }
+                else if (Database != null && IsValidTable(narrativeId))
+                {
+                    // load new table and cache it
+                    var newTable = LoadTable(narrativeId);
+                    tables[narrativeId] = newTable;
+                    narrativeTable = newTable;
+                }
+            }
+
+            return narrativeTable;
+        }
+
+
+        //
+        // CrmTableComponent Overrides
+        //
+
+        protected override void OnTableRefreshed()
+        {
+            // Only ids that were already requested get reloaded; ids whose table vanished from the
+            // database drop out of the cache.
+            if (Database != null)
+            {
+                // update cached tables
+
+                var cachedTableIds = tables.Keys.ToArray();
+
+                // clear cached tables; we will reload them
+                tables.Clear();
+
+                foreach (var tableId in cachedTableIds)
+                {
+                    var table = LoadTable(tableId);
+                    if (table != null)
+                    {
+                        tables[tableId] = table;
+                    }
+                }
             }
         }
 
-        public IEnumerable<NarrativeStep> EnumerateStepsUpTo(NarrativeStep lastStep)
+
+        //
+        // Private
+        //
+
+        private NarrativeTable LoadTable(string narrativeId)
         {
-            // Throws if lastStep is null.
-            return EnumerateStepsUpTo(lastStep.Id);
+            if (IsValidTable(narrativeId))
+            {
+                var content = GetTable<GenericListTable<NarrativeStep>>(narrativeId).Table;
+                return new NarrativeTable(narrativeId, content);
+            }
+
+            return null;
         }
+
+        /// <summary>
+        /// Reads Database directly, so it must not be called before a database is present.
+        /// </summary>
+        private bool IsValidTable(string narrativeId)
+        {
+            return Database.Tables.ContainsKey(narrativeId);
+        }
+
+
+        [FastToken]
+        private readonly Dictionary<string, NarrativeTable> tables = new Dictionary<string, NarrativeTable>();
     }
 }
