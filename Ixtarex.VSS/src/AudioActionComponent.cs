@@ -25,7 +25,8 @@ namespace Ixtarex.VSS
 				var actor = GameObject.GetComponent<AudioActorComponent>();
 				if (actor != null)
 				{
-					VoxSoundSystemFramework.StartAction(Action, actor.Id);
+					if (VoxSoundSystemFramework.ActionLabeltoGUID.ContainsKey(Action))
+						VoxSoundSystemFramework.StartAction(VoxSoundSystemFramework.ActionLabeltoGUID[Action], actor.Id);
 				}
 				else
 				{
@@ -35,9 +36,9 @@ namespace Ixtarex.VSS
 					if (globalActor != null)
 					{
 						var globalActorId = globalActor.GetId();
-						if (globalActorId != ulong.MaxValue)
+						if (globalActorId != ulong.MaxValue && VoxSoundSystemFramework.ActionLabeltoGUID.ContainsKey(Action))
 						{
-							VoxSoundSystemFramework.StartAction(Action, globalActorId);
+							VoxSoundSystemFramework.StartAction(VoxSoundSystemFramework.ActionLabeltoGUID[Action], globalActorId);
 						}
 					}
 				}

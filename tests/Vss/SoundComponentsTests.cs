@@ -66,6 +66,25 @@ namespace Tests.Vss
 		}
 
 		[Fact]
+		public void ActionComponentPlaysItsLabelledActionOnStart()
+		{
+			var world = Start();
+			var tile = world.CreateObject(null, "Tile", options: CreateOptions.SuspendCreate);
+			var actor = tile.AddComponent<AudioActorComponent>();
+			tile.AddComponent<AudioActionComponent>().Action = "sfx_tap";
+			tile.FinishCreate();
+			Assert.Equal(1, Native.GetPlayCount(actor.Id, "a-tap"));
+			tile.Destroy();
+
+			var plain = world.CreateObject(null, "Plain", options: CreateOptions.SuspendCreate);
+			plain.AddComponent<AudioActionComponent>().Action = "music_on";
+			int before = Native.GetPlayCount(s_globalActor.Id, "a-music-on");
+			plain.FinishCreate();
+			Assert.Equal(before + 1, Native.GetPlayCount(s_globalActor.Id, "a-music-on"));
+			plain.Destroy();
+		}
+
+		[Fact]
 		public void GameParameterAndStateReachTheFramework()
 		{
 			var world = Start();
