@@ -24,13 +24,11 @@ namespace Ixtarex.Engine
         protected KeyframeInterpolationMode interpolationMode = KeyframeInterpolationMode.AutomaticTangents;
 
         public KeyframeInterpolable(Track track, float timeBegin, object value) : base(track, timeBegin, value, false) { }
-        /// <summary>
-        /// The interpolation mode is not copied, so the copy goes back to AutomaticTangents.
-        /// </summary>
         public KeyframeInterpolable(KeyframeInterpolable keyframe) : base(keyframe)
         {
             InTangent = keyframe.InTangent;
             OutTangent = keyframe.OutTangent;
+            interpolationMode = keyframe.interpolationMode;
         }
     }
 }
