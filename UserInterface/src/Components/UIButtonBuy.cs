@@ -64,6 +64,9 @@ namespace UserInterface.Components
                oldPrice = null;
             }
 
+            // No price reads as a free one.
+            price = price ?? new Price(Game.DataTables.CurrencyType.Invalid, 0);
+
             // With a description text and no price, icon and price label are hidden and the
             // description widens to the icon's right edge.
             if ((price == null || price.Amount == 0) && text != null)
