@@ -98,13 +98,13 @@ namespace UserInterface.Screens
             }
             else if (isNameChangeTimeLimitReached)
             {
-                avatarName.TextfieldType = TextfieldType.INPUT;
                 avatarName.FocusIn += AvatarName_FocusIn;
             }
             else
             {
                 // Only letters, digits and spaces can be typed while the name can be changed.
                 // Together with MaxChars of 16 this bounds what is sent for validation.
+                avatarName.TextfieldType = TextfieldType.INPUT;
                 avatarName.Restrict = "A-Z a-z 0-9";
                 avatarName.FocusIn += AvatarName_FocusIn;
             }
