@@ -672,10 +672,15 @@ namespace UserInterface.Screens
 
             // While the intro screen is on the stack, the intro source is not cancelled. Instead
             // Cancel waits for the intro's Pop to complete it, so the intro's own removal is not
-            // cut short.
+            // cut short. A source already cancelled (the splash removed from the stage) ends the
+            // wait.
             if (introPlaying)
             {
-                await introPlayedSource.Task;
+                try
+                {
+                    await introPlayedSource.Task;
+                }
+                catch (OperationCanceledException) { }
             }
             else
             {
