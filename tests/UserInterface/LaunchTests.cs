@@ -18,6 +18,7 @@ using Game.Online;
 using Ixtarex.Engine;
 using Ixtarex.Engine.UI.Controls;
 using Ixtarex.Engine.UI.Flash.Display;
+using Ixtarex.Engine.UI.Flash.Text;
 using UserInterface;
 using UserInterface.Screens;
 using Xunit;
@@ -180,6 +181,26 @@ namespace Tests.Launch
 			Assert.True(gate.genderPanel.femaleButton.Checked);
 			Assert.False(gate.genderPanel.maleButton.Checked);
 			OnApp(() => { Root.Instance.MenuStack.Remove(gate); return true; });
+		}
+
+		// The name can be typed while it may be changed, and not once the changes the period allows are used.
+		[Fact]
+		public void TheAvatarSetupsNameCanBeTypedOnlyWhileItMayBeChanged()
+		{
+			Launch();
+			var info = World.GetGlobalComponent<OnlineOnlyComponent>().SaveData.UserDisplayInfo;
+			var setup = OnApp(() => Root.Instance.MenuStack.Push(new AvatarSetup(true)) as AvatarSetup);
+			Assert.Equal(TextfieldType.INPUT, setup.avatarName.TextfieldType);
+			OnApp(() => { Root.Instance.MenuStack.Remove(setup); return true; });
+
+			var (counter, timestamp) = (info.DisplayNameCounter, info.DisplayNameTimestamp);
+			info.DisplayNameCounter = World.GetGlobalComponent<global::Game.DataTables.ConfigDataTable>().Config.NameChangeAllowedInTimePeriod;
+			info.DisplayNameTimestamp = World.GetGlobalComponent<TimeManager>().ServerNow;
+			setup = OnApp(() => Root.Instance.MenuStack.Push(new AvatarSetup(true)) as AvatarSetup);
+			Assert.NotEqual(TextfieldType.INPUT, setup.avatarName.TextfieldType);
+			OnApp(() => { Root.Instance.MenuStack.Remove(setup); return true; });
+			(info.DisplayNameCounter, info.DisplayNameTimestamp) = (counter, timestamp);
+			Launch();
 		}
 
 		[Fact]

@@ -1,6 +1,8 @@
 using Game.Components.PostProcess;
 using Ixtarex.Engine;
 using Ixtarex.Engine.UI.Flash.Display;
+using UserInterface;
+using UserInterface.Components;
 using UserInterface.Screens;
 using Xunit;
 using Root = UserInterface.Root;
@@ -65,6 +67,41 @@ namespace Tests.UI
 			Root.Instance.MenuStack.Push(info);
 			Assert.True(TestApp.TickUntil(() => !Root.Instance.MenuStack.Contains(info), 5));
 			Assert.Same(below, Root.Instance.MenuStack.Top);
+		}
+
+		[Fact]
+		public void ABuyButtonWithoutADescriptionReadsFreeForNoPrice()
+		{
+			TestApp.Tick(2);
+			var button = new UIButtonBuy();
+			button.text = null;
+			button.SetPrice(null);
+			Assert.Equal(Root.Instance.Localization.FormatString((LocId)"UI.Free"), button.Label);
+		}
+
+		// The splash taken off the stage while its intro plays ends its clean-up: its error message area leaves the debug layer.
+		[Fact]
+		public void TheSplashRemovedWhileItsIntroPlaysCleansUp()
+		{
+			TestApp.Tick(2);
+			var stack = Root.Instance.MenuStack;
+			Assert.True(TestApp.TickUntil(() => stack.Contains(typeof(Intro))));
+			var testContext = System.Threading.SynchronizationContext.Current;
+			System.Threading.SynchronizationContext.SetSynchronizationContext(TestApp.Start().Context);
+			try
+			{
+				stack.Remove(stack.GetMenuByType<Splash>());
+				TestApp.Tick(2);
+				Assert.DoesNotContain(Layers.DebugLayer.Children, child => child.Name == "textErrorMessage");
+				// A new start, as a restart brings it, up to the age gate.
+				stack.Remove(stack.GetMenuByType<Intro>());
+				stack.Push(typeof(Splash));
+			}
+			finally
+			{
+				System.Threading.SynchronizationContext.SetSynchronizationContext(testContext);
+			}
+			Assert.True(TestApp.TickUntil(() => stack.Top is AgeGate));
 		}
 
 		[Fact]
