@@ -83,8 +83,8 @@ namespace Game.Components.Interactibles
 				if(touchedCollisions.Any())
 				{
 					// Several colliders can meet the ray; the one whose collision point is closest
-					// to the ray wins.
-					var nearestHit = touchedCollisions.MinBy(x => touchRay.DistanceSqToPoint(x.CollisionPoint));
+					// to the ray's start wins.
+					var nearestHit = touchedCollisions.MinBy(x => (x.CollisionPoint - touchRay.Start).LengthSq);
 					var touchedNode = nearestHit.Collider.GameObject;
 
 					// There's no point in enabling/disabling the point of interest without the context, so we aim at whole creature
