@@ -576,5 +576,34 @@ namespace Tests.Level
 			Assert.Same(staged.Stages[0], staged.CurrentStage);
 			Assert.False(level.Level.Frozen);
 		}
+
+		[Fact]
+		public void ABasketTellsItsListenersWhenTilesStartFlyingToALidAndWhenTheyHaveLanded()
+		{
+			global::Game.Scripts.BasketWithBerriesMechanic.BasketWithBerries basket = null;
+			// The basket's tile with its two lids' conditions, as its (absent) template joins them: red balls for the left lid,
+			// a yellow one for the right.
+			using var level = LevelScene.Load(5, "BallBlue", 1, tile =>
+			{
+				if (tile.Name != "BallBlue")
+					return;
+				var left = tile.AddComponent<global::Game.Scripts.Conditions.TileCollectionCondition>();
+				(left.TileTypeToCollect, left.TargetAmount) = ("BallRed", 2);
+				var right = tile.AddComponent<global::Game.Scripts.Conditions.TileCollectionCondition>();
+				(right.TileTypeToCollect, right.TargetAmount) = ("BallYellow", 1);
+				basket = tile.AddComponent<global::Game.Scripts.BasketWithBerriesMechanic.BasketWithBerries>();
+				basket.FulfillObserver = new global::Game.Scripts.BasketWithBerriesMechanic.BasketWithBerriesComponents.FulfillObserver { LeftCondition = left, RightCondition = right };
+				basket.Collector = new global::Game.Scripts.BasketWithBerriesMechanic.BasketWithBerriesComponents.Collector { Tile = tile.GetComponent<Tile>() };
+				basket.AnimationController = new global::Game.Scripts.BasketWithBerriesMechanic.BasketWithBerriesComponents.AnimationController();
+			}, ("BallRed", 0, 0), ("BallRed", 1, 0), ("BallBlue", 6, 0));
+			level.Start();
+			var heard = new List<bool>();
+			((global::Game.BoardElements.IBoardActivity)basket).OnExecutingChanged += (sender, args) => heard.Add(basket.IsExecuting);
+
+			level.Tap(level.Tiles[0].GameObject.WorldPosition);
+			Assert.True(TestApp.TickUntil(() => basket.FulfillObserver.LeftCondition.Fulfilled && !basket.IsExecuting), "the red balls did not reach the lid");
+			level.Settle(2);
+			Assert.Equal(new[] { true, false }, heard);
+		}
 	}
 }

@@ -23,6 +23,7 @@ namespace Game.Scripts.BasketWithBerriesMechanic
         public bool IsExecuting => FulfillObserver.IsFulfilling || FulfillObserver.IsFulfilled;
 
         System.EventHandler onExecutingChanged;
+        bool wasExecuting;
 
         public event System.EventHandler OnExecutingChanged
         {
@@ -50,6 +51,19 @@ namespace Game.Scripts.BasketWithBerriesMechanic
 
             FulfillObserver.Fulfilled -= Collector.Collect;
             FulfillObserver.Fulfilled -= AnimationController.PlayCollectAnimation;
+        }
+
+        /// <summary>
+        /// The lid conditions raise nothing when a tile starts or ends its flight, so a change of
+        /// IsExecuting is noticed here and passed on to the subscribers.
+        /// </summary>
+        public override void OnUpdate()
+        {
+            if (IsExecuting != wasExecuting)
+            {
+                wasExecuting = !wasExecuting;
+                onExecutingChanged?.Invoke(this, System.EventArgs.Empty);
+            }
         }
 
         #endregion
