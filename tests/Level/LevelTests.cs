@@ -605,5 +605,30 @@ namespace Tests.Level
 			level.Settle(2);
 			Assert.Equal(new[] { true, false }, heard);
 		}
+
+		[Fact]
+		public void AnObstacleHeldStillForItsHitEffectFallsAgainWhenTheEffectsClipEnds()
+		{
+			global::Game.Scripts.Destructible.DestructibleItem obstacle = null;
+			// An obstacle of two hits as its (absent) template holds it, waiting for its hit effect.
+			using var level = LevelScene.Load(5, "BallRed", 3, tile =>
+			{
+				if (tile.Name != "BallBlue")
+					return;
+				obstacle = (global::Game.Scripts.Destructible.DestructibleItem)tile.AddComponent(Type.GetType("Game.Scripts.Destructible.MeshChangingDestructibleItem, Game"));
+				obstacle.CurrentHealth = 2;
+				obstacle.WaitForHitVfx = true;
+			}, ("BallRed", 0, 0), ("BallRed", 1, 0), ("BallRed", 2, 0), ("BallBlue", 6, 0));
+			level.Start();
+			var body = obstacle.GetComponent<Tile>().RigidBody;
+
+			// The hit effect as the tile's collecting hands it over: its clip raises its own events before the clip's end.
+			var effect = level.World.LevelComponents.AddGameObject(name: "HitVfx");
+			effect.AddComponent<EmbeddedAnimatorComponent>();
+			obstacle.ChangeBodyForVfxDuration(effect);
+			Assert.Equal(RigidBodyType2D.Static, body.BodyType);
+			level.Settle(5);
+			Assert.Equal(RigidBodyType2D.Dynamic, body.BodyType);
+		}
 	}
 }

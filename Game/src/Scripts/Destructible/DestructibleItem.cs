@@ -97,13 +97,12 @@ namespace Game.Scripts.Destructible
 
                 void OnClipEnd(object sender, AnimatorEventArgs e)
                 {
-                    // The handler is removed on the first animator event of any kind, so events
-                    // that are not clipEnd leave the body static.
-                    animator.EventHandlers -= OnClipEnd;
-
+                    // Events other than clipEnd keep the handler waiting for the clip's end.
                     var eventName = e.Name;
                     if (eventName != "clipEnd")
                         return;
+
+                    animator.EventHandlers -= OnClipEnd;
 
                     if (Tile?.RigidBody != null && !Tile.GameObject.IsDisposed())
                     {
