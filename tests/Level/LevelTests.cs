@@ -630,5 +630,26 @@ namespace Tests.Level
 			level.Settle(5);
 			Assert.Equal(RigidBodyType2D.Dynamic, body.BodyType);
 		}
+
+		[Fact]
+		public void ASpecialSpawnerWithoutItsIconMeshIsTurnedOff()
+		{
+			using var level = LevelScene.Load(5, "BallRed", 3, ("BallRed", 0, 0), ("BallRed", 1, 0), ("BallRed", 2, 0));
+			// A special spawner as the level's (absent) scene holds it, with its icon mesh left unset.
+			var node = level.World.LevelComponents.AddGameObject(name: "SpecialSpawner", position: new Vector3(0, 8, 0), options: CreateOptions.SuspendCreate);
+			var point = node.AddComponent<global::Game.Scripts.Spawning.SpawningPoint>();
+			point.Collider = node.AddComponent<BoxCollider2D>();
+			point.Collider.IsTrigger = true;
+			var spawner = node.AddComponent<global::Game.Scripts.Spawning.SpecialSpawner>();
+			spawner.MeshController = new global::Game.Scripts.Spawning.SpecialSpawnerSubComponents.MeshController
+			{
+				NameProvider = node, SpawningPoint = point, RotateMesh = node.AddGameObject(name: "Rotate"),
+				LabelTile = node.AddComponent<global::Game.Labels.LabelTile>()
+			};
+			spawner.AnimationController = new global::Game.Scripts.Spawning.SpecialSpawnerSubComponents.AnimationController { Animator = node.AddComponent<EmbeddedAnimatorComponent>() };
+			spawner.Observer = new global::Game.Scripts.Spawning.SpecialSpawnerSubComponents.Observer { SpawningPoint = point };
+			node.FinishCreate();
+			Assert.False(spawner.Enabled);
+		}
 	}
 }

@@ -45,8 +45,8 @@ namespace Game.Scripts.Spawning.SpecialSpawnerSubComponents
                 },
                 new NullValidateTarget()
                 {
-                    Target = specialSpawner.MeshController?.LabelTile,
-                    TargetName = nameof(specialSpawner.MeshController.LabelTile)
+                    Target = specialSpawner.MeshController?.IconMesh,
+                    TargetName = nameof(specialSpawner.MeshController.IconMesh)
                 },
                 new NullValidateTarget()
                 {
