@@ -99,24 +99,27 @@ namespace Ixtarex.Sequences
             isChangingState = true;
 
             string previousState = state;
-            OnChangingState(previousState, newState);
-
-            // The empty state counts as no state: leaving it raises no Exit, entering it raises no
-            // Enter.
-            if (!string.IsNullOrEmpty(previousState))
+            try
             {
-                OnExitState(previousState, newState);
-            }
+                OnChangingState(previousState, newState);
 
-            state = newState;
-            if (!string.IsNullOrEmpty(newState))
+                // The empty state counts as no state: leaving it raises no Exit, entering it raises no
+                // Enter.
+                if (!string.IsNullOrEmpty(previousState))
+                {
+                    OnExitState(previousState, newState);
+                }
+
+                state = newState;
+                if (!string.IsNullOrEmpty(newState))
+                {
+                    OnEnterState(previousState, newState);
+                }
+            }
+            finally
             {
-                OnEnterState(previousState, newState);
+                isChangingState = false;
             }
-
-            // If a handler throws before this line the flag stays set, and every later ChangeState
-            // throws.
-            isChangingState = false;
 
             if (SequenceStart != null)
             {
@@ -133,8 +136,7 @@ namespace Ixtarex.Sequences
         {
             if (SequenceStart != null)
             {
-                // Unlike ChangeState, this passes the machine itself as sender, not Owner.
-                SequenceStart(this, EventArgs.Empty);
+                SequenceStart(Owner, EventArgs.Empty);
             }
         }
 
