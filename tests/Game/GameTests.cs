@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using Game;
+using Game.Components;
 using Game.Levels;
 using Game.Rewards;
 using Game.Scripts;
@@ -83,6 +84,55 @@ namespace Tests.Game
 			Assert.Equal(3, stickers.Amounts["StickerCat"]);
 			stickers.GameObject.Destroy();
 			rewards.GameObject.Destroy();
+		}
+
+		// Input as the host dispatches it through InputManager to the game's InputHandler.
+		static InputHandler StartedInputHandler()
+		{
+			var input = TestApp.Start().World.GetGlobalComponent<InputHandler>();
+			TestApp.Tick(2);
+			return input;
+		}
+
+		[Fact]
+		public void OnlyTheBackKeyNotALeftClickRaisesTheBackKeyEvent()
+		{
+			var input = StartedInputHandler();
+			int backs = 0;
+			System.Action onBack = () => backs++;
+			input.OnBackKeyReleased += onBack;
+			try
+			{
+				InputManager.Dispatch(new MouseEvent { type = InputManager.InputEventType.IET_MOUSE_BUTTON_DOWN, button = InputManager.MouseButton.MOUSE_LEFT_BUTTON });
+				Assert.Equal(0, backs);
+				InputManager.Dispatch(new KeyboardEvent { type = InputManager.InputEventType.IET_BUTTON_DOWN, key = InputManager.Key.KEY_BACK });
+				InputManager.Dispatch(new KeyboardEvent { type = InputManager.InputEventType.IET_BUTTON_UP, key = InputManager.Key.KEY_BACK });
+				Assert.Equal(1, backs);
+			}
+			finally
+			{
+				input.OnBackKeyReleased -= onBack;
+			}
+		}
+
+		[Fact]
+		public void AHandlerAddedAfterTheStartHearsThatInputIsAvailableAgain()
+		{
+			var input = StartedInputHandler();
+			int available = 0;
+			System.Action onAvailable = () => available++;
+			input.OnInputAvailable += onAvailable;
+			try
+			{
+				using (input.BlockInput())
+					Assert.True(input.InputBlocked);
+				Assert.False(input.InputBlocked);
+				Assert.Equal(1, available);
+			}
+			finally
+			{
+				input.OnInputAvailable -= onAvailable;
+			}
 		}
 
 		[Fact]

@@ -90,11 +90,11 @@ namespace Game.Components
             }
             else if (inputEvent is MouseEvent mouseEvent)
             {
-                if (mouseEvent.button == MouseButton.MOUSE_LEFT_BUTTON)
+                if (mouseEvent.button == MouseButton.MOUSE_RIGHT_BUTTON)
                 {
                     if (mouseEvent.type == InputEventType.IET_MOUSE_BUTTON_DOWN)
                     {
-                        // A left mouse press is also reported as a back key release.
+                        // A right mouse press is also reported as a back key release.
                         OnBackKeyReleased?.Invoke();
                     }
                 }
