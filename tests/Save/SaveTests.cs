@@ -1,6 +1,8 @@
 using System.IO;
 using System.Linq;
 using Game.Components;
+using Game.DataTables;
+using Game.Inventories;
 using Game.Online;
 using Game.Scripts.Events;
 using Ixtarex.Engine;
@@ -120,6 +122,45 @@ namespace Tests.Save
 			}
 			finally
 			{
+				events.OnGameRestart = handlers;
+				RestoreProfile(storage, profile);
+			}
+		}
+
+		[Fact]
+		public void AProfileThatUsedUpItsItemsGetsNoStartingItemsWhenItStartsAgain()
+		{
+			var (storage, _) = LoadedSave();
+			var world = TestApp.Start().World;
+			var inventory = world.GetGlobalComponent<Inventory>();
+			var profile = storage.GetSaveSnapshot();
+			var events = world.GetGlobalComponent<EventManager>();
+			var handlers = events.OnGameRestart;
+			events.OnGameRestart = args => { };
+			// a starting stock in the economy workbook (the shipped one lists none)
+			var tables = world.GetGlobalComponent<EconomyDataTable>().Database.Tables;
+			tables["StartingInventory"] = new Database.Table("StartingInventory", new[] { "Id", "Amount" }, new[] { new object[] { "BoosterHammer", 2 } });
+			// the server's copy of the profile, then the main menu's load starts the profile again
+			void StartAgain(JObject save)
+			{
+				save["PlayerSave"] = new JObject { ["uuid"] = (string)storage.GetToken("PlayerSave.uuid"), ["client_id"] = world.GetGlobalComponent<PlayerSave>().SaveData.ClientId };
+				Deliver(ENetworkMessageType.USER_SAVE, save);
+				var load = world.GetGlobalComponent<global::Game.Levels.LevelManager>().LoadMainMenu();
+				for (int i = 0; i < 10 && !(load.IsCompleted && storage.IsLoaded); i++)
+					TestApp.Tick();
+				Assert.True(storage.IsLoaded);
+			}
+			try
+			{
+				StartAgain(new JObject { ["Inventory"] = new JObject { ["items"] = new JObject() } });
+				Assert.Empty(inventory.Items);
+				// a profile that never had an inventory gets the starting stock
+				StartAgain(new JObject());
+				Assert.Equal(2, inventory.AmountOf(InventoryItemParser.FromStr("BoosterHammer")));
+			}
+			finally
+			{
+				tables.Remove("StartingInventory");
 				events.OnGameRestart = handlers;
 				RestoreProfile(storage, profile);
 			}

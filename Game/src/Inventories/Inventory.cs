@@ -120,9 +120,9 @@ namespace Game.Inventories
         {
             base.OnStart();
 
-            // Seeds the stock only when the saved stock is empty, so a player who has used up
-            // every item gets the starting stock again.
-            if (SaveData.Items.Count == 0)
+            // Seeds the stock only on a profile whose save holds no inventory yet, so a player who
+            // has used up every item does not get the starting stock again.
+            if (!World.GetGlobalComponent<PermanentComponentStorage>().HasMember(SerializedName))
             {
                 InitStartingInventory();
             }
