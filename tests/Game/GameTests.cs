@@ -6,6 +6,7 @@ using Game.Rewards;
 using Game.Scripts;
 using Game.Scripts.TapLogic;
 using Game.Systems;
+using Game.Utils;
 using Game.Utils.Transitioning;
 using Ixtarex.Engine;
 using Xunit;
@@ -146,6 +147,34 @@ namespace Tests.Game
 			Assert.True(fade.IsTransitioning);
 			fade.Update(Time.FromSeconds(1));
 			Assert.False(fade.IsTransitioning);
+		}
+
+		[Fact]
+		public void TheGrayoutEraserLiftsReflectionMeshesAlreadyInTheWorld()
+		{
+			var world = TestApp.Start().World;
+			var water = world.CreateObject(name: "water");
+			water.AddComponent<MeshComponent>().AddPart<Vector3>(PrimitiveType.TriangleList, 0, 0, Material.FromFile("Shaders/WaterReflection.bdae"));
+			var eraser = world.CreateObject(name: "eraser", options: CreateOptions.SuspendCreate);
+			eraser.AddComponent<global::Game.Grayout.GrayoutEraser>().Map = world.GetGlobalComponent<global::Game.Scripts.MainMenuLogic>().Map;
+			eraser.FinishCreate();
+			Assert.Equal($"{World.RenderLayer.ThreeDeeAboveUI}", water.RenderLayers);
+			eraser.Destroy();
+			water.Destroy();
+		}
+
+		[Fact]
+		public void APositionTransitionEasesInTheDirectionItIsGiven()
+		{
+			var mover = TestApp.Start().World.CreateObject(name: "mover");
+			global::Game.Transitions.Transitioning.Builder.Position(mover)
+				.From(Vector3.Zero).To(new Vector3(10f, 0f, 0f))
+				.Duration(Time.FromSeconds(1))
+				.Ease(EaseHelper.BaseFunction.Quadratic, EaseHelper.Direction.In)
+				.Build();
+			TestApp.Tick(31);
+			Assert.InRange(mover.LocalPosition.X, 2f, 3.2f);
+			mover.Destroy();
 		}
 	}
 }

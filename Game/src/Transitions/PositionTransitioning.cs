@@ -23,8 +23,9 @@ namespace Game.Transitions
             System.Func<Vector3> toValueProvider,
             Time duration,
             ReferenceMode referenceMode = defaultReferenceMode,
-            EaseHelper.BaseFunction baseFunction = EaseHelper.BaseFunction.Quadratic)
-            : base(fromValueProvider, toValueProvider, duration, baseFunction)
+            EaseHelper.BaseFunction baseFunction = EaseHelper.BaseFunction.Quadratic,
+            EaseHelper.Direction direction = EaseHelper.Direction.InOut)
+            : base(fromValueProvider, toValueProvider, duration, baseFunction, direction)
         {
             this.referenceMode = referenceMode;
         }

@@ -119,12 +119,8 @@ namespace Game.Transitions
         private readonly Func<TValue> toValueProvider;
         
 
-        /// <summary>
-        /// Direction is fixed to InOut here; the direction stored by the position builder is not
-        /// passed through this path.
-        /// </summary>
-        protected Transitioning(Func<TValue> fromValueProvider, Func<TValue> toValueProvider, Time duration, EaseHelper.BaseFunction baseFunction = EaseHelper.BaseFunction.Quadratic) :
-            base(duration, baseFunction, EaseHelper.Direction.InOut)
+        protected Transitioning(Func<TValue> fromValueProvider, Func<TValue> toValueProvider, Time duration, EaseHelper.BaseFunction baseFunction = EaseHelper.BaseFunction.Quadratic, EaseHelper.Direction direction = EaseHelper.Direction.InOut) :
+            base(duration, baseFunction, direction)
         {
             // Null providers are rejected at construction so UpdateTransitioning never needs its
             // own check.

@@ -122,9 +122,6 @@ namespace Game.Transitions.Builder
         }
 
 
-        /// <summary>
-        /// Direction is stored but Build does not pass it on, so the component still eases InOut.
-        /// </summary>
         public IPositionTransitioningBuilder Ease(EaseHelper.BaseFunction baseFunction, EaseHelper.Direction direction = EaseHelper.Direction.InOut)
         {
             this.baseFunction = baseFunction;
@@ -136,7 +133,7 @@ namespace Game.Transitions.Builder
 
         public PositionTransitioning Build()
         {
-            return target.AddComponent<PositionTransitioning>(fromValueProvider, toValueProvider, duration, referenceMode, baseFunction);
+            return target.AddComponent<PositionTransitioning>(fromValueProvider, toValueProvider, duration, referenceMode, baseFunction, direction);
         }
     }
 }
