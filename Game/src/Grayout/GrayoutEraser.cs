@@ -5,6 +5,7 @@ using Ixtarex.Engine;
 using static Ixtarex.Engine.World;
 using Ixtarex.Util;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace Game.Grayout
 {
@@ -29,12 +30,11 @@ namespace Game.Grayout
                 new ReflectionStrategy(World.GetGroup<MeshComponent>())
             };
 
-            // The reflection strategy checks existing meshes inside its constructor, before this
-            // handler is attached, so meshes already in the group raise no event.
             foreach (var strategy in strategies)
             {
                 strategy.OnActivate += ActivateStrategy;
             }
+            strategies.OfType<ReflectionStrategy>().ForEach(strategy => strategy.CheckExistingMeshes());
         }
 
         /// <summary>

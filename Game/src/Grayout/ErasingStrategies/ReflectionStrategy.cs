@@ -24,11 +24,16 @@ namespace Game.Grayout.ErasingStrategies
             this.meshGroup = meshGroup;
             reflectionMaterialFileName = GrayoutUtils.BdaeFileNameToMaterialFileName(kReflectionBdaeFileName);
 
-            // Runs before ComponentAdded is attached, so only meshes present now are checked here;
-            // later ones come through the event.
-            meshGroup.Components.Cast<MeshComponent>().ForEach(CheckMesh);
-
             meshGroup.ComponentAdded += ComponentAdded;
+        }
+
+        /// <summary>
+        /// Checks the meshes already in the group; called once OnActivate has its handlers, as later
+        /// meshes come through ComponentAdded.
+        /// </summary>
+        public void CheckExistingMeshes()
+        {
+            meshGroup.Components.Cast<MeshComponent>().ForEach(CheckMesh);
         }
 
         public virtual void Dispose()
