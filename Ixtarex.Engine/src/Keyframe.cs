@@ -47,15 +47,12 @@ namespace Ixtarex.Engine
             IsClip = isClip;
         }
 
-        /// <summary>
-        /// IsClip is not copied, so the copy is never a clip.
-        /// </summary>
         public Keyframe(Keyframe kf)
         {
             Track = kf.Track;
             TimeBegin = kf.TimeBegin;
             Value = kf.Value;
-
+            IsClip = kf.IsClip;
         }
 
         public Keyframe Clone()
