@@ -1,7 +1,13 @@
+using System.IO;
 using System.Linq;
 using Game.Components;
 using Game.DataTables;
+using Game.Online;
+using Game.Tracking;
+using Game.Tracking.DataClasses;
 using Game.Tutorials;
+using Ixtarex.Engine;
+using UserInterface.Tutorials;
 using Xunit;
 using Root = UserInterface.Root;
 using UITutorialUtils = UserInterface.Utils.UITutorialUtils;
@@ -38,6 +44,28 @@ namespace Tests.UI
 			Assert.True(manager.IsTutorialFinished("FirstTimeTutorial"));
 			UITutorialUtils.InitAndTryStartTutorials();
 			Assert.Equal("PowerupTutorial", manager.CurrentTutorial?.ID);
+		}
+
+		// A tutorial cancelled in a step whose start was tracked (as the steps track it) reports that step as skipped.
+		[Fact]
+		public void ATutorialCancelledInAStartedStepReportsThatStepAsSkipped()
+		{
+			var world = TestApp.Start().World;
+			TestApp.Tick(2);
+			world.GetGlobalComponent<EasyOnlineComponent>().InitializeCaptainPlanet();
+			var tracking = world.GetGlobalComponent<GameTrackingComponent>();
+			var tutorial = new HammerTutorial();
+			tutorial.Start();
+			var progress = GameTrackingComponent.TutorialProgress.tutorial_hammer_select;
+			tracking.TutorialInteraction(new TutorialInteractionArgs { tutorialAction = GameTrackingComponent.TutorialAction.TUTORIAL_STARTED, tutorialProgress = progress });
+			string log = Path.Combine(GlfStream.SavePath, "tracking.log");
+			int before = File.ReadAllLines(log).Length;
+
+			tutorial.CancelTutorial();
+
+			Assert.Contains(File.ReadAllLines(log).Skip(before), line => line.Contains($"\"tutorial_action\":{(int)GameTrackingComponent.TutorialAction.TUTORIAL_ACTION_SKIP}")
+				&& line.Contains($"\"tutorial_progress\":{(int)progress}"));
+			Assert.Equal(GameTrackingComponent.TutorialProgress.NONE, tracking.LastStartedTutorialProgress);
 		}
 	}
 }

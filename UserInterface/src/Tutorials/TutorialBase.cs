@@ -204,12 +204,8 @@ namespace UserInterface.Tutorials
             Tutorial.HideTutorialHand();
             Tutorial.HideTutorialSpeechBubble();
 
-            // The progress is set to none before the check below, so the skip event is sent only
-            // if an OnCancelled handler sets a new progress.
-            Tracking.LastStartedTutorialProgress = GameTrackingComponent.TutorialProgress.NONE;
-
-            OnCancelled?.Invoke();
-
+            // The step in progress, if any, is reported as skipped before the progress is set to
+            // none.
             if (Tracking.LastStartedTutorialProgress != GameTrackingComponent.TutorialProgress.NONE)
             {
                 Tracking.TutorialInteraction(new TutorialInteractionArgs
@@ -218,6 +214,10 @@ namespace UserInterface.Tutorials
                     tutorialProgress = Tracking.LastStartedTutorialProgress
                 });
             }
+
+            Tracking.LastStartedTutorialProgress = GameTrackingComponent.TutorialProgress.NONE;
+
+            OnCancelled?.Invoke();
         }
 
         protected void AddWaitForSomeActionCoroutine(Time delay)
