@@ -2,11 +2,16 @@ using System.IO;
 using System.Linq;
 using Game.Components;
 using Game.DataTables;
+using Game.Boosters;
+using Game.Inventories;
 using Game.Online;
 using Game.Tracking;
 using Game.Tracking.DataClasses;
 using Game.Tutorials;
 using Ixtarex.Engine;
+using Ixtarex.Engine.UI.Flash.Display;
+using Tests.Level;
+using UserInterface.Screens;
 using UserInterface.Tutorials;
 using Xunit;
 using Root = UserInterface.Root;
@@ -66,6 +71,35 @@ namespace Tests.UI
 			Assert.Contains(File.ReadAllLines(log).Skip(before), line => line.Contains($"\"tutorial_action\":{(int)GameTrackingComponent.TutorialAction.TUTORIAL_ACTION_SKIP}")
 				&& line.Contains($"\"tutorial_progress\":{(int)progress}"));
 			Assert.Equal(GameTrackingComponent.TutorialProgress.NONE, tracking.LastStartedTutorialProgress);
+		}
+
+		// The hammer tutorial makes the hammer free while it teaches it (a free one is added to use): a level left before the
+		// tutorial's free play leaves the player the hammers they had, and the hammer no longer free.
+		[Fact]
+		public void TheHammerTutorialCancelledBeforeItsFreePlayPutsTheHammerBack()
+		{
+			// The hammer unlocks at the third level.
+			using var level = LevelScene.Load(2, null, null, 5, "BallRed", 10, null, ("BallRed", 0, 0), ("BallBlue", 1, 0), ("BallRed", 2, 0), ("BallGreen", 6, 0));
+			var inventory = level.World.GetGlobalComponent<Inventory>();
+			while (inventory.GetKeyValuePair("BoosterHammer").Value > 0)
+				inventory.RemoveItem(new BoosterHammer());
+			var tutorial = new HammerTutorial();
+			tutorial.Start();
+			level.Start();
+			Assert.Equal(HammerTutorial.Step.ShowTapOnHammer, tutorial.CurrentStep);
+
+			var hammer = UserInterface.Root.Instance.MenuStack.GetMenuByType<IngameHUD>().btnHammer;
+			hammer.DispatchBeginTouch(new TouchEventArgs(TouchEventArgs.TouchType.BEGIN, true, true, 0, true));
+			hammer.DispatchTouchEnd(new TouchEventArgs(TouchEventArgs.TouchType.END, true, true, 0, true));
+			hammer.DispatchTouchTap(new TouchEventArgs(TouchEventArgs.TouchType.TAP, true, true, 0, true));
+			level.Settle(2);
+			Assert.Equal(HammerTutorial.Step.UseHammer, tutorial.CurrentStep);
+			Assert.Equal(1, inventory.GetKeyValuePair("BoosterHammer").Value);
+
+			// Leaving the level cancels the tutorial.
+			level.Logic.GiveUp();
+			Assert.Equal(0, inventory.GetKeyValuePair("BoosterHammer").Value);
+			Assert.False(level.Logic.HammerSkill.IsInfiniteAllowed);
 		}
 	}
 }

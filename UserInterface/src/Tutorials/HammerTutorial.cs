@@ -67,7 +67,7 @@ namespace UserInterface.Tutorials
                     PauseEnabled = false;
                     Root.GetGlobalComponent<EventManager>().OnStageTransitionFinished += GoToNextStep;
                     // Saved before the hammer is made infinite, so the real count can be restored
-                    // when FreePlay ends.
+                    // when FreePlay ends or the tutorial is cancelled before it.
                     initialHammerCount = Inventory.GetKeyValuePair("BoosterHammer").Value;
                     break;
 
@@ -152,6 +152,13 @@ namespace UserInterface.Tutorials
         {
             Root.GetGlobalComponent<EventManager>().OnLevelIntroClosed -= CancelTutorial;
             Root.GetGlobalComponent<EventManager>().OnLevelClosed -= CancelTutorial;
+
+            // A cancel before FreePlay puts the hammer back here; FreePlay's end does it otherwise.
+            if (CurrentStep == Step.ShowTapOnHammer || CurrentStep == Step.UseHammer)
+            {
+                UITutorialUtils.SetBoosterInfinite(BoosterType.BoosterHammer, BtnHammer, false);
+                UITutorialUtils.RestoreBooster(BoosterType.BoosterHammer, initialHammerCount);
+            }
         }
 
         private void OnHammerDeactivate()
