@@ -82,6 +82,13 @@ namespace UserInterface.Tutorials
         {
             Root.GetGlobalComponent<EventManager>().OnLevelIntroClosed -= CancelTutorial;
             Root.GetGlobalComponent<EventManager>().OnLevelClosed -= CancelTutorial;
+
+            // A cancel before FreePlay puts the booster back here; FreePlay's end does it otherwise.
+            if (CurrentStep > Step.WaitForStart && CurrentStep < Step.FreePlay)
+            {
+                UITutorialUtils.SetBoosterInfinite(BoosterType.BoosterRearrange, BtnBoardRearrange, false);
+                UITutorialUtils.RestoreBooster(BoosterType.BoosterRearrange, initialBoardRearrangeCount);
+            }
         }
 
         protected override void StartStep(Step step)

@@ -81,6 +81,13 @@ namespace UserInterface.Tutorials
 
             eventManager = Root.GetGlobalComponent<EventManager>();
             eventManager.OnLevelClosed -= CancelTutorial;
+
+            // A cancel before FreePlay puts the booster back here; FreePlay's end does it otherwise.
+            if (CurrentStep > Step.WaitForStart && CurrentStep < Step.FreePlay)
+            {
+                UITutorialUtils.SetBoosterInfinite(BoosterType, BtnBooster, false);
+                UITutorialUtils.RestoreBooster(BoosterType, initialBoosterCount);
+            }
         }
 
         protected override void StartStep(Step step)

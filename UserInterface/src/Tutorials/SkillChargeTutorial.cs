@@ -120,6 +120,13 @@ namespace UserInterface.Tutorials
 
             em = Root.GetGlobalComponent<Game.Scripts.Events.EventManager>();
             em.OnLevelClosed -= new System.Action(CancelTutorial);
+
+            // A cancel before FreePlay puts the booster back here; FreePlay's end does it otherwise.
+            if (CurrentStep > Step.WaitForStart && CurrentStep < Step.FreePlay)
+            {
+                UITutorialUtils.SetBoosterInfinite(BoosterType.BoosterSkillCharge, BtnSkillCharge, false);
+                UITutorialUtils.RestoreBooster(BoosterType.BoosterSkillCharge, initialSkillChargeCount);
+            }
         }
 
         protected override void StartStep(Step step)

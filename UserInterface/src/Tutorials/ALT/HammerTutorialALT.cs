@@ -92,6 +92,13 @@ namespace UserInterface.Tutorials.ALT
             EventManager eventManager = Root.GetGlobalComponent<EventManager>();
             eventManager.OnLevelIntroClosed -= CancelTutorial;
             eventManager.OnLevelClosed -= CancelTutorial;
+
+            // A cancel before FreePlay puts the booster back here; FreePlay's end does it otherwise.
+            if (CurrentStep > Step.WaitForStageTransition && CurrentStep < Step.FreePlay)
+            {
+                UITutorialUtils.SetBoosterInfinite(BoosterType.BoosterHammer, BtnHammer, false);
+                UITutorialUtils.RestoreBooster(BoosterType.BoosterHammer, initialHammerCount);
+            }
         }
 
         protected override void StartStep(Step step)
