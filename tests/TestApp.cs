@@ -51,15 +51,17 @@ namespace Tests
 
 		// Frames run on the application's context, as the host's thread does: the game's async work started by a frame
 		// continues there (on a later frame), not on the test framework's context, which waits for it at the test's end.
-		public static void Tick(int frames = 1)
+		public static int Tick(int frames = 1)
 		{
 			var app = Start();
 			var testContext = SynchronizationContext.Current;
 			SynchronizationContext.SetSynchronizationContext(app.Context);
+			int failed = 0;
 			try
 			{
 				for (int i = 0; i < frames; i++, frame++)
-					NativeHost_Tick(frame * kDeltaTime, kDeltaTime);
+					failed += NativeHost_Tick(frame * kDeltaTime, kDeltaTime) ? 0 : 1;
+				return failed;
 			}
 			finally
 			{

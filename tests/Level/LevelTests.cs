@@ -651,5 +651,44 @@ namespace Tests.Level
 			node.FinishCreate();
 			Assert.False(spawner.Enabled);
 		}
+
+		[Fact]
+		public void ACritterWhoseNextStumpVanishesDuringTheHopGoesWithItAndItsOldStumpIsDestroyed()
+		{
+			var stubs = new List<global::Game.Scripts.Beaver.Stub>();
+			// Two stumps as their (absent) templates hold them, the first carrying the critter.
+			using var level = LevelScene.Load(5, "BallRed", 3, tile =>
+			{
+				if (tile.Name != "BallBlue")
+					return;
+				var stub = tile.AddComponent<global::Game.Scripts.Beaver.Stub>();
+				stub.Number = stubs.Count;
+				stubs.Add(stub);
+				tile.AddComponent<EmbeddedAnimatorComponent>();
+				tile.AddComponent<global::Game.Scripts.AnimationActivator>().ActivationTable["destroy"] = "destroy";
+			}, ("BallRed", 0, 0), ("BallRed", 1, 0), ("BallRed", 2, 0), ("BallBlue", 4, 0), ("BallBlue", 6, 0));
+			level.Start();
+			var critter = level.World.LevelComponents.AddGameObject(name: "Beaver", options: CreateOptions.SuspendCreate);
+			critter.AddComponent<global::Game.Scripts.Beaver.BeaverAnimator>().Animator = critter.AddComponent<EmbeddedAnimatorComponent>();
+			var beaver = critter.AddComponent<global::Game.Scripts.Beaver.Beaver>();
+			(beaver.JumpDelay, beaver.JumpTime) = (100, 100);
+			critter.FinishCreate();
+			beaver.CurrentStubGameObject = stubs[0].GameObject;
+			stubs[0].Tile.Attach(beaver);
+			var (oldStump, target) = (stubs[0].Tile, stubs[1].Tile);
+			var discarded = new List<Tile>();
+			level.Events.OnTileDiscarded += discarded.Add;
+
+			// The first stump is hit as its tile's collecting hits it, and the hop's target goes during the hop's delay.
+			stubs[0].Hit(default);
+			level.Level.SilentDiscardTile(target);
+			// The delay runs in real time, over frames.
+			int failed = 0;
+			for (int i = 0; i < 60; i++, System.Threading.Thread.Sleep(5))
+				failed += TestApp.Tick();
+			Assert.Equal(0, failed);
+			Assert.True(critter.IsDisposed());
+			Assert.Equal(new[] { target, oldStump }, discarded);
+		}
 	}
 }

@@ -127,16 +127,21 @@ namespace Game.Scripts.Beaver
 
         /// <summary>
         /// The old stump is destroyed only after JumpDelay; if the target vanished meanwhile, the
-        /// critter falls instead of hopping.
+        /// critter, its child since the hop began, went with it; one still here without a target
+        /// falls instead of hopping.
         /// </summary>
         public async void StartJumpAnimationCoroutine(Tile previousStubTile)
         {
             await WaitForDelay(JumpDelay);
             previousStubTile.GetComponent<Stub>().Destroy();
 
+            if (GameObject.IsNullOrDisposed())
+            {
+                return;
+            }
             if (CurrentStubGameObject.IsNullOrDisposed())
             {
-                KillBeaver(previousStubTile);
+                KillBeaver();
             }
             else
             {
@@ -168,13 +173,13 @@ namespace Game.Scripts.Beaver
         }
 
         /// <summary>
-        /// The caller's stump is destroyed here, so removableStubTile must not be null. Only the
-        /// first active obstacle is targeted; with none, the critter just plays its destroy clip.
+        /// The caller's stump, if any, is destroyed here. Only the first active obstacle is
+        /// targeted; with none, the critter just plays its destroy clip.
         /// </summary>
         private async void TryDestroyObstacle(Tile removableStubTile)
         {
             await WaitForDelay(JumpDelay);
-            removableStubTile.GetComponent<Stub>().Destroy();
+            removableStubTile?.GetComponent<Stub>().Destroy();
 
             var obstacle = World.EnumerateActiveComponents<Obstacle>().FirstOrDefault();
 
