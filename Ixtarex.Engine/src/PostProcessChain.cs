@@ -117,7 +117,7 @@ namespace Ixtarex.Engine
                         float neutralEV = GameMath.Log(0.18f, 2);
 
                         neutralExposure = Texture2D.FromGenerator<Color>(1, 1,
-                            (x, y) => new Color(neutralEV, neutralEV, neutralEV, neutralEV), PixelFormat.PF_GRBA8888);
+                            (x, y) => new Color(neutralEV, neutralEV, neutralEV, neutralEV), PixelFormat.RGBA128F);
                     }
 
                     Material.GetGlobalParameter("exposureTexture").SetValue(neutralExposure);

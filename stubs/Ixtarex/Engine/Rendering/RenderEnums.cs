@@ -11,7 +11,6 @@ namespace Ixtarex.Engine
         ColorR8G8B8A8 = R8G8B8A8,
         RGBA = R8G8B8A8,
         RGBA8888 = R8G8B8A8,
-        PF_GRBA8888 = R8G8B8A8,
         R8G8B8A8_SRGB = 2,
         R8G8B8 = 3,
         B8G8R8A8 = 4,
