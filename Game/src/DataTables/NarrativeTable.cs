@@ -59,7 +59,7 @@ namespace Game.DataTables
         }
 
         /// <summary>
-        /// Skips mesh-less Normal steps and thought bubbles, stopping at the next step that changes
+        /// Skips mesh-less speech bubbles and thought bubbles, stopping at the next step that changes
         /// the scene or needs showing.
         /// </summary>
         public NarrativeStep NextSafeSkipStep(NarrativeStep currentStep)
