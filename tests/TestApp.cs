@@ -51,6 +51,7 @@ namespace Tests
 
 		// Frames run on the application's context, as the host's thread does: the game's async work started by a frame
 		// continues there (on a later frame), not on the test framework's context, which waits for it at the test's end.
+		// Returns how many of the frames ended by an exception.
 		public static int Tick(int frames = 1)
 		{
 			var app = Start();
